@@ -1,0 +1,8 @@
+using Brirotra.Logger;
+
+namespace Drarelix.Natrix.CompilerService;
+
+/// <summary>
+/// Severity defaults to Warning when the caller leaves it out.
+/// </summary>
+public delegate void WriteLog(string message, Severity severity = Severity.Warning);

@@ -1,0 +1,28 @@
+using Drarelix.Natrix.Object.Functions.Metadata;
+using Drarelix.Natrix.Utils;
+
+namespace Drarelix.Natrix.Model
+{
+    /// <summary>
+    /// Math helper functions.
+    /// </summary>
+    public sealed class MathLib
+    {
+        public static int Factorial(int a)
+        {
+            if (a < 0)
+            {
+                // Zero is allowed and gives 1.
+                throw new ArgumentException("Factorial is only defined for positive numbers");
+            }
+            int product = 1;
+            // The int product overflows silently from 13! on, since unchecked arithmetic wraps
+            // around.
+            for (int i = a; i > 0; i--)
+            {
+                product *= i;
+            }
+            return product;
+        }
+    }
+}

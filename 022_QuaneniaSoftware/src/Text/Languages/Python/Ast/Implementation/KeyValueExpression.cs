@@ -1,0 +1,59 @@
+#nullable enable
+using QuaneniaSoftware.Text.Parsing;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+
+namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
+	/// <summary>
+	/// Represents a key/value expression.
+	/// </summary>
+	[GeneratedCode("LanguageDesigner", "25.1.1.0")]
+	public class KeyValueExpression : Expression {
+
+		private Expression? keyExpression;
+		private Expression? valueExpression;
+
+		/// <inheritdoc/>
+		public override int Id => 14038;
+
+		/// <summary>
+		/// Gets or sets the key expression.
+		/// </summary>
+		public Expression? KeyExpression {
+			get => this.keyExpression;
+			set => this.keyExpression = value;
+		}
+
+		/// <summary>
+		/// Gets or sets the value expression.
+		/// </summary>
+		public Expression? ValueExpression {
+			get => this.valueExpression;
+			set => this.valueExpression = value;
+		}
+
+		/// <inheritdoc cref="AstNode.GetChildrenEnumerator()"/>
+		protected override IEnumerator<IAstNode> GetChildrenEnumerator() {
+			var baseChildren = base.GetChildrenEnumerator();
+			if (baseChildren != null) {
+				while (baseChildren.MoveNext()) {
+					yield return baseChildren.Current;
+				}
+			}
+			{
+				var node = this.KeyExpression;
+				if (node != null) {
+					yield return node;
+				}
+			}
+			{
+				var node = this.ValueExpression;
+				if (node != null) {
+					yield return node;
+				}
+			}
+        }
+	}
+}

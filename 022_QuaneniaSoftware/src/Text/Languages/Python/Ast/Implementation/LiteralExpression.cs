@@ -1,0 +1,60 @@
+using QuaneniaSoftware.Text;
+using QuaneniaSoftware.Text.Ast;
+using QuaneniaSoftware.Text.Implementation;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Resolved;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Resolved.Implementation;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Syntactic;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Syntactic.Implementation;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Unresolved;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Unresolved.Implementation;
+using QuaneniaSoftware.Text.Languages.Python.Ast.Utility;
+using QuaneniaSoftware.Text.Parsing;
+
+namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
+	/// <summary>
+	/// AST node for a literal expression.
+	/// </summary>
+	[System.CodeDom.Compiler.GeneratedCodeAttribute("LanguageDesigner", "25.1.1.0")]
+	public class LiteralExpression : Expression {
+		
+		// Fields
+		private LiteralExpressionKind kind;
+		private string stringValue;
+		
+		/// <summary>
+		/// Returns the unique identifier for the node type.
+		/// </summary>
+		public override int Id {
+			get {
+				return 14043;
+			}
+		}
+		
+		#region Parser Slot Mappings
+		
+		/// <summary>
+		/// Gets or sets the kind.
+		/// </summary>
+		public LiteralExpressionKind Kind {
+			get {
+				return this.kind;
+			}
+			set {
+				this.kind = value;
+			}
+		}
+		
+		/// <summary>
+		/// Gets or sets the StringValue.
+		/// </summary>
+		public string StringValue {
+			get {
+				return this.stringValue;
+			}
+			set {
+				this.stringValue = value;
+			}
+		}
+		#endregion
+	}
+}

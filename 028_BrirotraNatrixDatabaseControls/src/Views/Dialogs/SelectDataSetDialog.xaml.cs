@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace Brirotra.Natrix.DatabaseControls.Views.Dialogs;
+
+public partial class SelectDataSetDialog
+{
+    /// <summary>
+    /// Loads the controls declared in this dialog's XAML markup.
+    /// </summary>
+    public SelectDataSetDialog()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,16 @@
+using Drarelix.Natrix.Object;
+
+namespace Brirotra.Natrix.Project
+{
+    /// <summary>
+    /// Describes the network input as a shape, a value type and a frequency.
+    /// </summary>
+    public interface ILayerListInput
+    {
+        Shape InputShape { get; set; }
+
+        ValueType InputType { get; set; }
+        
+        double InputFrequency { get; set; }
+    }
+}

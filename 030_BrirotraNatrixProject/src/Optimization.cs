@@ -1,0 +1,12 @@
+namespace Brirotra.Natrix.Project
+{
+    /// <summary>
+    /// Trade-off between accuracy and speed.
+    /// </summary>
+    public enum Optimization
+    {
+        Accuracy,
+        Balanced,
+        Speed
+    }
+}

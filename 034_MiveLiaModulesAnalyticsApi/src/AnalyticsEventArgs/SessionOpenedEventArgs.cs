@@ -1,0 +1,5 @@
+namespace MiveLia.Modules.Analytics.Api.AnalyticsEventArgs;
+
+public class SessionOpenedEventArgs : AnalyticsEventArgsBase
+{
+}

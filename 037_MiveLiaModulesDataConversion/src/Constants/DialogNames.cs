@@ -1,0 +1,9 @@
+namespace MiveLia.Modules.DataConversion.Constants;
+
+class DialogNames
+{
+    /// <summary>
+    /// Must match the name the dialog is registered under, or ShowDialog finds no view.
+    /// </summary>
+    public const string ConvertDataDialog = "MiveLia/ShellWindow/Dialogs/ConvertDataDialog";
+}

@@ -1,0 +1,42 @@
+namespace MiveLia.Modules.ImageSession.Properties
+{
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "17.12.0.0")]
+    internal sealed partial class Settings :
+        global::System.Configuration.ApplicationSettingsBase
+    {
+        public static Settings Default { get { return defaultInstance; } }
+
+        private static Settings defaultInstance = ((Settings)(global::System.Configuration.ApplicationSettingsBase.Synchronized(new Settings())));
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool UpgradeRequired
+        {
+            get
+            {
+                return ((bool)(this["UpgradeRequired"]));
+            }
+            set
+            {
+                this["UpgradeRequired"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool AllowOptionalTracking
+        {
+            get
+            {
+                return ((bool)(this["AllowOptionalTracking"]));
+            }
+            set
+            {
+                this["AllowOptionalTracking"] = value;
+            }
+        }
+    }
+}

@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Brirotra;
+using Prism.Mvvm;
+
+namespace MiveLia.Modules.ImageSession.ViewModels;
+
+/// <summary>
+/// One image session. It maps each label-track file path to its track and takes its modified state
+/// from those tracks.
+/// </summary>
+public class ImageSessionViewModel : BindableBase
+{
+    private bool _isModified;
+
+    public ImageSessionViewModel(
+        Guid id,
+        FileSystemPath sessionFilePath,
+        FileSystemPath imageFilePath,
+        IDictionary<FileSystemPath, ImageSessionLabelTrackViewModel> labelFilePaths)
+    {
+        Id = id;
+        SessionFilePath = sessionFilePath;
+        ImageFilePath = imageFilePath;
+        LabelTrackByLabelTrackFilePath = labelFilePaths;
+        // The tracks are subscribed once here. Tracks added to the dictionary later are not hooked
+        // up.
+        foreach (var labelTrackViewModel in LabelTrackByLabelTrackFilePath.Values)
+        {
+            labelTrackViewModel.PropertyChanged += LabelTrackOnPropertyChanged;
+        }
+    }
+
+    public Guid Id { get; }
+    public FileSystemPath SessionFilePath { get; }
+    public FileSystemPath ImageFilePath { get; }
+    public IDictionary<FileSystemPath, ImageSessionLabelTrackViewModel> LabelTrackByLabelTrackFilePath { get; }
+
+    public bool IsModified
+    {
+        get => _isModified;
+        set => SetProperty(ref _isModified, value);
+    }
+
+    private void LabelTrackOnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName == nameof(IsModified) && sender is ImageSessionLabelTrackViewModel labelTrackViewModel)
+        {
+            // Mirrors the flag of whichever track last changed. That track clearing its flag also
+            // clears the session's flag, even if another track is still modified.
+            IsModified = labelTrackViewModel.IsModified;
+        }
+    }
+}

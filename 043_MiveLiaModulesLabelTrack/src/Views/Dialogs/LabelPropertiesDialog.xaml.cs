@@ -1,0 +1,13 @@
+namespace MiveLia.Modules.LabelTrack.Views.Dialogs
+{
+    public partial class LabelPropertiesDialog
+    {
+        /// <summary>
+        /// Registered as a Prism dialog; LabelPropertiesDialogViewModel supplies the behavior.
+        /// </summary>
+        public LabelPropertiesDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace MiveLia.Modules.LabelTrack.Views.Dialogs
+{
+    public partial class NewLabelDialog
+    {
+        /// <summary>
+        /// Registered as a Prism dialog; NewLabelDialogViewModel supplies the behavior.
+        /// </summary>
+        public NewLabelDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace MiveLia.Modules.LabelTrack.Views.Dialogs
+{
+    public partial class NewLabelTrackDialog
+    {
+        /// <summary>
+        /// Opened by the "Label Track" template through its registered name.
+        /// </summary>
+        public NewLabelTrackDialog()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace MiveLia.Modules.LabelTrack.Views
+{
+    public partial class ScrollerOverviewView
+    {
+        /// <summary>
+        /// No code-behind logic; the view is just its XAML.
+        /// </summary>
+        public ScrollerOverviewView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System.Globalization;
+using System.Windows.Controls;
+
+namespace MiveLia.Modules.NatrixProject.Validators
+{
+    /// <summary>
+    /// Inclusive range check: a value equal to MinValue or MaxValue passes.
+    /// </summary>
+    public class RangeValidationRule : ValidationRule
+    {
+        public double MinValue { get; set; }
+        public double MaxValue { get; set; }
+
+        public override ValidationResult Validate(object value, CultureInfo cultureInfo)
+        {
+            string errorMessage = string.Format("Must be between {0} and {1}", MinValue, MaxValue);
+            // Parses with the invariant culture, so "1.5" is accepted and "1,5" is read with the
+            // comma as a group separator; a null value throws here.
+            if (!double.TryParse(value.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out double res))
+            {
+                return new ValidationResult(false, "Not a number");
+            }
+
+            if (res < MinValue)
+            {
+                return new ValidationResult(false, "Too small. " + errorMessage);
+            }
+
+            if (res > MaxValue)
+            {
+                return new ValidationResult(false, "Too large. " + errorMessage);
+            }
+
+            return ValidationResult.ValidResult;
+        }
+    }
+}

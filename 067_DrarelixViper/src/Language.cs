@@ -1,0 +1,11 @@
+namespace Drarelix.Viper
+{
+    /// <summary>
+    /// Target languages the code generator can emit.
+    /// </summary>
+    public enum Language
+    {
+        C,
+        Python,
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Drarelix.Viper.Object.Expressions
+{
+    [Flags]
+    public enum TensorAttributes
+    {
+        /// <summary>
+        /// Zero, so a HasFlag test for this flag is always true; binary is simply the unset state.
+        /// </summary>
+        PreferBinaryRepresentation      = 0x00,
+        PreferDecimalRepresentation     = 0x01,
+        IrregularTimestamps             = 0x02,
+        UseMlModelMemory                = 0x04 // Hint: place in memory shared with ML model instead of on stack
+    }
+}

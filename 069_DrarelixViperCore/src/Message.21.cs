@@ -1,0 +1,47 @@
+using System;
+using Brirotra;
+using Drarelix.Viper.Model;
+
+namespace Drarelix.Viper.Core;
+
+public abstract partial record class Message
+{
+    /// <summary>
+    /// Record equality compares Exception by reference, so two failures for the same path are equal
+    /// only when they share one exception instance.
+    /// </summary>
+    public sealed record class OnLoadProjectUnitFailed(
+        ProjectId ProjectId,
+        FileSystemPath UnitFilePath,
+        Exception Exception) : Message(195);
+
+    public sealed record class OnLoadProjectUnitSucceeded(
+        ProjectId ProjectId,
+        FileSystemPath UnitFilePath,
+        Unit Unit,
+        DateTime LastModified) : Message(196);
+
+    public sealed record class OnNewProjectCreated(FileSystemPath ProjectFilePath) : Message(197);
+
+    public sealed record class OnSaveNewUnitFailed(
+        FileSystemPath FilePath,
+        Exception Exception) : Message(198);
+
+    /// <summary>
+    /// Unlike the load messages, ProjectId here may be null.
+    /// </summary>
+    public sealed record class OnSaveNewUnitSucceeded(
+        ProjectId? ProjectId,
+        Unit.Compound Unit,
+        FileSystemPath FilePath,
+        DateTime LastModified,
+        bool Open) : Message(199);
+
+    public sealed record class OnSaveProjectDefinitionFailed(
+        FileSystemPath ProjectFilePath,
+        Exception Exception) : Message(200);
+
+    public sealed record class OpenLibraryUnit(
+        FileSystemPath ProjectFilePath,
+        UnitId UnitId) : Message(201);
+}

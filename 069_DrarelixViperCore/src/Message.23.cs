@@ -1,0 +1,31 @@
+using System;
+using Drarelix.Viper.Model;
+
+namespace Drarelix.Viper.Core
+{
+    public abstract partial record Message
+    {
+        /// <summary>
+        /// Each case passes its own number to the base Message, and no two shown cases share one,
+        /// so give a new case an unused number.
+        /// </summary>
+        public sealed record SetDevelopmentFeaturesEnabled(bool Enabled): Message(200);
+        public sealed record SetExperimentalFeaturesEnabled(bool Enabled): Message(211);
+        public sealed record SetGraphUxExecutionProfile(GraphUxExecutionProfile GraphUxExecutionProfile) : Message(212);
+        public sealed record SetShowDefaultConnectors(bool ShowDefaultConnectors) : Message(213);
+
+        #region Project Linking Messages
+        /// <summary>
+        /// TaskId ties this outcome to the background task that ran the link.
+        /// </summary>
+        public sealed record OnLinkNewProjectFailed(BackgroundTaskId TaskId, Exception Exception): Message(214);
+        public sealed record OnLinkNewProjectSucceeded(BackgroundTaskId TaskId, LinkResults LinkResults): Message(215);
+        #endregion
+
+        #region Project Loaded Messages
+        public sealed record OnLoadProjectFailed(BackgroundTaskId TaskId, Exception Exception): Message(216);
+
+        public sealed record OnLoadProjectSucceeded(BackgroundTaskId TaskId, LoadProjectResult LoadResult): Message(217);
+        #endregion
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Immutable;
+using Drarelix.Viper.Model;
+
+namespace Drarelix.Viper.Core;
+
+/// <summary>
+/// Every message kind is a nested sealed record deriving from Message, so handlers can switch on
+/// these nested types.
+/// </summary>
+public abstract record Message
+{
+    public sealed record MoveSelectedGraphNodes(double DeltaX, double DeltaY) : Message;
+
+    public sealed record NavigateToNodePath(LinkedNodePath LinkedNodePath) : Message;
+
+    public sealed record OnDeserializePastedGraphDataSucceeded
+        (DocumentId DocumentId, GraphClipboardData GraphClipboardData, Point Position) : Message;
+
+    public sealed record OnDeserializePastedGraphDataFailed
+        (DocumentId DocumentId, Exception Exception) : Message;
+
+    /// <summary>
+    /// Record equality compares this dictionary by reference, not by its entries.
+    /// </summary>
+    public sealed record OnGraphLayoutCompleted(DocumentId DocumentId, IImmutableDictionary<NodeId, Point> NewPositions) : Message;
+
+    public sealed record LoadH5FileToGraph(string FilePath, double X, double Y) : Message;
+
+    public sealed record OnLoadH5FileSucceeded(DocumentId DocumentId, NodeTemplate.Collection TemplateCollection, double X, double Y) : Message;
+
+    public sealed record OnLoadH5FileFailed(Exception Exception) : Message;
+}

@@ -1,0 +1,94 @@
+using System;
+using Drarelix.Viper.Model;
+
+namespace Drarelix.Viper.Core;
+
+public partial record Message : IEquatable<Message>
+{
+	public sealed partial record OnLoadH5FileSucceeded
+	{
+		/// <summary>
+		/// Y is stored in pm, so setting Y through init or a with-expression changes what
+		/// Deconstruct returns.
+		/// </summary>
+		public double Y
+		{
+			get => pm;
+			init => pm = value;
+		}
+
+		/// <summary>
+		/// Positional patterns and tuple deconstruction bind in this order, so reordering these
+		/// parameters silently swaps values at every call site.
+		/// </summary>
+		public void Deconstruct(
+			out DocumentId DocumentId,
+			out NodeTemplate.Collection TemplateCollection,
+			out double X,
+			out double Y
+		)
+		{
+			DocumentId = this.DocumentId;
+			TemplateCollection = this.TemplateCollection;
+			X = this.X;
+			Y = this.Y;
+		}
+	}
+
+	/// <summary>
+	/// These kinds take Priority 80 through 85, one value each.
+	/// </summary>
+	public sealed record OnReloadModifiedUnitFileDialogCancel(
+		ProjectId ProjectId,
+		DocumentId DocumentId
+	) : Message(
+		Priority: 80
+	)
+	{
+	}
+
+	public sealed record OnReloadModifiedUnitFileDialogOk(
+		ProjectId ProjectId,
+		DocumentId DocumentId,
+		bool OverwriteAllFiles
+	) : Message(
+		Priority: 81
+	)
+	{
+	}
+
+	public sealed record OnSaveUnitDocumentFailed(
+		DocumentId DocumentId,
+		Exception Exception
+	) : Message(
+		Priority: 82
+	)
+	{
+	}
+
+	public sealed record OnSaveUnitDocumentSucceeded(
+		DocumentId DocumentId
+	) : Message(
+		Priority: 83
+	)
+	{
+	}
+
+	public sealed record OnSerializeCopiedGraphDataFailed(
+		DocumentId DocumentId,
+		Exception Exception
+	) : Message(
+		Priority: 84
+	)
+	{
+	}
+
+	public sealed record OnSerializeCopiedGraphDataSucceeded(
+		DocumentId DocumentId,
+		string Xml
+	) : Message(
+		Priority: 85
+	)
+	{
+	}
+}

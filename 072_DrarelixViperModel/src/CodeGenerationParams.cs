@@ -1,0 +1,46 @@
+namespace Drarelix.Viper.Model;
+
+using System;
+
+public sealed record CodeGenerationParams(
+	NodeId? InputNodeId,
+	NodeId? OutputNodeId,
+	CodeGenerationTargetPlatform TargetPlatform,
+	string OutputFileName,
+	string RelativeOutputDirectory,
+	string CPrefix,
+	bool EnableTimestampTracking,
+	bool UseCmsis,
+	TfLiteApi TfLiteApi,
+	MetaWareOptions MetaWareOptions,
+	MlCoretoolsOptions MlCoretoolsOptions
+)
+{
+	/// <summary>
+	/// No nodes are chosen, so CanGenerate stays false until both are set. The empty file name
+	/// fails GetOutputFileNameErrors until one is given, while "IMAI_" already satisfies
+	/// GetCPrefixErrors.
+	/// </summary>
+	public static readonly CodeGenerationParams Default =
+		new
+		(
+			InputNodeId: null,
+			OutputNodeId: null,
+			TargetPlatform: CodeGenerationTargetPlatform.GenericC99,
+			OutputFileName: String.Empty,
+			RelativeOutputDirectory: "CodeGen",
+			CPrefix: "IMAI_",
+			EnableTimestampTracking: false,
+			UseCmsis: true,
+			TfLiteApi: TfLiteApi.ModusToolbox_ML_Middleware_V3,
+			MetaWareOptions: new(
+				String.Empty,
+				AvailableMacsPerCycle: 50,
+				EvalPortScratchSizeKBytes: 1000,
+				EvalPortCCMSizeKBytes: 256,
+				EvalPortMacLoopCycles: 128000,
+				EnableOptionalHardSwish: false
+			),
+			MlCoretoolsOptions: MlCoretoolsOptions.Default
+		);
+}

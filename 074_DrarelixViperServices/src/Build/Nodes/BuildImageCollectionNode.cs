@@ -1,0 +1,12 @@
+namespace Drarelix.Viper.Services.Build.Nodes;
+
+internal static class BuildImageCollectionNode
+{
+  /// <summary>
+  /// Nothing to compute; always ready.
+  /// </summary>
+  public static bool Build(ImageCollection node)
+  {
+    return true;
+  }
+}

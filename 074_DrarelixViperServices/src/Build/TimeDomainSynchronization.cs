@@ -1,0 +1,97 @@
+using System;
+
+using Drarelix.Viper.Object;
+using Drarelix.Viper.Object.Expressions;
+using Drarelix.Viper.Object.Functions;
+using Drarelix.Viper.Object.Statements;
+using Drarelix.Viper.Parser;
+
+using Brirotra;
+
+using IExpression = Drarelix.Viper.Object.Expressions.IExpression;
+
+namespace Drarelix.Viper.Services.Build;
+
+internal static class TimeDomainSynchronization
+{
+    /// <summary>
+    /// Creates the scope that dequeues one synchronized element; its body starts by clearing the
+    /// two-element timestamp buffer.
+    /// </summary>
+    public static LinkedScope CreateScope(LinkedGraph linker, ImunitExpressionParser parser)
+    {
+        var scope = new LinkedScope(new StatementListFunction($"try_advance_scope"));
+
+        scope.Timestamps = new Tensor(new Shape(2), ImValueType.Double, MemorySegment.Let, null);
+        var setTimestampsStatement = CallHelper.CreateCall(parser, "fixwin_time_clear", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_clear",
+            ("buffer", ParameterAttributes.Out, scope.Timestamps));
+        scope.Function.Body.Add(setTimestampsStatement);
+
+        return scope;
+    }
+
+    /// <summary>
+    /// Puts a time-stamped queue between a producer scope and a consumer scope and returns the
+    /// buffer that consumers read from.
+    /// </summary>
+    public static Tensor InjectCode(LinkedGraph linker, ITensor connectionTensor, ImunitExpressionParser parser, LinkedScope connectionScope, LinkedScope scope, int maxQueueElements)
+    {
+        // Size is a fixed 100-element part plus, per queued element, the payload size plus 8 for
+        // its timestamp; with a 16-byte payload and 4 elements that is 100 + 24 * 4 = 196.
+        var win = new Tensor(new Shape(100 + (connectionTensor.ByteSize + 8) * maxQueueElements), ImValueType.Int32, MemorySegment.Persistent, null);
+
+        var initStatement = CallHelper.CreateCall(parser, "fixwin_time_init", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_init",
+            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
+            ("input_size", ParameterAttributes.In, new Int32Constant(connectionTensor.ByteSize)),
+            ("window_count", ParameterAttributes.In, new Int32Constant(maxQueueElements)));
+        linker.Init.Body.Add(initStatement);
+
+        var prepareCanEnqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_enqueue",
+            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
+            ("win_count", ParameterAttributes.In, new Int32Constant(1)));
+        prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.Prepare;
+        prepareCanEnqueueStatement.ReturnBehaviour = CallReturnBehaviour.Error;
+        // Placed first so the producer fails with an error before doing work when the queue has no
+        // room for one element.
+        connectionScope.Function.Body.Insert(0, prepareCanEnqueueStatement);
+
+        var enqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_enqueue",
+            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
+            ("data", ParameterAttributes.In, connectionTensor),
+            ("time", ParameterAttributes.In, (IExpression?)connectionScope.Timestamps ?? new NullConstant()),
+            ("time_count", ParameterAttributes.In, new Int32Constant(connectionScope.Timestamps?.Shape.Flat ?? 0)));
+        enqueueStatement.Function.Attributes |= FunctionAttributes.Prepare;
+        enqueueStatement.ReturnBehaviour = CallReturnBehaviour.Ignore;
+        connectionScope.Function.Body.Add(enqueueStatement);
+        // After each enqueue the producer at once runs the dequeue scope, so consumers advance
+        // when data arrives.
+        connectionScope.Function.Body.Add(new FunctionCall(scope.Function, new ImunitExpressionParser()));
+
+        // Takes shape, type, frequency and attributes from the connection, so downstream code sees
+        // it as the original value.
+        var buffer = new Tensor(connectionTensor.Shape, connectionTensor.Type, MemorySegment.Let, null)
+        {
+            Frequency = connectionTensor.Frequency,
+            Attributes = connectionTensor.Attributes
+        };
+
+        var tryDequeueStatement = CallHelper.CreateCall(parser, "fixwin_time_dequeue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_dequeue",
+            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
+            ("data", ParameterAttributes.Out, buffer),
+            ("win_count", ParameterAttributes.In, new Int32Constant(1)),
+            ("stride_count", ParameterAttributes.In, new Int32Constant(1)),
+            ("time", ParameterAttributes.In | ParameterAttributes.Out, (IExpression?)scope.Timestamps ?? new NullConstant()),
+            ("merge_time", ParameterAttributes.None, new BoolConstant(true)));
+        scope.Function.Body.Add(tryDequeueStatement);
+
+        var prepareCanDequeueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_dequeue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_dequeue",
+            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
+            ("win_count", ParameterAttributes.In, new Int32Constant(1)));
+        prepareCanDequeueStatement.Function.Attributes |= FunctionAttributes.Prepare;
+        prepareCanDequeueStatement.ReturnBehaviour = CallReturnBehaviour.Pass;
+        // Inserted first with Pass, so the dequeue scope passes when there is nothing to dequeue.
+        scope.Function.Body.Insert(0, prepareCanDequeueStatement);
+
+        return buffer;
+    }
+}
