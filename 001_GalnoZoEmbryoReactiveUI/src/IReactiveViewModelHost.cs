@@ -15,5 +15,5 @@ public interface IReactiveViewModelHost
 
     IScheduler UiScheduler { get; }
 
-    TViewModel HostViewModel<TViewModel>(Func<TViewModel> create);
+    TViewModel HostViewModel<TViewModel>(Func<TViewModel> hostViewModel);
 }

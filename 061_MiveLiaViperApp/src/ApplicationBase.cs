@@ -31,7 +31,7 @@ public abstract class ApplicationBase : IDisposable
 
         // SafeUpdate is the reducer for every message, and all state changes flow through this
         // program.
-        _program = Program.Create(
+        _program = Program.Create<State, Message, Command>(
             init: init,
             update: Reducer.SafeUpdate,
             scheduler: scheduler);
