@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.ComponentModel;
 using System.Linq;
 using System.Reactive.Concurrency;
@@ -189,7 +190,7 @@ public abstract class ReactiveViewModel : IReactiveViewModel, IDisposable
             propertyName);
     }
 
-    protected IReactiveList<T> BindList<T>(IObservable<IEnumerable<T>> source)
+    protected IReactiveList<T> BindList<T>(IObservable<IImmutableList<T>> source)
     {
         return AddDisposable(new ReactiveList<T, T>(source, v => v, (a, b) => Equals(a, b), false, _host, _uiScheduler));
     }
@@ -199,7 +200,7 @@ public abstract class ReactiveViewModel : IReactiveViewModel, IDisposable
     /// disposed when their value goes.
     /// </summary>
     protected IReactiveList<TViewModel> BindListAsViewModels<TValue, TViewModel>(
-        IObservable<IEnumerable<TValue>> source,
+        IObservable<IImmutableList<TValue>> source,
         Func<TValue, TViewModel> create,
         Func<TViewModel, TValue, bool> match)
     {
