@@ -38,7 +38,7 @@ public static class Program
         {
             _update = update;
             _scheduler = scheduler;
-            _scheduler.Schedule(() => Publish(init()));
+            _scheduler.Schedule(() => Step(init(), () => { }));
         }
 
         public IObservable<TState> States => _states;
@@ -49,18 +49,16 @@ public static class Program
 
         public void DispatchMessage(TMessage message)
         {
-            _scheduler.Schedule(() => Publish(_update(new ActionContext<TState, TCommand>(_state), message), message));
+            _scheduler.Schedule(() => Step(
+                _update(new ActionContext<TState, TCommand>(_state), message),
+                () => _messages.OnNext(message)));
         }
 
-        private void Publish(ActionContext<TState, TCommand> context, TMessage message = default)
+        private void Step(ActionContext<TState, TCommand> context, Action publishMessage)
         {
             _state = context.State;
             _states.OnNext(_state);
-
-            if (message != null)
-            {
-                _messages.OnNext(message);
-            }
+            publishMessage();
 
             foreach (var command in context.Commands)
             {
