@@ -1,4 +1,4 @@
-using Brirotra.Common;
+using System.Collections.ObjectModel;
 using Brirotra.Io;
 using Brirotra.Logger;
 using Brirotra.Xml;

@@ -1,7 +1,7 @@
 using System.Collections.Immutable;
 using Drarelix.Utilities;
 using Drarelix.Viper.Model.Extensions;
-using Brirotra.Extensions;
+using Brirotra;
 
 namespace Drarelix.Viper.Model;
 

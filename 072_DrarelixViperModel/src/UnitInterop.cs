@@ -1,5 +1,4 @@
 using System.Collections.Immutable;
-using Brirotra.Data;
 using Drarelix.Viper.Fragments;
 
 namespace Drarelix.Viper.Model;

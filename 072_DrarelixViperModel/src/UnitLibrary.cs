@@ -1,7 +1,6 @@
 using System.Collections.Immutable;
 using System.Linq;
 using Brirotra;
-using Brirotra.Data;
 
 namespace Drarelix.Viper.Model;
 

@@ -1,5 +1,4 @@
 using Brirotra;
-using Brirotra.Collections;
 using Brirotra.Logger;
 using MiveLia.Contracts.Common;
 using MiveLia.Modules.LabelTrack.ViewModels;

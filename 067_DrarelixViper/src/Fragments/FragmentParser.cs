@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Brirotra.Code;
-using Brirotra.Extensions;
 using Brirotra.Io;
 
 namespace Drarelix.Viper.Fragments

@@ -1,5 +1,4 @@
 using Brirotra;
-using Brirotra.Common;
 using Drarelix.Viper.Fragments;
 using Drarelix.Viper.Infrastructure.Api.FileSystem;
 using Drarelix.Viper.Model;
