@@ -125,7 +125,7 @@ namespace Brirotra
         /// <summary>
         /// A copy of this shape with its axes permuted
         /// </summary>
-        /// <param name="axes">The permutation axes, outermost first</param>
+        /// <param name="axes">For each new axis, outermost first, the inner index of the old axis</param>
         public Shape Permute(params int[] axes) => new Shape { _items = axes.Reverse().Select(t => this[t]).ToList() };
 
         /// <summary>

@@ -9,9 +9,9 @@ namespace Brirotra.Io
     {
         /// <summary>
         /// True when the name matches the pattern, e.g. "*.py" or "Makefile"; '*' matches any
-        /// run of characters, '?' one character, and case is ignored
+        /// run of characters, '?' one character, "*.*" any name, and case is ignored
         /// </summary>
         public static bool StrictMatchPattern(string expression, string name) =>
-            FileSystemName.MatchesWin32Expression(expression, name, ignoreCase: true);
+            FileSystemName.MatchesWin32Expression(FileSystemName.TranslateWin32Expression(expression), name, ignoreCase: true);
     }
 }
