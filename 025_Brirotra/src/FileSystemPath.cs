@@ -6,7 +6,7 @@ namespace Brirotra
 {
     /// <summary>
     /// A file or directory path. Both '/' and '\' separate segments; a path keeps the separator
-    /// kind it was written with.
+    /// kind that it first uses.
     /// </summary>
     public readonly struct FileSystemPath : IEquatable<FileSystemPath>
     {
@@ -67,7 +67,7 @@ namespace Brirotra
             }
         }
 
-        private char Separator => Path.Contains('\\') ? '\\' : '/';
+        private char Separator => Path.IndexOfAny(Separators) is var index && index >= 0 ? Path[index] : '/';
 
         private string[] Segments => Path.Split(Separators, StringSplitOptions.RemoveEmptyEntries);
 

@@ -9,6 +9,7 @@ public class FileSystemPathTests
     {
         Assert.Equal("/a/c", new FileSystemPath("/a/./b//../c").Normalize().Path);
         Assert.Equal(@"C:\proj\x.c", new FileSystemPath(@"C:\proj\units\..\x.c").Normalize().Path);
+        Assert.Equal("/units/x.c", new FileSystemPath(@"/units\x.c").Normalize().Path);
         Assert.Equal("../x", new FileSystemPath("a/../../x").Normalize().Path);
     }
 
