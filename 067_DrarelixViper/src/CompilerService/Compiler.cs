@@ -122,7 +122,7 @@ public class Compiler
         return EdgeApi.UserDefined;
     }
 
-    public void Write(string message, Severity severity = Severity.Warning)
+    public void Write(string message, Severity severity = Severity.Warn)
     {
         Messages.Add(new CompileMessage
             {

@@ -4,7 +4,6 @@ using System.Linq;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Object.Functions;
-using Drarelix.Viper.Object.LibraryMaker;
 using Drarelix.Viper.Object.Statements;
 
 namespace Drarelix.Viper.CompilerService;

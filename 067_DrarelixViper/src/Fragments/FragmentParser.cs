@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Brirotra.Code;
-using Brirotra.Extensions;
 using Brirotra.Io;
 
 namespace Drarelix.Viper.Fragments

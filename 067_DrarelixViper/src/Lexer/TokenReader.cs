@@ -137,8 +137,8 @@ namespace Drarelix.Viper.Lexer
             {
                 return false;
             }
-            // Quoted strings do not count here; only identifier and plain String tokens do.
-            return current.Type == TokenType.Identifier || current.Type == TokenType.String;
+            // Quoted strings do not count here; only plain String tokens do.
+            return current.Type == TokenType.String;
         }
 
         private List<Token> _tokens;

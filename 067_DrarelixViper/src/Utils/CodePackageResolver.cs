@@ -1,4 +1,3 @@
-using Drarelix.Viper.Compiler;
 
 namespace Drarelix.Viper.Utils
 {

@@ -5,7 +5,7 @@ namespace Drarelix.Viper.Object.Expressions;
 /// <summary>
 /// Typed tensor with optional init values and quantization details.
 /// </summary>
-public class Tensor : ITensorReference
+public class Tensor : ITensorReference, ITensor
 {
     public string Name { get; set; }
     public MemorySegment Segment { get; set; }
