@@ -32,7 +32,7 @@ public static class FunctionScopeExtensions
 		Shape outputInnerShape = innerOutput.Clone();
 		// Trims the shape before outer dimensions are added back for the sequence or
 		// time-distributed case.
-		innerOutput.Trim(Int32.MaxValue);
+		innerOutput.Trim();
 		if (returnSequences)
 		{
 			foreach (var dim in input.Shape.Skip(1))
@@ -61,7 +61,7 @@ public static class FunctionScopeExtensions
 		
 		// Example: an input of 120 elements with a cell input of 12 gives 10 iterations.
 		var loop = new LoopStatement(input.Shape.Flat / cellInput.Shape.Flat);
-		var inputSlice = loop.CreateIteratorParameter(input, cellInput.Shape.Flat, isInput: true, isOutput: true, goBackwards);
+		var inputSlice = loop.CreateIteratorParameter(input, cellInput.Shape.Flat, true, true, goBackwards);
 
 		IExpression outputSlice = output;
 		// Without either flag, every iteration writes the same whole output, so only the last
@@ -72,7 +72,7 @@ public static class FunctionScopeExtensions
 		}
 		else if (returnSequences)
 		{
-			outputSlice = loop.CreateIteratorParameter(output, outputTensor.Shape.Flat, isInput: false, isOutput: true, false);
+			outputSlice = loop.CreateIteratorParameter(output, outputTensor.Shape.Flat, false, true, false);
 		}
 		var call = new FunctionCall(cell, null);
 		call.BindArgument(inputParam.Name, inputSlice);

@@ -19,7 +19,7 @@ public static class ValueTypeExtension
 	public static string[] ShortNames = Enum.GetValues(typeof(ImValueType)).Cast<ImValueType>().Where(x => x != 0).Select(GetShortName).ToArray();
 
 	// Maps type name to type
-	public static bool TryParseShortName(string type, out ImValueType result)
+	public static bool TryParseShortName(this string type, out ImValueType result)
 	{
 		// Matching ignores case and a leading "system." prefix, so CLI type names such as
 		// System.Int32 also parse.

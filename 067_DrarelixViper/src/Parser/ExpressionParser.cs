@@ -185,7 +185,7 @@ public abstract class ExpressionParser : IExpressionParser
                 ("-", long l) => -l,
                 ("-", float f) => -f,
                 ("-", double d) => -d,
-                ("!", bool b) => !b,
+                ("!", bool flag) => !flag,
                 _ => null,
             };
             return result != null;

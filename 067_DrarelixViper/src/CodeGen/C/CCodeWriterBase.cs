@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using ParameterAttributes = Drarelix.Viper.Object.Functions.ParameterAttributes;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Object.Functions;
