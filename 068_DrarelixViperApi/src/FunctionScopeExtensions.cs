@@ -6,7 +6,7 @@ using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Object.Functions;
 using Drarelix.Viper.Object.Statements;
 using Drarelix.Viper.Parser;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 namespace Drarelix.Viper.Api
 {
     public static class FunctionScopeExtensions
@@ -22,7 +22,7 @@ namespace Drarelix.Viper.Api
         {
             // The unit is looked up as a Function, so any other unit type under this name fails
             // inside GetUnit.
-            var unit = lib.GetUnit<Function>(new UnitId(unitName)); 
+            var unit = lib.GetUnit<Unit.Function>(new UnitId(unitName)); 
             // Argument names must be unique; a repeated name makes ToDictionary throw before the
             // unit is called.
             var argsDict = args.ToDictionary(x => x.name, x => x.value);
@@ -37,7 +37,7 @@ namespace Drarelix.Viper.Api
         public static ITensor CallFunctionUnit(
             this IFunctionScope scope,
             IUnitResolver lib,
-            Function unit,
+            Unit.Function unit,
             IReadOnlyDictionary<string, object> args,
             Action<IExpressionParser>? postParse = null)
         {
@@ -74,7 +74,7 @@ namespace Drarelix.Viper.Api
         public static void CallFunction(
             this IFunctionScope scope, 
             IUnitResolver lib,
-            Function function,
+            Object.Functions.Function function,
             IExpressionParser parser, 
             IEnumerable<FunctionUnitParameter>? parameters = null, 
             Action<FunctionCall>? newCall = null)

@@ -15,7 +15,7 @@ namespace Drarelix.Viper.Api
         /// Simply assign the communication function inside the Initialize function.</param>
         /// </summary>
         /// <returns></returns>
-        Task InitializeAsync(IDictionary<string,object> args);
+        Task InitializeAsync(IInteropContext context);
 
         /// <summary>
         /// Called when the stream is stopped by the host. Some interops use this to

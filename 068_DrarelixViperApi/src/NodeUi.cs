@@ -1,6 +1,6 @@
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 using Drarelix.Viper.Parser;
 using Brirotra;
 using System.Diagnostics.CodeAnalysis;

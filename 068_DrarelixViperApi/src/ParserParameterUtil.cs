@@ -1,10 +1,101 @@
+using Brirotra;
 using Drarelix.Viper.Model.Deprecated;
+using Drarelix.Viper.Object;
 using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Parser;
 namespace Drarelix.Viper.Api
 {
     public static class ParserParameterUtil
     {
+        /// <summary>
+        /// Gives every parameter of a function unit its value in the parser, in parameter order, so
+        /// that an expression sees the parameters declared before it. Options without a value take
+        /// their contract's default, file and directory paths become absolute against
+        /// projectDirectory, expressions are evaluated, a handle gets a static byte buffer of its
+        /// size, and an output socket without a tensor gets a new buffer of its shape and type. An
+        /// input socket without a value fails unless it is optional.
+        /// </summary>
+        public static void Resolve(
+            this IExpressionParser parser,
+            IEnumerable<FunctionUnitParameter> parameters,
+            string? projectDirectory)
+        {
+            foreach (var p in parameters)
+            {
+                var name = p.Info.Name;
+                parser.TryGetValue(name, out var value);
+                switch (p)
+                {
+                    case FunctionUnitParameter.InputSocket input:
+                        if (value is Array array)
+                            value = array.ToReadonlyBuffer();
+                        else if (value is null && !input.IsOptional)
+                            throw new DrarelixException($"Input {name} has no value.");
+                        break;
+                    case FunctionUnitParameter.OutputSocket output:
+                        if (!IsTrue(parser, output.ConditionalExpression))
+                        {
+                            value = null;
+                            break;
+                        }
+                        if (value is not ITensor tensor)
+                        {
+                            if (string.IsNullOrWhiteSpace(output.ShapeExpression))
+                                throw new DrarelixException($"Output {name} has neither a shape nor a tensor.");
+                            tensor = new Tensor((Shape)parser.Evaluate(output.ShapeExpression),
+                                (ImValueType)parser.Evaluate(output.TypeExpression), MemorySegment.Buffer, label: name);
+                            value = tensor;
+                        }
+                        if (!string.IsNullOrWhiteSpace(output.RateExpression))
+                            tensor.Frequency = Convert.ToDouble(parser.Evaluate(output.RateExpression));
+                        if (!string.IsNullOrWhiteSpace(output.ShiftExpression))
+                            tensor.Shifted = Convert.ToInt32(parser.Evaluate(output.ShiftExpression));
+                        if (!string.IsNullOrWhiteSpace(output.ScaleExpression))
+                            tensor.Scale = Convert.ToDouble(parser.Evaluate(output.ScaleExpression));
+                        if (!string.IsNullOrWhiteSpace(output.OffsetExpression))
+                            tensor.Offset = Convert.ToInt64(parser.Evaluate(output.OffsetExpression));
+                        break;
+                    case FunctionUnitParameter.Int32Option option:
+                        value ??= option.Contract.DefaultValue;
+                        break;
+                    case FunctionUnitParameter.BooleanOption option:
+                        value ??= option.Contract.DefaultValue;
+                        break;
+                    case FunctionUnitParameter.DoubleOption option:
+                        value ??= option.Contract.DefaultValue;
+                        break;
+                    case FunctionUnitParameter.StringOption option:
+                        value ??= option.Contract.DefaultValue;
+                        break;
+                    case FunctionUnitParameter.ShapeOption option:
+                        value ??= option.Contract.DefaultValue;
+                        break;
+                    case FunctionUnitParameter.RegularizerOption option:
+                        value ??= option.Contract.DefaultValue;
+                        break;
+                    case FunctionUnitParameter.FileOption or FunctionUnitParameter.DirectoryOption:
+                        if (value is string { Length: > 0 } path && projectDirectory != null)
+                            value = Path.GetFullPath(path, projectDirectory);
+                        break;
+                    case FunctionUnitParameter.Expression expression:
+                        value = IsTrue(parser, expression.ConditionalExpression) ? parser.Evaluate(expression.ValueExpression) : null;
+                        break;
+                    case FunctionUnitParameter.Handle handle:
+                        value = parser.Evaluate(handle.SizeExpression) is int size
+                            ? new Tensor(new Shape(size), ImValueType.Int8, MemorySegment.Static, label: name)
+                            : throw new DrarelixException($"The size of handle {name} must be an int.");
+                        break;
+                }
+                parser.SetValue(name, value);
+            }
+        }
+
+        /// <summary>
+        /// A blank condition counts as true.
+        /// </summary>
+        private static bool IsTrue(IExpressionParser parser, string condition) =>
+            string.IsNullOrWhiteSpace(condition) || Equals(parser.Evaluate(condition), true);
+
 
         /// <summary>
         /// Returns the last matching tensor in parameter order, so with several matching outputs
