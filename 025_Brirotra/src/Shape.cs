@@ -9,7 +9,7 @@ namespace Brirotra
     /// <summary>
     /// Represents the shape of a multi-dimensional array: its axes, innermost first
     /// </summary>
-    public class Shape : IEnumerable<Dimension>
+    public partial class Shape : IEnumerable<Dimension>
     {
         /// <summary>
         /// Inner list in reverse order, last items are most inner dimension
