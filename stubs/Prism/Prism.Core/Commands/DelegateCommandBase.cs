@@ -79,7 +79,7 @@ namespace Prism.Commands
             {
                 var names = new Stack<string>();
                 var expression = body;
-                while (expression is MemberExpression member)
+                while (expression is MemberExpression { Member: System.Reflection.PropertyInfo } member)
                 {
                     names.Push(member.Member.Name);
                     expression = member.Expression;
@@ -88,7 +88,7 @@ namespace Prism.Commands
                 if (names.Count == 0)
                     throw new NotSupportedException("Only property expressions are supported.");
 
-                // The root is the captured object (a closure field or 'this').
+                // The root is the object before the first property: a captured variable or 'this'.
                 var root = expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(expression, typeof(object))).Compile()();
                 PropertyObserver first = null, last = null;
                 foreach (var name in names)
