@@ -6,3 +6,4 @@ using System.Windows.Markup;
 [assembly: XmlnsDefinition("http://schemas.quaneniasoftware.com/winfx/xaml/grids", "QuaneniaSoftware.Windows.Controls.Grids")]
 [assembly: XmlnsDefinition("http://schemas.quaneniasoftware.com/winfx/xaml/grids", "QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors")]
 [assembly: XmlnsDefinition("http://schemas.quaneniasoftware.com/winfx/xaml/shell", "QuaneniaSoftware.Windows.Controls.Shell")]
+[assembly: XmlnsDefinition("http://schemas.quaneniasoftware.com/winfx/xaml/syntaxeditor", "QuaneniaSoftware.Windows.Controls.SyntaxEditor")]

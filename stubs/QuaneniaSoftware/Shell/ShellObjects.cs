@@ -23,11 +23,13 @@ namespace QuaneniaSoftware.Shell
         ShellObjectKind Kind { get; }
         bool IsFolder { get; }
         bool IsVirtual { get; }
+        bool IsLink { get; }
         bool AreChildrenLoaded { get; }
         IList<IShellObject> Children { get; }
         bool IsWatching { get; }
         ImageSource SmallIcon { get; set; }
         ImageSource SmallIconOverlay { get; set; }
+        void RefreshChildren();
         void StartWatching();
         void StopWatching();
     }
@@ -81,10 +83,21 @@ namespace QuaneniaSoftware.Shell
 
         public bool IsVirtual => false;
 
+        public bool IsLink => false;
+
         public bool AreChildrenLoaded => _children != null;
 
         public IList<IShellObject> Children => _children ??= new ObservableCollection<IShellObject>(
             IsFolder ? Directory.EnumerateFileSystemEntries(FileSystemPath).Select(p => _shellService.CreateObjectForParsingName(p)) : Enumerable.Empty<IShellObject>());
+
+        /// <summary>
+        /// Reads the directory entries again on the next access to <see cref="Children"/>.
+        /// </summary>
+        public void RefreshChildren()
+        {
+            _children = null;
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Children)));
+        }
 
         public bool IsWatching { get; private set; }
 

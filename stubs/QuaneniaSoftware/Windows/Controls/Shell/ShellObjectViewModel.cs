@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using QuaneniaSoftware.Shell;
 using QuaneniaSoftware.Windows.Controls.Grids;
 
@@ -19,6 +20,7 @@ namespace QuaneniaSoftware.Windows.Controls.Shell
         public ShellObjectViewModel(IShellObject model)
         {
             Model = model;
+            CreateChildFolderCommand = new ShellCommand(CreateChildFolder);
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -49,9 +51,60 @@ namespace QuaneniaSoftware.Windows.Controls.Shell
             }
         }
 
+        /// <summary>
+        /// Creates a folder named "New folder" (with a number when taken) in this folder.
+        /// </summary>
+        public ICommand CreateChildFolderCommand { get; }
+
+        private void CreateChildFolder()
+        {
+            var path = System.IO.Path.Combine(FileSystemPath, "New folder");
+            for (var i = 2; System.IO.Directory.Exists(path); i++)
+                path = System.IO.Path.Combine(FileSystemPath, $"New folder ({i})");
+            System.IO.Directory.CreateDirectory(path);
+            Model.RefreshChildren();
+        }
+
         public void StartWatching() => Model.StartWatching();
 
         public void StopWatching() => Model.StopWatching();
+    }
+
+    /// <summary>
+    /// A command of the system shell's context menu, named by its verb ("cut", "copy", ...).
+    /// </summary>
+    public class WindowsShellMenuItemCommand : ICommand
+    {
+        public WindowsShellMenuItemCommand(string verb)
+        {
+            Verb = verb;
+        }
+
+        public string Verb { get; }
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter) => false;
+
+        public void Execute(object parameter)
+        {
+        }
+    }
+
+    internal sealed class ShellCommand : ICommand
+    {
+        private readonly Action _execute;
+
+        public ShellCommand(Action execute)
+        {
+            _execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter) => true;
+
+        public void Execute(object parameter) => _execute();
     }
 
     /// <summary>
