@@ -114,7 +114,8 @@ namespace Prism.Ioc
         }
 
         private static bool IsConstructible(Type type)
-            => type.IsClass && !type.IsAbstract && type != typeof(string) && !type.ContainsGenericParameters;
+            => type.IsClass && !type.IsAbstract && !type.IsArray && type != typeof(string)
+               && !typeof(Delegate).IsAssignableFrom(type) && !type.ContainsGenericParameters;
 
         private object Create(Type type, (Type Type, object Instance)[] parameters)
         {
