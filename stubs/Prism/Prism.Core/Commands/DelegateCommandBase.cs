@@ -64,36 +64,36 @@ namespace Prism.Commands
         /// </summary>
         private sealed class PropertyObserver
         {
-            private readonly string _propertyName;
+            private readonly System.Reflection.PropertyInfo _property;
             private readonly Action _action;
             private INotifyPropertyChanged _owner;
             private PropertyObserver _nextNode;
 
-            private PropertyObserver(string propertyName, Action action)
+            private PropertyObserver(System.Reflection.PropertyInfo property, Action action)
             {
-                _propertyName = propertyName;
+                _property = property;
                 _action = action;
             }
 
             public static void Observes(Expression body, Action action)
             {
-                var names = new Stack<string>();
+                var properties = new Stack<System.Reflection.PropertyInfo>();
                 var expression = body;
-                while (expression is MemberExpression { Member: System.Reflection.PropertyInfo } member)
+                while (expression is MemberExpression { Member: System.Reflection.PropertyInfo property } member)
                 {
-                    names.Push(member.Member.Name);
+                    properties.Push(property);
                     expression = member.Expression;
                 }
 
-                if (names.Count == 0)
+                if (properties.Count == 0)
                     throw new NotSupportedException("Only property expressions are supported.");
 
                 // The root is the object before the first property: a captured variable or 'this'.
                 var root = expression == null ? null : Expression.Lambda<Func<object>>(Expression.Convert(expression, typeof(object))).Compile()();
                 PropertyObserver first = null, last = null;
-                foreach (var name in names)
+                foreach (var property in properties)
                 {
-                    var node = new PropertyObserver(name, action);
+                    var node = new PropertyObserver(property, action);
                     if (first == null) first = node; else last._nextNode = node;
                     last = node;
                 }
@@ -115,14 +115,12 @@ namespace Prism.Commands
 
             private object GetValue(object owner)
             {
-                if (owner == null)
-                    return null;
-                return owner.GetType().GetProperty(_propertyName)?.GetValue(owner);
+                return owner == null ? null : _property.GetValue(owner);
             }
 
             private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
             {
-                if (!string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != _propertyName)
+                if (!string.IsNullOrEmpty(e.PropertyName) && e.PropertyName != _property.Name)
                     return;
 
                 _nextNode?.Attach(GetValue(sender));
