@@ -1,0 +1,45 @@
+// Stands in for the HDF.PInvoke package: P/Invoke into the system HDF5 C library (Debian: libhdf5-dev).
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace HDF.PInvoke
+{
+    public static partial class H5A
+    {
+        [DllImport(H5.Lib, EntryPoint = "H5Acreate2")]
+        public static extern long create(long loc_id, string attr_name, long type_id, long space_id, long acpl_id = H5P.DEFAULT, long aapl_id = H5P.DEFAULT);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aopen")]
+        public static extern long open(long obj_id, string attr_name, long aapl_id = H5P.DEFAULT);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aopen_by_name")]
+        public static extern long open_by_name(long loc_id, string obj_name, string attr_name, long aapl_id = H5P.DEFAULT, long lapl_id = H5P.DEFAULT);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aclose")]
+        public static extern int close(long attr_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Adelete")]
+        public static extern int delete(long loc_id, string name);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aexists")]
+        public static extern int exists(long obj_id, string attr_name);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aread")]
+        public static extern int read(long attr_id, long type_id, IntPtr buf);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Awrite")]
+        public static extern int write(long attr_id, long mem_type_id, IntPtr buf);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aget_space")]
+        public static extern long get_space(long attr_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aget_type")]
+        public static extern long get_type(long attr_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aget_num_attrs")]
+        public static extern int get_num_attrs(long loc_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Aget_name_by_idx")]
+        public static extern IntPtr get_name_by_idx(long loc_id, string obj_name, H5.index_t idx_type, H5.iter_order_t order, ulong n, StringBuilder name, IntPtr size, long lapl_id = H5P.DEFAULT);
+    }
+}

@@ -1,0 +1,35 @@
+// Stands in for the HDF.PInvoke package: P/Invoke into the system HDF5 C library (Debian: libhdf5-dev).
+using System.Runtime.InteropServices;
+
+namespace HDF.PInvoke
+{
+    public static partial class H5D
+    {
+        [DllImport(H5.Lib, EntryPoint = "H5Dcreate2")]
+        public static extern long create(long loc_id, string name, long type_id, long space_id, long lcpl_id = H5P.DEFAULT, long dcpl_id = H5P.DEFAULT, long dapl_id = H5P.DEFAULT);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dopen2")]
+        public static extern long open(long file_id, string name, long dapl_id = H5P.DEFAULT);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dclose")]
+        public static extern int close(long dset_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dget_space")]
+        public static extern long get_space(long dset_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dget_type")]
+        public static extern long get_type(long dset_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dget_create_plist")]
+        public static extern long get_create_plist(long dset_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dread")]
+        public static extern int read(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dwrite")]
+        public static extern int write(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dset_extent")]
+        public static extern int set_extent(long dset_id, ulong[] size);
+    }
+}
