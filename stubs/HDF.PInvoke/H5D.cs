@@ -29,6 +29,12 @@ namespace HDF.PInvoke
         [DllImport(H5.Lib, EntryPoint = "H5Dwrite")]
         public static extern int write(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf);
 
+        [DllImport(H5.Lib, EntryPoint = "H5Dget_storage_size")]
+        public static extern ulong get_storage_size(long dset_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Dvlen_reclaim")]
+        public static extern int vlen_reclaim(long type_id, long space_id, long plist_id, IntPtr buf);
+
         [DllImport(H5.Lib, EntryPoint = "H5Dset_extent")]
         public static extern int set_extent(long dset_id, ulong[] size);
     }

@@ -10,6 +10,14 @@ namespace HDF.PInvoke
         public static readonly long C_S1 = H5.Global("H5T_C_S1_g");
         public static readonly long NATIVE_INT = H5.Global("H5T_NATIVE_INT_g");
         public static readonly long NATIVE_UCHAR = H5.Global("H5T_NATIVE_UCHAR_g");
+        public static readonly long NATIVE_SCHAR = H5.Global("H5T_NATIVE_SCHAR_g");
+        public static readonly long NATIVE_SHORT = H5.Global("H5T_NATIVE_SHORT_g");
+        public static readonly long NATIVE_USHORT = H5.Global("H5T_NATIVE_USHORT_g");
+        public static readonly long NATIVE_UINT = H5.Global("H5T_NATIVE_UINT_g");
+        public static readonly long NATIVE_LLONG = H5.Global("H5T_NATIVE_LLONG_g");
+        public static readonly long NATIVE_ULLONG = H5.Global("H5T_NATIVE_ULLONG_g");
+        public static readonly long NATIVE_FLOAT = H5.Global("H5T_NATIVE_FLOAT_g");
+        public static readonly long NATIVE_DOUBLE = H5.Global("H5T_NATIVE_DOUBLE_g");
 
         public enum class_t
         {
@@ -49,6 +57,18 @@ namespace HDF.PInvoke
 
         [DllImport(H5.Lib, EntryPoint = "H5Tset_strpad")]
         public static extern int set_strpad(long type_id, str_t strpad);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Tinsert")]
+        public static extern int insert(long parent_id, string name, IntPtr offset, long member_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Tarray_create2")]
+        public static extern long array_create(long base_type_id, uint ndims, ulong[] dim);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Tenum_create")]
+        public static extern long enum_create(long base_id);
+
+        [DllImport(H5.Lib, EntryPoint = "H5Tenum_insert")]
+        public static extern int enum_insert(long type, string name, IntPtr value);
 
         [DllImport(H5.Lib, EntryPoint = "H5Tis_variable_str")]
         public static extern int is_variable_str(long type_id);
