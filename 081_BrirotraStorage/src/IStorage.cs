@@ -33,7 +33,7 @@ public interface IStorage : IAsyncDisposable
         CancellationToken cancellationToken = default);
 
     /// <summary>Opens a tensor; its runtime type is TensorStream&lt;E[]&gt; or TensorStream&lt;TimeCoded&lt;E[]&gt;&gt;.</summary>
-    Task<TensorStream> OpenTensorAsync(StoragePath path, bool createIfMissing = false, TensorStreamMode mode = TensorStreamMode.Read, CancellationToken cancellationToken = default);
+    Task<TensorStream> OpenTensorAsync(StoragePath path, bool throwIfNotFound = true, TensorStreamMode mode = TensorStreamMode.Read, CancellationToken cancellationToken = default);
 
     /// <summary>Opens a blob to read, or creates it (replacing any earlier content) to write.</summary>
     Task<BlobStream> OpenBlobAsync(StoragePath path, EntryOpenMode mode = EntryOpenMode.Read, CompressionOptions compression = null,

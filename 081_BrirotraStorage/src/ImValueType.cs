@@ -36,7 +36,7 @@ public static class ImValueTypeExtensions
     /// The CLR element type a tensor of this type is read as; quantized types read as the signed
     /// integer of their width.
     /// </summary>
-    public static Type GetElementType(this ImValueType type) => type switch
+    public static Type GetDotNetType(this ImValueType type) => type switch
     {
         ImValueType.Float32 => typeof(float),
         ImValueType.Float64 => typeof(double),

@@ -3,6 +3,7 @@ using System.CommandLine;
 using System.CommandLine.Parsing;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using Brirotra.Storage.Cli.Exceptions;
 
 namespace Brirotra.Storage.Cli.Core;
 
@@ -87,6 +88,11 @@ public abstract class CommandBase : ICommand
             // Execute command
             await ExecuteCoreAsync(context, cancellationToken);
             return 0;
+        }
+        catch (CommandFailedException)
+        {
+            // The command has written its error already.
+            return 1;
         }
         catch (OperationCanceledException)
         {

@@ -191,7 +191,7 @@ public class AutoCompleteHandler : IAutoCompleteHandler
                 : currentPath.Combine(dirPart);
 
             // Get entries from storage
-            var entries = _context.Storage.ListAsync(targetPath, recursive: false, includeGroups: true).ConfigureAwait(false).GetAwaiter().GetResult();
+            var entries = _context.Storage.ListAsync(targetPath, recursive: false, includeMetadata: false).ConfigureAwait(false).GetAwaiter().GetResult();
 
             // Get all entry names that match the file part prefix
             var suggestions = entries

@@ -66,7 +66,7 @@ public static class DataFileHelper
     public static (int[] shape, ImValueType dataType) InspectNpy(string filePath)
     {
         // Load NPY file
-        var ndarray = np.load(filePath);
+        var ndarray = np.load_npy(filePath);
         // The NPY file is fully loaded into memory just to read its shape and dtype.
         var shape = ndarray.shape;
 
@@ -77,7 +77,7 @@ public static class DataFileHelper
         var elements = (int)shape[1];
 
         // Determine ImValueType from NumSharp dtype
-        var dtype = ndarray.dtype;
+        var dtype = ndarray.typecode.AsType();
         // The dtype is matched by its CLR type name, so bool and any other unlisted type throw.
         var imType = dtype.Name switch
         {
@@ -103,7 +103,7 @@ public static class DataFileHelper
     public static T[][] LoadNpy<T>(string filePath) where T : struct
     {
         // Load NPY file
-        var ndarray = np.load(filePath);
+        var ndarray = np.load_npy(filePath);
         var shape = ndarray.shape;
 
         if (shape.Length != 2)

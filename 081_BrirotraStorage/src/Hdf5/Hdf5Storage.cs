@@ -443,8 +443,8 @@ public sealed class Hdf5Storage : IStorage
     }
 
     /// <summary>
-    /// Writes the tensor anew with another sample shape (HDF5 cannot change it in place): the rows
-    /// are copied (elements permuted when an axis order is given), then the new dataset replaces the old.
+    /// Gives a tensor another sample shape. The stored rows keep their flattened elements, so only
+    /// the shape attributes change, unless an axis order is given: then every row is permuted in place.
     /// </summary>
     private Task RewriteAsync(StoragePath path, Func<TensorInfo, TensorInfo> newInfo, int[] axisOrder, IProgress<double> progress)
     {
@@ -454,28 +454,15 @@ public sealed class Hdf5Storage : IStorage
             throw new FileNotFoundException($"Tensor not found: '{path}'");
         }
         string name = Name(path);
-        string temp = name + ".__rewrite";
-        long source = Hdf5Native.Check(H5D.open(_fileId, name), "H5Dopen " + name);
+        long dataset = Hdf5Native.Check(H5D.open(_fileId, name), "H5Dopen " + name);
         try
         {
-            var info = TensorInfo.Read(source);
+            var info = TensorInfo.Read(dataset);
             var target = newInfo(info);
-            int count = (int)Extent(source)[0];
-            byte[] rows = ReadAll(source, count * info.RowBytes);
             if (axisOrder != null)
             {
-                rows = Permute(rows, count, info, axisOrder);
-            }
-            long dataset = CreateDataset(temp, target);
-            try
-            {
-                target.Write(dataset);
-                foreach (var pair in Hdf5Native.ReadAttributes(source, system: false))
-                {
-                    Hdf5Native.WriteAttribute(dataset, pair.Key, pair.Value);
-                }
-                ulong[] dims = [(ulong)count, .. target.IsTimeCoded ? [] : target.SampleDims];
-                Hdf5Native.Check(H5D.set_extent(dataset, dims), "H5Dset_extent");
+                int count = (int)Extent(dataset)[0];
+                byte[] rows = Permute(ReadAll(dataset, count * info.RowBytes), count, info, axisOrder);
                 long type = H5D.get_type(dataset);
                 var handle = GCHandle.Alloc(rows, GCHandleType.Pinned);
                 try
@@ -488,17 +475,12 @@ public sealed class Hdf5Storage : IStorage
                     H5T.close(type);
                 }
             }
-            finally
-            {
-                H5D.close(dataset);
-            }
+            target.WriteShape(dataset);
         }
         finally
         {
-            H5D.close(source);
+            H5D.close(dataset);
         }
-        Hdf5Native.Check(H5L.delete(_fileId, name), "H5Ldelete " + name);
-        Hdf5Native.Check(H5L.move(_fileId, temp, _fileId, name), "H5Lmove " + temp);
         progress?.Report(1.0);
         return Task.CompletedTask;
     }

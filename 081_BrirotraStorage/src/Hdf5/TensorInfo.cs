@@ -4,7 +4,9 @@ namespace Brirotra.Storage.Hdf5;
 
 /// <summary>
 /// The settings of a tensor dataset, kept in its "__" attributes. A plain tensor is a dataset of
-/// rank 1 + sample rank; a time-coded one is a rank-1 dataset of records {begin, duration, value[shape]}.
+/// [count, elements per sample]; a time-coded one is a rank-1 dataset of records {begin, duration,
+/// value[elements per sample]}. The sample shape itself is the attribute "__shape", so a reshape
+/// changes only that.
 /// </summary>
 internal sealed class TensorInfo
 {
@@ -19,7 +21,7 @@ internal sealed class TensorInfo
     public ContentType ContentType;
     public int ChunkSize;
 
-    public Type ElementType => Type.GetElementType();
+    public Type ElementType => Type.GetDotNetType();
 
     public int ElementSize => System.Runtime.InteropServices.Marshal.SizeOf(ElementType);
 
@@ -28,7 +30,8 @@ internal sealed class TensorInfo
     /// <summary>Bytes of one sample in memory and in the file.</summary>
     public int RowBytes => ElementsPerSample * ElementSize + (IsTimeCoded ? 16 : 0);
 
-    public ulong[] SampleDims => Shape.Dimensions.Select(d => (ulong)d.Size).ToArray();
+    /// <summary>The stored dimensions of one sample: its elements, flattened.</summary>
+    public ulong[] SampleDims => [(ulong)ElementsPerSample];
 
     /// <summary>The HDF5 type of one stored element (the caller closes it when time-coded).</summary>
     public long CreateFileType()
@@ -39,7 +42,7 @@ internal sealed class TensorInfo
             return native;
         }
         long record = H5T.create(H5T.class_t.COMPOUND, new IntPtr(RowBytes));
-        long array = H5T.array_create(native, (uint)Shape.Rank, SampleDims);
+        long array = H5T.array_create(native, 1, SampleDims);
         H5T.insert(record, "begin", IntPtr.Zero, H5T.NATIVE_DOUBLE);
         H5T.insert(record, "duration", new IntPtr(8), H5T.NATIVE_DOUBLE);
         H5T.insert(record, "value", new IntPtr(16), array);

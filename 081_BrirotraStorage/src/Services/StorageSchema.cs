@@ -9,10 +9,16 @@ namespace Brirotra.Storage.Services;
 /// </summary>
 public sealed class StorageSchema
 {
-    private StorageSchema(IReadOnlyList<TrackDefinition> tracks)
+    private StorageSchema(IReadOnlyList<TrackDefinition> tracks, int version = CurrentVersion)
     {
         Tracks = tracks;
+        Version = version;
     }
+
+    private const int CurrentVersion = 1;
+
+    /// <summary>The version of the schema format.</summary>
+    public int Version { get; }
 
     public static StorageSchema Empty { get; } = new([]);
 
@@ -73,7 +79,7 @@ public sealed class StorageSchema
                 ["offset"] = t.Offset,
             });
         }
-        return new JsonObject { ["version"] = 1, ["tracks"] = tracks }.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
+        return new JsonObject { ["version"] = Version, ["tracks"] = tracks }.ToJsonString(new JsonSerializerOptions { WriteIndented = true });
     }
 
     /// <summary>Parses the JSON of ToJson; returns null for empty text.</summary>
@@ -99,8 +105,8 @@ public sealed class StorageSchema
                 (bool?)node["optional"] ?? false,
                 (int?)node["shifted"],
                 (double?)node["scale"],
-                (long?)node["offset"]));
+                (double?)node["offset"]));
         }
-        return new StorageSchema(tracks);
+        return new StorageSchema(tracks, (int?)root["version"] ?? CurrentVersion);
     }
 }

@@ -11,4 +11,4 @@ public sealed record TrackDefinition(
     bool Optional = false,
     int? Shifted = null,
     double? Scale = null,
-    long? Offset = null);
+    double? Offset = null);

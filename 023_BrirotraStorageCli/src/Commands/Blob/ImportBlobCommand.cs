@@ -2,7 +2,6 @@ using System.CommandLine;
 using Brirotra.Storage;
 using Brirotra.Storage.Cli.Core;
 using Brirotra.Storage.Cli.Exceptions;
-using Brirotra.Storage.Cli.Services;
 using Brirotra.Storage.Cli.Utilities;
 using Brirotra.Storage.Services;
 

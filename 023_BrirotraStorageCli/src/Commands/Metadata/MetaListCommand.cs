@@ -94,7 +94,7 @@ public class MetaListCommand : CommandBase
             // Use the table formatter with length limit
             var valueStr = MetadataFormatters.FormatTable(kvp.Value, 
                 maxLength: 100,  // Limit to 100 chars per value
-                maxArrayPreview: 3 // Show first 3 array elements
+                maxLines: 3 // Show first 3 array elements
             );
             // Keys longer than 19 characters are not cut, so they push their value right and break
             // the alignment of that row.
@@ -113,12 +113,12 @@ public class MetaListCommand : CommandBase
     {
         // The JSON output carries path, count and the full values; the table's length and array
         // limits do not apply here.
-        var json = System.Text.Json.JsonSerializer.Serialize(new
+        var json = global::System.Text.Json.JsonSerializer.Serialize(new
         {
             path = path.ToString(),
             count = metadata.Count,
             metadata = metadata.ToDictionary(k => k.Key, v => v.Value)
-        }, new System.Text.Json.JsonSerializerOptions { WriteIndented = true });
+        }, new global::System.Text.Json.JsonSerializerOptions { WriteIndented = true });
         
         context.Console.WriteLine(json);
         return Task.CompletedTask;

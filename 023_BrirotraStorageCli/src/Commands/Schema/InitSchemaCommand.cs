@@ -28,7 +28,7 @@ namespace Brirotra.Storage.Cli.Commands.Schema
         public override string[] Aliases => [];
         public override bool RequiresStorage => true;
 
-        public override void ConfigureArguments(System.CommandLine.Command command)
+        public override void ConfigureArguments(global::System.CommandLine.Command command)
         {
             _sessionOption = new Option<string>("--session", "-s")
             {
@@ -149,7 +149,7 @@ namespace Brirotra.Storage.Cli.Commands.Schema
             }
 
             // Build track definitions from tensor information
-            var trackDefinitions = new System.Collections.Generic.List<TrackDefinition>();
+            var trackDefinitions = new global::System.Collections.Generic.List<TrackDefinition>();
 
             foreach (var tensorEntry in tensorEntries)
             {

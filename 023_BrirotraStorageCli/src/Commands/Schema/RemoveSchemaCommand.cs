@@ -76,7 +76,7 @@ public class RemoveSchemaCommand : CommandBase
             schemaPath,
             EntryOpenMode.Read,
             cancellationToken: cancellationToken);
-        using var reader = new StreamReader(readStream, System.Text.Encoding.UTF8);
+        using var reader = new StreamReader(readStream, global::System.Text.Encoding.UTF8);
         var json = await reader.ReadToEndAsync(cancellationToken);
         var schema = StorageSchema.FromJson(json);
         if (schema is null)
@@ -158,7 +158,7 @@ public class RemoveSchemaCommand : CommandBase
         // The updated schema is serialized to JSON and written as UTF-8 bytes, matching the UTF-8
         // reader used on load.
         var newContent = schema.ToJson();
-        var bytes = System.Text.Encoding.UTF8.GetBytes(newContent);
+        var bytes = global::System.Text.Encoding.UTF8.GetBytes(newContent);
         await writeStream.WriteAsync(bytes, cancellationToken);
 
         context.Console.WriteLine($"Removed track '{_trackId}' from schema.");

@@ -133,7 +133,7 @@ public class SetSchemaCommand : CommandBase
                 schemaPath,
                 EntryOpenMode.Read,
                 cancellationToken: cancellationToken);
-            using var reader = new StreamReader(readStream, System.Text.Encoding.UTF8);
+            using var reader = new StreamReader(readStream, global::System.Text.Encoding.UTF8);
             var json = await reader.ReadToEndAsync(cancellationToken);
             // Unparseable JSON is treated as an empty schema, so saving discards every track that
             // was stored before.
@@ -184,7 +184,7 @@ public class SetSchemaCommand : CommandBase
         }
 
         // For quantized types, resolve Q-format or D-format parameters (from options or existing track)
-        int? shift = _shift ?? existingTrack?.Shift;
+        int? shift = _shift ?? existingTrack?.Shifted;
         double? scale = _scale ?? existingTrack?.Scale;
         double? offset = _offset ?? existingTrack?.Offset;
 
@@ -209,7 +209,7 @@ public class SetSchemaCommand : CommandBase
             Type: type,
             Frequency: _frequency ?? existingTrack?.Frequency ?? 0,
             IsTimeCoded: _timeCoded ?? existingTrack?.IsTimeCoded ?? false,
-            Shift: type.IsQFormat() ? shift : null,
+            Shifted: type.IsQFormat() ? shift : null,
             Scale: type.IsDFormat() ? scale : null,
             Offset: type.IsDFormat() ? offset : null);
 
@@ -230,7 +230,7 @@ public class SetSchemaCommand : CommandBase
             cancellationToken: cancellationToken);
 
         var newContent = schema.ToJson();
-        var bytes = System.Text.Encoding.UTF8.GetBytes(newContent);
+        var bytes = global::System.Text.Encoding.UTF8.GetBytes(newContent);
         await writeStream.WriteAsync(bytes, cancellationToken);
 
         // isUpdate was fixed before the schema changed, so the message reflects whether the ID
@@ -250,9 +250,9 @@ public class SetSchemaCommand : CommandBase
         context.Console.WriteLine($"  Type:       {trackDef.Type}");
         context.Console.WriteLine($"  Frequency:  {trackDef.Frequency} Hz");
         context.Console.WriteLine($"  Time-coded: {trackDef.IsTimeCoded}");
-        if (trackDef.Shift.HasValue)
+        if (trackDef.Shifted.HasValue)
         {
-            context.Console.WriteLine($"  Shift:      {trackDef.Shift}");
+            context.Console.WriteLine($"  Shifted:      {trackDef.Shifted}");
         }
         if (trackDef.Scale.HasValue)
         {

@@ -309,7 +309,7 @@ public class InfoCommand : CommandBase
         {
             // Long values and arrays are cut short here. The closing hint points the user to
             // meta-get for the full values.
-            string formattedValue = MetadataFormatters.FormatTable(kvp.Value, maxLength: 100, maxArrayItems: 3);
+            string formattedValue = MetadataFormatters.FormatTable(kvp.Value, maxLength: 100, maxLines: 3);
             // Keys are padded to 19 characters to line up with the header. Longer keys push their
             // value column to the right.
             context.Console.WriteLine($"{kvp.Key,-19}| {formattedValue}");

@@ -501,7 +501,7 @@ public class TreeCommand : CommandBase
 
     private string FormatMetadataValue(object? value)
     {
-        return MetadataFormatters.FormatCompact(value, maxStringLength: 40);
+        return MetadataFormatters.FormatCompact(value, maxLength: 40);
     }
 
     private string GetFormattedInfo(StorageEntry entry, int maxSizeWidth, int maxShapeCountWidth, 

@@ -1,6 +1,6 @@
 namespace Brirotra.Storage.Cli.Commands.Tensor;
 
-using System.CommandLine;
+using global::System.CommandLine;
 using Brirotra.Storage.Cli.Core;
 using Brirotra.Storage.Cli.Utilities;
 
@@ -233,11 +233,11 @@ public class AppendCommand : CommandBase
             }
 
             // Parse timestamp
-            double timestamp = double.Parse(values[0], System.Globalization.CultureInfo.InvariantCulture);
+            double timestamp = double.Parse(values[0], global::System.Globalization.CultureInfo.InvariantCulture);
 
             // Parse duration (default to 0 if not present)
             double duration = timeCodedInfo.HasDuration
-                ? double.Parse(values[1], System.Globalization.CultureInfo.InvariantCulture)
+                ? double.Parse(values[1], global::System.Globalization.CultureInfo.InvariantCulture)
                 : 0.0;
 
             // Parse data values
@@ -299,7 +299,7 @@ public class AppendCommand : CommandBase
                 // If not a header and not a comment, check if it's numeric data (no header row)
                 if (!isHeader && !isComment)
                 {
-                    if (double.TryParse(values[0], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _))
+                    if (double.TryParse(values[0], global::System.Globalization.NumberStyles.Float, global::System.Globalization.CultureInfo.InvariantCulture, out _))
                     {
                         // First value is numeric, no header row: assume the first column is the timestamp
                         return new TimeCodedCsvInfo

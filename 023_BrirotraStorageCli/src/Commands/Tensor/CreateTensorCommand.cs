@@ -138,7 +138,7 @@ public class CreateTensorCommand : CommandBase
         command.Add(_timeCodedOption);
     }
 
-    public override void ApplyParsedArguments(System.CommandLine.ParseResult parseResult)
+    public override void ApplyParsedArguments(global::System.CommandLine.ParseResult parseResult)
     {
         // The `?? string.Empty` falls back to an empty string if GetValue yields null. The three
         // arguments are declared ExactlyOne, so the parser reports a missing one.

@@ -100,11 +100,11 @@ public class ExportCsvCommand : CommandBase
     protected override async Task ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
     {
         var targetPath = context.ResolvePathArgument(_tensorPath);
-        await RequireEntryAsync(context, targetPath, cancellationToken, expectedType: EntryType.Tensor);
+        await RequireEntryAsync(context, targetPath, cancellationToken, requiredType: EntryType.Tensor);
 
         await using var tensor = await context.Storage.OpenTensorAsync(
             targetPath,
-            nodeExists: true,
+            throwIfNotFound: true,
             mode: TensorStreamMode.Open,
             cancellationToken: cancellationToken);
 
@@ -191,11 +191,11 @@ public class ExportCsvCommand : CommandBase
         {
             await foreach (var sample in tensor.GetSliceAsync(start, actualCount, cancellationToken))
             {
-                var dequantized = QuantizationHelper.Dequantize((Array)sample!,
+                var dequantized = QuantizationHelper.Dequantize((Array)(object)sample!,
                     tensor.Type, tensor.Shifted, tensor.Offset, tensor.Scale);
                 // Dequantized values are written with the invariant culture so the decimal
                 // separator is always "." and never collides with the comma delimiter.
-                var line = string.Join(",", dequantized.Select(d => d.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                var line = string.Join(",", dequantized.Select(d => d.ToString(global::System.Globalization.CultureInfo.InvariantCulture)));
                 await writer.WriteLineAsync(line);
                 samplesExported++;
             }
@@ -204,7 +204,7 @@ public class ExportCsvCommand : CommandBase
         {
             await foreach (var sample in tensor.GetSliceAsync(start, actualCount, cancellationToken))
             {
-                var array = (Array)sample!;
+                var array = (Array)(object)sample!;
                 var line = string.Join(",", array.Cast<object>().Select(v => FormatValueObject(v)));
                 await writer.WriteLineAsync(line);
                 samplesExported++;
@@ -283,8 +283,8 @@ public class ExportCsvCommand : CommandBase
     /// </summary>
     private static string FormatValueObject(object value) => value switch
     {
-        float f => f.ToString(System.Globalization.CultureInfo.InvariantCulture),
-        double d => d.ToString(System.Globalization.CultureInfo.InvariantCulture),
+        float f => f.ToString(global::System.Globalization.CultureInfo.InvariantCulture),
+        double d => d.ToString(global::System.Globalization.CultureInfo.InvariantCulture),
         _ => value.ToString() ?? string.Empty
     };
 
@@ -330,7 +330,7 @@ public class ExportCsvCommand : CommandBase
                 var arrayValue = (Array)valueProp.GetValue(record)!;
                 var values = string.Join(",", arrayValue.Cast<object>().Select(v => FormatValueObject(v)));
 
-                var line = $"{begin.ToString(System.Globalization.CultureInfo.InvariantCulture)},{duration.ToString(System.Globalization.CultureInfo.InvariantCulture)},{values}";
+                var line = $"{begin.ToString(global::System.Globalization.CultureInfo.InvariantCulture)},{duration.ToString(global::System.Globalization.CultureInfo.InvariantCulture)},{values}";
                 await writer.WriteLineAsync(line);
                 samplesExported++;
             }
@@ -371,7 +371,7 @@ public class ExportCsvCommand : CommandBase
                 {
                     var dequantized = QuantizationHelper.Dequantize(arrayValue,
                         tensor.Type, tensor.Shifted, tensor.Offset, tensor.Scale);
-                    var line = string.Join(",", dequantized.Select(d => d.ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                    var line = string.Join(",", dequantized.Select(d => d.ToString(global::System.Globalization.CultureInfo.InvariantCulture)));
                     await writer.WriteLineAsync(line);
                 }
                 else

@@ -34,7 +34,7 @@ public class ExportNpyCommand : CommandBase
     public override string[] Aliases => Array.Empty<string>();
     public override bool RequiresStorage => true;
 
-    public override void ConfigureArguments(System.CommandLine.Command command)
+    public override void ConfigureArguments(global::System.CommandLine.Command command)
     {
         _tensorArgument = new Argument<string>("tensor")
         {
@@ -71,7 +71,7 @@ public class ExportNpyCommand : CommandBase
         command.Add(_dequantizeOption);
     }
 
-    public override void ApplyParsedArguments(System.CommandLine.ParseResult parseResult)
+    public override void ApplyParsedArguments(global::System.CommandLine.ParseResult parseResult)
     {
         // Both arguments have arity ExactlyOne, so the empty-string fallback only satisfies the
         // nullable return type.

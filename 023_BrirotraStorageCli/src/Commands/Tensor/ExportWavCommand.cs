@@ -29,7 +29,7 @@ public partial class ExportWavCommand : CommandBase
     public override string[] Aliases => Array.Empty<string>();
     public override bool RequiresStorage => true;
 
-    public override void ConfigureArguments(System.CommandLine.Command command)
+    public override void ConfigureArguments(global::System.CommandLine.Command command)
     {
         _pathArgument = new Argument<string>("tensor")
         {
@@ -66,7 +66,7 @@ public partial class ExportWavCommand : CommandBase
         command.Add(_dequantizeOption);
     }
 
-    public override void ApplyParsedArguments(System.CommandLine.ParseResult parseResult)
+    public override void ApplyParsedArguments(global::System.CommandLine.ParseResult parseResult)
     {
         _tensorPath = parseResult.GetValue(_pathArgument) ?? string.Empty;
         _outputFile = parseResult.GetValue(_fileArgument) ?? string.Empty;
@@ -315,4 +315,23 @@ public partial class ExportWavCommand : CommandBase
         }
     }
 
+    /// <summary>
+    /// Writes one value in the writer's format: a float for IEEE float files, otherwise the same
+    /// integer value as 16 or 32 bits, little-endian.
+    /// </summary>
+    private static void WriteSample<T>(WaveFileWriter writer, T sample) where T : struct
+    {
+        if (writer.WaveFormat.Encoding == WaveFormatEncoding.IeeeFloat)
+        {
+            writer.WriteSample(Convert.ToSingle(sample));
+        }
+        else if (writer.WaveFormat.BitsPerSample == 32)
+        {
+            writer.Write(BitConverter.GetBytes(Convert.ToInt32(sample)), 0, 4);
+        }
+        else
+        {
+            writer.Write(BitConverter.GetBytes(Convert.ToInt16(sample)), 0, 2);
+        }
+    }
 }

@@ -60,7 +60,7 @@ public class HeadCommand : CommandBase
         command.Add(_dequantizeOption);
     }
 
-    public override void ApplyParsedArguments(System.CommandLine.ParseResult parseResult)
+    public override void ApplyParsedArguments(global::System.CommandLine.ParseResult parseResult)
     {
         // A missing path becomes an empty string, which is left to path resolution to handle.
         _targetPath = parseResult.GetValue(_pathArgument) ?? string.Empty;
@@ -90,7 +90,7 @@ public class HeadCommand : CommandBase
         // underlying handle open.
         await using var tensorStream = await context.Storage.OpenTensorAsync(
             targetPath,
-            leaveOpen: true,
+            throwIfNotFound: true,
             mode: TensorStreamMode.Read,
             cancellationToken: cancellationToken);
 

@@ -162,7 +162,7 @@ public class ImportWavCommand : CommandBase
         {
             // The extension is kept, so "take1.wav" becomes a tensor named "take1.wav" under the
             // current path.
-            string filename = System.IO.Path.GetFileName(_inputFile);
+            string filename = global::System.IO.Path.GetFileName(_inputFile);
             var currentPathWithFile = context.CurrentPath.Combine(filename);
             tensorPath = currentPathWithFile.ToString();
         }
@@ -317,7 +317,7 @@ public class ImportWavCommand : CommandBase
             
             try
             {
-                using var reader = new StreamReader(schemaStream, System.Text.Encoding.UTF8);
+                using var reader = new StreamReader(schemaStream, global::System.Text.Encoding.UTF8);
                 var schemaJson = await reader.ReadToEndAsync(cancellationToken);
                 // Unparseable JSON that yields null is replaced with an empty schema, dropping
                 // earlier tracks.
@@ -370,7 +370,7 @@ public class ImportWavCommand : CommandBase
         try
         {
             var schemaJson = schema.ToJson();
-            var schemaBytes = System.Text.Encoding.UTF8.GetBytes(schemaJson);
+            var schemaBytes = global::System.Text.Encoding.UTF8.GetBytes(schemaJson);
             await schemaStreamForWrite.WriteAsync(schemaBytes, cancellationToken);
             
             if (isUpdate)

@@ -1,6 +1,7 @@
 using System.CommandLine;
 using Brirotra.Storage.Cli.Core;
 using Brirotra.Storage.Cli.Utilities;
+using Brirotra.Storage.Cli.Exceptions;
 
 namespace Brirotra.Storage.Cli.Commands.Tensor;
 
@@ -47,7 +48,16 @@ public class ReshapeCommand : CommandBase
         _shapeStr = parseResult.GetValue(_shapeArgument) ?? string.Empty;
     }
 
-    protected override async Task<int> ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
+    protected override async Task ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
+    {
+        // RunAsync writes its own errors; a failing run ends with exit code 1 through CommandFailedException.
+        if (await RunAsync(context, cancellationToken) != 0)
+        {
+            throw new CommandFailedException($"{Name} failed");
+        }
+    }
+
+    private async Task<int> RunAsync(CommandContext context, CancellationToken cancellationToken)
     {
         var path = context.ResolvePath(_path);
 

@@ -114,7 +114,7 @@ public class SetDimCommand : CommandBase
         // Open tensor for reading and writing
         await using var tensor = await context.Storage.OpenTensorAsync(
             targetPath,
-            createIfMissing: false,
+            throwIfNotFound: true,
             mode: TensorStreamMode.Read | TensorStreamMode.Write,
             cancellationToken);
 

@@ -81,7 +81,7 @@ public class SliceCommand : CommandBase
         await RequireEntryAsync(context, targetPath, cancellationToken, EntryType.Tensor);
         await using var tensorStream = await context.Storage.OpenTensorAsync(
             targetPath,
-            createIfMissing: true,
+            throwIfNotFound: true,
             mode: TensorStreamMode.Read,
             cancellationToken);
 
@@ -121,7 +121,7 @@ public class SliceCommand : CommandBase
         var actualCount = end - start;
         var samples = await TensorSampleReader.ReadSamplesAsync(
             tensorStream, 
-            startIndex: start, 
+            start: start, 
             count: actualCount, 
             dequantize: _dequantize, 
             cancellationToken);

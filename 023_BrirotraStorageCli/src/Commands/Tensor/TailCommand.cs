@@ -71,7 +71,7 @@ public class TailCommand : CommandBase
         await RequireEntryAsync(context, targetPath, cancellationToken, EntryType.Tensor);
         await using var tensorStream = await context.Storage.OpenTensorAsync(
             targetPath,
-            createIfMissing: true,
+            throwIfNotFound: true,
             mode: TensorStreamMode.Read,
             cancellationToken);
 

@@ -1,5 +1,6 @@
 using System.CommandLine;
 using Brirotra.Storage.Cli.Core;
+using Brirotra.Storage.Cli.Exceptions;
 
 namespace Brirotra.Storage.Cli.Commands.Tensor;
 
@@ -47,7 +48,16 @@ public class TransposeCommand : CommandBase
     /// Returns an exit code instead of throwing: parse and storage failures print a message and
     /// give 1.
     /// </summary>
-    protected override async Task<int> ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
+    protected override async Task ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
+    {
+        // RunAsync writes its own errors; a failing run ends with exit code 1 through CommandFailedException.
+        if (await RunAsync(context, cancellationToken) != 0)
+        {
+            throw new CommandFailedException($"{Name} failed");
+        }
+    }
+
+    private async Task<int> RunAsync(CommandContext context, CancellationToken cancellationToken)
     {
         var resolvedPath = context.ResolvePath(_path);
 
