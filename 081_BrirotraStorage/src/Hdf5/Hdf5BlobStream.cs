@@ -10,6 +10,7 @@ internal sealed class Hdf5BlobStream : BlobStream
     private readonly bool _writable;
     private long _length;
     private long _position;
+    private bool _disposed;
 
     public Hdf5BlobStream(long datasetId, bool writable)
     {
@@ -118,8 +119,10 @@ internal sealed class Hdf5BlobStream : BlobStream
 
     protected override void Dispose(bool disposing)
     {
-        if (disposing)
+        // Readers such as StreamReader dispose the stream too, so a second call does nothing.
+        if (disposing && !_disposed)
         {
+            _disposed = true;
             H5D.close(_datasetId);
         }
         base.Dispose(disposing);

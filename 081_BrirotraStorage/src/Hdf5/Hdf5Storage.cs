@@ -9,7 +9,7 @@ namespace Brirotra.Storage.Hdf5;
 /// </summary>
 public sealed class Hdf5Storage : IStorage
 {
-    private const int BlobChunkBytes = 64 * 1024;
+    private const int BlobChunkBytes = 16 * 1024;
 
     private long _fileId;
 
@@ -237,7 +237,7 @@ public sealed class Hdf5Storage : IStorage
             Compression = Supported(compression),
             ContentType = contentType,
         };
-        info.ChunkSize = Math.Clamp(65536 / info.RowBytes, 1, 4096);
+        info.ChunkSize = Math.Clamp(4096 / info.RowBytes, 1, 1024);
         return info;
     }
 

@@ -15,6 +15,7 @@ internal sealed class Hdf5TensorStream<T> : TensorStream<T>
     private readonly Type _elementType;
     private readonly long _memType;
     private int _count;
+    private bool _disposed;
 
     public Hdf5TensorStream(long datasetId, TensorInfo info, TensorStreamMode mode)
     {
@@ -101,6 +102,11 @@ internal sealed class Hdf5TensorStream<T> : TensorStream<T>
 
     public override ValueTask DisposeAsync()
     {
+        if (_disposed)
+        {
+            return ValueTask.CompletedTask;
+        }
+        _disposed = true;
         H5T.close(_memType);
         H5D.close(_datasetId);
         return ValueTask.CompletedTask;
