@@ -87,6 +87,10 @@ public class InteractiveModeWithReadLine : InteractiveMode
     /// </summary>
     protected override string? ReadInput(string prompt)
     {
+        // ReadLine reads keys, which piped input does not have; it is read line by line instead.
+        if (Console.IsInputRedirected)
+            return base.ReadInput(prompt);
+
         if (_context.ColorEnabled)
         {
             // For colored prompts, use AnsiConsole to render
