@@ -1,0 +1,161 @@
+using System.Text;
+using Brirotra.Storage;
+using Brirotra.Storage.Hdf5;
+
+namespace Storage.Tests;
+
+/// <summary>One run per command group of the CLI, checked against what the HDF5 file then holds.</summary>
+public class CommandGroupTests : CliRunner
+{
+    private async Task<StorageEntry> Entry(string h5, string path)
+    {
+        await using var storage = await Hdf5Storage.OpenAsync(h5, EntryOpenMode.Read);
+        return await storage.TryGetAsync(new StoragePath(path));
+    }
+
+    [Fact]
+    public async Task StorageCommands_CreateMoveCopyAndRemoveEntries()
+    {
+        var h5 = File("s.h5");
+        Assert.Equal(0, (await Run(h5, "mkdir", "/a/b")).Code);
+        Assert.Equal(0, (await Run(h5, "mv", "/a/b", "/c")).Code);
+        Assert.Equal(0, (await Run(h5, "cp", "/c", "/d")).Code);
+        Assert.Equal(0, (await Run(h5, "rm", "/a")).Code);
+        var (code, output) = await Run(h5, "tree");
+
+        Assert.Equal(0, code);
+        Assert.Contains("2 entries (2 directories", output);
+        Assert.Null(await Entry(h5, "/a"));
+        Assert.Equal(EntryType.Directory, (await Entry(h5, "/d")).Type);
+    }
+
+    [Fact]
+    public async Task TensorCommands_AppendCsvReshapeAndExport()
+    {
+        var h5 = File("t.h5");
+        System.IO.File.WriteAllText(File("in.csv"), "1,2,3,4,5,6\n7,8,9,10,11,12\n");
+        Assert.Equal(0, (await Run(h5, "create-tensor", "/x", "2,3", "int32")).Code);
+        Assert.Equal(0, (await Run(h5, "append", "/x", File("in.csv"))).Code);
+        Assert.Equal(0, (await Run(h5, "transpose", "/x", "1,0")).Code);
+        Assert.Equal(0, (await Run(h5, "export-csv", "/x", File("out.csv"))).Code);
+
+        Assert.Equal(["1,4,2,5,3,6", "7,10,8,11,9,12"], System.IO.File.ReadAllLines(File("out.csv")));
+        Assert.Equal("[3, 2]", (await Entry(h5, "/x")).TensorShape.ToString());
+    }
+
+    [Fact]
+    public async Task ImportExport_WavRoundTripKeepsPcm()
+    {
+        var h5 = File("w.h5");
+        byte[] pcm = Enumerable.Range(0, 64).Select(i => (byte)(i * 3)).ToArray();
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav(pcm, channels: 2, rate: 8000));
+        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/audio")).Code);
+        Assert.Equal(0, (await Run(h5, "export-wav", "/audio", File("out.wav"))).Code);
+
+        Assert.Equal(pcm, System.IO.File.ReadAllBytes(File("out.wav"))[^pcm.Length..]);
+        Assert.Equal(16, (await Entry(h5, "/audio")).TensorCount);
+    }
+
+    [Fact]
+    public async Task MetadataCommands_SetGetRemoveAndClear()
+    {
+        var h5 = File("m.h5");
+        await Run(h5, "mkdir", "/d");
+        Assert.Equal(0, (await Run(h5, "meta-set", "/d", "rate", "42", "--type", "int")).Code);
+        Assert.Equal(0, (await Run(h5, "meta-set", "/d", "who", "me")).Code);
+        Assert.Contains("42", (await Run(h5, "meta-get", "/d", "rate")).Output);
+        Assert.Equal(0, (await Run(h5, "meta-rm", "/d", "rate")).Code);
+        Assert.Equal(["who"], (await Entry(h5, "/d")).Metadata.Keys);
+        Assert.Equal(0, (await Run(h5, "meta-clear", "/d")).Code);
+
+        Assert.Empty((await Entry(h5, "/d")).Metadata);
+    }
+
+    [Fact]
+    public async Task BlobCommands_ImportAndExportKeepBytes()
+    {
+        var h5 = File("b.h5");
+        System.IO.File.WriteAllText(File("note.txt"), "hello blob");
+        Assert.Equal(0, (await Run(h5, "import-blob", File("note.txt"), "/note", "-c", "gzip")).Code);
+        Assert.Equal(0, (await Run(h5, "export-blob", "/note", File("back.txt"))).Code);
+
+        Assert.Equal("hello blob", System.IO.File.ReadAllText(File("back.txt")));
+        Assert.Equal(ContentType.Text, (await Entry(h5, "/note")).ContentType);
+    }
+
+    [Fact]
+    public async Task SessionImport_MakesTensorsOfCsvWavAndLabelTracks()
+    {
+        var h5 = File("i.h5");
+        System.IO.File.WriteAllText(File("acc.data"), "Time (seconds),x,y\n0,1,2\n0.1,3,4\n");
+        System.IO.File.WriteAllBytes(File("mic.wav"), Wav(new byte[8], channels: 1, rate: 100));
+        System.IO.File.WriteAllText(File("act.label"), "Time (seconds),Length (seconds),Label (string)\n0,1,walk\n1,1,run\n");
+        System.IO.File.WriteAllText(File("rec.imsession"), """
+            <MiveLia version="1"><Timeline id="t"><Tracks>
+              <Track name="acc" id="1" type="DataCsv" frequency="10"><PayloadFile>acc.data</PayloadFile></Track>
+              <Track name="mic" id="2" type="AudioWav"><PayloadFile>mic.wav</PayloadFile></Track>
+              <Track name="act" id="3" type="LabelCsv" timecoded="TimestampBeginDuration"><PayloadFile>act.label</PayloadFile></Track>
+            </Tracks></Timeline></MiveLia>
+            """);
+
+        Assert.Equal(0, (await Run(h5, "import-session", File("rec.imsession"))).Code);
+
+        Assert.Equal(2, (await Entry(h5, "/rec/acc")).TensorCount);
+        Assert.Equal(4, (await Entry(h5, "/rec/mic")).TensorCount);
+        var labels = await Entry(h5, "/rec/act");
+        Assert.True(labels.TensorIsTimeCoded);
+        Assert.Equal(["run", "walk"], labels.TensorShape[0].Labels);
+    }
+
+    [Fact]
+    public async Task SchemaCommands_ValidateFailsForAMissingTrack()
+    {
+        var h5 = File("v.h5");
+        await Run(h5, "mkdir", "/rec");
+        await Run(h5, "create-tensor", "/rec/x", "3", "float32");
+        Assert.Equal(0, (await Run(h5, "schema-init")).Code);
+        Assert.Equal(0, (await Run(h5, "validate-schema")).Code);
+        Assert.Equal(0, (await Run(h5, "schema-set", "extra", "--shape", "4", "--type", "float32")).Code);
+
+        var (code, output) = await Run(h5, "validate-schema");
+
+        Assert.Equal(1, code);
+        Assert.Contains("/rec/extra: missing", output);
+    }
+
+    [Fact]
+    public async Task SystemCommands_VersionAndSize()
+    {
+        var h5 = File("y.h5");
+        Assert.Contains("Version:", (await Run(h5, "version")).Output);
+        var (code, output) = await Run(h5, "size");
+
+        Assert.Equal(0, code);
+        Assert.Contains("Size:", output);
+    }
+
+    [Theory]
+    [InlineData("x.h5", "bogus", "Unknown command")]
+    [InlineData("", "ls", "File path required")]
+    [InlineData("x.h5", "create-tensor", "Invalid shape format")]
+    public async Task Errors_EndWithExitCodeOne(string file, string command, string message)
+    {
+        string[] args = command == "create-tensor" ? [File(file), command, "/t", "2,x", "float32"] : [file == "" ? "" : File(file), command];
+
+        var (code, output) = await Run(args);
+
+        Assert.Equal(1, code);
+        Assert.Contains(message, output);
+    }
+
+    /// <summary>A 16-bit PCM WAV file of the given sample bytes.</summary>
+    private static byte[] Wav(byte[] pcm, short channels, int rate)
+    {
+        var stream = new MemoryStream();
+        var w = new BinaryWriter(stream, Encoding.ASCII);
+        w.Write("RIFF".ToCharArray()); w.Write(36 + pcm.Length); w.Write("WAVEfmt ".ToCharArray());
+        w.Write(16); w.Write((short)1); w.Write(channels); w.Write(rate); w.Write(rate * channels * 2);
+        w.Write((short)(channels * 2)); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(pcm.Length); w.Write(pcm);
+        return stream.ToArray();
+    }
+}
