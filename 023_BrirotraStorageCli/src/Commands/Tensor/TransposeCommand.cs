@@ -44,10 +44,6 @@ public class TransposeCommand : CommandBase
         _axisOrderStr = parseResult.GetValue(_axisOrderArgument) ?? string.Empty;
     }
 
-    /// <summary>
-    /// Returns an exit code instead of throwing: parse and storage failures print a message and
-    /// give 1.
-    /// </summary>
     protected override async Task ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
     {
         // RunAsync writes its own errors; a failing run ends with exit code 1 through CommandFailedException.
@@ -57,6 +53,10 @@ public class TransposeCommand : CommandBase
         }
     }
 
+    /// <summary>
+    /// Returns an exit code instead of throwing: parse and storage failures print a message and
+    /// give 1.
+    /// </summary>
     private async Task<int> RunAsync(CommandContext context, CancellationToken cancellationToken)
     {
         var resolvedPath = context.ResolvePath(_path);
