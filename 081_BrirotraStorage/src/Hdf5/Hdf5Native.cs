@@ -20,6 +20,7 @@ internal static class Hdf5Native
         H5E.set_auto(H5E.DEFAULT, IntPtr.Zero, IntPtr.Zero);
     }
 
+    /// <summary>Runs the static constructor: library open, error printing off.</summary>
     public static void Init()
     {
     }
