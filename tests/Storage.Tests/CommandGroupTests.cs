@@ -49,7 +49,9 @@ public class CommandGroupTests : CliRunner
         var h5 = File("w.h5");
         byte[] pcm = Enumerable.Range(0, 64).Select(i => (byte)(i * 3)).ToArray();
         System.IO.File.WriteAllBytes(File("in.wav"), Wav(pcm, channels: 2, rate: 8000));
-        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/audio")).Code);
+        var (code, output) = await Run(h5, "import-wav", File("in.wav"), "/audio");
+        Assert.Equal(0, code);
+        Assert.Contains("Imported 16 samples", output);
         Assert.Equal(0, (await Run(h5, "export-wav", "/audio", File("out.wav"))).Code);
 
         Assert.Equal(pcm, System.IO.File.ReadAllBytes(File("out.wav"))[^pcm.Length..]);

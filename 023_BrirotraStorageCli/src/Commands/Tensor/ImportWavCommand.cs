@@ -278,9 +278,8 @@ public class ImportWavCommand : CommandBase
         // Reports the quantization parameters actually used, which matter for reading the values
         // back.
         string formatInfo = valueType.IsQFormat() ? $" (shifted={_shifted})" : (valueType.IsDFormat() ? $" (scale={_scale}, offset={_offset})" : "");
-        // SampleCount counts per-channel samples, so dividing by channels gives time steps, e.g.
-        // 96000 / 2 = 48000 for one second of 48 kHz stereo.
-        context.Console.WriteLine($"Imported {reader.SampleCount / waveFormat.Channels} samples from {_inputFile}{formatInfo}");
+        // SampleCount counts sample frames (time steps), e.g. 48000 for one second of 48 kHz stereo.
+        context.Console.WriteLine($"Imported {reader.SampleCount} samples from {_inputFile}{formatInfo}");
         
         // Update schema if requested
         if (_updateSchema)
