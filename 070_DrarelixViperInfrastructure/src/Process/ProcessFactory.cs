@@ -10,7 +10,7 @@ using Brirotra;
 namespace Drarelix.Viper.Infrastructure.Process
 {
     /// <summary>
-    /// Creates process wrappers; shell commands run through mintty and bash, so their exit code is
+    /// Creates process wrappers; on Windows shell commands run through mintty and bash, so their exit code is
     /// recovered from a temp file rather than from the terminal process.
     /// </summary>
     public class ProcessFactory : IProcessFactory
@@ -31,6 +31,22 @@ namespace Drarelix.Viper.Infrastructure.Process
 
         public IProcess CreateBuiltInShellCommandProcess(FileSystemPath workingDirectory, string command, bool keepOpen)
         {
+            // Off Windows there is no Cygwin terminal: /bin/bash runs the command itself, so its exit
+            // code is the process's own and its output comes back through the data events.
+            if (!OperatingSystem.IsWindows())
+            {
+                var bashStartInfo = new ProcessStartInfo("/bin/bash")
+                {
+                    UseShellExecute = false,
+                    WorkingDirectory = workingDirectory.Path,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true,
+                };
+                bashStartInfo.ArgumentList.Add("-c");
+                bashStartInfo.ArgumentList.Add(command ?? string.Empty);
+                return new ProcessWrapper(_fileSystem, bashStartInfo);
+            }
+
             var cygwinBinPath = _getCygwinBinPath();
 
             var minttyPath = cygwinBinPath.CombineWith("mintty.exe");
@@ -76,6 +92,7 @@ namespace Drarelix.Viper.Infrastructure.Process
             private readonly System.Diagnostics.Process _process;
 
             private bool _wasStarted;
+            private DateTime _startTime;
 
             public ProcessWrapper(IFileSystem fileSystem, ProcessStartInfo startInfo, FileSystemPath? exitCodeFilePath = null)
             {
@@ -125,6 +142,7 @@ namespace Drarelix.Viper.Infrastructure.Process
                 // Set only after Start succeeds, so Kill on a process that never started does
                 // nothing.
                 _wasStarted = true;
+                _startTime = DateTime.Now;
 
                 if (_process.StartInfo.RedirectStandardOutput)
                 {
@@ -220,13 +238,16 @@ namespace Drarelix.Viper.Infrastructure.Process
                     }
                 }
 
+                // Off Windows the system forgets a process's start and processor times once it has
+                // been reaped, so the time noted at Start stands in and the processor times are zero.
+                var isWindows = OperatingSystem.IsWindows();
                 return new ProcessExecutionResult(
                     _process.Id,
                     exitCode,
-                    _process.StartTime,
+                    isWindows ? _process.StartTime : _startTime,
                     _process.ExitTime,
-                    _process.PrivilegedProcessorTime,
-                    _process.UserProcessorTime);
+                    isWindows ? _process.PrivilegedProcessorTime : TimeSpan.Zero,
+                    isWindows ? _process.UserProcessorTime : TimeSpan.Zero);
             }
         }
     }
