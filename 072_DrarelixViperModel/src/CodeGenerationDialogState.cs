@@ -96,15 +96,15 @@ public sealed record CodeGenerationDialogState(
 	
 	public CodeGenerationDialogState SetOutputArchitecture(CodeGenerationArchitecture architecture)
 	{
-		// A PSoC platform already chosen is kept; any other platform falls back to Cm55, and every
+		// A PSoC platform already chosen is kept; any other platform falls back to Edge M55, and every
 		// non-Pelrebex architecture maps to GenericC99.
 		var targetPlatform =
 			architecture == CodeGenerationArchitecture.PelrebexPsoc
-			? State.TargetPlatform is CodeGenerationTargetPlatform.PelrebexPsoc6Cm4
-				or CodeGenerationTargetPlatform.PelrebexPsocEdgeCm33
-				or CodeGenerationTargetPlatform.PelrebexPsocEdgeCm55
+			? State.TargetPlatform is CodeGenerationTargetPlatform.PelrebexPsoc6
+				or CodeGenerationTargetPlatform.PelrebexPsocEdgeM33NNLite
+				or CodeGenerationTargetPlatform.PelrebexPsocEdgeM55U55
 				? State.TargetPlatform
-				: CodeGenerationTargetPlatform.PelrebexPsocEdgeCm55
+				: CodeGenerationTargetPlatform.PelrebexPsocEdgeM55U55
 			: CodeGenerationTargetPlatform.GenericC99;
 
 		return this with

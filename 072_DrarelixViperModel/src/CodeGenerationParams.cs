@@ -35,11 +35,11 @@ public sealed record CodeGenerationParams(
 			TfLiteApi: TfLiteApi.ModusToolbox_ML_Middleware_V3,
 			MetaWareOptions: new(
 				String.Empty,
-				AvailableMacsPerCycle: 50,
-				EvalPortScratchSizeKBytes: 1000,
-				EvalPortCCMSizeKBytes: 256,
-				EvalPortMacLoopCycles: 128000,
-				EnableOptionalHardSwish: false
+				Clusters: 50,
+				SampleCount: 1000,
+				BatchSize: 256,
+				VBufferSize: 128000,
+				ReGenerateData: false
 			),
 			MlCoretoolsOptions: MlCoretoolsOptions.Default
 		);

@@ -1,7 +1,10 @@
 using System.Collections.Immutable;
-using Drarelix.Utilities;
 using Drarelix.Viper.Model.Extensions;
 using Brirotra;
+using GalnoZo.Embryo.Entities;
+using Drarelix.Viper.Model.HardwareDevices;
+using Drarelix.Viper.Object;
+using static Drarelix.Viper.Model.Unit;
 
 namespace Drarelix.Viper.Model;
 
@@ -194,7 +197,7 @@ public sealed record CompoundUnitDocumentState(
             {
                 // A user name the user has already set is never overwritten. A source node that
                 // cannot be found also leaves the target unchanged.
-                if (valueType != ParameterValueType.Bool
+                if (valueType != ParameterValueType.Boolean
                     || !string.IsNullOrWhiteSpace(targetNode.Info.UserName)
                     || !Unit.Nodes.TryGetNode(connection.SourceNodeId, out var sourceNode))
                 {

@@ -8,9 +8,21 @@ namespace Drarelix.Viper.Model;
 /// <summary>
 /// The result of a (partial) link operation.
 /// </summary>
-[GenerateConstruction]
 public sealed partial record LinkResults
 {
+    /// <summary>
+    /// Sets every required property, in the order they are declared.
+    /// </summary>
+    [SetsRequiredMembers]
+    public LinkResults(Project projectSnapshot, HardwareDevices.Hardware hardwareSnapshot, IImmutableDictionary<LinkedNodePath, LinkContext> contexts, IImmutableDictionary<UnitId, IImmutableList<LinkedNodePath>> unitNodePaths, IImmutableDictionary<UnitId, ContextTree> unitNodeContextTrees)
+    {
+        ProjectSnapshot = projectSnapshot;
+        HardwareSnapshot = hardwareSnapshot;
+        Contexts = contexts;
+        UnitNodePaths = unitNodePaths;
+        UnitNodeContextTrees = unitNodeContextTrees;
+    }
+
     /// <summary>
     /// The <see cref="Project"/> that was used as input.
     /// </summary>

@@ -3,15 +3,28 @@ using Drarelix.Viper.Fragments;
 using Drarelix.Viper.Model;
 using System;
 using System.Collections.Immutable;
+using System.Diagnostics.CodeAnalysis;
 
 namespace Drarelix.Viper.Model;
 
 /// <summary>
 /// The result of loading a complete VIPER project from disk.
 /// </summary>
-[GenerateConstruction]
 public sealed partial record LoadProjectResult
 {
+    /// <summary>
+    /// Sets every required property, in the order they are declared.
+    /// </summary>
+    [SetsRequiredMembers]
+    public LoadProjectResult(ProjectDefinition projectDefinition, IImmutableDictionary<FileSystemPath, (Unit Unit, DateTime LastWriteTime)> projectUnits, IImmutableDictionary<FileSystemPath, string> unitFileLoadErrors, IImmutableDictionary<FileSystemPath, IImmutableList<CodeFragment>> projectCodeFragments, IImmutableDictionary<FileSystemPath, string> codeFileLoadErrors)
+    {
+        ProjectDefinition = projectDefinition;
+        ProjectUnits = projectUnits;
+        UnitFileLoadErrors = unitFileLoadErrors;
+        ProjectCodeFragments = projectCodeFragments;
+        CodeFileLoadErrors = codeFileLoadErrors;
+    }
+
     /// <summary>
     /// The project definition.
     /// </summary>

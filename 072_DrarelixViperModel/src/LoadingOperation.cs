@@ -6,13 +6,12 @@ namespace Drarelix.Viper.Model;
 /// <summary>
 /// Provides information about synchronous operations performed while loading a project.
 /// </summary>
-[UnionType]
 public abstract partial record LoadingOperation
 {
     /// <summary>
     /// The project loader is loading project contents from disk.
     /// </summary>
-    public sealed partial record OpeningWorkspace
+    public sealed partial record OpeningWorkspace : LoadingOperation
     {
         /// <summary>
         /// Absolute path to the workspace directory being opened.
@@ -23,7 +22,7 @@ public abstract partial record LoadingOperation
     /// <summary>
     /// The project loader is compiling unit libraries.
     /// </summary>
-    public sealed partial record LoadingUnitLibraries
+    public sealed partial record LoadingUnitLibraries : LoadingOperation
     {
         /// <summary>
         /// Names of the built-in libaries that will be compiled first (in this order).

@@ -1,4 +1,5 @@
 using Brirotra;
+using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
 using Drarelix.Viper.Model.HardwareDevices.Cameras;
 using Drarelix.Viper.Object;
@@ -107,7 +108,7 @@ public abstract record NodeTemplate
 				nodeInfo,
 				ConvertInputs(ins),
 				tests.Aggregate(EntityCollection<int, AssertTest>.Empty, (acc, t) => acc.Add(acc.Count, t))),
-			ParameterInput (var displayName, var contract) => new Node.ParameterInput(id, nodeInfo, InputParameter.Create(contract, id.Id + "_input", displayName)),
+			ParameterInput (var displayName, var contract) => new Node.ParameterInput(id, nodeInfo, InputParameter.Create(contract, id.Id + "_input", displayName), null),
 			ParameterOutput (var displayName, var valueType) => new Node.ParameterOutput(id, nodeInfo, OutputParameter.Create(valueType, id.Id + "_output", displayName)),
 			LabelList (_, var width, var height, var labels) => new Node.LabelList(id, nodeInfo, width, height, labels),
 			ImageCollection => new Node.ImageCollection(id, nodeInfo, default, "Images {0}_{1:yyyy-MM-dd--HH-mm-ss}", false, ImageFileType.Jpg, null, null),

@@ -4,7 +4,6 @@ using System.Linq;
 using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model.Deprecated;
 using Drarelix.Viper.Object.Functions;
-using Drarelix.Viper.Object.Variables;
 using Unit = Drarelix.Viper.Model.Unit;
 
 namespace Drarelix.Viper.Model;

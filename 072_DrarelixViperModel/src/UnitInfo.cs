@@ -1,5 +1,5 @@
 using System.Collections.Immutable;
-using HyperText;
+using static Drarelix.Viper.Model.HyperText;
 
 namespace Drarelix.Viper.Model;
 

@@ -386,12 +386,12 @@ public static class CompoundUnitExtensions
             leftMostPosition = Math.Min(innerNode.Info.Position.X, leftMostPosition);
             topMostPosition = Math.Min(innerNode.Info.Position.Y, topMostPosition);
 
-            // A non-constant parameter input that still has inner connections but no outer source
+            // A non-tensor parameter input that still has inner connections but no outer source
             // becomes a Constant holding the override value, falling back to the contract default,
             // so the inner consumers keep a value.
             Func<NodeId, Node> create = innerNode switch
             {
-                Node.ParameterInput innerNodeParameterInput when innerNodeParameterInput.ExternalInput.ValueType != ParameterValueType.Constant && unitToUnwrap.Connections.GetConnectionsBySource(innerNode.Id).Any() => id => new Node.Constant(id, innerNode.Info with { OwnerUnitId = ownerUnitId }, innerNodeParameterInput.ExternalInput.ValueType, parameterValueOverrides!.Entities.TryGetValue(innerNodeParameterInput.ExternalInput.Id, out object? value) ? value : innerNodeParameterInput.ExternalInput.ValueContract.GetDefaultValue()),
+                Node.ParameterInput innerNodeParameterInput when innerNodeParameterInput.ExternalInput.ValueType != ParameterValueType.Tensor && unitToUnwrap.Connections.GetConnectionsBySource(innerNode.Id).Any() => id => new Node.Constant(id, innerNode.Info with { OwnerUnitId = ownerUnitId }, innerNodeParameterInput.ExternalInput.ValueType, parameterValueOverrides!.Entities.TryGetValue(innerNodeParameterInput.ExternalInput.Id, out object? value) ? value : innerNodeParameterInput.ExternalInput.ValueContract.GetDefaultValue()),
                 Node.ParameterInput innerNodeParameterInput => id => new NodeTemplate.ParameterInput(innerNode.Info.UserName, innerNodeParameterInput.ExternalInput.ValueContract).Instantiate(id, ownerUnitId, innerNode.Info.Position.X, innerNode.Info.Position.Y, innerNode.Info.IsEnabled),
                 Node.ParameterOutput innerNodeParameterOutput => id => new NodeTemplate.ParameterOutput(innerNode.Info.UserName, innerNodeParameterOutput.ExternalOutput.ValueType).Instantiate(id, ownerUnitId, innerNode.Info.Position.X, innerNode.Info.Position.Y, innerNode.Info.IsEnabled),
                 Node.ParameterizedNode innerNodeParameterizedNode => id =>
@@ -404,7 +404,7 @@ public static class CompoundUnitExtensions
                     {
                         // An empty hardware set is passed because only the file-reference inputs
                         // are needed here.
-                        IEnumerable<InputParameter>? fileRefInputs = innerNodeParameterizedNode.FindInputs(project, new Hardware(EntityCollection<BoardId, Board>.Empty, EntityCollection<CameraId, Camera>.Empty))?.Where(i => i.ValueType == ParameterValueType.FileReference);                        
+                        IEnumerable<InputParameter>? fileRefInputs = innerNodeParameterizedNode.FindInputs(project, new Hardware(EntityCollection<BoardId, Board>.Empty, EntityCollection<CameraId, Camera>.Empty), null)?.Where(i => i.ValueType == ParameterValueType.FileReference);                        
                         if (fileRefInputs != null)
                         {
                             foreach (InputParameter input in fileRefInputs)

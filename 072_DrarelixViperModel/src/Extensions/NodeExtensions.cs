@@ -14,8 +14,7 @@ public static class NodeExtensions
     {
         // The copy keeps the node's runtime type, so a derived record stays derived; Info is then
         // replaced, never mutated in place.
-        var nodeCopy = (T)node with { };
-        nodeCopy.Info = node.Info with { UserName = userName };
+        var nodeCopy = (T)node with { Info = node.Info with { UserName = userName } };
 
         return nodeCopy;
     }
@@ -23,8 +22,7 @@ public static class NodeExtensions
     public static T SetIsEnabled<T>(this T node, bool isEnabled)
         where T : Node
     {
-        var nodeCopy = (T)node with { };
-        nodeCopy.Info = node.Info with { IsEnabled = isEnabled };
+        var nodeCopy = (T)node with { Info = node.Info with { IsEnabled = isEnabled } };
 
         return nodeCopy;
     }
@@ -32,8 +30,7 @@ public static class NodeExtensions
     public static T SetPosition<T>(this T node, Point position)
         where T : Node
     {
-        var nodeCopy = (T)node with { };
-        nodeCopy.Info = node.Info with { Position = position };
+        var nodeCopy = (T)node with { Info = node.Info with { Position = position } };
 
         return nodeCopy;
     }
@@ -45,8 +42,7 @@ public static class NodeExtensions
     public static T Move<T>(this T node, double deltaX, double deltaY)
         where T : Node
     {
-        var nodeCopy = (T)node with { };
-        nodeCopy.Info = node.Info with { Position = new Point(node.Info.Position.X + deltaX, node.Info.Position.Y + deltaY) };
+        var nodeCopy = (T)node with { Info = node.Info with { Position = new Point(node.Info.Position.X + deltaX, node.Info.Position.Y + deltaY) } };
 
         return nodeCopy;
     }
@@ -56,10 +52,9 @@ public static class NodeExtensions
         InputParameter inputParameter
     )
     {
-        var nodeCopy = node with { };
         // The immutable dictionary Add throws if the id is already present with a different value,
         // so ids must be unique.
-        nodeCopy.Inputs = node.Inputs.Add(inputParameter.Id, inputParameter);
+        var nodeCopy = node with { Inputs = node.Inputs.Add(inputParameter.Id, inputParameter) };
 
         return nodeCopy;
     }
@@ -69,8 +64,7 @@ public static class NodeExtensions
         InputParameter inputParameter
     )
     {
-        var nodeCopy = node with { };
-        nodeCopy.Inputs = node.Inputs.Add(inputParameter.Id, inputParameter);
+        var nodeCopy = node with { Inputs = node.Inputs.Add(inputParameter.Id, inputParameter) };
 
         return nodeCopy;
     }
@@ -81,8 +75,7 @@ public static class NodeExtensions
         // empty list starts at 1.
         var newId = node.Tests.Ids.Any() ? node.Tests.Ids.Max() + 1 : 1;
 
-        var nodeCopy = node with { };
-        nodeCopy.Tests = node.Tests.Add(newId, new AssertTest(expressionText, errorMessage));
+        var nodeCopy = node with { Tests = node.Tests.Add(newId, new AssertTest(expressionText, errorMessage)) };
 
         return nodeCopy;
     }
@@ -93,13 +86,12 @@ public static class NodeExtensions
         object parameterValue
     )
     {
-        var nodeCopy = node with { };
         // Throws if an override for this parameter already exists with a different value; this
         // adds rather than replaces.
-        nodeCopy.ParameterValueOverrides = node.ParameterValueOverrides.Add(
+        var nodeCopy = node with { ParameterValueOverrides = node.ParameterValueOverrides.Add(
             parameterId,
             parameterValue
-        );
+        ) };
 
         return nodeCopy;
     }
@@ -109,8 +101,7 @@ public static class NodeExtensions
         InputParameter inputParameter
     )
     {
-        var nodeCopy = node with { };
-        nodeCopy.Inputs = node.Inputs.Add(inputParameter.Id, inputParameter);
+        var nodeCopy = node with { Inputs = node.Inputs.Add(inputParameter.Id, inputParameter) };
 
         return nodeCopy;
     }
@@ -120,8 +111,7 @@ public static class NodeExtensions
         OutputParameter outputParameter
     )
     {
-        var nodeCopy = node with { };
-        nodeCopy.Outputs = node.Outputs.Add(outputParameter.Id, outputParameter);
+        var nodeCopy = node with { Outputs = node.Outputs.Add(outputParameter.Id, outputParameter) };
 
         return nodeCopy;
     }
@@ -132,19 +122,17 @@ public static class NodeExtensions
         object parameterValue
     )
     {
-        var nodeCopy = node with { };
-        nodeCopy.ParameterValueOverrides = node.ParameterValueOverrides.Add(
+        var nodeCopy = node with { ParameterValueOverrides = node.ParameterValueOverrides.Add(
             parameterId,
             parameterValue
-        );
+        ) };
 
         return nodeCopy;
     }
 
     public static Node.LabelList AddLabels(this Node.LabelList node, params string[] labels)
     {
-        var nodeCopy = node with { };
-        nodeCopy.Labels = node.Labels.AddRange(labels);
+        var nodeCopy = node with { Labels = node.Labels.AddRange(labels) };
 
         return nodeCopy;
     }

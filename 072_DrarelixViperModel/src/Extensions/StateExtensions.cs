@@ -50,8 +50,8 @@ public static class StateExtensions
             : null;
 
         return new CompoundUnitDocumentContext(
-            ProjectContext: project,
-            UnitDocumentState: unitDocumentState,
+            Project: project,
+            State: unitDocumentState,
             LinkContext: context, // Unit context, if linking has been performed
             state.UserSettings,
             state.Hardware

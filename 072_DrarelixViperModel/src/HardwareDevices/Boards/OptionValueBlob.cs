@@ -1,4 +1,3 @@
-using Drarelix.Viper.Core.Domain;
 using System;
 using System.Collections;
 using System.Runtime.Serialization;

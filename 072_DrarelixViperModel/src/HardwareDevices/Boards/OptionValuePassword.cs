@@ -1,4 +1,3 @@
-using Drarelix.Viper.Core.Domain;
 using System.Runtime.Serialization;
 
 namespace Drarelix.Viper.Model.HardwareDevices.Boards
