@@ -3,7 +3,7 @@ using MiveLia.Viper.ViewModels.Graph.Connectors;
 using MiveLia.Viper.ViewModels.Graph.Nodes;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Model.Parameter;
 using System;
 using System.Collections.Immutable;

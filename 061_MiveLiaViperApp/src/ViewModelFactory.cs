@@ -9,7 +9,7 @@ using MiveLia.Viper.ViewModels.UnitUsageTree;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.Extensions;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 
 namespace MiveLia.Viper.App;
 

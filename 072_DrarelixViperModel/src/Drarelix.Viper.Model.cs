@@ -48,7 +48,8 @@ public record UserSettings(
 {
     public static readonly UserSettings Default = new(
         ShowDefaultConnectors: true,
-        ExecuteRemoteDialogHost: "203.0.113.4",
+        // Points at this machine; the board address is set in the execute remote dialog.
+        ExecuteRemoteDialogHost: "127.0.0.1",
         ExecuteRemoteDialogPort: 10234,
         ExecuteRemoteDialogUser: "pi",
         ExecuteRemoteDialogLocation: "~/MiveLiaServer",

@@ -77,7 +77,7 @@ public class RemoteDeploymentService : IRemoteDeploymentService
         
         IProcess deployProcess = processFactory.CreateBuiltInShellCommandProcess(tempDir, commandLine, false);
         deployProcess.Start();
-        ProcessResult result = await deployProcess.WaitForExitAsync(cancellationToken);
+        ProcessExecutionResult result = await deployProcess.WaitForExitAsync(cancellationToken);
 
         // Any nonzero exit code is reported only as a generic failure, without the process output.
         if (result.ExitCode != 0)

@@ -5,7 +5,7 @@ using Brirotra;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 
 namespace  Drarelix.Viper.Services.Api;
 /// <summary>

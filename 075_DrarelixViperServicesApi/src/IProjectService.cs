@@ -3,7 +3,7 @@ using System.Collections.Immutable;
 using System.Threading.Tasks;
 using Brirotra;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 
 namespace  Drarelix.Viper.Services.Api;
 /// <summary>

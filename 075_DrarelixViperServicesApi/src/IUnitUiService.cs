@@ -2,7 +2,7 @@ using System.Threading.Tasks;
 using Drarelix.Viper.Api;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 
 namespace  Drarelix.Viper.Services.Api;
 /// <summary>
@@ -40,7 +40,7 @@ public interface IUnitUiService
     Task ExecuteUiCommandAsync(
         LinkResults linkResults,
         LinkedNodePath linkedNodePath,
-        Unit unitNode,
+        Node.Unit unitNode,
         UiCommand uiCommand,
         Action<INodeUiStateSnapshot, Action<INodeUiTransaction>> dispatchTransaction);
 }

@@ -27,7 +27,7 @@ namespace MiveLia.Modules.ViperProject.Properties {
 
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("203.0.113.4")]
+        [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1")]
         public string ExecuteRemoteDialog_Host {
             get {
                 return ((string)(this["ExecuteRemoteDialog_Host"]));

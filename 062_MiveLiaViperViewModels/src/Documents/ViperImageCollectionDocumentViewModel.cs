@@ -4,7 +4,7 @@ using System.Reactive.Linq;
 using Brirotra;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Document;
+using static Drarelix.Viper.Model.Document;
 using Drarelix.Viper.Model.HardwareDevices.Cameras;
 using GalnoZo.Embryo.ReactiveUI;
 

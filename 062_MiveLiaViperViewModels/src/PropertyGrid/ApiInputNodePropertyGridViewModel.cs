@@ -6,7 +6,7 @@ using System.Linq;
 using System.Reactive.Linq;
 using MiveLia.Viper.ViewModels.Graph.Nodes;
 using Drarelix.Viper.Core;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Modules.PropertiesTool.Api;
 using Drarelix.Viper.Model;
 using GalnoZo.Embryo.ReactiveUI;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Reactive.Linq;
 using MiveLia.Viper.ViewModels.Graph.Nodes;
 using Drarelix.Viper.Core;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Modules.PropertiesTool.Api;
 using Drarelix.Viper.Model;
 using GalnoZo.Embryo.ReactiveUI;

@@ -4,7 +4,7 @@ using MiveLia.Viper.ViewModels.Graph.Nodes;
 using Drarelix.Viper;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using System;
 using System.ComponentModel;
 using System.Reactive.Linq;

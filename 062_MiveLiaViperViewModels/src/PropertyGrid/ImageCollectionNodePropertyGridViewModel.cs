@@ -5,7 +5,7 @@ using System.Reactive.Linq;
 using Brirotra;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Modules.PropertiesTool.Api;
 using MiveLia.Viper.ViewModels.Graph.Nodes;
 using GalnoZo.Embryo.ReactiveUI;

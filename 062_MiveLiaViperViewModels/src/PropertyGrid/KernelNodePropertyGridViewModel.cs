@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Reactive.Linq;
 using QuaneniaSoftware.Windows.Controls.Grids.PropertyData;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Modules.PropertiesTool.Api;
 using MiveLia.Viper.ViewModels.Graph.Nodes;
 using Prism.Commands;

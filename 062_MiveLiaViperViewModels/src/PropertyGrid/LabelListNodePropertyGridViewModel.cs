@@ -6,7 +6,7 @@ using QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors;
 using Brirotra;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Modules.PropertiesTool.Api;
 using MiveLia.Viper.ViewModels.Graph.Nodes;
 using System.ComponentModel.DataAnnotations;

@@ -8,7 +8,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid
     using QuaneniaSoftware.Windows.Controls.Grids.PropertyData;
     using Drarelix.Viper.Core;
     using Drarelix.Viper.Model;
-    using Drarelix.Viper.Model.Node;
+    using static Drarelix.Viper.Model.Node;
     using MiveLia.Modules.PropertiesTool.Api;
     using MiveLia.Viper.ViewModels.Graph.Nodes;
     using MiveLia.Viper.ViewModels.PropertyGrid.ParameterValueContracts;

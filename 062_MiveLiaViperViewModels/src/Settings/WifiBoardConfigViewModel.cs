@@ -18,7 +18,7 @@ public class WifiBoardConfigViewModel : BindableBase
     }
 
 
-    private string _address = "192.168.0.1";
+    private string _address = "127.0.0.1";
     public string Address
     {
         get => _address;

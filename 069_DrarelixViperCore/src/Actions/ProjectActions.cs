@@ -3,9 +3,9 @@ using Brirotra;
 using Drarelix.Viper.Api.Extensibility;
 using Drarelix.Viper.Core.Actions.Tasks;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Document;
+using static Drarelix.Viper.Model.Document;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 
 namespace Drarelix.Viper.Core.Actions;
 

@@ -4,7 +4,7 @@ using Drarelix.Viper.Infrastructure.Api;
 using Drarelix.Viper.Infrastructure.Api.Build;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Services.Api;
 using Drarelix.Viper.Services.Api.StreamingProtocol;
 using System;

@@ -3,7 +3,7 @@ using GalnoZo.Embryo.ReactiveUI;
 using Brirotra.GraphView.Api;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Viper.ViewModels.Graph.Connectors;
 using System;
 using System.Collections.Generic;

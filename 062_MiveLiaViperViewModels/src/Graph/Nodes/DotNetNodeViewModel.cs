@@ -5,7 +5,7 @@ using GalnoZo.Embryo.Core;
 using GalnoZo.Embryo.ReactiveUI;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Viper.ViewModels.Graph.Connectors;
 using MiveLia.Viper.ViewModels.Menu;
 using Brirotra.GraphView.Api;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using GalnoZo.Embryo.ReactiveUI;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using MiveLia.Viper.ViewModels.Graph.Connectors;
 using Prism.Commands;
 using Brirotra.GraphView.Api;

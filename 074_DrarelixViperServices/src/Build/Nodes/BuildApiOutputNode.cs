@@ -2,7 +2,7 @@ using System.Text;
 
 using Drarelix.Viper.Api;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Object.Functions;
 

@@ -1,7 +1,7 @@
 using System.Text;
 
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Parser;
 
 namespace Drarelix.Viper.Services.Build.Nodes;

@@ -1,4 +1,4 @@
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 
 namespace Drarelix.Viper.Services.Build.Nodes;
 

@@ -1,5 +1,5 @@
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 using Drarelix.Viper.Services.Serialization.CompoundUnit.Nodes;
 using Drarelix.Viper.Services.Serialization.Helpers;
 using System.Collections.Generic;

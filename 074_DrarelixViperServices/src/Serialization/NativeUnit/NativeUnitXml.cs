@@ -9,7 +9,7 @@ using Brirotra;
 using Drarelix.Viper.Fragments;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.Deprecated;
-using Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Unit;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Object.Functions;
 using Drarelix.Viper.Object.Functions.ImplementationConstraints;

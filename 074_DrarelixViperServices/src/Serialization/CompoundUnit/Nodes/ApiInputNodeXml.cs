@@ -4,7 +4,7 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Brirotra;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Services.Serialization.Helpers;
 

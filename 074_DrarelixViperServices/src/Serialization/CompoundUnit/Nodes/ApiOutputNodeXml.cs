@@ -2,7 +2,7 @@ using System;
 using System.Xml.Linq;
 using System.Xml.XPath;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 
 namespace Drarelix.Viper.Services.Serialization.CompoundUnit.Nodes;
 

@@ -1,6 +1,6 @@
 using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using System.Xml.Linq;
 using System.Xml.XPath;
 

@@ -1,6 +1,6 @@
 using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Services.Serialization.Helpers;
 using System.Xml.Linq;
 

@@ -1,7 +1,7 @@
 using GalnoZo.Embryo.Entities;
 using Brirotra.Xml;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Node;
+using static Drarelix.Viper.Model.Node;
 using Drarelix.Viper.Services.Serialization.Helpers;
 using System.Xml.Linq;
 using System.Xml.XPath;
