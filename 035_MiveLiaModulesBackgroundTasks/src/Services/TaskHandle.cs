@@ -1,5 +1,5 @@
 using MiveLia.Modules.BackgroundTasks.Api;
-using MiveLia.Modules.BackgroundTasks.Api.Services;
+using static MiveLia.Modules.BackgroundTasks.Api.Services;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf;
 using MiveLia.Wpf.Utils;
