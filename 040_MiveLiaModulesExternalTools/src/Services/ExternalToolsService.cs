@@ -175,7 +175,7 @@ namespace MiveLia.Modules.ExternalTools.Services
                                     envItems.Remove(existing);
                                 }
 
-                                envItems.Add(new EnvironmentVariable(variableName, expandedValue, VariableAssignment.Overwrite));
+                                envItems.Add(new EnvironmentVariable(variableName, expandedValue, VariableAssignment.Replace));
                             }
                             if (keyAndValue[0].Equals("PythonPath"))
                             {
@@ -187,7 +187,7 @@ namespace MiveLia.Modules.ExternalTools.Services
                                     envItems.Remove(existing);
                                 }
 
-                                envItems.Add(new EnvironmentVariable(variableName, expandedValue, VariableAssignment.Overwrite));
+                                envItems.Add(new EnvironmentVariable(variableName, expandedValue, VariableAssignment.Replace));
                             }
                         }
 
@@ -233,7 +233,7 @@ namespace MiveLia.Modules.ExternalTools.Services
                 var item = new EnvironmentVariable(
                     element.GetStringValue("Name"),
                     Environment.ExpandEnvironmentVariables(element.GetStringValue("Value") ?? ""),
-                    element.GetEnumValue("Assignment", () => VariableAssignment.Overwrite));
+                    element.GetEnumValue("Assignment", () => VariableAssignment.Replace));
                 variables.Add(item);
             }
             var loadOldData = LoadInstallerGeneratedSettings(items, variables);
@@ -322,10 +322,10 @@ namespace MiveLia.Modules.ExternalTools.Services
                 {
                     switch (item.Assignment)
                     {
-                        case VariableAssignment.Overwrite:
+                        case VariableAssignment.Replace:
                             psi.EnvironmentVariables[item.Name] = item.Value;
                             break;
-                        case VariableAssignment.Prepend:
+                        case VariableAssignment.Append:
                             psi.EnvironmentVariables[item.Name] += item.Value;
                             break;
                         default:
@@ -343,25 +343,25 @@ namespace MiveLia.Modules.ExternalTools.Services
                             psi.Arguments = command.Substring(Math.Min(match.Value.Length + 1, command.Length)).Trim().Replace('\\', '/');
                         }
                         break;
-                    case ExecuteCommandShell.Cmd:
+                    case ExecuteCommandShell.CmdKeep:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/K \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.CmdEx:
+                    case ExecuteCommandShell.CmdClose:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/C \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.CmdDelayed:
+                    case ExecuteCommandShell.CmdVarExpKeep:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/V:ON /K \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.CmdExDelayed:
+                    case ExecuteCommandShell.CmdVarExpClose:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/V:ON /C \"" + command + "\"";
                         break;
 
 
-                    case ExecuteCommandShell.BashLoginWithCygterm:
+                    case ExecuteCommandShell.BuiltInKeep:
                         psi.FileName = "%STUDIO_CYG_BIN%\\bash";
                         psi.Arguments = "--login";
                         if (!string.IsNullOrWhiteSpace(command))
@@ -434,10 +434,10 @@ namespace MiveLia.Modules.ExternalTools.Services
                 {
                     switch (item.Assignment)
                     {
-                        case VariableAssignment.Overwrite:
+                        case VariableAssignment.Replace:
                             psi.EnvironmentVariables[item.Name] = item.Value;
                             break;
-                        case VariableAssignment.Prepend:
+                        case VariableAssignment.Append:
                             psi.EnvironmentVariables[item.Name] += item.Value;
                             break;
                         default:
@@ -455,23 +455,23 @@ namespace MiveLia.Modules.ExternalTools.Services
                             psi.Arguments = command.Substring(Math.Min(match.Value.Length + 1, command.Length)).Trim().Replace('\\', '/');
                         }
                         break;
-                    case ExecuteCommandShell.Cmd:
+                    case ExecuteCommandShell.CmdKeep:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/K \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.CmdEx:
+                    case ExecuteCommandShell.CmdClose:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/C \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.CmdDelayed:
+                    case ExecuteCommandShell.CmdVarExpKeep:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/V:ON /K \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.CmdExDelayed:
+                    case ExecuteCommandShell.CmdVarExpClose:
                         psi.FileName = "cmd.exe";
                         psi.Arguments = "/V:ON /C \"" + command + "\"";
                         break;
-                    case ExecuteCommandShell.BashWithCygterm:
+                    case ExecuteCommandShell.BuiltInClose:
                         psi.FileName = "%STUDIO_CYG_BIN%\\mintty.exe";
                         psi.Arguments = "--dir \"" + workingDirectory + "\" -h error -e '%STUDIO_CYG_BIN%\\bash' --login";
                         if (!string.IsNullOrWhiteSpace(command))
@@ -479,7 +479,7 @@ namespace MiveLia.Modules.ExternalTools.Services
                             psi.Arguments = psi.Arguments + $" -c '{command}'";
                         }
                         break;
-                    case ExecuteCommandShell.BashLoginWithCygterm:
+                    case ExecuteCommandShell.BuiltInKeep:
                         psi.FileName = "%STUDIO_CYG_BIN%\\mintty.exe";
                         psi.Arguments = "--dir \"" + workingDirectory + "\" -h always -e '%STUDIO_CYG_BIN%\\bash' --login";
                         if (!string.IsNullOrWhiteSpace(command))

@@ -40,7 +40,7 @@ namespace MiveLia.Modules.ExternalTools.ViewModels.Dialogs
         void NewRow()
         {
             // A new row gets a placeholder name so it is not blank in the grid.
-            Display.Add(new EnvironmentVariableViewModel("NewVariable", "", VariableAssignment.None));
+            Display.Add(new EnvironmentVariableViewModel("NewVariable", "", VariableAssignment.Replace));
         }
 
         void OnAcceptDialog()

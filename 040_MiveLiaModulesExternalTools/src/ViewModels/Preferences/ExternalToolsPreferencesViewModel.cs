@@ -101,10 +101,10 @@ namespace MiveLia.Modules.ExternalTools.ViewModels.Preferences
             Shells = new ObservableCollection<NamedExecuteCommandShell>
             {
                 new NamedExecuteCommandShell(ExecuteCommandShell.None, "None"),
-                new NamedExecuteCommandShell(ExecuteCommandShell.Cygwin, "Cygwin (close)"),
-                new NamedExecuteCommandShell(ExecuteCommandShell.CygwinNoclose, "Cygwin (keep)"),
-                new NamedExecuteCommandShell(ExecuteCommandShell.Cmd, "Cmd (close)"),
-                new NamedExecuteCommandShell(ExecuteCommandShell.CmdNoclose, "Cmd (keep)")
+                new NamedExecuteCommandShell(ExecuteCommandShell.BuiltInClose, "Cygwin (close)"),
+                new NamedExecuteCommandShell(ExecuteCommandShell.BuiltInKeep, "Cygwin (keep)"),
+                new NamedExecuteCommandShell(ExecuteCommandShell.CmdClose, "Cmd (close)"),
+                new NamedExecuteCommandShell(ExecuteCommandShell.CmdKeep, "Cmd (keep)")
             };
 
             // Opening the dialog is left to the service, so this panel holds no copy of the
@@ -126,7 +126,7 @@ namespace MiveLia.Modules.ExternalTools.ViewModels.Preferences
         {
             // New tools start empty, use the Cygwin shell that keeps its window open, and go on
             // the file menu.
-            Tools.Add(new ExternalToolMenuItem("", "", "", ExecuteCommandShell.CygwinNoclose, false, "/Explorer/FileMenu"));
+            Tools.Add(new ExternalToolMenuItem("", "", "", ExecuteCommandShell.BuiltInKeep, false, "/Explorer/FileMenu"));
         }
 
         public IEnumerable<ContextMenuContextViewModel> TargetMenus { get; }
