@@ -1,0 +1,65 @@
+using System.Windows;
+using Brirotra.Logger;
+using MiveLia.Modules.BackgroundTasks;
+using MiveLia.Shell.Api.Services;
+using MiveLia.Shell.Services;
+using MiveLia.Shell.ViewModels;
+using MiveLia.Shell.Views;
+using MiveLia.Wpf.Constants;
+using MiveLia.Wpf.Dialogs;
+using Prism;
+using Prism.Ioc;
+using Prism.Modularity;
+
+namespace MiveLia.Shell;
+
+/// <summary>
+/// The studio: registers the shell services, shows the main window and loads the modules.
+/// </summary>
+public partial class App : PrismApplication
+{
+    private string[] _args = Array.Empty<string>();
+
+    protected override void OnStartup(StartupEventArgs e)
+    {
+        _args = e.Args;
+        base.OnStartup(e);
+    }
+
+    protected override void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry.RegisterSingleton<IDocumentService, DocumentService>();
+        containerRegistry.RegisterSingleton<IPreferencesService, PreferencesService>();
+        containerRegistry.RegisterSingleton<IResourceService, ResourceService>();
+        containerRegistry.RegisterSingleton<ISystemDialogService, SystemDialogService>();
+        containerRegistry.RegisterSingleton<IOutputWindowService, OutputWindowService>();
+        containerRegistry.RegisterSingleton<ILoggerService, LoggerService>();
+        containerRegistry.RegisterSingleton<IProcessService, ProcessService>();
+
+        containerRegistry.RegisterDialog<MessageBoxDialog, MessageBoxDialogViewModel>(DialogNames.MessageBoxDialog);
+        containerRegistry.RegisterDialog<PreferencesDialog, PreferencesDialogViewModel>(PreferencesService.PreferencesDialog);
+
+        // Messages written through AppLog reach the logger service and the output pane.
+        AppLog.Instance = (ILogger)ContainerLocator.Container.Resolve<ILoggerService>();
+    }
+
+    /// <summary>
+    /// Modules are listed so that each comes after the modules whose services it resolves while it
+    /// initialises.
+    /// </summary>
+    protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
+    {
+        moduleCatalog.AddModule<BackgroundTasksModule>();
+    }
+
+    protected override Window CreateShell() => Container.Resolve<MainWindow>();
+
+    protected override void OnInitialized()
+    {
+        base.OnInitialized();
+
+        // Command line arguments (a file, or "--workspace <path>") go to the modules that open them.
+        if (_args.Length > 0)
+            ((ProcessService)Container.Resolve<IProcessService>()).RaiseProcessArguments(string.Join(" ", _args));
+    }
+}
