@@ -1,6 +1,5 @@
 using QuaneniaSoftware.Shell;
 using MiveLia.Modules.ExternalTools.Api;
-using MiveLia.Modules.ExternalTools.Api.Dialogs;
 using MiveLia.Modules.ExternalTools.Properties;
 using MiveLia.Modules.SolutionExplorer.Api;
 using MiveLia.Shell.Api.Services;

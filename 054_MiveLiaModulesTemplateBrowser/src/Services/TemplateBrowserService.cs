@@ -85,7 +85,8 @@ namespace MiveLia.Modules.TemplateBrowser.Services
 
         public event EventHandler<StarterProjectCreatedEventArgs> ProjectCreated;
 
-        const string _dataUrl = "https://api.vendor.example/v1/Data/Object";
+        // A setting, pointing at this machine by default (was the vendor's server).
+        static string _dataUrl => Properties.Settings.Default.TemplatesDataUrl;
         private readonly List<ProjectTemplate> _builtInProjectTemplates;
 
         public TemplateBrowserService(ISystemDialogService dialogService)
@@ -129,9 +130,9 @@ namespace MiveLia.Modules.TemplateBrowser.Services
         {
             // The project meta describes all projects that can be created
             var xmlDoc = new XmlDocument();
-            // Only https and resource URLs are accepted; anything else throws, which the dialog
+            // Only https, this machine's http and resource URLs are accepted; anything else throws, which the dialog
             // reports as a fetch failure.
-            if (TemplatesMetaUrl.StartsWith("https://"))
+            if (TemplatesMetaUrl.StartsWith("https://") || TemplatesMetaUrl.StartsWith("http://localhost"))
             {
                 using (var client = new WebClient())
                 {

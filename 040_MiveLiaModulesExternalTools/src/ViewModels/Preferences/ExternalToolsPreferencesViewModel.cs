@@ -6,7 +6,6 @@ using Prism.Commands;
 using Prism.Events;
 using Prism.Mvvm;
 
-using MiveLia.Shell.Api.Events;
 using MiveLia.Shell.Api.Services;
 using System.Windows.Media;
 using MiveLia.Wpf.Utils;

@@ -1,0 +1,29 @@
+using System.Windows;
+using System.Windows.Controls;
+using MiveLia.Modules.TemplateBrowser.Services;
+using MiveLia.Modules.TemplateBrowser.ViewModels.Dialogs;
+
+namespace MiveLia.Modules.TemplateBrowser.Views.Dialogs
+{
+    /// <summary>
+    /// View of <see cref="NewFileDialogViewModel"/>.
+    /// </summary>
+    internal partial class NewFileDialog : UserControl
+    {
+        public NewFileDialog()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// A tree view's selection cannot be bound, so the picked folder is handed on here.
+        /// </summary>
+        private void OnSelectedFolderChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
+        {
+            if (DataContext is NewFileDialogViewModel viewModel && e.NewValue is FileTemplateFolderNode folder)
+            {
+                viewModel.SelectedFolder = folder;
+            }
+        }
+    }
+}
