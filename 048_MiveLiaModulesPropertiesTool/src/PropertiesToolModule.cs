@@ -1,7 +1,6 @@
 using System;
-using QuaneniaSoftware.Windows.Extensions;
 using MiveLia.Modules.PropertiesTool.Api;
-using MiveLia.Modules.PropertiesTool.Api.Services;
+using static MiveLia.Modules.PropertiesTool.Api.Services;
 using MiveLia.Modules.PropertiesTool.Properties;
 using MiveLia.Modules.PropertiesTool.Services;
 using MiveLia.Modules.PropertiesTool.ViewModels;

@@ -80,7 +80,7 @@ namespace MiveLia.Modules.PropertiesTool.Services
             }
             else if (Settings.Default.FlashTabWhenUpdated)
             {
-                _tab.TabFlashMode = TabFlashMode.Red;
+                _tab.TabFlashMode = TabFlashMode.Blink;
                 _tabFlashTimer.Start();
 
                 if (_preferencesService.ForceActivateToolWindows)
@@ -92,13 +92,13 @@ namespace MiveLia.Modules.PropertiesTool.Services
                     if (_documentService.ActiveDocument?.IsActive == true)
                     {
                         _tab.IsActive = true;
-                        _tab.State = ToolState.Opened;
+                        _tab.State = ToolState.Docked;
                         _documentService.ActiveDocument.IsActive = true;
                     }
                     else
                     {
                         _tab.IsActive = true;
-                        _tab.State = ToolState.Opened;
+                        _tab.State = ToolState.Docked;
                     }
                 }
             }

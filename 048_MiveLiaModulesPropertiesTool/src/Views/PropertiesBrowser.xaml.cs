@@ -8,7 +8,7 @@ using System.Windows.Data;
 using QuaneniaSoftware.Windows.Controls.Editors;
 using QuaneniaSoftware.Windows.Controls.Grids;
 using MiveLia.Modules.PropertiesTool.Api;
-using MiveLia.Modules.PropertiesTool.Api.Services;
+using static MiveLia.Modules.PropertiesTool.Api.Services;
 using MiveLia.Modules.PropertiesTool.Model;
 using MiveLia.Wpf.Utils;
 

@@ -1,0 +1,18 @@
+// Stand-in for members of the suite's editor collections that the shell's modules call (issue D1).
+namespace QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors
+{
+    public static class EditorCollectionForShellExtensions
+    {
+        public static void AddRange(this PropertyEditorCollection collection, IEnumerable<PropertyEditor> items)
+        {
+            foreach (var item in items)
+                collection.Add(item);
+        }
+
+        public static void AddRange(this CategoryEditorCollection collection, IEnumerable<CategoryEditor> items)
+        {
+            foreach (var item in items)
+                collection.Add(item);
+        }
+    }
+}
