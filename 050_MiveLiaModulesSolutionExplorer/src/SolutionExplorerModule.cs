@@ -2,18 +2,19 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using MiveLia.Modules.SolutionExplorer.Api;
-using MiveLia.Modules.SolutionExplorer.Api.Services;
+using static MiveLia.Modules.SolutionExplorer.Api.Services;
 using MiveLia.Modules.SolutionExplorer.Properties;
+using MiveLia.Modules.SolutionExplorer.Services;
+using MiveLia.Modules.SolutionExplorer.ViewModels.Dialogs;
+using MiveLia.Modules.SolutionExplorer.Views.Dialogs;
 using MiveLia.Modules.SolutionExplorer.ViewModels.Preferences;
 using MiveLia.Modules.SolutionExplorer.ViewModels.ToolWindows;
 using MiveLia.Modules.SolutionExplorer.Views;
 using MiveLia.Modules.SolutionExplorer.Views.Preferences;
-using MiveLia.Shell.Api.Commands;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;
 using Prism.Ioc;
 using Prism.Modularity;
-using MenuItem = MiveLia.Shell.Api.Commands.MenuItem;
 
 namespace MiveLia.Modules.SolutionExplorer;
 
@@ -21,6 +22,13 @@ namespace MiveLia.Modules.SolutionExplorer;
 [ModuleDependency("TemplateBrowserModule")]
 public class SolutionExplorerModule : IModule
 {
+    public void RegisterTypes(IContainerRegistry containerRegistry)
+    {
+        containerRegistry.RegisterSingleton<ISolutionExplorerService, SolutionExplorerService>();
+        containerRegistry.RegisterDialog<OpenWithDialog, OpenWithDialogViewModel>("MiveLia/Modules/SolutionExplorer/Dialogs/OpenWithDialog");
+        containerRegistry.RegisterDialog<NewFileAssociationDialog, NewFileAssociationDialogViewModel>("MiveLia/Modules/SolutionExplorer/Dialogs/NewFileAssociationDialog");
+    }
+
     public void OnInitialized(IContainerProvider containerProvider)
     {
         // Upgrade copies settings saved by an earlier build of the app; clearing the flag and

@@ -52,7 +52,7 @@ public class SolutionExplorerMonitorEventArgs : EventArgs
         bool isDirectory,
         long size,
         DateTime modified,
-        string oldPath)
+        string oldPath = null)
     {
         Events = events;
         EventTime = eventTime;

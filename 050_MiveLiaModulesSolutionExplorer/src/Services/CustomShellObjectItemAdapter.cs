@@ -6,7 +6,6 @@ using Brirotra;
 using Brirotra.Logger;
 using MiveLia.Modules.SolutionExplorer.Api;
 using MiveLia.Modules.SolutionExplorer.Properties;
-using MiveLia.Modules.SolutionExplorer.ViewModels.Solution;
 using MiveLia.Modules.TemplateBrowser.Api;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;

@@ -19,13 +19,12 @@ using QuaneniaSoftware.Shell;
 using QuaneniaSoftware.Text;
 using QuaneniaSoftware.Text.Implementation;
 using QuaneniaSoftware.Windows.Controls.Shell;
-using QuaneniaSoftware.Windows.Extensions;
+using QuaneniaSoftware.Windows.Controls.SyntaxEditor;
 
 using Brirotra;
 using Brirotra.Logger;
 
 using MiveLia.Wpf.Utils;
-using MiveLia.Wpf.Services;
 using MiveLia.Shell.Api.Document;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Modules.SolutionExplorer.Api;
@@ -636,7 +635,7 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
         catch (Exception e)
         {
             _dialogService.ShowErrorDialog(e.Message);
-            AppLog.Write(nameof(SolutionExplorerService), e, Brirotra.Logger.Severity.E);
+            AppLog.Write(nameof(SolutionExplorerService), e, Brirotra.Logger.Severity.Error);
         }
         return null;
     }
@@ -813,7 +812,7 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
         catch (Exception e)
         {
             _dialogService.ShowErrorDialog(e.Message);
-            AppLog.Write(nameof(SolutionExplorerService), e, Severity.E);
+            AppLog.Write(nameof(SolutionExplorerService), e, Severity.Error);
         }
         return null;
     }

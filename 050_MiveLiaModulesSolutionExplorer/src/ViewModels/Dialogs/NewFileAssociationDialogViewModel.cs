@@ -1,5 +1,5 @@
 using MiveLia.Modules.SolutionExplorer.Api;
-using MiveLia.Modules.SolutionExplorer.Api.Services;
+using static MiveLia.Modules.SolutionExplorer.Api.Services;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;
 using Prism.Commands;

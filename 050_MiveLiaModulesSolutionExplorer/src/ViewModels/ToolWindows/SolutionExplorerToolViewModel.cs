@@ -1,6 +1,6 @@
 using System.Linq;
 using MiveLia.Modules.SolutionExplorer.Api;
-using MiveLia.Modules.SolutionExplorer.Api.Services;
+using static MiveLia.Modules.SolutionExplorer.Api.Services;
 using MiveLia.Modules.SolutionExplorer.Services;
 using MiveLia.Modules.SolutionExplorer.Utils;
 using MiveLia.Shell.Api.Document;
@@ -10,7 +10,6 @@ using Brirotra;
 using MiveLia.Wpf.Utils;
 using Microsoft.VisualBasic.FileIO;
 using Prism.Commands;
-using Prism.Container.Abstractions;
 using System.Windows.Input;
 using QuaneniaSoftware.Shell;
 using QuaneniaSoftware.Windows.Controls.Grids;

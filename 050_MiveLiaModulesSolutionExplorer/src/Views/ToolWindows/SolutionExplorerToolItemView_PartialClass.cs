@@ -2,7 +2,7 @@ using System.Windows;
 using QuaneniaSoftware.Windows.Controls.Grids;
 using QuaneniaSoftware.Windows.Controls.Shell;
 using MiveLia.Modules.SolutionExplorer.Api;
-using MiveLia.Modules.SolutionExplorer.Api.Services;
+using static MiveLia.Modules.SolutionExplorer.Api.Services;
 using MiveLia.Modules.SolutionExplorer.ViewModels.ToolWindows;
 
 namespace MiveLia.Modules.SolutionExplorer.Views.ToolWindows;
