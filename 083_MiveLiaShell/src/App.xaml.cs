@@ -1,6 +1,10 @@
 using System.Windows;
 using Brirotra.Logger;
 using MiveLia.Modules.BackgroundTasks;
+using MiveLia.Modules.ExternalTools;
+using MiveLia.Modules.PropertiesTool;
+using MiveLia.Modules.SolutionExplorer;
+using MiveLia.Modules.TemplateBrowser;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Shell.Services;
 using MiveLia.Shell.ViewModels;
@@ -50,6 +54,10 @@ public partial class App : PrismApplication
     protected override void ConfigureModuleCatalog(IModuleCatalog moduleCatalog)
     {
         moduleCatalog.AddModule<BackgroundTasksModule>();
+        moduleCatalog.AddModule<PropertiesToolModule>();
+        moduleCatalog.AddModule<TemplateBrowserModule>();
+        moduleCatalog.AddModule<SolutionExplorerModule>();
+        moduleCatalog.AddModule<ExternalToolsModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
