@@ -1,5 +1,3 @@
-using System.Windows.Input;
-
 namespace MiveLia.Modules.BackgroundTasks.Api;
 
 /// <summary>
@@ -13,11 +11,13 @@ public interface ITaskHandle : ITaskListItem
     new string Description { get; set; }
 
     /// <summary>
-    /// Progress from 0 to 1; zero or less shows an indeterminate bar.
+    /// Zero or less also makes the progress indeterminate.
     /// </summary>
-    double Progress { get; set; }
+    new double Progress { get; set; }
 
-    bool IsProgressIndeterminate { get; set; }
+    new bool IsProgressIndeterminate { get; set; }
+
+    new TaskStatus Status { get; }
 
     CancellationToken CancellationToken { get; }
 
@@ -28,13 +28,9 @@ public interface ITaskHandle : ITaskListItem
 
     bool IsCanceled { get; }
 
-    bool IsCancellable { get; }
-
     bool IsRunning { get; }
 
     bool ShouldWarnOnApplicationExit { get; }
-
-    ICommand CancelCommand { get; }
 
     /// <summary>
     /// Raised on the UI thread when the job has ended, in any way.
