@@ -1,6 +1,6 @@
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Shell.Api.Services;
-using MiveLia.Shell.Api.Services.Services;
+using static MiveLia.Shell.Api.Services.Services;
 using MiveLia.Track.Context;
 using Brirotra;
 using Brirotra.Io;

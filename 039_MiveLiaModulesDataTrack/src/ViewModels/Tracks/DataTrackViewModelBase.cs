@@ -14,7 +14,7 @@ using MiveLia.Modules.DataTrack.ViewModels.Visualizers;
 using MiveLia.Modules.PropertiesTool.Api;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Shell.Api.Services.Contracts;
-using MiveLia.Shell.Api.Services.Services;
+using static MiveLia.Shell.Api.Services.Services;
 using MiveLia.Track.Repositories;
 using Prism.Commands;
 using MiveLia.Wpf.Utils;
