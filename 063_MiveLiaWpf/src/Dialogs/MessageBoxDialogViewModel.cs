@@ -51,7 +51,6 @@ public class MessageBoxDialogViewModel : BindableBase, IDialogAware
 
     public void OnDialogClosed()
     {
-        RaisePropertyChanged(nameof(IsChecked));
     }
 
     public void OnDialogOpened(IDialogParameters parameters)
