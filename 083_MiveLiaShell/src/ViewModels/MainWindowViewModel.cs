@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using MiveLia.Modules.BackgroundTasks.Api;
+using MiveLia.Modules.SolutionExplorer.Api;
 using MiveLia.Shell.Api.Document;
 using MiveLia.Shell.Api.Services;
 using Prism.Commands;
@@ -35,6 +36,12 @@ internal class MainWindowViewModel : BindableBase
     /// </summary>
     public ITaskService TaskService => _container.IsRegistered(typeof(ITaskService)) ? _container.Resolve<ITaskService>() : null;
 
+    /// <summary>
+    /// The solution explorer once its module has registered it; shown in the menu bar as its File
+    /// menu through the module's template.
+    /// </summary>
+    public ISolutionExplorerService SolutionExplorerService => _container.IsRegistered(typeof(ISolutionExplorerService)) ? _container.Resolve<ISolutionExplorerService>() : null;
+
     public ICommand CloseDocumentCommand { get; }
 
     public ICommand ExitCommand { get; }
@@ -55,9 +62,13 @@ internal class MainWindowViewModel : BindableBase
     }
 
     /// <summary>
-    /// Called once the modules are loaded, so that the status bar picks up the task service.
+    /// Called once the modules are loaded, so that the menu and status bar pick up their services.
     /// </summary>
-    public void OnModulesLoaded() => RaisePropertyChanged(nameof(TaskService));
+    public void OnModulesLoaded()
+    {
+        RaisePropertyChanged(nameof(TaskService));
+        RaisePropertyChanged(nameof(SolutionExplorerService));
+    }
 
     private ICollectionView CreateToolView(params ToolDockSide[] sides)
     {
