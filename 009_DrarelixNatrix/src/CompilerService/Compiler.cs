@@ -108,7 +108,7 @@ namespace Drarelix.Natrix.CompilerService
 									$"[Quantization] {call.Key.GetShortSignature(call.Value)} {constraint.ToString(context)}");
 							case ConstraintResult.Warning:
 								Write($"[Quantization] {call.Key.GetShortSignature(call.Value)} {constraint.ToString(context)}",
-									Severity.Warning);
+									Severity.Warn);
 								break;
 							case ConstraintResult.Accepted:
 								break;

@@ -148,7 +148,7 @@ public class QErrorCheckInjector
             var sarg = (GetOrCreateShadowExpression(ca.Value));
             var parg = param.Assignment;
             // Each parameter must be assigned a global-segment buffer; anything else throws.
-            if (parg == null || parg.Segment != MemorySegment.Global) {
+            if (parg == null || parg.Segment != MemorySegment.Stack) {
                 throw new Exception();
             }
             var pparg = (IArrayBuffer)GetOrCreateShadowExpression(param.Assignment);

@@ -3,6 +3,6 @@ using Brirotra.Logger;
 namespace Drarelix.Natrix.CompilerService;
 
 /// <summary>
-/// Severity defaults to Warning when the caller leaves it out.
+/// Severity defaults to Warn when the caller leaves it out.
 /// </summary>
-public delegate void WriteLog(string message, Severity severity = Severity.Warning);
+public delegate void WriteLog(string message, Severity severity = Severity.Warn);

@@ -31,12 +31,12 @@ namespace Drarelix.Natrix.Factory
         {
             if (input)
             {
-                factory.InputScope.Variables.TryGetValue(pipe, out IExpression quantized_input, resolve: true);
+                factory.InputScope.Variables.TryGetValue(pipe, out IExpression quantized_input, first: true);
                 return (IArrayBuffer)quantized_input;
             }
             else
             {
-                factory.OutputScope.Variables.TryGetValue(pipe, out IExpression quantized_input, resolve: false);
+                factory.OutputScope.Variables.TryGetValue(pipe, out IExpression quantized_input, first: false);
                 return (IArrayBuffer)quantized_input;
             }
         }

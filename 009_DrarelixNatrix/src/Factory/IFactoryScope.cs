@@ -1,6 +1,7 @@
 using Drarelix.Natrix.Object;
 using Drarelix.Natrix.Object.Expressions;
 using Drarelix.Natrix.Object.Functions;
+using ValueType = Drarelix.Natrix.Object.ValueType;
 
 namespace Drarelix.Natrix.Factory;
 

@@ -74,7 +74,7 @@ namespace Drarelix.Natrix.Factory
         public IArrayBuffer CreatePipe(Shape inputShape, ValueType inputType, string pipe = "data")
         {
             // if loaded buffer is not found create new buffer
-            if (!Variables.TryGetValue(pipe, out var input, resolve: false) || input == null)
+            if (!Variables.TryGetValue(pipe, out var input, first: false) || input == null)
             {
                 var data = _inputScope.DeclareBuffer(shape: inputShape, type: inputType);
                 Variables[pipe] = data;
@@ -149,7 +149,7 @@ namespace Drarelix.Natrix.Factory
                         // A distinct output buffer is needed because copying a buffer onto itself
                         // would declare the same buffer as both in and out.
                         if (input == output)
-                            output = new ArrayBuffer(IdFactory.NextId(), output.Shape, output.Type);
+                            output = new ArrayBuffer(IdFactory.NextId(), output.Shape, output.Type, MemorySegment.Buffer);
 
                         _outputScope.DeclareOutputParameter(item.Item1 + "_out", output);
 

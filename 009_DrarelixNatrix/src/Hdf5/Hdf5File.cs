@@ -24,7 +24,7 @@ namespace Drarelix.Natrix.Hdf5
 
         public void ThrowParseException(string message)
         {
-            throw new FileParseException(message, _filePath, 0, 0);
+            throw new FileParseException(message, _filePath, 0, 0, null);
         }
 
         public string? GetAttributeString(string path, string attributeName)

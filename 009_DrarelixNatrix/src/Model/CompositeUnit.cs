@@ -1,5 +1,4 @@
 using Drarelix.Natrix.Object.Functions;
-using Drarelix.Natrix.Object.Functions.Metadata;
 using Drarelix.Natrix.Object.Statements;
 using Drarelix.Natrix.Utils;
 

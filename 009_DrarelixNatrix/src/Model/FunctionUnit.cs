@@ -1,5 +1,4 @@
 using Drarelix.Natrix.Object.Functions;
-using Drarelix.Natrix.Object.Functions.Metadata;
 using Drarelix.Natrix.Utils;
 
 namespace Drarelix.Natrix.Model;

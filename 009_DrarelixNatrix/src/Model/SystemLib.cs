@@ -1,4 +1,3 @@
-using Drarelix.Natrix.Object.Functions.Metadata;
 using Drarelix.Natrix.Utils;
 
 namespace Drarelix.Natrix.Model

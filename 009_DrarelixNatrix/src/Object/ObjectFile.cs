@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Drarelix.Natrix.Common;
 using Drarelix.Natrix.Object.Functions;
 using Drarelix.Natrix.Object.Expressions;
 

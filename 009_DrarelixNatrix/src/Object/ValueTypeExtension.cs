@@ -15,7 +15,7 @@ namespace Drarelix.Natrix.Object
         /// <summary>
         /// Trying to convert from string to valuetype.
         /// </summary>
-        public static bool TryParseShortName(string type, out ValueType result)
+        public static bool TryParseShortName(this string type, out ValueType result)
         {
             // Matching is case-insensitive and a leading "System." is dropped, so "System.Single",
             // "SINGLE" and "f32" all give Float32; a null name falls to the default branch and

@@ -166,10 +166,10 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
                             element.GetStringAttribute("pipe"),
-                            element.GetStringAttribute("shape", () =>
+                            element.GetStringAttribute("shape", null, () =>
                             {
                                 // This missing-shape case throws ArgumentNullException, while
                                 // OutputSocket throws FormatException; callers that catch only
@@ -186,10 +186,10 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetStringAttribute("shape", () => throw new FormatException($"Unit {unit.Key}: <OutputSocket> requires shape parameter")),
-                            element.GetStringAttribute("type", () => throw new FormatException($"Unit {unit.Key}: <OutputSocket> requires type parameter")),
+                            element.GetStringAttribute("shape", null, () => throw new FormatException($"Unit {unit.Key}: <OutputSocket> requires shape parameter")),
+                            element.GetStringAttribute("type", null, () => throw new FormatException($"Unit {unit.Key}: <OutputSocket> requires type parameter")),
                             element.GetStringAttribute("rate"),
                             element.GetStringAttribute("conditional"),
                             element.GetStringAttribute("pipe")));
@@ -199,7 +199,7 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
                             element.GetStringAttribute("pipe"),
                             element.GetBoolAttribute("optional")));
@@ -209,12 +209,12 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
                             element.GetInt32Attribute("default"),
-                            element.GetInt32Attribute("min", () => int.MinValue),
-                            element.GetInt32Attribute("max", () => int.MaxValue),
-                            element.GetEnumAttribute("ui", () => Int32UiType.TextBox),
+                            element.GetInt32Attribute("min", null, () => int.MinValue),
+                            element.GetInt32Attribute("max", null, () => int.MaxValue),
+                            element.GetEnumAttribute("ui", null, () => Int32UiType.TextBox),
                             element.GetStringAttribute("json"));
                         unit.Add(int32Option);
                         // OneOf stays null unless at least one OneOf/Item exists, so consumers
@@ -230,7 +230,7 @@ namespace Drarelix.Natrix.ResourceManager
                             name, 
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0), 
+                            element.GetInt32Attribute("sortOrder", null, () => 0), 
                             unit, 
                             element.GetBoolAttribute("default"),
                             element.GetStringAttribute("json")));
@@ -240,12 +240,12 @@ namespace Drarelix.Natrix.ResourceManager
                             name, 
                             GetDisplayName(element), 
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0), 
+                            element.GetInt32Attribute("sortOrder", null, () => 0), 
                             unit, 
                             element.GetDoubleAttribute("default"),
-                            element.GetDoubleAttribute("min", () => double.MinValue),
-                            element.GetDoubleAttribute("max", () => double.MaxValue),
-                            element.GetEnumAttribute("ui", () => DoubleUiType.TextBox),
+                            element.GetDoubleAttribute("min", null, () => double.MinValue),
+                            element.GetDoubleAttribute("max", null, () => double.MaxValue),
+                            element.GetEnumAttribute("ui", null, () => DoubleUiType.TextBox),
                             element.GetStringAttribute("json"));
                         unit.Add(doubleOption);
                         foreach (XmlElement item in element.SelectNodes("OneOf/Item"))
@@ -259,7 +259,7 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
                             element.GetShapeAttribute("default"),
                             element.GetStringAttribute("json")));
@@ -269,10 +269,10 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetDoubleAttribute("l1", () => 0d),
-                            element.GetDoubleAttribute("l2", () => 0d),
+                            element.GetDoubleAttribute("l1", null, () => 0d),
+                            element.GetDoubleAttribute("l2", null, () => 0d),
                             element.GetStringAttribute("json")));
                         continue;
                     case "Expression":
@@ -282,9 +282,9 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetStringValue("Value") ?? element.GetStringAttribute("value",
+                            element.GetStringValue("Value") ?? element.GetStringAttribute("value", null,
                                 () => throw new ArgumentException("Unit " + unit.Key + ": value attribute is required for <Hidden> element"))));
                         continue;
                     case "Lazy":
@@ -292,9 +292,9 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetStringAttribute("value",
+                            element.GetStringAttribute("value", null,
                                 () => throw new ArgumentException("Unit " + unit.Key + ": value attribute is required for <Hidden> element"))));
                         continue;
                     case "External":
@@ -302,13 +302,13 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetStringAttribute("assembly",
+                            element.GetStringAttribute("assembly", null,
                                 () => throw new FormatException("Attribute 'assembly' is required for <External>-element.")),
-                            element.GetStringAttribute("class",
+                            element.GetStringAttribute("class", null,
                                 () => throw new FormatException("Attribute 'class' is required for <External>-element.")),
-                            element.GetStringAttribute("call",
+                            element.GetStringAttribute("call", null,
                                 () => throw new FormatException("Attribute 'call' is required for <External>-element.")),
                             element.GetStringAttribute("conditional")));
                         continue;
@@ -317,9 +317,9 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetStringAttribute("size",
+                            element.GetStringAttribute("size", null,
                                 () => throw new ArgumentException("Unit " + unit.Key + ": size attribute is required for <Handle> element"))));
                         continue;
                     case "StringOption":
@@ -327,7 +327,7 @@ namespace Drarelix.Natrix.ResourceManager
                             name, 
                             GetDisplayName(element), 
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0), 
+                            element.GetInt32Attribute("sortOrder", null, () => 0), 
                             unit,
                             element.GetStringAttribute("default"),
                             element.GetStringAttribute("json"));
@@ -348,18 +348,18 @@ namespace Drarelix.Natrix.ResourceManager
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
-                            element.GetStringAttribute("key", () => throw new ArgumentNullException("Attribute 'key' is required for element <DataSet>")),
+                            element.GetStringAttribute("key", null, () => throw new ArgumentNullException("Attribute 'key' is required for element <DataSet>")),
                             element.GetStringAttribute("conditional"),
-                            element.GetStringAttribute("shape", () => throw new ArgumentNullException("Unit " + unit.Key + " declares <DataSet> requires 'shape' attribute"))));
+                            element.GetStringAttribute("shape", null, () => throw new ArgumentNullException("Unit " + unit.Key + " declares <DataSet> requires 'shape' attribute"))));
                         continue;
                     case "Layer":
                         unit.Add(new LayerParameter(
                             name,
                             GetDisplayName(element),
                             GetDescription(element),
-                            element.GetInt32Attribute("sortOrder", () => 0),
+                            element.GetInt32Attribute("sortOrder", null, () => 0),
                             unit,
                             element.GetStringAttribute("json")));
                         continue;
@@ -393,14 +393,14 @@ namespace Drarelix.Natrix.ResourceManager
                 }
 
                 var language = element.GetEnumAttribute<Language>(
-                    "language",
+                    "language", null,
                     () => throw new FormatException("<Implementation> element requires 'language' attribute."));
                 // A relative fragment path is resolved against the unit file's folder before
                 // lookup, so the same fragment name can mean different files for units in
                 // different folders.
                 var fragment = ResolveFragment(basePath,
-                    element.GetStringAttribute("fragment", () => throw new FormatException("<Implementation> element requires 'fragment' attribute."))); 
-                var parser = UnitFileCallSignature.Parse(element.GetStringAttribute("call",
+                    element.GetStringAttribute("fragment", null, () => throw new FormatException("<Implementation> element requires 'fragment' attribute."))); 
+                var parser = UnitFileCallSignature.Parse(element.GetStringAttribute("call", null,
                     () => throw new FormatException("<Implementation> element requires 'call' attribute.")));
                 if (!fragments.TryGetValue(fragment, out var code))
                 {
@@ -429,23 +429,23 @@ namespace Drarelix.Natrix.ResourceManager
                     switch (constraint.Name)
                     {
                         case "Conditional":
-                            implementation.Constraints.Add(new ConditionalConstraint(constraint.GetStringAttribute("value", () => 
+                            implementation.Constraints.Add(new ConditionalConstraint(constraint.GetStringAttribute("value", null, () => 
                                 throw new FormatException("<Conditional> element requires 'value' attribute."))));
                             continue;
                         case "TensorType":
                             implementation.Constraints.Add(new TensorTypeConstraint(
-                                constraint.GetStringAttribute("tensor", () => throw new FormatException("<TensorType> element requires 'tensor' attribute.")),
-                                constraint.GetStringAttribute("type", () => "").Split(',')));
+                                constraint.GetStringAttribute("tensor", null, () => throw new FormatException("<TensorType> element requires 'tensor' attribute.")),
+                                constraint.GetStringAttribute("type", null, () => "").Split(',')));
                             continue;
                         case "ConstantType":
-                            var typeName = constraint.GetStringAttribute("type", 
+                            var typeName = constraint.GetStringAttribute("type", null, 
                                 () => throw new FormatException("<ConstantType> element requires 'type' attribute."));
                             if (!ValueTypeExtension.TryParseShortName(typeName, out var argType))
                             {
                                 throw new FormatException("Unknown type " + typeName);
                             }
 
-                            var constant = constraint.GetStringAttribute("constant", 
+                            var constant = constraint.GetStringAttribute("constant", null, 
                                 () => throw new FormatException("<ConstantType> element requires 'constant' attribute."));
                             // The type constraint is added before the optional rounding
                             // constraint, so both act on the same constant.
@@ -454,7 +454,7 @@ namespace Drarelix.Natrix.ResourceManager
                             // "warn" and "warning" mean the same thing. "none", the default when
                             // the attribute is missing, adds no rounding constraint, and its
                             // continue moves to the next child element.
-                            var optimize = constraint.GetStringAttribute("optimize", () => "none");
+                            var optimize = constraint.GetStringAttribute("optimize", null, () => "none");
                             switch (optimize)
                             {
                                 case "warn":
@@ -473,11 +473,11 @@ namespace Drarelix.Natrix.ResourceManager
                             continue;
                         case "QSameScale":
                             implementation.Constraints.Add(new QSameScaleConstraint(
-                                constraint.GetStringAttribute("tensors", () => throw new FormatException("<QSameScale> element requires 'tensors' attribute.")).Split(new[] { ',', ' ' })));
+                                constraint.GetStringAttribute("tensors", null, () => throw new FormatException("<QSameScale> element requires 'tensors' attribute.")).Split(new[] { ',', ' ' })));
                             continue;
                         case "QSameScaleAndOffset":
                             implementation.Constraints.Add(new QSameScaleAndOffset(
-                                constraint.GetStringAttribute("tensors", () => throw new FormatException("<QSameScaleAndOffset> element requires 'tensors' attribute.")).Split(new[] {',', ' '})));
+                                constraint.GetStringAttribute("tensors", null, () => throw new FormatException("<QSameScaleAndOffset> element requires 'tensors' attribute.")).Split(new[] {',', ' '})));
                             continue;
                         default:
                             throw new FormatException("Unknown implementation constraint type " + constraint.Name);
@@ -676,11 +676,11 @@ namespace Drarelix.Natrix.ResourceManager
 
                 var factoryElement = factory.Single();
                 unit.Function = new InlineFunction(unitName,
-                    factoryElement.GetStringAttribute("assembly", () =>
+                    factoryElement.GetStringAttribute("assembly", null, () =>
                         throw new FormatException("Attribute 'assembly' is required for <Factory>-element.")),
-                    factoryElement.GetStringAttribute("class",
+                    factoryElement.GetStringAttribute("class", null,
                         () => throw new FormatException("Attribute 'class' is required for <Factory>-element.")),
-                    factoryElement.GetStringAttribute("call",
+                    factoryElement.GetStringAttribute("call", null,
                         () => throw new FormatException("Attribute 'call' is required for <Factory>-element.")));
                 // A factory-built InlineFunction declares the same parameters that an
                 // ExternalFunction would.
@@ -755,12 +755,12 @@ namespace Drarelix.Natrix.ResourceManager
                     // Each <Stacked>/<Unit> needs an id, and every child element is one argument
                     // that binds param to the expression in its body.
                     var unit = new StackedUnit(
-                        parametrization.GetStringAttribute("id", () =>
+                        parametrization.GetStringAttribute("id", null, () =>
                             throw new FormatException("Attribute 'id' is required for <Unit>-element.")));
                     function.Stacked.Add(unit);
                     foreach (var argument in parametrization.ChildNodes.OfType<XmlElement>())
                     {
-                        var paramName = argument.GetStringAttribute("param",
+                        var paramName = argument.GetStringAttribute("param", null,
                             () => throw new FormatException("Attribute 'param' is required for <Unit>-element."));
                         var paramExpression = argument.GetStringValue(
                             null,
@@ -884,15 +884,15 @@ namespace Drarelix.Natrix.ResourceManager
                     if (xelement.Name == "Text")
                     {
                         container.Add(new FormattedTextBlock(TrimText(xelement.InnerText),
-                            xelement.GetBoolAttribute("bold", () => false), 
-                            xelement.GetBoolAttribute("italic", () => false),
-                            xelement.GetBoolAttribute("underline", () => false)));
+                            xelement.GetBoolAttribute("bold", null, () => false), 
+                            xelement.GetBoolAttribute("italic", null, () => false),
+                            xelement.GetBoolAttribute("underline", null, () => false)));
                         continue;
                     }
 
                     if (xelement.Name == "Image")
                     {
-                        var path = xelement.GetStringAttribute("file",
+                        var path = xelement.GetStringAttribute("file", null,
                             () => throw new FormatException("<Image> element requires a file attribute."));
                         // Image paths are relative to the unit file's folder; the file's bytes are
                         // read through loadBinary while parsing.
@@ -909,7 +909,7 @@ namespace Drarelix.Natrix.ResourceManager
 
                     if (xelement.Name == "Code")
                     {
-                        var language = xelement.GetStringAttribute("language",
+                        var language = xelement.GetStringAttribute("language", null,
                             () => throw new FormatException("<Code> element requires a language attribute."));
                         var blockText = TrimCode(xelement.InnerText);
                         container.Add(new FormattedCodeBlock(blockText, language));
@@ -918,9 +918,9 @@ namespace Drarelix.Natrix.ResourceManager
 
                     if (xelement.Name == "Inline")
                     {
-                        var language = xelement.GetStringAttribute("language",
+                        var language = xelement.GetStringAttribute("language", null,
                             () => throw new FormatException("<Inline> element requires a language attribute."));
-                        var nameRef = xelement.GetStringAttribute("fragment",
+                        var nameRef = xelement.GetStringAttribute("fragment", null,
                             () => throw new FormatException("<Inline> element requires a fragment attribute."));
                         nameRef = ResolveFragment(basePath, nameRef);
                         if (!fragments.TryGetValue(nameRef, out var blockText))

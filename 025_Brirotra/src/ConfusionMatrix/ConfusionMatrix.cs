@@ -216,6 +216,15 @@ namespace Brirotra.ConfusionMatrix
 
        
         /// <summary>
+        /// Gives one spelling for the label of unlabeled samples: empty, "unlabeled" and
+        /// "unlabelled" (any case) all become "unlabeled"; other labels are returned unchanged.
+        /// </summary>
+        public static string NormalizeUnlabeledLabel(string label)
+        {
+            return string.IsNullOrWhiteSpace(label) || label.Equals("unlabeled", StringComparison.OrdinalIgnoreCase) || label.Equals("unlabelled", StringComparison.OrdinalIgnoreCase) ? "unlabeled" : label;
+        }
+
+        /// <summary>
         /// Normalizes an off-diagonal entry
         /// </summary>
         public double NormalizeValue(double value) => (value - MinNoDia) / MaxNoDia;

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.IO;
 using System.Reflection;
+using ParameterAttributes = Drarelix.Natrix.Object.Functions.ParameterAttributes;
 using Brirotra.ConfusionMatrix;
 using Drarelix.Natrix.Object;
 using Drarelix.Natrix.Object.Expressions;
@@ -356,12 +357,12 @@ namespace Drarelix.Natrix.Backends.C
 
             /// <summary>
             /// Rates are printed with "P2" under the invariant culture, so 0.1234 becomes "12.34
-            /// %". Raw counts pass format = false and use the default numeric format.
+            /// %". Raw counts pass fixedPointPrecision = false and use the default numeric format.
             /// </summary>
-            public ClassStatsRow(string name, Func<ConfusionMatrixClass, double> get, bool format = true)
+            public ClassStatsRow(string name, Func<ConfusionMatrixClass, double> get, bool fixedPointPrecision = true)
             {
                 Name = name;
-                Get = x => PadCut(get(x).ToString(format ? "P2" : "", CultureInfo.InvariantCulture));
+                Get = x => PadCut(get(x).ToString(fixedPointPrecision ? "P2" : "", CultureInfo.InvariantCulture));
             }
 
             private const int Width = 15;

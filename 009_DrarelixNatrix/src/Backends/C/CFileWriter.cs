@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Drarelix.HardwareAbstraction;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Object;
 using Drarelix.Natrix.Object.Expressions;

@@ -1,5 +1,7 @@
 using Brirotra;
+using ConfusionMatrix = Brirotra.ConfusionMatrix;
 using Drarelix.Natrix.Object;
+using ValueType = Drarelix.Natrix.Object.ValueType;
 using Drarelix.Natrix.Object.Expressions;
 using Drarelix.Natrix.Object.Functions;
 using Drarelix.Natrix.Object.Statements;

@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Reflection;
+using ParameterAttributes = Drarelix.Natrix.Object.Functions.ParameterAttributes;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Object;
 using Drarelix.Natrix.Object.Expressions;
@@ -102,7 +103,7 @@ public class PyWriter : IDisposable
         switch (expression)
         {
             case IArrayBuffer buffer:
-                if (buffer.Segment == MemorySegment.External)
+                if (buffer.Segment == MemorySegment.Stack)
                 {
                     var function = _functionStack.Peek();
                     // An external buffer is matched to a parameter of the enclosing function. An
@@ -150,7 +151,7 @@ public class PyWriter : IDisposable
         // NumPy is always imported as np, because the generated buffers, type names and signatures
         // use the np prefix.
         if (resources.OfType<PythonImportStatement>().All(x => x.AsName != "np"))
-            resources.Add(new PythonImportStatement("numpy", "np"));
+            resources.Add(new PythonImportStatement("numpy", "np", null));
 
         // The order matters. Imports come before the buffers that use np, buffers before the
         // fragments and private functions that refer to them, and the class comes last.

@@ -5,7 +5,7 @@ public static class ConstantTool
     /// <summary>
     /// Maps a runtime value to an expression node; unsupported values throw.
     /// </summary>
-    public static IExpression ToExpression(object value)
+    public static IExpression ToExpression(this object value)
     {
         return value switch
         {
