@@ -536,7 +536,7 @@ public class EdgeCompareTest
     inputFile.InnerText = this.InputTestFile;
     inputFile.SetAttribute("type", this.InputTestFileFormat.ToString());
     // The CSV flags are written only for CSV files. For other formats they read back as false.
-    if (this.InputTestFileFormat == TestFileFormat.Csv)
+    if (this.InputTestFileFormat == TestFileFormat.CsvFile)
     {
       inputFile.SetAttribute("hasCsvHeader", this.InputTestFileCsvHasHeader.ToString());
       inputFile.SetAttribute("hasCsvTimestamps", this.InputTestFileCsvHasTimestamps.ToString());
@@ -546,7 +546,7 @@ public class EdgeCompareTest
     var expectedOutputFile = element.AddElement("ExpectedOutputFile");
     expectedOutputFile.InnerText = this.ExpectedTestFile;
     expectedOutputFile.SetAttribute("type", this.ExpectedTestFileFormat.ToString());
-    if (this.ExpectedTestFileFormat == TestFileFormat.Csv)
+    if (this.ExpectedTestFileFormat == TestFileFormat.CsvFile)
     {
       expectedOutputFile.SetAttribute("hasCsvHeader", this.ExpectedTestFileCsvHasHeader.ToString());
       expectedOutputFile.SetAttribute("hasCsvTimestamps", this.ExpectedTestFileCsvHasTimestamps.ToString());
@@ -576,12 +576,12 @@ public class EdgeCompareTest
 
     // The file paths have no fallback given here, unlike the other settings.
     this.InputTestFile = element.GetStringValue("InputFile");
-    this.InputTestFileFormat = element.GetEnumAttribute("type", "InputFile", () => TestFileFormat.Nim);
+    this.InputTestFileFormat = element.GetEnumAttribute("type", "InputFile", () => TestFileFormat.BrirotraDataFile);
     this.InputTestFileCsvHasHeader = element.GetBoolAttribute("hasCsvHeader", "InputFile", () => false);
     this.InputTestFileCsvHasTimestamps = element.GetBoolAttribute("hasCsvTimestamps", "InputFile", () => false);
     this.InputTestFileCsvHasDuration = element.GetBoolAttribute("hasCsvDuration", "InputFile", () => false);
     this.ExpectedTestFile = element.GetStringValue("ExpectedOutputFile");
-    this.ExpectedTestFileFormat = element.GetEnumAttribute("type", "ExpectedOutputFile", () => TestFileFormat.Nim);
+    this.ExpectedTestFileFormat = element.GetEnumAttribute("type", "ExpectedOutputFile", () => TestFileFormat.BrirotraDataFile);
     this.ExpectedTestFileCsvHasHeader = element.GetBoolAttribute("hasCsvHeader", "ExpectedOutputFile", () => false);
     this.ExpectedTestFileCsvHasTimestamps = element.GetBoolAttribute("hasCsvTimestamps", "ExpectedOutputFile", () => false);
     this.ExpectedTestFileCsvHasDuration = element.GetBoolAttribute("hasCsvDuration", "ExpectedOutputFile", () => false);

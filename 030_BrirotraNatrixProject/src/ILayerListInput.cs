@@ -1,4 +1,5 @@
 using Drarelix.Natrix.Object;
+using ValueType = Drarelix.Natrix.Object.ValueType;
 
 namespace Brirotra.Natrix.Project
 {

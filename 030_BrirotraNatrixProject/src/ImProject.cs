@@ -3,7 +3,6 @@ using System.Xml;
 using Brirotra.Io;
 using Drarelix.Natrix;
 using Drarelix.Natrix.Object;
-using Brirotra.Natrix.Utility;
 using Newtonsoft.Json;
 using System.Linq;
 using Drarelix.Natrix.Backends.C;

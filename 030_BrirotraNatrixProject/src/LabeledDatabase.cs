@@ -1,4 +1,3 @@
-using Brirotra.Common;
 using Brirotra.Io;
 using Brirotra.Logger;
 using Brirotra.Xml;
@@ -425,12 +424,12 @@ public class LabeledDatabase
         foreach (XmlElement symbol in classMap)
         {
             // A missing name becomes "" and a missing weight becomes 1.
-            SymbolMap.Add(new WeightedSymbol(symbol.GetStringAttribute("name") ?? "", symbol.GetInt32Attribute("id"), symbol.GetDoubleAttribute("weight", () => 1)));
+            SymbolMap.Add(new WeightedSymbol(symbol.GetStringAttribute("name") ?? "", symbol.GetInt32Attribute("id"), symbol.GetDoubleAttribute("weight", null, () => 1)));
         }
 
         TargetSizeType = ParseBalanceOn(element.GetStringAttribute("balance"), TargetSizeType);
 
-        RedistributionScope = element.GetEnumAttribute("redistributionScope", () => RedistributionScope);
+        RedistributionScope = element.GetEnumAttribute("redistributionScope", null, () => RedistributionScope);
 
         Clear();
 
@@ -554,7 +553,7 @@ public class LabeledDatabase
                     {
                         foreach (XmlElement customColumnValueNode in columnValueListNode)
                         {
-                            var columnId = customColumnValueNode.GetGuidAttribute("columnId", () => Guid.Empty);
+                            var columnId = customColumnValueNode.GetGuidAttribute("columnId", null, () => Guid.Empty);
                             // Values without a usable column id are skipped. All values are loaded
                             // as strings.
                             if (columnId == Guid.Empty)
@@ -657,7 +656,7 @@ public class LabeledDatabase
         // When there is no labels attribute, the contract depends on the document's first
         // ModelType. For "anomaly", train and validation get None and test gets OneOrNone. Every
         // other case gets Complete.
-        return element.GetEnumAttribute("labels", () =>
+        return element.GetEnumAttribute("labels", null, () =>
         {
             var modelType = element.OwnerDocument?.SelectNodes("//ModelType")?.OfType<XmlElement>().FirstOrDefault()?.InnerText.ToLower();
 

@@ -28,9 +28,9 @@ namespace Brirotra.Natrix.Project
             InputShape = new Shape("128,3");
             InputFrequency = 1;
 
-            InputType = ValueType.Float;
+            InputType = ValueType.Float32;
             OutputShape = new Shape("10");
-            OutputType = ValueType.Float;
+            OutputType = ValueType.Float32;
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ public class PelrebexEdgeConfig
     /// </summary>
     public void Parse(XmlElement element)
     {
-        Target = element.GetEnumAttribute("target", () => Target);
+        Target = element.GetEnumAttribute("target", null, () => Target);
         // A stored XMC7100 target is always replaced with XMC7100_2 on load, so XMC7100 is never
         // kept after parsing; the next save writes XMC7100_2.
         if (Target == PelrebexPsocTarget.XMC7100)

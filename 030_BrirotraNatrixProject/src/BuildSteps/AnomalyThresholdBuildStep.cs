@@ -37,7 +37,7 @@ namespace Brirotra.Natrix.Project.BuildSteps
         {
             // A missing threshold attribute throws a FormatException, so an old file without it
             // fails to load instead of using zero.
-            ThresholdRate = element.GetDoubleAttribute("threshold", () => throw new FormatException("MaeLoss requires attribute 'threshold'"));
+            ThresholdRate = element.GetDoubleAttribute("threshold", null, () => throw new FormatException("MaeLoss requires attribute 'threshold'"));
         }
     }
 }

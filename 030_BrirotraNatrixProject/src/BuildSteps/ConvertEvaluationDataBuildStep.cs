@@ -51,8 +51,8 @@ namespace Brirotra.Natrix.Project.BuildSteps
         public void Read(XmlElement element)
         {
             // Both attributes are required; either one missing throws a FormatException.
-            InputFormat =  element.GetEnumAttribute<EvalDataFormat>("input", () => throw new FormatException("Element requires attribute 'input'"));
-            OutputFormat = element.GetEnumAttribute<EvalDataFormat>("output", () => throw new FormatException("Element requires attribute 'output'"));
+            InputFormat =  element.GetEnumAttribute<EvalDataFormat>("input", null, () => throw new FormatException("Element requires attribute 'input'"));
+            OutputFormat = element.GetEnumAttribute<EvalDataFormat>("output", null, () => throw new FormatException("Element requires attribute 'output'"));
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Brirotra.Natrix.Project.BuildSteps
 
         public void Read(XmlElement element)
         {
-            TargetFormat = element.GetEnumAttribute<ModelFileContainerType>("target", () => throw new FormatException("ConvertModel requires attribute 'target'"));
+            TargetFormat = element.GetEnumAttribute<ModelFileContainerType>("target", null, () => throw new FormatException("ConvertModel requires attribute 'target'"));
         }
     }
 }

@@ -35,8 +35,8 @@ namespace Brirotra.Natrix.Project.BuildSteps
         {
             // Both attributes are required; a missing one throws a FormatException when the step
             // is read.
-            SourceLayerType = element.GetStringAttribute("source", () => throw new FormatException("ReplaceLayer requires attribute 'source'"));
-            TargetLayerType = element.GetStringAttribute("target", () => throw new FormatException("ReplaceLayer requires attribute 'target'"));
+            SourceLayerType = element.GetStringAttribute("source", null, () => throw new FormatException("ReplaceLayer requires attribute 'source'"));
+            TargetLayerType = element.GetStringAttribute("target", null, () => throw new FormatException("ReplaceLayer requires attribute 'target'"));
         }
 
         public void Write(XmlElement element)

@@ -31,7 +31,7 @@ namespace Drarelix.Natrix.Middleware.Layers.Gru
         /// </summary>
         public static void Build(IFunctionScope scope, IArrayBuffer input, int units, bool resetAfter, bool goBackwards, bool returnState, bool returnSequences, bool stateful, System.Array kernel, System.Array recurrentKernel, System.Array bias, string activation, string recurrentActivation, IArrayBuffer output)
         {
-            var cell = new DynamicFunction("gru_cell", scope.Resources, scope.IdFactory);
+            var cell = new DynamicFunction("gru_cell", new Variables(), scope.Resources, scope.IdFactory);
             // The cell sees one timestep, so its input holds only the first dimension of the layer
             // input.
             var cellInput = cell.DeclareBuffer(new Shape { input.Shape[0] }, input.Type);

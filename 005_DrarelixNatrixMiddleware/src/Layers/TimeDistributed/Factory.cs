@@ -39,7 +39,7 @@ public static class Factory
         // A layer that emits no statements would leave the output unwritten, so the input is
         // copied into it.
         if (cell_scope.Body.Count == 0)
-            CopyExtensions.Copy(cell_scope, cell_input, cell_output);
+            CSharpBinding.Copy(cell_scope, cell_input, cell_output);
 
         output = scope.Seq(cell_scope, false, false, cell_input_par, cell_output_par, input, null, true);
     }

@@ -7,7 +7,6 @@ using System.Text;
 using Drarelix.Natrix.Backends;
 using Drarelix.Natrix.Backends.C;
 using Drarelix.Natrix.Backends.Python;
-using Drarelix.Natrix.CLDRGenerator;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Factory;
 using Drarelix.Natrix.Object;

@@ -4,11 +4,8 @@ using System.IO;
 using System.Text;
 using Drarelix.Natrix.Backends.C;
 using Drarelix.Natrix.Backends.Python;
-using Drarelix.Natrix.Backends.Python.Error;
 using Drarelix.Natrix.Factory;
 using Drarelix.Natrix.Object;
-using Drarelix.Natrix.Semantics.Scope;
-using Drarelix.Natrix.Semantics.Type.Function.Function.Arg;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.ResourceManager;
 
@@ -57,7 +54,7 @@ namespace Drarelix.Natrix.Middleware.Templates.PythonCCompareTest
             yield return macro.GetCodeResource(fragments, "runner.c", "/Common/Runner/runner.c:code");
 
             // Python
-            var pObj = model.Compile(Object.Functions.Language.Python, Optimizations.O1, null, "/Common/Return/ReturnStatus.py:ReturnStatus");
+            var pObj = model.Compile(Object.Functions.Language.Python, Optimizations.O1, null, new[] { "/Common/Return/ReturnStatus.py:ReturnStatus" });
             // Resets the per-parameter macros from the Python object; anything yielded after this
             // uses Python values, anything before uses C values.
             macro.SetDefaultMacros(pObj);

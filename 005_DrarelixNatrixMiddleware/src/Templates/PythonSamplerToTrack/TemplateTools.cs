@@ -3,12 +3,9 @@ using System.IO;
 using System.Text;
 using Drarelix.Natrix.Backends.C;
 using Drarelix.Natrix.Backends.Python;
-using Drarelix.Natrix.Backends.Python.Error;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Factory;
 using Drarelix.Natrix.Object;
-using Drarelix.Natrix.Semantics.Scope;
-using Drarelix.Natrix.Semantics.Type.Function.Function.Arg;
 using Brirotra.Natrix.Storage;
 using Drarelix.Natrix.ResourceManager;
 
@@ -28,7 +25,7 @@ namespace Drarelix.Natrix.Middleware.Templates.PythonSamplerToTrack
             var projectName = "sampler";
             // Compiles for Python with the ReturnStatus fragment, as the other Python templates
             // do.
-            var pObj = factory.Compile(Object.Functions.Language.Python, Optimizations.O1, null, "/Common/Return/ReturnStatus.py:ReturnStatus");
+            var pObj = factory.Compile(Object.Functions.Language.Python, Optimizations.O1, null, new[] { "/Common/Return/ReturnStatus.py:ReturnStatus" });
             using (var file = storage.OpenWrite(samplerPyFile, true))
             {
                 using (var writer = new StreamWriter(file, new UTF8Encoding(false)))

@@ -4,12 +4,9 @@ using System.IO;
 using System.Text;
 using Drarelix.Natrix.Backends.C;
 using Drarelix.Natrix.Backends.Python;
-using Drarelix.Natrix.Backends.Python.Error;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Factory;
 using Drarelix.Natrix.Object;
-using Drarelix.Natrix.Semantics.Scope;
-using Drarelix.Natrix.Semantics.Type.Function.Function.Arg;
 using Drarelix.Natrix.ResourceManager;
 
 namespace Drarelix.Natrix.Middleware.Templates.PythonUnitTest
@@ -47,7 +44,7 @@ namespace Drarelix.Natrix.Middleware.Templates.PythonUnitTest
             macro.SetProjectNameMacros(projectName);
 
             // IMPLEMENTATION
-            var pObj = model.Compile(Object.Functions.Language.Python, Optimizations.O1, null, "/Common/Return/ReturnStatus.py:ReturnStatus");
+            var pObj = model.Compile(Object.Functions.Language.Python, Optimizations.O1, null, new[] { "/Common/Return/ReturnStatus.py:ReturnStatus" });
             // Shape macros must exist before the runner fragment is expanded below.
             macro.SetDefaultMacros(pObj);
             yield return macro.CreateResource(projectName + ".py", 
