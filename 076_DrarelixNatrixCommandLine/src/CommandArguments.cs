@@ -12,7 +12,7 @@ namespace Drarelix.Natrix.CommandLine
 
         private List<CommandArgument> parameters;
 
-        private Dictionary<String, Object> arguments;
+        private Dictionary<String, object> arguments;
 
         private List<string> inputFiles;
 
@@ -48,7 +48,7 @@ namespace Drarelix.Natrix.CommandLine
         public CommandArguments()
         {
             parameters = new List<CommandArgument>();
-            arguments = new Dictionary<String, Object>();
+            arguments = new Dictionary<String, object>();
             inputFiles = new List<string>();
             errors = new List<string>();
             helpText = new StringBuilder();
@@ -226,7 +226,7 @@ namespace Drarelix.Natrix.CommandLine
         /// Long is the storage key, so each option needs a distinct, non-null long name for lookups
         /// to work.
         /// </summary>
-        public void Add(String shortCmd, String longCmd, ArgumentType type, String description, Object defaultValue = null)
+        public void Add(String shortCmd, String longCmd, ArgumentType type, String description, object defaultValue = null)
         {
             parameters.Add(new CommandArgument()
             {

@@ -12,7 +12,6 @@ using Drarelix.Natrix.Hdf5;
 using Drarelix.Natrix.Middleware;
 using Drarelix.Natrix.Middleware.Layers.Activation;
 using Drarelix.Natrix.Middleware.Templates;
-using Drarelix.Natrix.Middleware.Templates.CodeResourceFragments;
 using Drarelix.Natrix.Model;
 using Drarelix.Natrix.Object;
 using Drarelix.Natrix.Object.Expressions;
@@ -350,11 +349,11 @@ public class Program
 		QPrint qPrint = new QPrint(factory);
 		if (HasOption(WriteConsole.Constraints))
 		{
-			qPrint.PrintConsole(summary: true, cObj.Calls);
+			qPrint.PrintConsole(writeConstraints: true, cObj.Calls);
 		}
 		if (HasOption(WriteConsole.Functions))
 		{
-			qPrint.PrintConsole(summary: false, cObj.Calls);
+			qPrint.PrintConsole(writeConstraints: false, cObj.Calls);
 		}
 		if (HasOption(WriteConsole.Api))
 		{
@@ -410,7 +409,7 @@ public class Program
 			Console.WriteLine($"Memory    {"Size",-25} Efficiency");
 			// Segment C is excluded before the switch, so the switch's default throws only for any
 			// other unexpected segment.
-			KeyValuePair<MemorySegment, MemorySegmentInfo>[] array3 = cObj.MemorySegments.Where((KeyValuePair<MemorySegment, MemorySegmentInfo> x) => x.Key != MemorySegment.C).ToArray();
+			KeyValuePair<MemorySegment, MemorySegmentInfo>[] array3 = cObj.MemorySegments.Where((KeyValuePair<MemorySegment, MemorySegmentInfo> x) => x.Key != MemorySegment.Stack).ToArray();
 			for (int i = 0; i < array3.Length; i++)
 			{
 				KeyValuePair<MemorySegment, MemorySegmentInfo> keyValuePair = array3[i];
@@ -418,17 +417,17 @@ public class Program
 				{
 				default:
 					throw new ArgumentOutOfRangeException();
-				case MemorySegment.Variable:
+				case MemorySegment.Buffer:
 				{
 					// P0 formats the efficiency fraction as a whole percent. For example, 0.875
 					// prints as "88 %", with spacing depending on culture.
 					Console.WriteLine($" Buffers   {$"{keyValuePair.Value.Size} bytes (RAM)",-25} {keyValuePair.Value.Efficiency:P0}");
 					break;
 				}
-				case MemorySegment.State:
+				case MemorySegment.Static:
 					Console.WriteLine($" State     {$"{keyValuePair.Value.Size} bytes (RAM)",-25} {keyValuePair.Value.Efficiency:P0}");
 					break;
-				case MemorySegment.Literal:
+				case MemorySegment.ReadOnly:
 					Console.WriteLine($" Readonly  {$"{keyValuePair.Value.Size} bytes (Flash)",-25} {keyValuePair.Value.Efficiency:P0}");
 					break;
 				}
@@ -439,7 +438,7 @@ public class Program
 		{
 			return;
 		}
-		CompileMessage[] log = cObj.Log;
+		List<CompileMessage> log = cObj.Log;
 		foreach (CompileMessage compileMessage in log)
 		{
 			Console.WriteLine($"[{compileMessage.Severity}] {compileMessage.Text}");
@@ -568,7 +567,7 @@ public class Program
 				factory.OutputScope.Meta.Objects.Add(metaDatum.Key, metaDatum.Value);
 			}
 			// Tags the calls built so far as preprocessor calls, before any neural layer is added.
-			CallTagTool.SetTag(factory, FunctionCallAttributes.Preprocessor);
+			CallTagTool.SetTag(factory, FunctionCallAttributes.NoQuantization);
 		}
 		// Without the preprocessor, the network input pipe "data" is created straight from the
 		// file's input shape and type.
@@ -588,7 +587,7 @@ public class Program
 			// bounds.
 			int num = factory.IdFactory.PeekId();
 			qparams.Move(obj.Id, num);
-			factory.OutputScope.CallFunctionUnit(quiet: true, "Core.Base.Quantize");
+			factory.OutputScope.CallFunctionUnit(addMeta: false, "Core.Base.Quantize");
 		}
 		else
 		{
@@ -629,7 +628,7 @@ public class Program
 		}
 		if (hybrid)
 		{
-			factory.OutputScope.CallFunctionUnit(quiet: true, "Core.Base.Dequantize");
+			factory.OutputScope.CallFunctionUnit(addMeta: false, "Core.Base.Dequantize");
 		}
 		// The softmax is added back as a separate float step after Dequantize. With --no-softmax
 		// it is dropped, and the output stays as logits.
@@ -638,7 +637,7 @@ public class Program
 			CSharpBinding.Activation(factory.OutputScope, "softmax", null, false);
 			if (factory.OutputScope.Body.Last() is FunctionCall functionCall2)
 			{
-				functionCall2.CallAttributes |= FunctionCallAttributes.Preprocessor;
+				functionCall2.CallAttributes |= FunctionCallAttributes.NoQuantization;
 			}
 		}
 	}
@@ -666,7 +665,7 @@ public class Program
 			{
 				Console.WriteLine("Scanning directory for imunit files " + includeDir);
 			}
-			LibraryUnit[] array = lib.LoadDirectory(includeDir, recursive: true);
+			LibraryUnit[] array = lib.LoadDirectory(includeDir, allowUnitReplace: true);
 			// Unit loads are listed only when IO or Library output was requested. The loading
 			// itself always happens.
 			if (!HasOption(WriteConsole.IO) && !HasOption(WriteConsole.Library))

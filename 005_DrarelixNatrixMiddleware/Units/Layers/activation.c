@@ -1,0 +1,44 @@
+#pragma DRARELIX_INCLUDES_BEGIN
+#include <stdint.h>
+#include <math.h>
+#pragma DRARELIX_INCLUDES_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "activation_f32"
+/* kind: 0 linear, 1 relu, 2 sigmoid, 3 tanh, 4 softmax over all count values. */
+static void activation_f32(const float *input, float *output, int count, int kind)
+{
+    float max = input[0], sum = 0;
+    for (int i = 0; i < count; i++)
+        max = input[i] > max ? input[i] : max;
+    for (int i = 0; i < count; i++) {
+        float x = input[i];
+        switch (kind) {
+        case 1: output[i] = x > 0 ? x : 0; break;
+        case 2: output[i] = 1.0f / (1.0f + expf(-x)); break;
+        case 3: output[i] = tanhf(x); break;
+        case 4: output[i] = expf(x - max); sum += output[i]; break;
+        default: output[i] = x; break;
+        }
+    }
+    if (kind == 4)
+        for (int i = 0; i < count; i++)
+            output[i] /= sum;
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "activation_q16"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "activation_f32"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "/Units/Math/math.c:q16_saturate"
+/* Dequantizes, applies the float activation and quantizes again, one value at a time except
+   for softmax, which needs all values. */
+static void activation_q16(const int16_t *input, int16_t *output, int count, int kind,
+                           float input_scale, float input_offset, float output_scale, float output_offset)
+{
+    float values[count];
+    for (int i = 0; i < count; i++)
+        values[i] = (input[i] - input_offset) * input_scale;
+    activation_f32(values, values, count, kind);
+    for (int i = 0; i < count; i++)
+        output[i] = q16_saturate(values[i] / output_scale + output_offset);
+}
+#pragma DRARELIX_FRAGMENT_END
