@@ -19,17 +19,13 @@ namespace Brirotra.Natrix.Project
     /// <summary>
     /// Brirotra project definition.
     /// </summary>
-    public class ImProject : ISharedNetworkResources
+    public partial class ImProject : ISharedNetworkResources
     {
         /// <summary>
         /// File extension for project files.
         /// </summary>
         public const string FILE_EXTENSION = ".improj";
 
-        /// <summary>
-        /// Version of .improj files produced by this version of ImProject.
-        /// </summary>
-        public const string IMPROJ_VERSION = "1.1.0";
 
 
         /// <summary>
@@ -368,16 +364,6 @@ namespace Brirotra.Natrix.Project
                 CustomColumns.Update(xml.AddElement("CustomColumns"));
         }
 
-
-        public static XmlDocument CreateXmlDocument()
-        {
-            var doc = new XmlDocument();
-            doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", null));
-            var docRoot = doc.CreateElement("MiveLia");
-            doc.AppendChild(docRoot);
-            docRoot.SetAttribute("version", IMPROJ_VERSION);
-            return doc;
-        }
 
         /// <summary>
         /// Rewinds and truncates the stream first so an older, longer file leaves no trailing
