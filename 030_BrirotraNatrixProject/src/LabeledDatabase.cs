@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using Brirotra.Io;
 using Brirotra.Logger;
 using Brirotra.Xml;
