@@ -3,6 +3,8 @@ using ValueType = Drarelix.Natrix.Object.ValueType;
 
 namespace Brirotra.Natrix.Project
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// Describes the network input as a shape, a value type and a frequency.
     /// </summary>

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using Brirotra.Natrix.Interoperability;
 
 namespace Brirotra.Natrix.Project
 {

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using Brirotra.Io;
 using Brirotra.Logger;
 using Brirotra.Xml;
+using Brirotra.Natrix.Interoperability;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Track.Context;
 using MiveLia.Track.Entity;
@@ -9,9 +10,10 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Xml;
-using Shape = Drarelix.Natrix.Object.Shape;
 
 namespace Brirotra.Natrix.Project;
+
+using Shape = Drarelix.Natrix.Object.Shape;
 
 /// <summary>
 /// Ordered set of data sets, keyed by set name. Adding a second set with the same name throws. The

@@ -12,6 +12,8 @@ using ValueType = Drarelix.Natrix.Object.ValueType;
 
 namespace Brirotra.Natrix.Project
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// A list of layers.
     /// </summary>

@@ -9,14 +9,6 @@ namespace Drarelix.Natrix.Utils
     public static class StringUtils
     {
         /// <summary>
-        /// Uppercases the first character, so "gain" becomes "Gain". Null stays null.
-        /// </summary>
-        public static string Capitalize(this string text)
-        {
-            return string.IsNullOrEmpty(text) ? text : char.ToUpper(text[0]) + text.Substring(1);
-        }
-
-        /// <summary>
         /// Spaces are dropped and the next character is uppercased, so "max pool" becomes
         /// "MaxPool". Other characters keep their case.
         /// </summary>
