@@ -1,0 +1,127 @@
+using System.Diagnostics;
+using System.Globalization;
+
+namespace Natrix.Tests;
+
+/// <summary>
+/// Runs the model-to-C program as the user does, on small Keras models written to a temporary
+/// directory, and compiles its output with gcc.
+/// </summary>
+public sealed class CommandLineTests : IDisposable
+{
+    private readonly string _dir = Directory.CreateTempSubdirectory("natrix").FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    [Fact]
+    public void WritesCAndHeaderThatCompileAndCompute()
+    {
+        KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "relu");
+        KerasH5.WriteConv1D(Path.Combine(_dir, "conv1d.h5"));
+
+        Assert.Equal(0, Run("-oc", "dense.c", "-oh", "dense.h", "dense.h5").code);
+        Assert.Equal(0, Run("-oc", "conv1d.c", "-oh", "conv1d.h", "conv1d.h5").code);
+
+        Assert.Equal("0.1,0.8,2.3", CompileAndRun("dense", "1,2,3,4"));
+        Assert.Equal("1,0,1,0,1,0,1,0,1,0,1,0", CompileAndRun("conv1d", string.Join(",", Enumerable.Repeat("-1", 16))));
+    }
+
+    [Fact]
+    public void QuantizesWithBoundsFile()
+    {
+        KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "relu");
+        File.WriteAllLines(Path.Combine(_dir, "model.b"),
+            new[] { "# name,range_min,range_max,bits,saturated" }.Concat(Enumerable.Range(0, 12).Select(i => $"_K{i},-8,8,16,False")));
+
+        var (code, output) = Run("-q", "model.b", "-la", "-oc", "dense.c", "-oh", "dense.h", "dense.h5");
+
+        Assert.Equal(0, code);
+        Assert.Contains("Input shape          [4] qd16", output);
+        Assert.Contains("#define IMAI_DATA_IN_IS_QUANTIZED (1)", File.ReadAllText(Path.Combine(_dir, "dense.h")));
+        var values = CompileAndRun("dense", "1,2,3,4").Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
+        Assert.Equal(new[] { 0.1, 0.8, 2.3 }, values, (a, b) => Math.Abs(a - b) < 0.01);
+    }
+
+    [Fact]
+    public void WritesRunnerPythonBindingsAndXml()
+    {
+        KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "tanh", modelXml: true);
+
+        var (code, output) = Run("--out-runner", "runner.c", "-opy", "dense.py", "-ox", "dense.xml", "dense.h5");
+
+        Assert.Equal(0, code);
+        Assert.Contains("IMAI_compute(input, output);", File.ReadAllText(Path.Combine(_dir, "runner.c")));
+        var python = File.ReadAllText(Path.Combine(_dir, "dense.py"));
+        Assert.Contains("class Dense:", python);
+        Assert.Contains("self._lib.IMAI_compute(", python);
+        Assert.Contains("<Model name=\"dense_model\">", File.ReadAllText(Path.Combine(_dir, "dense.xml")));
+    }
+
+    [Fact]
+    public void ListsApiMemoryLayersAndLibrary()
+    {
+        KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "relu");
+
+        var (code, output) = Run("-la", "-lm", "-ly", "-ll", "dense.h5");
+
+        Assert.Equal(0, code);
+        Assert.Contains("(Layers) Conv1D (TensorFlow: Conv1D)", output);
+        Assert.Contains("C Function API without timestamps tracking", output);
+        Assert.Contains(" Output shape         [3] f32", output);
+        Assert.Contains(" Dense                               [3]             float      compute", output);
+        Assert.Contains(" Readonly  60 bytes (Flash)", output);
+    }
+
+    [Fact]
+    public void ReportsMissingModelMissingFileUnknownOptionAndInvalidModel()
+    {
+        File.WriteAllText(Path.Combine(_dir, "notes.h5"), "not a model");
+
+        Assert.Contains("Usage:", Run("-oc", "x.c").output);
+        Assert.Contains("error: File not found " + Path.Combine(_dir, "missing.h5"), Run("missing.h5").output);
+        Assert.Contains("error: File not found " + Path.Combine(_dir, "--bogus"), Run("--bogus").output);
+        var (code, output) = Run("-oc", "x.c", "notes.h5");
+        Assert.Equal(1, code);
+        Assert.Contains("### Error:", output);
+        Assert.False(File.Exists(Path.Combine(_dir, "x.c")));
+    }
+
+    private (int code, string output) Run(params string[] args)
+    {
+        var start = new ProcessStartInfo("dotnet") { WorkingDirectory = _dir, RedirectStandardOutput = true, RedirectStandardError = true };
+        start.ArgumentList.Add(typeof(Drarelix.Natrix.CommandLine.Program).Assembly.Location);
+        args.ToList().ForEach(start.ArgumentList.Add);
+        return Execute(start, null);
+    }
+
+    /// <summary>Builds the model with the generated runner and feeds it one input line.</summary>
+    private string CompileAndRun(string model, string input)
+    {
+        if (!File.Exists(Path.Combine(_dir, "runner.c")))
+        {
+            Assert.Equal(0, Run("--out-runner", "runner.c").code);
+        }
+
+        var gcc = new ProcessStartInfo("gcc", $"-O2 -DMODEL_HEADER=\"\\\"{model}.h\\\"\" runner.c {model}.c -lm -o {model}")
+        {
+            WorkingDirectory = _dir, RedirectStandardOutput = true, RedirectStandardError = true
+        };
+        var (code, output) = Execute(gcc, null);
+        Assert.True(code == 0, output);
+        return Execute(new ProcessStartInfo(Path.Combine(_dir, model)) { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true }, input).output.Trim();
+    }
+
+    private static (int code, string output) Execute(ProcessStartInfo start, string input)
+    {
+        using var process = Process.Start(start)!;
+        if (input != null)
+        {
+            process.StandardInput.WriteLine(input);
+            process.StandardInput.Close();
+        }
+        var error = process.StandardError.ReadToEndAsync();
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return (process.ExitCode, output + error.Result);
+    }
+}
