@@ -407,8 +407,8 @@ public class Program
 		if (HasOption(WriteConsole.Memory))
 		{
 			Console.WriteLine($"Memory    {"Size",-25} Efficiency");
-			// Segment C is excluded before the switch, so the switch's default throws only for any
-			// other unexpected segment.
+			// The Stack segment is excluded before the switch, so the switch's default throws only
+			// for any other unexpected segment.
 			KeyValuePair<MemorySegment, MemorySegmentInfo>[] array3 = cObj.MemorySegments.Where((KeyValuePair<MemorySegment, MemorySegmentInfo> x) => x.Key != MemorySegment.Stack).ToArray();
 			for (int i = 0; i < array3.Length; i++)
 			{
