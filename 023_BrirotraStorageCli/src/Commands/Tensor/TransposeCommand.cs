@@ -1,5 +1,6 @@
 using System.CommandLine;
 using Brirotra.Storage.Cli.Core;
+using Brirotra.Storage.Cli.Exceptions;
 
 namespace Brirotra.Storage.Cli.Commands.Tensor;
 
@@ -43,11 +44,20 @@ public class TransposeCommand : CommandBase
         _axisOrderStr = parseResult.GetValue(_axisOrderArgument) ?? string.Empty;
     }
 
+    protected override async Task ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
+    {
+        // RunAsync writes its own errors; a failing run ends with exit code 1 through CommandFailedException.
+        if (await RunAsync(context, cancellationToken) != 0)
+        {
+            throw new CommandFailedException($"{Name} failed");
+        }
+    }
+
     /// <summary>
     /// Returns an exit code instead of throwing: parse and storage failures print a message and
     /// give 1.
     /// </summary>
-    protected override async Task<int> ExecuteCoreAsync(CommandContext context, CancellationToken cancellationToken)
+    private async Task<int> RunAsync(CommandContext context, CancellationToken cancellationToken)
     {
         var resolvedPath = context.ResolvePath(_path);
 
