@@ -27,11 +27,11 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
-    public void QuantizesWithBoundsFile()
+    public void QuantizesWithBoundsFileCollectedByTheRunner()
     {
         KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "relu");
-        File.WriteAllLines(Path.Combine(_dir, "model.b"),
-            new[] { "# name,range_min,range_max,bits,saturated" }.Concat(Enumerable.Range(0, 12).Select(i => $"_K{i},-8,8,16,False")));
+        Assert.Equal(0, Run("-cs", "-oc", "stats.c", "-oh", "stats.h", "dense.h5").code);
+        Assert.Equal("0.1,0.8,2.3", CompileAndRun("stats", "1,2,3,4", "--output-bounds", "model.b"));
 
         var (code, output) = Run("-q", "model.b", "-la", "-oc", "dense.c", "-oh", "dense.h", "dense.h5");
 
@@ -95,7 +95,7 @@ public sealed class CommandLineTests : IDisposable
     }
 
     /// <summary>Builds the model with the generated runner and feeds it one input line.</summary>
-    private string CompileAndRun(string model, string input)
+    private string CompileAndRun(string model, string input, params string[] args)
     {
         if (!File.Exists(Path.Combine(_dir, "runner.c")))
         {
@@ -108,7 +108,9 @@ public sealed class CommandLineTests : IDisposable
         };
         var (code, output) = Execute(gcc, null);
         Assert.True(code == 0, output);
-        return Execute(new ProcessStartInfo(Path.Combine(_dir, model)) { RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true }, input).output.Trim();
+        var run = new ProcessStartInfo(Path.Combine(_dir, model)) { WorkingDirectory = _dir, RedirectStandardOutput = true, RedirectStandardError = true, RedirectStandardInput = true };
+        args.ToList().ForEach(run.ArgumentList.Add);
+        return Execute(run, input).output.Trim();
     }
 
     private static (int code, string output) Execute(ProcessStartInfo start, string input)

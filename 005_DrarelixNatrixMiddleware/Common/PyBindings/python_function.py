@@ -1,0 +1,27 @@
+#pragma DRARELIX_FRAGMENT_BEGIN "function"
+"""Python bindings of ___PROJECT_NAME___.c (function API).
+
+Build the library first:
+    gcc -O2 -shared -fPIC -o lib___PROJECT_NAME___.so ___PROJECT_NAME___.c -lm
+"""
+import ctypes
+import os
+
+import numpy as np
+
+_TYPES = {"float": np.float32, "double": np.float64, "int8_t": np.int8, "int16_t": np.int16, "int32_t": np.int32}
+
+
+class ___PROJECT_NAME_PASCALCASE___:
+    def __init__(self, library=None):
+        path = library or os.path.join(os.path.dirname(os.path.abspath(__file__)), "lib___PROJECT_NAME___.so")
+        self._lib = ctypes.CDLL(path)
+        self._lib.___PROJECT_PREFIX___init()
+
+    def compute(self, data):
+        """Runs the model on one input of shape (___DATA_IN_SHAPE_LIST___) and returns the output."""
+        data_in = np.ascontiguousarray(data, dtype=_TYPES["___DATA_IN_CTYPE___"]).reshape((___DATA_IN_SHAPE_LIST___))
+        data_out = np.zeros((___DATA_OUT_SHAPE_LIST___), dtype=_TYPES["___DATA_OUT_CTYPE___"])
+        self._lib.___PROJECT_PREFIX___compute(data_in.ctypes.data_as(ctypes.c_void_p), data_out.ctypes.data_as(ctypes.c_void_p))
+        return data_out
+#pragma DRARELIX_FRAGMENT_END
