@@ -6,7 +6,8 @@
  * ___PROJECT_PREFIX_UPPER___DATA_IN_COUNT values per frame, and writes each
  * output as one line of comma separated values. A model built with
  * --collect-stats also takes "--output-bounds file": the bounds seen are
- * written there at the end, ready for --quantize.
+ * written there at the end, ready for --quantize. A model built with
+ * --collect-qerror takes "--output-qerror file" for the quantization errors.
  */
 #include <stdio.h>
 #include <string.h>
@@ -71,6 +72,15 @@ int main(int argc, char **argv)
         if (file == NULL)
             return 1;
         ___PROJECT_PREFIX___qbounds_write(file);
+        fclose(file);
+    }
+#endif
+#ifdef ___PROJECT_PREFIX_UPPER___API_QERROR
+    if (argc == 3 && strcmp(argv[1], "--output-qerror") == 0) {
+        FILE *file = fopen(argv[2], "w");
+        if (file == NULL)
+            return 1;
+        ___PROJECT_PREFIX___qerror_write(file);
         fclose(file);
     }
 #endif
