@@ -24,19 +24,6 @@ public abstract partial record Message
 
     public sealed record RemoveInputFromAssertNode(Model.NodeId NodeId, Model.ParameterId ParameterId) : Message(93);
 
-    public sealed partial record RemoveInputFromExpressionNode : Message
-    {
-        /// <summary>
-        /// The explicit constructor passes 94 to the base and copies both arguments onto members,
-        /// as a positional record would.
-        /// </summary>
-        public RemoveInputFromExpressionNode(Model.NodeId NodeId, Model.ParameterId ParameterId) : base(94)
-        {
-            this.NodeId = NodeId;
-            this.ParameterId = ParameterId;
-        }
-    }
-
     /// <summary>
     /// Carries no payload of its own.
     /// </summary>

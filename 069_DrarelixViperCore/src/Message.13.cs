@@ -13,8 +13,6 @@ public abstract partial record Message
     /// Each case passes a distinct number to the Message base; the numbers 107 to 114 run
     /// consecutively here, so a new case should take an unused number.
     /// </summary>
-    public sealed record SetApiInputNodeDescription(NodeId NodeId, string Description) : Message(107);
-
     public sealed record SetApiInputNodeFrequency(NodeId NodeId, double Frequency) : Message(108);
 
     public sealed record SetApiInputNodeParameterName(NodeId NodeId, string Name) : Message(109);
@@ -31,6 +29,6 @@ public abstract partial record Message
     /// TestId travels alongside NodeId, so the error message is set for one test on that node
     /// rather than for the node as a whole.
     /// </summary>
-    public sealed record SetAssertNodeErrorMessage(NodeId NodeId, int TestId, string ErrorMessage) : Message(114);
+    public sealed partial record SetAssertNodeErrorMessage(NodeId NodeId, int TestId, string ErrorMessage) : Message(114);
 }
 #pragma warning restore CS1591

@@ -24,5 +24,5 @@ public abstract partial record Message
 
     public sealed record SetSelectedPath(LinkedNodePath LinkedNodePath) : Message(146);
 
-    public sealed record SetShowConnectionValues(bool IsVisible) : Message(147);
+    public sealed partial record SetShowConnectionValues(bool IsVisible) : Message(147);
 }

@@ -2,7 +2,7 @@ using Drarelix.Viper.Model;
 
 namespace Drarelix.Viper.Core {
   
-  public abstract partial record Message(int ItemTypeTag) {
+  public abstract partial record Message {
     public sealed partial record SetShowConnectionValues : Message;
     /// <summary>
     /// Each message passes its own fixed ItemTypeTag to the base record; tags here run 148 to 155

@@ -532,19 +532,10 @@ namespace Drarelix.Viper.Core
         public sealed partial record class SetConnectorFileReferenceValue : Message
         {
             /// <summary>Gets an initializer-only property that returns the ID of the connector that is to be assigned the specified value.</summary>
-            public Drarelix.Viper.Model.ConnectorId ConnectorId { get; init; }
+            public Drarelix.Viper.Model.ConnectorId ConnectorId { get; init; } = ConnectorId;
 
             /// <summary>Gets an initializer-only property that returns the value that the connector is to be assigned.</summary>
-            public string? Value { get; init; }
-
-            /// <summary>Initializes a new instance of the <see cref="SetConnectorFileReferenceValue"/> class.</summary>
-            /// <param name="ConnectorId">The ID of the connector that is to be assigned the specified value.</param>
-            /// <param name="Value">The value that the connector is to be assigned.</param>
-            public SetConnectorFileReferenceValue(Drarelix.Viper.Model.ConnectorId ConnectorId, string? Value) : base(125)
-            {
-                this.ConnectorId = ConnectorId;
-                this.Value = Value;
-            }
+            public string? Value { get; init; } = Value;
 
             /// <summary>Gets a type that is used to determine equality of instances.</summary>
             protected override Type EqualityContract => typeof(SetConnectorFileReferenceValue);

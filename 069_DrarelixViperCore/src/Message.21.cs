@@ -6,15 +6,6 @@ namespace Drarelix.Viper.Core;
 
 public abstract partial record class Message
 {
-    /// <summary>
-    /// Record equality compares Exception by reference, so two failures for the same path are equal
-    /// only when they share one exception instance.
-    /// </summary>
-    public sealed record class OnLoadProjectUnitFailed(
-        ProjectId ProjectId,
-        FileSystemPath UnitFilePath,
-        Exception Exception) : Message(195);
-
     public sealed record class OnLoadProjectUnitSucceeded(
         ProjectId ProjectId,
         FileSystemPath UnitFilePath,
@@ -41,7 +32,7 @@ public abstract partial record class Message
         FileSystemPath ProjectFilePath,
         Exception Exception) : Message(200);
 
-    public sealed record class OpenLibraryUnit(
+    public sealed partial record class OpenLibraryUnit(
         FileSystemPath ProjectFilePath,
         UnitId UnitId) : Message(201);
 }

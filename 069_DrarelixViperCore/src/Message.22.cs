@@ -1,23 +1,10 @@
 using GalnoZo.Embryo.Core;
 using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Audio;
-using Drarelix.Viper.Model.Dl;
-using Drarelix.Viper.Model.EditableProperties;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
 using Drarelix.Viper.Services.Api;
 using System.Diagnostics.CodeAnalysis;
 using Brirotra;
-using Brirotra.JavaScript;
-using Brirotra.Tool.Platform;
-using Drarelix.Viper.Core.Ifw.Build;
-using Drarelix.Viper.Core.Ifw.CppCode.Editors;
-using Drarelix.Viper.Model.ForAppBuilding;
-using Drarelix.Viper.Services.Api.ForAppBuilding;
-using Brirotra.Properties;
-using Brirotra.Tool.Training;
-using Drarelix.Viper.Core.Ifw.CppCode.PanelContent.Easydl;
-using UUID = Brirotra.Properties.UUID;
 
 namespace Drarelix.Viper.Core
 {

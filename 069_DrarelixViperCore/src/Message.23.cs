@@ -9,7 +9,6 @@ namespace Drarelix.Viper.Core
         /// Each case passes its own number to the base Message, and no two shown cases share one,
         /// so give a new case an unused number.
         /// </summary>
-        public sealed record SetDevelopmentFeaturesEnabled(bool Enabled): Message(200);
         public sealed record SetExperimentalFeaturesEnabled(bool Enabled): Message(211);
         public sealed record SetGraphUxExecutionProfile(GraphUxExecutionProfile GraphUxExecutionProfile) : Message(212);
         public sealed record SetShowDefaultConnectors(bool ShowDefaultConnectors) : Message(213);
@@ -25,7 +24,7 @@ namespace Drarelix.Viper.Core
         #region Project Loaded Messages
         public sealed record OnLoadProjectFailed(BackgroundTaskId TaskId, Exception Exception): Message(216);
 
-        public sealed record OnLoadProjectSucceeded(BackgroundTaskId TaskId, LoadProjectResult LoadResult): Message(217);
+        public sealed partial record OnLoadProjectSucceeded(BackgroundTaskId TaskId, LoadProjectResult LoadResult): Message(217);
         #endregion
     }
 }

@@ -10,17 +10,6 @@ namespace Drarelix.Viper.Core;
 public abstract partial record Message
 {
     /// <summary>
-    /// Converts graph node input parameter graphical editor values to parameter value contracts. The receiver
-    /// uses the contract to override the underlying graph node input parameter.
-    /// </summary>
-    public sealed partial record UnitUiOverrideNodeInputParameterContract(ProjectId ProjectId,
-                                                                          UnitId OwnerUnitId,
-                                                                          NodeId NodeId,
-                                                                          ParameterId ParameterId,
-                                                                          ParameterValueContract Contract) : Message;
-
-
-    /// <summary>
     /// Instructs the project component to save the specified compound unit instance to the specified file.
     /// </summary>
     /// <param name="ProjectId">Identifies the project component that is assumed to instantiate the unit.</param>

@@ -1,14 +1,10 @@
-using GalnoZo.Embryo.Core.Abstraction;
-
 using Brirotra;
-using Drarelix.Viper.Identifiers;
 using Drarelix.Viper.Model;
 
 namespace Drarelix.Viper.Core;
 
 public abstract partial record Message
 {
-    public sealed record OnLoadProjectDefinitionSucceeded(ProjectId ProjectId, ProjectDefinition ProjectDefinition) : Message(Identifier);
     /// <summary>
     /// Each file event passes its own number to the base record, 237 through 244 in declaration
     /// order.
@@ -24,5 +20,5 @@ public abstract partial record Message
     public sealed record OnUnitFileCreated(FileSystemPath UnitFilePath) : Message(241);
     public sealed record OnUnitFileDeleted(FileSystemPath UnitFilePath) : Message(242);
     public sealed record OnUnitFileModified(FileSystemPath UnitFilePath) : Message(243);
-    public sealed record OnUnitFileRenamed(FileSystemPath NewUnitFilePath, FileSystemPath OldUnitFilePath, bool WasModified) : Message(244);
+    public sealed partial record OnUnitFileRenamed(FileSystemPath NewUnitFilePath, FileSystemPath OldUnitFilePath, bool WasModified) : Message(244);
 }

@@ -11,7 +11,6 @@ namespace Drarelix.Viper.Core;
 public abstract partial record Message
 {
     //any events depending on the processing on the remote.
-    public sealed record OnSaveRemoteServerSucceeded(BackgroundTaskId TaskId) : Message(18);
 
     public sealed record OnGetAvailableBoardsCompleted(IImmutableList<Board> Boards) : Message(19);
 
@@ -37,5 +36,5 @@ public abstract partial record Message
     /// <summary>
     /// The prefix is stored as given; nothing here rejects null, empty or whitespace text.
     /// </summary>
-    public sealed record SetCPrefixInCodeGenerationDialog(string CPrefix) : Message(28);
+    public sealed partial record SetCPrefixInCodeGenerationDialog(string CPrefix) : Message(28);
 }

@@ -42,7 +42,7 @@ public partial record Message : IEquatable<Message>
 		ProjectId ProjectId,
 		DocumentId DocumentId
 	) : Message(
-		Priority: 80
+		tag: 80
 	)
 	{
 	}
@@ -52,7 +52,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		bool OverwriteAllFiles
 	) : Message(
-		Priority: 81
+		tag: 81
 	)
 	{
 	}
@@ -61,7 +61,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		Exception Exception
 	) : Message(
-		Priority: 82
+		tag: 82
 	)
 	{
 	}
@@ -69,7 +69,7 @@ public partial record Message : IEquatable<Message>
 	public sealed record OnSaveUnitDocumentSucceeded(
 		DocumentId DocumentId
 	) : Message(
-		Priority: 83
+		tag: 83
 	)
 	{
 	}
@@ -78,7 +78,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		Exception Exception
 	) : Message(
-		Priority: 84
+		tag: 84
 	)
 	{
 	}
@@ -87,7 +87,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		string Xml
 	) : Message(
-		Priority: 85
+		tag: 85
 	)
 	{
 	}

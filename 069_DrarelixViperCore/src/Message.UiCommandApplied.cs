@@ -2,17 +2,6 @@ namespace Drarelix.Viper.Core;
 public partial record Message {
   //Issued: UI
   /// <summary>
-  /// Application observed completion of a unit UI command and can react accordingly.
-  /// </summary>
-  public sealed record class OnExecuteUiCommandSucceeded(
-    Model.ProjectId ProjectId,
-    Model.UnitId OwnerUnitId,
-    Model.NodeId NodeId,
-    Model.UiCommand UiCommand
-  ) : Message;
-
-  //Issued: UI
-  /// <summary>
   /// Runtime failed while updating the unit UI for the project unit set.
   /// </summary>
   public sealed record class OnUpdateUnitUiFailed(Model.ProjectId ProjectId, Exception Exception)

@@ -9,8 +9,6 @@ namespace Drarelix.Viper.Core;
 
 public abstract partial record Message
 {
-	public sealed partial record StartInExecuteRemoteDialog() : Message(164);
-
 	public sealed record LoadImageCollectionNode(DocumentId DocumentId) : Message(166);
 	public sealed record OnDeleteImageSessionsFailed(Exception Exception) : Message(167);
 
