@@ -7,6 +7,8 @@ public partial record Message : IEquatable<Message>
 {
 	public sealed partial record OnLoadH5FileSucceeded
 	{
+		private double pm = Y;
+
 		/// <summary>
 		/// Y is stored in pm, so setting Y through init or a with-expression changes what
 		/// Deconstruct returns.

@@ -10,9 +10,9 @@ public abstract record Document(DocumentId Id)
 {
     public sealed record Project(DocumentId Id, ProjectId ProjectId) : Document(Id);
 
-    public sealed record CompoundUnit(DocumentId Id, ProjectId ProjectId, UnitId UnitId) : Document(Id);
+    public sealed record CompoundUnit(DocumentId Id, ProjectId ProjectId, UnitId UnitId) : Document(Id) { public CompoundUnitDocumentState DeletedState { get; init; } }
 
-    public sealed record ViperImageCollection(DocumentId Id, ProjectId ProjectId, Node.ImageCollection Node, IImmutableList<string> PredefinedLabels) : Document(Id);
+    public sealed record ViperImageCollection(DocumentId Id, ProjectId ProjectId, Node.ImageCollection Node, IImmutableList<string> PredefinedLabels) : Document(Id) { public IImmutableList<Brirotra.FileSystemPath> SessionFiles { get; init; } }
 
     /// <summary>
     /// A preview tab is reused by the next session opened; a pinned one is kept.

@@ -1,6 +1,5 @@
 using GalnoZo.Embryo.Core;
 using Brirotra;
-using Drarelix.Viper.Core.Extensions;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Services.Api.Interop;
 using System.Collections.Immutable;
@@ -51,7 +50,7 @@ public static class BackgroundTaskActions
     {
         // Inspection needs link results for this unit. Without them, no task is started and the
         // context is returned unchanged.
-        var context0 = project.LinkResults?.Contexts.GetValueOrDefault(new LinkedNodePath(unit.Id));
+        var context0 = project.LinkResults?.Contexts.GetValueOrDefault(new LinkedNodePath(unit.Id, null));
         if (project.LinkResults == null || context0 == null)
             return context;
         var ipcConfig = new IpcConfig.NamedPipes();
@@ -177,7 +176,7 @@ public static class BackgroundTaskActions
         context.State.BackgroundTasks.TryGet(taskId, out var task) && task.State is BackgroundTaskState.DeployAndRunRemoteServer
         {
             GraphExecutionContext: { } graphExecutionContext
-        } ? task.IsCancelled ? context.CompleteTask(taskId) : context.OpenViperSessionDocument("live.imsession", graphExecutionContext).CompleteTask(taskId) : context;
+        } ? task.IsCancelled ? context.CompleteTask(taskId) : context.OpenViperSessionDocument("live.imsession", graphExecutionContext, null).CompleteTask(taskId) : context;
 
     public static ActionContext<State, Command> OnDeployAndRunRemoteServerFailed(this ActionContext<State, Command> context, BackgroundTaskId taskId, Exception exception) =>
         context.CompleteTask(taskId).ShowErrorDialog(exception.Message);
@@ -219,7 +218,7 @@ public static class BackgroundTaskActions
         filePaths
             .Where(x => x.Extension != ".dot")
             .Aggregate(context.CompleteTask(taskId), (ctx, path) =>
-                ctx.OpenDocumentFile(path));
+                ctx.OpenDocumentFile(path, null));
 
     public static ActionContext<State, Command> OnSaveCodeFilesFailed(this ActionContext<State, Command> context, BackgroundTaskId taskId, Exception exception) =>
         context.CompleteTask(taskId).ShowErrorDialog(exception.Message);

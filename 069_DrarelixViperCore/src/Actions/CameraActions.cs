@@ -2,7 +2,6 @@ using System.Collections.Immutable;
 using GalnoZo.Embryo.Core;
 using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Hardware;
 using Drarelix.Viper.Model.HardwareDevices.Cameras;
 
 namespace Drarelix.Viper.Core.Actions;

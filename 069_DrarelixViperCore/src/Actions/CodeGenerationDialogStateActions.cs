@@ -25,7 +25,7 @@ public static class CodeGenerationDialogStateActions
 			.Where(n => n.Info is
 			{
 				IsEnabled: true
-			} && n.FindOutputs(project, linkContext.LinkedNodePath).Count(p => p.ValueType == ParameterValueType.Waveform) == 1 && !linkContext.IsNodeSkipped(n.Id) && !linkContext.NodesWithTimeDomainSynchronization.Contains(n.Id))
+			} && n.FindOutputs(project, linkContext.LinkedNodePath).Count(p => p.ValueType == ParameterValueType.Tensor) == 1 && !linkContext.IsNodeSkipped(n.Id) && !linkContext.NodesWithTimeDomainSynchronization.Contains(n.Id))
 			.OrderBy(x => x.Info.UserName).ThenBy(x => x.Type).ToList();
 		var availableNodeIds = nodes.Select(n => n.Id).ToImmutableArray();
 
@@ -65,26 +65,26 @@ public static class CodeGenerationDialogStateActions
 
 		CodeGenerationArchitecture architecture;
 		// Without experimental features the architecture and target platform are both forced to
-		// Drarelix, even if saved parameters name another platform.
+		// GenericC99, even if saved parameters name another platform.
 		if (context.State.ExperimentalFeaturesEnabled)
 		{
 			architecture = dialogState.TargetPlatform switch
 			{
-				CodeGenerationTargetPlatform.EthosU_Ml2_Ethos_U55_128 => CodeGenerationArchitecture.CortexM,
-				CodeGenerationTargetPlatform.EthosU_Ml2_Ethos_U55_256 => CodeGenerationArchitecture.CortexM,
-				CodeGenerationTargetPlatform.EthosU_Ml2_Ethos_U55_512 => CodeGenerationArchitecture.CortexM,
-				CodeGenerationTargetPlatform.SpiralEthosU85_128 => CodeGenerationArchitecture.CortexA,
-				CodeGenerationTargetPlatform.SpiralEthosU85_256 => CodeGenerationArchitecture.CortexA,
-				CodeGenerationTargetPlatform.cmsisnn => CodeGenerationArchitecture.Cmsis,
-				_ => CodeGenerationArchitecture.Drarelix
+				CodeGenerationTargetPlatform.PelrebexPsocEdgeM55U55 => CodeGenerationArchitecture.PelrebexPsoc,
+				CodeGenerationTargetPlatform.PelrebexPsocEdgeM33NNLite => CodeGenerationArchitecture.PelrebexPsoc,
+				CodeGenerationTargetPlatform.PelrebexPsoc6 => CodeGenerationArchitecture.PelrebexPsoc,
+				CodeGenerationTargetPlatform.PelrebexAurixTC4x => CodeGenerationArchitecture.PelrebexAurix,
+				CodeGenerationTargetPlatform.AurixTC4x => CodeGenerationArchitecture.PelrebexAurix,
+				CodeGenerationTargetPlatform.Syntiant => CodeGenerationArchitecture.Syntiant,
+				_ => CodeGenerationArchitecture.GenericC99
 			};
 		}
 		else
 		{
-			architecture = CodeGenerationArchitecture.Drarelix;
+			architecture = CodeGenerationArchitecture.GenericC99;
 			dialogState = dialogState with
 			{
-				TargetPlatform = CodeGenerationTargetPlatform.drarelix
+				TargetPlatform = CodeGenerationTargetPlatform.GenericC99
 			};
 		}
 
@@ -523,7 +523,7 @@ public static class CodeGenerationDialogStateActions
 
 			// Every waveform output of the chosen output node becomes its own API output, named
 			// "dataout", "dataout1" and so on in the order FindOutputs returns them.
-			var outputs = outputNode.FindOutputs(project, linkContext.LinkedNodePath).Where(x => x.ValueType == ParameterValueType.Waveform);
+			var outputs = outputNode.FindOutputs(project, linkContext.LinkedNodePath).Where(x => x.ValueType == ParameterValueType.Tensor);
 			int outputIndex = 0;
 			foreach (var output in outputs)
 			{

@@ -7,12 +7,11 @@ using System.Linq;
 using GalnoZo.Embryo.Core;
 using GalnoZo.Embryo.Entities;
 using Brirotra;
-using Drarelix.Viper.Core.Actions.Extensions;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices.Cameras;
-using Drarelix.Viper.Model.UnitExtensions;
 using Drarelix.Viper.Object;
 using static Drarelix.Viper.Model.Document;
+using Project = Drarelix.Viper.Model.Project;
 using static Drarelix.Viper.Model.Node;
 using static Drarelix.Viper.Model.Unit;
 using Action = System.Action;
@@ -366,7 +365,7 @@ public static class CompoundUnitDocumentStateActions
                 {
                     Nodes = d.Unit.Nodes.AddNew(id =>
                     {
-                        var node = template.Instantiate(id, d.Unit.Id, x, y + offset, isEditable: true);
+                        var node = template.Instantiate(id, d.Unit.Id, x, y + offset, isEnabled: true);
                         var inputCount = node.FindInputs(p, context.State.Hardware, d.LinkedNodePath).Count();
                         var outputCount = node.FindOutputs(p, d.LinkedNodePath).Count();
                         // The node's height is estimated from its taller connector column. For 3
@@ -1274,11 +1273,11 @@ public static class CompoundUnitDocumentStateActions
 
     public static ActionContext<State, Command> UnwrapNode(this ActionContext<State, Command> context, NodeId nodeId)
     {
-        // UnwrapNode sets this through the ref parameter. The layout request is raised only after
+        // UnwrapNode sets this through the out parameter. The layout request is raised only after
         // the unwrapped nodes are in the state, so the layout sees the new nodes as the selection.
         var layoutSelection = false;
         context = context.UpdateActiveCompoundUnitDocumentState((p, d) =>
-            d.UnwrapNode(p, context.State.Hardware, nodeId, ref layoutSelection), true);
+            d.UnwrapNode(p, context.State.Hardware, nodeId, out layoutSelection), true);
         // The layout runs after the state update so that LayoutSelection reads the updated
         // selection.
         return layoutSelection ? context.LayoutSelection() : context; // Shh! Update everything first

@@ -137,7 +137,7 @@ public static class DocumentActions
             .OpenDocument(
                 id => new Document.ViperSession(id, title, true, sessionInfo),
                 out var documentId,
-                document => document.IsPreviewTab && document.SessionInfo!.IsUsableBy(sessionInfo, ref oldLocalServerFilePath),
+                document => document.IsPreviewTab && document.SessionInfo!.IsUsableBy(sessionInfo, out oldLocalServerFilePath),
                 document => document with { Title = title, SessionInfo = sessionInfo });
 
         // The old binary is deleted only when it differs from the new one, so a reused tab sharing

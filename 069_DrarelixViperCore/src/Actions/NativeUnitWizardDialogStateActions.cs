@@ -27,7 +27,7 @@ public static class NativeUnitWizardDialogStateActions
         var state = context.State;
         var relativeLocation = location.RelativeTo(project?.FilePath.ParentPath ?? context.State.WorkspaceDirectory!.Value).Path;
         // Replaces any wizard state that is already open.
-        var dialogState = state with { NativeUnitWizardDialogState = new NativeUnitWizardDialogState(project, DefaultName: "new_unit_f32",
+        var dialogState = state with { NativeUnitWizardDialogState = new NativeUnitWizardDialogState(project, MainMethodName: "new_unit_f32",
             unitName, relativeLocation, location)};
         return context.WithState(dialogState);
     }
@@ -105,7 +105,7 @@ public static class NativeUnitWizardDialogStateActions
 
         // The dialog is closed after the create call, whatever CreateNativeUnit did to the state.
         return context
-            .CreateNativeUnit(dialogState.Project?.Id, dialogState.Location, dialogState.UnitName, dialogState.MainMethodName, createMainMethodFile: true)
+            .CreateNativeUnit(dialogState.Project?.Id, dialogState.Location, dialogState.UnitName, dialogState.MainMethodName, open: true)
             .CloseNativeUnitWizardDialog();
     }
 

@@ -1,9 +1,9 @@
 using GalnoZo.Embryo.Core;
 using Brirotra;
-using Drarelix.Viper.Api.Extensibility;
 using Drarelix.Viper.Core.Actions.Tasks;
 using Drarelix.Viper.Model;
 using static Drarelix.Viper.Model.Document;
+using Project = Drarelix.Viper.Model.Project;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
 using static Drarelix.Viper.Model.Unit;
 
@@ -536,9 +536,9 @@ public static class ProjectActions {
 
         bool open = false;
         DocumentId? documentId = null;
-        // OnProjectUnitLoaded reports through ref whether an open was requested and which document
+        // OnProjectUnitLoaded reports through out whether an open was requested and which document
         // already shows this unit.
-        var newContext = context.UpdateProject(projectId, p => p.OnProjectUnitLoaded(unitFilePath, unit, lastModified, ref open, ref documentId));
+        var newContext = context.UpdateProject(projectId, p => p.OnProjectUnitLoaded(unitFilePath, unit, lastModified, out open, out documentId));
 
         // An existing document for a compound unit is refreshed in place. Otherwise the file is
         // opened only when an open was requested.

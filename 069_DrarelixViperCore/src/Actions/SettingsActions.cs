@@ -1,3 +1,4 @@
+using GalnoZo.Embryo.Core;
 using Drarelix.Viper.Model;
 
 namespace Drarelix.Viper.Core.Actions;

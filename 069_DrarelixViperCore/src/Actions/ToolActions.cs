@@ -1,4 +1,5 @@
 using Brirotra;
+using GalnoZo.Embryo.Core;
 using Drarelix.Viper.Model;
 using System.Collections.Immutable;
 namespace Drarelix.Viper.Core.Actions;

@@ -1,5 +1,6 @@
 using System.Collections.Immutable;
 using Brirotra;
+using GalnoZo.Embryo.Core;
 using Drarelix.Viper.Model;
 
 namespace Drarelix.Viper.Core.Actions;
@@ -118,11 +119,11 @@ public static class UnitUiExtensibilityActions
 
     public static ActionContext<State, Command> UnitUiSaveNewUnitFile(this ActionContext<State, Command> context, ProjectId projectId, Unit.Compound unit, FileSystemPath filePath)
     {
-        return context.SaveNewUnit(projectId, unit, filePath);
+        return context.SaveNewUnit(projectId, unit, filePath, false);
     }
 
     public static ActionContext<State, Command> UnitUiOpenDocumentFile(this ActionContext<State, Command> context, FileSystemPath filePath)
     {
-        return context.OpenDocumentFile(filePath);
+        return context.OpenDocumentFile(filePath, null);
     }
 }

@@ -192,7 +192,7 @@ namespace Drarelix.Viper.Core.Actions
 
             // Creation and modification both load the unit file the same way; errors are not shown
             // because events often arrive while the file is still being written.
-            return context.LoadProjectUnitFile(containingProject.Id, unitFilePath, showErrorOnFailure: false);
+            return context.LoadProjectUnitFile(containingProject.Id, unitFilePath, open: false);
         }
 
         public static ActionContext<State, Command> OnUnitFileDeleted(this ActionContext<State, Command> context, FileSystemPath unitFilePath)
@@ -220,7 +220,7 @@ namespace Drarelix.Viper.Core.Actions
             // A rename that also changed the content needs a reload under the new path after the
             // rename; otherwise only the path is updated.
             return wasModified
-                ? context.RenameUnitFileInProject(containingProject.Id, newUnitFilePath, oldUnitFilePath).LoadProjectUnitFile(containingProject.Id, newUnitFilePath, showErrorOnFailure: false)
+                ? context.RenameUnitFileInProject(containingProject.Id, newUnitFilePath, oldUnitFilePath).LoadProjectUnitFile(containingProject.Id, newUnitFilePath, open: false)
                 : context.RenameUnitFileInProject(containingProject.Id, newUnitFilePath, oldUnitFilePath);
         }
 
@@ -233,7 +233,7 @@ namespace Drarelix.Viper.Core.Actions
                 return context;
             }
 
-            return context.LoadProjectUnitFile(containingProject.Id, unitFilePath, showErrorOnFailure: false);
+            return context.LoadProjectUnitFile(containingProject.Id, unitFilePath, open: false);
         }
 
         internal static ActionContext<State, Command> OpenDocumentFile(this ActionContext<State, Command> context, FileSystemPath filePath, string extensionOverride)

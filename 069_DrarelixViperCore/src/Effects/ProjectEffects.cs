@@ -3,7 +3,6 @@ namespace Drarelix.Viper.Core.Effects;
 using GalnoZo.Embryo.Core;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Services.Api;
-using Drarelix.Viper.Services.Api.Exceptions;
 using Brirotra;
 using System.Threading.Tasks;
 

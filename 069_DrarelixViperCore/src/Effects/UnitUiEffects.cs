@@ -17,7 +17,7 @@ namespace Drarelix.Viper.Core.Effects
         /// every transaction, success and failure message, so handlers can tell which project the
         /// update belonged to.
         /// </summary>
-        public static Task UpdateUnitUiAsync(EffectContext<IUnitUiService, Message> context, Project project, HardwareDevices.Hardware hardware, LinkResults linkResults)
+        public static Task UpdateUnitUiAsync(EffectContext<IUnitUiService, Message> context, Project project, Model.HardwareDevices.Hardware hardware, LinkResults linkResults)
         {
             // Use the result based API here (like in ValidationEffects) to pass
             // the actual project id that was used in this effect to the handlers

@@ -12,7 +12,7 @@ namespace Drarelix.Viper.Core.Effects
         /// Results are tagged with the id of the project passed in, so a handler can drop results
         /// for a project that has since changed.
         /// </summary>
-        public static Task LinkProjectAsync(EffectContext<IValidationService, Message> context, Project project, HardwareDevices.Hardware hardware)
+        public static Task LinkProjectAsync(EffectContext<IValidationService, Message> context, Project project, Model.HardwareDevices.Hardware hardware)
         {
             return context.ExecuteAsync(
                 service => service.LinkProjectAsync(project, hardware),
@@ -25,7 +25,7 @@ namespace Drarelix.Viper.Core.Effects
         /// Same linking as LinkProjectAsync, but results are keyed by the background task id, so
         /// the handler can match them to the task that created the new project.
         /// </summary>
-        public static Task LinkNewProjectAsync(EffectContext<IValidationService, Message> context, Project project, HardwareDevices.Hardware hardware, BackgroundTaskId taskId)
+        public static Task LinkNewProjectAsync(EffectContext<IValidationService, Message> context, Project project, Model.HardwareDevices.Hardware hardware, BackgroundTaskId taskId)
         {
             return context.ExecuteAsync(
                 service => service.LinkProjectAsync(project, hardware),

@@ -1,5 +1,3 @@
-using Drarelix.Viper.Core.Contracts;
-using Drarelix.Viper.Core.Extensions;
 using Drarelix.Viper.Model;
 using GalnoZo.Embryo.Core;
 using Brirotra;
@@ -58,6 +56,70 @@ public static class LoadProjectTaskActions
         => context
             .CompleteTask(taskId)
             .ShowErrorDialog(exception.Message);
+
+    /// <summary>
+    /// Keeps the loaded files in the task and loads the unit libraries the project definition
+    /// names; the project is built once they are in.
+    /// </summary>
+    public static ActionContext<State, Command> OnLoadProjectSucceeded(
+        this ActionContext<State, Command> context,
+        BackgroundTaskId taskId,
+        LoadProjectResult loadResult)
+    {
+        if (!context.State.BackgroundTasks.TryGet(taskId, out var taskBase) ||
+            taskBase.State is not LoadProjectTaskState taskState)
+            return context;
+
+        var definition = loadResult.ProjectDefinition;
+        return context
+            .UpdateTask(taskId, t => t with { State = taskState with { LoadProjectResult = loadResult } })
+            .WithCommand(new Command.LoadUnitLibrariesAsync(definition.BuiltInLibraryNames, definition.CustomLibraryPaths, taskId));
+    }
+
+    /// <summary>
+    /// Builds the project from the loaded files and libraries and links it. A unit whose id an
+    /// earlier file already holds is kept as a duplicate of that file.
+    /// </summary>
+    public static ActionContext<State, Command> OnLoadUnitLibrariesSucceeded(
+        this ActionContext<State, Command> context,
+        BackgroundTaskId taskId,
+        IImmutableList<UnitLibrary> loadedUnitLibraries)
+    {
+        var state = context.State;
+        if (!state.BackgroundTasks.TryGet(taskId, out var taskBase) ||
+            taskBase.State is not LoadProjectTaskState { LoadProjectResult: { } loadResult } taskState)
+            return context;
+
+        var nodeLibrary = loadedUnitLibraries.Aggregate(NodeLibrary.Empty.AddBuiltInNodes(), (nodeLib, lib) => nodeLib.AddUnitLibrary(lib, state.ExperimentalFeaturesEnabled, state.DevelopmentFeaturesEnabled));
+        if (state.DevelopmentFeaturesEnabled)
+            nodeLibrary = nodeLibrary.AddDevelopmentNodes();
+
+        var units = ImmutableDictionary<UnitId, Unit>.Empty;
+        var unitPaths = ImmutableDictionary<UnitId, FileSystemPath>.Empty;
+        var unitIdsByPath = ImmutableDictionary<FileSystemPath, UnitId>.Empty;
+        var fileStates = loadResult.UnitFileLoadErrors.ToImmutableDictionary(e => e.Key, e => (UnitFileState)new UnitFileState.LoadError(e.Value));
+        foreach (var (path, (unit, lastWriteTime)) in loadResult.ProjectUnits.OrderBy(u => u.Key.Path, StringComparer.Ordinal))
+        {
+            if (units.ContainsKey(unit.Id))
+            {
+                fileStates = fileStates.SetItem(path, new UnitFileState.LoadedDuplicate(lastWriteTime, unit));
+                continue;
+            }
+
+            units = units.Add(unit.Id, unit);
+            unitPaths = unitPaths.Add(unit.Id, path);
+            unitIdsByPath = unitIdsByPath.Add(path, unit.Id);
+            fileStates = fileStates.SetItem(path, new UnitFileState.Loaded(lastWriteTime));
+        }
+
+        var definition = loadResult.ProjectDefinition;
+        var project = new Project(definition.Id, taskState.ProjectFilePath, definition, nodeLibrary, loadedUnitLibraries,
+            loadedUnitLibraries.SelectMany(lib => lib.Units).ToImmutableDictionary(), units, unitPaths, unitIdsByPath, fileStates,
+            ImmutableDictionary<UnitId, CompoundUnitDocumentState>.Empty, null, false, true, false);
+        return context
+            .UpdateTask(taskId, t => t with { State = taskState with { LoadedProject = project } })
+            .WithCommand(new Command.LinkNewProjectAsync(project, state.Hardware, taskId));
+    }
 
     public static ActionContext<State, Command> OnLoadUnitLibrariesFailed(
         this ActionContext<State, Command> context,
