@@ -115,7 +115,7 @@ public static class LoadProjectTaskActions
         var definition = loadResult.ProjectDefinition;
         var project = new Project(definition.Id, taskState.ProjectFilePath, definition, nodeLibrary, loadedUnitLibraries,
             loadedUnitLibraries.SelectMany(lib => lib.Units).ToImmutableDictionary(), units, unitPaths, unitIdsByPath, fileStates,
-            ImmutableDictionary<UnitId, CompoundUnitDocumentState>.Empty, null, false, true, false);
+            ImmutableDictionary<UnitId, CompoundUnitDocumentState>.Empty, null, false, false, false);
         return context
             .UpdateTask(taskId, t => t with { State = taskState with { LoadedProject = project } })
             .WithCommand(new Command.LinkNewProjectAsync(project, state.Hardware, taskId));

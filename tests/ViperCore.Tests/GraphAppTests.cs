@@ -1,0 +1,118 @@
+using Drarelix.Viper.Core;
+using Drarelix.Viper.Model;
+
+namespace ViperCore.Tests;
+
+public class GraphAppTests
+{
+    [Fact]
+    public void LoadingAProjectReadsItsUnitsAndLinksIt()
+    {
+        using var app = new GraphApp();
+        app.Send(new Message.EnsureProjectIsLoaded(GraphApp.ProjectFile));
+
+        var project = app.Project;
+        Assert.Equal(GraphApp.ProjectFile, project.FilePath);
+        Assert.Equal(GraphApp.MainUnitFile, project.ProjectUnitPaths[new UnitId("main")]);
+        Assert.IsType<UnitFileState.Loaded>(project.ProjectUnitFileStates[GraphApp.MainUnitFile]);
+        Assert.NotNull(project.LinkResults);
+        Assert.False(project.IsLinking);
+        Assert.Equal(1, app.Validation.LinkCount);
+        Assert.Empty(app.State.BackgroundTasks.Entities);
+    }
+
+    [Fact]
+    public void TwoNodesAddedAndConnectedMarkTheDocumentModified()
+    {
+        using var app = new GraphApp().Open();
+        var (input, scale) = app.AddTwoConnectedNodes();
+
+        var document = app.MainDocument;
+        Assert.Equal(2, document.Unit.Nodes.Count);
+        var connection = Assert.Single(document.Unit.Connections);
+        Assert.Equal(input, connection.SourceNodeId);
+        Assert.Equal(scale, connection.TargetNodeId);
+        Assert.True(document.IsModified);
+        Assert.True(app.Project.NeedsLinking);
+    }
+
+    [Fact]
+    public void EditingAParameterOverridesItsValueOnTheNode()
+    {
+        using var app = new GraphApp().Open();
+        var (_, scale) = app.AddTwoConnectedNodes();
+
+        app.Send(new Message.SetConnectorDoubleValue(new ConnectorId(scale, new ParameterId("gain")), 0.5));
+
+        var node = app.MainDocument.Unit.Nodes.FindNode<Node.Unit>(scale)!;
+        Assert.Equal(0.5, node.ParameterValueOverrides.Entities[new ParameterId("gain")]);
+    }
+
+    [Fact]
+    public void LinkingThenGeneratingCodeSendsTheGenerateCommand()
+    {
+        using var app = new GraphApp().Open();
+        var (input, scale) = app.AddTwoConnectedNodes();
+
+        app.Send(new Message.LinkProject(app.Project.Id));
+        Assert.Equal(2, app.Validation.LinkCount);
+        Assert.False(app.Project.NeedsLinking);
+
+        app.Send(new Message.GenerateSourceCode());
+        var dialog = app.State.CodeGenerationDialogState!;
+        Assert.Equal(input, dialog.State.InputNodeId);
+        Assert.Equal(scale, dialog.State.OutputNodeId);
+        Assert.True(dialog.CanGenerate);
+
+        app.Send(new Message.GenerateInCodeGenerationDialog());
+        var command = Assert.Single(app.Commands.OfType<Command.GenerateCodeAsync>());
+        Assert.Equal("Main", command.OutputFileName);
+        Assert.Null(app.State.CodeGenerationDialogState);
+        // The generated unit holds the input, the scale node and an API output for its tensor.
+        var request = Assert.Single(app.CodeGeneration.Requests);
+        Assert.Single(request.Unit.Nodes.OfType<Node.ApiInput>());
+        Assert.Single(request.Unit.Nodes.OfType<Node.Unit>());
+        Assert.Equal("dataout", Assert.Single(request.Unit.Nodes.OfType<Node.ApiOutput>()).SourceParameterName);
+        Assert.Equal(2, request.Unit.Connections.Count);
+        Assert.Single(app.State.BackgroundTasks.Entities);
+    }
+
+    [Fact]
+    public void SavingWritesTheUnitAndClearsTheModifiedFlag()
+    {
+        using var app = new GraphApp().Open();
+        app.AddTwoConnectedNodes();
+
+        app.Send(new Message.SaveCompoundUnit(app.MainDocument.DocumentId));
+
+        Assert.Single(app.Projects.SavedUnits[GraphApp.MainUnitFile].Connections);
+        Assert.False(app.MainDocument.IsModified);
+        Assert.False(app.MainDocument.IsSaving);
+    }
+
+    [Fact]
+    public void AMissingProjectFileShowsAnErrorAndLoadsNothing()
+    {
+        using var app = new GraphApp();
+        app.Send(new Message.EnsureProjectIsLoaded(new("/projects/none/None.improjv")));
+
+        var error = Assert.Single(app.Events.OfType<Event.ShowErrorDialogRequested>());
+        Assert.Contains("None.improjv", error.ErrorMessage);
+        Assert.Empty(app.State.Projects);
+        Assert.Empty(app.State.BackgroundTasks.Entities);
+    }
+
+    [Fact]
+    public void AConnectionBetweenOtherValueTypesIsNotAdded()
+    {
+        using var app = new GraphApp().Open();
+        var (input, scale) = app.AddTwoConnectedNodes();
+        var before = app.MainDocument.Unit;
+
+        // A tensor output cannot feed the real gain input.
+        app.Send(new Message.AddConnectionToGraph(new ConnectorId(input, new ParameterId("value")), new ConnectorId(scale, new ParameterId("gain"))));
+
+        Assert.Same(before, app.MainDocument.Unit);
+        Assert.Single(app.MainDocument.Unit.Connections);
+    }
+}
