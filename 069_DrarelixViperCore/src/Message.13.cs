@@ -10,7 +10,7 @@ namespace Drarelix.Viper.Core;
 public abstract partial record Message
 {
     /// <summary>
-    /// Each case passes a distinct number to the Message base; the numbers 107 to 114 run
+    /// Each case passes a distinct number to the Message base; the numbers 108 to 114 run
     /// consecutively here, so a new case should take an unused number.
     /// </summary>
     public sealed record SetApiInputNodeFrequency(NodeId NodeId, double Frequency) : Message(108);

@@ -5,7 +5,7 @@ namespace Drarelix.Viper.Core {
   public abstract partial record Message {
     public sealed partial record SetShowConnectionValues : Message;
     /// <summary>
-    /// Each message passes its own fixed ItemTypeTag to the base record; tags here run 148 to 155
+    /// Each message passes its own fixed tag to the base record; tags here run 148 to 155
     /// without repeats.
     /// </summary>
     public sealed record UnwrapNode(NodeId NodeId) : Message(148);

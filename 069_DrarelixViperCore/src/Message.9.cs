@@ -38,7 +38,7 @@ public partial record Message : IEquatable<Message>
 	}
 
 	/// <summary>
-	/// These kinds take Priority 80 through 85, one value each.
+	/// These kinds take tags 80 through 85, one value each.
 	/// </summary>
 	public sealed record OnReloadModifiedUnitFileDialogCancel(
 		ProjectId ProjectId,
