@@ -18,7 +18,7 @@ public static class CodeGenerationDialogStateActions
 			return context;
 		}
 
-		// Only enabled nodes with exactly one waveform output can be chosen, and nodes that are
+		// Only enabled nodes with exactly one tensor output can be chosen, and nodes that are
 		// skipped or time-domain synchronized are excluded. Sorting by user name, then by type,
 		// keeps the list order stable.
 		var nodes = unit.Nodes
@@ -521,7 +521,7 @@ public static class CodeGenerationDialogStateActions
 				throw new DrarelixException("Internal Error - Output node not found");
 			}
 
-			// Every waveform output of the chosen output node becomes its own API output, named
+			// Every tensor output of the chosen output node becomes its own API output, named
 			// "dataout", "dataout1" and so on in the order FindOutputs returns them.
 			var outputs = outputNode.FindOutputs(project, linkContext.LinkedNodePath).Where(x => x.ValueType == ParameterValueType.Tensor);
 			int outputIndex = 0;
