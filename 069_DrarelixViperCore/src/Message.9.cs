@@ -7,6 +7,8 @@ public partial record Message : IEquatable<Message>
 {
 	public sealed partial record OnLoadH5FileSucceeded
 	{
+		private double pm = Y;
+
 		/// <summary>
 		/// Y is stored in pm, so setting Y through init or a with-expression changes what
 		/// Deconstruct returns.
@@ -36,13 +38,13 @@ public partial record Message : IEquatable<Message>
 	}
 
 	/// <summary>
-	/// These kinds take Priority 80 through 85, one value each.
+	/// These kinds take tags 80 through 85, one value each.
 	/// </summary>
 	public sealed record OnReloadModifiedUnitFileDialogCancel(
 		ProjectId ProjectId,
 		DocumentId DocumentId
 	) : Message(
-		Priority: 80
+		tag: 80
 	)
 	{
 	}
@@ -52,7 +54,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		bool OverwriteAllFiles
 	) : Message(
-		Priority: 81
+		tag: 81
 	)
 	{
 	}
@@ -61,7 +63,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		Exception Exception
 	) : Message(
-		Priority: 82
+		tag: 82
 	)
 	{
 	}
@@ -69,7 +71,7 @@ public partial record Message : IEquatable<Message>
 	public sealed record OnSaveUnitDocumentSucceeded(
 		DocumentId DocumentId
 	) : Message(
-		Priority: 83
+		tag: 83
 	)
 	{
 	}
@@ -78,7 +80,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		Exception Exception
 	) : Message(
-		Priority: 84
+		tag: 84
 	)
 	{
 	}
@@ -87,7 +89,7 @@ public partial record Message : IEquatable<Message>
 		DocumentId DocumentId,
 		string Xml
 	) : Message(
-		Priority: 85
+		tag: 85
 	)
 	{
 	}
