@@ -97,15 +97,15 @@ internal class MergedTypeDefinition : ITypeDefinition {
 				foreach (var typeDefinition in this.typeDefinitionCollection) {
 					if (typeDefinition != null) {
 						if (typeDefinition.Fields.Count > 0) {
-							foreach (var field in typeDefinition.Fields) {
-								if (field != null) {
-									if (!string.IsNullOrEmpty(field.Name)) {
+							foreach (var @field in typeDefinition.Fields) {
+								if (@field != null) {
+									if (!string.IsNullOrEmpty(@field.Name)) {
 										// The earliest type in the collection wins a name clash.
 										// If A and B both define field "x", A's field is kept.
 										// Order of the input collection therefore decides which
 										// member is shown.
-										if (!fieldDictionary.ContainsKey(field.Name)) {
-											fieldDictionary[field.Name] = field;
+										if (!fieldDictionary.ContainsKey(@field.Name)) {
+											fieldDictionary[@field.Name] = @field;
 										}
 									}
 								}

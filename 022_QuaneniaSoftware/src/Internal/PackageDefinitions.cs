@@ -114,7 +114,7 @@ namespace QuaneniaSoftware.Internal {
 	internal class ModuleInfo : CachedPackage {
 		private int order;
 
-		public int GetOrder() {
+		public override int GetOrder() {
 			return this.order;
 		}
 
@@ -122,7 +122,7 @@ namespace QuaneniaSoftware.Internal {
 			this.order = value;
 		}
 
-		public string Path { get; set; }
+		public override string Path { get; set; }
 	}
 
 	/// <summary>

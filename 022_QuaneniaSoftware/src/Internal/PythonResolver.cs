@@ -409,7 +409,7 @@ namespace QuaneniaSoftware.Internal
 									if (resolved && (name != null)) { return resolved; }
 								}
 							}
-							ElseStatement ifElseStatement = ifStatement.ElseStatement;
+							Statement ifElseStatement = ifStatement.ElseStatement;
 							resolved |= ResolveStatement(scope, ifElseStatement, name);
 							if (resolved) { return resolved; }
 						}
@@ -430,10 +430,10 @@ namespace QuaneniaSoftware.Internal
 									}
 								}
 							}
-							ElseStatement tryElseStatement = tryStatement.ElseStatement;
+							Statement tryElseStatement = tryStatement.ElseStatement;
 							resolved |= ResolveStatement(scope, tryElseStatement, name);
 							if (resolved && (name != null)) { return resolved; }
-							FinallyStatement finallyStatement = tryStatement.FinallyStatement;
+							Statement finallyStatement = tryStatement.FinallyStatement;
 							resolved |= ResolveStatement(scope, finallyStatement, name);
 							if (resolved) { return resolved; }
 						}
@@ -492,7 +492,7 @@ namespace QuaneniaSoftware.Internal
 		private static bool AddBuiltinVariables(ResolverScope scope, string name)
 		{
 			bool resolved = false;
-			foreach (IVariableDefinition variable in (IEnumerable<IVariableDefinition>)PythonBuiltins.GetTypeCache().KZW())
+			foreach (IVariableDefinition variable in (IEnumerable<IVariableDefinition>)PythonBuiltins.GetTypeCache().GetVariableDefinitions())
 			{
 				ConstantDefinition constant = (ConstantDefinition)variable;
 				if ((name != null) && (constant.Name != name)) { continue; }
@@ -505,7 +505,7 @@ namespace QuaneniaSoftware.Internal
 		private static bool AddBuiltinFunctions(ResolverScope scope, string name)
 		{
 			bool resolved = false;
-			foreach (IFunctionDefinition function in (IEnumerable<IFunctionDefinition>)PythonBuiltins.GetFunctionRegistry().hZK())
+			foreach (IFunctionDefinition function in (IEnumerable<IFunctionDefinition>)PythonBuiltins.GetFunctionRegistry().GetFunctionDefinitions())
 			{
 				ReflectionFunctionDefinition builtinFunction = (ReflectionFunctionDefinition)function;
 				if ((name != null) && (builtinFunction.Name != name)) { continue; }
@@ -529,7 +529,7 @@ namespace QuaneniaSoftware.Internal
 		private static bool AddBuiltinTypes(ResolverScope scope, string name)
 		{
 			bool resolved = false;
-			foreach (ITypeDefinition type in (IEnumerable<ITypeDefinition>)PythonBuiltins.GetBuiltinTypes().rtI())
+			foreach (ITypeDefinition type in (IEnumerable<ITypeDefinition>)PythonBuiltins.GetBuiltinTypes().GetTypeDefinitions())
 			{
 				PythonClassDefinition classDefinition = (PythonClassDefinition)type;
 				if ((name == null) || (classDefinition.Name == name))
@@ -727,7 +727,7 @@ namespace QuaneniaSoftware.Internal
 			}
 			else
 			{
-				typeResult = new ImplicitTypeResolver(this, expression, name).nm(scope);
+				typeResult = new ImplicitTypeResolver(this, expression, name).Resolve(scope);
 				if (typeResult == null) { return false; }
 				scope.GetTypeResults()[name] = typeResult;
 			}
@@ -795,39 +795,39 @@ namespace QuaneniaSoftware.Internal
 						ITypeDefinition rightType = InferExpressionType(scope, expression.RightExpression, true);
 						if (rightType == null) { return false; }
 
-						if ((leftType == PythonBuiltins.GetBuiltinTypes().BCq()) && (rightType == PythonBuiltins.GetBuiltinTypes().BCq()))
+						if ((leftType == PythonBuiltins.GetBuiltinTypes().GetStrType()) && (rightType == PythonBuiltins.GetBuiltinTypes().GetStrType()))
 						{
 							if (expression.Operator != OperatorKind.Addition) { return false; }
-							scope.AddType(PythonBuiltins.GetBuiltinTypes().BCq(), null, true);
+							scope.AddType(PythonBuiltins.GetBuiltinTypes().GetStrType(), null, true);
 							return true;
 						}
-						if ((leftType == PythonBuiltins.GetBuiltinTypes().Ltd()) && (rightType == PythonBuiltins.GetBuiltinTypes().Ltd()))
+						if ((leftType == PythonBuiltins.GetBuiltinTypes().GetBytesType()) && (rightType == PythonBuiltins.GetBuiltinTypes().GetBytesType()))
 						{
 							if (expression.Operator != OperatorKind.Addition) { return false; }
-							scope.AddType(PythonBuiltins.GetBuiltinTypes().Ltd(), null, true);
+							scope.AddType(PythonBuiltins.GetBuiltinTypes().GetBytesType(), null, true);
 							return true;
 						}
 
 						ITypeDefinition resultType = null;
-						if (leftType == PythonBuiltins.GetBuiltinTypes().TCZ())
+						if (leftType == PythonBuiltins.GetBuiltinTypes().GetIntType())
 						{
-							if ((rightType == PythonBuiltins.GetBuiltinTypes().TCZ()) || (rightType == PythonBuiltins.GetBuiltinTypes().qta()) || (rightType == PythonBuiltins.GetBuiltinTypes().Ktw())) { resultType = rightType; }
+							if ((rightType == PythonBuiltins.GetBuiltinTypes().GetIntType()) || (rightType == PythonBuiltins.GetBuiltinTypes().GetFloatType()) || (rightType == PythonBuiltins.GetBuiltinTypes().GetFloatType())) { resultType = rightType; }
 						}
-						else if (rightType == PythonBuiltins.GetBuiltinTypes().TCZ())
+						else if (rightType == PythonBuiltins.GetBuiltinTypes().GetIntType())
 						{
-							if ((leftType == PythonBuiltins.GetBuiltinTypes().qta()) || (leftType == PythonBuiltins.GetBuiltinTypes().Ktw())) { resultType = leftType; }
+							if ((leftType == PythonBuiltins.GetBuiltinTypes().GetFloatType()) || (leftType == PythonBuiltins.GetBuiltinTypes().GetFloatType())) { resultType = leftType; }
 						}
-						else if (leftType == PythonBuiltins.GetBuiltinTypes().qta())
+						else if (leftType == PythonBuiltins.GetBuiltinTypes().GetFloatType())
 						{
-							if ((rightType == PythonBuiltins.GetBuiltinTypes().qta()) || (rightType == PythonBuiltins.GetBuiltinTypes().Ktw())) { resultType = rightType; }
+							if ((rightType == PythonBuiltins.GetBuiltinTypes().GetFloatType()) || (rightType == PythonBuiltins.GetBuiltinTypes().GetFloatType())) { resultType = rightType; }
 						}
-						else if (rightType == PythonBuiltins.GetBuiltinTypes().qta())
+						else if (rightType == PythonBuiltins.GetBuiltinTypes().GetFloatType())
 						{
-							if (leftType == PythonBuiltins.GetBuiltinTypes().Ktw()) { resultType = leftType; }
+							if (leftType == PythonBuiltins.GetBuiltinTypes().GetFloatType()) { resultType = leftType; }
 						}
-						else if ((leftType == PythonBuiltins.GetBuiltinTypes().Ktw()) && (rightType == PythonBuiltins.GetBuiltinTypes().Ktw()))
+						else if ((leftType == PythonBuiltins.GetBuiltinTypes().GetFloatType()) && (rightType == PythonBuiltins.GetBuiltinTypes().GetFloatType()))
 						{
-							resultType = PythonBuiltins.GetBuiltinTypes().Ktw();
+							resultType = PythonBuiltins.GetBuiltinTypes().GetFloatType();
 						}
 
 						if (resultType == null) { return false; }
@@ -846,7 +846,7 @@ namespace QuaneniaSoftware.Internal
 					case OperatorKind.ConditionalAnd:
 					case OperatorKind.In:
 					case OperatorKind.NotIn:
-						scope.AddType(PythonBuiltins.GetBuiltinTypes().ctJ(), null, true);
+						scope.AddType(PythonBuiltins.GetBuiltinTypes().GetBoolType(), null, true);
 						return true;
 				}
 			}
@@ -873,7 +873,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			if (expression != null)
 			{
-				scope.AddType(PythonBuiltins.GetBuiltinTypes().ltK(), null, true);
+				scope.AddType(PythonBuiltins.GetBuiltinTypes().GetDictType(), null, true);
 				return true;
 			}
 			return false;
@@ -949,7 +949,7 @@ namespace QuaneniaSoftware.Internal
 									switch (functionResult.ReferenceKind)
 									{
 										case FunctionReferenceKind.FunctionReference:
-											ITypeDefinition functionReturnType = ResolveDeclaredType(scope, functionResult.Type ?? PythonBuiltins.GetBuiltinTypes().NtG(), functionResult.Function, expression.Arguments);
+											ITypeDefinition functionReturnType = ResolveDeclaredType(scope, functionResult.Type ?? PythonBuiltins.GetBuiltinTypes().GetClassType(), functionResult.Function, expression.Arguments);
 											if (functionReturnType != null)
 											{
 												scope.AddFunction(functionResult.Function, null, FunctionReferenceKind.FunctionInvocation, functionReturnType, expression.Arguments);
@@ -957,7 +957,7 @@ namespace QuaneniaSoftware.Internal
 											}
 											break;
 										case FunctionReferenceKind.MethodReference:
-											ITypeDefinition methodReturnType = ResolveDeclaredType(scope, functionResult.Type ?? PythonBuiltins.GetBuiltinTypes().NtG(), functionResult.Function, expression.Arguments);
+											ITypeDefinition methodReturnType = ResolveDeclaredType(scope, functionResult.Type ?? PythonBuiltins.GetBuiltinTypes().GetClassType(), functionResult.Function, expression.Arguments);
 											if (methodReturnType != null)
 											{
 												scope.AddFunction(functionResult.Function, null, FunctionReferenceKind.MethodInvocation, methodReturnType, expression.Arguments);
@@ -1024,7 +1024,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			if (expression != null)
 			{
-				scope.AddType(PythonBuiltins.GetBuiltinTypes().ECX(), null, true);
+				scope.AddType(PythonBuiltins.GetBuiltinTypes().GetListType(), null, true);
 				return true;
 			}
 			return false;
@@ -1040,15 +1040,15 @@ namespace QuaneniaSoftware.Internal
 					case LiteralExpressionKind.DecimalInteger:
 					case LiteralExpressionKind.HexadecimalInteger:
 					case LiteralExpressionKind.OctalInteger:
-						scope.AddType(PythonBuiltins.GetBuiltinTypes().TCZ(), null, true);
+						scope.AddType(PythonBuiltins.GetBuiltinTypes().GetIntType(), null, true);
 						return true;
 
 					case LiteralExpressionKind.Real:
-						scope.AddType(PythonBuiltins.GetBuiltinTypes().qta(), null, true);
+						scope.AddType(PythonBuiltins.GetBuiltinTypes().GetFloatType(), null, true);
 						return true;
 
 					case LiteralExpressionKind.Imaginary:
-						scope.AddType(PythonBuiltins.GetBuiltinTypes().Ktw(), null, true);
+						scope.AddType(PythonBuiltins.GetBuiltinTypes().GetFloatType(), null, true);
 						return true;
 
 					case LiteralExpressionKind.SingleQuoteString:
@@ -1056,11 +1056,11 @@ namespace QuaneniaSoftware.Internal
 					case LiteralExpressionKind.SingleQuoteLongString:
 					case LiteralExpressionKind.DoubleQuoteLongString:
 					case LiteralExpressionKind.ConcatenatedString:
-						scope.AddType(PythonBuiltins.GetBuiltinTypes().BCq(), null, true);
+						scope.AddType(PythonBuiltins.GetBuiltinTypes().GetStrType(), null, true);
 						return true;
 
 					case LiteralExpressionKind.Bytes:
-						scope.AddType(PythonBuiltins.GetBuiltinTypes().Ltd(), null, true);
+						scope.AddType(PythonBuiltins.GetBuiltinTypes().GetBytesType(), null, true);
 						return true;
 				}
 			}
@@ -1080,7 +1080,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			if (expression != null)
 			{
-				scope.AddType(PythonBuiltins.GetBuiltinTypes().vCO(), null, true);
+				scope.AddType(PythonBuiltins.GetBuiltinTypes().GetSetType(), null, true);
 				return true;
 			}
 			return false;
@@ -1107,7 +1107,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			if (expression != null)
 			{
-				scope.AddType(PythonBuiltins.GetBuiltinTypes().BCq(), null, true);
+				scope.AddType(PythonBuiltins.GetBuiltinTypes().GetStrType(), null, true);
 				return true;
 			}
 			return false;
@@ -1491,7 +1491,7 @@ namespace QuaneniaSoftware.Internal
 				if ((type != null) || (typeReference == null)) { return type; }
 				if (typeReference.DeclaringModule == null)
 				{
-					return PythonBuiltins.GetBuiltinTypes().rtI()[typeReference.Name];
+					return PythonBuiltins.GetBuiltinTypes().GetTypeDefinitions()[typeReference.Name];
 				}
 				IModuleDefinition module = GetModuleDefinition(scope, typeReference.DeclaringModule);
 				if (module != null) { return module.Types[typeReference.Name]; }
@@ -1512,9 +1512,9 @@ namespace QuaneniaSoftware.Internal
 		{
 			List<ITypeDefinition> types = new List<ITypeDefinition>();
 			CollectTypeHierarchy(scope, types, type);
-			if (!types.Contains(PythonBuiltins.GetBuiltinTypes().DCV()))
+			if (!types.Contains(PythonBuiltins.GetBuiltinTypes().GetObjectType()))
 			{
-				types.Add(PythonBuiltins.GetBuiltinTypes().DCV());
+				types.Add(PythonBuiltins.GetBuiltinTypes().GetObjectType());
 			}
 			return types;
 		}
@@ -1598,7 +1598,7 @@ namespace QuaneniaSoftware.Internal
 		}
 		private ITypeDefinition ResolveDeclaredType(ResolverScope scope, ITypeDefinition type, IReflectionDefinition definition, IList<Argument> arguments)
 		{
-			if ((type != PythonBuiltins.GetBuiltinTypes().NtG()) || !scope.IsEnabled()) { return type; }
+			if ((type != PythonBuiltins.GetBuiltinTypes().GetClassType()) || !scope.IsEnabled()) { return type; }
 
 			string path = null;
 			TextRange typeExpressionRange = TextRange.Deleted;
@@ -1651,14 +1651,14 @@ namespace QuaneniaSoftware.Internal
 			}
 			type = ResolveUnknownReturnType(scope, definition);
 			if (type != null) { return type; }
-			return PythonBuiltins.GetBuiltinTypes().DCV();
+			return PythonBuiltins.GetBuiltinTypes().GetObjectType();
 		}
 		private ITypeDefinition InferElementType(ResolverScope scope, Expression enumerableExpression)
 		{
 			if ((enumerableExpression != null) && (UnknownReturnTypeReferenceCallback != null))
 			{
 				ITypeDefinition enumerableType = InferExpressionType(scope, enumerableExpression);
-				if ((enumerableType != null) && (enumerableType != PythonBuiltins.GetBuiltinTypes().NtG()))
+				if ((enumerableType != null) && (enumerableType != PythonBuiltins.GetBuiltinTypes().GetClassType()))
 				{
 					ReflectedFunctionDefinition iteratorFunction = new ReflectedFunctionDefinition()
 					{
@@ -1761,7 +1761,7 @@ namespace QuaneniaSoftware.Internal
 								scope.SetModules(modules);
 							}
 							ITypeDefinition inferredType = InferExpressionType(scope, typeExpression, true);
-							if (inferredType == null) { inferredType = PythonBuiltins.GetBuiltinTypes().NtG(); }
+							if (inferredType == null) { inferredType = PythonBuiltins.GetBuiltinTypes().GetClassType(); }
 							TextRange typeRange = TextRange.Deleted;
 							if (typeExpression.StartOffset.HasValue && typeExpression.EndOffset.HasValue) { typeRange = new TextRange(typeExpression.StartOffset.Value, typeExpression.EndOffset.Value); }
 							ReflectedFunctionDefinition functionDefinition = definition as ReflectedFunctionDefinition;
@@ -1851,7 +1851,7 @@ namespace QuaneniaSoftware.Internal
 					ResolverScope childScope = scope.CreateChild();
 					if (ResolveExpression(childScope, expression) && (childScope.LastResult() != null) && (childScope.LastResult().TypeIsInstance == typeIsInstance))
 					{
-						type = childScope.LastResult().Type ?? PythonBuiltins.GetBuiltinTypes().NtG();
+						type = childScope.LastResult().Type ?? PythonBuiltins.GetBuiltinTypes().GetClassType();
 						scope.ExpressionTypes()[expression] = type;
 					}
 				}
@@ -1864,7 +1864,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			IResolverResult result = scope.LastResult();
 			if (result == null) { return; }
-			Func<ITypeDefinition> inferType = () => ((target != null) && (target.Id == 14069)) ? PythonBuiltins.GetBuiltinTypes().DCV() : InferExpressionType(scope, value, true);
+			Func<ITypeDefinition> inferType = () => ((target != null) && (target.Id == 14069)) ? PythonBuiltins.GetBuiltinTypes().GetObjectType() : InferExpressionType(scope, value, true);
 			switch (result.Kind)
 			{
 				case ResolverResultKind.Field:
@@ -1943,7 +1943,7 @@ namespace QuaneniaSoftware.Internal
 							}
 							else if ((depth == 0) || (name == null) || (functionResult.Function.Name == name))
 							{
-								ITypeDefinition returnType = ResolveDeclaredType(scope, functionResult.Function.ReturnType ?? PythonBuiltins.GetBuiltinTypes().NtG(), functionResult.Function, functionResult.InvocationArguments);
+								ITypeDefinition returnType = ResolveDeclaredType(scope, functionResult.Function.ReturnType ?? PythonBuiltins.GetBuiltinTypes().GetClassType(), functionResult.Function, functionResult.InvocationArguments);
 								if (returnType != null)
 								{
 									scope.AddType(returnType, null, true);
@@ -1956,7 +1956,7 @@ namespace QuaneniaSoftware.Internal
 						IFieldResolverResult fieldResult = result as IFieldResolverResult;
 						if (fieldResult != null)
 						{
-							ITypeDefinition fieldType = ResolveDeclaredType(scope, fieldResult.Type ?? PythonBuiltins.GetBuiltinTypes().NtG(), fieldResult.Field, null);
+							ITypeDefinition fieldType = ResolveDeclaredType(scope, fieldResult.Type ?? PythonBuiltins.GetBuiltinTypes().GetClassType(), fieldResult.Field, null);
 							if (fieldType != null)
 							{
 								scope.AddType(fieldType, null, fieldResult.TypeIsInstance);
@@ -1994,7 +1994,7 @@ namespace QuaneniaSoftware.Internal
 						IParameterResolverResult parameterResult = result as IParameterResolverResult;
 						if (parameterResult != null)
 						{
-							ITypeDefinition parameterType = ResolveDeclaredType(scope, parameterResult.Type ?? PythonBuiltins.GetBuiltinTypes().NtG(), parameterResult.Parameter, null);
+							ITypeDefinition parameterType = ResolveDeclaredType(scope, parameterResult.Type ?? PythonBuiltins.GetBuiltinTypes().GetClassType(), parameterResult.Parameter, null);
 							if (parameterType != null)
 							{
 								scope.AddType(parameterType, null, parameterResult.TypeIsInstance);
@@ -2040,7 +2040,7 @@ namespace QuaneniaSoftware.Internal
 						IVariableResolverResult variableResult = result as IVariableResolverResult;
 						if (variableResult != null)
 						{
-							ITypeDefinition variableType = ResolveDeclaredType(scope, variableResult.Type ?? PythonBuiltins.GetBuiltinTypes().NtG(), variableResult.Variable, null);
+							ITypeDefinition variableType = ResolveDeclaredType(scope, variableResult.Type ?? PythonBuiltins.GetBuiltinTypes().GetClassType(), variableResult.Variable, null);
 							if (variableType != null)
 							{
 								scope.AddType(variableType, null, variableResult.TypeIsInstance);

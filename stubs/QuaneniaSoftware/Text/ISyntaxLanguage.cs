@@ -4,7 +4,7 @@ namespace QuaneniaSoftware.Text
     /// <summary>
     /// A language that a text document is edited in.
     /// </summary>
-    public interface ISyntaxLanguage
+    public partial interface ISyntaxLanguage
     {
         string Key { get; }
     }

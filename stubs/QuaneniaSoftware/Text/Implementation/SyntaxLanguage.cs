@@ -1,7 +1,7 @@
 // Stand-in for QuaneniaSoftware.Text.Implementation.SyntaxLanguage (the suite's text framework).
 namespace QuaneniaSoftware.Text.Implementation
 {
-    public class SyntaxLanguage : ISyntaxLanguage
+    public partial class SyntaxLanguage : ISyntaxLanguage
     {
         public SyntaxLanguage(string key)
         {

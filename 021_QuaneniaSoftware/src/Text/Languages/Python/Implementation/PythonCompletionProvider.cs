@@ -18,7 +18,6 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
     using QuaneniaSoftware.Text.Languages.Python.Ast.Implementation;
     using QuaneniaSoftware.Text.Languages.Python.Resolution;
     using QuaneniaSoftware.Text.Lexing;
-    using QuaneniaSoftware.Text.RegularExpressions;
     using QuaneniaSoftware.Text;
     using QuaneniaSoftware.Windows.Controls.SyntaxEditor.Highlighting;
     using QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implementation;

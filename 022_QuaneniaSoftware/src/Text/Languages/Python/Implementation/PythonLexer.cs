@@ -6,7 +6,6 @@ using System.Globalization;
 using QuaneniaSoftware.Text;
 using QuaneniaSoftware.Text.Lexing;
 using QuaneniaSoftware.Text.Lexing.Implementation;
-using QuaneniaSoftware.Text.RegularExpressions;
 
 namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 {

@@ -321,6 +321,19 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 		}
 
 		/// <summary>
+		/// Gets a value indicating if the specified identifier is associated with punctuation classification.
+		/// </summary>
+		/// <param name="id">The token identifier to be checked.</param>
+		/// <returns>
+		/// <see langword="true" /> if the specified identifier is associated with punctuation classification; otherwise, <see langword="false" />.
+		/// </returns>
+		public static bool IsPunctuationClassificationType(int id)
+		{
+			// OpenParenthesis (14003) ~ RightArrow (14014)
+			return (id >= PythonTokenId.OpenParenthesis) && (id <= PythonTokenId.RightArrow);
+		}
+
+		/// <summary>
 		/// Gets a value indicating if the specified identifier is associated with system identifier classification.
 		/// </summary>
 		/// <param name="id">The token identifier to be checked.</param>

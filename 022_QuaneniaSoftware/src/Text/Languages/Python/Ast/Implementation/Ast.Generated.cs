@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using QuaneniaSoftware.Text;
-using QuaneniaSoftware.Text.Languages.LLParser;
 using QuaneniaSoftware.Text.Parsing;
 using System.Runtime.CompilerServices;
 

@@ -1,14 +1,6 @@
 using System.Collections.Generic;
 using QuaneniaSoftware.Text;
-using QuaneniaSoftware.Text.Ast;
 using QuaneniaSoftware.Text.Implementation;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Resolved;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Resolved.Implementation;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Syntactic;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Syntactic.Implementation;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Unresolved;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Unresolved.Implementation;
-using QuaneniaSoftware.Text.Languages.Python.Ast.Utility;
 using QuaneniaSoftware.Text.Parsing;
 
 namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
