@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
   /// Represents an <see cref="IParameterInfoProvider"/> for Python.
   /// </summary>
   public class PythonParameterInfoProvider : ParameterInfoProviderBase, IEditorDocumentTextChangeEventSink, IEditorViewSelectionChangeEventSink {
-	  private PythonDocstringDisplayMode docstringDisplayMode = PythonDocstringDisplayMode.FirstLine;
+	  private PythonDocstringDisplayMode docstringDisplayMode = PythonDocstringDisplayMode.Summary;
 	  private bool includeSourceLocation;
     void IEditorDocumentTextChangeEventSink.NotifyDocumentTextChanged(SyntaxEditor editor, EditorSnapshotChangedEventArgs e) {
       this.OnDocumentTextChanged(editor, e);
@@ -83,14 +83,14 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
                 ITextSnapshotReader reader = editor.ActiveView.GetReader();
                 IToken token = reader.Token;
                 // Tokens in any lexical state other than the default never request a session.
-                if ((token != null) && (token.LexicalStateId == PythonLexicalStateIds.Default)) {
+                if ((token != null) && (token.LexicalStateId == PythonLexicalStateId.Default)) {
                   switch (token.Id) {
-                    case PythonLexicalTokenIds.Comment:
-                    case PythonLexicalTokenIds.ShortStringText:
-                    case PythonLexicalTokenIds.StringEndDelimiter:
-                    case PythonLexicalTokenIds.StringStartDelimiter:
-                    case PythonLexicalTokenIds.TripleQuotedStringEndDelimiter:
-                    case PythonLexicalTokenIds.TripleQuotedStringStartDelimiter:
+                    case PythonTokenId.CommentSingleLine:
+                    case PythonTokenId.LiteralSingleQuoteString:
+                    case PythonTokenId.LiteralDoubleQuoteString:
+                    case PythonTokenId.LiteralBytes:
+                    case PythonTokenId.LiteralSingleQuoteLongString:
+                    case PythonTokenId.LiteralDoubleQuoteLongString:
                       // Only request a session when not inside the token
                       if (reader.IsAtTokenStart)
                         this.RequestSession(editor.ActiveView);

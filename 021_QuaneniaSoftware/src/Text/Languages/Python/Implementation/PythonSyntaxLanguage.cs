@@ -7,12 +7,31 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
   using QuaneniaSoftware.Text.Parsing;
   using System.Diagnostics.CodeAnalysis;
   using QuaneniaSoftware.Text.Languages.Python.Reflection;
+  using QuaneniaSoftware.Text.Languages.Python.Reflection.Implementation;
   using QuaneniaSoftware.Text.Languages.Python.Ast.Implementation;
   using QuaneniaSoftware.Text.Languages.Python.Ast;
 
   [SuppressMessage("Microsoft.Design", "CA1001:TypesThatOwnDisposableFieldsShouldBeDisposable")]
   public class PythonSyntaxLanguage : SyntaxLanguage, ICodeDocumentLifecycleEventSink, ICodeDocumentPropertyChangeEventSink
   {
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="PythonSyntaxLanguage"/> class with its project,
+    /// lexer, parser and editor services.
+    /// </summary>
+    public PythonSyntaxLanguage()
+      : base("Python")
+    {
+      this.RegisterService<IProject>(new Project());
+      this.RegisterService<Lexing.ILexer>(new PythonLexer());
+      this.RegisterService<IParser>(new PythonParser());
+      this.RegisterService<Windows.Controls.SyntaxEditor.Outlining.IOutliner>(new PythonOutliner());
+      this.RegisterService<Windows.Controls.SyntaxEditor.IIndentProvider>(new PythonIndentProvider());
+      this.RegisterService<Windows.Controls.SyntaxEditor.IntelliPrompt.INavigableSymbolProvider>(new PythonNavigableSymbolProvider());
+      this.RegisterService(new PythonCompletionProvider());
+      this.RegisterService(new PythonParameterInfoProvider());
+      this.RegisterService(new PythonQuickInfoProvider());
+    }
 
     void ICodeDocumentLifecycleEventSink.NotifyDocumentAttached(ICodeDocument document)
     {
