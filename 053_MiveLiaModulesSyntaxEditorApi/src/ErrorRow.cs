@@ -39,7 +39,7 @@ public class ErrorRow(
                parseError.Level switch
                {
                    ParseErrorLevel.Info => Severity.Info,
-                   ParseErrorLevel.Warning => Severity.Warning,
+                   ParseErrorLevel.Warning => Severity.Warn,
                    ParseErrorLevel.Error => Severity.Error,
                    _ => throw new ArgumentOutOfRangeException()
                },

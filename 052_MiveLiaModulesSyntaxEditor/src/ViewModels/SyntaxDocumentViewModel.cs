@@ -30,7 +30,7 @@ using MiveLia.Modules.SyntaxEditor.Properties;
 using MiveLia.Shell.Api.Document;
 using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
-using MiveLia.Shell.Api.Services.Services;
+using static MiveLia.Shell.Api.Services.Services;
 using MiveLia.Wpf.Utils;
 using Prism.Commands;
 using QuaneniaSoftware.Text.Languages.DotNet;

@@ -38,7 +38,7 @@ namespace QuaneniaSoftware.Text.Implementation
     /// <summary>
     /// A fixed version of a document's text.
     /// </summary>
-    public class TextSnapshot : ITextSnapshot
+    public partial class TextSnapshot : ITextSnapshot
     {
         public TextSnapshot(ICodeDocument document, string text)
         {

@@ -90,7 +90,7 @@ namespace QuaneniaSoftware.Text.Parsing
     /// <summary>
     /// Runs parse requests.
     /// </summary>
-    public interface IParseRequestDispatcher
+    public partial interface IParseRequestDispatcher
     {
         void QueueRequest(IParseRequest request);
     }
@@ -213,7 +213,7 @@ namespace QuaneniaSoftware.Text.Parsing.Implementation
     /// <summary>
     /// Runs parse requests on worker threads.
     /// </summary>
-    public class ThreadedParseRequestDispatcher : IParseRequestDispatcher
+    public partial class ThreadedParseRequestDispatcher : IParseRequestDispatcher
     {
         public void QueueRequest(IParseRequest request)
         {

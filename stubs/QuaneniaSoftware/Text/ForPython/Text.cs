@@ -124,7 +124,7 @@ namespace QuaneniaSoftware.Text
     /// <summary>
     /// A fixed version of a document's text.
     /// </summary>
-    public interface ITextSnapshot
+    public partial interface ITextSnapshot
     {
         ICodeDocument Document { get; }
 
@@ -255,7 +255,7 @@ namespace QuaneniaSoftware.Text
     /// <summary>
     /// A range in a snapshot.
     /// </summary>
-    public struct TextSnapshotRange : IEquatable<TextSnapshotRange>
+    public partial struct TextSnapshotRange : IEquatable<TextSnapshotRange>
     {
         public TextSnapshotRange(ITextSnapshot snapshot, TextRange textRange)
         {

@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
     /// <summary>
     /// A text document shown in a syntax editor.
     /// </summary>
-    public class EditorDocument
+    public partial class EditorDocument
     {
         public ISyntaxLanguage Language { get; set; } = SyntaxLanguage.PlainText;
     }

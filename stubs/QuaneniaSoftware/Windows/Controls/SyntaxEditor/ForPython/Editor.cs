@@ -26,6 +26,8 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
         TextSnapshotOffset EndSnapshotOffset { get; }
 
         TextRange TextRange { get; }
+
+        void SelectRange(TextRange textRange);
     }
 
     /// <summary>
@@ -49,19 +51,13 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
 
         IEditorViewScroller Scroller { get; }
 
+        IEditorViewSearcher Searcher { get; }
+
         IEditorViewSelection Selection { get; }
 
         SyntaxEditor SyntaxEditor { get; }
 
         ITextSnapshotReader GetReader();
-    }
-
-    /// <summary>
-    /// A change of a document's text.
-    /// </summary>
-    public interface ITextChange
-    {
-        object Source { get; }
     }
 
     /// <summary>

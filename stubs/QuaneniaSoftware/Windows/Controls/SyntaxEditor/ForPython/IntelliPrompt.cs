@@ -280,7 +280,7 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implement
     /// <summary>
     /// Provides one of the common images.
     /// </summary>
-    public class CommonImageSourceProvider : IImageSourceProvider
+    public partial class CommonImageSourceProvider : IImageSourceProvider
     {
         public CommonImageSourceProvider(CommonImageKind imageKind)
         {
