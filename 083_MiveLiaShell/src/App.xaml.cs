@@ -4,6 +4,7 @@ using MiveLia.Modules.BackgroundTasks;
 using MiveLia.Modules.ExternalTools;
 using MiveLia.Modules.PropertiesTool;
 using MiveLia.Modules.SolutionExplorer;
+using MiveLia.Modules.SyntaxEditor;
 using MiveLia.Modules.TemplateBrowser;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Shell.Services;
@@ -58,6 +59,7 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<TemplateBrowserModule>();
         moduleCatalog.AddModule<SolutionExplorerModule>();
         moduleCatalog.AddModule<ExternalToolsModule>();
+        moduleCatalog.AddModule<SyntaxEditorModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
