@@ -72,15 +72,6 @@ namespace QuaneniaSoftware.Text
     /// </summary>
     public class TextSnapshotChangedEventArgs : EventArgs
     {
-        public TextSnapshotChangedEventArgs(ITextSnapshot oldSnapshot, ITextSnapshot newSnapshot)
-        {
-            OldSnapshot = oldSnapshot;
-            NewSnapshot = newSnapshot;
-        }
-
-        public ITextSnapshot NewSnapshot { get; }
-
-        public ITextSnapshot OldSnapshot { get; }
     }
 
     public partial interface ITextSnapshot

@@ -99,8 +99,6 @@ namespace QuaneniaSoftware.Text.Implementation
 
         public ITextBufferReader BufferReader => reader;
 
-        public bool IsAtSnapshotEnd => reader.IsAtEnd;
-
         public bool IsAtSnapshotStart => reader.IsAtStart;
 
         public bool IsAtSnapshotLineStart => reader.IsAtStart || reader.PeekReverse() == '\n';
@@ -117,41 +115,12 @@ namespace QuaneniaSoftware.Text.Implementation
 
         public IToken Token => null;
 
-        public bool GoToNextToken() => false;
-
         public bool GoToPreviousToken() => false;
 
         public bool GoToPreviousTokenWithId(params int[] ids) => false;
 
-        public char PeekCharacter() => reader.Peek();
-
-        public char PeekCharacterReverse() => reader.PeekReverse();
-
-        public IToken PeekToken() => null;
-
         public IToken PeekTokenReverse() => null;
 
-        public char ReadCharacter() => reader.Read();
-
-        public char ReadCharacterReverse() => reader.ReadReverse();
-
-        public IToken ReadToken() => null;
-
         public IToken ReadTokenReverse() => null;
-
-        public string ReadText(int length)
-        {
-            length = Math.Min(length, reader.Length - reader.Offset);
-            string text = reader.GetSubstring(reader.Offset, length);
-            reader.Offset += length;
-            return text;
-        }
-
-        public string ReadTextReverse(int length)
-        {
-            length = Math.Min(length, reader.Offset);
-            reader.Offset -= length;
-            return reader.GetSubstring(reader.Offset, length);
-        }
     }
 }

@@ -55,8 +55,6 @@ namespace QuaneniaSoftware.Text.Lexing
     public interface IMergableToken : IToken
     {
         ILexicalState LexicalState { get; }
-
-        MergableLexerFlags LexerFlags { get; }
     }
 
     /// <summary>
@@ -132,10 +130,6 @@ namespace QuaneniaSoftware.Text.Lexing
     {
         ILexicalState DefaultLexicalState { get; }
 
-        ILexicalStateIdProvider LexicalStateIdProvider { get; }
-
-        ITokenIdProvider TokenIdProvider { get; }
-
         IEnumerable<ILexicalStateTransition> GetAllLexicalStateTransitions();
 
         MergableLexerResult GetNextToken(ITextBufferReader reader, ILexicalState lexicalState);
@@ -185,16 +179,6 @@ namespace QuaneniaSoftware.Text.Parsing
     {
         bool IsAtEnd { get; }
 
-        QuaneniaSoftware.Text.Lexing.IToken LookAheadToken { get; }
-
-        QuaneniaSoftware.Text.Lexing.IToken Token { get; }
-
-        QuaneniaSoftware.Text.Lexing.IToken AdvanceTo(params int[] tokenIds);
-
-        QuaneniaSoftware.Text.Lexing.IToken Advance();
-
-        QuaneniaSoftware.Text.Lexing.IToken Peek();
-
         bool Pop();
 
         void Push();
@@ -216,7 +200,6 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
             Length = length;
             StartPosition = startPosition;
             EndPosition = endPosition;
-            LexerFlags = lexerFlags;
             LexicalState = lexicalState;
             Id = tokenData?.Id ?? -1;
         }
@@ -240,8 +223,6 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
         public int LexicalStateId => LexicalState?.Id ?? 0;
 
         public ILexicalState LexicalState { get; }
-
-        public MergableLexerFlags LexerFlags { get; }
     }
 
     /// <summary>
@@ -327,10 +308,6 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
 
         public ILexicalState DefaultLexicalState => DefaultLexicalStateCore;
 
-        public ILexicalStateIdProvider LexicalStateIdProvider => LexicalStateIdProviderCore;
-
-        public ITokenIdProvider TokenIdProvider => TokenIdProviderCore;
-
         public abstract IEnumerable<ILexicalStateTransition> GetAllLexicalStateTransitions();
 
         public abstract MergableLexerResult GetNextToken(ITextBufferReader reader, ILexicalState lexicalState);
@@ -343,8 +320,7 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
     {
         private readonly ITextBufferReader reader;
         private readonly IMergableLexer rootLexer;
-        private readonly Stack<(int Offset, IToken Token, IToken LookAhead)> saved = new Stack<(int, IToken, IToken)>();
-        private IToken lookAheadToken;
+        private readonly Stack<int> savedOffsets = new Stack<int>();
 
         public MergableTokenReader(ITextBufferReader reader, IMergableLexer rootLexer)
         {
@@ -354,39 +330,22 @@ namespace QuaneniaSoftware.Text.Lexing.Implementation
 
         public bool IsAtEnd => reader.IsAtEnd;
 
-        public IToken Token { get; private set; }
-
-        public IToken LookAheadToken => lookAheadToken ??= GetNextToken();
-
-        public IToken Advance()
-        {
-            Token = LookAheadToken;
-            lookAheadToken = null;
-            return Token;
-        }
-
-        public IToken AdvanceTo(params int[] tokenIds)
-        {
-            while (LookAheadToken.Id != -1 && !tokenIds.Contains(LookAheadToken.Id))
-                Advance();
-            return LookAheadToken;
-        }
-
-        public IToken Peek() => LookAheadToken;
-
+        /// <summary>
+        /// Saves the reader's position.
+        /// </summary>
         public virtual void Push()
         {
-            saved.Push((reader.Offset, Token, lookAheadToken));
+            savedOffsets.Push(reader.Offset);
         }
 
+        /// <summary>
+        /// Goes back to the last saved position.
+        /// </summary>
         public virtual bool Pop()
         {
-            if (saved.Count == 0)
+            if (savedOffsets.Count == 0)
                 return false;
-            var state = saved.Pop();
-            reader.Offset = state.Offset;
-            Token = state.Token;
-            lookAheadToken = state.LookAhead;
+            reader.Offset = savedOffsets.Pop();
             return true;
         }
 

@@ -70,7 +70,6 @@ namespace QuaneniaSoftware.Text.Tagging
     /// </summary>
     public interface ITagger<T> where T : ITag
     {
-        event EventHandler TagsChanged;
     }
 
     /// <summary>
@@ -104,12 +103,8 @@ namespace QuaneniaSoftware.Text.Tagging.Implementation
             Document = document;
         }
 
-        public event EventHandler TagsChanged;
-
         public ICodeDocument Document { get; }
 
         public virtual IClassificationType ClassifyToken(IToken token) => null;
-
-        protected void OnTagsChanged() => TagsChanged?.Invoke(this, EventArgs.Empty);
     }
 }

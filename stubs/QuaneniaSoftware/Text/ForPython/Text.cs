@@ -34,8 +34,6 @@ namespace QuaneniaSoftware.Text
 
         public bool IsDeleted => StartOffset < 0 || EndOffset < 0;
 
-        public bool IsZeroLength => StartOffset == EndOffset;
-
         public int FirstOffset => Math.Min(StartOffset, EndOffset);
 
         public int LastOffset => Math.Max(StartOffset, EndOffset);
@@ -43,8 +41,6 @@ namespace QuaneniaSoftware.Text
         public bool Contains(int offset) => offset >= FirstOffset && offset < LastOffset;
 
         public bool Contains(TextRange range) => range.FirstOffset >= FirstOffset && range.LastOffset <= LastOffset;
-
-        public bool IntersectsWith(int offset) => offset >= FirstOffset && offset <= LastOffset;
 
         public bool Equals(TextRange other) => StartOffset == other.StartOffset && EndOffset == other.EndOffset;
 
@@ -146,18 +142,6 @@ namespace QuaneniaSoftware.Text
     /// </summary>
     public interface ITextSnapshotLine
     {
-        int Index { get; }
-
-        int StartOffset { get; }
-
-        int EndOffset { get; }
-
-        int Length { get; }
-
-        string Text { get; }
-
-        ITextSnapshot Snapshot { get; }
-
         int IndentAmount { get; }
     }
 
@@ -167,8 +151,6 @@ namespace QuaneniaSoftware.Text
     public interface ITextSnapshotReader
     {
         ITextBufferReader BufferReader { get; }
-
-        bool IsAtSnapshotEnd { get; }
 
         bool IsAtSnapshotStart { get; }
 
@@ -186,31 +168,13 @@ namespace QuaneniaSoftware.Text
 
         IToken Token { get; }
 
-        bool GoToNextToken();
-
         bool GoToPreviousToken();
 
         bool GoToPreviousTokenWithId(params int[] ids);
 
-        char PeekCharacter();
-
-        char PeekCharacterReverse();
-
-        IToken PeekToken();
-
         IToken PeekTokenReverse();
 
-        char ReadCharacter();
-
-        char ReadCharacterReverse();
-
-        IToken ReadToken();
-
         IToken ReadTokenReverse();
-
-        string ReadText(int length);
-
-        string ReadTextReverse(int length);
     }
 
     /// <summary>
@@ -283,15 +247,9 @@ namespace QuaneniaSoftware.Text
 
         public bool IsDeleted => Snapshot == null || TextRange.IsDeleted;
 
-        public TextSnapshotOffset StartSnapshotOffset => new TextSnapshotOffset(Snapshot, StartOffset);
-
-        public TextSnapshotOffset EndSnapshotOffset => new TextSnapshotOffset(Snapshot, EndOffset);
-
         public string Text => Snapshot?.GetSubstring(TextRange);
 
         public bool Contains(int offset) => TextRange.Contains(offset);
-
-        public bool IntersectsWith(int offset) => TextRange.IntersectsWith(offset);
 
         public bool Equals(TextSnapshotRange other) => ReferenceEquals(Snapshot, other.Snapshot) && TextRange == other.TextRange;
 

@@ -36,8 +36,6 @@ namespace QuaneniaSoftware.Text.Utility
     public interface IObservableCollection<T> : IList<T>
     {
         event EventHandler<CollectionChangeEventArgs<T>> ItemAdded;
-
-        event EventHandler<CollectionChangeEventArgs<T>> ItemRemoved;
     }
 
     /// <summary>
@@ -63,8 +61,6 @@ namespace QuaneniaSoftware.Text.Utility
         private readonly object syncRoot = new object();
 
         public event EventHandler<CollectionChangeEventArgs<T>> ItemAdded;
-
-        public event EventHandler<CollectionChangeEventArgs<T>> ItemRemoved;
 
         public int Count { get { lock (syncRoot) return items.Count; } }
 
@@ -95,10 +91,7 @@ namespace QuaneniaSoftware.Text.Utility
         {
             lock (syncRoot)
             {
-                T item = items[index];
-                OnItemRemoving(index, item);
                 items.RemoveAt(index);
-                OnItemRemoved(index, item);
             }
         }
 
@@ -146,10 +139,6 @@ namespace QuaneniaSoftware.Text.Utility
         protected virtual void OnItemAdding(int index, T item) { }
 
         protected virtual void OnItemAdded(int index, T item) => ItemAdded?.Invoke(this, new CollectionChangeEventArgs<T>(index, item));
-
-        protected virtual void OnItemRemoving(int index, T item) { }
-
-        protected virtual void OnItemRemoved(int index, T item) => ItemRemoved?.Invoke(this, new CollectionChangeEventArgs<T>(index, item));
     }
 
     /// <summary>

@@ -51,10 +51,9 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
 
         public void SetText(string text)
         {
-            ITextSnapshot oldSnapshot = CurrentSnapshot;
             currentSnapshot = new TextSnapshot(this, text);
             IsModified = true;
-            OnTextChanged(new TextSnapshotChangedEventArgs(oldSnapshot, currentSnapshot));
+            OnTextChanged(new TextSnapshotChangedEventArgs());
         }
 
         /// <summary>

@@ -65,8 +65,6 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
     /// </summary>
     public class EditorSnapshotChangingEventArgs : EventArgs
     {
-        public bool Cancel { get; set; }
-
         public ITextChange TextChange { get; set; }
     }
 

@@ -144,8 +144,6 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt
     /// </summary>
     public interface ICompletionItem
     {
-        IContentProvider DescriptionProvider { get; }
-
         IImageSourceProvider ImageSourceProvider { get; }
 
         object Tag { get; }
@@ -255,16 +253,16 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implement
     /// </summary>
     public class HtmlContentProvider : IContentProvider
     {
+        private readonly string htmlSnippet;
+
         public HtmlContentProvider(string htmlSnippet)
         {
-            HtmlSnippet = htmlSnippet;
+            this.htmlSnippet = htmlSnippet;
         }
 
         public Color? BackgroundColorHint { get; set; }
 
-        public string HtmlSnippet { get; }
-
-        public object GetContent() => HtmlSnippet;
+        public object GetContent() => htmlSnippet;
 
         public static string Escape(string text) => WebUtility.HtmlEncode(text ?? string.Empty);
 
@@ -301,17 +299,8 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor.IntelliPrompt.Implement
         {
             Text = text;
             ImageSourceProvider = imageSourceProvider;
-            DescriptionProvider = descriptionProvider;
-            AutoCompletePreText = autoCompletePreText;
-            AutoCompletePostText = autoCompletePostText;
             Tag = tag;
         }
-
-        public string AutoCompletePostText { get; }
-
-        public string AutoCompletePreText { get; }
-
-        public IContentProvider DescriptionProvider { get; }
 
         public IImageSourceProvider ImageSourceProvider { get; }
 
