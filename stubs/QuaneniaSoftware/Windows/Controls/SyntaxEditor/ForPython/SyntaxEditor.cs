@@ -13,8 +13,6 @@ namespace QuaneniaSoftware.Windows.Controls.SyntaxEditor
             public IntelliPromptSessionCollection Sessions { get; } = new IntelliPromptSessionCollection();
         }
 
-        public IEditorView ActiveView { get; set; }
-
         public EditorDocument Document { get; set; } = new EditorDocument();
 
         public IIntelliPrompt IntelliPrompt { get; } = new IntelliPromptManager();
