@@ -78,8 +78,7 @@ namespace Drarelix.Units.TensorFlowLite.TfLiteModel
 
                         Info = node.Info with
                         {
-                            UserName = $"Set Input {i}",
-                            Profiling = true
+                            UserName = $"Set Input {i}"
                         }
                     });
 
@@ -113,9 +112,7 @@ namespace Drarelix.Units.TensorFlowLite.TfLiteModel
                 {
                     Info = node.Info with
                     {
-                        UserName = $"Invoke {modelName}",
-                        Profiling = true,
-                        ProfilingNote = "See the model CPU/NPU cycles breakdown."
+                        UserName = $"Invoke {modelName}"
                     }
                 });
 
@@ -154,8 +151,7 @@ namespace Drarelix.Units.TensorFlowLite.TfLiteModel
 
                         Info = node.Info with
                         {
-                            UserName = $"Get Output {i}",
-                            Profiling = true
+                            UserName = $"Get Output {i}"
                         }
                     });
 
