@@ -152,8 +152,8 @@ public class BrirotraSerialCapture : IInterop, IAsyncDisposable
         IReadOnlyDictionary<string, string> ports = SensorService.GetPortNames();
 
         var portContract = new ParameterValueContract.String(null,
-            new ValueOptions<string>(options: ports.Select(p => new ValueOption<string>(p.Value, p.Key)).ToImmutableArray()),
-            editableText: false
+            new ValueOptions<string>(Options: ports.Select(p => new ValueOption<string>(p.Value, p.Key)).ToImmutableArray()),
+            IsPassword: false
         );
 
         if (!Enum.TryParse(parity, out RJCP.IO.Ports.Parity parityValue))
@@ -176,9 +176,9 @@ public class BrirotraSerialCapture : IInterop, IAsyncDisposable
         var sensors = deviceConfig?.Sensors;
         var sensorContract = new ParameterValueContract.String(null,
             new ValueOptions<string>(
-                options: sensors is not null ? sensors.Select(s => new ValueOption<string>(s.Name.Capitalize(), s.Name)).ToImmutableArray() : ImmutableArray<ValueOption<string>>.Empty
+                Options: sensors is not null ? sensors.Select(s => new ValueOption<string>(s.Name.Capitalize(), s.Name)).ToImmutableArray() : ImmutableArray<ValueOption<string>>.Empty
             ),
-            editableText: false
+            IsPassword: false
         );
 
         actionContext.DispatchTransaction(transaction =>

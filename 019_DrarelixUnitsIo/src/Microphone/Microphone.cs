@@ -107,7 +107,7 @@ namespace Drarelix.Units.Io.Microphone
                 // Each option shows the device's product name with its index as the value, in the
                 // same numbering that InitializeAsync checks against DeviceCount.
                 var deviceIdContract = new ParameterValueContract.Integer(0,
-                    options: new ValueOptions<int>(
+                    null, null, new ValueOptions<int>(
                         Enumerable.Range(0, WaveInEvent.DeviceCount)
                             .Select(i => new ValueOption<int>(GetCapabilities(i).ProductName, i))
                             .ToImmutableArray()

@@ -8,6 +8,8 @@ using NAudio.Wave;
 
 namespace Drarelix.Units.Io.WaveFileReaderNAudio
 {
+    using WaveFileReader = NAudio.Wave.WaveFileReader;
+
     public class WaveFileReaderNAudio : IInterop
     {
         public static readonly ParameterId FilePath = new("file_path");

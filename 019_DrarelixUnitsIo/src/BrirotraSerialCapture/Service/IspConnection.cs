@@ -390,9 +390,9 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                             // A missing shape yields a single 0, so frame count 0 and an empty
                             // frame shape.
                             var shape = node["shape"].Deserialize<int[]>() ?? new int[1];
-                            ImValueType datatype = ImValueType.SF32;
+                            ImValueType datatype = ImValueType.Float32;
                             // A missing datatype falls back to "f32"; when parsing fails the value
-                            // comes from TryParseShortName, not the SF32 set before it.
+                            // comes from TryParseShortName, not the Float32 set before it.
                             ValueTypeExtension.TryParseShortName(node["datatype"].Deserialize<string>() ?? "f32", out datatype);
 
                             var channel = node["channel"].Deserialize<int>();

@@ -136,28 +136,28 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                                                 datatype = default;
                                                 break;
                                             case Protocol.DataType.U8:
-                                                datatype = ImValueType.U8;
+                                                datatype = ImValueType.UInt8;
                                                 break;
                                             case Protocol.DataType.S8:
-                                                datatype = ImValueType.S8;
+                                                datatype = ImValueType.Int8;
                                                 break;
                                             case Protocol.DataType.U16:
-                                                datatype = ImValueType.U16;
+                                                datatype = ImValueType.UInt16;
                                                 break;
                                             case Protocol.DataType.S16:
-                                                datatype = ImValueType.S16;
+                                                datatype = ImValueType.Int16;
                                                 break;
                                             case Protocol.DataType.U32:
-                                                datatype = ImValueType.U32;
+                                                datatype = ImValueType.UInt32;
                                                 break;
                                             case Protocol.DataType.S32:
-                                                datatype = ImValueType.S32;
+                                                datatype = ImValueType.Int32;
                                                 break;
                                             case Protocol.DataType.F32:
-                                                datatype = ImValueType.SF32;
+                                                datatype = ImValueType.Float32;
                                                 break;
                                             case Protocol.DataType.F64:
-                                                datatype = ImValueType.RF64;
+                                                datatype = ImValueType.Float64;
                                                 break;
                                             default:
                                                 throw new ArgumentOutOfRangeException();

@@ -1,0 +1,47 @@
+// Stand-in for the Vortice.MediaFoundation attribute keys and format GUIDs the callers use;
+// nothing here reads the values.
+namespace Vortice.MediaFoundation
+{
+    public static class MediaTypeAttributeKeys
+    {
+        public static readonly Guid MajorType = new("48eba18e-f8c9-4687-bf11-0a74c9f96a8f");
+        public static readonly Guid Subtype = new("f7e34c9a-42e8-4714-b74b-cb29d72c35e5");
+        public static readonly Guid AvgBitrate = new("20332624-fb0d-4d9e-bd0d-cbf6786c102e");
+        public static readonly Guid InterlaceMode = new("e2724bb8-e676-4806-b4b2-a8d6efb44ccd");
+        public static readonly Guid FrameSize = new("1652c33d-d6b2-4012-b834-72030849a37d");
+        public static readonly Guid FrameRate = new("c459a2e8-3d2c-4e44-b132-fee5156c7bb0");
+        public static readonly Guid PixelAspectRatio = new("c6376a1e-8d0a-4027-be45-6d9a0ad39bb6");
+    }
+
+    public static class SourceReaderAttributeKeys
+    {
+        public static readonly Guid EnableAdvancedVideoProcessing = new("0f81da2c-b537-4672-a8b2-a681b17307a3");
+    }
+
+    public static class SinkWriterAttributeKeys
+    {
+        public static readonly Guid ReadwriteEnableHardwareTransforms = new("a634a91c-822b-41b9-a494-4de4643612b0");
+    }
+
+    public static class TranscodeAttributeKeys
+    {
+        public static readonly Guid TranscodeContainertype = new("150ff23f-4abc-478b-ac4f-e1916fba1cca");
+    }
+
+    public static class TranscodeContainerTypeGuids
+    {
+        public static readonly Guid Mpeg4 = new("dc6cd05d-b9d0-40ef-bd35-fa622c1ab28a");
+    }
+
+    public static class MediaTypeGuids
+    {
+        public static readonly Guid Video = new("73646976-0000-0010-8000-00aa00389b71");
+    }
+
+    public static class VideoFormatGuids
+    {
+        public static readonly Guid NV12 = new("3231564e-0000-0010-8000-00aa00389b71");
+        public static readonly Guid Rgb24 = new("00000014-0000-0010-8000-00aa00389b71");
+        public static readonly Guid H264 = new("34363248-0000-0010-8000-00aa00389b71");
+    }
+}
