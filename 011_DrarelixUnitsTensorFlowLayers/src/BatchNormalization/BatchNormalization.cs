@@ -9,7 +9,6 @@ using Drarelix.Viper.Utils;
 using Drarelix.Units.Math.Api;
 
 using static Brirotra.Dimension;
-using static Drarelix.Viper.Utils.Helper;
 
 namespace Drarelix.Units.TensorFlow.Layers.BatchNormalization
 {

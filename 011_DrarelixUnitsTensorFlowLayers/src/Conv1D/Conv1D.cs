@@ -10,7 +10,6 @@ using Drarelix.Units.TensorFlow.Api;
 using Drarelix.Units.Math.Api;
 
 using static Brirotra.Dimension;
-using static Drarelix.Viper.Utils.Helper;
 
 namespace Drarelix.Units.TensorFlow.Layers.Conv1D
 {

@@ -11,7 +11,6 @@ using Microsoft.CSharp.RuntimeBinder;
 using Drarelix.Units.Math.Api;
 
 using static Brirotra.Dimension;
-using static Drarelix.Viper.Utils.Helper;
 
 // Good explanation on how strides/dilation works in TF Transposed convolution
 // https://github.com/PaddlePaddle/Paddle/issues/26318

@@ -10,7 +10,6 @@ using Drarelix.Units.TensorFlow.Api;
 using Drarelix.Units.Math.Api;
 
 using static Brirotra.Dimension;
-using static Drarelix.Viper.Utils.Helper;
 using Drarelix.Units.TensorFlow.Layers.Conv2D.Conv2DInternal;
 
 namespace Drarelix.Units.TensorFlow.Layers.Conv2D

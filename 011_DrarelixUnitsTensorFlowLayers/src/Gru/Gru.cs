@@ -33,7 +33,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Gru
 
             // create function inputs
 
-            var gru_input = new Tensor(new Shape(input.Shape[0]), input.Type);
+            var gru_input = new Tensor(new Shape(input.Shape[0]), input.Type, MemorySegment.Buffer);
             var cell_input = cell.DeclareInputParameter("cell_input", gru_input, "Input features to GRU cell.");
 
             var cell_output = CreateGruCell(cell, lib, gru_input, new Dimension(units, "", null), kernel, recurrentKernel, bias, activation, recurrentActivation, out var state_arrays);
@@ -84,11 +84,11 @@ namespace Drarelix.Units.TensorFlow.Layers.Gru
 
             // State vector
 
-            var h1 = new Tensor(vectorshape, input.Type, MemorySegment.Bss, description: "hidden");
+            var h1 = new Tensor(vectorshape, input.Type, MemorySegment.Static, label: "hidden");
             stateArrays.Add(h1);
 
             if (output == null)
-                output = new Tensor(vectorshape, input.Type);
+                output = new Tensor(vectorshape, input.Type, MemorySegment.Buffer);
 
             var Wz = kernelSplit[0].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(kernelshape, type, "wz");
             var Zz = cell.DotT(lib, Wz, input);

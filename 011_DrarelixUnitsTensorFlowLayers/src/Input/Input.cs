@@ -5,8 +5,6 @@ using Drarelix.Viper.Model;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Object.Functions;
-using Drarelix.Viper.Object.References;
-using Drarelix.Viper.Orchestrator.CodeGenerator;
 using Drarelix.Viper.Parser;
 using Drarelix.Viper.Utils;
 using System;

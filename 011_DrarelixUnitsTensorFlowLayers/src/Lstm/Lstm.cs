@@ -37,7 +37,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
 
             // create function inputs
 
-            var lstm_input = new Tensor(new Shape(input.Shape[0]), input.Type);
+            var lstm_input = new Tensor(new Shape(input.Shape[0]), input.Type, MemorySegment.Buffer);
             var cell_input = cell.DeclareInputParameter("src", lstm_input, "Input features to LSTM cell.");
 
             var cell_output = CreateLstmCell(cell, lib, lstm_input, new Dimension(units, "", null), kernel, recurrentKernel, bias, activation, recurrentActivation, out var state_arrays);
@@ -80,11 +80,11 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
             var biasSplit = bias != null ? bias.AddOuterDim().Split(0, 4) : null;
 
             if (output == null)
-                output = new Tensor(vectorshape, input.Type);
+                output = new Tensor(vectorshape, input.Type, MemorySegment.Buffer);
             
             // Stateful vectors          
-            var h1 = new Tensor(vectorshape, type, MemorySegment.Bss);
-            var c1 = new Tensor(vectorshape, type, MemorySegment.Bss);
+            var h1 = new Tensor(vectorshape, type, MemorySegment.Static);
+            var c1 = new Tensor(vectorshape, type, MemorySegment.Static);
             stateArrays.Add(h1);
             stateArrays.Add(c1);
 

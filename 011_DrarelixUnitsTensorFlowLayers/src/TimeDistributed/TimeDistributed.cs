@@ -5,7 +5,6 @@ using Drarelix.Viper.Model;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Object.Expressions;
 using Drarelix.Viper.Object.Functions;
-using Drarelix.Viper.Orchestrator.CodeGenerator;
 using Drarelix.Viper.Parser;
 using Drarelix.Viper.Utils;
 
@@ -33,8 +32,8 @@ namespace Drarelix.Units.TensorFlow.Layers.TimeDistributed
 
             // Crate a scope for the sub-layer.
             var loop_function = new StatementListFunction("td_cell");
-            var loop_input_tensor = new Tensor(move_shape, input.Type);
-            var loop_func_input = loop_function.DeclareInputParameter("input", loop_input_tensor);
+            var loop_input_tensor = new Tensor(move_shape, input.Type, MemorySegment.Buffer);
+            var loop_func_input = loop_function.DeclareInputParameter("input", loop_input_tensor, null);
 
             // Wrap the sub-layer output as a function.
             var args = layer.Arguments.ToDictionary(k => k.Key, v => v.Value);
@@ -57,7 +56,7 @@ namespace Drarelix.Units.TensorFlow.Layers.TimeDistributed
             // Trim to remove unit dimensions from the output.
             splitted_move_output.Shape.Trim();
 
-            var loop_func_output = loop_function.DeclareOutputParameter("data_out", splitted_move_output);
+            var loop_func_output = loop_function.DeclareOutputParameter("data_out", splitted_move_output, null);
 
             output = scope.Seq(loop_function, false, false, loop_func_input, loop_func_output, input, null, true);
 

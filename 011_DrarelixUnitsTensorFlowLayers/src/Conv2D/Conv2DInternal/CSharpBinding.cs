@@ -7,7 +7,6 @@ using Drarelix.Viper.Utils;
 using Drarelix.Units.Math.Api;
 
 using static Brirotra.Dimension;
-using static Drarelix.Viper.Utils.Helper;
 
 namespace Drarelix.Units.TensorFlow.Layers.Conv2D.Conv2DInternal
 {
