@@ -99,8 +99,8 @@ namespace Drarelix.Units.KerasModel
       var inputParam = new InputParameter(new ParameterId("input"), null, null, new ParameterValueContract.Tensor());
       var outputParam = new OutputParameter(new ParameterId("output"), null, null, default);
 
-      unit = unit.AddParameterInputNode(inputParam, n => n.SetUserName("input"), out NodeId inputNodeId);
-      unit = unit.AddParameterOutputNode(outputParam, n => n.SetUserName("output"), out NodeId outputNodeId);
+      unit = unit.AddParameterInputNode(inputParam, null, out NodeId inputNodeId, n => n.SetUserName("input"));
+      unit = unit.AddParameterOutputNode(outputParam, out NodeId outputNodeId, n => n.SetUserName("output"));
 
       // The input node's value goes straight to the output node, so data passes unchanged.
       unit = unit.AddConnection(inputNodeId, new ParameterId("value"), outputNodeId, new ParameterId("value"));
@@ -117,10 +117,10 @@ namespace Drarelix.Units.KerasModel
     {
       Unit.Compound unit = Unit.Compound.CreateEmpty(new UnitId(Guid.NewGuid().ToString().ToLower()), UnitInfo.Empty with { DisplayName = displayName });
       var inputParam = new InputParameter(new ParameterId("input"), inputName, null, new ParameterValueContract.Tensor());
-      var outputParam = new OutputParameter(new ParameterId("output"), outputName, null);
+      var outputParam = new OutputParameter(new ParameterId("output"), outputName, null, ParameterValueType.Tensor);
 
-      unit = unit.AddParameterInputNode(inputParam, n => n.SetUserName(inputName), out NodeId lastInputNode);
-      unit = unit.AddParameterOutputNode(outputParam, n => n.SetUserName(outputName), out NodeId outputNode);
+      unit = unit.AddParameterInputNode(inputParam, null, out NodeId lastInputNode, n => n.SetUserName(inputName));
+      unit = unit.AddParameterOutputNode(outputParam, out NodeId outputNode, n => n.SetUserName(outputName));
 
       // The chain starts at the input node's "value" port; after the first layer it continues from
       // each layer's "output" port.

@@ -28,7 +28,7 @@ namespace Drarelix.Units.KerasModel.Hdf5
     #endregion
 
     public void ThrowParseException(string message)
-      => throw new FileParseException(message, _filePath);
+      => throw new FileParseException(message, _filePath, 0, 0, null);
 
     public string? GetAttributeString(string path, string attributeName)
     {

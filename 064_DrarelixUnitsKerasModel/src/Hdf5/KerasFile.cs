@@ -51,7 +51,7 @@ namespace Drarelix.Units.KerasModel.Hdf5
         /// </summary>
         private KerasFile()
         {
-            InputType = ImValueType.F32;
+            InputType = ImValueType.Float32;
             InputShape = new Shape(new[] { 1 });
             MetaData = new Dictionary<string, object>();
         }
@@ -164,7 +164,7 @@ namespace Drarelix.Units.KerasModel.Hdf5
                     ImValueType inputType = default;
                     // An unknown or missing dtype keeps the F32 default set in the constructor
                     // instead of failing.
-                    if (dataType != null && ValueTypeExtension.TryParseShortName((string)dataType, ref inputType))
+                    if (dataType != null && ValueTypeExtension.TryParseShortName((string)dataType, out inputType))
                     {
                         kerasFile.InputType = inputType;
                     }

@@ -33,7 +33,7 @@ public class TensorFlowFile : IDisposable
 
 	private TensorFlowFile()
 	{
-		InputType = ImValueType.Undefined32;
+		InputType = ImValueType.None;
 		InputShape = new Shape(new Int32[] { 1 });
 		MetaData = new();
 	}
