@@ -1,0 +1,98 @@
+using System.IO.Compression;
+using System.Text;
+using Brirotra;
+using Drarelix.Units.TensorFlowLite.TfLiteModel;
+using Drarelix.Viper.Object;
+using Google.FlatBuffers;
+using tflite;
+
+namespace Units.Tests;
+
+public class TfLiteModelTests
+{
+    [Fact]
+    public void Reads_shapes_types_quantization_and_output_labels_of_a_model()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"model-{Guid.NewGuid():N}.tflite");
+        File.WriteAllBytes(path, ModelWithLabels("labels.json", "{\"labels\": [\"cat\", \"dog\", \"bird\"]}"));
+        try
+        {
+            var model = TfLiteModelReader.LoadTfLiteModelCached(path);
+
+            var input = (Shape)model["input_shape"];
+            var output = (Shape)model["output_shape"];
+            Assert.Equal(new Shape(4), input);
+            Assert.Null(input[0].IndexNames);
+            Assert.Equal(new Shape(3), output);
+            Assert.Equal(new[] { "cat", "dog", "bird" }, output[0].IndexNames);
+            Assert.Equal(ImValueType.Int8, model["input_type"]);
+            Assert.Equal(0.5, model["input_scale"]);
+            Assert.Equal(-3.0, model["input_offset"]);
+            Assert.Equal("int8x8", model["quantization_type"]);
+            Assert.Equal(ImValueType.Float32, model["output_type"]);
+            Assert.Equal(1.0, model["output_scale"]);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    /// <summary>
+    /// An int8 [1, 4] input and a float [1, 3] output; the metadata names a tensor-axis-labels
+    /// file for the output, and that file sits in a zip archive after the model.
+    /// </summary>
+    private static byte[] ModelWithLabels(string labelFile, string labelJson)
+    {
+        var meta = new FlatBufferBuilder(256);
+        var file = AssociatedFile.CreateAssociatedFile(meta, meta.CreateString(labelFile), tflite.AssociatedFileType.TENSOR_AXIS_LABELS);
+        var files = TensorMetadata.CreateAssociatedFilesVector(meta, new[] { file });
+        var outputName = meta.CreateString("scores");
+        TensorMetadata.StartTensorMetadata(meta);
+        TensorMetadata.AddName(meta, outputName);
+        TensorMetadata.AddAssociatedFiles(meta, files);
+        var outputMeta = TensorMetadata.EndTensorMetadata(meta);
+        var outputs = SubGraphMetadata.CreateOutputTensorMetadataVector(meta, new[] { outputMeta });
+        SubGraphMetadata.StartSubGraphMetadata(meta);
+        SubGraphMetadata.AddOutputTensorMetadata(meta, outputs);
+        var subgraphMeta = SubGraphMetadata.EndSubGraphMetadata(meta);
+        var subgraphsMeta = ModelMetadata.CreateSubgraphMetadataVector(meta, new[] { subgraphMeta });
+        var modelName = meta.CreateString("classifier");
+        ModelMetadata.StartModelMetadata(meta);
+        ModelMetadata.AddName(meta, modelName);
+        ModelMetadata.AddSubgraphMetadata(meta, subgraphsMeta);
+        ModelMetadata.FinishModelMetadataBuffer(meta, ModelMetadata.EndModelMetadata(meta));
+
+        var b = new FlatBufferBuilder(1024);
+        var quantization = QuantizationParameters.CreateQuantizationParameters(b,
+            QuantizationParameters.CreateScaleVector(b, new[] { 0.5f }),
+            QuantizationParameters.CreateZeroPointVector(b, new[] { -3L }));
+        var input = Tensor.CreateTensor(b, Tensor.CreateShapeVector(b, new[] { 1, 4 }), TensorType.INT8, quantization);
+        var output = Tensor.CreateTensor(b, Tensor.CreateShapeVector(b, new[] { 1, 3 }), TensorType.FLOAT32);
+        var subgraph = SubGraph.CreateSubGraph(b,
+            SubGraph.CreateTensorsVector(b, new[] { input, output }),
+            SubGraph.CreateInputsVector(b, new[] { 0 }),
+            SubGraph.CreateOutputsVector(b, new[] { 1 }));
+        var buffers = Model.CreateBuffersVector(b, new[]
+        {
+            tflite.Buffer.CreateBuffer(b),
+            tflite.Buffer.CreateBuffer(b, tflite.Buffer.CreateDataVector(b, meta.SizedByteArray()))
+        });
+        var metadata = Model.CreateMetadataVector(b, new[] { Metadata.CreateMetadata(b, b.CreateString("TFLITE_METADATA"), 1) });
+        var subgraphs = Model.CreateSubgraphsVector(b, new[] { subgraph });
+        Model.StartModel(b);
+        Model.AddSubgraphs(b, subgraphs);
+        Model.AddBuffers(b, buffers);
+        Model.AddMetadata(b, metadata);
+        Model.FinishModelBuffer(b, Model.EndModel(b));
+
+        using var stream = new MemoryStream();
+        stream.Write(b.SizedByteArray());
+        using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, leaveOpen: true))
+        {
+            using var entry = zip.CreateEntry(labelFile).Open();
+            entry.Write(Encoding.UTF8.GetBytes(labelJson));
+        }
+        return stream.ToArray();
+    }
+}
