@@ -1,0 +1,111 @@
+using System.Runtime.InteropServices;
+using Brirotra;
+using Drarelix.Units.Io.BrirotraSerialCapture.Service;
+using Drarelix.Viper.Object;
+using Google.Protobuf;
+using Microsoft.Win32.SafeHandles;
+using Protocol;
+using RJCP.IO.Ports;
+
+namespace Units.Tests;
+
+/// <summary>
+/// The connection talks length-delimited protobuf over a serial port; here the port is the far end
+/// of a pseudo-terminal and the test plays the board on the near end.
+/// </summary>
+public class IspConnectionTests
+{
+    private static readonly PortConfig Config = new(115200, 8, Parity.None, StopBits.One, FlowControl.None);
+
+    [Fact]
+    public void Reads_capabilities_streams_data_to_the_subscriber_and_stops_at_an_error_response()
+    {
+        using var board = PseudoTerminal.Open(out var port);
+        using var connection = new IspConnectionTspWrapper(port, Config);
+
+        var connect = Task.Run(connection.Connect);
+        Assert.Equal(-1, Request.Parser.ParseDelimitedFrom(board).Stop.Device);
+        Assert.Equal(-1, Request.Parser.ParseDelimitedFrom(board).Capabilities.Device);
+        Send(board, new Response { Capabilities = new BoardCapabilitiesResponse { Board = Board() } });
+        Assert.True(connect.Wait(5000));
+
+        Assert.Equal(SerialConnectionState.Ready, connection.State);
+        Assert.Equal("1.2.0.7", connection.BoardConfig.ProtocolVersion);
+        Assert.Equal(2.5, connection.BoardConfig.HeartbeatTimeout);
+        var sensor = Assert.Single(connection.BoardConfig.Sensors);
+        Assert.Equal(("accel", 2, ImValueType.Int16, 100.0), (sensor.Name, sensor.Id, sensor.ValueType, sensor.Frequency));
+        Assert.Equal(new Shape(3), sensor.Shape);
+        Assert.Equal(new[] { "x", "y", "z" }, sensor.Shape[0].IndexNames);
+
+        var received = new TaskCompletionSource<SensorDataMessage>();
+        connection.Subscribe("ACCEL", new DeviceOptions(null), message => received.TrySetResult(message));
+        Assert.Equal(2, Request.Parser.ParseDelimitedFrom(board).Start.Device);
+
+        Send(board, new Response { Data = new DataChunk { Device = 2, FrameCount = 1, Payload = ByteString.CopyFrom(1, 0, 2, 0, 3, 0) } });
+        Assert.True(received.Task.Wait(5000));
+        Assert.Equal(new byte[] { 1, 0, 2, 0, 3, 0 }, received.Task.Result.Data);
+        Assert.Same(sensor, received.Task.Result.Sensor);
+
+        Send(board, new Response { Error = new ErrorResponse { ErrorMessage = "buffer overrun", ErrorCode = 7 } });
+        Assert.True(SpinWait.SpinUntil(() => connection.State == SerialConnectionState.Error, 5000));
+        Assert.Equal("buffer overrun", connection.ErrorMessage);
+    }
+
+    [Fact]
+    public void An_error_response_to_the_capabilities_request_fails_the_connect()
+    {
+        using var board = PseudoTerminal.Open(out var port);
+        using var connection = new IspConnectionTspWrapper(port, Config);
+
+        var connect = Task.Run(connection.Connect);
+        Request.Parser.ParseDelimitedFrom(board);
+        Request.Parser.ParseDelimitedFrom(board);
+        Send(board, new Response { Error = new ErrorResponse { ErrorMessage = "busy" } });
+
+        var error = Assert.Throws<AggregateException>(() => connect.Wait(5000));
+        Assert.Equal("Device said: busy", Assert.IsType<IOException>(error.InnerException).Message);
+        Assert.Equal(SerialConnectionState.Error, connection.State);
+    }
+
+    private static void Send(Stream board, Response response)
+    {
+        response.WriteDelimitedTo(board);
+        board.Flush();
+    }
+
+    private static Protocol.Board Board()
+    {
+        var stream = new StreamConfig { Datatype = DataType.S16, Frequency = 100 };
+        stream.Shape.Add(new Protocol.Dimension { Size = 3, Name = "Axis", Labels = { "x", "y", "z" } });
+        var sensor = new Device { DeviceId = 2, Name = "accel", Type = DeviceType.Sensor, Streams = { stream } };
+        var playback = new Device { DeviceId = 3, Name = "speaker", Type = DeviceType.Playback, Streams = { stream } };
+        return new Protocol.Board
+        {
+            Name = "test board",
+            ProtocolVersion = new Protocol.Version { Major = 1, Minor = 2, Revision = 7 },
+            WatchdogTimeout = 2500,
+            Devices = { sensor, playback }
+        };
+    }
+}
+
+/// <summary>
+/// A pseudo-terminal pair from libc: the returned stream is the master end, and the slave device
+/// path opens as a serial port.
+/// </summary>
+internal static class PseudoTerminal
+{
+    [DllImport("libc", SetLastError = true)] private static extern int posix_openpt(int flags);
+    [DllImport("libc", SetLastError = true)] private static extern int grantpt(int fd);
+    [DllImport("libc", SetLastError = true)] private static extern int unlockpt(int fd);
+    [DllImport("libc", SetLastError = true)] private static extern IntPtr ptsname(int fd);
+
+    public static FileStream Open(out string slavePath)
+    {
+        const int O_RDWR = 0x2, O_NOCTTY = 0x100;
+        var fd = posix_openpt(O_RDWR | O_NOCTTY);
+        Assert.True(fd >= 0 && grantpt(fd) == 0 && unlockpt(fd) == 0);
+        slavePath = Marshal.PtrToStringAnsi(ptsname(fd));
+        return new FileStream(new SafeFileHandle(fd, true), FileAccess.ReadWrite, 1);
+    }
+}
