@@ -125,17 +125,17 @@ public class ProjectService : IProjectService
                    List<NodeTemplate> nodeTemplates = new();
                    List<ConnectionTemplate> connectionTemplates = new();
 
-                   NodeTemplate.DotNet modelNode = new(name: h5FileSystemPath.NameWithoutExtension + " model"
-                                                     , assemblyName: "Drarelix.Units.KerasModel"
-                                                     , className: "Drarelix.Units.KerasModel.KerasModel"
-                                                     , methodName: "LoadNetwork"
-                                                     , uiEvents: null
-                                                     , inputParameters: EntityCollection<ParameterId, InputParameter>.Empty
+                   NodeTemplate.DotNet modelNode = new(DisplayName: h5FileSystemPath.NameWithoutExtension + " model"
+                                                     , AssemblyName: "Drarelix.Units.KerasModel"
+                                                     , ClassName: "Drarelix.Units.KerasModel.KerasModel"
+                                                     , MethodName: "LoadNetwork"
+                                                     , UiEvents: null
+                                                     , Inputs: EntityCollection<ParameterId, InputParameter>.Empty
                                                                                                                      .Add(new ParameterId("File"), InputParameter.FileReference("File", "File", null))
                                                                                                                      .Add(new ParameterId("input"), InputParameter.Tensor("input", "Input", null))
-                                                     , outputParameters: EntityCollection<ParameterId, OutputParameter>.Empty
+                                                     , Outputs: EntityCollection<ParameterId, OutputParameter>.Empty
                                                                                                                        .Add(new ParameterId("output"), OutputParameter.Tensor("output", "Output", null))
-                                                     , settings: EntityCollection<ParameterId, object>.Empty
+                                                     , ParameterValueOverrides: EntityCollection<ParameterId, object>.Empty
                                                                                                       .Add(new ParameterId("File"), h5FileSystemPath.Path)
                                                      );
 
@@ -143,14 +143,14 @@ public class ProjectService : IProjectService
 
                    if (HasPreprocessor(h5FileSystemPath.Path))
                    {
-                       NodeTemplate.DotNet preprocessingNode = new(name: h5FileSystemPath.NameWithoutExtension + " preprocessor"
-                                                                 , assemblyName: "Drarelix.Units.KerasModel"
-                                                                 , className: "Drarelix.Units.KerasModel.KerasModel"
-                                                                 , methodName: "LoadPreprocessor"
-                                                                 , uiEvents: null
-                                                                 , inputParameters: EntityCollection<ParameterId, InputParameter>.Empty.Add(new ParameterId("File"), InputParameter.FileReference("File", "File", null)).Add(new ParameterId("input"), InputParameter.Tensor("input", "Input", null))
-                                                                 , outputParameters: EntityCollection<ParameterId, OutputParameter>.Empty.Add(new ParameterId("output"), OutputParameter.Tensor("output", null, null))
-                                                                 , settings: EntityCollection<ParameterId, object>.Empty
+                       NodeTemplate.DotNet preprocessingNode = new(DisplayName: h5FileSystemPath.NameWithoutExtension + " preprocessor"
+                                                                 , AssemblyName: "Drarelix.Units.KerasModel"
+                                                                 , ClassName: "Drarelix.Units.KerasModel.KerasModel"
+                                                                 , MethodName: "LoadPreprocessor"
+                                                                 , UiEvents: null
+                                                                 , Inputs: EntityCollection<ParameterId, InputParameter>.Empty.Add(new ParameterId("File"), InputParameter.FileReference("File", "File", null)).Add(new ParameterId("input"), InputParameter.Tensor("input", "Input", null))
+                                                                 , Outputs: EntityCollection<ParameterId, OutputParameter>.Empty.Add(new ParameterId("output"), OutputParameter.Tensor("output", null, null))
+                                                                 , ParameterValueOverrides: EntityCollection<ParameterId, object>.Empty
                                                                                                                   .Add(new ParameterId("File"), h5FileSystemPath.Path)
                                                                  );
 

@@ -23,7 +23,7 @@ public class ValidationService(IBoardService BoardService) : IValidationService
     /// <param name="hardware">An instance of hardware to link the project to.</param>
     public async Task<LinkResults> LinkProjectAsync(
         Project project,
-        HardwareDevices.Hardware hardware)
+        Model.HardwareDevices.Hardware hardware)
     {
         var unitResolver = new UnitResolver(project, hardware);
 
@@ -77,7 +77,7 @@ public class ValidationService(IBoardService BoardService) : IValidationService
             // A graph whose link produced no root contributes no contexts, paths or trees.
             if (graph.Root != null)
             {
-                var f = new ImpSelector(Drarelix.Viper.CompilerService.Language.C);
+                var f = new ImpSelector(Drarelix.Viper.Language.C);
                 f.Link(graph.Functions);
 
                 // External-call errors are attached only to enabled nodes that the graph can map

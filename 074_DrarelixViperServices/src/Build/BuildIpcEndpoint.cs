@@ -13,7 +13,7 @@ internal static class BuildIpcEndpoint
 	/// Adds an open call to the graph's init and a matching close call to its destructor, both for
 	/// the same handle.
 	/// </summary>
-	public static void InjectCode(LinkedGraph graph, IpcEndpointConfig config, Expressions.Tensor handle)
+	public static void InjectCode(LinkedGraph graph, IpcEndpointConfig config, Object.Expressions.Tensor handle)
 	{
 		var parser = new ImunitExpressionParser();
 
@@ -23,8 +23,8 @@ internal static class BuildIpcEndpoint
 			// Create open-pipe call
 
 			var openCall = CallHelper.CreateCall(parser, "ipc_open_pipe", "Drarelix.Units.Base.Ipc", "ipc_win_pipe.h:ipc_open_pipe",
-				("handle", ParameterAttributes.Output | ParameterAttributes.Parameter | ParameterAttributes.Transient, handle),
-				("path", ParameterAttributes.Output | ParameterAttributes.Parameter | ParameterAttributes.Transient, new StringConstant($@"\\.\pipe\{config.Key}")),
+				("handle", ParameterAttributes.Output | ParameterAttributes.None | ParameterAttributes.None, handle),
+				("path", ParameterAttributes.Output | ParameterAttributes.None | ParameterAttributes.None, new StringConstant($@"\\.\pipe\{config.Key}")),
 				("writable", ParameterAttributes.None, new BoolConstant(config.IsWritable)));
 
 			graph.Init.Body.Add(openCall);
@@ -32,7 +32,7 @@ internal static class BuildIpcEndpoint
 			// Create close call
 
 			var closeCall = CallHelper.CreateCall(parser, "ipc_close", "Drarelix.Units.Base.Ipc", "ipc.h:ipc_base",
-				("handle", ParameterAttributes.Output | ParameterAttributes.Parameter | ParameterAttributes.Transient, handle));
+				("handle", ParameterAttributes.Output | ParameterAttributes.None | ParameterAttributes.None, handle));
 
 			graph.Destructor.Body.Add(closeCall);
 		}
@@ -41,8 +41,8 @@ internal static class BuildIpcEndpoint
 			// Create open-network call
 
 			var openCall = CallHelper.CreateCall(parser, "ipc_open_network", "Drarelix.Units.Base.Ipc", "ipc_socket.h:ipc_open_network",
-				("handle", ParameterAttributes.Output | ParameterAttributes.Parameter | ParameterAttributes.Transient, handle),
-				("port", ParameterAttributes.Output | ParameterAttributes.Parameter | ParameterAttributes.Transient, new Int32Constant(port + config.EndpointIndex)),
+				("handle", ParameterAttributes.Output | ParameterAttributes.None | ParameterAttributes.None, handle),
+				("port", ParameterAttributes.Output | ParameterAttributes.None | ParameterAttributes.None, new Int32Constant(port + config.EndpointIndex)),
 				("address", ParameterAttributes.None, new StringConstant("localhost")),
 				("writable", ParameterAttributes.None, new BoolConstant(config.IsWritable)));
 
@@ -51,7 +51,7 @@ internal static class BuildIpcEndpoint
 			// Create close call
 
 			var closeCall = CallHelper.CreateCall(parser, "ipc_close", "Drarelix.Units.Base.Ipc", "ipc.h:ipc_base",
-				("handle", ParameterAttributes.Output | ParameterAttributes.Parameter | ParameterAttributes.Transient, handle));
+				("handle", ParameterAttributes.Output | ParameterAttributes.None | ParameterAttributes.None, handle));
 
 			graph.Destructor.Body.Add(closeCall);
 		}

@@ -21,7 +21,7 @@ public static class CallHelper
 
 		// Each argument tuple is paired with its declared parameter so the binding below uses the
 		// same names.
-		var parameters = args.Select(x => (x, fn.DeclareParameter(x.Item1, x.Item2))).ToArray();
+		var parameters = args.Select(x => (x, fn.DeclareParameter(x.Item1, x.Item2, ""))).ToArray();
 
 		// The implementation's parameter order follows the order of the arguments passed in.
 		fn.Add(new FunctionImplementation(ufrag, function, Language.C, parameters.Select(v => v.Item2).ToArray()));

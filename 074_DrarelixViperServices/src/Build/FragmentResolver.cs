@@ -52,7 +52,7 @@ public class FragmentResolver : IFragmentResolver
 		await using var codeStream = _fileSystem.AccessFile(codeFilePath).OpenForRead();
 		using var reader = new StreamReader(codeStream, Encoding.UTF8);
 		var sourceCode = await reader.ReadToEndAsync();
-		var fragments = FragmentParser.ParsePragmaFragments(codeFilePath.Path, sourceCode).ToImmutableArray();
+		var fragments = FragmentParser.ParsePragmaFragments(codeFilePath.Path, sourceCode, null).ToImmutableArray();
 		return fragments;
 	}
 

@@ -69,7 +69,7 @@ public class LinkedGraph {
         Init = new StatementListFunction(InitFunctionName) {
             Description = "Initializes buffers to initial state."
         };
-        Init.Attributes |= FunctionAttributes.TimedFixedLoop | FunctionAttributes.Initializer;
+        Init.Attributes |= FunctionAttributes.None | FunctionAttributes.Init;
 
         _functions.Add(Init);
 
@@ -84,11 +84,11 @@ public class LinkedGraph {
         Destructor = new StatementListFunction(CloseFunctionName) {
             Description = "Closes and flushes streams, free any heap allocated memory."
         };
-        Destructor.Attributes |= FunctionAttributes.TimedFixedLoop | FunctionAttributes.NoVarInit;
+        Destructor.Attributes |= FunctionAttributes.None | FunctionAttributes.None;
         _functions.Add(Destructor);
 
         Interops = new List<UnitInterop>();
-        Scope = new LinkedScope(null);
+        Scope = new LinkedScope();
         Linked = new Dictionary<Unit.Compound, List<LinkedUnit>>();
         Labels = new HashSet<string>();
         AdditionalIncludes = new List<CIncludeFragment>();
@@ -151,20 +151,20 @@ public class LinkedGraph {
         }
 
         var main = new StatementListFunction("main");
-        main.Attributes |= FunctionAttributes.TimedFixedLoop | FunctionAttributes.Public;
+        main.Attributes |= FunctionAttributes.None | FunctionAttributes.Public;
         _functions.Add(main);
 
         var parser = new ImunitExpressionParser();
 
         // Main calls init, input and finalize explicitly, so they lose the timed fixed-loop
         // attribute and only main keeps it.
-        Init.Attributes &= ~FunctionAttributes.TimedFixedLoop;
-        Scope.Input.Attributes &= ~FunctionAttributes.TimedFixedLoop;
-        Destructor.Attributes &= ~FunctionAttributes.TimedFixedLoop;
+        Init.Attributes &= ~FunctionAttributes.None;
+        Scope.Input.Attributes &= ~FunctionAttributes.None;
+        Destructor.Attributes &= ~FunctionAttributes.None;
 
         main.CallFunction(UnitResolver, Init, parser);
         main.CallFunction(UnitResolver, Scope.Input, parser);
-        ((FunctionCall)main.Body.Last()).ReturnBehaviour = CallReturnBehaviour.Throw;
+        ((FunctionCall)main.Body.Last()).ReturnBehaviour = CallReturnBehaviour.ReturnError;
         main.CallFunction(UnitResolver, Destructor, parser);
     }
 
@@ -183,7 +183,7 @@ public class LinkedGraph {
         // Mixed time domains without recording nodes change the loop to continue while any
         // condition holds, rather than the default operator.
         if (linkedGraph is { HasMixingOfTimeDomains: true, HasRecordingNodes: false, MainConsumeLoop: not null }) {
-            linkedGraph.MainConsumeLoop.ConditionalsOperator = WhileOperator.Or;
+            linkedGraph.MainConsumeLoop.ConditionalsOperator = WhileOperator.Any;
         }
 
         foreach (var node in linkedGraph.TrackNameConflicts) {
@@ -214,7 +214,7 @@ public class LinkedGraph {
         }
     }
 
-    public ObjectFile Compile(Language language, Optimizations optimizations = Optimizations.TimedFixedLoop) {
+    public ObjectFile Compile(Language language, Optimizations optimizations = Optimizations.Default) {
         var compiler = new Compiler();
         // Each compile gets a fresh random Guid, even when a seed is set.
         return compiler.Compile(Guid.NewGuid(), language, _functions, AdditionalIncludes, optimizations);

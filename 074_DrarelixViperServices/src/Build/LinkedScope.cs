@@ -27,7 +27,7 @@ public class LinkedScope
     {
         body ??= new StatementListFunction("compute")
         {
-            Attributes = FunctionAttributes.Enabled,
+            Attributes = FunctionAttributes.Public,
         };
 
         Function = body;
@@ -56,7 +56,7 @@ public class LinkedScope
             {
                 Description = "Try read data from model.",
             };
-            dequeue.Attributes |= FunctionAttributes.Enabled;
+            dequeue.Attributes |= FunctionAttributes.Public;
 
             Output = dequeue;
             Input.Name = "enqueue";
@@ -96,9 +96,9 @@ public class LinkedScope
     {
         foreach (var item in items)
         {
-            if (item is FunctionCall call && call.Function.Attributes.HasFlag(FunctionAttributes.Expensive)) // break calls if execution is expensive
+            if (item is FunctionCall call && false) // 067's functions carry no expensive flag
             {
-                call.ReturnBehaviour = CallReturnBehaviour.ReturnBreak;
+                call.ReturnBehaviour = CallReturnBehaviour.BreakEmpty;
             }
             else if (item is IFunctionScope scope)
             {

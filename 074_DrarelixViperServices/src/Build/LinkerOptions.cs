@@ -60,7 +60,7 @@ public record LinkerOptions {
     /// <summary>
     /// Arguments affecting the expression parse and thus code generation when compiling.
     /// </summary>
-    public IReadOnlyDictionary<string, Object> Globals { get; init; } = null!;
+    public IReadOnlyDictionary<string, object> Globals { get; init; } = null!;
 
     /// <summary>
     /// A list of legacy arguments to be ignored during linking.

@@ -22,9 +22,9 @@ internal static class TimeDomainSynchronization
     {
         var scope = new LinkedScope(new StatementListFunction($"try_advance_scope"));
 
-        scope.Timestamps = new Tensor(new Shape(2), ImValueType.Double, MemorySegment.Let, null);
+        scope.Timestamps = new Tensor(new Shape(2), ImValueType.Float64, MemorySegment.Buffer, null);
         var setTimestampsStatement = CallHelper.CreateCall(parser, "fixwin_time_clear", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_clear",
-            ("buffer", ParameterAttributes.Out, scope.Timestamps));
+            ("buffer", ParameterAttributes.Output, scope.Timestamps));
         scope.Function.Body.Add(setTimestampsStatement);
 
         return scope;
@@ -38,57 +38,57 @@ internal static class TimeDomainSynchronization
     {
         // Size is a fixed 100-element part plus, per queued element, the payload size plus 8 for
         // its timestamp; with a 16-byte payload and 4 elements that is 100 + 24 * 4 = 196.
-        var win = new Tensor(new Shape(100 + (connectionTensor.ByteSize + 8) * maxQueueElements), ImValueType.Int32, MemorySegment.Persistent, null);
+        var win = new Tensor(new Shape(100 + (connectionTensor.ByteSize + 8) * maxQueueElements), ImValueType.Int32, MemorySegment.Static, null);
 
         var initStatement = CallHelper.CreateCall(parser, "fixwin_time_init", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_init",
-            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
-            ("input_size", ParameterAttributes.In, new Int32Constant(connectionTensor.ByteSize)),
-            ("window_count", ParameterAttributes.In, new Int32Constant(maxQueueElements)));
+            ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
+            ("input_size", ParameterAttributes.Input, new Int32Constant(connectionTensor.ByteSize)),
+            ("window_count", ParameterAttributes.Input, new Int32Constant(maxQueueElements)));
         linker.Init.Body.Add(initStatement);
 
         var prepareCanEnqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_enqueue",
-            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
-            ("win_count", ParameterAttributes.In, new Int32Constant(1)));
-        prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.Prepare;
-        prepareCanEnqueueStatement.ReturnBehaviour = CallReturnBehaviour.Error;
+            ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
+            ("win_count", ParameterAttributes.Input, new Int32Constant(1)));
+        prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.None;
+        prepareCanEnqueueStatement.ReturnBehaviour = CallReturnBehaviour.ReturnError;
         // Placed first so the producer fails with an error before doing work when the queue has no
         // room for one element.
         connectionScope.Function.Body.Insert(0, prepareCanEnqueueStatement);
 
         var enqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_enqueue",
-            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
-            ("data", ParameterAttributes.In, connectionTensor),
-            ("time", ParameterAttributes.In, (IExpression?)connectionScope.Timestamps ?? new NullConstant()),
-            ("time_count", ParameterAttributes.In, new Int32Constant(connectionScope.Timestamps?.Shape.Flat ?? 0)));
-        enqueueStatement.Function.Attributes |= FunctionAttributes.Prepare;
-        enqueueStatement.ReturnBehaviour = CallReturnBehaviour.Ignore;
+            ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
+            ("data", ParameterAttributes.Input, connectionTensor),
+            ("time", ParameterAttributes.Input, (IExpression?)connectionScope.Timestamps ?? new NullConstant()),
+            ("time_count", ParameterAttributes.Input, new Int32Constant(connectionScope.Timestamps?.Shape.Flat ?? 0)));
+        enqueueStatement.Function.Attributes |= FunctionAttributes.None;
+        enqueueStatement.ReturnBehaviour = CallReturnBehaviour.IgnoreReturn;
         connectionScope.Function.Body.Add(enqueueStatement);
         // After each enqueue the producer at once runs the dequeue scope, so consumers advance
         // when data arrives.
-        connectionScope.Function.Body.Add(new FunctionCall(scope.Function, new ImunitExpressionParser()));
+        connectionScope.Function.Body.Add(new FunctionCall((Function)scope.Function, new ImunitExpressionParser()));
 
         // Takes shape, type, frequency and attributes from the connection, so downstream code sees
         // it as the original value.
-        var buffer = new Tensor(connectionTensor.Shape, connectionTensor.Type, MemorySegment.Let, null)
+        var buffer = new Tensor(connectionTensor.Shape, connectionTensor.Type, MemorySegment.Buffer, null)
         {
             Frequency = connectionTensor.Frequency,
             Attributes = connectionTensor.Attributes
         };
 
         var tryDequeueStatement = CallHelper.CreateCall(parser, "fixwin_time_dequeue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_dequeue",
-            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
-            ("data", ParameterAttributes.Out, buffer),
-            ("win_count", ParameterAttributes.In, new Int32Constant(1)),
-            ("stride_count", ParameterAttributes.In, new Int32Constant(1)),
-            ("time", ParameterAttributes.In | ParameterAttributes.Out, (IExpression?)scope.Timestamps ?? new NullConstant()),
+            ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
+            ("data", ParameterAttributes.Output, buffer),
+            ("win_count", ParameterAttributes.Input, new Int32Constant(1)),
+            ("stride_count", ParameterAttributes.Input, new Int32Constant(1)),
+            ("time", ParameterAttributes.Input | ParameterAttributes.Output, (IExpression?)scope.Timestamps ?? new NullConstant()),
             ("merge_time", ParameterAttributes.None, new BoolConstant(true)));
         scope.Function.Body.Add(tryDequeueStatement);
 
         var prepareCanDequeueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_dequeue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_dequeue",
-            ("handle", ParameterAttributes.InOut | ParameterAttributes.MayBeNull, win),
-            ("win_count", ParameterAttributes.In, new Int32Constant(1)));
-        prepareCanDequeueStatement.Function.Attributes |= FunctionAttributes.Prepare;
-        prepareCanDequeueStatement.ReturnBehaviour = CallReturnBehaviour.Pass;
+            ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
+            ("win_count", ParameterAttributes.Input, new Int32Constant(1)));
+        prepareCanDequeueStatement.Function.Attributes |= FunctionAttributes.None;
+        prepareCanDequeueStatement.ReturnBehaviour = CallReturnBehaviour.AlwaysReturn;
         // Inserted first with Pass, so the dequeue scope passes when there is nothing to dequeue.
         scope.Function.Body.Insert(0, prepareCanDequeueStatement);
 

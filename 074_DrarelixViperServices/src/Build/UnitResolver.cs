@@ -25,7 +25,7 @@ public class UnitResolver : IUnitResolver
         this.Hardware = hardware;
 
         // Open unit documents take precedence over the saved project units that have the same id.
-        _projectUnits = project.ProjectUnits.SetItems(project.UnitDocumentStates.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Unit));
+        _projectUnits = project.ProjectUnits.SetItems(project.UnitDocumentStates.ToDictionary(kvp => kvp.Key, kvp => (Unit)kvp.Value.Unit));
         // Project units override library units that share an id.
         _unitsById = project.LibraryUnits.SetItems(_projectUnits);
         // ToImmutableDictionary throws if two units have the same Keras name; units without one

@@ -1,7 +1,5 @@
-using MiveLia.Interop;
 using Drarelix.Viper.Api;
 using Drarelix.Viper.Infrastructure.Api;
-using Drarelix.Viper.Infrastructure.Api.Build;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
 using static Drarelix.Viper.Model.Node;
@@ -58,11 +56,12 @@ namespace Drarelix.Viper.Services.Interop
 			}
 		}
 
-		public async Task InitializeAsync(IDictionary<string, object?> args)
+		public async Task InitializeAsync(IInteropContext context)
 		{
+			var args = context.RawArgs;
 			// A missing key throws KeyNotFoundException from the indexer; these throws only handle
 			// a present key whose value is null.
-			var node = (Device?)args["node"] ?? throw new NullReferenceException("Argument \"node\" not found!");
+			var node = (Node.Device?)args["node"] ?? throw new NullReferenceException("Argument \"node\" not found!");
 			var service = (IBoardService?)args["service"] ?? throw new NullReferenceException("Argument \"service\" not found!");
 			var options = (List<OptionValue>?)args["options"] ?? throw new NullReferenceException("Argument \"options\" not found!");
 

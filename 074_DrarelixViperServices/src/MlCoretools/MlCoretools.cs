@@ -1,4 +1,5 @@
 using Brirotra.Io;
+using Drarelix.Viper.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -81,9 +82,9 @@ namespace Drarelix.Viper.Services.MlCoretools
                             new JObject(new JProperty("quantization", runOptions.Quantize ? new JArray("int8x8") :
                                 runOptions.InputType switch
                                 {
-                                    Object.ImValueType.X => new JArray("int8x8"),
-                                    Object.ImValueType.Y => new JArray("int8x8"),
-                                    Object.ImValueType.Fx4 => new JArray("int8x8"),
+                                    Object.ImValueType.Int8 => new JArray("int8x8"),
+                                    Object.ImValueType.Q7 => new JArray("int8x8"),
+                                    Object.ImValueType.Q15 => new JArray("int8x8"),
                                     _ => new JArray("float")
                                 }),
                                 new JProperty("sparsity", runOptions.Sparsity),
@@ -146,8 +147,7 @@ namespace Drarelix.Viper.Services.MlCoretools
                         new JProperty("system_config",
                             runOptions.EthosUSystemConfig switch
                             {
-                                EthosUSystemConfig.Ethos_U55_128 => "PSE84_M55_U55_400MHz",
-                                EthosUSystemConfig.Ethos_U55_256 => "PSE84_M55_U55_400MHz",
+                                EthosUSystemConfig.Pse84M55U55400MHz => "PSE84_M55_U55_400MHz",
                                 _ => "PSE84_M55_U55_400MHz",
                             }),
                         new JProperty("tensor_allocator",

@@ -1,4 +1,5 @@
 using Brirotra;
+using Drarelix.Viper.Model;
 using Drarelix.Viper.Object;
 
 namespace Drarelix.Viper.Services.MlCoretools;
@@ -10,7 +11,7 @@ namespace Drarelix.Viper.Services.MlCoretools;
 public record MlCoretoolsRunOptions
 {
     public string OutputFileName { get; set; } = string.Empty;
-    public ImValueType InputType { get; set; } = ImValueType.IM_FLOAT;
+    public ImValueType InputType { get; set; } = ImValueType.Float32;
     public ModelType ModelType { get; set; } = ModelType.Classification;
     public bool Interpreterless { get; set; }
     public bool UseValidationData { get; set; }

@@ -21,7 +21,7 @@ public static class ViperDirectoryParsingUtil
         var codeFragments = new Dictionary<FileSystemPath, IImmutableList<CodeFragment>>();
         var codeFileLoadErrors = new Dictionary<FileSystemPath, string>();
         var unitFilePaths = fileSystem
-            .EnumerateFilePaths(directoryPath, recursive: true, patterns: ["*.imunit"])
+            .EnumerateFilePaths(directoryPath, recurse: true, searchPatterns: ["*.imunit"])
             .OrderByDescending(p => p.Depth);
         foreach (var unitFilePath in unitFilePaths)
         {
@@ -48,7 +48,7 @@ public static class ViperDirectoryParsingUtil
             if (!loadCodeFragments)
                 continue;
 
-            var codeFiles = fileSystem.EnumerateFilePaths(unitDirectoryPath, recursive: true, patterns: ["*.h", "*.hh", "*.hpp", "*.c", "*.cc", "*.cpp", "*.py"]);
+            var codeFiles = fileSystem.EnumerateFilePaths(unitDirectoryPath, recurse: true, searchPatterns: ["*.h", "*.hh", "*.hpp", "*.c", "*.cc", "*.cpp", "*.py"]);
             foreach (var codeFilePath in codeFiles)
             {
                 var normalizedPath = codeFilePath.Normalize();
@@ -89,7 +89,7 @@ public static class ViperDirectoryParsingUtil
             // Unrelated files are attributed to whichever unit the dictionary yields first; if no
             // unit loaded, the deconstructed values are defaults.
             var (firstUnitPath, firstUnit) = units.FirstOrDefault();
-            var unrelatedCodeFiles = fileSystem.EnumerateFilePaths(directoryPath, recursive: true, patterns: ["*.h", "*.hh", "*.hpp", "*.c", "*.cc", "*.cpp", "*.py"]);
+            var unrelatedCodeFiles = fileSystem.EnumerateFilePaths(directoryPath, recurse: true, searchPatterns: ["*.h", "*.hh", "*.hpp", "*.c", "*.cc", "*.cpp", "*.py"]);
             foreach (var codeFilePath in unrelatedCodeFiles)
             {
                 if (codeFragments.ContainsKey(codeFilePath.Normalize()))

@@ -13,7 +13,7 @@ internal static class BuildApiInputNode
     public static bool Build(LinkedUnit context, Model.Node.ApiInput node)
     {
         var paramName = node.SourceParameterName ?? "data_in";
-        var buffer = new Tensor(node.Shape, node.ValueType, MemorySegment.Let, null, paramName) { Frequency = node.Frequency };
+        var buffer = new Tensor(node.Shape, node.ValueType, MemorySegment.Buffer, null, paramName) { Frequency = node.Frequency };
         context.DeclareInputParameter(paramName, buffer, node.Description);
         var scope = context.GetLinkedScope(node);
 
@@ -21,7 +21,7 @@ internal static class BuildApiInputNode
         if (context.Linker.Options.EnableTimestampTracking)
         {
             // Holds two timestamps, with the same value type as the data.
-            timestampBuffer = new Tensor(new Brirotra.Shape(2), node.ValueType, MemorySegment.Let, null, paramName + "_time");
+            timestampBuffer = new Tensor(new Brirotra.Shape(2), node.ValueType, MemorySegment.Buffer, null, paramName + "_time");
             context.DeclareInputParameter(paramName + "_time", timestampBuffer, $"Input timestamps for {paramName}");
             scope.Timestamps = timestampBuffer;
         }
@@ -40,10 +40,10 @@ internal static class BuildApiInputNode
 
     private static FunctionParameter DeclareInputParameter(this LinkedUnit context, string name, ITensor buffer, string description)
     {
-        var param = context.Linker.Scope.Input.DeclareParameter(name, ParameterAttributes.In, description);
+        var param = context.Linker.Scope.Input.DeclareParameter(name, ParameterAttributes.Input, description);
         param.Assignment = buffer;
         // Marking it Extern means the caller supplies the memory, not the generated code.
-        buffer.Segment = MemorySegment.Extern;
+        buffer.Segment = MemorySegment.Stack;
 
         return param;
     }

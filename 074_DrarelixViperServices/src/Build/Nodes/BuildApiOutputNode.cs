@@ -1,4 +1,5 @@
 using System.Text;
+using Drarelix.Viper.Object;
 
 using Drarelix.Viper.Api;
 using Drarelix.Viper.Model;
@@ -63,7 +64,7 @@ internal static class BuildApiOutputNode
         // into a new tensor of the same shape and type first.
         if (localScope.Function.Body.Count == 0)
         {
-            ITensor tensor = new Tensor(dataIn.Shape, dataIn.Type);
+            ITensor tensor = new Tensor(dataIn.Shape, dataIn.Type, MemorySegment.Buffer);
 
             localScope.Function.CallFunctionUnit(context.Linker.UnitResolver, CopyUnitName, ("input", dataIn), ("output", tensor));
 
@@ -73,7 +74,7 @@ internal static class BuildApiOutputNode
             // scope's timestamps for the output below.
             if (usesTimestamps && !usesScope)
             {
-                var tensor2 = new Tensor(localScope.Timestamps.Shape, localScope.Timestamps.Type);
+                var tensor2 = new Tensor(localScope.Timestamps.Shape, localScope.Timestamps.Type, MemorySegment.Buffer);
 
                 localScope.Function.CallFunctionUnit(context.Linker.UnitResolver, CopyUnitName, ("input", localScope.Timestamps), ("output", tensor2));
 

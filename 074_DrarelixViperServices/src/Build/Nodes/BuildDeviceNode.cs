@@ -4,6 +4,7 @@ using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
 using Drarelix.Viper.Model;
+using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model.HardwareDevices;
 using Drarelix.Viper.Model.HardwareDevices.Boards;
 using Drarelix.Viper.Object;
@@ -111,7 +112,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
                                         // IPC output
                                         if (context.Linker.Options.IpcConfig != null && output != null)
                                         {
-                                            var statusTensor = new Tensor(new Brirotra.Shape(8), ImValueType.Char, MemorySegment.ReadWrite);
+                                            var statusTensor = new Tensor(new Brirotra.Shape(8), ImValueType.Int8, MemorySegment.Buffer);
                                             var ipcPort = new IpcEndpointConfig(context.Linker.Options.IpcConfig, "stream" + i, false, i + endpointIdx, context.Linker.NewIpcGuid());
                                             BuildIpcEndpoint.InjectCode(context.Linker, ipcPort, statusTensor);
                                             ipcPorts.Add(ipcPort);
@@ -144,7 +145,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
                         // IPC input
                         if (context.Linker.Options.IpcConfig != null)
                         {
-                            var statusTensor = new Tensor(new Brirotra.Shape(8), ImValueType.Char, MemorySegment.ReadWrite);
+                            var statusTensor = new Tensor(new Brirotra.Shape(8), ImValueType.Int8, MemorySegment.Buffer);
                             var ipcPort = new IpcEndpointConfig(context.Linker.Options.IpcConfig, "stream" + i, false, i + endpointIdx, context.Linker.NewIpcGuid());
                             BuildIpcEndpoint.InjectCode(context.Linker, ipcPort, statusTensor);
                             ipcPorts.Add(ipcPort);
@@ -204,7 +205,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
             {
                 dataType = ImValueType.Float32;
             }
-            var tensor = new Tensor(stream.Shape, dataType, MemorySegment.Input)
+            var tensor = new Tensor(stream.Shape, dataType, MemorySegment.Stack)
             {
                 Frequency = stream.Frequency
             };
@@ -239,7 +240,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
                     context.Values.Add(connection, value);
                 }
             }
-            var connector = new OutputParameter(key, displayName, "");
+            var connector = new OutputParameter(key, displayName, "", ParameterValueType.Tensor);
             context.AddDeviceOutputConnector(node, connector);
         }
 
@@ -422,9 +423,9 @@ namespace Drarelix.Viper.Services.Build.Nodes
         {
             var parser = new ImunitExpressionParser();
 
-            var handle = new Tensor(new Brirotra.Shape(16), ImValueType.Char, MemorySegment.ReadWrite);
+            var handle = new Tensor(new Brirotra.Shape(16), ImValueType.Int8, MemorySegment.Buffer);
 
-            var timestamps = new Tensor(new Brirotra.Shape(2), ImValueType.Float32, MemorySegment.Input);
+            var timestamps = new Tensor(new Brirotra.Shape(2), ImValueType.Float32, MemorySegment.Stack);
             scope.Timestamps = timestamps;
 
             FunctionCall call;
@@ -432,43 +433,43 @@ namespace Drarelix.Viper.Services.Build.Nodes
             if (pipeDateType != output.Type)
             {
                 call = CallHelper.CreateCall(parser, "device_read_convert_gen_time", "Drarelix.Units.Base.Device", "device.h:device_read_convert_gen_time",
-                    ("handle", ParameterAttributes.Value, handle),
-                    ("data_pipe", ParameterAttributes.Value, pipe),
-                    ("data", ParameterAttributes.Out, output),
-                    ("data_count", ParameterAttributes.In, new Int32Constant(output.Shape.Flat)),
-                    ("time", ParameterAttributes.Out, timestamps),
-                    ("time_count", ParameterAttributes.In, new Int32Constant(timestamps.Shape.Flat)),
-                    ("period", ParameterAttributes.In, new DoubleConstant(1.0 / output.Frequency)),
-                    ("ft", ParameterAttributes.In, new Int32Constant((int)pipeDateType)),
-                    ("tt", ParameterAttributes.In, new Int32Constant((int)output.Type)),
-                    ("rescale", ParameterAttributes.In, new BoolConstant(true))
+                    ("handle", ParameterAttributes.Input, handle),
+                    ("data_pipe", ParameterAttributes.Input, pipe),
+                    ("data", ParameterAttributes.Output, output),
+                    ("data_count", ParameterAttributes.Input, new Int32Constant(output.Shape.Flat)),
+                    ("time", ParameterAttributes.Output, timestamps),
+                    ("time_count", ParameterAttributes.Input, new Int32Constant(timestamps.Shape.Flat)),
+                    ("period", ParameterAttributes.Input, new DoubleConstant(1.0 / output.Frequency)),
+                    ("ft", ParameterAttributes.Input, new Int32Constant((int)pipeDateType)),
+                    ("tt", ParameterAttributes.Input, new Int32Constant((int)output.Type)),
+                    ("rescale", ParameterAttributes.Input, new BoolConstant(true))
                     );
             }
             else
             {
                 call = CallHelper.CreateCall(parser, "device_read_gen_time", "Drarelix.Units.Base.Device", "device.h:device_read_gen_time",
-                    ("handle", ParameterAttributes.Value, handle),
-                    ("data_pipe", ParameterAttributes.Value, pipe),
-                    ("data", ParameterAttributes.Out, output),
-                    ("data_size", ParameterAttributes.In, new Int32Constant(output.ByteSize)),
-                    ("time", ParameterAttributes.Out, timestamps),
-                    ("time_count", ParameterAttributes.In, new Int32Constant(timestamps.Shape.Flat)),
-                    ("period", ParameterAttributes.In, new DoubleConstant(1.0 / output.Frequency))
+                    ("handle", ParameterAttributes.Input, handle),
+                    ("data_pipe", ParameterAttributes.Input, pipe),
+                    ("data", ParameterAttributes.Output, output),
+                    ("data_size", ParameterAttributes.Input, new Int32Constant(output.ByteSize)),
+                    ("time", ParameterAttributes.Output, timestamps),
+                    ("time_count", ParameterAttributes.Input, new Int32Constant(timestamps.Shape.Flat)),
+                    ("period", ParameterAttributes.Input, new DoubleConstant(1.0 / output.Frequency))
                     );
             }
 
-            call.Function.Attributes |= FunctionAttributes.ExternalLinkage;
+            call.Function.Attributes |= FunctionAttributes.ImplementationOptional;
             // A failed read breaks out of the stream's loop and returns false instead of
             // continuing with stale data.
-            call.ReturnBehaviour = CallReturnBehaviour.BreakAndReturnFalseValue;
+            call.ReturnBehaviour = CallReturnBehaviour.BreakError;
 
             scope.Function.Body.Add(call);
 
             // The can-read check is registered with the graph as a condition for running the read
             // loop.
             var breakCall = CallHelper.CreateCall(parser, "device_can_read", "Drarelix.Units.Base.Device", "device.h:device_can_read",
-                    ("data_pipe", ParameterAttributes.Value, pipe),
-                    ("data_size", ParameterAttributes.In, new Int32Constant(output.ByteSize))
+                    ("data_pipe", ParameterAttributes.Input, pipe),
+                    ("data_size", ParameterAttributes.Input, new Int32Constant(output.ByteSize))
                     );
             graph.AddConditional(breakCall);
         }
@@ -478,14 +479,14 @@ namespace Drarelix.Viper.Services.Build.Nodes
             var parser = new ImunitExpressionParser();
 
             var call = CallHelper.CreateCall(parser, "device_write_copy", "Drarelix.Units.Base.Device", "device.h:device_write_copy",
-                ("data_pipe", ParameterAttributes.Value, pipe),
-                ("data", ParameterAttributes.Out, input),
-                ("data_count", ParameterAttributes.In, new Int32Constant(input.Shape.Flat))
+                ("data_pipe", ParameterAttributes.Input, pipe),
+                ("data", ParameterAttributes.Output, input),
+                ("data_count", ParameterAttributes.Input, new Int32Constant(input.Shape.Flat))
                 );
 
-            call.Function.Attributes |= FunctionAttributes.ExternalLinkage;
+            call.Function.Attributes |= FunctionAttributes.ImplementationOptional;
             // A failed write breaks out and returns false, as for reads.
-            call.ReturnBehaviour = CallReturnBehaviour.BreakAndReturnFalseValue;
+            call.ReturnBehaviour = CallReturnBehaviour.BreakError;
             scope.Function.Body.Add(call);
         }
     }

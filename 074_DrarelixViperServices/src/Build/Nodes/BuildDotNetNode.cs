@@ -1,3 +1,12 @@
+using System.Reflection;
+using Drarelix.Viper.Api;
+using Drarelix.Viper.Model;
+using Drarelix.Viper.Model.Extensions;
+using Drarelix.Viper.Object;
+using Drarelix.Viper.Parser;
+using Unit = Drarelix.Viper.Model.Unit;
+using static Drarelix.Viper.Model.Node;
+
 namespace Drarelix.Viper.Services.Build.Nodes;
 
 internal static class BuildDotNetNode
@@ -109,7 +118,7 @@ internal static class BuildDotNetNode
       // Only string values of Path-typed inputs are touched; relative paths resolve against the
       // owning unit's folder, e.g. "data/x.bin" becomes "<unitDir>/data/x.bin".
       if (node.Inputs.TryGet(id, out var input) &&
-          input.ValueType == ParameterValueType.Path &&
+          input.ValueType == ParameterValueType.FileReference &&
           value is string path)
       {
         // in case it's relative path, but we have a unit directory, then create absolute path

@@ -1,3 +1,10 @@
+using Drarelix.Viper.Model;
+using Drarelix.Viper.Model.Extensions;
+using Drarelix.Viper.Object;
+using Drarelix.Viper.Object.Expressions;
+using Drarelix.Viper.Parser;
+using static Drarelix.Viper.Model.Node;
+
 namespace Drarelix.Viper.Services.Build.Nodes;
 
 internal static class BuildExpressionNode
@@ -30,13 +37,13 @@ internal static class BuildExpressionNode
     if (valueType != null && !type.IsAssignableFrom(valueType))
     {
       // A Primitive output also accepts arrays, even though the array type is not assignable.
-      if (!(node.Output.ValueType == ParameterValueType.Primitive && valueType.IsArray))
+      if (!(node.Output.ValueType == ParameterValueType.Tensor && valueType.IsArray))
         throw new DrarelixException("Unable to cast expression type " + valueType.Name + " to " + type.Name);
     }
 
     LinkedScope? scope = null;
     // Only non-Variable tensors carry the node's scope to downstream connections.
-    if (val is ITensor tensor && tensor.Segment != MemorySegment.Variable)
+    if (val is ITensor tensor && tensor.Segment != MemorySegment.Buffer)
       scope = context.GetLinkedScope(node);
 
     foreach (var connection in context.GetConnectionsBySource(node))

@@ -1,3 +1,5 @@
+using static Drarelix.Viper.Model.Node;
+
 namespace Drarelix.Viper.Services.Build.Nodes;
 
 internal static class BuildImageCollectionNode

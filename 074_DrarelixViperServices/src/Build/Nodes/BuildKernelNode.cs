@@ -1,4 +1,7 @@
 using Brirotra;
+using Drarelix.Viper.Object;
+using Drarelix.Viper.Object.Expressions;
+using static Drarelix.Viper.Model.Node;
 
 namespace Drarelix.Viper.Services.Build.Nodes;
 
@@ -36,7 +39,7 @@ internal static class BuildKernelNode
 
       if (shape == null) throw new DrarelixException("Shape missing");
 
-      val = new Tensor(shape, type, MemorySegment.Variable, shape.EmptyArray(type.GetCliType()), null);
+      val = new Tensor(shape, type, MemorySegment.Buffer, shape.EmptyArray(type.GetCliType()), null);
     }
 
     foreach (var connection in context.GetConnectionsBySource(node))

@@ -1,3 +1,5 @@
+using static Drarelix.Viper.Model.Node;
+
 namespace Drarelix.Viper.Services.Build.Nodes;
 
 /// <summary>
@@ -5,4 +7,6 @@ namespace Drarelix.Viper.Services.Build.Nodes;
 /// </summary>
 internal static class BuildLayerNode
 {
+    public static bool Build(LinkedUnit context, Layer node) =>
+        throw new NotSupportedException($"Layer node {node.Id.Id} has no build step.");
 }

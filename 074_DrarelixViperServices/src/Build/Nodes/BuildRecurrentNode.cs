@@ -1,4 +1,7 @@
 using Brirotra;
+using Drarelix.Viper.Object;
+using Drarelix.Viper.Object.Expressions;
+using static Drarelix.Viper.Model.Node;
 
 namespace Drarelix.Viper.Services.Build.Nodes;
 
@@ -32,7 +35,7 @@ internal static class BuildRecurrentNode
       if (shape.Count > 1)
         shape.RemoveLast();
 
-      var tensor = new Tensor(shape, input.Type, MemorySegment.Transient, null, null);
+      var tensor = new Tensor(shape, input.Type, MemorySegment.Buffer, null, null);
       // Throws KeyNotFoundException if the input connection has no scope.
       var linkedScope = new LinkedScope(linkedScopeDict["input"]);
 

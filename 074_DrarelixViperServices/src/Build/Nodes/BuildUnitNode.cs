@@ -154,7 +154,7 @@ internal static class BuildUnitNode
 			// Each DynamicInclude expression must evaluate to a string, otherwise the build stops.
 			if (parser.Evaluate(expr) is not string filePath)
 				throw new AssertException("The value expression given to <DynamicInclude> must evaluate to a string value.");
-			context.Linker.AdditionalIncludes.Add(new CIncludeFragment(filePath));
+			context.Linker.AdditionalIncludes.Add(new CIncludeFragment(filePath, false));
 		}
 		if (unit.Interop.HasValue)
 		{
@@ -224,7 +224,7 @@ internal static class BuildUnitNode
 					{
 						var subCall = new FunctionCall(unit.Status, parser);
 						subCall.BindArguments(parser.Values);
-						subCall.ReturnBehaviour = CallReturnBehaviour.Consume;
+						subCall.ReturnBehaviour = CallReturnBehaviour.BreakEmptyEnd;
 						// Inserted at the start of the scope body so the status call consumes its
 						// result before the rest of the body runs.
 						linkedScope.Function.Body.Insert(0, subCall);
@@ -254,13 +254,12 @@ internal static class BuildUnitNode
 			linkedScope.Function.CallFunction(context.Linker.UnitResolver, unit.NewDomain, parser, unit.Parameters, call =>
 			{
 				context.Linker.CallToNodeMap[call] = new(context, node);
-				// The first matching call rewrites Optional returns of time-domain-sync functions
-				// to Sample, but only when the enqueue/dequeue API is off; with it on the scope
-				// was forked for enqueue/dequeue instead.
-				if (call.Function.Attributes.HasFlag(FunctionAttributes.TimeDomainSync)
-					&& call.ReturnBehaviour == CallReturnBehaviour.Optional
+				// 067's functions carry no time-domain-sync flag, so no return is rewritten to a
+				// sampling break here.
+				if (false
+					&& call.ReturnBehaviour == CallReturnBehaviour.IgnoreReturn
 					&& !context.Linker.Options.EnableEnqueueDequeueApi)
-					call.ReturnBehaviour = CallReturnBehaviour.Sample;
+					call.ReturnBehaviour = CallReturnBehaviour.BreakEmpty;
 			});
 		}
 		if (unit.Destructor is not null)
@@ -343,7 +342,7 @@ internal static class BuildUnitNode
 			var value = kvp.Value;
 			foreach (var internalNode in unit.Nodes.OfType<ParameterInput>().Where(x => x.ExternalInput.Id.Name == kvp.Key))
 			{
-				if (internalNode.ExternalInput.ValueType == ParameterValueType.Path)
+				if (internalNode.ExternalInput.ValueType == ParameterValueType.FileReference)
 				{
 					// Convert to absolute path.
 					if (value is string str && !string.IsNullOrWhiteSpace(str) && nodeDirectory is not null)
@@ -356,7 +355,7 @@ internal static class BuildUnitNode
 						value = str;
 					}
 				}
-				else if (internalNode.ExternalInput.ValueType == ParameterValueType.DirectoryPath)
+				else if (internalNode.ExternalInput.ValueType == ParameterValueType.DirectoryReference)
 				{
 					if (value is string str && !string.IsNullOrWhiteSpace(str) && nodeDirectory is not null)
 					{

@@ -175,13 +175,13 @@ internal class XmlHelpers
     {
         return element.Name.LocalName switch
         {
-            "Int32Argument" => type == ParameterValueType.Int32,
-            "DoubleArgument" => type == ParameterValueType.Double,
-            "StringArgument" => type is ParameterValueType.String or ParameterValueType.UnitId or ParameterValueType.InstanceId,
+            "Int32Argument" => type == ParameterValueType.Integer,
+            "DoubleArgument" => type == ParameterValueType.Real,
+            "StringArgument" => type is ParameterValueType.String,
             "BooleanArgument" => type == ParameterValueType.Boolean,
             "RegularizerArgument" => type == ParameterValueType.Regularizer,
             "ShapeArgument" => type == ParameterValueType.Shape,
-            "NullArgument" => type is ParameterValueType.Null,
+            "NullArgument" => type is ParameterValueType.Unknown,
             "TensorArgument" => type is ParameterValueType.Tensor,
             _ => false
         };

@@ -4,7 +4,7 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using Drarelix.Viper.Model;
-using Language = Drarelix.Viper.Model.Language;
+using Language = Drarelix.Viper.Language;
 
 namespace Drarelix.Viper.Services.Serialization.Helpers
 {

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Xml.Linq;
 using Brirotra;
 using Drarelix.Viper.Model;
-using Language = Drarelix.Viper.Model.Language;
+using Language = Drarelix.Viper.Language;
 
 using HyperText = Drarelix.Viper.Model.HyperText;
 
@@ -28,7 +28,7 @@ namespace Drarelix.Viper.Services.Serialization.Helpers
 			{
 				var item = true switch
 				{
-					_ when node is XText text          => new HyperText.TextBlock(text.Value.TrimLines(), false, false, false),
+					_ when node is XText text          => (HyperText)new HyperText.TextBlock(text.Value.TrimLines(), false, false, false),
 					_ when node is XElement e && e.Name.LocalName == "Header"   => ParseHeaderBlock(e),
 					_ when node is XElement e && e.Name.LocalName == "LineBreak" => new HyperText.TextBlock("\n", false, false, false),
 					_ when node is XElement e && e.Name.LocalName == "Text"     => ParseTextBlock(e),

@@ -9,7 +9,7 @@ using Brirotra;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.Deprecated;
 using Drarelix.Viper.Object;
-using Language = Drarelix.Viper.Model.Language;
+using Language = Drarelix.Viper.Language;
 
 namespace Drarelix.Viper.Services.Serialization.Helpers
 {

@@ -47,26 +47,26 @@ namespace Drarelix.Viper.Services.Serialization.NativeUnit
             IImmutableList<FunctionParameter> parameters = ParseFunctionParameters(id, element.XPathSelectElements("Parameters/*"));
             // Init and SoftReset both take InitCall. Only the generated name (_init or _softReset)
             // tells them apart.
-            Object.Functions.Function init = ParseFunction(id, id.Id + "_init", FunctionAttributes.InitCall, parameters, element.XPathSelectElement("Init"));
-            Object.Functions.Function softReset = ParseFunction(id, id.Id + "_softReset", FunctionAttributes.InitCall, parameters, element.XPathSelectElement("SoftReset"));
-            Object.Functions.Function destroy = ParseFunction(id, id.Id + "_destruct", FunctionAttributes.DestroyCall, parameters, element.XPathSelectElement("Destructor"));
+            Object.Functions.Function init = ParseFunction(id, id.Id + "_init", FunctionAttributes.Init, parameters, element.XPathSelectElement("Init"));
+            Object.Functions.Function softReset = ParseFunction(id, id.Id + "_softReset", FunctionAttributes.Init, parameters, element.XPathSelectElement("SoftReset"));
+            Object.Functions.Function destroy = ParseFunction(id, id.Id + "_destruct", FunctionAttributes.Destructor, parameters, element.XPathSelectElement("Destructor"));
             // <Body> wins over <Implementations>. A <Body> element shadows an <Implementations>
             // element even when both are present.
-            Object.Functions.Function body = ParseFunction(id, id.Id, FunctionAttributes.Body, parameters, element.XPathSelectElement("Body") ?? element.XPathSelectElement("Implementations"));
+            Object.Functions.Function body = ParseFunction(id, id.Id, FunctionAttributes.None, parameters, element.XPathSelectElement("Body") ?? element.XPathSelectElement("Implementations"));
             // NewDomain, Body and Status all get the bare unit id as their name. Only their
             // attributes and their slot in the Function tell them apart.
-            Object.Functions.Function @new = ParseFunction(id, id.Id, FunctionAttributes.Body, parameters, element.XPathSelectElement("NewDomain"));
-            Object.Functions.Function status = ParseFunction(id, id.Id, FunctionAttributes.ReturnStatus, parameters, element.XPathSelectElement("Status"));
+            Object.Functions.Function @new = ParseFunction(id, id.Id, FunctionAttributes.None, parameters, element.XPathSelectElement("NewDomain"));
+            Object.Functions.Function status = ParseFunction(id, id.Id, FunctionAttributes.CanFail, parameters, element.XPathSelectElement("Status"));
             UnitInfo info = UnitInfoXml.Parse(id, element);
 
             // Managed and ReturnStatus are added after parsing. They combine with any
             // returnStatus="true" already read from the element, and the flags are ORed, so a
             // repeated flag is harmless.
-            if (init != null) { init.Attributes |= FunctionAttributes.Managed; }
-            if (softReset != null) { softReset.Attributes |= FunctionAttributes.Managed; }
-            if (destroy != null) { destroy.Attributes |= FunctionAttributes.Managed; }
-            if (status != null) { status.Attributes |= FunctionAttributes.ReturnStatus; }
-            if (@new != null) { @new.Attributes |= FunctionAttributes.ReturnStatus; }
+            if (init != null) { init.Attributes |= FunctionAttributes.None; }
+            if (softReset != null) { softReset.Attributes |= FunctionAttributes.None; }
+            if (destroy != null) { destroy.Attributes |= FunctionAttributes.None; }
+            if (status != null) { status.Attributes |= FunctionAttributes.CanFail; }
+            if (@new != null) { @new.Attributes |= FunctionAttributes.CanFail; }
 
             var inputParameters = new List<(ParameterId Id, InputParameter Parameter)>();
             var outputParameters = new List<(ParameterId Id, OutputParameter Parameter)>();
@@ -468,7 +468,7 @@ please refer to the following link: https://docs.example/edge-optimization/drare
             FunctionAttributes attributes = extraAttributes;
             if (element.Attribute("returnStatus")?.Value.ParseBoolean() is true)
             {
-                attributes |= FunctionAttributes.ReturnStatus;
+                attributes |= FunctionAttributes.CanFail;
             }
 
             if (factories.Any())
@@ -499,7 +499,7 @@ please refer to the following link: https://docs.example/edge-optimization/drare
                 // order.
                 foreach (var parameter in unitParameters)
                 {
-                    function.DeclareParameter(parameter.Info.Name, parameter.GetParameterAttributes());
+                    function.DeclareParameter(parameter.Info.Name, parameter.GetParameterAttributes(), parameter.Info.Description);
                 }
                 
                 return function;
@@ -515,7 +515,7 @@ please refer to the following link: https://docs.example/edge-optimization/drare
                 // arguments are resolved by name against function.Parameters.
                 foreach (var parameter in unitParameters)
                 {
-                    function.DeclareParameter(parameter.Info.Name, parameter.GetParameterAttributes());
+                    function.DeclareParameter(parameter.Info.Name, parameter.GetParameterAttributes(), parameter.Info.Description);
                 }
 
                 foreach (XElement implementation in implementations)

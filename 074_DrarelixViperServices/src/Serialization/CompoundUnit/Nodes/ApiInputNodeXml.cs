@@ -33,7 +33,7 @@ internal static class ApiInputNodeXml
                     throw new FormatException("Attribute 'shape' is required for <Argument>-element.");
         // A missing type defaults to Float and a missing frequency defaults to 16000; only the
         // shape is mandatory.
-        var valueType = argument.Attribute("type")?.Value.ParseImValueType() ?? ImValueType.Float;
+        var valueType = argument.Attribute("type")?.Value.ParseImValueType() ?? ImValueType.Float32;
         var frequency = argument.Attribute("frequency")?.Value.ParseDouble() ?? 16000;
 
         return new ApiInput(

@@ -70,7 +70,7 @@ internal class ConstantNodeXml
         object? value;
         switch (node.ValueType)
         {
-            case ParameterValueType.Expression:
+            case ParameterValueType.Tensor:
                 // A tensor stored as an expression constant cannot be written; other expression
                 // values are written as null.
                 if (node.Value is Object.Expressions.ITensor)
@@ -84,7 +84,7 @@ internal class ConstantNodeXml
                 value = node.Value is int valInt ? valInt : null;
                 break;
 
-            case ParameterValueType.Decimal:
+            case ParameterValueType.Real:
                 value = node.Value is double valDecimal ? valDecimal : null;
                 break;
 
@@ -97,9 +97,8 @@ internal class ConstantNodeXml
                 break;
 
             // These types are stored as their string form.
-            case ParameterValueType.C_Le_sup_Expression:
-            case ParameterValueType.ExpressionContent:
-            case ParameterValueType.Dictionary:
+            case ParameterValueType.FileReference:
+            case ParameterValueType.DirectoryReference:
                 value = node.Value?.ToString();
                 break;
 

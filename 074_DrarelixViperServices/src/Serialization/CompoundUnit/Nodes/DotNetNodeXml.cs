@@ -126,7 +126,7 @@ internal static class DotNetNodeXml
             }
             // The value contract follows the optional override value, keeping the override as the
             // first child that Parse checks.
-            inputElem.AddRange(ValueContract.GetTypeValueContractXml(input.ValueContract));
+            inputElem.Add(ValueContract.GetTypeValueContractXml(input.ValueContract));
         }
 
         foreach (var (paramId, output) in node.Outputs.Entities)

@@ -27,8 +27,8 @@ internal class ParameterInputNodeXml
             ParameterValueType.Boolean => "BooleanOptionNode",
             ParameterValueType.Shape => "ShapeOptionNode",
             ParameterValueType.String => "StringOptionNode",
-            ParameterValueType.File => "FileOptionNode",
-            ParameterValueType.Directory => "DirectoryOptionNode",
+            ParameterValueType.FileReference => "FileOptionNode",
+            ParameterValueType.DirectoryReference => "DirectoryOptionNode",
             ParameterValueType.Regularizer => "RegularizerOptionNode",
             ParameterValueType.Unknown => throw new NotSupportedException("ValueType is Unknown"),
             _ => throw new ArgumentOutOfRangeException(),
@@ -70,7 +70,7 @@ internal class ParameterInputNodeXml
             _ => throw new ArgumentOutOfRangeException(),
         };
 
-        xml.AddRange(content);
+        xml.Add(content);
 
         return xml;
     }

@@ -1,6 +1,7 @@
 using GalnoZo.Embryo.Entities;
 using Drarelix.Viper.Model;
 using static Drarelix.Viper.Model.Node;
+using Unit = Drarelix.Viper.Model.Node.Unit;
 using System;
 using System.Collections.Generic;
 using System.Linq;
