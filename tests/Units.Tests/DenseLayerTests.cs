@@ -22,7 +22,8 @@ public class DenseLayerTests
         var input = new Tensor(new Shape(3), ImValueType.Float32, MemorySegment.Buffer);
         float[,] kernel = { { 1, 4 }, { 2, 5 }, { 3, 6 } }; // Keras layout [inputs, units]
 
-        Drarelix.Units.TensorFlow.Layers.Dense.Dense.Build(scope, new OperatorUnits(), input, 2, kernel, new float[] { 0.5f, -0.5f }, "relu", out var output);
+        var output = scope.CallFunctionUnit(new OperatorUnits(), "Drarelix.Units.TensorFlow.Layers.Dense",
+            ("input", input), ("units", 2), ("weight", kernel), ("bias", new float[] { 0.5f, -0.5f }), ("activation", "relu"));
 
         var calls = scope.Body.Cast<FunctionCall>().ToArray();
         Assert.Equal(new[] { "Drarelix.Units.Math.DotT", "Drarelix.Units.Math.Add", "Drarelix.Units.TensorFlow.Layers.Activation" }, calls.Select(c => c.Function.Name));
@@ -38,13 +39,15 @@ public class DenseLayerTests
     }
 
     /// <summary>
-    /// The operator units Dense calls, as native units of the math and TensorFlow libraries:
+    /// 011's Dense unit file, and the operator units Dense calls as native units of the math and
+    /// TensorFlow libraries:
     /// tensor sockets with the output's shape and type given as expressions.
     /// </summary>
     private sealed class OperatorUnits : IUnitResolver
     {
-        public T GetUnit<T>(UnitId id) where T : Unit => (T)(Unit)(id.Id switch
+        public T GetUnit<T>(UnitId id) where T : Unit => (T)(id.Id switch
         {
+            KerasLayers.Dense => new KerasLayers(null).GetUnitFromKerasName<Unit>("Dense"),
             "Drarelix.Units.Math.DotT" => Native(id, Output("System.Shape(1, a.shape.slot(0))", "a.type"), Input("a"), Input("b")),
             "Drarelix.Units.Math.Add" => Native(id, Output("a.shape", "a.type"), Input("a"), Input("b")),
             "Drarelix.Units.TensorFlow.Layers.Activation" => Native(id, Output("input.shape", "input.type"), Input("input"),
