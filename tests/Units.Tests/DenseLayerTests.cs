@@ -40,8 +40,7 @@ public class DenseLayerTests
 
     /// <summary>
     /// 011's Dense unit file, and the operator units Dense calls as native units of the math and
-    /// TensorFlow libraries:
-    /// tensor sockets with the output's shape and type given as expressions.
+    /// TensorFlow libraries: tensor sockets with the output's shape and type as expressions.
     /// </summary>
     private sealed class OperatorUnits : IUnitResolver
     {

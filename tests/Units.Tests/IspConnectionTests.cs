@@ -109,3 +109,60 @@ internal static class PseudoTerminal
         return new FileStream(new SafeFileHandle(fd, true), FileAccess.ReadWrite, 1);
     }
 }
+
+/// <summary>
+/// The text protocol: commands as lines, the board's configuration as JSON, data as "B" blobs.
+/// </summary>
+public class IspTextConnectionTests
+{
+    [Fact]
+    public void Reads_the_json_config_routes_blobs_to_the_subscriber_and_stops_at_an_error_line()
+    {
+        using var board = PseudoTerminal.Open(out var port);
+        using var connection = new IspConnection(port, new PortConfig(115200, 8, Parity.None, StopBits.One, FlowControl.None));
+
+        var connect = Task.Run(connection.Connect);
+        Assert.Equal("unsubscribe", ReadLine(board));
+        Assert.Equal("config?", ReadLine(board));
+        Write(board, "OK\r\n{\"device_name\": \"board {1}\", \"protocol_version\": \"1.0\", \"heartbeat_timeout\": 2.0, " +
+                     "\"sensors\": [{\"type\": \"mic\", \"channel\": 1, \"shape\": [4, 2], \"datatype\": \"s16\", \"rates\": [16000]}]}");
+        Assert.True(connect.Wait(5000));
+
+        Assert.Equal(SerialConnectionState.Ready, connection.State);
+        Assert.Equal("board {1}", connection.BoardConfig.BoardName);
+        var sensor = Assert.Single(connection.BoardConfig.Sensors);
+        Assert.Equal(("mic", 1, ImValueType.Int16, 16000.0, new Shape(2)), (sensor.Name, sensor.Id, sensor.ValueType, sensor.Frequency, sensor.Shape));
+
+        var received = new TaskCompletionSource<SensorDataMessage>();
+        connection.Subscribe("mic", new DeviceOptions(null), message => received.TrySetResult(message));
+        Assert.Equal("subscribe,1,16000", ReadLine(board));
+
+        var blob = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+        Write(board, "B1");
+        board.Write(blob);
+        Assert.True(received.Task.Wait(5000));
+        Assert.Equal(blob, received.Task.Result.Data);
+        Assert.Equal(4, received.Task.Result.FrameCount);
+
+        Write(board, "ERROR:overflow\r\n");
+        Assert.True(SpinWait.SpinUntil(() => connection.State == SerialConnectionState.Error, 5000));
+        Assert.Equal("overflow", connection.ErrorMessage);
+    }
+
+    private static void Write(Stream board, string text)
+    {
+        board.Write(System.Text.Encoding.ASCII.GetBytes(text));
+        board.Flush();
+    }
+
+    private static string ReadLine(Stream board)
+    {
+        var line = new System.Text.StringBuilder();
+        int c;
+        while ((c = board.ReadByte()) != '\n')
+        {
+            line.Append((char)c);
+        }
+        return line.ToString().TrimEnd('\r');
+    }
+}
