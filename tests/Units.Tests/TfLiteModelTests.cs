@@ -14,7 +14,7 @@ public class TfLiteModelTests
     public void Reads_shapes_types_quantization_and_output_labels_of_a_model()
     {
         var path = Path.Combine(Path.GetTempPath(), $"model-{Guid.NewGuid():N}.tflite");
-        File.WriteAllBytes(path, ModelWithLabels("labels.json", "{\"labels\": [\"cat\", \"dog\", \"bird\"]}"));
+        File.WriteAllBytes(path, WithZip(Model(LabelMetadata("labels.json")), "labels.json", "{\"labels\": [\"cat\", \"dog\", \"bird\"]}"));
         try
         {
             var model = TfLiteModelReader.LoadTfLiteModelCached(path);
@@ -38,11 +38,27 @@ public class TfLiteModelTests
         }
     }
 
+    [Fact]
+    public void Without_flatbuffer_metadata_takes_labels_from_the_zip_metadata_in_class_index_order()
+    {
+        var path = Path.Combine(Path.GetTempPath(), $"model-{Guid.NewGuid():N}.tflite");
+        File.WriteAllBytes(path, WithZip(Model(null), "metadata.json", "{'name': 'yolo', 'names': {1: 'dog', 0: 'cat', 2: 'bird'}}"));
+        try
+        {
+            var output = (Shape)TfLiteModelReader.LoadTfLiteModelCached(path)["output_shape"];
+
+            Assert.Equal(new[] { "cat", "dog", "bird" }, output[0].IndexNames);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
     /// <summary>
-    /// An int8 [1, 4] input and a float [1, 3] output; the metadata names a tensor-axis-labels
-    /// file for the output, and that file sits in a zip archive after the model.
+    /// Metadata that names a tensor-axis-labels file for the one output.
     /// </summary>
-    private static byte[] ModelWithLabels(string labelFile, string labelJson)
+    private static byte[] LabelMetadata(string labelFile)
     {
         var meta = new FlatBufferBuilder(256);
         var file = AssociatedFile.CreateAssociatedFile(meta, meta.CreateString(labelFile), tflite.AssociatedFileType.TENSOR_AXIS_LABELS);
@@ -62,7 +78,14 @@ public class TfLiteModelTests
         ModelMetadata.AddName(meta, modelName);
         ModelMetadata.AddSubgraphMetadata(meta, subgraphsMeta);
         ModelMetadata.FinishModelMetadataBuffer(meta, ModelMetadata.EndModelMetadata(meta));
+        return meta.SizedByteArray();
+    }
 
+    /// <summary>
+    /// An int8 [1, 4] input and a float [1, 3] output, with the metadata (if any) in buffer 1.
+    /// </summary>
+    private static byte[] Model(byte[] metadataBuffer)
+    {
         var b = new FlatBufferBuilder(1024);
         var quantization = QuantizationParameters.CreateQuantizationParameters(b,
             QuantizationParameters.CreateScaleVector(b, new[] { 0.5f }),
@@ -73,25 +96,32 @@ public class TfLiteModelTests
             SubGraph.CreateTensorsVector(b, new[] { input, output }),
             SubGraph.CreateInputsVector(b, new[] { 0 }),
             SubGraph.CreateOutputsVector(b, new[] { 1 }));
-        var buffers = Model.CreateBuffersVector(b, new[]
+        var buffers = tflite.Model.CreateBuffersVector(b, new[]
         {
             tflite.Buffer.CreateBuffer(b),
-            tflite.Buffer.CreateBuffer(b, tflite.Buffer.CreateDataVector(b, meta.SizedByteArray()))
+            tflite.Buffer.CreateBuffer(b, tflite.Buffer.CreateDataVector(b, metadataBuffer ?? []))
         });
-        var metadata = Model.CreateMetadataVector(b, new[] { Metadata.CreateMetadata(b, b.CreateString("TFLITE_METADATA"), 1) });
-        var subgraphs = Model.CreateSubgraphsVector(b, new[] { subgraph });
-        Model.StartModel(b);
-        Model.AddSubgraphs(b, subgraphs);
-        Model.AddBuffers(b, buffers);
-        Model.AddMetadata(b, metadata);
-        Model.FinishModelBuffer(b, Model.EndModel(b));
+        var metadata = tflite.Model.CreateMetadataVector(b, metadataBuffer == null ? [] : new[] { Metadata.CreateMetadata(b, b.CreateString("TFLITE_METADATA"), 1) });
+        var subgraphs = tflite.Model.CreateSubgraphsVector(b, new[] { subgraph });
+        tflite.Model.StartModel(b);
+        tflite.Model.AddSubgraphs(b, subgraphs);
+        tflite.Model.AddBuffers(b, buffers);
+        tflite.Model.AddMetadata(b, metadata);
+        tflite.Model.FinishModelBuffer(b, tflite.Model.EndModel(b));
+        return b.SizedByteArray();
+    }
 
+    /// <summary>
+    /// The model followed by a zip archive holding one file, as metadata writers append it.
+    /// </summary>
+    private static byte[] WithZip(byte[] model, string fileName, string content)
+    {
         using var stream = new MemoryStream();
-        stream.Write(b.SizedByteArray());
+        stream.Write(model);
         using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, leaveOpen: true))
         {
-            using var entry = zip.CreateEntry(labelFile).Open();
-            entry.Write(Encoding.UTF8.GetBytes(labelJson));
+            using var entry = zip.CreateEntry(fileName).Open();
+            entry.Write(Encoding.UTF8.GetBytes(content));
         }
         return stream.ToArray();
     }
