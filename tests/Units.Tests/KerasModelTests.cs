@@ -55,6 +55,20 @@ public class KerasModelTests
         }
     }
 
+    [Fact]
+    public void An_inactive_model_passes_its_input_through_and_a_missing_file_fails()
+    {
+        var arguments = new ImunitExpressionParser();
+        arguments.SetValues(new Dictionary<string, object> { ["File"] = "missing.h5", ["Active"] = false });
+
+        var unit = Assert.IsType<Model.Unit.Compound>(KerasModel.LoadNetwork(new MetaData(), new KerasLayers(Path.GetTempPath()), arguments));
+
+        Assert.Empty(unit.Nodes.OfType<Model.Node.Unit>());
+        Assert.Single(unit.Connections);
+        arguments.SetValues(new Dictionary<string, object> { ["File"] = "missing.h5", ["Active"] = true });
+        Assert.Throws<FileNotFoundException>(() => KerasModel.LoadNetwork(new MetaData(), new KerasLayers(Path.GetTempPath()), arguments));
+    }
+
     /// <summary>
     /// A Keras file as the h5 writer lays it out: model config and label mapping as root
     /// attributes, and each layer's weights as datasets named in its weight_names attribute.
