@@ -69,7 +69,7 @@ public class LinkedGraph {
         Init = new StatementListFunction(InitFunctionName) {
             Description = "Initializes buffers to initial state."
         };
-        Init.Attributes |= FunctionAttributes.None | FunctionAttributes.Init;
+        Init.Attributes |= FunctionAttributes.Public | FunctionAttributes.Init;
 
         _functions.Add(Init);
 
@@ -84,7 +84,7 @@ public class LinkedGraph {
         Destructor = new StatementListFunction(CloseFunctionName) {
             Description = "Closes and flushes streams, free any heap allocated memory."
         };
-        Destructor.Attributes |= FunctionAttributes.None | FunctionAttributes.None;
+        Destructor.Attributes |= FunctionAttributes.Public | FunctionAttributes.None;
         _functions.Add(Destructor);
 
         Interops = new List<UnitInterop>();
@@ -151,16 +151,16 @@ public class LinkedGraph {
         }
 
         var main = new StatementListFunction("main");
-        main.Attributes |= FunctionAttributes.None | FunctionAttributes.Public;
+        main.Attributes |= FunctionAttributes.Public;
         _functions.Add(main);
 
         var parser = new ImunitExpressionParser();
 
-        // Main calls init, input and finalize explicitly, so they lose the timed fixed-loop
-        // attribute and only main keeps it.
-        Init.Attributes &= ~FunctionAttributes.None;
-        Scope.Input.Attributes &= ~FunctionAttributes.None;
-        Destructor.Attributes &= ~FunctionAttributes.None;
+        // Main calls init, input and finalize explicitly, so they are no longer exported and only
+        // main is.
+        Init.Attributes &= ~FunctionAttributes.Public;
+        Scope.Input.Attributes &= ~FunctionAttributes.Public;
+        Destructor.Attributes &= ~FunctionAttributes.Public;
 
         main.CallFunction(UnitResolver, Init, parser);
         main.CallFunction(UnitResolver, Scope.Input, parser);

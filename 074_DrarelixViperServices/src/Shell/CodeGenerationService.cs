@@ -1,6 +1,7 @@
 using Brirotra;
 using Drarelix.Viper.CodeGen;
 using Drarelix.Viper.CodeGen.Dot;
+using Drarelix.Viper.Fragments;
 using Drarelix.Viper.Infrastructure.Api.FileSystem;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.HardwareDevices;
@@ -54,13 +55,19 @@ public class CodeGenerationService : ICodeGenerationService
             graph.ThrowIfError();
             cancellationToken.ThrowIfCancellationRequested();
 
+            if (options.GenerateMainFunction)
+            {
+                // Main passes NULL for the API buffers that nothing binds in a runner.
+                graph.AdditionalIncludes.Add(new CIncludeFragment("stddef.h", true));
+            }
             var objectFile = graph.Compile(Language.C);
             var fragments = new FragmentResolver(_fileSystem, project);
             var name = string.IsNullOrWhiteSpace(outputFileName) ? unit.Id.Id : outputFileName;
             var cOptions = CreateCOptions(api);
             var codeFiles = ImmutableList.CreateBuilder<CodeFile>();
             var cCode = new StringWriter();
-            objectFile.WriteCFile(fragments, cCode, name + ".c", cOptions);
+            // A runner is one C file: it includes no header of its own.
+            objectFile.WriteCFile(fragments, cCode, api is null ? null : name + ".c", cOptions);
             codeFiles.Add(new CodeFile.CFile(cCode.ToString(), name + ".c"));
             if (api is not null)
             {
