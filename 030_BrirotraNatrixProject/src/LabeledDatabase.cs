@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using Brirotra.Io;
 using Brirotra.Logger;
 using Brirotra.Xml;
+using Brirotra.Natrix.Interoperability;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Track.Context;
 using MiveLia.Track.Entity;
@@ -9,9 +10,10 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Xml;
-using Shape = Drarelix.Natrix.Object.Shape;
 
 namespace Brirotra.Natrix.Project;
+
+using Shape = Drarelix.Natrix.Object.Shape;
 
 /// <summary>
 /// Ordered set of data sets, keyed by set name. Adding a second set with the same name throws. The
@@ -425,12 +427,12 @@ public class LabeledDatabase
         foreach (XmlElement symbol in classMap)
         {
             // A missing name becomes "" and a missing weight becomes 1.
-            SymbolMap.Add(new WeightedSymbol(symbol.GetStringAttribute("name") ?? "", symbol.GetInt32Attribute("id"), symbol.GetDoubleAttribute("weight", () => 1)));
+            SymbolMap.Add(new WeightedSymbol(symbol.GetStringAttribute("name") ?? "", symbol.GetInt32Attribute("id"), symbol.GetDoubleAttribute("weight", null, () => 1)));
         }
 
         TargetSizeType = ParseBalanceOn(element.GetStringAttribute("balance"), TargetSizeType);
 
-        RedistributionScope = element.GetEnumAttribute("redistributionScope", () => RedistributionScope);
+        RedistributionScope = element.GetEnumAttribute("redistributionScope", null, () => RedistributionScope);
 
         Clear();
 
@@ -554,7 +556,7 @@ public class LabeledDatabase
                     {
                         foreach (XmlElement customColumnValueNode in columnValueListNode)
                         {
-                            var columnId = customColumnValueNode.GetGuidAttribute("columnId", () => Guid.Empty);
+                            var columnId = customColumnValueNode.GetGuidAttribute("columnId", null, () => Guid.Empty);
                             // Values without a usable column id are skipped. All values are loaded
                             // as strings.
                             if (columnId == Guid.Empty)
@@ -657,7 +659,7 @@ public class LabeledDatabase
         // When there is no labels attribute, the contract depends on the document's first
         // ModelType. For "anomaly", train and validation get None and test gets OneOrNone. Every
         // other case gets Complete.
-        return element.GetEnumAttribute("labels", () =>
+        return element.GetEnumAttribute("labels", null, () =>
         {
             var modelType = element.OwnerDocument?.SelectNodes("//ModelType")?.OfType<XmlElement>().FirstOrDefault()?.InnerText.ToLower();
 

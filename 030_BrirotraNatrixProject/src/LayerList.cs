@@ -12,6 +12,8 @@ using ValueType = Drarelix.Natrix.Object.ValueType;
 
 namespace Brirotra.Natrix.Project
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// A list of layers.
     /// </summary>
@@ -28,9 +30,9 @@ namespace Brirotra.Natrix.Project
             InputShape = new Shape("128,3");
             InputFrequency = 1;
 
-            InputType = ValueType.Float;
+            InputType = ValueType.Float32;
             OutputShape = new Shape("10");
-            OutputType = ValueType.Float;
+            OutputType = ValueType.Float32;
         }
 
         /// <summary>
