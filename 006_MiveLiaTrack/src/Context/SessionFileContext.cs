@@ -19,8 +19,8 @@ public class SessionFileContext
 
     public SessionFileContext(string filePath)
     {
-        // Stored with backslash separators; payload paths are rebuilt from its directory part.
-        FilePath = filePath.Replace('/', '\\');
+        // Stored with the platform's separators; payload paths are rebuilt from its directory part.
+        FilePath = filePath.Replace('/', Path.DirectorySeparatorChar);
 
         _xmlFormatter = new TimelineXmlFormatter();
     }
@@ -93,7 +93,7 @@ public class SessionFileContext
             return false;
         }
 
-        string file = local.FileName!.Replace("/", "\\");
+        string file = local.FileName!.Replace('/', Path.DirectorySeparatorChar);
         string combined = Path.Combine(directory, file);
         if (!IsInsideSessionDirectory(combined))
         {

@@ -112,7 +112,7 @@ public abstract partial class VirtualRepositoryBase<T>
         throw new NotSupportedException();
     }
 
-    protected static IEnumerable<string> GetFeatureLabelsFromShape(Shape shape)
+    protected internal static IEnumerable<string> GetFeatureLabelsFromShape(Shape shape)
     {
         // Starts from one empty label so the first dimension's names are used without a leading
         // underscore.

@@ -155,6 +155,7 @@ public abstract class TrackRepositoryBase : ITrackRepository, ILocalTrackReposit
 
         // Runs even when the file is missing; each override checks PayloadFileNotFound itself.
         ScanPayloadInternal();
+        _entity.State &= ~TrackContextState.FullPayloadScanNeeded;
     }
 
     /// <summary>Scan for Payload information.</summary>
