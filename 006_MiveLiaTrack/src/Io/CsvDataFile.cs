@@ -135,7 +135,7 @@ public static class CsvDataFile
             if (entry.Length != dimensiCount) throw new InvalidDataException("The number of columns is not consistent.");
             // Rows are written without any time column; HasTimeColumn, HasDurationColumn and
             // TimeUnit are not used here.
-            writer.WriteLine(entry);
+            writer.WriteLine(entry.Select(c => (double)c).ToArray());
         }
     }
 

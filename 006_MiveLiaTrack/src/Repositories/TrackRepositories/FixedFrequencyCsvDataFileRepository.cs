@@ -106,15 +106,12 @@ namespace MiveLia.Track.Repositories.TrackRepositories
       var dataCsvHeaderLine = new List<string>();
       var formatOptions = new DataCsvFormatOptions();
       formatOptions.HasDurationColumn = false;
-      formatOptions.HasTimeColumn = true;
+      formatOptions.HasTimeColumn = false;
       IEnumerable<string> featureLables = GetFeatureLabelsFromShape(Shape);
       dataCsvHeaderLine.AddRange(featureLables);
-      // Times are written as a column. For example, at 50 Hz with a 2 s offset, sample 3 is
-      // written at 2.06 s.
-      IEnumerable<TimeCoded<float[]>> x = dataArray.Select((x, i) => new TimeCoded<float[]>(i * (1 / Frequency) + Offset.TotalSeconds, x));
-      // The header gets a time column, so reading a file written this way trips the timestamp
-      // check in EnsureAllDataLoaded.
-      CsvDataFile.Write(_context.OpenPayloadStream(_entity, true, true), x, formatOptions, dataCsvHeaderLine.Prepend("# Time (seconds)").ToArray());
+      // No time column is written: times follow from Offset and Frequency, and EnsureAllDataLoaded
+      // refuses files with one.
+      CsvDataFile.Write(_context.OpenPayloadStream(_entity, true, true), dataArray, formatOptions, dataCsvHeaderLine.ToArray());
     }
 
     protected override void OnSampleCountChanged()
