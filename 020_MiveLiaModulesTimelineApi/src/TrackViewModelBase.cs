@@ -244,7 +244,7 @@ namespace MiveLia.Modules.Timeline.Api
             _height = 180;
             _heightLocked = true;
             // Read-only repositories make the track preview-only.
-            _isPreviewOnly = dataRepository.Mode == RepositoryMode.ReadOnly;
+            _isPreviewOnly = dataRepository.Mode == RepositoryMode.Readonly;
             _sortOrderLocked = true;
             SelectCommand = new DelegateCommand(ExecuteSelectCommand);
             DeleteTrackCommand = new DelegateCommand(ExecuteDeleteTrackCommand);

@@ -6,6 +6,7 @@ namespace MiveLia.Modules.PropertiesTool.Api
     public interface IExtendedPropertyModel : IPropertyModel
     {
         bool IsVisible { get; set; }
+        System.ComponentModel.PropertyDescriptor PropertyDescriptor { get; }
         /// <summary>
         /// Delegates the grid can invoke to add a child or remove this item; either may be unset.
         /// </summary>

@@ -31,6 +31,7 @@ namespace QuaneniaSoftware.Windows.Controls.Grids.PropertyData
     {
         string Name { get; }
         IDataModel Parent { get; set; }
+        bool IsExpanded { get; set; }
     }
 
     public interface ICategoryModel : IDataModel
@@ -58,6 +59,8 @@ namespace QuaneniaSoftware.Windows.Controls.Grids.PropertyData
         public abstract string Name { get; }
 
         public IDataModel Parent { get; set; }
+
+        public bool IsExpanded { get; set; }
 
         protected void NotifyPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }

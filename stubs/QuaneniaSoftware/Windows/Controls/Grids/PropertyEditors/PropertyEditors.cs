@@ -13,6 +13,7 @@ namespace QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors
         public Type PropertyType { get; set; }
         public Type ObjectType { get; set; }
         public DataTemplate ValueTemplate { get; set; }
+        public object ValueTemplateKey { get; set; }
     }
 
     public class PropertyEditorCollection : ObservableCollection<PropertyEditor>
