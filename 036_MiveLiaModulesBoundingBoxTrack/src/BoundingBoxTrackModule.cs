@@ -12,7 +12,7 @@ using Prism.Modularity;
 namespace MiveLia.Modules.BoundingBoxTrack;
 
 [Module(ModuleName = "BoundingBoxTrackModule")]
-[ModuleDependency("BoundingBoxTrackModule")]
+[ModuleDependency("TimelineModule")]
 public class BoundingBoxTrackModule : IModule
 {
     public void OnInitialized(IContainerProvider containerProvider)
