@@ -88,6 +88,13 @@ namespace MiveLia.Modules.Timeline.Api
         IStreamTrackRepository<TimeCoded<IBoundingBoxLabel>> Repository { get; }
     }
 
+    /// <summary>
+    /// A track that shows a video, recorded or live.
+    /// </summary>
+    public interface IVideoTrackTrackViewModel : ITrackViewModel
+    {
+    }
+
     public interface ILabelTrack : ITrackViewModel
     {
         ICollection<ILabel> Labels { get; }
