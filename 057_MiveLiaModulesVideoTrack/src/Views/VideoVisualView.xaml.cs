@@ -57,6 +57,6 @@ internal partial class VideoVisualView
 
         // Once a clock is assigned, WPF drives the MediaElement from that clock, and direct Play
         // or Pause calls on it are not allowed.
-        MediaElement.Clock = clock.Native;
+        MediaElement.Clock = clock.Native as MediaClock;
     }
 }

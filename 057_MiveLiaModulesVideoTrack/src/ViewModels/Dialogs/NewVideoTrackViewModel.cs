@@ -91,7 +91,7 @@ internal class NewVideoTrackViewModel : BindableBase, IDialogAware
                 Name,
                 PayloadFile,
                 "videomp4",
-                TimeCodedType.ShortRunningTimestampedRawSource, new Brirotra.Shape(1),
+                TimeCodedType.OnlyOffset, new Brirotra.Shape(1),
                 Frequency);
             model.ScanPayload();
         }
@@ -100,7 +100,7 @@ internal class NewVideoTrackViewModel : BindableBase, IDialogAware
             // Removing the partly created track means a failed scan leaves nothing behind on the
             // timeline.
             model?.DeleteTrackCommand.Execute(null);
-            Services.SystemDialogService.ShowErrorDialog(e.Message);
+            MiveLia.Shell.Api.Services.Services.SystemDialogService.ShowErrorDialog(e.Message);
             return;
         }
 
