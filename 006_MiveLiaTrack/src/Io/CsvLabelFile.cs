@@ -62,6 +62,9 @@ public static class CsvLabelFile
 /// <summary>"A text label with timestamp"</summary>
 public class LabelModel : ILabel
 {
+    /// <summary>Never raised: a label read from a file is not edited in place.</summary>
+    public event System.ComponentModel.PropertyChangedEventHandler? PropertyChanged;
+
     /// <inheritdoc />
     public string Text { get; set; }
 

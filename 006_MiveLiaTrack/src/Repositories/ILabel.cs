@@ -1,9 +1,11 @@
+using System.ComponentModel;
+
 namespace MiveLia.Track.Repositories;
 
 /// <summary>
-/// A label with its place on the timeline, in seconds.
+/// A label with its place on the timeline, in seconds; editors watch it for changes.
 /// </summary>
-public interface ILabel : ILabelPrimitive
+public interface ILabel : ILabelPrimitive, INotifyPropertyChanged
 {
     double Start { get; }
     double Duration { get; }

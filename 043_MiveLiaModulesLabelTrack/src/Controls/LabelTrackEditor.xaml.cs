@@ -1,10 +1,8 @@
 using Brirotra;
 using Brirotra.Logger;
-using MiveLia.Contracts.Common;
 using MiveLia.Modules.LabelTrack.ViewModels;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Track.Repositories;
-using MiveLia.Wpf.Environment;
 using MiveLia.Wpf.UndoRedo;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using MiveLia.Modules.Analytics.Api;
+using AnalyticsEventArgs = MiveLia.Modules.Analytics.Api.AnalyticsEventArgs;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Track.Repositories;
@@ -180,11 +181,11 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
                 // just moves.
                 if (value < _start.GetValue())
                 {
-                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.Extend);
+                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelStartExtended);
                 }
                 else if (value > _start.GetValue())
                 {
-                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.Retract);
+                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelStartShortened);
                 }
                 _start.SetValue(value);
             }
@@ -198,11 +199,11 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
                 // End reports CutBack or Elongate twice.
                 if (value < End)
                 {
-                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.CutBack);
+                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelEndShortened);
                 }
                 else if (value > End)
                 {
-                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.Elongate);
+                    ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelEndExtended);
                 }
                 Duration = value - Start;
             }
@@ -225,11 +226,11 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
                 {
                     if (value + Start < End)
                     {
-                        ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.CutBack);
+                        ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelEndShortened);
                     }
                     else if (value + Start > End)
                     {
-                        ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.Elongate);
+                        ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelEndExtended);
                     }
                     RaisePropertyChanged(nameof(End));
                 }
@@ -249,7 +250,7 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
 
             editableLabelTrack.Remove(this);
 
-            ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.Delete);
+            ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelDeleted);
         }
 
         private void ReportEvent(AnalyticsEventArgs.TypeOfLabelModification typeOfLabelModification)

@@ -394,7 +394,7 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
 
         void ShowOffsetTool()
         {
-            Services.SystemDialogService.ShowDialog("MiveLia/Modules/LabelTrack/Dialogs/OffsetToolDialog", new DialogParameters
+            MiveLia.Shell.Api.Services.Services.SystemDialogService.ShowDialog("MiveLia/Modules/LabelTrack/Dialogs/OffsetToolDialog", new DialogParameters
             {
                 {"Track", this}
             }, null);

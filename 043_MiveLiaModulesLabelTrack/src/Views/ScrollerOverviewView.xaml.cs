@@ -1,6 +1,6 @@
 namespace MiveLia.Modules.LabelTrack.Views
 {
-    public partial class ScrollerOverviewView
+    internal partial class ScrollerOverviewView
     {
         /// <summary>
         /// No code-behind logic; the view is just its XAML.

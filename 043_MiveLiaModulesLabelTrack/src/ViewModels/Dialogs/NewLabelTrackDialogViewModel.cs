@@ -80,7 +80,7 @@ internal class NewLabelTrackDialogViewModel : CreateNewTrackViewModelBase
 
         // New label tracks always use the "labelcsv" format, Sequence time coding and a shape of
         // 1.
-        var track = Timeline.AddNewTrack(Name, PayloadFile, "labelcsv", Track.Context.TimeCodedType.Sequence, new Brirotra.Shape(1));
+        var track = Timeline.AddNewTrack(Name, PayloadFile, "labelcsv", Track.Context.TimeCodedType.TimestampBeginDuration, new Brirotra.Shape(1));
 
         // A scan failure is shown but the track has already been added, and the dialog still
         // closes with OK.

@@ -140,7 +140,7 @@ internal class NewPredictionsLabelTrackDialogViewModel : CreateNewTrackViewModel
 
         switch (CreationMethod)
         {
-            case CreationMethods.AutomaticApplyArgMax:
+            case CreationMethods.ArgMax:
                 {
                     var fp = ResolveFullPath(PayloadFile);
                     ApplyArgMaxAndCreateLabels(fp);
@@ -179,13 +179,13 @@ internal class NewPredictionsLabelTrackDialogViewModel : CreateNewTrackViewModel
         var type = SourceTrack.TimeCodedType;
         DataCsvFormatOptions options = new DataCsvFormatOptions
         {
-            HasDurationColumn = type == TimeCodedType.Duration
+            HasDurationColumn = type == TimeCodedType.TimestampBeginDuration
         };
 
         var labelTrackData = CsvDataFile.Read(labelTrack, options, out string[] columnsNames);
         // The first column is time, plus a duration column when present, so class index c maps to
         // columns[c] after skipping them.
-        var columns = columnsNames.Skip(type == TimeCodedType.Duration ? 2 : 1).ToList();
+        var columns = columnsNames.Skip(type == TimeCodedType.TimestampBeginDuration ? 2 : 1).ToList();
 
         if (labelTrackData == null)
         {
@@ -226,7 +226,7 @@ internal class NewPredictionsLabelTrackDialogViewModel : CreateNewTrackViewModel
                             break;
                         // This is a running pairwise mean, not the true mean: scores 0.9, 0.9, 0.6
                         // give ((0.9+0.9)/2+0.6)/2 = 0.75, not 0.8, so later rows weigh more.
-                        case ConfidenceDisplays.Mean:
+                        case ConfidenceDisplays.Average:
                             preModel.Confidence += confidence;
                             preModel.Confidence /= 2;
                             break;

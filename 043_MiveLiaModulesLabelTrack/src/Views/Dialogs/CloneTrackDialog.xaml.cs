@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace MiveLia.Modules.LabelTrack.Views.Dialogs
 {
-    public partial class CloneTrackDialog
+    internal partial class CloneTrackDialog
     {
         public CloneTrackDialog()
         {

@@ -1,6 +1,6 @@
 namespace MiveLia.Modules.LabelTrack.Views.Dialogs
 {
-    public partial class LabelPropertiesDialog
+    internal partial class LabelPropertiesDialog
     {
         /// <summary>
         /// Registered as a Prism dialog; LabelPropertiesDialogViewModel supplies the behavior.

@@ -1,6 +1,6 @@
 namespace MiveLia.Modules.LabelTrack.Views.Dialogs
 {
-    public partial class NewLabelDialog
+    internal partial class NewLabelDialog
     {
         /// <summary>
         /// Registered as a Prism dialog; NewLabelDialogViewModel supplies the behavior.

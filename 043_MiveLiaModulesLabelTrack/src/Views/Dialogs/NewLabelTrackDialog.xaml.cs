@@ -1,6 +1,6 @@
 namespace MiveLia.Modules.LabelTrack.Views.Dialogs
 {
-    public partial class NewLabelTrackDialog
+    internal partial class NewLabelTrackDialog
     {
         /// <summary>
         /// Opened by the "Label Track" template through its registered name.

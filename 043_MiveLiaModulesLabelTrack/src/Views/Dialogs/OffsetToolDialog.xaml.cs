@@ -1,6 +1,6 @@
 namespace MiveLia.Modules.LabelTrack.Views.Dialogs
 {
-    public partial class OffsetToolDialog
+    internal partial class OffsetToolDialog
     {
         /// <summary>
         /// Registered as a Prism dialog; OffsetToolDialogViewModel supplies the behavior.
