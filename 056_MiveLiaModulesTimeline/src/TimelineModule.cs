@@ -1,5 +1,9 @@
 using System;
 using MiveLia.Modules.SolutionExplorer.Api;
+using MiveLia.Modules.Timeline.Constants;
+using MiveLia.Modules.Timeline.Services;
+using MiveLia.Modules.Timeline.ViewModels.Dialogs;
+using MiveLia.Modules.Timeline.Views.Dialogs;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Modules.Timeline.Properties;
 using MiveLia.Modules.Timeline.ViewModels.Documents;
@@ -58,6 +62,16 @@ namespace MiveLia.Modules.Timeline
 
             // Auto-saving starts only after the one-time upgrade above has been saved.
             Settings.Default.AutoSaveChanges(TimeSpan.FromSeconds(1));
+        }
+
+        /// <summary>
+        /// The timeline service is shared by every track module; the dialogs are opened by key.
+        /// </summary>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterSingleton<ITimelineService, TimelineService>();
+            containerRegistry.RegisterDialog<NewTrackBrowserDialog, NewTrackBrowserDialogViewModel>(DialogNames.NewTrackBrowserDialog);
+            containerRegistry.RegisterDialog<SaveInMemoryTimelineDialog, SaveInMemoryTimelineViewModel>(DialogNames.SaveInMemoryTimelineDialog);
         }
 
         /// <summary>

@@ -23,11 +23,11 @@ namespace MiveLia.Modules.Timeline.Controls
 
 
         /// <summary>
-        /// Defaults to Selection, so only the right button drags until MouseTool is set to Drag.
+        /// Defaults to Select, so only the right button drags until MouseTool is set to Pan.
         /// </summary>
         public static readonly DependencyProperty MouseToolProperty =
             DependencyProperty.Register(nameof(MouseTool), typeof(TimelineMouseTool), typeof(MouseDragTimeBehaviour),
-                new PropertyMetadata(TimelineMouseTool.Selection, OnMouseToolChanged));
+                new PropertyMetadata(TimelineMouseTool.Select, OnMouseToolChanged));
         /// <summary>
         /// Receives the zoom requests from the wheel; when it is null the wheel is ignored.
         /// </summary>

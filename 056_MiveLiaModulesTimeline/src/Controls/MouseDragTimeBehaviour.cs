@@ -77,9 +77,9 @@ namespace MiveLia.Modules.Timeline.Controls
             {
                 TimeSpan mouseTime = this.ScreenToTime(mousePoint.X);
 
-                // Drag by the right mouse button or left mouse button and MouseTool == Drag
+                // Drag by the right mouse button or left mouse button and MouseTool == Pan
                 if (e.RightButton == System.Windows.Input.MouseButtonState.Pressed || 
-                    this.MouseTool == TimelineMouseTool.Drag && e.LeftButton == MouseButtonState.Pressed)
+                    this.MouseTool == TimelineMouseTool.Pan && e.LeftButton == MouseButtonState.Pressed)
                 {
                     // Mouse is still down.
                     if (_mouseDownTime == null)

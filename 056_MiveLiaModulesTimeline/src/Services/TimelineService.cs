@@ -1,8 +1,5 @@
-using QuaneniaSoftware.Windows.Controls.Bars;
 using MiveLia.Modules.PropertiesTool.Api;
 using MiveLia.Modules.Timeline.Api;
-using MiveLia.Modules.Timeline.Command;
-using MiveLia.Modules.Timeline.Commands;
 using MiveLia.Modules.Timeline.ViewModels;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Track.Repositories;

@@ -93,14 +93,14 @@ internal class
             var maxTime = TimeSpan.FromDays(5);
 
             if (viewport.Length <= minLength)
-                viewport.Length = minLength;
+                viewport = viewport with { Length = minLength };
             else if (viewport.Length >= maxTime)
-                viewport.Length = maxTime;
+                viewport = viewport with { Length = maxTime };
 
             if (viewport.Begin < -maxTime)
-                viewport.Begin = -maxTime;
+                viewport = viewport with { Begin = -maxTime };
             else if (viewport.Begin > maxTime)
-                viewport.Begin = maxTime;
+                viewport = viewport with { Begin = maxTime };
 
             // SetValue returns false when the clamped value equals the current one. In that case
             // the clock is not re-seeked and the recording limit is not re-checked.
@@ -594,7 +594,7 @@ internal class
 
         // The new label track is named after the source with a "_label" suffix, so a track "ecg"
         // yields "ecg_label" stored as "ecg_label.label".
-        var newLabelTrackModel = sessionRepo.AddNewTrack(sourceTrack.Name + "_label", sourceTrack.Name + "_label.label", "labelcsv", TimeCodedType.Absolute, new Shape(1));
+        var newLabelTrackModel = sessionRepo.AddNewTrack(sourceTrack.Name + "_label", sourceTrack.Name + "_label.label", "labelcsv", TimeCodedType.TimestampBeginDuration, new Shape(1));
 
         var newTrackViewModel = _timelineService.CreateTrack(this, newLabelTrackModel);
         Tracks.Add(newTrackViewModel);
@@ -656,7 +656,7 @@ internal class
     private void UpdateViewport(object? sender, TimeSpan e)
     {
         var viewport = _viewport.GetValue();
-        viewport.Begin = e;
+        viewport = viewport with { Begin = e };
         _viewport.SetValue(viewport);
     }
 

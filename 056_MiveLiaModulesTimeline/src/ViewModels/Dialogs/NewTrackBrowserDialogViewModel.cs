@@ -5,7 +5,7 @@ using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Mvvm;
 using MiveLia.Modules.Timeline.Api;
-using MiveLia.Modules.Timeline.Api.Services;
+using static MiveLia.Modules.Timeline.Api.Services;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;
 

@@ -10,6 +10,7 @@ using MiveLia.Shell.Api.Document;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Track.Context;
 using MiveLia.Track.Repositories;
+using MiveLia.Track.Utility;
 using MiveLia.Wpf.UndoRedo;
 using MiveLia.Wpf.Utils;
 using System;
@@ -389,7 +390,7 @@ namespace MiveLia.Modules.Timeline.ViewModels.Documents
           relativeFileName = relativeFileName.Replace('\\', '/').Replace("//", "/");
           // Lazy enumeration: tracks are checked when the caller iterates, not when this method is
           // called.
-          yield return new SaveAction(relativeFileName, null, () => track.CommitAsync(relativeFileName));
+          yield return new SaveAction(relativeFileName, null, () => Task.Run(track.SavePayload));
         }
       }
 
@@ -543,7 +544,7 @@ namespace MiveLia.Modules.Timeline.ViewModels.Documents
         if (loadArgs.StartTime != TimeSpan.Zero)
         {
           var viewport = Timeline.Viewport;
-          viewport.Begin = loadArgs.StartTime;
+          viewport = viewport with { Begin = loadArgs.StartTime };
           Timeline.Viewport = viewport;
         }
 
@@ -592,7 +593,7 @@ namespace MiveLia.Modules.Timeline.ViewModels.Documents
         if (loadArgs.StartTime != TimeSpan.Zero)
         {
           var viewport = Timeline.Viewport;
-          viewport.Begin = loadArgs.StartTime;
+          viewport = viewport with { Begin = loadArgs.StartTime };
           Timeline.Viewport = viewport;
         }
 
@@ -610,7 +611,7 @@ namespace MiveLia.Modules.Timeline.ViewModels.Documents
           if (Timeline.IsVirtual && Timeline.PredefinedLabels.Any())
           {
             // Add a track for live labeling.
-            var liveLabelingTrack = (IEditableLabelTrack)Timeline.AddNewTrack("Live Labeling", string.Empty, "labelcsv", Track.Context.TimeCodedType.Sequence, new Shape(1));
+            var liveLabelingTrack = (IEditableLabelTrack)Timeline.AddNewTrack("Live Labeling", string.Empty, "labelcsv", Track.Context.TimeCodedType.TimestampBeginDuration, new Shape(1));
             Timeline.LiveLabelingTrack = liveLabelingTrack;
           }
         }
