@@ -213,7 +213,7 @@ namespace Brirotra.Natrix.Project
                                 model.CustomPreprocessor.Build(ofFactory);
                             else
                                 Preprocessor.Build(ofFactory);
-                            var obj = ofFactory.Compile();
+                            var obj = ofFactory.Compile(Drarelix.Natrix.Object.Functions.Language.C);
                             var cFileEntry = archive.CreateEntry(path + "/sampler.c");
                             var hFileEntry = archive.CreateEntry(path + "/sampler.h");
                             using (var cFileStream = cFileEntry.Open())
@@ -247,7 +247,7 @@ namespace Brirotra.Natrix.Project
                             {
                                 Console.WriteLine(e);
                                 errormsg += "\n" + e.Message;
-                                throw new DrarelixMissingUnitException(errormsg,null);
+                                throw new DrarelixMissingUnitException(errormsg);
                             }
                         }
                     }
@@ -351,9 +351,9 @@ namespace Brirotra.Natrix.Project
             if (ExternalUnits.Paths.Any())
                 ExternalUnits.Update(xml.AddElement("UnitLibrary"));
             if (Preprocessor.Any())
-                Preprocessor.UpdateXml(xml.AddElement("Preprocessor"));
+                Preprocessor.UpdateXml(xml.AddElement("Preprocessor"), null);
             if (Postprocessor.Any())
-                Postprocessor.UpdateXml(xml.AddElement("Postprocessor"));
+                Postprocessor.UpdateXml(xml.AddElement("Postprocessor"), null);
             ModelFactory.Update(xml.AddElement("ModelFactory"));
             if (Models.Any())
                 Models.UpdateProjectXml(xml.AddElement("Models"));

@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using Brirotra.Io;
 using Brirotra.Logger;
 using Brirotra.Xml;
+using Drarelix.Natrix.Utils;
 using Brirotra.Natrix.Interoperability;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Track.Context;
@@ -472,7 +473,7 @@ public class LabeledDatabase
                     var sessionName = sessionNode.GetStringAttribute("name");
                     // A session without a sessionId gets a new Guid on every load. Its id is
                     // therefore stable only after it has been saved.
-                    var sessionId = sessionNode.GetGuidAttribute("sessionId", Guid.NewGuid);
+                    var sessionId = sessionNode.GetGuidAttribute("sessionId", null, Guid.NewGuid);
                     var sessionFile = sessionNode.GetStringValue("SessionFile")!;
                     var labelTrackName = sessionNode.GetStringAttribute("labelTrack")!;
                     var dataTrackName = sessionNode.GetStringAttribute("dataTrack")!;
@@ -936,7 +937,7 @@ public class LabeledDatabase
                 {
                     var isSet = flag & session.Tags;
 
-                    if (isSet == 0)
+                    if (isSet == 0 || flag == SessionTags.AnyWarning)
                         continue;
 
                     if (!counts.ContainsKey(isSet))
@@ -962,7 +963,7 @@ public class LabeledDatabase
                 {
                     case SessionTags.None:
                         break;
-                    case SessionTags.LabelsLoadFailed:
+                    case SessionTags.LabelsIoError:
                         errors.Add("Failed to open or parse label file. " + count2);
                         break;
                     case SessionTags.LabelsOverlapping:
@@ -971,13 +972,13 @@ public class LabeledDatabase
                     case SessionTags.LabelsInvalidSymbol:
                         errors.Add("There is a label with empty text or only white space. " + count2);
                         break;
-                    case SessionTags.LabelsEmpty:
+                    case SessionTags.LabelsMissing:
                         warnings.Add("Label file contains no labels (after clipping). " + count2);
                         break;
                     case SessionTags.LabelsUnsorted:
                         warnings.Add("Label file is not sorted in time order. " + count2);
                         break;
-                    case SessionTags.LabelsInvalid:
+                    case SessionTags.LabelsInvalidLength:
                         errors.Add("Label file contains label(s) of zero or negative length. " + count2);
                         break;
                     case SessionTags.LabelsPartialOutsideData:

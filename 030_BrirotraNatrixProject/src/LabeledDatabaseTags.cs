@@ -32,5 +32,7 @@ namespace Brirotra.Natrix.Project
         SetMustContainExactlyOneSymbol  = 1 << 20,
         SetMayNotBeEmpty                = 1 << 19,
         LabelDataShapeError             = 1 << 21,
+        // Mask: the tags reported as warnings (or not at all), which do not make a database critical
+        Warnings = SymbolMapExtraSymbols | SessionTags | NoDataSets | NoClasses | NoSessions | SetMustBeComplete | SetMustContainExactlyOneSymbol,
     }
 }

@@ -331,9 +331,9 @@ namespace Brirotra.Natrix.Project
             SetUpConfig();
             ErrorCheck();
 
-            // Models are generated only for activity detection and regression projects. Other
+            // Models are generated only for classification and regression projects. Other
             // types reach AddGeneratedModelsToList with an empty list, which throws.
-            if (_imProject.ProjectType == ProjectType.ActivityDetection || _imProject.ProjectType == ProjectType.Regression)
+            if (_imProject.ProjectType == ProjectType.Classification || _imProject.ProjectType == ProjectType.Regression)
             {
                 // For Syntiant 1D families the rank is forced to 1 before validation, so 3D input
                 // passes the rank-2 limit.
@@ -1226,7 +1226,7 @@ namespace Brirotra.Natrix.Project
 
             // Softmax is added only for classification-type projects. Regression keeps a linear
             // output.
-            if (_imProject.ProjectType == ProjectType.ActivityDetection || _imProject.ProjectType == ProjectType.ImageClassification)
+            if (_imProject.ProjectType == ProjectType.Classification || _imProject.ProjectType == ProjectType.ImageClassification)
             {
                 n.Softmax();
             }

@@ -54,5 +54,9 @@ namespace Brirotra.Natrix.Project
         DataTimestampsNotUniqueAsFloat32 = 1 << 19,
 
         LabelDataInconsistentShape = 1 << 20,
+
+        // Mask: the tags reported as warnings, which do not make a database critical
+
+        AnyWarning = LabelsMissing | LabelsUnsorted | FrequencyNotConsistentWarning | DataTrackMissing | LabelTrackMissing,
     }
 }

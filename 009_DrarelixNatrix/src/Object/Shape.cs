@@ -528,6 +528,18 @@ namespace Drarelix.Natrix.Object
             return true;
         }
 
+        /// <summary>
+        /// The same axes as a <see cref="Brirotra.Shape"/> (unnamed dimensions)
+        /// </summary>
+        public static implicit operator Brirotra.Shape(Shape shape) =>
+            shape is null ? null : new Brirotra.Shape(Enumerable.Reverse(shape._items).ToArray());
+
+        /// <summary>
+        /// The axis lengths of a <see cref="Brirotra.Shape"/>; names are dropped
+        /// </summary>
+        public static implicit operator Shape(Brirotra.Shape shape) =>
+            shape is null ? null : new Shape(shape.Reverse().Select(d => d.Size).ToArray());
+
         public static implicit operator Shape(string str)
         {
             if (!TryParse(str, out var parsed))
