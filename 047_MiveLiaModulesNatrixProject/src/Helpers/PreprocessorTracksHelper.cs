@@ -7,10 +7,11 @@ using Drarelix.Natrix.Factory;
 using CSamplerToTrackTemplateTools = Drarelix.Natrix.Middleware.Templates.CSamplerToTrack.TemplateTools;
 using PythonSamlerToTrackTemplateTools = Drarelix.Natrix.Middleware.Templates.PythonSamplerToTrack.TemplateTools;
 using Brirotra.Io;
+#if WINDOWS
 using Brirotra.Natrix.LayerUIControls.ViewModels;
+#endif
 using Brirotra.Natrix.Project;
 using Brirotra.Natrix.Storage.Drive;
-using Brirotra.Natrix.Training;
 using MiveLia.Track.Context;
 
 namespace MiveLia.Modules.NatrixProject.Helpers
@@ -139,7 +140,7 @@ namespace MiveLia.Modules.NatrixProject.Helpers
                         Name = trackName,
                         FileName = Path.GetFileName(missingOutputFile.TargetData),
                         PayloadStreamFormat = "datacsv",
-                        TimeCoded = MiveLia.Track.Context.TimeCodedType.TimeCoded,
+                        TimeCoded = MiveLia.Track.Context.TimeCodedType.TimestampBegin,
                     });
                     Directory.CreateDirectory(missingOutputFile.TargetDir);
                     sessionFileContext.WriteLegacy = true;
@@ -163,8 +164,9 @@ namespace MiveLia.Modules.NatrixProject.Helpers
             {
                 unitLayer.Build(factory);
             }
+#if WINDOWS
             // Only UnitLayerViewModel layers report errors; other IBuildable layers are not
-            // checked here.
+            // checked here (nor in the net10.0 build, which has no layer view models).
             var errors = enabledLayers.OfType<UnitLayerViewModel>()
                 .Where((x) => !string.IsNullOrWhiteSpace(x.Error))
                 .Select((x) => x.Error + "\n")
@@ -173,6 +175,7 @@ namespace MiveLia.Modules.NatrixProject.Helpers
             {
                 throw new System.Exception($"There are errors in one or more of the preprocessor layers:\n{string.Join('\n', errors)}");
             }
+#endif
             // Generate code
             if (!usePythonSampler)
             {
@@ -212,7 +215,7 @@ namespace MiveLia.Modules.NatrixProject.Helpers
         }
 
         /// <summary>
-        /// Returns the directory prefix shared by all paths, split on backslashes and joined with
+        /// Returns the directory prefix shared by all paths, split on either separator and joined with
         /// forward slashes. When there is more than one path, the shortest path's last part is
         /// dropped first, so a bare file name is never part of the result.
         /// </summary>
@@ -222,7 +225,7 @@ namespace MiveLia.Modules.NatrixProject.Helpers
             {
                 // With a single path, its last two parts are dropped; for example "C:\d\s\f.csv"
                 // gives "C:/d".
-                var parts = paths.First().Split('\\');
+                var parts = paths.First().Split('\\', '/');
                 if (parts.Length >= 2)
                 {
                     return string.Join('/', parts.Take(parts.Length - 2));
@@ -231,11 +234,11 @@ namespace MiveLia.Modules.NatrixProject.Helpers
             }
             // The shortest path bounds the possible prefix, and each later path trims it at the
             // first part that differs.
-            var p1 = paths.OrderBy((x) => x.Length).First().Split('\\').ToList();
+            var p1 = paths.OrderBy((x) => x.Length).First().Split('\\', '/').ToList();
             p1.RemoveAt(p1.Count - 1);
             foreach (var path in paths)
             {
-                var path_parts = path.Split('\\');
+                var path_parts = path.Split('\\', '/');
                 for (int i = 0, n = System.Math.Min(p1.Count, path_parts.Length); i < n; i++)
                 {
                     if (p1[i] != path_parts[i])

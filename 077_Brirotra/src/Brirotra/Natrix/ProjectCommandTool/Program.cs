@@ -130,12 +130,12 @@ internal class Program
         {
             Console.WriteLine("Writes " + _exportDatabaseZipFile);
             using var file = File.Create(_exportDatabaseZipFile);
-            database.ExportZip(file, ".", storage);
+            database.ExportZip(file, ".", storage, true);
         }
 
-        // The session count is printed even when no export is requested; constant-contract
-        // datasets are left out of it.
-        var sessions = database.Where(x => x.SymbolContract != SymbolContract.Constant).SelectMany(x => x).ToArray();
+        // The session count is printed even when no export is requested; unassigned datasets are
+        // left out of it, as they are of the export.
+        var sessions = database.Where(x => x.SymbolContract != SymbolContract.Unassigned).SelectMany(x => x).ToArray();
         Console.WriteLine($"Database assigned sessions count {sessions.Length}");
     }
 
@@ -146,7 +146,7 @@ internal class Program
             Console.WriteLine("Writes " + _exportModelZipFile);
             using (var file = new FileStream(_exportModelZipFile, FileMode.Create))
             {
-                project.Export(file, ".", storage);
+                project.Export(file, ".", storage, null);
             }
 
             Console.WriteLine($"Model Count: {project.Models.Count}");
@@ -248,10 +248,10 @@ internal class Program
         // the wrong characters or throws.
         var directory = _mergeSourcePath[storage.RootDirectory.Length..];
 
-        var result = service.MergeScanDirectory(storage, DataDirectoryStructure.SubdirectoryPerSession, directory, databaseSessions);
+        var result = service.MergeScanDirectory(storage, DataDirectoryStructure.Nested, directory, databaseSessions);
 
         Console.WriteLine($"Merge tracks");
-        service.DoImport(storage, DataDirectoryStructure.SubdirectoryPerSession, result.RowsLoading, ThrowException);
+        service.DoImport(storage, DataDirectoryStructure.Nested, result.RowsLoading, ThrowException);
     }
 
     /// <summary>
@@ -263,8 +263,9 @@ internal class Program
     }
 
     /// <summary>
-    /// Runs the command through a Cygwin login bash inside mintty; the command is wrapped in single
-    /// quotes, so a command containing a single quote breaks the quoting.
+    /// Runs the command through a Cygwin login bash inside mintty (on Windows; elsewhere through
+    /// /bin/bash); the mintty command is wrapped in single quotes, so a command containing a single
+    /// quote breaks the quoting.
     /// </summary>
     private static void RunCommand(string workingDirectory, string command, bool _)
     {
@@ -273,6 +274,14 @@ internal class Program
         {
             info.FileName = @"C:\cygwin64\bin\mintty.exe";
             info.Arguments = $"--dir \"{workingDirectory}\" -h never -d -e '{@"C:\cygwin64\bin"}\\bash' --login -c '{command}'";
+            if (!OperatingSystem.IsWindows())
+            {
+                // Off Windows there is no Cygwin terminal: /bin/bash runs the command itself.
+                info.FileName = "/bin/bash";
+                info.Arguments = string.Empty;
+                info.ArgumentList.Add("-c");
+                info.ArgumentList.Add(command);
+            }
             info.CreateNoWindow = true;
             info.UseShellExecute = false;
             info.WorkingDirectory = workingDirectory;

@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using Brirotra.Io;
+using Brirotra.Natrix.Storage;
+using Brirotra.Natrix.Storage.Drive;
+using Brirotra.Natrix.DatabaseControls.Model;
+using Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs;
+using Brirotra.Natrix.DatabaseControls.ViewModels.SessionSelection;
+using MiveLia.Track.Context;
+using MiveLia.Track.Entity;
+
+namespace Brirotra.Natrix.DatabaseControls.Services
+{
+    /// <summary>
+    /// Merges the tracks of session files in a merge folder into the database sessions of the
+    /// same name (session file name), copying their payload files next to the database session.
+    /// </summary>
+    public class SessionImportService
+    {
+        /// <summary>
+        /// One row per database session with a match: Nested looks in the subdirectory named after
+        /// the session's folder, Flat in the merge folder itself.
+        /// </summary>
+        public SessionScanResult MergeScanDirectory(IStorage storage, DataDirectoryStructure directoryStructureOfMergeSourceDirectory, string mergeSourcePath, List<DatabaseSession> sessionsToMergeWith)
+        {
+            var result = new SessionScanResult();
+            var visibleRows = new ObservableCollection<SessionSelectionRowViewModel>();
+
+            foreach (var session in sessionsToMergeWith)
+            {
+                var folder = directoryStructureOfMergeSourceDirectory == DataDirectoryStructure.Nested
+                    ? mergeSourcePath + "/" + Path.GetFileName(Path.GetDirectoryName(session.SessionFilePath))
+                    : mergeSourcePath;
+                var mergeFile = PathEx.Normalize(folder + "/" + Path.GetFileName(session.SessionFilePath));
+                var mergeFileSystemPath = (storage.GetInfo(mergeFile) as FileStorageItem)?.FileSystemPath;
+                if (mergeFileSystemPath == null)
+                {
+                    continue;
+                }
+
+                // The parent row is the merge folder, where the payload files are read from.
+                var folderRow = new SessionSelectionRowViewModel(PathEx.Normalize(folder), null, visibleRows);
+                var row = new SessionSelectionRowViewModel(session.SessionFilePath, folderRow, visibleRows) { SessionId = session.SessionId, IsSessionDirectory = true };
+                folderRow.Children.Add(row);
+                var tracks = new SessionFileContext(mergeFileSystemPath).GetTimelines().Single().Tracks.OfType<ILocalTrackEntity>().ToList();
+                for (var i = 0; i < tracks.Count; i++)
+                {
+                    var column = new SessionSelectionColumnViewModel(tracks[i].Name, tracks[i].PayloadStreamFormat == PayloadStreamFormats.LabelCsv, tracks[i].PayloadStreamFormat, false);
+                    var cell = new SessionSelectionCellViewModel(column, row, i);
+                    cell.AddTrack(tracks[i], ImportTrackSource.MergeFolder);
+                    row.Cells.Add(cell);
+                }
+
+                result.RowsLoading.Add(row);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Copies each checked track's payload next to its database session file and puts the track
+        /// in the session (replacing a track of the same name).
+        /// </summary>
+        public SessionImportResult DoImport(IStorage storage, DataDirectoryStructure dataDirectoryStructure, ObservableCollection<SessionSelectionRowViewModel> rowsLoading, Func<Exception, string, bool> shouldSkipFailedImportAndContinue)
+        {
+            var result = new SessionImportResult();
+
+            foreach (var row in rowsLoading)
+            {
+                try
+                {
+                    var sessionDirectory = PathEx.Normalize(Path.GetDirectoryName(row.Path));
+                    var context = new SessionFileContext(((FileStorageItem)storage.GetInfo(row.Path)).FileSystemPath);
+                    var timeline = context.GetTimelines().Single();
+
+                    foreach (var cell in row.Cells.Where(x => x.Checked == true && x.Import != null))
+                    {
+                        storage.Copy(row.Parent.Path + "/" + cell.Import.FileName, sessionDirectory + "/" + cell.Import.FileName);
+                        var existing = timeline.Tracks.FirstOrDefault(x => x.Name == cell.Import.Name);
+                        if (existing != null)
+                        {
+                            timeline.Tracks.Remove(existing);
+                        }
+
+                        timeline.Tracks.Add(new TrackEntity(timeline)
+                        {
+                            Name = cell.Import.Name,
+                            FileName = cell.Import.FileName,
+                            PayloadStreamFormat = cell.Import.PayloadStreamFormat,
+                            TimeCoded = cell.Import.TimeCoded,
+                            Frequency = cell.Import.Frequency,
+                            Offset = cell.Import.Offset,
+                            Shape = cell.Import.Shape,
+                            IsLabelDataTrack = cell.Import.IsLabelDataTrack,
+                        });
+                    }
+
+                    context.WriteLegacy = true;
+                    context.UpdateTimeline(timeline);
+                    result.UpdatedSessionFiles.Add(row.Path);
+                }
+                catch (Exception e)
+                {
+                    if (!shouldSkipFailedImportAndContinue(e, row.Name))
+                    {
+                        break;
+                    }
+                }
+            }
+
+            return result;
+        }
+    }
+}
