@@ -1,0 +1,82 @@
+using System.IO.Compression;
+using Brirotra.Natrix.Project;
+
+namespace Project.Tests;
+
+/// <summary>Each option of the project tool (077) through its entry, on the fixture project.</summary>
+public class ToolTests
+{
+    [Fact]
+    public void ExportData()
+    {
+        using var folder = new ProjectFolder();
+        var (exitCode, output) = folder.RunTool("project.improj", "-d", "out.zip");
+
+        Assert.Equal(0, exitCode);
+        Assert.Contains("Database assigned sessions count 2", output);
+        using var zip = ZipFile.OpenRead(folder.PathOf("out.zip"));
+        Assert.Equal(2, zip.Entries.Count(x => x.Name == "data.data"));
+    }
+
+    [Fact]
+    public void GenerateModels()
+    {
+        using var folder = new ProjectFolder();
+        Assert.Equal(0, folder.RunTool("project.improj", "-gm").ExitCode);
+
+        Assert.NotEmpty(ImProject.Load(folder.ProjectFile).Models);
+    }
+
+    [Fact]
+    public void ExportModels()
+    {
+        using var folder = new ProjectFolder();
+        var project = ImProject.Load(folder.ProjectFile);
+        var model = new NetworkModel(project) { Name = "relu net" };
+        model.Relu();
+        project.Models.Add(model);
+        project.Save(folder.ProjectFile);
+
+        var (exitCode, output) = folder.RunTool("project.improj", "-m", "models.zip");
+
+        Assert.True(exitCode == 0, output);
+        Assert.Contains("Model Count: 1", output);
+        using var zip = ZipFile.OpenRead(folder.PathOf("models.zip"));
+        Assert.NotNull(zip.GetEntry("models/relu_net/sampler.c"));
+    }
+
+    [Fact]
+    public void ClearDatabase()
+    {
+        using var folder = new ProjectFolder();
+        Assert.Equal(0, folder.RunTool("project.improj", "-cd").ExitCode);
+
+        var database = ImProject.Load(folder.ProjectFile).Database;
+        Assert.Equal((0, 0), (database.SessionCount(), database.SymbolCount()));
+    }
+
+    [Fact]
+    public void PreprocessorTracksThenMerge()
+    {
+        using var folder = new ProjectFolder();
+        var (exitCode, output) = folder.RunTool("project.improj", "-gp");
+        Assert.True(exitCode == 0, output);
+        Assert.Equal(2, File.ReadAllLines(folder.PathOf("PreprocessorTrack/s1/data_Preprocessor.data")).Length - 1);
+
+        (exitCode, output) = folder.RunTool("project.improj", "-mt", folder.PathOf("PreprocessorTrack"));
+
+        Assert.True(exitCode == 0, output);
+        Assert.True(File.Exists(folder.PathOf("data/s2/data_Preprocessor.data")));
+        var session = ImProject.Load(folder.ProjectFile).Database["test"].Single();
+        Assert.Contains(session.AvailableDataTracks, x => x.Name == "Preprocessor");
+    }
+
+    [Fact]
+    public void Errors()
+    {
+        using var folder = new ProjectFolder();
+
+        Assert.Contains("Usage:", folder.RunTool().Output);
+        Assert.Contains("error: File not found", folder.RunTool("missing.improj", "-cd").Output);
+    }
+}
