@@ -1,0 +1,83 @@
+using System.IO.Compression;
+using Brirotra.Natrix.Project;
+using Brirotra.Natrix.Storage.Drive;
+using Drarelix.Natrix.Backends.C;
+using Drarelix.Natrix.Factory;
+using Drarelix.Natrix.Object.Functions;
+
+namespace Project.Tests;
+
+public class ProjectTests
+{
+    [Fact]
+    public void ProjectLoadSaveLoad()
+    {
+        using var folder = new ProjectFolder();
+        ImProject.Load(folder.ProjectFile).Save(folder.PathOf("copy.improj"));
+
+        var project = ImProject.Load(folder.PathOf("copy.improj"));
+
+        Assert.Equal(["s1", "s2"], project.Database.SelectMany(x => x).Select(x => x.Name));
+        Assert.All(project.Database.SelectMany(x => x), x => Assert.Equal(("data", "labels"), (x.DataTrack.Name, x.LabelTrack.Name)));
+        Assert.Equal("Core.Layers.Activation", project.Preprocessor.Single().UnitName);
+        Assert.Equal("[6,3]", project.Preprocessor.OutputShape.ToString());
+    }
+
+    [Fact]
+    public void DatabaseExportZip()
+    {
+        using var folder = new ProjectFolder();
+        var database = ImProject.Load(folder.ProjectFile).Database;
+        using var stream = new MemoryStream();
+        using (var storage = new FileStorage(folder.Directory, false, true))
+            database.ExportZip(stream, ".", storage, true);
+
+        using var zip = new ZipArchive(stream);
+        Assert.Equal(2, zip.Entries.Count(x => x.Name == "labels.csv"));
+        using var readme = new StreamReader(zip.GetEntry("Readme.txt")!.Open());
+        Assert.Contains("walk                 1               1", readme.ReadToEnd());
+    }
+
+    [Fact]
+    public void ModelFactoryGeneratesClassifiers()
+    {
+        using var folder = new ProjectFolder();
+        var project = ImProject.Load(folder.ProjectFile);
+
+        project.ModelFactory.GenerateNewNetworkList();
+
+        Assert.NotEmpty(project.Models);
+        Assert.All(project.Models, x => Assert.Equal(("[6,3]", "[2]"), (x.Network.InputShape.ToString(), x.Network.OutputShape.ToString())));
+        Assert.All(project.Models, x => Assert.Equal("softmax", x.Network[^1].Arguments["activation"]));
+    }
+
+    [Fact]
+    public void NetworkModelBuildsIntoFactory()
+    {
+        using var folder = new ProjectFolder();
+        var model = new NetworkModel(ImProject.Load(folder.ProjectFile));
+        model.Relu();
+        var factory = new ObjectFileFactory(new Drarelix.Natrix.Middleware.ResourceManager(true), true);
+
+        model.Network.Build(factory);
+
+        Assert.Equal(model.Network.InputShape, model.Network.OutputShape);
+        var code = new StringWriter();
+        factory.Compile(Language.C).WriteCFile(code, "model");
+        Assert.Contains("model", code.ToString());
+    }
+
+    [Fact]
+    public void MissingTrackIsOnlyAWarning()
+    {
+        using var folder = new ProjectFolder();
+        File.WriteAllText(folder.ProjectFile, File.ReadAllText(folder.ProjectFile).Replace("labelTrack=\"labels\"", "labelTrack=\"gone\""));
+        var database = ImProject.Load(folder.ProjectFile).Database;
+
+        Assert.False(database.GetTags().HasFlag(LabeledDatabaseTags.CriticalError));
+        Assert.Equal("Label track is missing. In 2 sessions.", database.Validate().Warnings.Single());
+
+        database["train"].Single().Tags |= SessionTags.LabelsIoError;
+        Assert.True(database.GetTags().HasFlag(LabeledDatabaseTags.CriticalError));
+    }
+}
