@@ -7,6 +7,9 @@ using Microsoft.Win32.SafeHandles;
 using Protocol;
 using RJCP.IO.Ports;
 
+// The pseudo-terminals and the serial HDF5 library are not shared safely across threads.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Units.Tests;
 
 /// <summary>
@@ -99,12 +102,21 @@ internal static class PseudoTerminal
     [DllImport("libc", SetLastError = true)] private static extern int grantpt(int fd);
     [DllImport("libc", SetLastError = true)] private static extern int unlockpt(int fd);
     [DllImport("libc", SetLastError = true)] private static extern IntPtr ptsname(int fd);
+    [DllImport("libc", SetLastError = true)] private static extern int tcgetattr(int fd, byte[] termios);
+    [DllImport("libc", SetLastError = true)] private static extern int tcsetattr(int fd, int when, byte[] termios);
+    [DllImport("libc")] private static extern void cfmakeraw(byte[] termios);
 
     public static FileStream Open(out string slavePath)
     {
         const int O_RDWR = 0x2, O_NOCTTY = 0x100;
         var fd = posix_openpt(O_RDWR | O_NOCTTY);
         Assert.True(fd >= 0 && grantpt(fd) == 0 && unlockpt(fd) == 0);
+        // Raw from the start, so nothing written before the port sets its own mode waits for a
+        // line end or is echoed back.
+        var termios = new byte[256];
+        Assert.True(tcgetattr(fd, termios) == 0);
+        cfmakeraw(termios);
+        Assert.True(tcsetattr(fd, 0, termios) == 0);
         slavePath = Marshal.PtrToStringAnsi(ptsname(fd));
         return new FileStream(new SafeFileHandle(fd, true), FileAccess.ReadWrite, 1);
     }
@@ -161,6 +173,7 @@ public class IspTextConnectionTests
         int c;
         while ((c = board.ReadByte()) != '\n')
         {
+            Assert.NotEqual(-1, c);
             line.Append((char)c);
         }
         return line.ToString().TrimEnd('\r');
