@@ -6,6 +6,7 @@ using NAudio.Utils;
 using NAudio.Wave;
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using System.Windows;
 
 namespace MiveLia.Modules.DataTrack.Audio

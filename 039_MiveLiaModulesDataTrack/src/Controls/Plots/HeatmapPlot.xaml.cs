@@ -175,7 +175,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
       {
         return DataAlignment switch
                {
-                 ImaiDataAlignment.Start  => timeCoded.Begin,
+                 ImaiDataAlignment.Begin  => timeCoded.Begin,
                  ImaiDataAlignment.Center => timeCoded.Center,
                  ImaiDataAlignment.End    => timeCoded.End,
                  _                        => throw new ArgumentOutOfRangeException()
@@ -198,7 +198,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
       {
         return DataAlignment switch
                {
-                 ImaiDataAlignment.Start  => timeCoded.Begin,
+                 ImaiDataAlignment.Begin  => timeCoded.Begin,
                  ImaiDataAlignment.Center => timeCoded.Center,
                  ImaiDataAlignment.End    => timeCoded.End,
                  _                        => throw new ArgumentOutOfRangeException()

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using MiveLia.Modules.Timeline.Api;
 using OxyPlot.Wpf;
 using MiveLia.Modules.DataTrack.ViewModels.Tracks;
+using Brirotra;
 
 namespace MiveLia.Modules.DataTrack.Controls.Plots
 {

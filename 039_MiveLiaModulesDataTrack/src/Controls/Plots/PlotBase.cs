@@ -16,6 +16,7 @@ using OxyPlot;
 using OxyPlot.Axes;
 using OxyPlot.SkiaSharp.Wpf;
 using OxyPlot.Wpf;
+using PlotView = OxyPlot.SkiaSharp.Wpf.PlotView;
 
 namespace MiveLia.Modules.DataTrack.Controls.Plots
 {
@@ -290,7 +291,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
 
             switch (tool)
             {
-                case TimelineMouseTool.Zoom:
+                case TimelineMouseTool.ZoomRectangle:
                     _controller.CanPanY = true;
                     Cursor = Cursors.Cross;
                     break;
@@ -370,7 +371,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
         {
             return DataAlignment switch
             {
-                DataAlignment.Start => t.Begin,
+                DataAlignment.Begin => t.Begin,
                 DataAlignment.Center => t.Center,
                 DataAlignment.End => t.End,
                 _ => throw new ArgumentOutOfRangeException(),
@@ -390,7 +391,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
             double end = 0;
             // Only the bounds that the current alignment needs are computed. The others stay at 0
             // and are never returned.
-            if (DataAlignment == DataAlignment.Start || DataAlignment == DataAlignment.Center)
+            if (DataAlignment == DataAlignment.Begin || DataAlignment == DataAlignment.Center)
                 start = sampleCount / Frequency + offset;
 
             if (DataAlignment == DataAlignment.End || DataAlignment == DataAlignment.Center)
@@ -398,7 +399,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
 
             return DataAlignment switch
             {
-                DataAlignment.Start => start,
+                DataAlignment.Begin => start,
                 DataAlignment.Center => (start + end) / 2.0,
                 DataAlignment.End => end,
                 _ => throw new ArgumentOutOfRangeException()
@@ -500,7 +501,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
         {
             switch (MouseTool)
             {
-                case TimelineMouseTool.Zoom:
+                case TimelineMouseTool.ZoomRectangle:
                 {
                     MouseTool = TimelineMouseTool.Select;
                     var args = e.ToMouseDownEventArgs(this);
@@ -560,7 +561,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
         {
             // Leaving the control ends any pan in progress by sending a synthetic mouse-up. During
             // a zoom rectangle this is skipped, so the zoom is not cut short.
-            if (MouseTool != TimelineMouseTool.Zoom)
+            if (MouseTool != TimelineMouseTool.ZoomRectangle)
             {
                 var position = e.GetPosition(this);
                 var up = new OxyMouseEventArgs { Position = new ScreenPoint(position.X, position.Y) };

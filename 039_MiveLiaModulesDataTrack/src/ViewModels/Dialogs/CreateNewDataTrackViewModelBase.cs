@@ -1,6 +1,6 @@
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Shell.Api.Services;
-using MiveLia.Shell.Api.Services.Services;
+using static MiveLia.Shell.Api.Services.Services;
 using MiveLia.Track.Context;
 using Brirotra;
 using Brirotra.Io;
@@ -113,7 +113,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Dialogs
             catch (Exception ex)
             {
                 // track is null when AddNewTrack itself threw, hence the null-conditional.
-                track?.DeleteTrackCommand.Execute();
+                track?.DeleteTrackCommand.Execute(null);
                 SystemDialogService.ShowErrorDialog(ex.Message);
                 return;
             }

@@ -5,7 +5,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Dialogs
 {
     /// <summary>
     /// Dialog for tracks where each sample has a begin time and a duration
-    /// (TimeCodedType.Interval).
+    /// (TimeCodedType.TimestampBeginDuration).
     /// </summary>
     internal class NewTimestampBeginDurationTrackDialogViewModel : CreateNewDataTrackViewModelBase
     {
@@ -20,7 +20,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Dialogs
 
         protected override void OnAcceptDialog()
         {
-            OnAcceptDialog(TimeCodedType.Interval);
+            OnAcceptDialog(TimeCodedType.TimestampBeginDuration);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Dialogs
 
         protected override void OnAcceptDialog()
         {
-            OnAcceptDialog(TimeCodedType.TimestampBeginWithFixedDuration);
+            OnAcceptDialog(TimeCodedType.TimestampBegin);
         }
     }
 }

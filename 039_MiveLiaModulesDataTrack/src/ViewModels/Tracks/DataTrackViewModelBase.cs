@@ -13,8 +13,7 @@ using MiveLia.Modules.DataTrack.ViewModels.Scroller;
 using MiveLia.Modules.DataTrack.ViewModels.Visualizers;
 using MiveLia.Modules.PropertiesTool.Api;
 using MiveLia.Modules.Timeline.Api;
-using MiveLia.Shell.Api.Services.Contracts;
-using MiveLia.Shell.Api.Services.Services;
+using static MiveLia.Shell.Api.Services.Services;
 using MiveLia.Track.Repositories;
 using Prism.Commands;
 using MiveLia.Wpf.Utils;
@@ -371,10 +370,10 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Tracks
                     _ => throw new ArgumentOutOfRangeException()
                 };
 
-                // A range without a value leaves the current zoom untouched rather than clearing
+                // A NaN range (statistics of no samples) leaves the current zoom untouched rather than clearing
                 // it. MinMax is assigned before VisibleRange so that the visible range is set
                 // against the new bounds.
-                if (range.HasValue)
+                if (!double.IsNaN(range.Begin) && !double.IsNaN(range.Length))
                 {
                     YZoomRange.MinMax = range;
                     YZoomRange.VisibleRange = range;

@@ -10,6 +10,8 @@ using MiveLia.Track;
 using MiveLia.Track.Context;
 using MiveLia.Track.Entity;
 using MiveLia.Track.Repositories;
+using MiveLia.Track.Repositories.TrackRepositories;
+using Brirotra;
 using ISignalSegment = Brirotra.TimeCoded<float[]>;
 
 namespace MiveLia.Modules.DataTrack.ViewModels.Tracks
@@ -122,7 +124,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Tracks
 
         private void ShowOffsetTool()
         {
-            ISystemDialogService dialogService = Services.SystemDialogService;
+            ISystemDialogService dialogService = MiveLia.Shell.Api.Services.Services.SystemDialogService;
             dialogService.ShowDialog("MiveLia/Modules/DataTrack/Dialogs/OffsetToolDialog", new Prism.Dialogs.DialogParameters { { "Track", this } }, null);
         }
 
@@ -135,7 +137,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Tracks
             var index = 0;
             switch (DataAlignment)
             {
-                case DataAlignment.Start:
+                case DataAlignment.Begin:
                     index = DataPoints.Select((x, i) => new { Start = x.Begin, Index = i }).OrderBy(x => Math.Abs(x.Start - center)).First().Index;
                     break;
                 case DataAlignment.Center:
@@ -171,7 +173,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Tracks
         {
             return DataAlignment switch
             {
-                DataAlignment.Start => t.Begin,
+                DataAlignment.Begin => t.Begin,
                 DataAlignment.Center => t.Center,
                 DataAlignment.End => t.End,
                 _ => throw new ArgumentOutOfRangeException()

@@ -248,7 +248,7 @@ internal class PlotImageExporter
     /// <summary>
     /// Copy an image to the clipboard as a bitmap.
     /// </summary>
-    [Brirotra(Exclude = true)]
+    [System.Reflection.Obfuscation(Exclude = true)]
     public static void CopyImageToClipboard(Bitmap image)
     {
         DataObject data = new();

@@ -6,7 +6,7 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots.Controllers
     /// Mouse and keyboard bindings; mouse-wheel zoom acts on the X axis only, and the Y axis is
     /// zoomed or panned only when CanZoomY or CanPanY is set.
     /// </summary>
-    internal class CustomPlotController : ControllerBase
+    internal class CustomPlotController : ControllerBase, IPlotController
     {
         public CustomPlotController()
         {
