@@ -1,4 +1,3 @@
-using QuaneniaSoftware.Windows.Extensions;
 using Brirotra;
 using MiveLia.Modules.ImageSession.Api;
 using MiveLia.Modules.ImageSession.ViewModels;
@@ -61,12 +60,12 @@ public class FileService
     {
         // Tracks are marked modified on load, so the first save rewrites every label file of the
         // session.
-        return new ImageSessionLabelTrackViewModel(model.Name, model.Annotations.Select(x => ToViewModel(x, labelColorByLabelName, undoRedoContext)).ToList(), isModified: true);
+        return new ImageSessionLabelTrackViewModel(model.Name, model.Annotations.Select(x => ToViewModel(x, labelColorByLabelName, undoRedoContext)).ToList()) { IsModified = true };
     }
 
     private ImageSessionLabelTrackAnnotationViewModel ToViewModel(ImageAnnotation model, IReadOnlyDictionary<string, Brush> labelColorByLabelName, IUndoRedoContext undoRedoContext)
     {
-        return new ImageSessionLabelTrackAnnotationViewModel(model.Name, ToViewModel(model.BoundingBox), undoRedoContext, shouldAssociateBoundingBoxChangeToTimelineUpdate: true)
+        return new ImageSessionLabelTrackAnnotationViewModel(model.Name, ToViewModel(model.BoundingBox), undoRedoContext)
         {
             Color = labelColorByLabelName.TryGetValue(model.Name, out var labelColor) ? labelColor : new SolidColorBrush(Colors.Red),
         };
@@ -121,7 +120,7 @@ public class FileService
                             var labelFilePath = folderPath.Value.CombineWith(labelFilleName);
                             // The label stream is not disposed here, so the file stays open until
                             // the stream is finalized.
-                            var annotations = XmlLabelFile.Read(File.OpenRead(labelFilePath.Path)).Select(l => new ImageAnnotation(l.Text, new AnnotationBoundingBox(l.X, l.Y, l.Width, l.Height)));
+                            var annotations = XmlLabelFile.Read(File.OpenRead(labelFilePath.Path)).OfType<Track.Repositories.IBoundingBoxLabel>().Select(l => new ImageAnnotation(l.Text, new AnnotationBoundingBox(l.X, l.Y, l.Width, l.Height)));
                             // Several tracks pointing at the same label file are merged into one
                             // track, appending their annotations in order.
                             var labelTrack = labelTrackByLabelTrackFilePath.GetValueOrDefault(labelFilePath, new LabelTrack(track.Name, labelFilePath, ImmutableList<ImageAnnotation>.Empty));

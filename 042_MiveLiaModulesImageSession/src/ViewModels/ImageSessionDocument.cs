@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using MiveLia.Modules.ImageSession.Api;
-using MiveLia.Modules.ImageSession.Api.Dtos;
 using MiveLia.Shell.Api.Document;
 using MiveLia.Shell.Api.Helpers;
 using MiveLia.Shell.Api.Menu;

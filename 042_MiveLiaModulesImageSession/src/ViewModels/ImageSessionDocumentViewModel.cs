@@ -3,10 +3,6 @@ using MiveLia.Modules.ImageSession.Api;
 using MiveLia.Modules.ImageSession.Services;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Commands;
-using MiveLia.Modules.ImageSession.Contracts.V1;
-using MiveLia.Modules.ImageSession.Contracts.V1.Serializer;
-using MiveLia.Modules.ImageSession.Contracts.V1.UserSettings;
-using MiveLia.Shell.Api.Controls;
 using Microsoft.Win32;
 using Prism.Commands;
 using Prism.Dialogs;
@@ -384,7 +380,7 @@ public class ImageSessionDocumentViewModel : BindableBase, IImageSessionViewMode
     // Adding paths to SessionFilePaths is what loads sessions. See SessionsOnCollectionChanged.
     SessionFilePaths.CollectionChanged += SessionsOnCollectionChanged;
 
-    ImageSessionDocumentMode = ImageSessionDocumentMode.Annotate;
+    ImageSessionDocumentMode = ImageSessionDocumentMode.Browse;
     ZoomFactor = 1.0;
     MouseTool = MouseTool.Annotate; // Default mode
     UndoRedoContext = new UndoRedoContext();
