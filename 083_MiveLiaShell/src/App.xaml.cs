@@ -58,6 +58,13 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<TemplateBrowserModule>();
         moduleCatalog.AddModule<SolutionExplorerModule>();
         moduleCatalog.AddModule<ExternalToolsModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.Timeline.TimelineModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.VideoTrack.VideoTrackModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.DataTrack.DataTrackModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.LabelTrack.LabelTrackModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.BoundingBoxTrack.BoundingBoxTrackModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.LiveVideoTrack.LiveVideoTrackModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.ImageSession.ImageSessionModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
