@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Brirotra;
-using Brirotra.Host.Runtime;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Track.Context;
 using MiveLia.Track.Repositories;
@@ -50,9 +49,9 @@ class DataTrack : StreamTrackHelperBase, IInterop
     {
         return type switch
         {
-            ImValueType.INT16 => 7.8125e-3,
-            ImValueType.INT32 => 3.0517578125e-5,
-            ImValueType.FLOAT => 4.656612873077393E-10,
+            ImValueType.Int16 => 7.8125e-3,
+            ImValueType.Int32 => 3.0517578125e-5,
+            ImValueType.Float32 => 4.656612873077393E-10,
             _ => 1.0,
         };
     }
@@ -112,7 +111,7 @@ public class ViperFrequencyDataRepository : VirtualRepositoryBase<float[]>, IFre
     public ViperFrequencyDataRepository(string trackName, Shape shape, double frequency, double conversionScale) : base(shape, trackName, 1000)
     {
         Frequency = frequency;
-        TimeCodedType = TimeCodedType.FixedStep;
+        TimeCodedType = TimeCodedType.FixedFrequency;
         ConversionScale = conversionScale;
     }
 
@@ -175,7 +174,7 @@ public class ViperTimeCodedDataRepository : VirtualRepositoryBase<TimeCoded<floa
 {
     public ViperTimeCodedDataRepository(string trackName, Shape shape, double conversionScale) : base(shape, trackName, 1000)
     {
-        TimeCodedType = TimeCodedType.NonRegular;
+        TimeCodedType = TimeCodedType.TimestampBegin;
         ConversionScale = conversionScale;
     }
 
