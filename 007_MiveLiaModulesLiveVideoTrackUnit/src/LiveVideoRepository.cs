@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using Brirotra;
-using MiveLia.Infrastructure.Api.FileSystem;
 using MiveLia.Track.Context;
 using MiveLia.Track.Repositories;
 
@@ -53,7 +52,7 @@ internal class LiveVideoRepository : ILiveVideoTrackRepository
 
     public bool PayloadFileNotFound => false;
 
-    public TimeCodedType TimeCodedType => TimeCodedType.TimeCodeEnd;
+    public TimeCodedType TimeCodedType => TimeCodedType.OnlyOffset;
 
     public event EventHandler<System.Windows.Media.ImageSource> NewFrame;
 
@@ -61,8 +60,8 @@ internal class LiveVideoRepository : ILiveVideoTrackRepository
     {
         TrackName = trackName;
         Shape = shape;
-        // Persisting captures gives read-write mode; otherwise the track stays write-only.
-        _mode = persist ? RepositoryMode.ReadWrite : RepositoryMode.WriteOnly;
+        // Persisting captures gives writable mode; otherwise the track stays preview-only.
+        _mode = persist ? RepositoryMode.Writable : RepositoryMode.PreviewOnly;
     }
 
     public bool CheckPayloadHash() { throw new NotSupportedException(); }

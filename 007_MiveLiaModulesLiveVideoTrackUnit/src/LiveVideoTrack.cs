@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using Brirotra;
 using Drarelix.Viper.Api;
-using MiveLia.Infrastructure.Api.FileSystem;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Track.Context;
 using MiveLia.Wpf.Utils;
@@ -193,7 +192,7 @@ public class LiveVideoTrack : IInterop, IAsyncDisposable
                 if (_timeline != null && _track != null && !_timeline.IsDisposing)
                 {
                     var newTrack = _timeline.ReplaceTrack(_track, _track.Name, _filePath, "videomp4",
-                        TimeCodedType.TimeCodeStart, new Shape(1), _fps);
+                        TimeCodedType.OnlyOffset, new Shape(1), _fps);
 
                     newTrack.ScanPayload();
                 }
