@@ -52,7 +52,7 @@ public class UnitLibraryService : IUnitLibraryService
         if (fileSystem is not null)
         {
             var result = await ViperDirectoryParsingUtil.ParseDirectoryAsync(
-                fileSystem, new FileSystemPath(""), true);
+                fileSystem, new FileSystemPath("/"), true);
             // Any unit or code file error rejects the whole library rather than returning a
             // partial one.
             if (!result.UnitFileLoadErrors.Any() && !result.CodeFileLoadErrors.Any())

@@ -23,7 +23,7 @@ public class GraphAppTests
         var session = Assert.Single(app.State.Documents.Entities.Values.OfType<Document.ViperSession>());
         var server = session.SessionInfo.LocalServerFilePath!.Value.Path;
         Assert.True(File.Exists(server));
-        Assert.Contains("scale(data_in, data_out, 4);", File.ReadAllText(server + ".c"));
+        Assert.Contains("scale_f32(data_in, data_out, 4, 2);", File.ReadAllText(server + ".c"));
     }
 
     [Fact]
@@ -55,7 +55,7 @@ public class GraphAppTests
         app.WaitFor(a => a.MainDocument.Unit.Nodes.Count == 6);
 
         var pasted = app.MainDocument.Unit;
-        Assert.Equal(2, pasted.Nodes.OfType<Node.Unit>().Count(n => n.UnitId == new UnitId("Demo.Scale")));
+        Assert.Equal(2, pasted.Nodes.OfType<Node.Unit>().Count(n => n.UnitId == new UnitId("Drarelix.Units.Math.Scale")));
         Assert.Equal(4, pasted.Connections.Count);
     }
 
@@ -64,14 +64,14 @@ public class GraphAppTests
     {
         using var app = new GraphApp();
         var main = Path.Combine(app.Directory, "Main.imunit");
-        File.WriteAllText(main, File.ReadAllText(main).Replace("unit=\"Demo.Scale\"", "unit=\"Demo.Missing\""));
+        File.WriteAllText(main, File.ReadAllText(main).Replace("Drarelix.Units.Math.Scale", "Drarelix.Units.Math.Missing"));
         app.Open();
 
         app.Send(new Message.ExecuteGraph());
         app.WaitFor(a => a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
 
         var error = app.Events.OfType<Event.ShowErrorDialogRequested>().Single().ErrorMessage;
-        Assert.Contains("Unable to find unit definition (Demo.Missing)", error);
+        Assert.Contains("Unable to find unit definition (Drarelix.Units.Math.Missing)", error);
         Assert.Empty(app.Commands.OfType<Command.CompileCCodeAsync>());
     }
 
@@ -79,8 +79,8 @@ public class GraphAppTests
     public void CThatFailsToCompileReportsGccsMessage()
     {
         using var app = new GraphApp();
-        var header = Path.Combine(app.Directory, "Scale", "scale.h");
-        File.WriteAllText(header, File.ReadAllText(header).Replace("2 * *(input++);", "2 * *(input++)"));
+        var main = Path.Combine(app.Directory, "Main.imunit");
+        File.WriteAllText(main, File.ReadAllText(main).Replace("Drarelix.Units.Math.Scale", "Demo.Broken"));
         app.Open();
 
         app.Send(new Message.ExecuteGraph());
