@@ -7,6 +7,7 @@ using Drarelix.Viper.Model.HardwareDevices;
 using Drarelix.Viper.NatrixAdapter.Api;
 using Drarelix.Viper.Object;
 using Drarelix.Viper.Services;
+using Drarelix.Viper.Services.Shell;
 using Drarelix.Viper.Services.Serialization;
 using System.Collections.Immutable;
 using System.Linq;
@@ -87,7 +88,7 @@ public class ViperAdapter : IViperAdapter
         var fakeProjectFilePath = CreateDummyFilePath(".improjv");
         var project = new Project(projectId, fakeProjectFilePath, projectDefinition, nodeLibrary, unitLibraries.ToImmutableArray(), units, projectUnits.ToImmutableDictionary(), projectUnitPaths.ToImmutableDictionary(), projectUnitIdsByPath.ToImmutableDictionary(), ImmutableDictionary<FileSystemPath, UnitFileState>.Empty, ImmutableDictionary<UnitId, CompoundUnitDocumentState>.Empty, null, false, false, false);
         var hardware = new Hardware(EntityCollection<Model.HardwareDevices.Boards.BoardId, Model.HardwareDevices.Boards.Board>.Empty, EntityCollection<Model.HardwareDevices.Cameras.CameraId, Model.HardwareDevices.Cameras.Camera>.Empty);
-        var codegenConfig = new CodeGenerationConfig.Api(platform, enableTimestampsApi, cPrefix, enableCmsis, false, TfLiteApi.Replaced, true, notes, new MetaWareOptions(string.Empty, 50, 1000, 256, 128000, false), MlCoretoolsOptions.Default, true);
+        var codegenConfig = new CodeGenerationConfig.Api(platform, enableTimestampsApi, cPrefix, enableCmsis, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, notes, new MetaWareOptions(string.Empty, 50, 1000, 256, 128000, false), MlCoretoolsOptions.Default, true);
         var result = await codegenService.GenerateCodeAsync(project, hardware, mainUnit, codegenConfig, outputFilenameWithoutExtension, new FileSystemPath(outputDirectory), null, cancellationToken);
         await codegenService.SaveCodeFilesAsync(new FileSystemPath(outputDirectory), outputFilenameWithoutExtension, result.CodeFiles);
     }
