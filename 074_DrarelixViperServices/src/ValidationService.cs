@@ -379,7 +379,7 @@ public class ValidationService(IBoardService BoardService) : IValidationService
         {
             if (unit.Nodes.Any(n =>
                 n.Info.IsEnabled
-                && (n is Node.ParameterInput || n is Node.ParameterOutput)))
+                && (n is Node.ParameterInput || n is Node.ParameterOutput || n is Node.ApiInput || n is Node.ApiOutput)))
             {
                 yield return unit;
             }

@@ -14,7 +14,7 @@ public class GraphAppTests
     {
         using var app = new GraphApp().Open();
         Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
-        Assert.NotNull(app.Project.LinkResults);
+        Assert.Empty(app.Project.LinkResults!.Contexts[new LinkedNodePath(new UnitId("Demo.Main"), null)].Errors.Entities);
 
         app.Send(new Message.ExecuteGraph());
         app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
@@ -24,6 +24,32 @@ public class GraphAppTests
         var server = session.SessionInfo.LocalServerFilePath!.Value.Path;
         Assert.True(File.Exists(server));
         Assert.Contains("scale_f32(data_in, data_out, 4, 2);", File.ReadAllText(server + ".c"));
+    }
+
+    [Fact]
+    public void GeneratedApiFilesBuildWithAProgramThatCallsThem()
+    {
+        using var app = new GraphApp().Open();
+
+        app.Send(new Message.GenerateSourceCode(), new Message.GenerateInCodeGenerationDialog());
+        app.WaitFor(a => a.Commands.OfType<Command.SaveCodeFilesAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+
+        var save = app.Commands.OfType<Command.SaveCodeFilesAsync>().Single();
+        var directory = save.OutputDirectory.Path;
+        File.WriteAllText(Path.Combine(directory, "run.c"), $$"""
+            #include <stdio.h>
+            #include "{{save.OutputFileName}}.h"
+            int main(void)
+            {
+                float input[4] = { 1, 2, 3, 4 }, output[4];
+                IMAI_init();
+                IMAI_compute(input, output);
+                printf("%g %g %g %g", output[0], output[1], output[2], output[3]);
+                return 0;
+            }
+            """);
+        Assert.Equal("", Run("gcc", $"-std=gnu99 -o run run.c {save.OutputFileName}.c", directory));
+        Assert.Equal("2 4 6 8", Run(Path.Combine(directory, "run"), "", directory));
     }
 
     [Fact]
@@ -66,6 +92,8 @@ public class GraphAppTests
         var main = Path.Combine(app.Directory, "Main.imunit");
         File.WriteAllText(main, File.ReadAllText(main).Replace("Drarelix.Units.Math.Scale", "Drarelix.Units.Math.Missing"));
         app.Open();
+        var linkError = Assert.Single(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+        Assert.Equal(new NodeId("node_1"), linkError.Key);
 
         app.Send(new Message.ExecuteGraph());
         app.WaitFor(a => a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
@@ -89,5 +117,18 @@ public class GraphAppTests
         var error = app.Events.OfType<Event.ShowErrorDialogRequested>().Single().ErrorMessage;
         Assert.Contains("C compilation failed", error);
         Assert.Contains("error: expected", error);
+    }
+
+    private static string Run(string file, string arguments, string directory)
+    {
+        using var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(file, arguments)
+        {
+            WorkingDirectory = directory,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        })!;
+        var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+        process.WaitForExit();
+        return output;
     }
 }
