@@ -81,8 +81,9 @@ public class CCompilationService : ICCompilationService
         var result = await process.WaitForExitAsync(cancellationToken);
         if (result.ExitCode != 0)
         {
-            lock (errors)
-                throw new Exception($"C compilation failed (exit code {result.ExitCode}):\n" + string.Join("\n", errors));
+            string message;
+            lock (errors) message = string.Join("\n", errors);
+            throw new Exception($"C compilation failed (exit code {result.ExitCode}):\n" + message);
         }
         return binaryPath;
     }

@@ -53,6 +53,10 @@ public class CodeGenerationService : ICodeGenerationService
             };
             var graph = LinkedGraph.DoLink(new UnitResolver(project, hardware), _boardService, unit, options);
             graph.ThrowIfError();
+            foreach (var (node, warning) in graph.Root.Warnings)
+            {
+                onMessage?.Invoke($"Node {node.Id.Id}: {warning}", false);
+            }
             cancellationToken.ThrowIfCancellationRequested();
 
             if (options.GenerateMainFunction)
