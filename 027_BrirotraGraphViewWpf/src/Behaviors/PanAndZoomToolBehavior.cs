@@ -1,5 +1,7 @@
 using Brirotra.GraphView.Api;
 using Brirotra.GraphView.Wpf.Internal.Extensions;
+using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -5,6 +5,8 @@ using System.Windows.Data;
 using Brirotra.GraphView.Api;
 using Brirotra.GraphView.Wpf.Internal.Extensions;
 using Brirotra.GraphView.Wpf.Panels;
+using Point = System.Windows.Point;
+using Size = System.Windows.Size;
 
 namespace Brirotra.GraphView.Wpf.Controls
 {

@@ -4,6 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Brirotra.GraphView.Api;
 using Brirotra.GraphView.Wpf.Internal.Extensions;
+using Point = System.Windows.Point;
+using Vector = System.Windows.Vector;
 
 namespace Brirotra.GraphView.Wpf.Controls
 {
