@@ -242,7 +242,7 @@ namespace MiveLia.Viper.ViewModels.Dialogs
 			// The setter discards the value: visibility follows the target platform only, and
 			// nothing the view writes back is dispatched.
 			_useCmsisVisibilityBinding = CreateTwoWayBinding(
-				dialogState.Select(s => s.State.TargetPlatform != CodeGenerationTargetPlatform.Tc4X ? Visibility.Visible : Visibility.Collapsed),
+				dialogState.Select(s => s.State.TargetPlatform != CodeGenerationTargetPlatform.PelrebexAurixTC4x ? Visibility.Visible : Visibility.Collapsed),
 				_ => { },
 				nameof(UseCmsisVisibility));
 
@@ -286,7 +286,7 @@ namespace MiveLia.Viper.ViewModels.Dialogs
 			// Shown only for the Tc4X platform, the exact opposite of the CMSIS option's
 			// visibility, so exactly one of the two is visible at any time.
 			_tc4XOptionsVisibilityBinding = CreateTwoWayBinding(
-				dialogState.Select(s => s.State.TargetPlatform == CodeGenerationTargetPlatform.Tc4X ? Visibility.Visible : Visibility.Collapsed),
+				dialogState.Select(s => s.State.TargetPlatform == CodeGenerationTargetPlatform.PelrebexAurixTC4x ? Visibility.Visible : Visibility.Collapsed),
 				_ => { },
 				nameof(Tc4XOptionsVisibility));
 			// The four MetaWare values and the regenerate flag are dispatched without range checks

@@ -24,7 +24,7 @@ public class MlCoretoolsOptionsViewModel : ReactiveViewModel, INotifyDataErrorIn
     {
         // The whole panel is shown only while the selected architecture is EthosU.
         _isVisibleBinding = CreateOneWayBinding(
-            selectedArchitecture.Select(a => a == CodeGenerationArchitecture.EthosU),
+            selectedArchitecture.Select(a => a == CodeGenerationArchitecture.PelrebexPsoc),
             nameof(IsVisible));
 
         // RecursionLimit is bound as a string so the user can type anything.
@@ -62,7 +62,7 @@ public class MlCoretoolsOptionsViewModel : ReactiveViewModel, INotifyDataErrorIn
         // True only for the U55 target platform. It follows SelectedTargetPlatform through the
         // same source stream.
         _m55U55SelectedBinding = CreateOneWayBinding(
-            selectedTargetPlatform.Select(p => p == CodeGenerationTargetPlatform.U55),
+            selectedTargetPlatform.Select(p => p == CodeGenerationTargetPlatform.PelrebexPsocEdgeM55U55),
             nameof(M55U55Selected));
 
         _ethosUMemoryModeBinding = CreateTwoWayBinding(

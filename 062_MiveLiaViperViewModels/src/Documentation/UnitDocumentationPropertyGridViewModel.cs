@@ -3,7 +3,6 @@ using System.Collections.Immutable;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reactive.Linq;
-using QuaneniaSoftware.Shell.Wpf;
 using GalnoZo.Embryo.Core;
 using GalnoZo.Embryo.ReactiveUI;
 using MiveLia.Modules.BackgroundTasks.Api;

@@ -48,7 +48,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid
             // the allowed types. It dispatches its own SetApiInputNodeValueType message.
             this.ValueType=AddChildViewModel(() => new ImValueTypeSelectionValueEditorViewModel(
                 node.Select(n => n.ValueType),
-                node.Select(n => n.ValidTypes),
+                node.Select(n => (IEnumerable<Drarelix.Viper.Object.ImValueType>)Enum.GetValues<Drarelix.Viper.Object.ImValueType>()),
                 v => dispatch(new Message.SetApiInputNodeValueType(key.NodeId, v))));
             // Frequency is the only validated property. GetFrequencyErrors supplies the errors
             // that the data-error interfaces below report.

@@ -15,7 +15,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid;
 /// Property-grid view model for an assert node. Inputs and tests are edited as collections; every
 /// change is sent as a message through dispatch and only comes back through the node observable.
 /// </summary>
-public class AssertNodePropertyGridViewModel : NodePropertyGridViewModel
+public partial class AssertNodePropertyGridViewModel : NodePropertyGridViewModel
 {
     public AssertNodePropertyGridViewModel(
         PropertyGridKey.Node key,

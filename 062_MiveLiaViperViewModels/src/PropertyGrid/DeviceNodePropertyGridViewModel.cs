@@ -14,7 +14,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid;
 /// Property panel for a device node, showing the device's display name and description plus its
 /// fixed inputs and the stream inputs and outputs the link context adds for this node.
 /// </summary>
-public class DeviceNodePropertyGridViewModel
+public partial class DeviceNodePropertyGridViewModel
     : NodePropertyGridViewModel
 {
     public DeviceNodePropertyGridViewModel(

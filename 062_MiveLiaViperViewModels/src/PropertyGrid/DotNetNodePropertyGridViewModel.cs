@@ -12,7 +12,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid;
 /// Property panel for a .NET code node, showing the unit's name and description and editors for its
 /// declared inputs and outputs.
 /// </summary>
-public class DotNetNodePropertyGridViewModel
+public partial class DotNetNodePropertyGridViewModel
     : NodePropertyGridViewModel
 {
     public DotNetNodePropertyGridViewModel(

@@ -8,6 +8,9 @@ public partial class EditableReactiveCollectionTypeConverter<T> : TypeConverter,
 {
     partial class EnumerablePropertyDescriptor : SimplePropertyDescriptor, ICollectionItemPropertyDescriptor
     {
+        private readonly EditableReactiveCollection<T> _collection;
+        private readonly object _item;
+
         /// <summary>
         /// Each item is named by its position, for example "[2]", and typed by its runtime class,
         /// so a null item cannot be passed here.

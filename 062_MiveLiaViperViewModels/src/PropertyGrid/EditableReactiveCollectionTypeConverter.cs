@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Reactive.Disposables;
 using QuaneniaSoftware.Windows.Controls.Grids.PropertyData;
-using MiveLia.Viper.ViewModels.Extensions;
 
 namespace MiveLia.Viper.ViewModels.PropertyGrid;
 

@@ -14,7 +14,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid;
 /// Property grid for an expression node: unit info, editable inputs, the expression text and the
 /// output connector.
 /// </summary>
-public class ExpressionNodePropertyGridViewModel : NodePropertyGridViewModel
+public partial class ExpressionNodePropertyGridViewModel : NodePropertyGridViewModel
 {
     private readonly IReactiveOneWayBinding<String> _unitName;
     private readonly IReactiveOneWayBinding<String> _unitDescription;
@@ -42,23 +42,23 @@ public class ExpressionNodePropertyGridViewModel : NodePropertyGridViewModel
         // Inputs follow the node's input ids; an existing editor is reused while its Id matches,
         // so edits in progress are not rebuilt on every node update.
         Inputs = BindEditableCollectionPropertyAsViewModels<ParameterId, EditableConnectorPropertyEditorViewModel>(
-            source: node.Select(n => n.Inputs.Ids),
-            createViewModelFromSource: createEditableInputConnectorPropertyEditor,
-            equals: (vm, id) => vm.Id == id,
-            onAdded: () =>
+            values: node.Select(n => n.Inputs.Ids),
+            create: createEditableInputConnectorPropertyEditor,
+            match: (vm, id) => vm.Id == id,
+            onAddItem: () =>
             {
                 // The add only dispatches a message; the new row appears once the node's Inputs
                 // change and flow back through the source.
                 dispatch(new Message.AddInputToExpressionNode(key.NodeId));
             },
-            canAdd: notIsReadOnly,
-            onRemoved: vm =>
+            canAddItem: notIsReadOnly,
+            onRemoveItem: vm =>
             {
                 // Removal is also driven by the model: the row goes away when the node no longer
                 // lists that id.
                 dispatch(new Message.RemoveInputFromExpressionNode(key.NodeId, vm.Id));
             },
-            canRemove: notIsReadOnly
+            canRemoveItem: notIsReadOnly, propertyName: nameof(Inputs)
         );
 
         // The output editor is recreated only when the output id changes.

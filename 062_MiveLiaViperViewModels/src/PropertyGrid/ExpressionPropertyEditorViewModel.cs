@@ -2,7 +2,6 @@ using System;
 using GalnoZo.Embryo.ReactiveUI;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using MiveLia.Viper.ViewModels.Core;
 
 namespace MiveLia.Viper.ViewModels.PropertyGrid;
 

@@ -4,8 +4,6 @@ using System.Reactive.Linq;
 using GalnoZo.Embryo.ReactiveUI;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using MiveLia.Viper.ViewModels.Core;
-using MiveLia.Viper.ViewModels.Extensions;
 
 namespace MiveLia.Viper.ViewModels.PropertyGrid;
 
@@ -15,7 +13,7 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid;
 /// </summary>
 public class ImageCollectionDocumentPropertyGridViewModel : PropertyGridViewModel
 {
-    private readonly IReactiveTwoWayBinding<Brirotra.FileSystemPath?> _targetFolder;
+    private readonly IReactiveTwoWayBinding<Brirotra.FileSystemPath> _targetFolder;
     private readonly IReactiveTwoWayBinding<String?> _fileNameTemplate;
     private readonly IReactiveTwoWayBinding<Boolean> _burstMode;
 
@@ -54,7 +52,7 @@ public class ImageCollectionDocumentPropertyGridViewModel : PropertyGridViewMode
     [Category("File")]
     [DisplayName("Target folder")]
     [Editor(typeof(BrowseFolderEditor), typeof(QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors.PropertyEditor))]
-    public Brirotra.FileSystemPath? TargetFolder
+    public Brirotra.FileSystemPath TargetFolder
     {
         get => _targetFolder.Value;
         set => _targetFolder.Value = value;

@@ -41,13 +41,13 @@ namespace MiveLia.Viper.ViewModels.PropertyGrid
         {
             // Unit name is one-way, so the grid shows it but offers no edit path for it.
             unit = CreateOneWayBinding(node.Select(n => n.UnitName), nameof(UnitName));
-            target = CreateTwoWayBinding(node.Select(n => n.TargetFolder), f => dispatch(new Message.SetActiveDocumentImageCollectionNodeParentFolder(key.NodeId, f)), nameof(TargetFolder));
-            template = CreateTwoWayBinding(node.Select(n => n.FileNameTemplate), s => dispatch(new Message.SetActiveDocumentImageCollectionNodeFileNameTemplate(key.NodeId, s)), nameof(FileNameTemplate));
-            burst = CreateTwoWayBinding(node.Select(n => n.BurstMode), b => dispatch(new Message.SetActiveDocumentImageCollectionNodCameraBurstMode(key.NodeId, b)), nameof(BurstMode));
+            target = CreateTwoWayBinding(node.Select(n => n.TargetFolder), f => dispatch(new Message.SetActiveDocumentImageCollectionNodeParentFolder(key.NodeId, f, true)), nameof(TargetFolder));
+            template = CreateTwoWayBinding(node.Select(n => n.FileNameTemplate), s => dispatch(new Message.SetActiveDocumentImageCollectionNodeFileNameTemplate(key.NodeId, s, true)), nameof(FileNameTemplate));
+            burst = CreateTwoWayBinding(node.Select(n => n.BurstMode), b => dispatch(new Message.SetActiveDocumentImageCollectionNodCameraBurstMode(key.NodeId, b, true)), nameof(BurstMode));
 
             // File type is built as a child view model so its lifetime is tied to this panel.
             FileType = AddChildViewModel(() =>
-                EnumComboBoxEditorViewModel.Create(node.Select(n => n.FileType), t => dispatch(new Message.SetActiveDocumentImageCollectionNodeFileType(key.NodeId, t))));
+                EnumComboBoxEditorViewModel.Create(node.Select(n => n.FileType), t => dispatch(new Message.SetActiveDocumentImageCollectionNodeFileType(key.NodeId, t, true))));
             // Camera editors come from factories rather than the node stream.
             CameraSelection = AddChildViewModel(createCameraSelectionEditorViewModel);
             CameraSettings = AddChildViewModel(createCameraSettingsEditorViewModel);

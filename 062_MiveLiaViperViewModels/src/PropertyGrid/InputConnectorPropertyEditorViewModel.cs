@@ -1,7 +1,6 @@
 using System;
 using System.Reactive.Linq;
 using QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors;
-using QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors.Metadata;
 using QuaneniaSoftware.Windows.Controls.Grids.PropertyData;
 using Brirotra;
 using Drarelix.Viper.Core;
@@ -11,7 +10,6 @@ using GalnoZo.Embryo.ReactiveUI;
 using Prism.Commands;
 using PropertiesToolModels = MiveLia.Modules.PropertiesTool.Api;
 using Prism.Events;
-using MiveLia.Viper.ViewModels.Graph.Links;
 using System.Windows.Input;
 
 namespace MiveLia.Viper.ViewModels.PropertyGrid

@@ -87,9 +87,9 @@ public abstract class NodePropertyGridViewModel : PropertyGridViewModel, IDynami
         model.SetSortOrder(GetSortOrder(model));
 
         // Collection and expandable-object fields start expanded so their children show at once.
-        if (model.Converter is ICollectionTypeConverter)
+        if (model.PropertyDescriptor?.Converter is ICollectionTypeConverter)
             model.IsExpanded = true;
-        if (model.Converter is ExpandableObjectConverter)
+        if (model.PropertyDescriptor?.Converter is ExpandableObjectConverter)
             model.IsExpanded = true;
     }
     
@@ -109,10 +109,10 @@ public abstract class NodePropertyGridViewModel : PropertyGridViewModel, IDynami
         if (model.PropertyDescriptor?.PropertyType.GetInterface(nameof(IReactiveViewModel)) != null)
             return false;
         
-        if (model.Converter is ICollectionTypeConverter)
+        if (model.PropertyDescriptor?.Converter is ICollectionTypeConverter)
             return false;
         
-        if (model.Converter is ExpandableObjectConverter)
+        if (model.PropertyDescriptor?.Converter is ExpandableObjectConverter)
             return false;
         
         return null;

@@ -8,6 +8,9 @@ public partial class ReactiveCollectionTypeConverter<T> : TypeConverter, ICollec
 {
     partial class EnumerablePropertyDescriptor : SimplePropertyDescriptor, ICollectionItemPropertyDescriptor
     {
+        private readonly ReactiveCollection<T> _collection;
+        private readonly object _item;
+
         /// <summary>
         /// Items are named "[index]" after their position and typed by their runtime class.
         /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Reactive.Linq;
 using Brirotra;
-using QuaneniaSoftware.Shell.Wpf;
 using GalnoZo.Embryo.Core;
 using GalnoZo.Embryo.ReactiveUI;
 using MiveLia.Viper.ViewModels.Documentation.Description;

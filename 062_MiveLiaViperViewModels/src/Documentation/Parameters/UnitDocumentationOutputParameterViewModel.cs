@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Reactive.Linq;
-using QuaneniaSoftware.Shell.Wpf;
 using GalnoZo.Embryo.ReactiveUI;
 using Drarelix.Viper.Model;
 

@@ -4,8 +4,6 @@ using Brirotra;
 using Brirotra.GraphView.Api;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
-using MiveLia.Viper.Core;
-using MiveLia.Viper.ViewModels.Assets;
 using MiveLia.Viper.ViewModels.Tools;
 using System.IO;
 using System.Reactive.Linq;
@@ -122,7 +120,7 @@ namespace MiveLia.Viper.ViewModels.Graph.Handlers {
                 .Add(new ParameterId("file_path"), filepath.Path);
 
             // The node is named after the file without its extension, so data/b.csv gives b.
-            return new NodeTemplate.Unit(name: Path.GetFileNameWithoutExtension(filepath.Path), unitId.Value, parameters);
+            return new NodeTemplate.Unit(DisplayName: Path.GetFileNameWithoutExtension(filepath.Path), unitId.Value, parameters);
         }
     }
 }

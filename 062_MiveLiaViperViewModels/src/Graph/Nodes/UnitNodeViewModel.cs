@@ -45,7 +45,7 @@ public class UnitNodeViewModel : NodeViewModel
 
         // Only composite units can be unwrapped. The same stream drives both the property and the
         // command's enabled state.
-        IObservable<bool> canUnwrapMethodCanExecute = unitContext.Select(u => u.Type == Drarelix.Viper.Model.UnitType.Composite);
+        IObservable<bool> canUnwrapMethodCanExecute = unitContext.Select(u => u.Type == Drarelix.Viper.Model.UnitType.Compound);
         canUnwrap = CreateOneWayBinding(canUnwrapMethodCanExecute, nameof(CanUnwrap));
         UnwrapNodeCommand = BindCommand(() => dispatch(new Message.UnwrapNode(id)),
             canUnwrapMethodCanExecute);
@@ -91,8 +91,8 @@ public class UnitNodeViewModel : NodeViewModel
         UnitContextMenuItems = BindListAsViewModels(
             unitContext.SelectNotNullDistinct(u => u?.Info.UiEvents?.NodeContextMenuItems),
             item => new ReactiveCommandMenuItemViewModel(
-                Observable.Return(item.DisplayName),
-                executeMethod: () => dispatch(new Message.ExecuteNodeContextMenuCommand(id, item.Command)),
+                Observable.Return(item.DisplayName), null, null,
+                onExecute: () => dispatch(new Message.ExecuteNodeContextMenuCommand(id, item.Command)),
                 canExecute: item.Command.CanExecuteMethodName != null
                     ? nodeContext.Select(c => c.ExecutableUiCommands.Contains(item.Command))
                     : Observable.Return(true)),

@@ -11,7 +11,7 @@ public class BooleanConnectorValueEditorViewModel : ConnectorValueEditorViewMode
 {
     private readonly IReactiveTwoWayBinding<bool> _valueBinding;
 
-    public BooleanConnectorValueEditorViewModel(ConnectorId connectorId, IObservable<bool> value, Action<Message> dispatch) : base(ParameterValueType.Bool)
+    public BooleanConnectorValueEditorViewModel(ConnectorId connectorId, IObservable<bool> value, Action<Message> dispatch) : base(ParameterValueType.Boolean)
     {
         _valueBinding = CreateTwoWayBinding(
             value,

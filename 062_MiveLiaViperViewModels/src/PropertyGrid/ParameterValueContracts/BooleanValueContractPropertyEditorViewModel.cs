@@ -21,7 +21,7 @@ public partial class BooleanValueContractPropertyEditorViewModel : ParameterValu
         // Setting the default dispatches a boolean contract built from the new value alone.
         this.@default = CreateTwoWayBinding(
             contract.Select(c => c.DefaultValue),
-            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Boolean(v))),
+            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Boolean(v, null))),
             nameof(Default));
 
         // The allowed-values list is bound only when Options is non-null. Its editing commands are

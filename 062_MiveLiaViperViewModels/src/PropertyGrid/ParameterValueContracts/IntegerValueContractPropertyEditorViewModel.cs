@@ -25,18 +25,18 @@ public partial class IntegerValueContractPropertyEditorViewModel : ParameterValu
         // min 0 and max 10, setting the default to 5 dispatches Integer(5, 0, 10).
         defaultValue = CreateTwoWayBinding(
             contract.Select(c => c.DefaultValue),
-            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Integer(v, Minimum, Maximum))),
+            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Integer(v, Minimum, Maximum, null))),
             nameof(DefaultValue));
 
         // A null minimum or maximum is passed through unchanged into the contract.
         minimum = CreateTwoWayBinding(
             contract.Select(c => c.MinValue),
-            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Integer(DefaultValue, v, Maximum))),
+            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Integer(DefaultValue, v, Maximum, null))),
             nameof(Minimum));
 
         maximum = CreateTwoWayBinding(
             contract.Select(c => c.MaxValue),
-            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Integer(DefaultValue, Minimum, v))),
+            v => dispatch(new Message.SetInputNodeValueContract(nodeId, new ParameterValueContract.Integer(DefaultValue, Minimum, v, null))),
             nameof(Maximum));
 
         // Only the editing commands depend on isReadOnly; the values shown still update while the

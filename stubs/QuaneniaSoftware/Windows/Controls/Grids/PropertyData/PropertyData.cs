@@ -65,7 +65,7 @@ namespace QuaneniaSoftware.Windows.Controls.Grids.PropertyData
         protected void NotifyPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
 
-    public class CategoryModel : DataModelBase, ICategoryModel
+    public partial class CategoryModel : DataModelBase, ICategoryModel
     {
         private readonly string _name;
 
