@@ -4,7 +4,6 @@ using MiveLia.Viper.ViewModels.Graph.Nodes;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
 using static Drarelix.Viper.Model.Node;
-using Drarelix.Viper.Model.Parameter;
 using System;
 using System.Collections.Immutable;
 using System.Linq;
@@ -30,7 +29,7 @@ namespace MiveLia.Viper.App
 		{
 			// Node-scoped stream: it emits only while the node is found and only when its context
 			// changes, so every view model below sees a non-null context.
-			var nodeContext = documentContext.SelectNotNullDistinct(c => c.FindNode(nodeId));
+			var nodeContext = documentContext.SelectNotNullDistinct(c => c.GetNodeContext(nodeId));
 			// Each kind gets its typed node stream; the cast yields null for a mismatched node and
 			// SelectNotNullDistinct drops it. An unknown kind throws.
 			return nodeType switch
@@ -49,7 +48,7 @@ namespace MiveLia.Viper.App
 				NodeType.LabelList => new LabelListNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as LabelList), cy),
 				NodeType.ImageCollection => new ImageCollectionNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ImageCollection), cy),
 				NodeType.Constant => new ConstantNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Constant), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.Device => new DeviceNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Device), ConfigInputParameterIds(nodeId, nodeContext), StreamInputParameterIds(nodeId, nodeContext), nodeContext.SelectNotNullDistinct(c => c.Unit.OutputParameters.Ids), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
+				NodeType.Device => new DeviceNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Device), ConfigInputParameterIds(nodeId, nodeContext), StreamInputParameterIds(nodeId, nodeContext), nodeContext.SelectNotNullDistinct(c => c.Node.FindOutputs(c.Project, c.LinkContext?.LinkedNodePath).Select(o => o.Id).ToImmutableList()), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
 				_ => throw new ArgumentException()
 			};
 		}
@@ -62,7 +61,7 @@ namespace MiveLia.Viper.App
 		{
 			return nodeContext.SelectNotNullDistinct(c => c.Node switch
 			{
-				Device d => d.StreamInputParameters.Keys,
+				Device => ImmutableList<ParameterId>.Empty,
 				_ => default
 			});
 		}
@@ -76,7 +75,7 @@ namespace MiveLia.Viper.App
 		{
 			return nodeContext.SelectNotNullDistinct(c => c.Node switch
 			{
-				Device d => d.ConfigInputParameters.Ids.Select(id => InputParameter.ParameterId.Create(id.Value, nodeId)).ToImmutableList().AddRange(d.StreamInputParameters.Keys),
+				Device => c.Device?.Inputs.Ids.ToImmutableList(),
 				_ => default
 			});
 		}
@@ -86,7 +85,7 @@ namespace MiveLia.Viper.App
 			var id = new ConnectorId(nodeId, parameterId);
 			// A missing input yields a placeholder of type Never named after the parameter, so the
 			// connector always has an input to bind; hasInput reports whether it is real.
-			var input = nodeContext.SelectDistinct(c => c.FindInput(parameterId) ?? InputParameter.Create(ParameterValueType.Never, parameterId.Name));
+			var input = nodeContext.SelectDistinct(c => c.FindInput(parameterId) ?? InputParameter.Create(ParameterValueType.Unknown, parameterId.Name, parameterId.Name));
 			var hasInput = nodeContext.Select(c => c.FindInput(parameterId) != null);
 			var isConnected = nodeContext.Select(c => c.ConnectedInputParameterIds.Contains(parameterId));
 			// An override counts only when it differs from the default of the effective contract:
@@ -117,7 +116,7 @@ namespace MiveLia.Viper.App
 			var id = new ConnectorId(nodeId, parameterId);
 			// As with inputs, a missing output becomes a Never-typed placeholder and hasOutput
 			// tells the two apart.
-			var output = nodeContext.SelectDistinct(c => c.FindOutput(parameterId) ?? OutputParameter.Create(ParameterValueType.Never, parameterId.Name));
+			var output = nodeContext.SelectDistinct(c => c.FindOutput(parameterId) ?? OutputParameter.Create(ParameterValueType.Unknown, parameterId.Name, parameterId.Name));
 			var isConnected = nodeContext.Select(c => c.ConnectedOutputParameterIds.Contains(parameterId));
 			var hasOutput = nodeContext.Select(c => c.FindOutput(parameterId) is not null);
 			return new OutputConnectorViewModel(id, output, isConnected, hasOutput);
@@ -129,13 +128,13 @@ namespace MiveLia.Viper.App
 		/// </summary>
 		private ConnectionViewModel CreateConnectionViewModel(IObservable<CompoundUnitDocumentContext> documentContext, IObservable<ConnectionCollection> connections, ConnectionId connectionId)
 		{
-			var connection = connections.SelectNotNullDistinct(c => c.TryGet(connectionId));
-			var isSelected = documentContext.Select(c => c.IsSelected(connectionId));
-			var valueType = documentContext.Select(c => c.GetType(connectionId));
+			var connection = connections.SelectNotNullDistinct(c => c.FindConnection(connectionId));
+			var isSelected = documentContext.Select(c => c.State.SelectedConnectionIds.Contains(connectionId));
+			var valueType = documentContext.Select(c => c.State.Unit.Connections.FindConnection(connectionId) is { } k && c.GetNodeContext(k.SourceNodeId)?.FindOutput(k.SourceParameterId) is { } o ? o.ValueType : ParameterValueType.Unknown);
 			// The style re-derives only when the link context changes, not on every document
 			// update.
-			var style = documentContext.SelectDistinct(c => c.LinkContext).Select(c => c.GetValueTypeDescriptionName(connectionId));
-			var canSelect = documentContext.Select(c => c.CanSelect(connectionId));
+			var style = documentContext.SelectDistinct(c => c.LinkContext).Select(c => c?.ConnectionValues.GetValueOrDefault(connectionId)?.GetType().Name);
+			var canSelect = documentContext.Select(c => c.State.Unit.Connections.FindConnection(connectionId) is not null);
 			var canDeleteSelection = documentContext.Select(d => d.State.CanDeleteSelection);
 			return new ConnectionViewModel(connectionId, connection, isSelected, canSelect, valueType, style, canDeleteSelection, cy);
 		}

@@ -216,7 +216,7 @@ namespace MiveLia.Viper.App
             new(cw.Select(s => s.Hardware.Cameras.Entities.Values.ToImmutableList()),
                 cw.Select(s => s.GetImageCollectionNodeSelectedCamera(nodeKey.DocumentId, nodeKey.NodeId)),
                 c => cy(new Message.SetCompoundUnitDocumentImageCollectionSelectedCamera(nodeKey.DocumentId,
-                    nodeKey.NodeId, c?.Id)),
+                    nodeKey.NodeId, c?.Id, true)),
                 cy);
 
 
@@ -231,7 +231,7 @@ namespace MiveLia.Viper.App
                     ?.AvailableSettings ?? []),
                 node.Select(n => n.SelectedCameraSettings),
                 s => cy(new Message.SetCompoundUnitDocumentImageCollectionCameraSettings(nodeKey.DocumentId,
-                    nodeKey.NodeId, s)));
+                    nodeKey.NodeId, s, true)));
 
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.IO;
 using Brirotra;
 using MiveLia.Viper.ViewModels.PropertyGrid;
 using MiveLia.Viper.ViewModels.PropertyGrid.ConnectorValueEditors;
@@ -121,10 +122,10 @@ public partial class ViewModelFactory
         ConnectorId connectorId)
         => inputParameter.ValueType switch
         {
-            >= ParameterValueType.FirstCategoryValue and <= ParameterValueType.LastCategoryValue 
+            ParameterValueType.Integer 
                 => CreateIntegerConnectorValueEditorViewModel(nodeContext, connectorId, inputParameter),
 
-            >= ParameterValueType.FirstFloatingPointValue and <= ParameterValueType.LastFloatingPointValue 
+            ParameterValueType.Real 
                 => CreateRealConnectorValueEditorViewModel(nodeContext, connectorId, inputParameter),
 
             ParameterValueType.Boolean => CreateBooleanConnectorValueEditorViewModel(nodeContext, connectorId, inputParameter),
@@ -316,7 +317,7 @@ public partial class ViewModelFactory
         => new(
             cw.Select(s => s.Hardware.Cameras.Entities.Values.ToImmutableList()),
             cw.Select(s => s.GetImageCollectionDocumentSelectedCamera(imageCollectionKey.DocumentId)),
-            c => cy(new Message.SetImageCollectionNodeSelectedCamera(imageCollectionKey.DocumentId, c?.Id, acceptDefaultSettings: true)),
+            c => cy(new Message.SetImageCollectionNodeSelectedCamera(imageCollectionKey.DocumentId, c?.Id, UpdateParentDocument: true)),
             cy);
 
     /// <summary>
@@ -329,7 +330,7 @@ public partial class ViewModelFactory
         => new(
             cw.Select(s => s.GetImageCollectionDocumentSelectedCamera(imageCollectionKey.DocumentId)?.AvailableSettings ?? ImmutableList<CameraSettings>.Empty),
             node.Select(n => n.SelectedCameraSettings),
-            s => cy(new Message.SetImageCollectionNodeSelectedCameraSettings(imageCollectionKey.DocumentId, s, acceptDefaultSettings: true)));
+            s => cy(new Message.SetImageCollectionNodeSelectedCameraSettings(imageCollectionKey.DocumentId, s, UpdateParentDocument: true)));
 
     public ViperProjectShellViewModel CreateViperProjectShellViewModel(FileSystemPath projectDirectory)
     {

@@ -18,30 +18,30 @@ namespace MiveLia.Viper.App
     {
         public UnitFileShellViewModel CreateUnitFileShellViewModel(FileSystemPath path)
         {
-            var projectObservable = this.cw.SelectDistinct(s => s.Project);
+            // The project that holds the unit file; its state flags are read by path.
+            var projectObservable = this.cw.SelectNotNullDistinct(s => s.FindProjectContainingPath(path));
             // The unit is pushed on only when it differs from the previous one, not on every
             // project change.
-            var unitObservable = projectObservable.SelectDistinct(p => p.Unit);
+            var unitObservable = projectObservable.SelectNotNullDistinct(p => p.FindProjectUnit(path));
 
-            // These follow every project change, including repeats of the same value.
-            var title = projectObservable.Select(p => p.Name);
-            var projectLocked = projectObservable.Select(p => p.IsLocked);
-            var isUnitRunning = projectObservable.Select(p => p.IsUnitRunning);
-            var isCompileAndDeployRunning = projectObservable.Select(p => p.IsCompileAndDeployRunning);
-            var wasCompileAndDeploySuccessfull = projectObservable.Select(p => p.WasCompileAndDeploySuccessfull);
-            var isExecuteRunning = projectObservable.Select(p => p.IsExecuteRunning);
-            var wasExecuteSuccessfull = projectObservable.Select(p => p.WasExecuteSuccessfull);
+            var loadError = projectObservable.Select(p => (p.ProjectUnitFileStates.GetValueOrDefault(path) as UnitFileState.LoadError)?.Message);
+            var isEntryPoint = projectObservable.Select(p => p.IsUnitEntryPoint(path));
+            var isUnused = projectObservable.Select(p => p.IsUnitUnused(path));
+            var hasValidationErrors = projectObservable.Select(p => p.DoesUnitHaveErrors(path));
+            var canStart = projectObservable.Select(p => p.CanStartUnit(path));
+            var isModified = projectObservable.Select(p => p.IsUnitModified(path));
+            var isDuplicate = projectObservable.Select(p => p.DoesUnitHaveDuplicateId(path));
 
             return new UnitFileShellViewModel(
                 path,
                 unitObservable,
-                title,
-                projectLocked,
-                isUnitRunning,
-                isCompileAndDeployRunning,
-                wasCompileAndDeploySuccessfull,
-                isExecuteRunning,
-                wasExecuteSuccessfull,
+                loadError,
+                isEntryPoint,
+                isUnused,
+                hasValidationErrors,
+                canStart,
+                isModified,
+                isDuplicate,
                 this.cy);
         }
 
@@ -66,17 +66,17 @@ namespace MiveLia.Viper.App
                 // Q format splits the word width: one integer bit plus Shifted, and the rest are
                 // fraction bits, so Q8 with Shifted 3 shows "Q4.3", Q8 with Shifted 0 shows
                 // "Q1.7".
-                case ImValueType.Q8: info += $" (Q{1+tensor.Shifted}.{7-tensor.Shifted})"; break;
-                case ImValueType.Q16: info += $" (Q{1+tensor.Shifted}.{15-tensor.Shifted})"; break;
-                case ImValueType.Q32: info += $" (Q{1+tensor.Shifted}.{31-tensor.Shifted})"; break;
+                case ImValueType.Q7: info += $" (Q{1+tensor.Shifted}.{7-tensor.Shifted})"; break;
+                case ImValueType.Q15: info += $" (Q{1+tensor.Shifted}.{15-tensor.Shifted})"; break;
+                case ImValueType.Q31: info += $" (Q{1+tensor.Shifted}.{31-tensor.Shifted})"; break;
                 // Shows the reciprocal of Scale, with a missing Scale counted as 1, so Scale 0.25
                 // prints "Scale=4" and null prints "Scale=1".
                 case ImValueType.D8: info += $" (D8 Scale={1f/(float)(tensor.Scale ?? 1d)} Offset={tensor.Offset})"; break;
                 case ImValueType.D16: info += $" (D16 Scale={1f/(float)(tensor.Scale ?? 1d)} Offset={tensor.Offset})"; break;
                 case ImValueType.D32: info += $" (D32 Scale={1f/(float)(tensor.Scale ?? 1d)} Offset={tensor.Offset})"; break;
-                // Float32 and Void add no suffix; any other type falls to its short name.
+                // Float32 and None add no suffix; any other type falls to its short name.
                 case ImValueType.Float32: break;
-                case ImValueType.Void: break;
+                case ImValueType.None: break;
                 default: info += $" ({tensor.Type.GetShortName()})"; break;
             }
 

@@ -26,8 +26,7 @@ public partial class ViewModelFactory
         // document context stream.
         Func<NodeViewModel> createNodeViewModel = () => CreateNodeViewModel(compoundUnitDocumentContext, nodeKey.NodeId, nodeKey.NodeType);
 
-        // The key's NodeType picks the grid; the two debug-buffer node types throw
-        // NotImplementedException and an unknown value throws ArgumentException.
+        // The key's NodeType picks the grid; an unknown value throws ArgumentException.
         return nodeKey.NodeType switch
         {
             NodeType.ApiInput => CreateApiInputNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
@@ -35,8 +34,6 @@ public partial class ViewModelFactory
             NodeType.Expression => CreateExpressionNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
             NodeType.Assert => CreateAssertNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
             NodeType.Kernel => CreateKernelNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
-            NodeType.ReadKernelDebugBufferElement => throw new NotImplementedException(),
-            NodeType.WriteKernelDebugBufferElement => throw new NotImplementedException(),
             NodeType.Unit => CreateUnitNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
             NodeType.DotNet => CreateDotNetNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
             NodeType.ParameterInput => CreateParameterInputNodePropertyGridViewModel(nodeContext, createNodeViewModel, nodeKey),
@@ -81,6 +78,31 @@ public partial class ViewModelFactory
             parameterId => CreateEditableInputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId, inputParameterIds),
             parameterId => CreateEditableOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId, outputParameterIds),
             createNodeViewModel,
+            cy);
+    }
+
+    /// <summary>
+    /// The constant's value is edited through its output connector; its type may change only
+    /// while the node is editable and its output is not connected.
+    /// </summary>
+    private ConstantNodePropertyGridViewModel CreateConstantNodePropertyGridViewModel(
+        IObservable<NodeContext> nodeContext,
+        Func<NodeViewModel> createNodeViewModel,
+        PropertyGridKey.Node nodeKey)
+    {
+        var node = nodeContext.SelectNotNullDistinct(c => c.Node as Node.Constant);
+        var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
+        var canChangeType = nodeContext.Select(c => !c.IsReadOnly && c.ConnectedOutputParameterIds.Count == 0);
+        var validTypes = Observable.Return<IEnumerable<ParameterValueType>>(Enum.GetValues<ParameterValueType>());
+
+        return new ConstantNodePropertyGridViewModel(
+            nodeKey,
+            node,
+            isReadOnly,
+            canChangeType,
+            validTypes,
+            createNodeViewModel,
+            parameterId => CreateEditableOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
             cy);
     }
 

@@ -14,17 +14,18 @@ using static Drarelix.Viper.Model.Unit;
 namespace MiveLia.Viper.App;
 
 public partial class ViewModelFactory
+	// The state and event streams and the dispatch callback, set once by the constructor.
 {
-	private IObservable<State> states;
+	private IObservable<State> cw;
 
-	private IObservable<Event> events;
+	private IObservable<Event> cx;
 
-	private Action<Message> dispatch;
+	private Action<Message> cy;
 
 	public MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel CreateCodeGenerationDialogViewModel()
 	{
 
-		var dialogState = states.SelectNotNullDistinct(s => s.CodeGenerationDialogState);
+		var dialogState = cw.SelectNotNullDistinct(s => s.CodeGenerationDialogState);
 		Func<NodeId, MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel> createNodeItem = delegate(NodeId nodeId)
 		{
 			// SelectNotNull drops states where the node is missing, so the display name holds its
@@ -61,7 +62,7 @@ public partial class ViewModelFactory
 			var nodeAvailable2 = dialogState.SelectDistinct((Drarelix.Viper.Model.CodeGenerationDialogState s) => s.AvailableOutputCandidateNodes.Single((CodeGenerationOutputCandidateNode x) => x.OutputNodeId == nodeId).Available);
 			return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel(nodeId, second, nodeName2, nodeAvailable2);
 		};
-		return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel(dialogState, states.Select((State s) => s.ExperimentalFeaturesEnabled), dispatch, createNodeItem, createOutputCandidateNodeItem);
+		return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel(dialogState, cw.Select((State s) => s.ExperimentalFeaturesEnabled), cy, createNodeItem, createOutputCandidateNodeItem);
 	}
 
 	public CompoundUnitDocumentViewModel CreateCompoundUnitDocumentViewModel(DocumentId documentId)
@@ -69,8 +70,8 @@ public partial class ViewModelFactory
 
 		// Every child view model below shares this one stream, so all of them see the same
 		// document context per state change.
-		var documentContext = states.SelectNotNullDistinct(s => s.GetCompoundUnitDocumentContext(documentId));
-		var hasUnsavedChanges = states.SelectNotNullDistinct(delegate(State s)
+		var documentContext = cw.SelectNotNullDistinct(s => s.GetCompoundUnitDocumentContext(documentId));
+		var hasUnsavedChanges = cw.SelectNotNullDistinct(delegate(State s)
 		{
 			if (s.Documents.Entities.GetValueOrDefault(documentId) is Document.CompoundUnit compoundUnit)
 			{
@@ -79,7 +80,7 @@ public partial class ViewModelFactory
 			return (Document.CompoundUnit?)null;
 		}).Select((Document.CompoundUnit d) => d.DeletedState?.IsModified);
 
-		return new CompoundUnitDocumentViewModel(documentId, documentContext, hasUnsavedChanges, () => CreateCompoundUnitGraphViewModel(documentId, documentContext), () => CreateUnitUsageTreeViewModel(documentContext), (NodeId nodeId) => CreateErrorNodeMenuItemViewModel(nodeId, documentContext), dispatch);
+		return new CompoundUnitDocumentViewModel(documentId, documentContext, hasUnsavedChanges, () => CreateCompoundUnitGraphViewModel(documentId, documentContext), () => CreateUnitUsageTreeViewModel(documentContext), (NodeId nodeId) => CreateErrorNodeMenuItemViewModel(nodeId, documentContext), cy);
 	}
 
 	private CompoundUnitGraphViewModel CreateCompoundUnitGraphViewModel(DocumentId documentId, IObservable<CompoundUnitDocumentContext> documentContext)
@@ -89,7 +90,7 @@ public partial class ViewModelFactory
 		var ctx = documentContext.SelectDistinct((CompoundUnitDocumentContext c) => c.State);
 		var projectFolder = documentContext.Select((CompoundUnitDocumentContext c) => c.Project.FilePath.ParentPath.Value);
 		var connections = compound.SelectDistinct((Compound u) => u.Connections);
-		return new CompoundUnitGraphViewModel(documentId, compound, ctx, projectFolder, events, (NodeId id, NodeType type) => CreateNodeViewModel(documentContext, id, type), (ConnectionId id) => CreateConnectionViewModel(documentContext, connections, id), dispatch);
+		return new CompoundUnitGraphViewModel(documentId, compound, ctx, projectFolder, cx, (NodeId id, NodeType type) => CreateNodeViewModel(documentContext, id, type), (ConnectionId id) => CreateConnectionViewModel(documentContext, connections, id), cy);
 	}
 
 	private UnitUsageTreeViewModel CreateUnitUsageTreeViewModel(IObservable<CompoundUnitDocumentContext> documentContext)
@@ -102,7 +103,7 @@ public partial class ViewModelFactory
 		var selectedPath = documentContext.Select((CompoundUnitDocumentContext d) => d.State.LinkedNodePath);
 
 		var pathDisplayName = documentContext.Select((CompoundUnitDocumentContext d) => GetPathDisplayName(d.State.LinkedNodePath, d.UnitContextTree));
-		var unitName = documentContext.Select((CompoundUnitDocumentContext d) => d.UnitContextTree.UnitName);
+		var unitName = documentContext.Select((CompoundUnitDocumentContext d) => d.Project.GetUnitDisplayName(d.State.Unit.Id));
 		return new UnitUsageTreeViewModel(rootPaths, pathDisplayName, unitName, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath));
 	}
 
@@ -150,7 +151,7 @@ public partial class ViewModelFactory
 		var observable = selectedPath.Select((LinkedNodePath? p) => p == path);
 		// Children reuse the same context tree and selection streams, keeping the whole subtree
 		// tied to one document.
-		return new UnitUsageTreeItemViewModel(path, item, observable, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath), dispatch);
+		return new UnitUsageTreeItemViewModel(path, item, observable, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath), cy);
 	}
 
 	private MenuItemViewModelBase CreateErrorNodeMenuItemViewModel(NodeId nodeId, IObservable<CompoundUnitDocumentContext> context)
@@ -172,7 +173,7 @@ public partial class ViewModelFactory
 		}), "IconsExtra/LogError_Color_24x.png", null, delegate
 		{
 			// Only the node id is sent; the node is looked up again when the message is handled.
-			dispatch(new Message.FocusNode(nodeId));
+			cy(new Message.FocusNode(nodeId));
 		}, null);
 	}
 }
