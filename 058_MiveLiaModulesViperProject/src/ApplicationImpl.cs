@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Brirotra;
-using MiveLia.Modules.ExternalTools.Api.Services;
+using static MiveLia.Modules.ExternalTools.Api.Services;
 using Drarelix.Viper.Model;
 using MiveLia.Modules.ViperProject.Properties;
 using MiveLia.Wpf.Utils;

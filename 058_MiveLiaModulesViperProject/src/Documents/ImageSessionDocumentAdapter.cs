@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using QuaneniaSoftware.Windows.Extensions;
 using GalnoZo.Embryo.ReactiveUI;
 using MiveLia.Modules.ImageSession.Api;
 using MiveLia.Shell.Api.Document;

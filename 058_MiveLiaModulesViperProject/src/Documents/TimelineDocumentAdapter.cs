@@ -15,6 +15,7 @@ using MiveLia.Viper.ViewModels.Documents;
 using MiveLia.Wpf.Controls;
 using MiveLia.Wpf.Utils;
 using Drarelix.Viper.Infrastructure.Api.Process;
+using Drarelix.Viper.Model;
 using Prism.Ioc;
 using MiveLia.Modules.SolutionExplorer.Api;
 

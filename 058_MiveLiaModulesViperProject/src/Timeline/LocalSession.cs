@@ -1,15 +1,11 @@
 using Brirotra;
 using Drarelix.Viper.Infrastructure;
 using Drarelix.Viper.Infrastructure.Api.Process;
-using Drarelix.Viper.Infrastructure.Api.Result;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Model.Project;
-using Drarelix.Viper.NatrixAdapter.Api;
-using Drarelix.Viper.NatrixAdapter.Api.ApiMessage;
+using static Drarelix.Viper.Model.Project;
 using Drarelix.Viper.Services.Shell.Interop;
 using MiveLia.Modules.Timeline.Api;
 using MiveLia.Shell.Api.Services;
-using MiveLia.Viper.ViewModels.Timeline;
 using MiveLia.Wpf.Controls;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Services.Shell.Interop;
-using Drarelix.Viper.Services.Shell.Tasks;
 using MiveLia.Modules.Timeline.Api;
 
 namespace MiveLia.Modules.ViperProject.Timeline;

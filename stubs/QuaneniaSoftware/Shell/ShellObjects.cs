@@ -10,7 +10,9 @@ namespace QuaneniaSoftware.Shell
     {
         Unknown,
         File,
-        Directory
+        Directory,
+        Folder,
+        ToolExtra
     }
 
     /// <summary>

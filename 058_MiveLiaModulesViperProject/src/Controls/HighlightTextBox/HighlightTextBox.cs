@@ -1,5 +1,5 @@
-using MiveLia.Modules.ViperProject.Controls.HighlightTextBox.ColorCode.Core;
-using MiveLia.Modules.ViperProject.Controls.HighlightTextBox.ColorCode.Core.Styling;
+using ColorCode;
+using ColorCode.Styling;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

@@ -1,5 +1,4 @@
 using MiveLia.Modules.ViperProject.Properties;
-using MiveLia.Shell.Api.Views.Settings;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,5 +1,4 @@
 using QuaneniaSoftware.Windows.Controls.Grids;
-using MiveLia.Modules.ViperProject.ViewModels.ToolWindows;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Viper.ViewModels.Tools;
 using System.Collections;

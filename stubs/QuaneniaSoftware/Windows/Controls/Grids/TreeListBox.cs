@@ -36,7 +36,7 @@ namespace QuaneniaSoftware.Windows.Controls.Grids
     /// <summary>
     /// Tells a tree how to treat its items.
     /// </summary>
-    public class TreeListBoxItemAdapter
+    public partial class TreeListBoxItemAdapter
     {
         public virtual bool GetIsDraggable(TreeListBox ownerControl, object item) => false;
 
@@ -55,7 +55,7 @@ namespace QuaneniaSoftware.Windows.Controls.Grids
         public GridLength Width { get; set; }
     }
 
-    public class TreeListBox : ItemsControl
+    public partial class TreeListBox : ItemsControl
     {
         public static readonly DependencyProperty RootItemProperty = DependencyProperty.Register(
             nameof(RootItem), typeof(object), typeof(TreeListBox), new PropertyMetadata(null));
