@@ -95,7 +95,7 @@ namespace MiveLia.Modules.ViperProject
 
         /// <summary>
         /// Only the exact, case-sensitive string "HardwareSimilarity" selects that profile. Any
-        /// other value, including empty or null, maps to Default.
+        /// other value, including empty or null, maps to Performance.
         /// </summary>
         private static UserSettings LoadUserSettings()
         {
@@ -109,7 +109,7 @@ namespace MiveLia.Modules.ViperProject
                 ViperProject.Properties.Settings.Default.ExecuteRemoteDialog_DoDeploy,
                 ViperProject.Properties.Settings.Default.GraphUxExecutionProfile == "HardwareSimilarity"
                     ? GraphUxExecutionProfile.HardwareSimilarity
-                    : GraphUxExecutionProfile.Default
+                    : GraphUxExecutionProfile.Performance
             );
         }
 

@@ -9,7 +9,7 @@ public class ImageSessionToBitmapConverter : IValueConverter
 {
 	public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
 	{
-		if (value is ImageSession session)
+		if (value is MiveLia.Track.Entity.ImageSession session)
 		{
 			var path = session.ImagePath.Path;
 

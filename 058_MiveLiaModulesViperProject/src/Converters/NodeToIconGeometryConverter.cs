@@ -42,8 +42,8 @@ public class NodeToIconGeometryConverter : IValueConverter
 				"Drarelix.Units.Io.SerialCapture" => Microchip!,
 				_ => unitNode.UnitType switch
 				{
-					Drarelix.Viper.Model.UnitType.SessionUnit => Graph!,
-					Drarelix.Viper.Model.UnitType.BinaryUnit => Binary!,
+					Drarelix.Viper.Model.UnitType.Compound => Graph!,
+					Drarelix.Viper.Model.UnitType.Function => Binary!,
 					_ => DependencyProperty.UnsetValue
 				}
 			},

@@ -42,9 +42,9 @@ public class ParameterValueTypeToBrushConverter : IValueConverter
                     return Shape;
                 case ParameterValueType.String:
                     return String;
-                case ParameterValueType.File:
+                case ParameterValueType.FileReference:
                     return File;
-                case ParameterValueType.Directory:
+                case ParameterValueType.DirectoryReference:
                     return Directory;
                 case ParameterValueType.Regularizer:
                     return Regularizer;

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using QuaneniaSoftware.Windows.Extensions;
 using GalnoZo.Embryo.ReactiveUI;
 using MiveLia.Modules.ImageSession.Api;
 using MiveLia.Shell.Api.Document;
@@ -83,7 +84,7 @@ public class ImageSessionDocumentAdapter : IDocumentWrapper
 	{
 		switch (e.PropertyName)
 		{
-			case nameof(ViewModel.DocumentTitle):
+			case nameof(_viewModel.DocumentTitle):
 				_document.Title = _viewModel.DocumentTitle;
 				break;
 
@@ -120,12 +121,12 @@ public class ImageSessionDocumentAdapter : IDocumentWrapper
 				break;
 
 			case nameof(ViperImageCollectionDocumentViewModel.ImageFileType):
-				// The two ImageFileType enums are mapped by hand; any value other than Png or Jpeg
+				// The two ImageFileType enums are mapped by hand; any value other than Png or Jpg
 				// throws NotImplementedException on this event.
 				_document.ViewModel.CameraCaptureViewModel.ImageFileType = _viewModel.ImageFileType switch
 				{
 					Drarelix.Viper.Model.ImageFileType.Png => MiveLia.Modules.ImageSession.Api.ImageFileType.Png,
-					Drarelix.Viper.Model.ImageFileType.Jpeg => MiveLia.Modules.ImageSession.Api.ImageFileType.Jpeg,
+					Drarelix.Viper.Model.ImageFileType.Jpg => MiveLia.Modules.ImageSession.Api.ImageFileType.Jpg,
 					_ => throw new NotImplementedException()
 				};
 				break;

@@ -57,7 +57,7 @@ public class ProjectDocument : DocumentBase, IDocumentWrapper
 
 	private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
 	{
-		if (e.PropertyName == nameof(ViewModel.DocumentTitle)) Title = _viewModel.DocumentTitle;
+		if (e.PropertyName == nameof(_viewModel.DocumentTitle)) Title = _viewModel.DocumentTitle;
 	}
 	private static void OnCanExecuteChanged(object? sender, EventArgs e)
 	{

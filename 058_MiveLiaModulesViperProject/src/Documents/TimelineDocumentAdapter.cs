@@ -353,7 +353,7 @@ public class TimelineDocumentAdapter : IDocumentWrapper
 		{
 			UpdateTabLayoutMode();
 		}
-		else if (e.PropertyName == nameof(ViewModel.DocumentTitle))
+		else if (e.PropertyName == nameof(_viewModel.DocumentTitle))
 		{
 			UpdateTitle();
 		}

@@ -60,7 +60,7 @@ internal class ViperTimelineRepository : IVirtualTimelineRepository
             PayloadStreamFormat = payloadStreamFormat,
             PayloadMd5 = null,
             Shape = shape,
-            Frequency = timeCoded == TimeCodedType.TimeSeries ? frequency ?? 0 : 0,
+            Frequency = timeCoded == TimeCodedType.FixedFrequency ? frequency ?? 0 : 0,
         };
 
         return trackEntity;

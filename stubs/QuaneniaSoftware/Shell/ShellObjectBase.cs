@@ -10,7 +10,8 @@ namespace QuaneniaSoftware.Shell
     {
         Created,
         Destroyed,
-        Updated
+        Updated,
+        Reloaded
     }
 
     public class ShellObjectChangedEventArgs : EventArgs
@@ -51,7 +52,7 @@ namespace QuaneniaSoftware.Shell
             set
             {
                 _name = value;
-                NotifyPropertyChanged(nameof(Name));
+                RaisePropertyChangedEvent(new PropertyChangedEventArgs(nameof(Name)));
             }
         }
 
@@ -97,7 +98,7 @@ namespace QuaneniaSoftware.Shell
 
         protected void RaiseChangedEvent(ShellObjectChangedEventArgs e) => Changed?.Invoke(this, e);
 
-        protected void NotifyPropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        protected void RaisePropertyChangedEvent(PropertyChangedEventArgs e) => PropertyChanged?.Invoke(this, e);
 
         public void Dispose()
         {
@@ -149,7 +150,7 @@ namespace QuaneniaSoftware.Shell
 
         public override void RefreshChildren() => WrappedShellObject.RefreshChildren();
 
-        private void OnWrappedPropertyChanged(object sender, PropertyChangedEventArgs e) => NotifyPropertyChanged(e.PropertyName);
+        private void OnWrappedPropertyChanged(object sender, PropertyChangedEventArgs e) => RaisePropertyChangedEvent(e);
 
         protected override void Dispose(bool disposing)
         {

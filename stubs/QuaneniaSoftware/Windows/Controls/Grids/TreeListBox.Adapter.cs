@@ -8,6 +8,11 @@ namespace QuaneniaSoftware.Windows.Controls.Grids
 {
     public partial class TreeListBoxItemAdapter
     {
+        /// <summary>
+        /// Whether items start expanded when the adapter does not say otherwise.
+        /// </summary>
+        public bool IsExpandedDefault { get; set; }
+
         public virtual IEnumerable GetChildren(TreeListBox ownerControl, object item) => null;
 
         public virtual bool GetIsExpanded(TreeListBox ownerControl, object item) => false;
