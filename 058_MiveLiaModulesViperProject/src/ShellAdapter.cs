@@ -8,6 +8,7 @@ using System.Windows;
 using Brirotra;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
+using Drarelix.Viper.Services.Api.StreamingProtocol;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Modules.ImageSession.Api;
 using MiveLia.Modules.PropertiesTool.Api;
@@ -74,6 +75,9 @@ namespace MiveLia.Modules.ViperProject
             _taskService = taskService;
             _viperApplication = viperApplication;
 
+            // The graph preferences edit the Wi-Fi boards of the application's board service.
+            ContainerLocator.Container.Resolve<IContainerRegistry>().RegisterInstance(
+                typeof(IStaticBoardConfigurationService), _viperApplication.ApplicationServices.BoardService.StaticBoardConfiguration);
             preferencesService.Register<GraphSettingsView, GraphSettingsViewModel>();
             templateBrowserService.FileTemplates.Add(new FileTemplate
             {
