@@ -65,6 +65,7 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<MiveLia.Modules.BoundingBoxTrack.BoundingBoxTrackModule>();
         moduleCatalog.AddModule<MiveLia.Modules.LiveVideoTrack.LiveVideoTrackModule>();
         moduleCatalog.AddModule<MiveLia.Modules.ImageSession.ImageSessionModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.ViperProject.ViperProjectModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
