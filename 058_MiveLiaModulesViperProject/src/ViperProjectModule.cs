@@ -6,6 +6,8 @@ using MiveLia.Modules.TemplateBrowser.Api;
 using MiveLia.Modules.ExternalTools.Api;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;
+using Drarelix.Viper.NatrixAdapter;
+using Drarelix.Viper.NatrixAdapter.Api;
 using Prism.Ioc;
 using Prism.Modularity;
 using System;
@@ -33,7 +35,7 @@ namespace MiveLia.Modules.ViperProject
             // instance the shell adapter uses.
             containerRegistry.RegisterSingleton<ViperApplication>();
             // Transient registration: every resolve creates a new adapter.
-            // containerRegistry.Register<IViperAdapter, ViperAdapter>(); -- 073 NatrixAdapter is not built yet ([B5])
+            containerRegistry.Register<IViperAdapter, ViperAdapter>();
         }
 
         public void OnInitialized(IContainerProvider containerProvider)
