@@ -309,8 +309,10 @@ namespace MiveLia.Modules.ViperProject
         /// </summary>
         private void OnNodeGetChildren(object sender, TreeNodeChildrenEventArgs e)
         {
-            if (e.Parent is ViperProjectShellObjectWrapper project
-                && Directory.EnumerateFiles(project.FileSystemPath, "*" + ProjectFileExtension).FirstOrDefault() is { } projectFile
+            // The parent is the explorer's own object for the folder; the project wrapper shows its
+            // children.
+            if (e.Parent is { IsFolder: true, FileSystemPath: { } folder } && Directory.Exists(folder)
+                && Directory.EnumerateFiles(folder, "*" + ProjectFileExtension).FirstOrDefault() is { } projectFile
                 && !e.Children.OfType<ViperLibraryShellObject>().Any())
             {
                 var children = e.Children.ToList();
