@@ -89,6 +89,13 @@ namespace MiveLia.Modules.ViperProject
                 Create = path => _viperApplication.DispatchMessage(new Message.CreateNativeUnitFile(new FileSystemPath(path)))
             });
 
+            // Both kinds of file open through their view models (OnOpeningFile), so their editors
+            // name no document type.
+            var projectEditor = _solutionExplorerService.RegisterEditor(Guid.Parse("{BB515806-070B-4160-94DA-A34FE0535B73}"), "Graph Project", null);
+            _solutionExplorerService.SetFileAssociation(ProjectFileExtension, "Graph Project", Images.FromResource("IconsExtra/Logo_64x.png", "MiveLia.Wpf"), projectEditor);
+            var unitEditor = _solutionExplorerService.RegisterEditor(Guid.Parse("{0AC933AD-6593-4869-9151-52C324FB7486}"), "Graph Editor", null);
+            _solutionExplorerService.SetFileAssociation(UnitFileExtension, "Graph Unit", Images.FromResource("IconsExtra/NetworkParameter_64x.png", "MiveLia.Wpf"), unitEditor);
+
             _solutionExplorerService.NodeCreated += OnNodeCreated;
             _solutionExplorerService.NodeGetChildren += OnNodeGetChildren;
             _solutionExplorerService.OpeningFile += OnOpeningFile;
