@@ -15,6 +15,7 @@ using MiveLia.Viper.ViewModels.Documents;
 using MiveLia.Wpf.Controls;
 using MiveLia.Wpf.Utils;
 using Drarelix.Viper.Infrastructure.Api.Process;
+using Drarelix.Viper.Model;
 using Prism.Ioc;
 using MiveLia.Modules.SolutionExplorer.Api;
 
@@ -352,7 +353,7 @@ public class TimelineDocumentAdapter : IDocumentWrapper
 		{
 			UpdateTabLayoutMode();
 		}
-		else if (e.PropertyName == nameof(ViewModel.DocumentTitle))
+		else if (e.PropertyName == nameof(_viewModel.DocumentTitle))
 		{
 			UpdateTitle();
 		}
