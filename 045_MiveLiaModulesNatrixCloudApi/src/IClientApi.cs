@@ -1,6 +1,5 @@
 using Brirotra.Io;
 
-using MiveLia.Modules.NatrixCloud.Api.Models;
 
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.CompilerServices;

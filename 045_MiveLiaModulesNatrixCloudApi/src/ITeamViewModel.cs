@@ -1,4 +1,3 @@
-using MiveLia.Modules.NatrixCloud.Api.Models;
 
 using System;
 
