@@ -6,6 +6,9 @@ using MiveLia.Wpf.Utils;
 using System;
 using MiveLia.Modules.Analytics.Api.Events;
 using MiveLia.Modules.Analytics.Api.AnalyticsEventArgs;
+using MiveLia.Modules.Analytics.ViewModels.Preferences;
+using MiveLia.Modules.Analytics.Views.Preferences;
+using MiveLia.Shell.Api.Services;
 
 namespace MiveLia.Modules.Analytics;
 
@@ -30,6 +33,7 @@ public partial class AnalyticsModule : IModule
 
         // Resolving the menu item forces its creation at startup.
         Resolve<PrivacySettingsMenuItem>(containerProvider);
+        containerProvider.Resolve<IPreferencesService>().Register<AnalyticsPreferencesView, AnalyticsPreferencesViewModel>();
         EnableOrDisableServices(containerProvider);
         // Only AllowOptionalTracking is acted on; the handler runs before the new value is stored,
         // so it uses args.NewValue rather than reading the setting.

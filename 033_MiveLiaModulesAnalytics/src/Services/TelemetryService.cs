@@ -31,7 +31,7 @@ internal class TelemetryService : ITelemetryService
     /// </summary>
     public TelemetryService()
     {
-        string connectionString = "InstrumentationKey=<instrumentation-key>;IngestionEndpoint=https://norwayeast-0.in.applicationinsights.azure.com/;LiveEndpoint=https://norwayeast.livediagnostics.monitor.azure.com/;ApplicationId=<application-id>";
+        string connectionString = Properties.Settings.Default.TelemetryConnectionString;
         _telemetryClient = new TelemetryClient(new TelemetryConfiguration() { ConnectionString = connectionString});
         _customDimensions = SetCustomDimensions();
     }
