@@ -11,7 +11,7 @@ using MiveLia.Shell.Api.Services;
 namespace MiveLia.Modules.NatrixCloud;
 
 [Module(ModuleName = nameof(CloudModule))]
-public class CloudModule : IModule
+public partial class CloudModule : IModule
 {
     public void OnInitialized(IContainerProvider containerProvider)
     {
@@ -24,7 +24,7 @@ public class CloudModule : IModule
             Properties.Settings.Default.Save();
         }
 
-        var _ = containerProvider.Resolve<IResourceService>().AddResource("/Resources/ImplicitTemplates.xaml");
+        containerProvider.Resolve<IResourceService>().AddResource("/Resources/ImplicitTemplates.xaml");
 
         var cloudService = containerProvider.Resolve<ICloudService>();
 

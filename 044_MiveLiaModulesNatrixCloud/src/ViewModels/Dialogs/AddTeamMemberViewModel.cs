@@ -53,13 +53,13 @@ internal class AddTeamMemberViewModel : Prism.Mvvm.BindableBase, Prism.Dialogs.I
                 if (this._team.Subscription.MemberCount + invited.Length
                     > this._team.Subscription.MaxUsers)
                 {
-                    var rt = await this._dialogService.ShowWarningDialog(
+                    var rt = this._dialogService.ShowWarningDialog(
                         $"Your subscription doesn't allow for more than {this._team.Subscription.MaxUsers} team members.",
                         System.Windows.MessageBoxButton.OK
                     );
                     // Only an OK answer stops the invite. Any other result falls through and sends
                     // the invites anyway.
-                    if (rt == Prism.Dialogs.ButtonResult.OK)
+                    if (rt.Result == Prism.Dialogs.ButtonResult.OK)
                     {
                         return;
                     }
@@ -83,7 +83,7 @@ internal class AddTeamMemberViewModel : Prism.Mvvm.BindableBase, Prism.Dialogs.I
         {
             // Any failure, including a missing team or client, shows the message and leaves the
             // dialog open so the user can retry.
-            await this._dialogService.ShowErrorDialog(
+            this._dialogService.ShowErrorDialog(
                 ex.Message,
                 System.Windows.MessageBoxButton.OK
             );
@@ -114,7 +114,7 @@ internal class AddTeamMemberViewModel : Prism.Mvvm.BindableBase, Prism.Dialogs.I
         }
         catch (Exception ex)
         {
-            await this._dialogService.ShowErrorDialog(
+            this._dialogService.ShowErrorDialog(
                 ex.Message,
                 System.Windows.MessageBoxButton.OK
             );

@@ -196,8 +196,8 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Dialogs
                     // The trial team is named after the e-mail address. It is created before the
                     // user, so its Id is known when AddUser runs.
                     var name = UserName;
-                    team = await _client.CreateTeam(name, false);
-                    teams.Add(team.Id, TeamAccess.Owner);
+                    team = await _client.CreateTeam(name, false, null, null, null);
+                    teams.Add(team.Id, TeamAccess.Admin);
                 }
                 else
                 {
@@ -262,8 +262,8 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Dialogs
                 Team = parameters.GetValue<TeamViewModel>("Team");
                 Teams = parameters.GetValue<ObservableTeamCollection>("Teams");
                 Title = "New User Account";
-                // Access resets to Member each time the dialog opens, whatever was chosen before.
-                TeamAccess = TeamAccess.Member;
+                // Access resets to User each time the dialog opens, whatever was chosen before.
+                TeamAccess = TeamAccess.User;
             }
             catch (Exception ex)
             {

@@ -71,7 +71,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Dialogs
             {
                 // The admin grant runs before the dialog closes; if it throws, the dialog stays
                 // open with an error shown, so the administrator can retry or cancel.
-                var result = await _client.UpdateUser(Selected.Login, isAdmin: true);
+                var result = await _client.UpdateUser(Selected.Login, isSystemAdministrator: true);
                 var parameters = new DialogParameters();
                 // Returns the user object sent back by the server, not the selected one.
                 parameters.Add("User", result);

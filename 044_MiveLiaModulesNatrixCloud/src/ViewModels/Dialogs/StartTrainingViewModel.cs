@@ -273,7 +273,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Dialogs
                task.Progress = 0;
                task.IsProgressIndeterminate = true;
                string[] labels = new string[] { };
-               if (_imProject.ProjectType == ProjectType.NatrixGestureDetection || _imProject.ProjectType == ProjectType.NatrixImageDetection)
+               if (_imProject.ProjectType == ProjectType.ObjectDetection)
                {
                   labels = new string[] { "yolo" };
                }
@@ -442,9 +442,9 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Dialogs
          _projectViewModel = parameters.GetValue<IProjectDocumentViewModel>("ProjectDocumentViewModel");
          var projectFileName = parameters.GetValue<string>("ProjectFileName");
          _projectFileName = _projectViewModel == null ? projectFileName : _projectViewModel.FilePath;
-         IsGPUSelected = _projectViewModel == null || _projectViewModel.ProjectType == ProjectType.NatrixGestureDetection || _projectViewModel.ProjectType == ProjectType.NatrixImageDetection; // For now, default to using the GPU for Gesture and Image
-         IsPreprocessedLabelsSupported = _imProject.ProjectType == ProjectType.NatrixTimeSeriesClassification;
-         IsVisualizerSupported = _imProject.ProjectType == ProjectType.NatrixTimeSeriesClassification;
+         IsGPUSelected = _projectViewModel == null || _projectViewModel.ProjectType == ProjectType.ObjectDetection; // For now, default to using the GPU for Gesture and Image
+         IsPreprocessedLabelsSupported = _imProject.ProjectType == ProjectType.Classification;
+         IsVisualizerSupported = _imProject.ProjectType == ProjectType.Classification;
 
          if (_client == null || !_client.HasValidToken)
          {

@@ -1,6 +1,5 @@
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Modules.NatrixCloud.Api;
-using MiveLia.Modules.NatrixCloud.ViewModels.Dialogs.ConfigBindings;
 using MiveLia.Modules.NatrixCloud.ViewModels.Satellite;
 using MiveLia.Shell.Api.Helpers;
 using MiveLia.Shell.Api.Services;

@@ -10,7 +10,6 @@ using Prism.Mvvm;
 using Prism.Dialogs;
 using System.Threading.Tasks;
 using MiveLia.Modules.NatrixCloud.Api;
-using MiveLia.Wpf.Utils.Collections;
 using MiveLia.Modules.NatrixCloud.ViewModels.Satellite;
 using MiveLia.Wpf.Utils;
 using MiveLia.Wpf.Dialogs;
@@ -193,16 +192,16 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Documents
 
         private async void ChangeUserTeamAccess(TeamMembershipViewModel member)
         {
-            // Invited users can only have Disabled access. Any other choice is reverted locally
+            // Invited users can only have User access. Any other choice is reverted locally
             // and the server is not called.
-            if (member.Status == UserStatus.Invited)
+            if (member.Status == TeamMembershipStatus.Invited)
             {
-                if (member.TeamAccess != TeamAccess.Disabled)
+                if (member.TeamAccess != TeamAccess.User)
                 {
                     _dialogService.ShowWarningDialog("Invited users can't be admins or suspended.");
                 }
 
-                member.TeamAccess = TeamAccess.Disabled;
+                member.TeamAccess = TeamAccess.User;
             }
             else
             {
@@ -402,7 +401,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Documents
                 // earlier account, so no comparison is made.
                 if (_account != null && !HaveSameTeamAdminRights(_account.Teams, account.Teams))
                 {
-                    _client.Authenticate(invalidateDomainCache: true);
+                    _client.Authenticate(forceRefresh: true);
                     var updatedAccount = await _client.GetUser(_client.UserName);
 
                     _account = updatedAccount;
@@ -472,7 +471,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Documents
             // Each status is counted separately over all jobs of the team. Statuses not listed
             // here are not counted in any field.
             modelsSummary.Completed = _allJobs.Count(j => j.TeamId == TeamId && j.Status == CloudJobStatus.Completed);
-            modelsSummary.Running = _allJobs.Count(j => j.TeamId == TeamId && j.Status == CloudJobStatus.Running);
+            modelsSummary.Running = _allJobs.Count(j => j.TeamId == TeamId && j.Status == CloudJobStatus.Started);
             modelsSummary.Pending = _allJobs.Count(j => j.TeamId == TeamId && j.Status == CloudJobStatus.Pending);
             modelsSummary.Failed = _allJobs.Count(j => j.TeamId == TeamId && j.Status == CloudJobStatus.Failed);
             modelsSummary.Aborted = _allJobs.Count(j => j.TeamId == TeamId && j.Status == CloudJobStatus.Aborted);

@@ -662,7 +662,7 @@ internal class JobDocumentViewModel : DocumentBase, ISaveableDocument
                             break;
                     }
                 }
-            }, faulted: task =>
+            }, failed: task =>
                 {
                     // A user cancellation ends the task without an error dialog.
                     if (task.CancellationToken.IsCancellationRequested)

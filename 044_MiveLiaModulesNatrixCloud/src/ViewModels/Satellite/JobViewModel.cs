@@ -80,8 +80,8 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
             get => _status;
             set => SetProperty(ref _status, value, () =>
             {
-                // Queued counts as running, so IsRunning also covers jobs that have not started.
-                IsRunning = value == CloudJobStatus.Running || value == CloudJobStatus.Queued;
+                // Pending counts as running, so IsRunning also covers jobs that have not started.
+                IsRunning = value == CloudJobStatus.Started || value == CloudJobStatus.Pending;
             });
         }
 
@@ -172,7 +172,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
         /// </summary>
         void OpenJobDocument()
         {
-            var docs = Services.DocumentService;
+            var docs = MiveLia.Shell.Api.Services.Services.DocumentService;
             var doc = docs.Documents.OfType<JobDocumentViewModel>().FirstOrDefault(x => x.JobId == _job.Id);
             if (doc != null)
             {

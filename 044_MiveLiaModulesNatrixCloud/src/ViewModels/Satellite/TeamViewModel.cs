@@ -1,5 +1,4 @@
 using MiveLia.Modules.NatrixCloud.Api;
-using MiveLia.Wpf.Infrastructure;
 using Prism.Mvvm;
 using System;
 using System.Linq;

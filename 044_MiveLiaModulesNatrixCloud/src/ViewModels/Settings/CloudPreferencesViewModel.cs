@@ -40,7 +40,7 @@ public class CloudPreferencesViewModel : BindableBase, IPreferencesPanel
         _cloudService = cloudService;
 
         Title = "Cloud";
-        Icon = Utils.Images.FromResource("IconsExtra/Cloud_64x.png", "MiveLia.Wpf");
+        Icon = Wpf.Utils.Images.FromResource("IconsExtra/Cloud_64x.png", "MiveLia.Wpf");
 
         EditCloudCommand = new DelegateCommand<ICloudConfig>(EditCloudConnection);
         DeleteCloudCommand = new DelegateCommand<ICloudConfig>(DeleteCloudConnection);
