@@ -1,7 +1,10 @@
 using System.Windows;
 using Brirotra.Logger;
+using MiveLia.Modules.Analytics;
+using MiveLia.Modules.Analytics.Api;
 using MiveLia.Modules.BackgroundTasks;
 using MiveLia.Modules.ExternalTools;
+using MiveLia.Modules.NatrixCloud;
 using MiveLia.Modules.PropertiesTool;
 using MiveLia.Modules.SolutionExplorer;
 using MiveLia.Modules.TemplateBrowser;
@@ -58,6 +61,8 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<TemplateBrowserModule>();
         moduleCatalog.AddModule<SolutionExplorerModule>();
         moduleCatalog.AddModule<ExternalToolsModule>();
+        moduleCatalog.AddModule<CloudModule>();
+        moduleCatalog.AddModule<AnalyticsModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
@@ -65,6 +70,9 @@ public partial class App : PrismApplication
     protected override void OnInitialized()
     {
         base.OnInitialized();
+
+        // Asks for telemetry consent on the first start.
+        Container.Resolve<ITrackingConsentService>().ShowTrackingConsentDialogIfNeeded();
 
         // Command line arguments (a file, or "--workspace <path>") go to the modules that open them.
         if (_args.Length > 0)
