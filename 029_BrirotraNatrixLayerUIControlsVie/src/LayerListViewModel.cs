@@ -11,6 +11,7 @@ using Brirotra.Natrix.LayerUIControls.ViewModels.Dialogs;
 using Brirotra.Natrix.Project;
 using MiveLia.Modules.Analytics.Api;
 using MiveLia.Modules.Analytics.Api.Events;
+using AnalyticsEventArgs = MiveLia.Modules.Analytics.Api.AnalyticsEventArgs;
 using MiveLia.Shell.Api.Services;
 using Prism.Commands;
 using Prism.Dialogs;
@@ -20,6 +21,8 @@ using ValueType = Drarelix.Natrix.Object.ValueType;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// View model for an ordered chain of unit layers that feed "data" from the input shape and
     /// type through to an output shape and type, and that is loaded from and written back to a
@@ -265,7 +268,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
         {
             var inputs = new Variables
             {
-                ["data"] = new ArrayBuffer(shape: InputShape, type: InputType, segment: MemorySegment.None)
+                ["data"] = new ArrayBuffer(shape: InputShape, type: InputType, segment: MemorySegment.Stack, id: null)
             };
 
             int totalParamCount = 0;
@@ -289,10 +292,10 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
         {
             IArrayBuffer result = null;
 
-            // Without a factory, a debug factory with the default project id is created for each
+            // Without a factory, a factory with the default model id is created for each
             // call.
             if (factory is null)
-                factory = new ObjectFileFactory(ResourceManager, debug: true, projectId: default);
+                factory = new ObjectFileFactory(ResourceManager, modelId: default);
 
             var pipe = factory.CreatePipe(InputShape, InputType, "data");
 
@@ -453,7 +456,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
                     }
 
                     Project.ValidateProject();
-                    ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.Add, vm.DisplayName);
+                    ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.LayerAdded, vm.DisplayName);
                 }
             });
         }
@@ -497,7 +500,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
             var layerName = SelectedLayer.DisplayName;
 
             Layers.Remove(SelectedLayer);
-            ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.Remove, layerName);
+            ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.LayerRemoved, layerName);
             SelectedLayer = null;
             Project.ValidateProject();
         }
@@ -521,7 +524,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
                 return;
 
             Layers.Move(index, index - 1);
-            ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.MoveUp, SelectedLayer.DisplayName);
+            ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.LayerMovedUp, SelectedLayer.DisplayName);
             Project.ValidateProject();
         }
 
@@ -547,7 +550,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
                 return;
 
             Layers.Move(index, index + 1);
-            ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.MoveDown, SelectedLayer.DisplayName);
+            ReportEvent(AnalyticsEventArgs.TypeOfPreprocessorModification.LayerMovedDown, SelectedLayer.DisplayName);
             Project.ValidateProject();
         }
 

@@ -11,7 +11,7 @@ using MiveLia.Wpf.Utils;
 using Prism.Commands;
 using Prism.Dialogs;
 using Prism.Mvvm;
-using PropertySummary = Brirotra.Natrix.LayerUIControls.ViewModels.Unit.PropertySummary;
+using PropertySummary = Brirotra.Natrix.LayerUIControls.ViewModels.PropertySummary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -19,6 +19,8 @@ using System.Windows;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// Layer that calls one library unit with named arguments; a null Unit means the name could not
     /// be resolved and the layer is shown but never built.
@@ -194,7 +196,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
             {
                 return;
             }
-            var parser = new ImunitExpressionParser();
+            var parser = new ImunitExpressionParser(null);
             parser.SetValues(Arguments);
             // Resolving with this parser loads the unit's parameters into it, so the later
             // Evaluate calls can see them.
@@ -210,7 +212,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
                 }
                 // Registers the output pipe in the shared context so later layers can refer to it;
                 // the shape may be null when the expression did not give a Shape.
-                context[shapeParameters.Pipe] = new Drarelix.Natrix.Object.Expressions.ArrayBuffer(null, shape, Drarelix.Natrix.Object.ValueType.Float32);
+                context[shapeParameters.Pipe] = new Drarelix.Natrix.Object.Expressions.ArrayBuffer(null, shape, Drarelix.Natrix.Object.ValueType.Float32, MemorySegment.Stack);
             }
 
             UpdateParameterCount(parser);

@@ -61,7 +61,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
             ReloadUnitsCommand = new DelegateCommand(ShowUnitBrowser);
             // Adding, removing or replacing a folder marks the project modified and queues
             // revalidation.
-            UnitPaths.Subscribe((s, e) => OnChanged(), (s, e) => OnChanged());
+            UnitPaths.Subscribe(_ => OnChanged(), _ => OnChanged());
         }
 
         private void OnChanged()

@@ -114,7 +114,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
             }
 
             // A change on disk only marks the document modified; it is not reloaded.
-            if (e.Events.HasFlag(StorageMonitorChangeType.Changed) && e.Path == FilePath)
+            if (e.Events.HasFlag(StorageMonitorChangeType.Modified) && e.Path == FilePath)
             {
                 DispatcherHelper.Invoke(() =>
                 {

@@ -5,7 +5,6 @@ using Prism.Mvvm;
 using System.Windows;
 using Drarelix.Natrix.Object.Expressions;
 using MiveLia.Wpf.Utils;
-using Drarelix.Natrix.Project;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit;
 /// <summary>

@@ -5,6 +5,8 @@ using Drarelix.Natrix.Utils;
 using MiveLia.Wpf.Utils;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit;
+using Shape = Drarelix.Natrix.Object.Shape;
+using ValueType = Drarelix.Natrix.Object.ValueType;
 /// <summary>
 /// Argument describing a raw byte buffer whose size comes from SizeExpression.
 /// </summary>
@@ -38,7 +40,7 @@ public class HandleViewModel : UnitArgumentViewModelBase
             // Publishes a one-dimensional byte buffer, e.g. size 16 gives shape (16), so later
             // expressions can read its size.
             var shape = new Shape(size);
-            var buffer = new ArrayBuffer(null, shape, ValueType.Byte, MemorySegment.NotSet);
+            var buffer = new ArrayBuffer(null, shape, ValueType.Int8, MemorySegment.Stack);
 
             parser.SetValue(Name, buffer);
         }

@@ -5,6 +5,8 @@ using Drarelix.Natrix.Utils;
 using MiveLia.Wpf.Utils;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit;
+using Shape = Drarelix.Natrix.Object.Shape;
+using Object = Drarelix.Natrix.Object;
 /// <summary>
 /// Input argument; a test buffer of TestShape and TestType stands in for the incoming data during
 /// evaluation.
@@ -52,8 +54,8 @@ public class InputSocketViewModel : UnitArgumentViewModelBase
         Pipe = pipe;
         Optional = model.Optional;
         Icon = Images.FromResource("IconsExtra/Input_64x.png");
-        // Single is the element type until the user chooses another.
-        TestType = Object.ValueType.Single;
+        // Float32 is the element type until the user chooses another.
+        TestType = Object.ValueType.Float32;
 
         // A "time" pipe gets a one-element shape by default, so it takes part in test evaluation
         // without user input.
@@ -69,7 +71,7 @@ public class InputSocketViewModel : UnitArgumentViewModelBase
         // for it.
         if (TestShape != null)
         {
-            var buffer = new ArrayBuffer(null, TestShape, TestType, MemorySegment.NotSet);
+            var buffer = new ArrayBuffer(null, TestShape, TestType, MemorySegment.Stack);
             parser.SetValue(Name, buffer);
         }
     }

@@ -5,6 +5,8 @@ using Drarelix.Natrix.Utils;
 using MiveLia.Wpf.Utils;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit;
+using Shape = Drarelix.Natrix.Object.Shape;
+using Object = Drarelix.Natrix.Object;
 /// <summary>
 /// Output argument whose shape, element type and data rate are derived from expressions during test
 /// evaluation.
@@ -67,10 +69,10 @@ public class OutputSocketViewModel : UnitArgumentViewModelBase
 
     public override void TestParse(IExpressionParser parser)
     {
-        // Defaults apply when an expression is blank: element type Single, rate 1, and a
+        // Defaults apply when an expression is blank: element type Float32, rate 1, and a
         // conditional output counts as present.
         Shape shape = null;
-        Object.ValueType dataType = Object.ValueType.Single;
+        Object.ValueType dataType = Object.ValueType.Float32;
         int rate = 1;
         bool conditional = true;
         IArrayBuffer buffer = null;
@@ -99,7 +101,7 @@ public class OutputSocketViewModel : UnitArgumentViewModelBase
             // Without a shape no buffer is made, and null is published under Name.
             if (shape != null)
             {
-                buffer = new ArrayBuffer(null, shape, dataType, MemorySegment.NotSet);
+                buffer = new ArrayBuffer(null, shape, dataType, MemorySegment.Stack);
             }
         }
 

@@ -7,6 +7,7 @@ using Prism.Mvvm;
 using System.Windows;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit;
+using Shape = Drarelix.Natrix.Object.Shape;
 /// <summary>
 /// Argument whose value is a tensor shape, with an optional default shown as a sub-value.
 /// </summary>

@@ -14,6 +14,8 @@ using Prism.Mvvm;
 
 namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// View model for one library unit in the browser tree; builds an editable argument list from
     /// the unit's parameters, seeded from supplied values or parameter defaults.
@@ -277,7 +279,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels.Unit
                 return;
             }
 
-            var x = new ImunitExpressionParser();
+            var x = new ImunitExpressionParser(null);
 
             // Arguments are checked before contracts with one shared parser; the first failure
             // stops the check and only its message is shown.
