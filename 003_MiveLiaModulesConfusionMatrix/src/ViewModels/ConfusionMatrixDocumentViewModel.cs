@@ -2,6 +2,7 @@ using Brirotra;
 using Brirotra.ConfusionMatrix;
 using Brirotra.Io;
 using Brirotra.Natrix.LayerUIControls.ViewModels;
+using Brirotra.Natrix.Interoperability;
 using Brirotra.Natrix.Project;
 using Brirotra.Natrix.Storage.Drive;
 using MiveLia.Modules.BackgroundTasks.Api;
@@ -125,8 +126,8 @@ namespace MiveLia.Modules.ConfusionMatrix.ViewModels
             // The storage root is the workspace when the file lies under it, otherwise the file's
             // own folder. GetInfoLocal below rejects any path outside that root.
             var storage = filePath.StartsWith(_solutionExplorerService.WorkspaceDirectory)
-                ? new FileStorage(_solutionExplorerService.WorkspaceDirectory, canWrite: true, watchForFilesystemChanges: false)
-                : new FileStorage(Path.GetDirectoryName(filePath), canWrite: true, watchForFilesystemChanges: false);
+                ? new FileStorage(_solutionExplorerService.WorkspaceDirectory, enableEvents: false)
+                : new FileStorage(Path.GetDirectoryName(filePath), enableEvents: false);
             Storage = storage;
             // From here on FilePath is the storage-local path that OpenRead and GetInfo expect.
             FilePath = storage.GetInfoLocal(filePath).Path;
@@ -326,7 +327,7 @@ namespace MiveLia.Modules.ConfusionMatrix.ViewModels
                 return;
             }
             // Find corresponding session file item
-            var item = Storage.List(directory, recursive: false, searchPattern: fileName).FirstOrDefault();
+            var item = Storage.List(directory, recursive: false, filter: fileName).FirstOrDefault();
             if (item == null)
             {
                 _dialogService.ShowErrorDialog("Unable to find any session file.");
