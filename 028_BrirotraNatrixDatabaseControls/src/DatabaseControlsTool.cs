@@ -1,11 +1,29 @@
 using Brirotra.Natrix.DatabaseControls.Controls.EditablePieChart;
 using Brirotra.Natrix.DatabaseControls.ViewModels;
 using System.Runtime.CompilerServices;
+using Brirotra.Natrix.DatabaseControls.Constants;
+using Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs;
+using Brirotra.Natrix.DatabaseControls.Views.Dialogs;
+using Prism.Ioc;
 
 namespace Brirotra.Natrix.DatabaseControls
 {
     public static class DatabaseControlsTool
     {
         private static bool _isRegistered;
+
+        /// <summary>
+        /// Registers the database dialogs once, however many modules call it.
+        /// </summary>
+        public static void RegisterDialogs(IContainerRegistry containerRegistry)
+        {
+            if (_isRegistered)
+            {
+                return;
+            }
+
+            _isRegistered = true;
+            containerRegistry.RegisterDialog<AddNewCustomColumnDialog, AddNewColumnViewModel>(DialogNames.AddNewCustomColumnDialog);
+        }
     }
 }

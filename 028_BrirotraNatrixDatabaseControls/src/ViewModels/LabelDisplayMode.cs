@@ -1,4 +1,3 @@
-using MiveLia.Wpf.ViewModels;
 
 using System.Windows;
 

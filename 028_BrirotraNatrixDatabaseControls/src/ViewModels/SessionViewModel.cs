@@ -222,7 +222,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
                 {
                     // A missing data or label track disables the session; clearing both flags
                     // enables it again.
-                    if (value.HasFlag(SessionTags.DataTrackIsMissing) || value.HasFlag(SessionTags.LabelTrackIsMissing))
+                    if (value.HasFlag(SessionTags.DataTrackMissing) || value.HasFlag(SessionTags.LabelTrackMissing))
                     {
                         IsDisabled = true;
                     } else
@@ -466,11 +466,11 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
                 {
                     case SessionTags.None:
                         continue;
-                    case SessionTags.LabelFileOpenOrParseFailure:
+                    case SessionTags.LabelsIoError:
                         Status = SessionStatus.Error;
                         StatusText = "Failed to open or parse label file.";
                         break;
-                    case SessionTags.NoLabelFileLabels:
+                    case SessionTags.LabelsMissing:
                         // A warning must not overwrite an error; this guard only matters if an
                         // error is set in the same pass before the break check.
                         if (Status != SessionStatus.Error)
@@ -479,72 +479,72 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
                             StatusText = "No labels in label file.";
                         }
                         break;
-                    case SessionTags.LabelsNotSortedByTime:
+                    case SessionTags.LabelsUnsorted:
                         // Warnings here are assigned without a guard, unlike NoLabelFileLabels;
                         // this is only safe because errors end the loop before the next flag.
                         Status = SessionStatus.Warning;
                         StatusText = "Label file not sorted by time.";
                         break;
-                    case SessionTags.ZeroOrNegativeLabelDuration:
+                    case SessionTags.LabelsInvalidLength:
                         Status = SessionStatus.Error;
                         StatusText = "Label file contains label(s) of zero or negative length.";
                         break;
-                    case SessionTags.LabelOverlapping:
+                    case SessionTags.LabelsOverlapping:
                         Status = SessionStatus.Error;
                         StatusText = "Label is overlapping other labels";
                         break;
-                    case SessionTags.EmptyLabel:
+                    case SessionTags.LabelsInvalidSymbol:
                         Status = SessionStatus.Error;
                         StatusText = "Label with empty text or only white space.";
                         break;
-                    case SessionTags.HasLabelsOutsideDataFileRange:
+                    case SessionTags.LabelsPartialOutsideData:
                         Status = SessionStatus.Error;
                         StatusText = "There is one or more label(s) that are partial outside the data.";
                         break;
-                    case SessionTags.NumColumnsMismatch:
+                    case SessionTags.DataInconsistentShape:
                         Status = SessionStatus.Error;
                         StatusText = "Some row(s) have the wrong number of columns.";
                         break;
-                    case SessionTags.DataFileOpenOrParseFailure:
+                    case SessionTags.DataIoError:
                         Status = SessionStatus.Error;
                         StatusText = "Failed to open or parse data file.";
                         break;
-                    case SessionTags.NoSamplesInDataFile:
+                    case SessionTags.DataEmpty:
                         Status = SessionStatus.Error;
                         StatusText = "No samples in data file.";
                         break;
-                    case SessionTags.UnsortedTimestamps:
+                    case SessionTags.DataUnsorted:
                         Status = SessionStatus.Error;
                         StatusText = "Timestamps in data file are unsorted.";
                         break;
-                    case SessionTags.TimestampsNotUnique:
+                    case SessionTags.DataTimestampsNotUnique:
                         Status = SessionStatus.Error;
                         StatusText = "Timestamps in data file are not unique.";
                         break;
-                    case SessionTags.TimestampsTooLarge:
+                    case SessionTags.DataTimestampsNotUniqueAsFloat32:
                         Status = SessionStatus.Error;
                         StatusText = "Timestamps in data file are too large. Please make sure that timestamps start at 0.";
                         break;
-                    case SessionTags.UnevenSamplesWardError:
+                    case SessionTags.FrequencyNotConsistentWarning:
                         if (Status != SessionStatus.Error)
                         {
                             Status = SessionStatus.Warning;
                             StatusText = "Frequency differs by 5%-20% from most frequent value. See message below.";
                         }
                         break;
-                    case SessionTags.UnevenSamplesEarError:
+                    case SessionTags.FrequencyNotConsistentError:
                         Status = SessionStatus.Error;
                         StatusText = "Frequency differs by > 20% from most frequent value. See message below.";
                         break;
-                    case SessionTags.DataTrackIsMissing:
+                    case SessionTags.DataTrackMissing:
                         Status = SessionStatus.Warning;
                         StatusText = "Data track is missing.";
                         break;
-                    case SessionTags.LabelTrackIsMissing:
+                    case SessionTags.LabelTrackMissing:
                         Status = SessionStatus.Warning;
                         StatusText = "Label track is missing.";
                         break;
-                    case SessionTags.LabelsHasInconsistentNumColumns:
+                    case SessionTags.LabelDataInconsistentShape:
                         Status = SessionStatus.Error;
                         StatusText = "Some row(s) have the wrong number of columns in label.";
                         break;
@@ -609,7 +609,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         /// Copies a session model into this view model. Tags must be assigned before UpdateStatus,
         /// and the Histogram before LabelLength and NumberOfLabels, which read from it.
         /// </summary>
-        public void AssignFrom(Natrix.Project.Session model)
+        public void AssignFrom(Natrix.Interoperability.Session model)
         {
             this.Range = model.DataRange;
             // DataRange.Length is taken as seconds; for example a length of 90 gives 00:01:30.
@@ -622,9 +622,9 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             this.LabelFileLastModified = model.LabelFileLastModified;
             this.SessionFilePath = PathEx.Normalize(model.SessionFilePath);
             this.LabelTrack = model.LabelTrack;
-            this.AvailableLabelTracks = model.AvailableLabelTracks;
+            this.AvailableLabelTracks = model.AvailableLabelTracks?.ToList();
             this.DataTrack = model.DataTrack;
-            this.AvailableDataTracks = model.AvailableDataTracks;
+            this.AvailableDataTracks = model.AvailableDataTracks?.ToList();
 
             this.SessionId = model.SessionId;
             this.OriginalSessionId = model.OriginalSessionId;

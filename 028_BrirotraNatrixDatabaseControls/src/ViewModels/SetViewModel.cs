@@ -63,7 +63,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             {
                 // Assigned before the equality check, so it updates even when the contract does
                 // not change.
-                HasTargetSizeFactor = value != SymbolContract.Symbol;
+                HasTargetSizeFactor = value != SymbolContract.Unassigned;
                 SetProperty(ref _symbolContract, value);
             }
         }

@@ -5,6 +5,8 @@ namespace Brirotra.Natrix.DatabaseControls.Controls.EditablePieChart
 {
     public static class Util
     {
+        public const double TwoPi = 2.0 * Math.PI;
+
         // A large arc spans more than PI radians
         public static bool IsLargeArc(double start, double end)
         {

@@ -1,0 +1,272 @@
+using Brirotra.Natrix.Interoperability;
+using Brirotra.Natrix.LayerUIControls.ViewModels;
+using Brirotra.Natrix.Project;
+using MiveLia.Modules.Analytics.Api;
+using MiveLia.Modules.BackgroundTasks.Api;
+using MiveLia.Shell.Api.Services;
+using Prism.Mvvm;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+
+namespace Brirotra.Natrix.DatabaseControls.ViewModels
+{
+    /// <summary>
+    /// The project's session database: its sets, their sessions and the label symbols, loaded from
+    /// and written back to a LabeledDatabase.
+    /// </summary>
+    public class DatabaseViewModel : BindableBase
+    {
+        private readonly ISystemDialogService _dialogService;
+        private readonly ITaskService _taskService;
+        private readonly IProject _project;
+        private readonly IEventReportingService _eventReportingService;
+        private RedistributeOn _targetSizeType;
+        private RedistributionScope _redistributionScope;
+        private bool _isBusy;
+        private bool _isLoading;
+        private bool _loadingIsIndeterminate;
+        private string _loadingDescription;
+        private double _loadingProgress;
+        private IReadOnlyList<SymbolViewModel> _symbols = Array.Empty<SymbolViewModel>();
+
+        public UnitLibraryViewModel ExternalUnits { get; }
+        public ObservableCollection<SetViewModel> Sets { get; } = new ObservableCollection<SetViewModel>();
+        public SetViewModel UnassignedSet { get; private set; }
+        public SessionCollection Sessions { get; } = new SessionCollection();
+        public SessionTreeNode SessionTree { get; }
+        public ObservableCollection<PredefinedLabelViewModel> PredefinedLabels { get; } = new ObservableCollection<PredefinedLabelViewModel>();
+        public List<CustomColumn> CustomColumns { get; } = new List<CustomColumn>();
+
+        /// <summary>
+        /// All label symbols; id 0 stands for unlabelled time.
+        /// </summary>
+        public IReadOnlyList<SymbolViewModel> Symbols
+        {
+            get => _symbols;
+            private set
+            {
+                SetProperty(ref _symbols, value);
+                RaisePropertyChanged(nameof(SymbolsExceptUnlabeled));
+            }
+        }
+
+        public IReadOnlyList<SymbolViewModel> SymbolsExceptUnlabeled => Symbols.Where(x => x.Id != 0).ToList();
+
+        public RedistributeOn TargetSizeType
+        {
+            get => _targetSizeType;
+            set => SetProperty(ref _targetSizeType, value, SetProjectModified);
+        }
+
+        public RedistributionScope RedistributionScope
+        {
+            get => _redistributionScope;
+            set => SetProperty(ref _redistributionScope, value, SetProjectModified);
+        }
+
+        public bool IsBusy
+        {
+            get => _isBusy;
+            set => SetProperty(ref _isBusy, value);
+        }
+
+        public bool IsLoading
+        {
+            get => _isLoading;
+            set => SetProperty(ref _isLoading, value);
+        }
+
+        public bool LoadingIsIndeterminate
+        {
+            get => _loadingIsIndeterminate;
+            set => SetProperty(ref _loadingIsIndeterminate, value);
+        }
+
+        public string LoadingDescription
+        {
+            get => _loadingDescription;
+            set => SetProperty(ref _loadingDescription, value);
+        }
+
+        public double LoadingProgress
+        {
+            get => _loadingProgress;
+            set => SetProperty(ref _loadingProgress, value);
+        }
+
+        public DatabaseViewModel(ISystemDialogService dialogService, ITaskService taskService, IProject project,
+            UnitLibraryViewModel externalUnits, IEventReportingService eventReportingService)
+        {
+            _dialogService = dialogService;
+            _taskService = taskService;
+            _project = project;
+            _eventReportingService = eventReportingService;
+            ExternalUnits = externalUnits;
+            SessionTree = new SessionTreeNode(Sessions);
+        }
+
+        public void SetProjectModified()
+        {
+            _project.SetModified();
+        }
+
+        /// <summary>
+        /// Marks the project modified and recomputes the set totals and symbol aggregates.
+        /// </summary>
+        public void SetModifiedAndUpdate()
+        {
+            _project.SetModified();
+            UpdateAggregates();
+            _project.ValidateProject();
+        }
+
+        /// <summary>
+        /// Rebuilds the sets, sessions and symbols from the model; sessions made from another session
+        /// (augmented copies) are listed as children of their original.
+        /// </summary>
+        public Task LoadModel(LabeledDatabase database, PredefinedLabelsList predefinedLabels, CustomColumnsList customColumns)
+        {
+            PredefinedLabels.Clear();
+            foreach (var label in predefinedLabels?.PredefinedLabels ?? new List<PredefinedLabel>())
+            {
+                PredefinedLabels.Add(new PredefinedLabelViewModel { Name = label.Name });
+            }
+
+            CustomColumns.Clear();
+            CustomColumns.AddRange(customColumns?.CustomColumns ?? new List<CustomColumn>());
+
+            _targetSizeType = database.TargetSizeType;
+            _redistributionScope = database.RedistributionScope;
+            RaisePropertyChanged(nameof(TargetSizeType));
+            RaisePropertyChanged(nameof(RedistributionScope));
+
+            Sets.Clear();
+            Sessions.Clear();
+            UnassignedSet = null;
+
+            var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+            var children = new Dictionary<Guid, ObservableCollection<SessionViewModel>>();
+            foreach (var dataSet in database)
+            {
+                var set = new SetViewModel(this)
+                {
+                    Name = dataSet.Name,
+                    SymbolContract = dataSet.SymbolContract,
+                    TargetSizeFactor = dataSet.TargetSize,
+                };
+                Sets.Add(set);
+                if (dataSet.SymbolContract == SymbolContract.Unassigned)
+                {
+                    UnassignedSet = set;
+                }
+
+                foreach (var session in dataSet)
+                {
+                    if (!children.TryGetValue(session.SessionId, out var sessionChildren))
+                    {
+                        sessionChildren = children[session.SessionId] = new ObservableCollection<SessionViewModel>();
+                    }
+
+                    var vm = new SessionViewModel(_project.Storage, basePath, PredefinedLabels, null, sessionChildren);
+                    vm.AssignFrom(session);
+                    // Setting the owner adds the session to its set.
+                    vm.Owner = set;
+                    Sessions.Add(vm);
+                }
+            }
+
+            // Each augmented copy is listed under its original.
+            foreach (var session in Sessions)
+            {
+                if (session.OriginalSessionId != Guid.Empty && children.TryGetValue(session.OriginalSessionId, out var originalChildren))
+                {
+                    originalChildren.Add(session);
+                }
+            }
+
+            if (UnassignedSet == null)
+            {
+                UnassignedSet = new SetViewModel(this) { Name = "unassigned", SymbolContract = SymbolContract.Unassigned };
+                Sets.Add(UnassignedSet);
+            }
+
+            Symbols = database.SymbolMap
+                .OrderBy(x => x.Id)
+                .Select(x => new SymbolViewModel(x.Symbol, x.Id, x.Weight, _project))
+                .ToList();
+            UpdateAggregates();
+            SessionTree.FilteredChildren.View?.Refresh();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// Writes the sets, their sessions and the symbols into the given model.
+        /// </summary>
+        public void UpdateModel(LabeledDatabase database)
+        {
+            database.Clear();
+            database.TargetSizeType = TargetSizeType;
+            database.RedistributionScope = RedistributionScope;
+            foreach (var set in Sets)
+            {
+                var dataSet = new LabeledDataSet(set.Name, set.TargetSizeFactor, set.SymbolContract);
+                foreach (var session in set)
+                {
+                    dataSet.Add(ToModel(session));
+                }
+
+                database.Add(dataSet);
+            }
+
+            database.SymbolMap.Clear();
+            foreach (var symbol in Symbols)
+            {
+                database.SymbolMap.Add(symbol.Id, symbol.Text, symbol.Weight);
+            }
+        }
+
+        /// <summary>
+        /// Writes the whole database with its predefined labels and custom columns.
+        /// </summary>
+        public void UpdateModel(LabeledDatabase database, PredefinedLabelsList predefinedLabels, CustomColumnsList customColumns)
+        {
+            UpdateModel(database);
+            predefinedLabels.PredefinedLabels = PredefinedLabels.Select(x => new PredefinedLabel(x.Name)).ToList();
+            customColumns.CustomColumns.Clear();
+            customColumns.CustomColumns.AddRange(CustomColumns);
+        }
+
+        private static Session ToModel(SessionViewModel session)
+        {
+            var model = new Session(session.Name, session.SessionFilePath, session.DataTrack, session.AvailableDataTracks, session.DataFilePath, session.DataFileLastModified,
+                session.LabelTrack, session.AvailableLabelTracks, session.LabelFilePath, session.LabelFileLastModified,
+                session.SessionId, session.OriginalSessionId, session.OwnerLocked, session.CustomColumnValueByColumnId)
+            {
+                Tags = session.Tags,
+                DataRange = session.Range,
+                SampleRate = session.SampleRate,
+                LabelSampleRate = session.LabelSampleRate,
+                Shape = session.Shape,
+                LabelShape = session.LabelShape,
+            };
+            model.Histogram.Add(session.Histogram);
+            return model;
+        }
+
+        private void UpdateAggregates()
+        {
+            foreach (var set in Sets)
+            {
+                set.RecomputeAllAggregates();
+            }
+
+            foreach (var symbol in Symbols)
+            {
+                symbol.RefreshAggregates(Sets, Sessions);
+            }
+        }
+    }
+}
