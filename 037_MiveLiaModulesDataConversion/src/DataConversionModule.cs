@@ -1,9 +1,7 @@
 using System;
-using MiveLia.Modules.DataConversion.Extensions;
 using MiveLia.Modules.DataConversion.Properties;
 using MiveLia.Modules.DataConversion.Services;
 using MiveLia.Modules.DataConversion.Views.Dialogs;
-using MiveLia.Shell.Api.Events;
 using MiveLia.Wpf.Utils;
 using Prism.Commands;
 using Prism.Ioc;
@@ -17,7 +15,7 @@ namespace MiveLia.Modules.DataConversion;
 /// Implements the data conversion module.
 /// </summary>
 [Module(ModuleName = "DataConversionModule")]
-public class DataConversionModule : IModule
+public partial class DataConversionModule : IModule
 {
     /// <summary>
     /// Perform initial setup when the module has been initialized.

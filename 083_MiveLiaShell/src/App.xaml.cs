@@ -70,6 +70,7 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<MiveLia.Modules.ImageSession.ImageSessionModule>();
         moduleCatalog.AddModule<CloudModule>();
         moduleCatalog.AddModule<AnalyticsModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.DataConversion.DataConversionModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();

@@ -1,5 +1,4 @@
 using HDF.PInvoke;
-using MiveLia.Shell.Api.Logging;
 using System.IO;
 using System.Runtime.InteropServices;
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Globalization;
 using Brirotra.Io;
 using Brirotra.Io.Csv;

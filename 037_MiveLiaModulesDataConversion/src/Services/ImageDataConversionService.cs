@@ -2,6 +2,7 @@ using System.Collections.ObjectModel;
 using MiveLia.Modules.DataConversion.Api;
 using MiveLia.Modules.DataConversion.Helpers;
 using MiveLia.Track.Io;
+using MiveLia.Track.Repositories;
 using System.IO;
 using System.Runtime.InteropServices;
 using BoundingBox = MiveLia.Modules.DataConversion.Helpers.BoundingBox;
@@ -19,10 +20,10 @@ internal class ImageDataConversionService : IImageDataConversionService
     readonly ReadOnlyDictionary<ImageAnnotationFormat, HashSet<string>> _annotationFileExtensionsByAnnotationFormat =
         new(new Dictionary<ImageAnnotationFormat, HashSet<string>>
         {
-            { ImageAnnotationFormat.Pascal, new HashSet<string> { ".xml" } },
+            { ImageAnnotationFormat.PascalVoc, new HashSet<string> { ".xml" } },
             { ImageAnnotationFormat.Coco, new HashSet<string> { ".json" } },
             { ImageAnnotationFormat.Yolo, new HashSet<string> { ".txt" } },
-            { ImageAnnotationFormat.Brirotra, new HashSet<string> { ".labelxml" } },
+            { ImageAnnotationFormat.LabelXml, new HashSet<string> { ".labelxml" } },
             { ImageAnnotationFormat.NoLabels, new HashSet<string>() }
         });
 
@@ -158,9 +159,9 @@ internal class ImageDataConversionService : IImageDataConversionService
         {
             ImageAnnotationFormat.NoLabels => GetNoLabelsImageSamples(files, onProgressCallback, reportProgressThreshold,
                 filesCount),
-            ImageAnnotationFormat.Brirotra => GetLabelXmlImageSamples(files, reportProgressThreshold, onProgressCallback,
+            ImageAnnotationFormat.LabelXml => GetLabelXmlImageSamples(files, reportProgressThreshold, onProgressCallback,
                 filesCount),
-            ImageAnnotationFormat.Pascal or ImageAnnotationFormat.Yolo => GetYoloOrPascalImageSamples(files,
+            ImageAnnotationFormat.PascalVoc or ImageAnnotationFormat.Yolo => GetYoloOrPascalImageSamples(files,
                 annotationFormat, annotationFileExtensions, onProgressCallback, reportProgressThreshold, filesCount),
             ImageAnnotationFormat.Coco => GetCocoImageSamples(files, annotationFileExtensions, onProgressCallback,
                 reportProgressThreshold, filesCount),
@@ -193,7 +194,7 @@ internal class ImageDataConversionService : IImageDataConversionService
                 
                 MiveLia.Modules.DataConversion.Helpers.ImageAnnotation? imageAnnotation = null;
                 
-                var annotationFilePath = x.FirstOrDefault(y => _annotationFileExtensionsByAnnotationFormat[ImageAnnotationFormat.Brirotra].Contains(Path.GetExtension(y)));
+                var annotationFilePath = x.FirstOrDefault(y => _annotationFileExtensionsByAnnotationFormat[ImageAnnotationFormat.LabelXml].Contains(Path.GetExtension(y)));
                 
                 if (annotationFilePath == null)
                 {
@@ -206,7 +207,7 @@ internal class ImageDataConversionService : IImageDataConversionService
 
                 var readLabels = XmlLabelFile.Read(file);
                 imageAnnotation = new MiveLia.Modules.DataConversion.Helpers.ImageAnnotation(annotationFilePath,
-                    readLabels.Select(y => new ImageAnnotationObject(
+                    readLabels.OfType<IBoundingBoxLabel>().Select(y => new ImageAnnotationObject(
                         new BoundingBox(y.X, y.Y, y.Width, y.Height), y.Text)).ToList());
 
                 return new ImageSample(imageInfo, imageAnnotation);
@@ -226,7 +227,7 @@ internal class ImageDataConversionService : IImageDataConversionService
         // call.
         IAnnotationHelper annotationHelper = annotationFormat switch
         {
-            ImageAnnotationFormat.Pascal => new PascalAnnotationHelper(),
+            ImageAnnotationFormat.PascalVoc => new PascalAnnotationHelper(),
             ImageAnnotationFormat.Yolo => new YoloAnnotationHelper(),
             _ => throw new ArgumentOutOfRangeException(nameof(annotationFormat), annotationFormat, null)
         };

@@ -1,5 +1,4 @@
 using MiveLia.Wpf.Commands;
-using MiveLia.Wpf.Resources;
 using Prism.Commands;
 using Prism.Ioc;
 using System.Windows.Controls;

@@ -9,7 +9,6 @@ using Prism.Dialogs;
 using Prism.Ioc;
 using MiveLia.Modules.BackgroundTasks.Api;
 using Prism.Commands;
-using MiveLia.Shell.Api.Logging;
 namespace MiveLia.Modules.DataConversion.ViewModels.Dialogs;
 
 /// <summary>

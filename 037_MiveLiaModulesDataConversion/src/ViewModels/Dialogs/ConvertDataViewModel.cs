@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using MiveLia.Data;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Shell.Api.Services;
 using Prism.Commands;
@@ -94,7 +93,7 @@ internal class ConvertDataViewModel : BindableBase, IDialogAware
         }
     }
 
-    private bool IsDataFilePatternCsvFile
+    public bool IsDataFilePatternCsvFile
     {
         // Files ending in .csv, .data or .label take the column-selection step; anything else is
         // copied as is. This throws if DataFilePattern is null.

@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using MiveLia.Modules.DataConversion.ViewModels.Dialogs;
-using MiveLia.Wpf.Resources;
 using System.Windows;
 
 namespace MiveLia.Modules.DataConversion.Views.Panels;

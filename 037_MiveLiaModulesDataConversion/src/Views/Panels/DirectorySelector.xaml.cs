@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using MiveLia.Modules.DataConversion.ViewModels.Dialogs;
-using MiveLia.Wpf.Resources;
 using Microsoft.Win32;
 using System.Windows;
 
