@@ -3,9 +3,6 @@ using MiveLia.Modules.DataImport.Helpers;
 using MiveLia.Modules.DataImport.Views;
 using MiveLia.Modules.DataImport.Views.Dialogs;
 using MiveLia.Modules.DataImport.Views.DataImportSteps;
-using MiveLia.Shell.Api.Commands.ModuleCommandArguments;
-using MiveLia.Shell.Api.Commands.UICommands;
-using MiveLia.Shell.Api.Globalization;
 using MiveLia.Shell.Api.Services;
 using Prism.Ioc;
 using Prism.Modularity;
@@ -19,7 +16,7 @@ namespace MiveLia.Modules.DataImport
     /// starts auto-saving when the module loads.
     /// </summary>
     [Module(ModuleName = "DataImportModule")]
-    public class DataImportModule : IModule
+    public partial class DataImportModule : IModule
     {
         public void OnInitialized(IContainerProvider containerProvider)
         {

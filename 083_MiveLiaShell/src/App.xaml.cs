@@ -71,6 +71,7 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<CloudModule>();
         moduleCatalog.AddModule<AnalyticsModule>();
         moduleCatalog.AddModule<MiveLia.Modules.DataConversion.DataConversionModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.DataImport.DataImportModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();

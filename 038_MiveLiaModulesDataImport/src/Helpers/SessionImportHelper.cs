@@ -142,7 +142,7 @@ internal static class SessionImportHelper
 
                 // For anomaly detection only images and bounding box label files stay included;
                 // every other track is marked ignored but still listed.
-                if (projectType is DataImportProjectType.AnomalyDetection
+                if (projectType is DataImportProjectType.Anomaly
                     && extension is not (".jpg" or ".jpeg" or ".png" or ".labelxml"))
                 {
                     isIncluded = false;
@@ -191,7 +191,7 @@ internal static class SessionImportHelper
                     throw new ArgumentOutOfRangeException(nameof(projectType), projectType, null);
 
                 // For this project type, sessions holding anything other than images and bounding box labels are left out.
-                if (projectType is DataImportProjectType.AnomalyDetection)
+                if (projectType is DataImportProjectType.Anomaly)
                 {
                     // Any single non-image, non-labelxml file excludes the whole directory from
                     // both counts.

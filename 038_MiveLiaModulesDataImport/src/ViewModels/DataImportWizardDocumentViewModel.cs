@@ -275,7 +275,7 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 			// Passes a copy of the track list so later changes to the caller's list do not affect
 			// the background import.
 			CompleteImport(taskHandle, projectTracks.ToList(), sessionTrackImportsBySessionDirectory, existingSessions, excludedSessions);
-		}, null, OnCompleteImportFailed, true, resultIsRequired: false, addToSnackbar: false);
+		}, null, OnCompleteImportFailed, true, showInStatusBar: false);
 	}
 
 	/// <summary>
@@ -292,7 +292,7 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 		// The progress callback is static and shared; it is cleared at the end so later imports do
 		// not report into this closed wizard.
 		SessionImportHelper.ProgressCallback = OnImportProgress;
-		HashSet<string> sessionPaths = SessionImportHelper.CompleteImport(projectTracks, sessionTrackImportsBySessionDirectory, existingSessions, null, addProjectDirectoryToProjectDependencies: false, excludedSessions);
+		HashSet<string> sessionPaths = SessionImportHelper.CompleteImport(projectTracks, sessionTrackImportsBySessionDirectory, existingSessions, null, generateEmptyLabelTrack: false, excludedSessions);
 		DispatcherHelper.Invoke((Action)delegate
 		{
 			_solutionExplorerService.StartFileWatcher();
@@ -372,7 +372,7 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 		_taskService.StartNew(string.Empty, string.Empty, delegate(ITaskHandle taskHandle)
 		{
 			StartScan(taskHandle, dataImportReviewStep, directoryToScan, projectType);
-		}, null, OnScanFailed, true, resultIsRequired: false, addToSnackbar: false);
+		}, null, OnScanFailed, true, showInStatusBar: false);
 	}
 
 	private void OnScanFailed(ITaskHandle obj)
@@ -430,7 +430,7 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 		_taskService.StartNew(string.Empty, string.Empty, delegate
 		{
 			StartConversion(args);
-		}, null, OnConversionFailed, true, resultIsRequired: false, addToSnackbar: false);
+		}, null, OnConversionFailed, true, showInStatusBar: false);
 	}
 
 	private void OnConversionFailed(ITaskHandle obj)

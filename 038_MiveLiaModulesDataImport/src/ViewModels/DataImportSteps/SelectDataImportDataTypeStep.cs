@@ -142,7 +142,7 @@ internal class SelectDataImportDataTypeStep : StepperStepBase, IDataImportWizard
     {
         // If the SelectedUseCaseSubCategory is not YAML then we return null
         if (SelectedUseCaseSubCategory?.Value is not ImageAnnotationFormat annotationFormat ||
-            annotationFormat != ImageAnnotationFormat.YAML)
+            annotationFormat != ImageAnnotationFormat.Yolo)
         {
             return null;
         }

@@ -59,12 +59,12 @@ internal class ObjectDetectionSubCategoriesCollection : List<IUseCaseOption>
     /// </summary>
     public ObjectDetectionSubCategoriesCollection(ISystemDialogService dialogService)
     {
-        // BrirotraData is taken out of the enum list so it can be offered once, first, under the
+        // NoLabels is taken out of the enum list so it can be offered once, first, under the
         // label "No Labels" instead of its enum name.
         var list = Enum.GetValues<ImageAnnotationFormat>()
             .Except(
             [
-                ImageAnnotationFormat.BrirotraData // exclude this
+                ImageAnnotationFormat.NoLabels // exclude this
             ])
             .Select(x => new UseCaseOption(x.ToString(),
                 x,
@@ -72,7 +72,7 @@ internal class ObjectDetectionSubCategoriesCollection : List<IUseCaseOption>
                 UseCaseOptionType.OneOf));
 
         list = list.Prepend(new UseCaseOption("No Labels",
-            ImageAnnotationFormat.BrirotraData,
+            ImageAnnotationFormat.NoLabels,
             null,
             UseCaseOptionType.OneOf));
 
@@ -87,9 +87,9 @@ internal class ObjectDetectionSubCategoriesCollection : List<IUseCaseOption>
     private List<IUseCaseOption> GetSubOptions(ImageAnnotationFormat imageAnnotationFormat,
         ISystemDialogService dialogService)
     {
-        // Only YAML gets a file picker, for the optional class map read at completion; every other
+        // Only Yolo gets a file picker, for the optional class map read at completion; every other
         // format has no sub-options.
-        if (imageAnnotationFormat == ImageAnnotationFormat.YAML)
+        if (imageAnnotationFormat == ImageAnnotationFormat.Yolo)
         {
             return
             [
