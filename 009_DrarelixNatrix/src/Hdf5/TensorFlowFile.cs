@@ -33,6 +33,11 @@ namespace Drarelix.Natrix.Hdf5
         /// </summary>
         public XmlDocument ImModelConfig { get; private set; }
 
+        /// <summary>
+        /// The Keras training config (attribute training_config), or null when the file has none.
+        /// </summary>
+        public JToken TensorFlowTrainingConfig { get; private set; }
+
         private TensorFlowFile()
         {
         }
@@ -57,6 +62,8 @@ namespace Drarelix.Natrix.Hdf5
             }
 
             model._modelConfig = JToken.Parse(config);
+            var trainingConfig = model._hdf5.GetAttributeString("/", "training_config");
+            model.TensorFlowTrainingConfig = trainingConfig == null ? null : JToken.Parse(trainingConfig);
 
             // The first layer carries the input shape; the batch dimension (null) is dropped.
             var inputShape = model._modelConfig.SelectToken("config.layers[0].config.batch_input_shape") ??

@@ -208,18 +208,18 @@ namespace MiveLia.Modules.NatrixProject.ViewModels
         }
 
         /// <summary>
-        /// This switches on the property and not on the argument. Versions other than V0 and V1
+        /// This switches on the property and not on the argument. Versions other than yolov5n and yolov8n
         /// leave the previous count unchanged.
         /// </summary>
         private void UpdateModelParameters(YoloVersion yoloVersion)
         {
             switch (YoloVersion)
             {
-                case YoloVersion.V0:
-                    // Example: V0 with 10 classes gives 2,508,659 + 18,500 = 2,527,159.
+                case YoloVersion.yolov5n:
+                    // Example: yolov5n with 10 classes gives 2,508,659 + 18,500 = 2,527,159.
                     NumberOfModelParameters = 2_508_659 + LastClassCount * 1850;
                     break;
-                case YoloVersion.V1:
+                case YoloVersion.yolov8n:
                     NumberOfModelParameters = 3_011_043 + LastClassCount * 1850;
                     break;
             }

@@ -210,12 +210,12 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
 
             try
             {
-                var preprocessorProject = new PreprocessorProject();
-                preprocessorProject.Storage = _project.Storage;
-                preprocessorProject.FilePath = _project.FilePath;
-                preprocessorProject.LayerListInput = _layerList;
-                preprocessorProject.ResourceManager = _resourceManager;
-                preprocessorProject.SourceSessionFiles = _sourceFiles;
+                var preprocessorProject = new PreprocessorProject {
+                Storage = _project.Storage,
+                FilePath = _project.FilePath,
+                LayerListInput = _layerList,
+                ResourceManager = _resourceManager,
+                SourceSessionFiles = _sourceFiles };
                 var layers = BuildPreprocessorTrackLayerViewModels.Where(x => x.IsChecked).Select(x => x.UnitLayerViewModel).ToList();
                 PreprocessorTracksHelper.BuildPreprocessorTracks(preprocessorProject, layers, UsePythonSampler, DataFileFormat, _trackName, OutputDirectory, () => _dialogService.ShowQuestionDialog("Some files in output directory already exist.\nAre you sure you want to overwrite them?", MessageBoxButton.OKCancel, "_Yes", "_No", "_Overwrite", "_Cancel", "Do this for all items", false, null, "Overwrite files").Result == ButtonResult.OK, Execute);
             }
@@ -261,11 +261,11 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
 
             if (runPython)
             {
-                process = _externalTools.RunPython(workingDirectory, command, ExecuteCommandShell.Auto);
+                process = _externalTools.RunPython(workingDirectory, command, ExecuteCommandShell.None, false);
             }
             else
             {
-                process = _externalTools.RunCommand(workingDirectory, command, ExecuteCommandShell.Powershell);
+                process = _externalTools.RunCommand(workingDirectory, command, ExecuteCommandShell.CmdClose, false);
             }
 
             process.Exited += ProcessOnExited;

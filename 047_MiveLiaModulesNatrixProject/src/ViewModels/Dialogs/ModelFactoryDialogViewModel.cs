@@ -58,7 +58,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
             LearnRate = LowMidHigh.Mid;
             RegularizationFactor = LowMidHigh.Mid;
             ModelSize = ModelSize.Small;
-            Optimization = Optimization.Balance;
+            Optimization = Optimization.Balanced;
             Downscale = false;
             Pooling = true;
 
@@ -154,7 +154,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
 
         /// <summary>
         /// IsModelFamilyDense is derived here, and the classifier list is re-raised because Dense
-        /// forces ClassifierType to Classical.
+        /// forces ClassifierType to Dense.
         /// </summary>
         public ModelFamily ModelFamily
         {
@@ -254,20 +254,20 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
         }
 
         /// <summary>
-        /// Getter side effect: for ArmCortexM4 only Tcn and Mcu are offered, and a ModelFamily
-        /// outside that pair is reset to Tcn while the list is read.
+        /// Getter side effect: for Pelrebex only Conv1D and Conv2D are offered, and a ModelFamily
+        /// outside that pair is reset to Conv1D while the list is read.
         /// </summary>
         public Array AvailableModelFamilies
         {
             get
             {
-                if (HardwareType == HardwareType.ArmCortexM4)
+                if (HardwareType == HardwareType.Pelrebex)
                 {
 
-                    var availableTypes = new Enum[] { ModelFamily.Tcn, ModelFamily.Mcu };
+                    var availableTypes = new Enum[] { ModelFamily.Conv1D, ModelFamily.Conv2D };
                     if (!availableTypes.Contains(ModelFamily))
                     {
-                        ModelFamily = ModelFamily.Tcn;
+                        ModelFamily = ModelFamily.Conv1D;
                     }
                     return availableTypes;
                 }
@@ -277,7 +277,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
 
         /// <summary>
         /// Getter side effect: may overwrite ClassifierType so the current value stays within the
-        /// returned list; Rnn on ArmCortexM4 and any unlisted family yield an empty array.
+        /// returned list; Conv1DLSTM on Pelrebex and any unlisted family yield an empty array.
         /// </summary>
         public Array AvailableClassifierTypes
         {
@@ -287,20 +287,20 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
                 switch (ModelFamily)
                 {
                     case ModelFamily.Dense:
-                        var availableClassifierTypes = new ClassifierType[] { ClassifierType.Classical };
-                        ClassifierType = ClassifierType.Classical;
+                        var availableClassifierTypes = new ClassifierType[] { ClassifierType.Dense };
+                        ClassifierType = ClassifierType.Dense;
                         availableTypes = availableClassifierTypes;
                         break;
-                    case ModelFamily.Tcn:
+                    case ModelFamily.Conv1D:
                         availableTypes = Enum.GetValues(typeof(ClassifierType));
                         break;
-                    case ModelFamily.Mcu:
-                        if (HardwareType == HardwareType.ArmCortexM4)
+                    case ModelFamily.Conv2D:
+                        if (HardwareType == HardwareType.Pelrebex)
                         {
-                            var availableClassifierTypes2 = new ClassifierType[] { ClassifierType.Standard, ClassifierType.Bayesian };
+                            var availableClassifierTypes2 = new ClassifierType[] { ClassifierType.GlobalAveragePool, ClassifierType.Hybrid };
                             if (!availableClassifierTypes2.Contains(ClassifierType))
                             {
-                                ClassifierType = ClassifierType.Standard;
+                                ClassifierType = ClassifierType.GlobalAveragePool;
                             }
                             availableTypes = availableClassifierTypes2.ToArray();
                         }
@@ -309,8 +309,8 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
                             availableTypes = Enum.GetValues(typeof(ClassifierType));
                         }
                         break;
-                    case ModelFamily.Rnn:
-                        if (HardwareType != HardwareType.ArmCortexM4)
+                    case ModelFamily.Conv1DLSTM:
+                        if (HardwareType != HardwareType.Pelrebex)
                         {
                             availableTypes = Enum.GetValues(typeof(ClassifierType));
                         }
@@ -471,9 +471,9 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
 
             AppendModels = modelFactory.AppendModels;
 
-            // Audio2 projects always get a fixed three-step regression pipeline instead of the
+            // Regression projects always get a fixed three-step regression pipeline instead of the
             // stored steps.
-            if (ProjectType == ProjectType.Audio2)
+            if (ProjectType == ProjectType.Regression)
             {
                 BuildSteps = new ObservableCollection<BuildStepViewModel>()
                 {
@@ -482,14 +482,14 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
                     new BuildStepViewModel(2, _project, new RegressionEvaluationsBuildStep(), _dialogService)
                 };
 
-                // Mam is not offered for Audio2, so a stored Mam loss falls back to Mse.
-                if (modelFactory.LossFunction != LossFunction.Mam)
+                // MeanAbsoluteError is not offered for Regression, so a stored one falls back to MeanSquaredError.
+                if (modelFactory.LossFunction != LossFunction.MeanAbsoluteError)
                 {
                     LossFunction = modelFactory.LossFunction;
                 }
                 else
                 {
-                    LossFunction = LossFunction.Mse;
+                    LossFunction = LossFunction.MeanSquaredError;
                 }
             }
             else

@@ -5,7 +5,6 @@ using Brirotra.Logger;
 using Brirotra.Natrix.DatabaseControls.ViewModels;
 using Brirotra.Natrix.LayerUIControls.ViewModels;
 using Brirotra.Natrix.LayerUIControls.ViewModels.Dialogs;
-using Brirotra.Natrix.Model;
 using Brirotra.Natrix.Project;
 using Brirotra.Natrix.Project.BuildSteps;
 using Brirotra.Natrix.Storage;
@@ -45,6 +44,7 @@ using System.Xml;
 using Image = System.Windows.Controls.Image;
 using ListBoxItem = System.Windows.Controls.ListBoxItem;
 using Stream = System.IO.Stream;
+using Shape = Drarelix.Natrix.Object.Shape;
 
 #pragma warning disable CA1416
 namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
@@ -156,11 +156,11 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             Database = new Brirotra.Natrix.DatabaseControls.ViewModels.DatabaseViewModel(dialogService, taskService, this, ExternalUnits, eventEventReportingService);
             Preprocessor = new LayerListViewModel(dialogService, ExternalUnits.ResourceManager, this)
             {
-                UnitFilter = UnitFilter.Preprocessor
+                UnitFilter = UnitFilter.OnlyPreprocessorUnits
             };
             Postprocessor = new LayerListViewModel(dialogService, ExternalUnits.ResourceManager, this)
             {
-                UnitFilter = UnitFilter.Preprocessor
+                UnitFilter = UnitFilter.OnlyPreprocessorUnits
             };
 
             ModelFactory = new ModelFactoryViewModel(this);
@@ -204,7 +204,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
                 ObjectFileFactory objectFileFactory = new ObjectFileFactory(ExternalUnits.ResourceManager, true);
                 // The pipe input named "data" carries the preprocessor's input shape, type and
                 // frequency, and each layer is built on it in order.
-                InputLayer inputLayer = objectFileFactory.CreatePipe(Preprocessor.InputShape, Preprocessor.InputType, "data");
+                var inputLayer = objectFileFactory.CreatePipe(Preprocessor.InputShape, Preprocessor.InputType, "data");
 
                 inputLayer.DataRateFactor = Preprocessor.InputFrequency;
                 foreach (var ppLayer in Preprocessor.Layers)
@@ -280,7 +280,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
                 return false;
             }
 
-            var firstDeviantSession = sessionList.FirstOrDefault(x => x.Shape != Preprocessor.InputShape);
+            var firstDeviantSession = sessionList.FirstOrDefault(x => (Shape)x.Shape != Preprocessor.InputShape);
             if (firstDeviantSession != null)
             {
                 _dialogService.ShowErrorDialog($"The shape ({firstDeviantSession.Shape}) of the {(validatingCompleteDb ? "" : "selected")} sessions\n" +
@@ -354,7 +354,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
 
             // YOLO projects skip the shape and class checks below. A default model is generated
             // instead if none exists.
-            if (ProjectType != ProjectType.Yolo && ProjectType != ProjectType.YoloV3)
+            if (ProjectType != ProjectType.ObjectDetection)
             {
                 if (Models.Count == 0)
                 {
@@ -545,7 +545,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
         {
 
 
-            if (ProjectType != ProjectType.Yolo && ProjectType != ProjectType.YoloV3)
+            if (ProjectType != ProjectType.ObjectDetection)
             {
                 foreach (var model in Models)
                 {
@@ -592,7 +592,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             if (!CheckModelParameters())
                 return;
 
-            if (ProjectType == ProjectType.Yolo || ProjectType == ProjectType.YoloV3)
+            if (ProjectType == ProjectType.ObjectDetection)
             {
                 CreateYoloModel();
             }
@@ -878,7 +878,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             switch (tfLossFunction)
             {
                 case "categorical_crossentropy":
-                    return LossFunction.CrossEntropy;
+                    return LossFunction.CategoricalCrossentropy;
                 case "mean_absolute_error":
                     return LossFunction.MeanAbsoluteError;
                 case "mean_squared_error":
@@ -1075,7 +1075,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             }
 
             // Figure out what the session frequency is.
-            if (activeSessions.Any()) Preprocessor.InputFrequency = activeSessions.Select(x => x.SampleRate).Average();
+            if (activeSessions.Any()) Preprocessor.InputFrequency = activeSessions.Select(x => (double)x.SampleRate).Average();
             else
             {
                 Preprocessor.InputFrequency = 1;
@@ -1333,7 +1333,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             }
         }
 
-        public override void SaveFile(string filePath, params object[] args)
+        public void SaveFile(string filePath, params object[] args)
         {
             var model = new ImProject();
             model.ProjectType = ProjectType;

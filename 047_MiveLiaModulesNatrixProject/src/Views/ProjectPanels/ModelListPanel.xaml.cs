@@ -25,11 +25,11 @@ namespace MiveLia.Modules.NatrixProject.Views.ProjectPanels
         }
 
         /// <summary>
-        /// The metadata default is Sound, and WPF calls OnProjectTypeChanged only when the value
-        /// actually changes, so a panel that stays Sound keeps the visibilities set in its XAML.
+        /// The metadata default is Classification, and WPF calls OnProjectTypeChanged only when the value
+        /// actually changes, so a panel that stays Classification keeps the visibilities set in its XAML.
         /// </summary>
         public static readonly DependencyProperty ProjectTypeProperty =
-            DependencyProperty.Register("ProjectType", typeof(ProjectType), typeof(ModelListPanel), new PropertyMetadata(ProjectType.Sound, OnProjectTypeChanged));
+            DependencyProperty.Register("ProjectType", typeof(ProjectType), typeof(ModelListPanel), new PropertyMetadata(ProjectType.Classification, OnProjectTypeChanged));
 
         public ProjectType ProjectType
         {
@@ -55,7 +55,7 @@ namespace MiveLia.Modules.NatrixProject.Views.ProjectPanels
             // Object-detection image projects swap the model grid for the YoloModel settings and
             // hide the three buttons. Every other type gets the reverse, so each branch must set
             // all five elements.
-            if (ProjectType == ProjectType.BrirotraYolo || ProjectType == ProjectType.GenericImageObjectDetection)
+            if (ProjectType == ProjectType.ObjectDetection)
             {
                 ModelList.Visibility = Visibility.Collapsed;
                 YoloModel.Visibility = Visibility.Visible;

@@ -3,7 +3,7 @@ using System.Windows.Controls;
 
 namespace QuaneniaSoftware.Windows.Controls
 {
-    public class DynamicImage : Image
+    public partial class DynamicImage : Image
     {
     }
 }
