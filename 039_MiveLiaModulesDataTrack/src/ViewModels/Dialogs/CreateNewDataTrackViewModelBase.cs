@@ -113,7 +113,7 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Dialogs
             catch (Exception ex)
             {
                 // track is null when AddNewTrack itself threw, hence the null-conditional.
-                track?.DeleteTrackCommand.Execute();
+                track?.DeleteTrackCommand.Execute(null);
                 SystemDialogService.ShowErrorDialog(ex.Message);
                 return;
             }
