@@ -71,7 +71,7 @@ internal class RestClient : IClientApi
     public bool LoggedInAsAdmin => Impersonated ? _administrator.LoggedInAsAdmin : _tokenInfo?.IsAdmin ?? false;
     public bool HasValidToken => _tokenInfo != null && !_tokenInfo.HasExpired();
     public bool HasValidRefreshToken => _refreshTokenInfo != null && !_refreshTokenInfo.HasExpired();
-    public bool SignInRequired => !HasValidToken && !HasValidRefreshToken && (Impersonated ? _administrator.SignInRequired : string.IsNullOrEmpty(Password));
+    public bool SignInRequired => !HasValidToken && !HasValidRefreshToken;
 
     public bool IsConfiguredWith(ICloudConfig config)
         => string.Equals(BaseUri, config.BaseUri, StringComparison.OrdinalIgnoreCase) && string.Equals(UserName, config.UserName, StringComparison.OrdinalIgnoreCase);
