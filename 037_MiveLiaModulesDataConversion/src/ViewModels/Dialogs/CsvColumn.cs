@@ -6,7 +6,7 @@ public class CsvColumn
     /// Needs to stay readable for binding, because the combo boxes select by "Name" and the check
     /// box shows it.
     /// </summary>
-    public string Name = "";
+    public string Name { get; set; } = "";
     public bool IsSelected { get; set; }
 
     /// <summary>

@@ -442,7 +442,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Dialogs
          _projectViewModel = parameters.GetValue<IProjectDocumentViewModel>("ProjectDocumentViewModel");
          var projectFileName = parameters.GetValue<string>("ProjectFileName");
          _projectFileName = _projectViewModel == null ? projectFileName : _projectViewModel.FilePath;
-         IsGPUSelected = _projectViewModel == null || _projectViewModel.ProjectType == ProjectType.ObjectDetection; // For now, default to using the GPU for Gesture and Image
+         IsGPUSelected = _projectViewModel == null || _projectViewModel.ProjectType == ProjectType.ObjectDetection; // For now, default to using the GPU for object detection
          IsPreprocessedLabelsSupported = _imProject.ProjectType == ProjectType.Classification;
          IsVisualizerSupported = _imProject.ProjectType == ProjectType.Classification;
 
