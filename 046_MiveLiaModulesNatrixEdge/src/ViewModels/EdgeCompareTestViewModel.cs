@@ -94,9 +94,9 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels
             _project = project;
            
             // define defaults
-            _inputFileFormat = TestFileFormat.Data;
+            _inputFileFormat = TestFileFormat.BrirotraDataFile;
             // Both files start as data files, so the first browse offers the data file filter.
-            _expectedFileFormat = TestFileFormat.Data;
+            _expectedFileFormat = TestFileFormat.BrirotraDataFile;
             // New tests start with the default configuration in use.
             _useDefaultConfig = true;
 
@@ -207,13 +207,13 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels
             // browsing; any format without a case here throws.
             switch (ExpectedFileFormat)
             {
-                case TestFileFormat.Data:
+                case TestFileFormat.BrirotraDataFile:
                     expectedFile = BrowseFile("Brirotra Data file (*.data)|*.data|All Files (*.*)|*.*");
                     break;
-                case TestFileFormat.Wav:
+                case TestFileFormat.WaveFile:
                     expectedFile = BrowseFile("Wave file (*.wav)|*.wav|All Files (*.*)|*.*");
                     break;
-                case TestFileFormat.Csv:
+                case TestFileFormat.CsvFile:
                     expectedFile = BrowseFile("CSV file (*.csv)|*.csv|All Files (*.*)|*.*");
                     break;
                 default:
@@ -235,13 +235,13 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels
             // TestFileFormat needs a case here too or browsing throws.
             switch (InputFileFormat)
             {
-                case TestFileFormat.Data:
+                case TestFileFormat.BrirotraDataFile:
                     inputFile = BrowseFile("Brirotra Data file (*.data)|*.data|All Files (*.*)|*.*");
                     break;
-                case TestFileFormat.Wav:
+                case TestFileFormat.WaveFile:
                     inputFile = BrowseFile("Wave file (*.wav)|*.wav|All Files (*.*)|*.*");
                     break;
-                case TestFileFormat.Csv:
+                case TestFileFormat.CsvFile:
                     inputFile = BrowseFile("CSV file (*.csv)|*.csv|All Files (*.*)|*.*");
                     break;
                 default:

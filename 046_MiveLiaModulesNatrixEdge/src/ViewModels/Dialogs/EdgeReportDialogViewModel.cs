@@ -82,12 +82,12 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels.Dialogs
             {
                 _object.MemorySegments.TryGetValue(MemorySegment.Buffer, out var mem);
                 BufferMemory = mem;
-                _object.MemorySegments.TryGetValue(MemorySegment.State, out mem);
+                _object.MemorySegments.TryGetValue(MemorySegment.Static, out mem);
                 // The out variable is reused for each segment; TryGetValue sets it to null when
                 // the key is absent, so a missing segment clears the property instead of keeping
                 // the previous one.
                 StateMemory = mem;
-                _object.MemorySegments.TryGetValue(MemorySegment.Readonly, out mem);
+                _object.MemorySegments.TryGetValue(MemorySegment.ReadOnly, out mem);
                 ReadonlyMemory = mem;
 
                 Layers = _object.GetMergedMetaData().Layers;
