@@ -65,6 +65,9 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<MiveLia.Modules.BoundingBoxTrack.BoundingBoxTrackModule>();
         moduleCatalog.AddModule<MiveLia.Modules.LiveVideoTrack.LiveVideoTrackModule>();
         moduleCatalog.AddModule<MiveLia.Modules.ImageSession.ImageSessionModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.ConfusionMatrix.ConfusionMatrixModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.NatrixProject.NatrixProjectModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.NatrixEdge.NatrixEdgeModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
