@@ -1,7 +1,10 @@
 using System.Windows;
 using Brirotra.Logger;
+using MiveLia.Modules.Analytics;
+using MiveLia.Modules.Analytics.Api;
 using MiveLia.Modules.BackgroundTasks;
 using MiveLia.Modules.ExternalTools;
+using MiveLia.Modules.NatrixCloud;
 using MiveLia.Modules.PropertiesTool;
 using MiveLia.Modules.SolutionExplorer;
 using MiveLia.Modules.SyntaxEditor;
@@ -68,6 +71,13 @@ public partial class App : PrismApplication
         moduleCatalog.AddModule<MiveLia.Modules.LiveVideoTrack.LiveVideoTrackModule>();
         moduleCatalog.AddModule<MiveLia.Modules.ImageSession.ImageSessionModule>();
         moduleCatalog.AddModule<MiveLia.Modules.ViperProject.ViperProjectModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.ConfusionMatrix.ConfusionMatrixModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.NatrixProject.NatrixProjectModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.NatrixEdge.NatrixEdgeModule>();
+        moduleCatalog.AddModule<CloudModule>();
+        moduleCatalog.AddModule<AnalyticsModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.DataConversion.DataConversionModule>();
+        moduleCatalog.AddModule<MiveLia.Modules.DataImport.DataImportModule>();
     }
 
     protected override Window CreateShell() => Container.Resolve<MainWindow>();
@@ -75,6 +85,9 @@ public partial class App : PrismApplication
     protected override void OnInitialized()
     {
         base.OnInitialized();
+
+        // Asks for telemetry consent on the first start.
+        Container.Resolve<ITrackingConsentService>().ShowTrackingConsentDialogIfNeeded();
 
         // Command line arguments (a file, or "--workspace <path>") go to the modules that open them.
         if (_args.Length > 0)
