@@ -16,6 +16,8 @@ using MiveLia.Modules.NatrixProject.Helpers;
 using MiveLia.Modules.NatrixProject.ViewModels.Dialogs;
 using MiveLia.Modules.SolutionExplorer.ViewModels;
 using MiveLia.Shell.Api.Services;
+using MiveLia.Shell.Api.Document;
+using MiveLia.Modules.SolutionExplorer.Api;
 using MiveLia.Track;
 using Drarelix.Natrix.Backends.Python;
 using Drarelix.Natrix.Factory;
@@ -49,7 +51,7 @@ using Shape = Drarelix.Natrix.Object.Shape;
 #pragma warning disable CA1416
 namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
 {
-    public class ProjectDocumentViewModel : ValidatedDocumentViewModelBase, IProjectDocumentViewModel
+    public class ProjectDocumentViewModel : ValidatedDocumentViewModelBase, IProjectDocumentViewModel, IFileDocument
     {
         private readonly ISystemDialogService _dialogService;
         private readonly ITaskService _taskService;
@@ -1331,6 +1333,18 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
                 // validation from then on, and lets StartTraining go past its busy check.
                 Database.IsLoading = false;
             }
+        }
+
+        /// <summary>
+        /// The project saves as one action that writes the .improj file.
+        /// </summary>
+        public IEnumerable<ISaveAction> GetSaveActions()
+        {
+            yield return new SaveAction(Title, FileName, () =>
+            {
+                SaveFile(FileName);
+                return Task.CompletedTask;
+            });
         }
 
         public void SaveFile(string filePath, params object[] args)
