@@ -1,15 +1,19 @@
+using Brirotra.Natrix.DatabaseControls.Constants;
 using Brirotra.Natrix.Interoperability;
 using Brirotra.Natrix.LayerUIControls.ViewModels;
 using Brirotra.Natrix.Project;
 using MiveLia.Modules.Analytics.Api;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Shell.Api.Services;
+using Prism.Commands;
+using Prism.Dialogs;
 using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace Brirotra.Natrix.DatabaseControls.ViewModels
 {
@@ -54,6 +58,8 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         }
 
         public IReadOnlyList<SymbolViewModel> SymbolsExceptUnlabeled => Symbols.Where(x => x.Id != 0).ToList();
+
+        public ICommand AddCustomColumnCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -106,6 +112,28 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             _eventReportingService = eventReportingService;
             ExternalUnits = externalUnits;
             SessionTree = new SessionTreeNode(Sessions);
+            AddCustomColumnCommand = new DelegateCommand(AddCustomColumn);
+        }
+
+        /// <summary>
+        /// Asks for the name of a new custom column; names already used are refused by the dialog.
+        /// </summary>
+        private void AddCustomColumn()
+        {
+            var parameters = new DialogParameters
+            {
+                { "InvalidCustomColumnNames", CustomColumns.Select(x => x.Name).ToHashSet() },
+            };
+            _dialogService.ShowDialog(DialogNames.AddNewCustomColumnDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                CustomColumns.Add(new CustomColumn(result.Parameters.GetValue<string>("NewColumnName"), Guid.NewGuid()));
+                SetProjectModified();
+            });
         }
 
         public void SetProjectModified()
@@ -172,8 +200,16 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
 
                     var vm = new SessionViewModel(_project.Storage, basePath, PredefinedLabels, null, sessionChildren);
                     vm.AssignFrom(session);
-                    // Setting the owner adds the session to its set.
+                    // Setting the owner adds the session to its set; a later move to another set
+                    // marks the project modified.
                     vm.Owner = set;
+                    vm.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(SessionViewModel.Owner))
+                        {
+                            SetModifiedAndUpdate();
+                        }
+                    };
                     Sessions.Add(vm);
                 }
             }
