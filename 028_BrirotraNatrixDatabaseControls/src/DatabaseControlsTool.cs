@@ -24,6 +24,10 @@ namespace Brirotra.Natrix.DatabaseControls
 
             _isRegistered = true;
             containerRegistry.RegisterDialog<AddNewCustomColumnDialog, AddNewColumnViewModel>(DialogNames.AddNewCustomColumnDialog);
+            containerRegistry.RegisterDialog<EditCustomColumnNameDialog, EditCustomColumnNameViewModel>(DialogNames.EditCustomColumnNameDialog);
+            containerRegistry.RegisterDialog<DeleteCustomColumnDialog, DeleteCustomColumnViewModel>(DialogNames.DeleteCustomColumnDialog);
+            containerRegistry.RegisterDialog<SelectDataSetDialog, SelectDataSetViewModel>(DialogNames.SelectDataSetDialog);
+            containerRegistry.RegisterDialog<ExportDatabaseDialog, ExportDatabaseViewModel>(DialogNames.ExportDatabaseDialog);
         }
     }
 }

@@ -60,6 +60,10 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public IReadOnlyList<SymbolViewModel> SymbolsExceptUnlabeled => Symbols.Where(x => x.Id != 0).ToList();
 
         public ICommand AddCustomColumnCommand { get; }
+        public ICommand RenameCustomColumnCommand { get; }
+        public ICommand DeleteCustomColumnCommand { get; }
+        public ICommand MoveSessionsCommand { get; }
+        public ICommand ExportCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -113,6 +117,112 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             ExternalUnits = externalUnits;
             SessionTree = new SessionTreeNode(Sessions);
             AddCustomColumnCommand = new DelegateCommand(AddCustomColumn);
+            RenameCustomColumnCommand = new DelegateCommand<CustomColumn>(RenameCustomColumn);
+            DeleteCustomColumnCommand = new DelegateCommand(DeleteCustomColumn);
+            MoveSessionsCommand = new DelegateCommand<System.Collections.IList>(MoveSessions);
+            ExportCommand = new DelegateCommand(Export);
+        }
+
+        private void RenameCustomColumn(CustomColumn column)
+        {
+            if (column == null)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters
+            {
+                { "Name", column.Name },
+                { "InvalidCustomColumnNames", CustomColumns.Where(x => x != column).Select(x => x.Name).ToHashSet() },
+            };
+            _dialogService.ShowDialog(DialogNames.EditCustomColumnNameDialog, parameters, result =>
+            {
+                if (result.Result == ButtonResult.OK)
+                {
+                    column.Name = result.Parameters.GetValue<string>("NewColumnName");
+                    SetProjectModified();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Removes the chosen column and the sessions' values in it.
+        /// </summary>
+        private void DeleteCustomColumn()
+        {
+            var parameters = new DialogParameters { { "Columns", (IReadOnlyList<CustomColumn>)CustomColumns.ToList() } };
+            _dialogService.ShowDialog(DialogNames.DeleteCustomColumnDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var column = result.Parameters.GetValue<CustomColumn>("Column");
+                CustomColumns.Remove(column);
+                foreach (var session in Sessions)
+                {
+                    session.CustomColumnValueByColumnId?.Remove(column.ColumnId);
+                }
+
+                SetProjectModified();
+            });
+        }
+
+        /// <summary>
+        /// Moves the given sessions, except locked ones, to the set the user picks.
+        /// </summary>
+        private void MoveSessions(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().Where(x => !x.OwnerLocked).ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters { { "Sets", (IReadOnlyList<SetViewModel>)Sets.ToList() } };
+            _dialogService.ShowDialog(DialogNames.SelectDataSetDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var set = result.Parameters.GetValue<SetViewModel>("Set");
+                foreach (var session in selected)
+                {
+                    session.Owner = set;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Writes the database (and, when chosen, its data and label files) into a zip archive as a
+        /// background task.
+        /// </summary>
+        private void Export()
+        {
+            _dialogService.ShowDialog(DialogNames.ExportDatabaseDialog, new DialogParameters(), result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var filePath = result.Parameters.GetValue<string>("FilePath");
+                var includeData = result.Parameters.GetValue<bool>("IncludeFeatureAndLabelData");
+                var database = new LabeledDatabase();
+                UpdateModel(database);
+                _taskService.StartNew(
+                    title: "Exporting Database",
+                    description: filePath,
+                    action: task =>
+                    {
+                        using var stream = System.IO.File.Create(filePath);
+                        database.ExportZip(stream, System.IO.Path.GetDirectoryName(_project.FilePath), _project.Storage, includeData, task);
+                    },
+                    failed: task => _dialogService.ShowErrorDialog("Export failed. " + task.Error.Message));
+            });
         }
 
         /// <summary>
