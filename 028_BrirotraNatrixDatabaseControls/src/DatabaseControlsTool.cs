@@ -28,6 +28,8 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<DeleteCustomColumnDialog, DeleteCustomColumnViewModel>(DialogNames.DeleteCustomColumnDialog);
             containerRegistry.RegisterDialog<SelectDataSetDialog, SelectDataSetViewModel>(DialogNames.SelectDataSetDialog);
             containerRegistry.RegisterDialog<ExportDatabaseDialog, ExportDatabaseViewModel>(DialogNames.ExportDatabaseDialog);
+            containerRegistry.RegisterDialog<SelectActiveTracksDialog, SelectActiveTracksViewModel>(DialogNames.SelectActiveTracksDialog);
+            containerRegistry.RegisterDialog<SetCustomColumnValueDialog, SetCustomColumnValueViewModel>(DialogNames.SetCustomColumnValueDialog);
         }
     }
 }

@@ -64,6 +64,8 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand DeleteCustomColumnCommand { get; }
         public ICommand MoveSessionsCommand { get; }
         public ICommand ExportCommand { get; }
+        public ICommand SelectActiveTracksCommand { get; }
+        public ICommand SetCustomColumnValueCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -121,6 +123,72 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             DeleteCustomColumnCommand = new DelegateCommand(DeleteCustomColumn);
             MoveSessionsCommand = new DelegateCommand<System.Collections.IList>(MoveSessions);
             ExportCommand = new DelegateCommand(Export);
+            SelectActiveTracksCommand = new DelegateCommand<System.Collections.IList>(SelectActiveTracks);
+            SetCustomColumnValueCommand = new DelegateCommand<System.Collections.IList>(SetCustomColumnValue);
+        }
+
+        /// <summary>
+        /// Makes the tracks of the chosen names the active data and label tracks of the given
+        /// sessions; a session without a track of that name keeps its own.
+        /// </summary>
+        private void SelectActiveTracks(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters
+            {
+                { "DataTrackNames", (IReadOnlyList<string>)selected.SelectMany(x => x.AvailableDataTracks ?? new()).Select(x => x.Name).Distinct().ToList() },
+                { "LabelTrackNames", (IReadOnlyList<string>)selected.SelectMany(x => x.AvailableLabelTracks ?? new()).Select(x => x.Name).Distinct().ToList() },
+            };
+            _dialogService.ShowDialog(DialogNames.SelectActiveTracksDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var dataTrackName = result.Parameters.GetValue<string>("DataTrackName");
+                var labelTrackName = result.Parameters.GetValue<string>("LabelTrackName");
+                foreach (var session in selected)
+                {
+                    session.DataTrack = session.AvailableDataTracks?.FirstOrDefault(x => x.Name == dataTrackName) ?? session.DataTrack;
+                    session.LabelTrack = session.AvailableLabelTracks?.FirstOrDefault(x => x.Name == labelTrackName) ?? session.LabelTrack;
+                }
+
+                SetModifiedAndUpdate();
+            });
+        }
+
+        private void SetCustomColumnValue(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters { { "Columns", (IReadOnlyList<CustomColumn>)CustomColumns.ToList() } };
+            _dialogService.ShowDialog(DialogNames.SetCustomColumnValueDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var column = result.Parameters.GetValue<CustomColumn>("Column");
+                var value = result.Parameters.GetValue<CustomColumnValue>("Value");
+                foreach (var session in selected)
+                {
+                    session.CustomColumnValueByColumnId ??= new Dictionary<Guid, CustomColumnValue>();
+                    session.CustomColumnValueByColumnId[column.ColumnId] = value;
+                }
+
+                SetProjectModified();
+            });
         }
 
         private void RenameCustomColumn(CustomColumn column)
