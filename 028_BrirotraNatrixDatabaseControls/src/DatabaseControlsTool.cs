@@ -30,6 +30,7 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<ExportDatabaseDialog, ExportDatabaseViewModel>(DialogNames.ExportDatabaseDialog);
             containerRegistry.RegisterDialog<SelectActiveTracksDialog, SelectActiveTracksViewModel>(DialogNames.SelectActiveTracksDialog);
             containerRegistry.RegisterDialog<SetCustomColumnValueDialog, SetCustomColumnValueViewModel>(DialogNames.SetCustomColumnValueDialog);
+            containerRegistry.RegisterDialog<RedistributeDialog, RedistributeViewModel>(DialogNames.RedistributeDialog);
         }
     }
 }

@@ -1,4 +1,5 @@
 using Brirotra.Natrix.DatabaseControls.Constants;
+using Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs;
 using Brirotra.Natrix.Interoperability;
 using Brirotra.Natrix.LayerUIControls.ViewModels;
 using Brirotra.Natrix.Project;
@@ -66,6 +67,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand ExportCommand { get; }
         public ICommand SelectActiveTracksCommand { get; }
         public ICommand SetCustomColumnValueCommand { get; }
+        public ICommand RedistributeCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -125,6 +127,71 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             ExportCommand = new DelegateCommand(Export);
             SelectActiveTracksCommand = new DelegateCommand<System.Collections.IList>(SelectActiveTracks);
             SetCustomColumnValueCommand = new DelegateCommand<System.Collections.IList>(SetCustomColumnValue);
+            RedistributeCommand = new DelegateCommand(Redistribute);
+        }
+
+        private void Redistribute()
+        {
+            var parameters = new DialogParameters
+            {
+                { "Targets", (IReadOnlyList<RedistributeTargetViewModel>)Sets.Where(x => x != UnassignedSet).Select(x => new RedistributeTargetViewModel(x.Name, x.TargetSizeFactor)).ToList() },
+                { "TargetSizeType", TargetSizeType },
+                { "RedistributionScope", RedistributionScope },
+            };
+            _dialogService.ShowDialog(DialogNames.RedistributeDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var targets = result.Parameters.GetValue<Dictionary<string, double>>("Targets");
+                foreach (var set in Sets.Where(x => targets.ContainsKey(x.Name)))
+                {
+                    set.TargetSizeFactor = targets[set.Name];
+                }
+
+                TargetSizeType = result.Parameters.GetValue<RedistributeOn>("TargetSizeType");
+                RedistributionScope = result.Parameters.GetValue<RedistributionScope>("RedistributionScope");
+                RedistributeSessions();
+            });
+        }
+
+        /// <summary>
+        /// Moves the sessions in scope (all, or only the unassigned ones; never locked sessions or
+        /// augmented copies, which follow their original) to the sets with a target share, largest
+        /// session first, each to the set furthest below its share of the label count or annotated
+        /// length.
+        /// </summary>
+        public void RedistributeSessions()
+        {
+            double Measure(SessionViewModel session) =>
+                TargetSizeType == RedistributeOn.LabelCount ? session.NumberOfLabels : session.LabelLength.TotalSeconds;
+
+            var targets = Sets.Where(x => x != UnassignedSet && x.TargetSizeFactor > 0).ToList();
+            var totalShare = targets.Sum(x => x.TargetSizeFactor);
+            if (targets.Count == 0 || totalShare <= 0)
+            {
+                _dialogService.ShowErrorDialog("Give at least one set a target size above zero.");
+                return;
+            }
+
+            var topLevel = Sessions.Where(x => !x.IsChildSession).ToList();
+            var movable = topLevel
+                .Where(x => !x.OwnerLocked && (RedistributionScope == RedistributionScope.Everything || x.Owner == UnassignedSet))
+                .OrderByDescending(Measure)
+                .ToList();
+            var amounts = targets.ToDictionary(x => x, x => topLevel.Where(s => s.Owner == x && !movable.Contains(s)).Sum(Measure));
+            var total = topLevel.Where(x => movable.Contains(x) || targets.Contains(x.Owner)).Sum(Measure);
+
+            foreach (var session in movable)
+            {
+                var set = targets.OrderByDescending(x => x.TargetSizeFactor / totalShare * total - amounts[x]).First();
+                amounts[set] += Measure(session);
+                session.Owner = set;
+            }
+
+            SetModifiedAndUpdate();
         }
 
         /// <summary>
