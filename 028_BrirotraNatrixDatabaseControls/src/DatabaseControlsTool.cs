@@ -31,6 +31,7 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<SelectActiveTracksDialog, SelectActiveTracksViewModel>(DialogNames.SelectActiveTracksDialog);
             containerRegistry.RegisterDialog<SetCustomColumnValueDialog, SetCustomColumnValueViewModel>(DialogNames.SetCustomColumnValueDialog);
             containerRegistry.RegisterDialog<RedistributeDialog, RedistributeViewModel>(DialogNames.RedistributeDialog);
+            containerRegistry.RegisterDialog<RenameTrackDialog, RenameTrackViewModel>(DialogNames.RenameTrackDialog);
         }
     }
 }

@@ -22,6 +22,7 @@ namespace Brirotra.Natrix.DatabaseControls.Constants
         /// </summary>
         public const string ImportDataDialogLegacy = "/Modules/DataManagementModule/Dialogs/ImportDataDialogLegacy";
         public const string EditTracksDialog = "/Modules/DataManagementModule/Dialogs/EditTracksDialog";
+        public const string RenameTrackDialog = "/Modules/DataManagementModule/Dialogs/RenameTrackDialog";
         public const string SelectDataSetDialog = "/Modules/DataManagementModule/Dialogs/SelectDataSetDialog";
         public const string GenerateLabelsWizardDialog = "/Modules/DataManagementModule/Dialogs/GenerateLabelsWizardDialog";
         public const string AddNewCustomColumnDialog = "/Modules/DataManagementModule/Dialogs/AddNewCustomColumnDialog";

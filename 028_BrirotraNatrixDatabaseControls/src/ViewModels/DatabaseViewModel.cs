@@ -68,6 +68,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand SelectActiveTracksCommand { get; }
         public ICommand SetCustomColumnValueCommand { get; }
         public ICommand RedistributeCommand { get; }
+        public ICommand RenameLabelTrackCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -128,6 +129,59 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             SelectActiveTracksCommand = new DelegateCommand<System.Collections.IList>(SelectActiveTracks);
             SetCustomColumnValueCommand = new DelegateCommand<System.Collections.IList>(SetCustomColumnValue);
             RedistributeCommand = new DelegateCommand(Redistribute);
+            RenameLabelTrackCommand = new DelegateCommand<System.Collections.IList>(RenameLabelTrack);
+        }
+
+        /// <summary>
+        /// Renames the active label track of the given sessions, in their session files too.
+        /// </summary>
+        private void RenameLabelTrack(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().Where(x => x.LabelTrack != null).ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters { { "Name", selected[0].LabelTrack.Name } };
+            _dialogService.ShowDialog(DialogNames.RenameTrackDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var newName = result.Parameters.GetValue<string>("NewName");
+                var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+                try
+                {
+                    foreach (var session in selected)
+                    {
+                        var sessionFile = (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + session.SessionFilePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+                        if (sessionFile == null)
+                        {
+                            continue;
+                        }
+
+                        var context = new MiveLia.Track.Context.SessionFileContext(sessionFile);
+                        var timeline = context.GetTimelines().Single();
+                        var track = timeline.Tracks.FirstOrDefault(x => x.Id == session.LabelTrack.Id);
+                        if (track != null)
+                        {
+                            track.Name = newName;
+                            context.UpdateTimeline(timeline);
+                        }
+
+                        session.LabelTrack.Name = newName;
+                    }
+                }
+                catch (Exception e)
+                {
+                    _dialogService.ShowErrorDialog("Failed to rename the track. " + e.Message);
+                }
+
+                SetProjectModified();
+            });
         }
 
         private void Redistribute()
