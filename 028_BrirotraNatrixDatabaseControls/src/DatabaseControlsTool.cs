@@ -13,6 +13,12 @@ namespace Brirotra.Natrix.DatabaseControls
         private static bool _isRegistered;
 
         /// <summary>
+        /// The background-sound catalogue that the augmentation dialog lists and downloads from;
+        /// it points at this machine unless the host sets another server.
+        /// </summary>
+        public static string BackgroundSoundDataUrl { get; set; } = "http://localhost:8080/v1/Data";
+
+        /// <summary>
         /// Registers the database dialogs once, however many modules call it.
         /// </summary>
         public static void RegisterDialogs(IContainerRegistry containerRegistry)

@@ -28,7 +28,8 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs.Augmentation
         private readonly ISystemDialogService _dialogService;
         private readonly ITaskService _taskService;
 
-        private const string _dataUrl = "https://api.sounddata.example/v1/Data";
+        // The sound catalogue server is a setting (DatabaseControlsTool.BackgroundSoundDataUrl).
+        private static string _dataUrl => DatabaseControlsTool.BackgroundSoundDataUrl;
 
         //All sounds have this prefix in the database
         private const string _prefix = "SoundDatabase/BackgroundSounds/";
