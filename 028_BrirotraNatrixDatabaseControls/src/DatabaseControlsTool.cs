@@ -13,6 +13,12 @@ namespace Brirotra.Natrix.DatabaseControls
         private static bool _isRegistered;
 
         /// <summary>
+        /// The background-sound catalogue that the augmentation dialog lists and downloads from;
+        /// it points at this machine unless the host sets another server.
+        /// </summary>
+        public static string BackgroundSoundDataUrl { get; set; } = "http://localhost:8080/v1/Data";
+
+        /// <summary>
         /// Registers the database dialogs once, however many modules call it.
         /// </summary>
         public static void RegisterDialogs(IContainerRegistry containerRegistry)
@@ -24,6 +30,14 @@ namespace Brirotra.Natrix.DatabaseControls
 
             _isRegistered = true;
             containerRegistry.RegisterDialog<AddNewCustomColumnDialog, AddNewColumnViewModel>(DialogNames.AddNewCustomColumnDialog);
+            containerRegistry.RegisterDialog<EditCustomColumnNameDialog, EditCustomColumnNameViewModel>(DialogNames.EditCustomColumnNameDialog);
+            containerRegistry.RegisterDialog<DeleteCustomColumnDialog, DeleteCustomColumnViewModel>(DialogNames.DeleteCustomColumnDialog);
+            containerRegistry.RegisterDialog<SelectDataSetDialog, SelectDataSetViewModel>(DialogNames.SelectDataSetDialog);
+            containerRegistry.RegisterDialog<ExportDatabaseDialog, ExportDatabaseViewModel>(DialogNames.ExportDatabaseDialog);
+            containerRegistry.RegisterDialog<SelectActiveTracksDialog, SelectActiveTracksViewModel>(DialogNames.SelectActiveTracksDialog);
+            containerRegistry.RegisterDialog<SetCustomColumnValueDialog, SetCustomColumnValueViewModel>(DialogNames.SetCustomColumnValueDialog);
+            containerRegistry.RegisterDialog<RedistributeDialog, RedistributeViewModel>(DialogNames.RedistributeDialog);
+            containerRegistry.RegisterDialog<RenameTrackDialog, RenameTrackViewModel>(DialogNames.RenameTrackDialog);
         }
     }
 }

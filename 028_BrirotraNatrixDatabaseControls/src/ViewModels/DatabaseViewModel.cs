@@ -1,15 +1,20 @@
+using Brirotra.Natrix.DatabaseControls.Constants;
+using Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs;
 using Brirotra.Natrix.Interoperability;
 using Brirotra.Natrix.LayerUIControls.ViewModels;
 using Brirotra.Natrix.Project;
 using MiveLia.Modules.Analytics.Api;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Shell.Api.Services;
+using Prism.Commands;
+using Prism.Dialogs;
 using Prism.Mvvm;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Windows.Input;
 
 namespace Brirotra.Natrix.DatabaseControls.ViewModels
 {
@@ -54,6 +59,16 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         }
 
         public IReadOnlyList<SymbolViewModel> SymbolsExceptUnlabeled => Symbols.Where(x => x.Id != 0).ToList();
+
+        public ICommand AddCustomColumnCommand { get; }
+        public ICommand RenameCustomColumnCommand { get; }
+        public ICommand DeleteCustomColumnCommand { get; }
+        public ICommand MoveSessionsCommand { get; }
+        public ICommand ExportCommand { get; }
+        public ICommand SelectActiveTracksCommand { get; }
+        public ICommand SetCustomColumnValueCommand { get; }
+        public ICommand RedistributeCommand { get; }
+        public ICommand RenameLabelTrackCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -106,6 +121,318 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             _eventReportingService = eventReportingService;
             ExternalUnits = externalUnits;
             SessionTree = new SessionTreeNode(Sessions);
+            AddCustomColumnCommand = new DelegateCommand(AddCustomColumn);
+            RenameCustomColumnCommand = new DelegateCommand<CustomColumn>(RenameCustomColumn);
+            DeleteCustomColumnCommand = new DelegateCommand(DeleteCustomColumn);
+            MoveSessionsCommand = new DelegateCommand<System.Collections.IList>(MoveSessions);
+            ExportCommand = new DelegateCommand(Export);
+            SelectActiveTracksCommand = new DelegateCommand<System.Collections.IList>(SelectActiveTracks);
+            SetCustomColumnValueCommand = new DelegateCommand<System.Collections.IList>(SetCustomColumnValue);
+            RedistributeCommand = new DelegateCommand(Redistribute);
+            RenameLabelTrackCommand = new DelegateCommand<System.Collections.IList>(RenameLabelTrack);
+        }
+
+        /// <summary>
+        /// Renames the active label track of the given sessions, in their session files too.
+        /// </summary>
+        private void RenameLabelTrack(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().Where(x => x.LabelTrack != null).ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters { { "Name", selected[0].LabelTrack.Name } };
+            _dialogService.ShowDialog(DialogNames.RenameTrackDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var newName = result.Parameters.GetValue<string>("NewName");
+                var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+                try
+                {
+                    foreach (var session in selected)
+                    {
+                        var sessionFile = (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + session.SessionFilePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+                        if (sessionFile == null)
+                        {
+                            continue;
+                        }
+
+                        var context = new MiveLia.Track.Context.SessionFileContext(sessionFile);
+                        var timeline = context.GetTimelines().Single();
+                        var track = timeline.Tracks.FirstOrDefault(x => x.Id == session.LabelTrack.Id);
+                        if (track != null)
+                        {
+                            track.Name = newName;
+                            context.UpdateTimeline(timeline);
+                        }
+
+                        session.LabelTrack.Name = newName;
+                    }
+                }
+                catch (Exception e)
+                {
+                    _dialogService.ShowErrorDialog("Failed to rename the track. " + e.Message);
+                }
+
+                SetProjectModified();
+            });
+        }
+
+        private void Redistribute()
+        {
+            var parameters = new DialogParameters
+            {
+                { "Targets", (IReadOnlyList<RedistributeTargetViewModel>)Sets.Where(x => x != UnassignedSet).Select(x => new RedistributeTargetViewModel(x.Name, x.TargetSizeFactor)).ToList() },
+                { "TargetSizeType", TargetSizeType },
+                { "RedistributionScope", RedistributionScope },
+            };
+            _dialogService.ShowDialog(DialogNames.RedistributeDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var targets = result.Parameters.GetValue<Dictionary<string, double>>("Targets");
+                foreach (var set in Sets.Where(x => targets.ContainsKey(x.Name)))
+                {
+                    set.TargetSizeFactor = targets[set.Name];
+                }
+
+                TargetSizeType = result.Parameters.GetValue<RedistributeOn>("TargetSizeType");
+                RedistributionScope = result.Parameters.GetValue<RedistributionScope>("RedistributionScope");
+                RedistributeSessions();
+            });
+        }
+
+        /// <summary>
+        /// Moves the sessions in scope (all, or only the unassigned ones; never locked sessions or
+        /// augmented copies, which follow their original) to the sets with a target share, largest
+        /// session first, each to the set furthest below its share of the label count or annotated
+        /// length.
+        /// </summary>
+        public void RedistributeSessions()
+        {
+            double Measure(SessionViewModel session) =>
+                TargetSizeType == RedistributeOn.LabelCount ? session.NumberOfLabels : session.LabelLength.TotalSeconds;
+
+            var targets = Sets.Where(x => x != UnassignedSet && x.TargetSizeFactor > 0).ToList();
+            var totalShare = targets.Sum(x => x.TargetSizeFactor);
+            if (targets.Count == 0 || totalShare <= 0)
+            {
+                _dialogService.ShowErrorDialog("Give at least one set a target size above zero.");
+                return;
+            }
+
+            var topLevel = Sessions.Where(x => !x.IsChildSession).ToList();
+            var movable = topLevel
+                .Where(x => !x.OwnerLocked && (RedistributionScope == RedistributionScope.Everything || x.Owner == UnassignedSet))
+                .OrderByDescending(Measure)
+                .ToList();
+            var amounts = targets.ToDictionary(x => x, x => topLevel.Where(s => s.Owner == x && !movable.Contains(s)).Sum(Measure));
+            var total = topLevel.Where(x => movable.Contains(x) || targets.Contains(x.Owner)).Sum(Measure);
+
+            foreach (var session in movable)
+            {
+                var set = targets.OrderByDescending(x => x.TargetSizeFactor / totalShare * total - amounts[x]).First();
+                amounts[set] += Measure(session);
+                session.Owner = set;
+            }
+
+            SetModifiedAndUpdate();
+        }
+
+        /// <summary>
+        /// Makes the tracks of the chosen names the active data and label tracks of the given
+        /// sessions; a session without a track of that name keeps its own.
+        /// </summary>
+        private void SelectActiveTracks(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters
+            {
+                { "DataTrackNames", (IReadOnlyList<string>)selected.SelectMany(x => x.AvailableDataTracks ?? new()).Select(x => x.Name).Distinct().ToList() },
+                { "LabelTrackNames", (IReadOnlyList<string>)selected.SelectMany(x => x.AvailableLabelTracks ?? new()).Select(x => x.Name).Distinct().ToList() },
+            };
+            _dialogService.ShowDialog(DialogNames.SelectActiveTracksDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var dataTrackName = result.Parameters.GetValue<string>("DataTrackName");
+                var labelTrackName = result.Parameters.GetValue<string>("LabelTrackName");
+                foreach (var session in selected)
+                {
+                    session.DataTrack = session.AvailableDataTracks?.FirstOrDefault(x => x.Name == dataTrackName) ?? session.DataTrack;
+                    session.LabelTrack = session.AvailableLabelTracks?.FirstOrDefault(x => x.Name == labelTrackName) ?? session.LabelTrack;
+                }
+
+                SetModifiedAndUpdate();
+            });
+        }
+
+        private void SetCustomColumnValue(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters { { "Columns", (IReadOnlyList<CustomColumn>)CustomColumns.ToList() } };
+            _dialogService.ShowDialog(DialogNames.SetCustomColumnValueDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var column = result.Parameters.GetValue<CustomColumn>("Column");
+                var value = result.Parameters.GetValue<CustomColumnValue>("Value");
+                foreach (var session in selected)
+                {
+                    session.CustomColumnValueByColumnId ??= new Dictionary<Guid, CustomColumnValue>();
+                    session.CustomColumnValueByColumnId[column.ColumnId] = value;
+                }
+
+                SetProjectModified();
+            });
+        }
+
+        private void RenameCustomColumn(CustomColumn column)
+        {
+            if (column == null)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters
+            {
+                { "Name", column.Name },
+                { "InvalidCustomColumnNames", CustomColumns.Where(x => x != column).Select(x => x.Name).ToHashSet() },
+            };
+            _dialogService.ShowDialog(DialogNames.EditCustomColumnNameDialog, parameters, result =>
+            {
+                if (result.Result == ButtonResult.OK)
+                {
+                    column.Name = result.Parameters.GetValue<string>("NewColumnName");
+                    SetProjectModified();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Removes the chosen column and the sessions' values in it.
+        /// </summary>
+        private void DeleteCustomColumn()
+        {
+            var parameters = new DialogParameters { { "Columns", (IReadOnlyList<CustomColumn>)CustomColumns.ToList() } };
+            _dialogService.ShowDialog(DialogNames.DeleteCustomColumnDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var column = result.Parameters.GetValue<CustomColumn>("Column");
+                CustomColumns.Remove(column);
+                foreach (var session in Sessions)
+                {
+                    session.CustomColumnValueByColumnId?.Remove(column.ColumnId);
+                }
+
+                SetProjectModified();
+            });
+        }
+
+        /// <summary>
+        /// Moves the given sessions, except locked ones, to the set the user picks.
+        /// </summary>
+        private void MoveSessions(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().Where(x => !x.OwnerLocked).ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var parameters = new DialogParameters { { "Sets", (IReadOnlyList<SetViewModel>)Sets.ToList() } };
+            _dialogService.ShowDialog(DialogNames.SelectDataSetDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var set = result.Parameters.GetValue<SetViewModel>("Set");
+                foreach (var session in selected)
+                {
+                    session.Owner = set;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Writes the database (and, when chosen, its data and label files) into a zip archive as a
+        /// background task.
+        /// </summary>
+        private void Export()
+        {
+            _dialogService.ShowDialog(DialogNames.ExportDatabaseDialog, new DialogParameters(), result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var filePath = result.Parameters.GetValue<string>("FilePath");
+                var includeData = result.Parameters.GetValue<bool>("IncludeFeatureAndLabelData");
+                var database = new LabeledDatabase();
+                UpdateModel(database);
+                _taskService.StartNew(
+                    title: "Exporting Database",
+                    description: filePath,
+                    action: task =>
+                    {
+                        using var stream = System.IO.File.Create(filePath);
+                        database.ExportZip(stream, System.IO.Path.GetDirectoryName(_project.FilePath), _project.Storage, includeData, task);
+                    },
+                    failed: task => _dialogService.ShowErrorDialog("Export failed. " + task.Error.Message));
+            });
+        }
+
+        /// <summary>
+        /// Asks for the name of a new custom column; names already used are refused by the dialog.
+        /// </summary>
+        private void AddCustomColumn()
+        {
+            var parameters = new DialogParameters
+            {
+                { "InvalidCustomColumnNames", CustomColumns.Select(x => x.Name).ToHashSet() },
+            };
+            _dialogService.ShowDialog(DialogNames.AddNewCustomColumnDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                CustomColumns.Add(new CustomColumn(result.Parameters.GetValue<string>("NewColumnName"), Guid.NewGuid()));
+                SetProjectModified();
+            });
         }
 
         public void SetProjectModified()
@@ -172,8 +499,16 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
 
                     var vm = new SessionViewModel(_project.Storage, basePath, PredefinedLabels, null, sessionChildren);
                     vm.AssignFrom(session);
-                    // Setting the owner adds the session to its set.
+                    // Setting the owner adds the session to its set; a later move to another set
+                    // marks the project modified.
                     vm.Owner = set;
+                    vm.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(SessionViewModel.Owner))
+                        {
+                            SetModifiedAndUpdate();
+                        }
+                    };
                     Sessions.Add(vm);
                 }
             }
