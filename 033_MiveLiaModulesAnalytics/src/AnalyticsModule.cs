@@ -8,6 +8,7 @@ using MiveLia.Modules.Analytics.Api.Events;
 using MiveLia.Modules.Analytics.Api.AnalyticsEventArgs;
 using MiveLia.Modules.Analytics.ViewModels.Preferences;
 using MiveLia.Modules.Analytics.Views.Preferences;
+using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
 
 namespace MiveLia.Modules.Analytics;
@@ -31,8 +32,8 @@ public partial class AnalyticsModule : IModule
             Properties.Settings.Default.Save();
         }
 
-        // Resolving the menu item forces its creation at startup.
-        Resolve<PrivacySettingsMenuItem>(containerProvider);
+        // The menu item is created at startup and added to the shell's main menu.
+        Resolve<MenuManager>(containerProvider).Items.Add(Resolve<PrivacySettingsMenuItem>(containerProvider));
         containerProvider.Resolve<IPreferencesService>().Register<AnalyticsPreferencesView, AnalyticsPreferencesViewModel>();
         EnableOrDisableServices(containerProvider);
         // Only AllowOptionalTracking is acted on; the handler runs before the new value is stored,
@@ -55,7 +56,7 @@ public partial class AnalyticsModule : IModule
         Properties.Settings.Default.AutoSaveChanges(TimeSpan.FromSeconds(2));
     }
 
-    private static void Resolve<T>(IContainerProvider containerProvider) => containerProvider.Resolve<T>();
+    private static T Resolve<T>(IContainerProvider containerProvider) => containerProvider.Resolve<T>();
 
     /// <summary>
     /// Applies the stored consent to crash reporting once at startup; later changes go through the

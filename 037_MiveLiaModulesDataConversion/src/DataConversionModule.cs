@@ -6,6 +6,7 @@ using MiveLia.Wpf.Utils;
 using Prism.Commands;
 using Prism.Ioc;
 using Prism.Modularity;
+using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Modules.DataConversion.Views;
 
@@ -38,8 +39,8 @@ public partial class DataConversionModule : IModule
         // Registers the implicit templates for this module's views when the module initializes.
         resources.AddResource($"/Resources/ImplicitTemplates.xaml");
 
-        // Eagerly initialize ToolsMenu.
-        _ = containerProvider.Resolve<ToolsMenu>();
+        // Eagerly initialize ToolsMenu and add it to the shell's main menu.
+        containerProvider.Resolve<MenuManager>().Items.Add(containerProvider.Resolve<ToolsMenu>());
 
         // Any settings changed afterwards are saved automatically after a one-second interval.
         Settings.Default.AutoSaveChanges(TimeSpan.FromSeconds(1));

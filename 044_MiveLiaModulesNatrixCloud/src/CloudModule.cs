@@ -6,6 +6,7 @@ using MiveLia.Modules.NatrixCloud.Api;
 using MiveLia.Modules.NatrixCloud.ViewModels.Settings;
 using MiveLia.Modules.NatrixCloud.Views.Menus;
 using MiveLia.Modules.NatrixCloud.Views.Settings;
+using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
 
 namespace MiveLia.Modules.NatrixCloud;
@@ -34,8 +35,8 @@ public partial class CloudModule : IModule
         _ = cloudService.Login();
         
         containerProvider.Resolve<IPreferencesService>().Register<CloudPreferencesView, CloudPreferencesViewModel>();
-        // Resolving the menu is all that is needed; the instance is not kept.
-        containerProvider.Resolve<CloudMenu>();
+        // The menu joins the shell's main menu.
+        containerProvider.Resolve<MenuManager>().Items.Add(containerProvider.Resolve<CloudMenu>());
 
         // MainWindow must already exist here for Ctrl+Shift+C to bind to the portal command.
         Application.Current.MainWindow.InputBindings

@@ -11,6 +11,7 @@ using MiveLia.Modules.SolutionExplorer.ViewModels.Preferences;
 using MiveLia.Modules.SolutionExplorer.ViewModels.ToolWindows;
 using MiveLia.Modules.SolutionExplorer.Views;
 using MiveLia.Modules.SolutionExplorer.Views.Preferences;
+using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;
 using Prism.Ioc;
@@ -51,8 +52,8 @@ public class SolutionExplorerModule : IModule
         preferencesService.Register<FileAssociationsPreferencesView, FileAssociationsPreferencesViewModel>();
         preferencesService.Register<SolutionExplorerPreferencesView, SolutionExplorerPreferencesViewModel>();
 
-        // Resolving the menu is enough to construct it; the returned instance is not kept.
-        containerProvider.Resolve<FileMenu>();
+        // The File menu joins the shell's main menu.
+        containerProvider.Resolve<MenuManager>().Items.Add(containerProvider.Resolve<FileMenu>());
 
         var explorerService = containerProvider.Resolve<ISolutionExplorerService>();
 

@@ -9,6 +9,7 @@ using MiveLia.Modules.PropertiesTool;
 using MiveLia.Modules.SolutionExplorer;
 using MiveLia.Modules.SyntaxEditor;
 using MiveLia.Modules.TemplateBrowser;
+using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Shell.Services;
 using MiveLia.Shell.ViewModels;
@@ -43,6 +44,8 @@ public partial class App : PrismApplication
         containerRegistry.RegisterSingleton<IOutputWindowService, OutputWindowService>();
         containerRegistry.RegisterSingleton<ILoggerService, LoggerService>();
         containerRegistry.RegisterSingleton<IProcessService, ProcessService>();
+        // The main menu, to which the modules add their menus.
+        containerRegistry.RegisterSingleton<MenuManager>();
 
         containerRegistry.RegisterDialog<MessageBoxDialog, MessageBoxDialogViewModel>(DialogNames.MessageBoxDialog);
         containerRegistry.RegisterDialog<PreferencesDialog, PreferencesDialogViewModel>(PreferencesService.PreferencesDialog);

@@ -3,7 +3,7 @@ namespace MiveLia.Modules.DataImport.Constants;
 /// <summary>
 /// Names under which the module's dialogs are registered and opened.
 /// </summary>
-internal static class DialogNames
+public static class DialogNames
 {
     public const string SelectSourceAndTargetDirectoryDialog = "MiveLia/Modules/DataImport/Dialogs/SelectSourceAndTargetDirectoryDialog";
 }

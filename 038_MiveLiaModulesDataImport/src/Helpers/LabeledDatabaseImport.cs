@@ -15,6 +15,11 @@ public class LabeledDatabaseImport : IDatabase
     private readonly LabeledDatabase _database;
     private readonly string _projectDirectory;
 
+    /// <summary>
+    /// Raised once the sessions have joined the database.
+    /// </summary>
+    public event Action Imported;
+
     /// <param name="database">The project's database.</param>
     /// <param name="projectDirectory">The folder the session paths are relative to.</param>
     public LabeledDatabaseImport(LabeledDatabase database, string projectDirectory)
@@ -49,5 +54,6 @@ public class LabeledDatabaseImport : IDatabase
         }
 
         _database.Parse(element, _projectDirectory);
+        Imported?.Invoke();
     }
 }

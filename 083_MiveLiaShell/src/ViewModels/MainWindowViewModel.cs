@@ -3,8 +3,8 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Input;
 using MiveLia.Modules.BackgroundTasks.Api;
-using MiveLia.Modules.SolutionExplorer.Api;
 using MiveLia.Shell.Api.Document;
+using MiveLia.Shell.Api.Menu;
 using MiveLia.Shell.Api.Services;
 using Prism.Commands;
 using Prism.Ioc;
@@ -37,20 +37,21 @@ internal class MainWindowViewModel : BindableBase
     public ITaskService TaskService => _container.IsRegistered(typeof(ITaskService)) ? _container.Resolve<ITaskService>() : null;
 
     /// <summary>
-    /// The solution explorer once its module has registered it; shown in the menu bar as its File
-    /// menu through the module's template.
+    /// The menus the modules add (the explorer's File menu, Cloud, Tools ...), shown before the
+    /// shell's own menu.
     /// </summary>
-    public ISolutionExplorerService SolutionExplorerService => _container.IsRegistered(typeof(ISolutionExplorerService)) ? _container.Resolve<ISolutionExplorerService>() : null;
+    public MenuManager MainMenu { get; }
 
     public ICommand CloseDocumentCommand { get; }
 
     public ICommand ExitCommand { get; }
 
-    public MainWindowViewModel(IContainerExtension container, IDocumentService documentService, IPreferencesService preferencesService)
+    public MainWindowViewModel(IContainerExtension container, IDocumentService documentService, IPreferencesService preferencesService, MenuManager mainMenu)
     {
         _container = container;
         DocumentService = documentService;
         PreferencesService = preferencesService;
+        MainMenu = mainMenu;
         LeftTools = CreateToolView(ToolDockSide.Left, ToolDockSide.Top);
         RightTools = CreateToolView(ToolDockSide.Right);
         BottomTools = CreateToolView(ToolDockSide.Bottom);
@@ -62,12 +63,11 @@ internal class MainWindowViewModel : BindableBase
     }
 
     /// <summary>
-    /// Called once the modules are loaded, so that the menu and status bar pick up their services.
+    /// Called once the modules are loaded, so that the status bar picks up the task service.
     /// </summary>
     public void OnModulesLoaded()
     {
         RaisePropertyChanged(nameof(TaskService));
-        RaisePropertyChanged(nameof(SolutionExplorerService));
     }
 
     private ICollectionView CreateToolView(params ToolDockSide[] sides)

@@ -11,6 +11,9 @@ using Brirotra.Natrix.Storage;
 using Brirotra.Natrix.Storage.Drive;
 using MiveLia.Modules.Analytics.Api;
 using MiveLia.Modules.BackgroundTasks.Api;
+using MiveLia.Modules.DataImport.Api;
+using MiveLia.Modules.DataImport.Helpers;
+using MiveLia.Modules.DataImport.ViewModels;
 using MiveLia.Modules.ExternalTools.ViewModels;
 using MiveLia.Modules.NatrixProject.Helpers;
 using MiveLia.Modules.NatrixProject.ViewModels.Dialogs;
@@ -29,6 +32,7 @@ using Newtonsoft.Json.Linq;
 using Prism.Commands;
 using Prism.Common;
 using Prism.Dialogs;
+using Prism.Ioc;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -138,6 +142,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
         public ICommand ShowModelWizardDialogCommand { get; }
         public ICommand DeleteModelCommand { get; }
         public ICommand ImportModelArchitectureCommand { get; }
+        public ICommand ImportDataCommand { get; }
         public ICommand ExportModelsCommand { get; }
         public ICommand StartTrainingCommand { get; }
         public ICommand CreateModelCommand { get; }
@@ -177,6 +182,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             ShowModelWizardDialogCommand = new DelegateCommand(ShowModelWizardDialog);
             DeleteModelCommand = new DelegateCommand<NetworkModelViewModel>(DeleteModel);
             ImportModelArchitectureCommand = new DelegateCommand(ImportModelArchitecture);
+            ImportDataCommand = new DelegateCommand(ImportData);
             ExportModelsCommand = new DelegateCommand(ShowExportModelsDialog);
             StartTrainingCommand = new DelegateCommand(StartTraining);
 
@@ -630,6 +636,31 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
                     // the relative FilePath.
                     project.Export(fileStream, Path.GetDirectoryName(FilePath), Storage, ExternalUnits.ResourceManager);
                 }
+            });
+        }
+
+        /// <summary>
+        /// Asks for the source and target folders, then opens the data import wizard on this project;
+        /// the sessions it imports join the project's database, which the view then reloads.
+        /// </summary>
+        private void ImportData()
+        {
+            var projectDirectory = Path.GetDirectoryName(FileName);
+            _dialogService.ShowDialog(MiveLia.Modules.DataImport.Constants.DialogNames.SelectSourceAndTargetDirectoryDialog, new DialogParameters { { "ProjectDirectory", projectDirectory } }, result =>
+            {
+                if (result.Result != ButtonResult.OK) return;
+                var model = new ImProject();
+                Database.UpdateModel(model.Database, model.PredefinedLabels, model.CustomColumns);
+                var database = new LabeledDatabaseImport(model.Database, projectDirectory);
+                database.Imported += async () =>
+                {
+                    await Database.LoadModel(model.Database, model.PredefinedLabels, model.CustomColumns);
+                    SetModified();
+                };
+                var args = new DataImportWizardArgs(database, result.Parameters.GetValue<string>("AbsoluteSourcePath"), result.Parameters.GetValue<string>("AbsoluteTargetPath"), Enum.Parse<DataImportProjectType>(ProjectType.ToString()));
+                var wizard = (IFileDocument)ContainerLocator.Container.Resolve<IDataImportWizardDocumentViewModel>();
+                wizard.LoadFile(FileName, args);
+                ContainerLocator.Container.Resolve<IDocumentService>().Documents.Add(wizard);
             });
         }
 
