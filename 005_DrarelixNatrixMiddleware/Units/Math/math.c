@@ -63,3 +63,12 @@ static void add_q16(const int16_t *a, const int16_t *b, int16_t *output, int cou
     }
 }
 #pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "mul_f32"
+/* b repeats over a when it holds fewer values, e.g. a per-channel scale applied to every row. */
+static void mul_f32(const float *a, const float *b, float *output, int count, int b_count)
+{
+    for (int i = 0; i < count; i++)
+        output[i] = a[i] * b[i % b_count];
+}
+#pragma DRARELIX_FRAGMENT_END
