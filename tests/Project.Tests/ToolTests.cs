@@ -31,18 +31,15 @@ public class ToolTests
     public void ExportModels()
     {
         using var folder = new ProjectFolder();
-        var project = ImProject.Load(folder.ProjectFile);
-        var model = new NetworkModel(project) { Name = "relu net" };
-        model.Relu();
-        project.Models.Add(model);
-        project.Save(folder.ProjectFile);
+        Assert.Equal(0, folder.RunTool("project.improj", "-gm").ExitCode);
+        var count = ImProject.Load(folder.ProjectFile).Models.Count;
 
         var (exitCode, output) = folder.RunTool("project.improj", "-m", "models.zip");
 
         Assert.True(exitCode == 0, output);
-        Assert.Contains("Model Count: 1", output);
+        Assert.Contains($"Model Count: {count}", output);
         using var zip = ZipFile.OpenRead(folder.PathOf("models.zip"));
-        Assert.NotNull(zip.GetEntry("models/relu_net/sampler.c"));
+        Assert.Equal(count, zip.Entries.Count(x => x.Name == "sampler.c"));
     }
 
     [Fact]
