@@ -38,6 +38,7 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<SetCustomColumnValueDialog, SetCustomColumnValueViewModel>(DialogNames.SetCustomColumnValueDialog);
             containerRegistry.RegisterDialog<RedistributeDialog, RedistributeViewModel>(DialogNames.RedistributeDialog);
             containerRegistry.RegisterDialog<RenameTrackDialog, RenameTrackViewModel>(DialogNames.RenameTrackDialog);
+            containerRegistry.RegisterDialog<ImportDataDialog, ImportDataViewModel>(DialogNames.ImportDataDialog);
         }
     }
 }

@@ -61,6 +61,38 @@ namespace Brirotra.Natrix.DatabaseControls.Services
         }
 
         /// <summary>
+        /// One row per session file to add: Flat takes the session files in the folder itself,
+        /// Nested those in its subdirectories.
+        /// </summary>
+        public SessionScanResult ScanDirectory(IStorage storage, DataDirectoryStructure dataDirectoryStructure, string storagePath)
+        {
+            var result = new SessionScanResult();
+            var visibleRows = new ObservableCollection<SessionSelectionRowViewModel>();
+            var folderRow = new SessionSelectionRowViewModel(PathEx.Normalize(storagePath), null, visibleRows);
+            var sessionFiles = storage.List(storagePath, dataDirectoryStructure == DataDirectoryStructure.Nested, "*.imsession")
+                .OfType<FileStorageItem>()
+                .Where(x => dataDirectoryStructure == DataDirectoryStructure.Flat || PathEx.Normalize(Path.GetDirectoryName(x.Path)) != folderRow.Path);
+
+            foreach (var file in sessionFiles)
+            {
+                var row = new SessionSelectionRowViewModel(file.Path, folderRow, visibleRows) { SessionId = Guid.NewGuid(), IsSessionDirectory = true };
+                folderRow.Children.Add(row);
+                var tracks = new SessionFileContext(file.FileSystemPath).GetTimelines().Single().Tracks.OfType<ILocalTrackEntity>().ToList();
+                for (var i = 0; i < tracks.Count; i++)
+                {
+                    var column = new SessionSelectionColumnViewModel(tracks[i].Name, tracks[i].PayloadStreamFormat == PayloadStreamFormats.LabelCsv, tracks[i].PayloadStreamFormat, false);
+                    var cell = new SessionSelectionCellViewModel(column, row, i);
+                    cell.AddTrack(tracks[i], ImportTrackSource.SessionProject);
+                    row.Cells.Add(cell);
+                }
+
+                result.RowsLoading.Add(row);
+            }
+
+            return result;
+        }
+
+        /// <summary>
         /// Copies each checked track's payload next to its database session file and puts the track
         /// in the session (replacing a track of the same name).
         /// </summary>

@@ -69,6 +69,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand SetCustomColumnValueCommand { get; }
         public ICommand RedistributeCommand { get; }
         public ICommand RenameLabelTrackCommand { get; }
+        public ICommand ImportDataCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -130,6 +131,69 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             SetCustomColumnValueCommand = new DelegateCommand<System.Collections.IList>(SetCustomColumnValue);
             RedistributeCommand = new DelegateCommand(Redistribute);
             RenameLabelTrackCommand = new DelegateCommand<System.Collections.IList>(RenameLabelTrack);
+            ImportDataCommand = new DelegateCommand(ImportData);
+        }
+
+        /// <summary>
+        /// Adds the session files of a folder to the unassigned set, or merges a folder's tracks
+        /// into the database sessions of the same name.
+        /// </summary>
+        private void ImportData()
+        {
+            var basePath = Brirotra.Io.PathEx.Normalize(System.IO.Path.GetDirectoryName(_project.FilePath));
+            var parameters = new DialogParameters
+            {
+                { "Storage", _project.Storage },
+                { "Sessions", Sessions.Select(x => new Model.DatabaseSession(x.SessionId, Brirotra.Io.PathEx.Normalize(basePath + "/" + x.SessionFilePath))).ToList() },
+            };
+            _dialogService.ShowDialog(DialogNames.ImportDataDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                foreach (var path in result.Parameters.GetValue<List<string>>("NewSessionFiles") ?? new List<string>())
+                {
+                    try
+                    {
+                        AddSession(basePath, path);
+                    }
+                    catch (Exception e)
+                    {
+                        _dialogService.ShowErrorDialog("Failed to add " + path + ". " + e.Message);
+                    }
+                }
+
+                SetModifiedAndUpdate();
+            });
+        }
+
+        /// <summary>
+        /// Adds a session file to the unassigned set, with its first data and label tracks active.
+        /// </summary>
+        private void AddSession(string basePath, string path)
+        {
+            var fsPath = ((Brirotra.Natrix.Storage.Drive.FileStorageItem)_project.Storage.GetInfo(path)).FileSystemPath;
+            var tracks = new MiveLia.Track.Context.SessionFileContext(fsPath).GetTimelines().Single().Tracks.ToList();
+            var labels = tracks.Where(x => x.IsLabelDataTrack || x.PayloadStreamFormat == MiveLia.Track.Context.PayloadStreamFormats.LabelCsv).ToList();
+            var data = tracks.Except(labels).ToList();
+            var relative = path.StartsWith(basePath + "/") ? path[(basePath.Length + 1)..] : path;
+            var directory = System.IO.Path.GetDirectoryName(relative)?.Replace('\\', '/');
+            string FilePath(MiveLia.Track.Entity.ITrackEntity track) => (track as MiveLia.Track.Entity.ILocalTrackEntity) is { } local ? directory + "/" + local.FileName : null;
+            var session = new Session(System.IO.Path.GetFileNameWithoutExtension(path), relative, data.FirstOrDefault(), data, FilePath(data.FirstOrDefault()), DateTime.MinValue,
+                labels.FirstOrDefault(), labels, FilePath(labels.FirstOrDefault()), DateTime.MinValue, Guid.NewGuid(), Guid.Empty, false, new Dictionary<Guid, CustomColumnValue>());
+            var vm = new SessionViewModel(_project.Storage, System.IO.Path.GetDirectoryName(_project.FilePath), PredefinedLabels, null, new ObservableCollection<SessionViewModel>());
+            vm.AssignFrom(session);
+            vm.Owner = UnassignedSet;
+            vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(SessionViewModel.Owner))
+                {
+                    SetModifiedAndUpdate();
+                }
+            };
+            Sessions.Add(vm);
         }
 
         /// <summary>
