@@ -39,6 +39,7 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<RedistributeDialog, RedistributeViewModel>(DialogNames.RedistributeDialog);
             containerRegistry.RegisterDialog<RenameTrackDialog, RenameTrackViewModel>(DialogNames.RenameTrackDialog);
             containerRegistry.RegisterDialog<ImportDataDialog, ImportDataViewModel>(DialogNames.ImportDataDialog);
+            containerRegistry.RegisterDialog<EditTracksDialog, EditTracksViewModel>(DialogNames.EditTracksDialog);
         }
     }
 }

@@ -70,6 +70,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand RedistributeCommand { get; }
         public ICommand RenameLabelTrackCommand { get; }
         public ICommand ImportDataCommand { get; }
+        public ICommand EditTracksCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -132,6 +133,65 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             RedistributeCommand = new DelegateCommand(Redistribute);
             RenameLabelTrackCommand = new DelegateCommand<System.Collections.IList>(RenameLabelTrack);
             ImportDataCommand = new DelegateCommand(ImportData);
+            EditTracksCommand = new DelegateCommand<System.Collections.IList>(EditTracks);
+        }
+
+        /// <summary>
+        /// Deletes the chosen tracks from the given sessions and their session files; the active
+        /// data and label tracks are not offered.
+        /// </summary>
+        private void EditTracks(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var trackNames = selected
+                .SelectMany(x => (x.AvailableDataTracks ?? new List<MiveLia.Track.Entity.ITrackEntity>()).Concat(x.AvailableLabelTracks ?? new List<MiveLia.Track.Entity.ITrackEntity>())
+                    .Where(t => t.Id != x.DataTrack?.Id && t.Id != x.LabelTrack?.Id))
+                .Select(x => x.Name)
+                .Distinct()
+                .ToList();
+            _dialogService.ShowDialog(DialogNames.EditTracksDialog, new DialogParameters { { "TrackNames", trackNames } }, result =>
+            {
+                var deleted = result.Result == ButtonResult.OK ? result.Parameters.GetValue<List<string>>("DeletedTracks") : null;
+                if (deleted == null || deleted.Count == 0)
+                {
+                    return;
+                }
+
+                var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+                try
+                {
+                    foreach (var session in selected)
+                    {
+                        var sessionFile = (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + session.SessionFilePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+                        if (sessionFile == null)
+                        {
+                            continue;
+                        }
+
+                        var context = new MiveLia.Track.Context.SessionFileContext(sessionFile);
+                        var timeline = context.GetTimelines().Single();
+                        foreach (var track in timeline.Tracks.Where(x => deleted.Contains(x.Name) && x.Id != session.DataTrack?.Id && x.Id != session.LabelTrack?.Id).ToList())
+                        {
+                            timeline.Tracks.Remove(track);
+                        }
+
+                        context.UpdateTimeline(timeline);
+                        session.AvailableDataTracks?.RemoveAll(x => deleted.Contains(x.Name) && x.Id != session.DataTrack?.Id);
+                        session.AvailableLabelTracks?.RemoveAll(x => deleted.Contains(x.Name) && x.Id != session.LabelTrack?.Id);
+                    }
+                }
+                catch (Exception e)
+                {
+                    _dialogService.ShowErrorDialog("Failed to delete the tracks. " + e.Message);
+                }
+
+                SetProjectModified();
+            });
         }
 
         /// <summary>
