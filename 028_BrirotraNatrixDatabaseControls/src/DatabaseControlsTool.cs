@@ -40,6 +40,8 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<RenameTrackDialog, RenameTrackViewModel>(DialogNames.RenameTrackDialog);
             containerRegistry.RegisterDialog<ImportDataDialog, ImportDataViewModel>(DialogNames.ImportDataDialog);
             containerRegistry.RegisterDialog<EditTracksDialog, EditTracksViewModel>(DialogNames.EditTracksDialog);
+            containerRegistry.RegisterDialog<GenerateLabelsWizardDialog, GenerateLabelsWizardViewModel>(DialogNames.GenerateLabelsWizardDialog);
+            containerRegistry.Register<Services.ILabelGenerationService, Services.LabelGenerationService>();
         }
     }
 }

@@ -71,6 +71,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand RenameLabelTrackCommand { get; }
         public ICommand ImportDataCommand { get; }
         public ICommand EditTracksCommand { get; }
+        public ICommand GenerateLabelsCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -134,6 +135,37 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             RenameLabelTrackCommand = new DelegateCommand<System.Collections.IList>(RenameLabelTrack);
             ImportDataCommand = new DelegateCommand(ImportData);
             EditTracksCommand = new DelegateCommand<System.Collections.IList>(EditTracks);
+            GenerateLabelsCommand = new DelegateCommand<System.Collections.IList>(GenerateLabels);
+        }
+
+        /// <summary>
+        /// Generates a label track in each given session file with the label generation wizard.
+        /// </summary>
+        private void GenerateLabels(System.Collections.IList sessions)
+        {
+            var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+            string FileSystemPath(string path) => path == null ? null : (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + path)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+            var selected = sessions?.OfType<SessionViewModel>().Where(x => FileSystemPath(x.SessionFilePath) != null).ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var labelTracks = selected.SelectMany(x => x.AvailableLabelTracks ?? new List<MiveLia.Track.Entity.ITrackEntity>()).ToList();
+            var parameters = new DialogParameters
+            {
+                { "ProjectFilePath", _project.FilePath },
+                { "InvalidLabelFileNames", labelTracks.OfType<MiveLia.Track.Entity.ILocalTrackEntity>().Select(x => x.FileName).ToHashSet() },
+                { "LabelTracks", (IEnumerable<string>)labelTracks.Select(x => x.Name).Distinct().ToList() },
+                { "Sessions", selected.Select(x => new Controls.LabelGeneration.LabelGenerationSessionInfo(FileSystemPath(x.DataFilePath), x.DataTrack?.Name, x.SessionId, FileSystemPath(x.SessionFilePath))).ToList() },
+            };
+            _dialogService.ShowDialog(DialogNames.GenerateLabelsWizardDialog, parameters, result =>
+            {
+                if (result.Result == ButtonResult.OK)
+                {
+                    SetProjectModified();
+                }
+            });
         }
 
         /// <summary>
