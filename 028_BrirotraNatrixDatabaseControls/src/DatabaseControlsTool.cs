@@ -19,6 +19,11 @@ namespace Brirotra.Natrix.DatabaseControls
         public static string BackgroundSoundDataUrl { get; set; } = "http://localhost:8080/v1/Data";
 
         /// <summary>
+        /// The Python script the augmentation dialogs run with their configuration file's path.
+        /// </summary>
+        public static string AugmentationScript { get; set; } = "augment.py";
+
+        /// <summary>
         /// Registers the database dialogs once, however many modules call it.
         /// </summary>
         public static void RegisterDialogs(IContainerRegistry containerRegistry)
@@ -42,6 +47,10 @@ namespace Brirotra.Natrix.DatabaseControls
             containerRegistry.RegisterDialog<EditTracksDialog, EditTracksViewModel>(DialogNames.EditTracksDialog);
             containerRegistry.RegisterDialog<GenerateLabelsWizardDialog, GenerateLabelsWizardViewModel>(DialogNames.GenerateLabelsWizardDialog);
             containerRegistry.Register<Services.ILabelGenerationService, Services.LabelGenerationService>();
+            containerRegistry.RegisterDialog<DataAugmentationWizardDialog, DataAugmentationWizardViewModel>(DialogNames.DataAugmentationWizardDialog);
+            containerRegistry.RegisterDialog<Views.Dialogs.Augmentation.ModifyVolumeAugmentationDialog, ViewModels.Dialogs.Augmentation.ModifyVolumeAugmentationViewModel>(DialogNames.ModifyVolumeAugmentationDialog);
+            containerRegistry.RegisterDialog<Views.Dialogs.Augmentation.SimulateDistanceAugmentationDialog, ViewModels.Dialogs.Augmentation.SimulateDistanceAugmentationViewModel>(DialogNames.SimulateDistanceAugmentationDialog);
+            containerRegistry.RegisterDialog<Views.Dialogs.Augmentation.AddBackgroundSoundAugmentationDialog, ViewModels.Dialogs.Augmentation.AddBackgroundSoundAugmentationViewModel>(DialogNames.AddBackgroundSoundAugmentationDialog);
         }
     }
 }

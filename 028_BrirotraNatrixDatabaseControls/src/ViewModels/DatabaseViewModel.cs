@@ -72,6 +72,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand ImportDataCommand { get; }
         public ICommand EditTracksCommand { get; }
         public ICommand GenerateLabelsCommand { get; }
+        public ICommand AugmentDataCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -136,6 +137,54 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             ImportDataCommand = new DelegateCommand(ImportData);
             EditTracksCommand = new DelegateCommand<System.Collections.IList>(EditTracks);
             GenerateLabelsCommand = new DelegateCommand<System.Collections.IList>(GenerateLabels);
+            AugmentDataCommand = new DelegateCommand<System.Collections.IList>(AugmentData);
+        }
+
+        /// <summary>
+        /// Picks a technique, then runs it on the data files of the given sessions; the augmented
+        /// files go into a new folder beside the project, to be imported from there.
+        /// </summary>
+        private void AugmentData(System.Collections.IList sessions)
+        {
+            var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+            var files = sessions?.OfType<SessionViewModel>()
+                .Where(x => x.DataFilePath != null)
+                .Select(x => (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + x.DataFilePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath)
+                .Where(x => x != null)
+                .ToList();
+            var projectDirectory = (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+            if (files == null || files.Count == 0 || projectDirectory == null)
+            {
+                return;
+            }
+
+            _dialogService.ShowDialog(DialogNames.DataAugmentationWizardDialog, new DialogParameters(), wizard =>
+            {
+                if (wizard.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var dialogName = wizard.Parameters.GetValue<AugmentationTechnique>("Technique") switch
+                {
+                    AugmentationTechnique.ModifyVolume => DialogNames.ModifyVolumeAugmentationDialog,
+                    AugmentationTechnique.SimulateDistance => DialogNames.SimulateDistanceAugmentationDialog,
+                    _ => DialogNames.AddBackgroundSoundAugmentationDialog,
+                };
+                var parameters = new DialogParameters
+                {
+                    { "Files", (IEnumerable<string>)files },
+                    { "OutputRootDirectory", projectDirectory },
+                    { "ProjectDirectory", projectDirectory },
+                };
+                _dialogService.ShowDialog(dialogName, parameters, result =>
+                {
+                    if (result.Result == ButtonResult.OK)
+                    {
+                        _dialogService.ShowInfoDialog("The augmented data is in " + result.Parameters.GetValue<string>("OutputDirectory") + ".");
+                    }
+                });
+            });
         }
 
         /// <summary>

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Windows;
-using System.Windows.Forms;
 using System.Xml;
 using MiveLia.Modules.BackgroundTasks.Api;
 using MiveLia.Modules.ExternalTools.Api;
@@ -109,12 +108,10 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs.Augmentation
             DownloadTask = _taskService.StartNew(
                 title: "Downloading Background Sound",
                 description: string.Empty,
-                startDelegate: StartDownloadingBackgroundSound,
-                completedDelegate: OnDownloadCompleted,
-                failedDelegate: OnDownloadFailed,
-                needsProgress: true,
-                showOnBackgroundTasksProgressBar: true,
-                showProgressInStatusBar: false);
+                action: StartDownloadingBackgroundSound,
+                completed: OnDownloadCompleted,
+                failed: OnDownloadFailed,
+                showInStatusBar: false);
         }
 
         private void OnDownloadFailed(ITaskHandle obj)
