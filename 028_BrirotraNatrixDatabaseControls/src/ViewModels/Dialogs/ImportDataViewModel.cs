@@ -51,13 +51,13 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs
         public DataDirectoryStructure DataDirectoryStructure
         {
             get => _dataDirectoryStructure;
-            set => SetProperty(ref _dataDirectoryStructure, value);
+            set => SetProperty(ref _dataDirectoryStructure, value, ResetScan);
         }
 
         public string SourcePath
         {
             get => _sourcePath;
-            set => SetProperty(ref _sourcePath, value);
+            set => SetProperty(ref _sourcePath, value, ResetScan);
         }
 
         public ObservableCollection<SessionSelectionRowViewModel> RowsLoading { get; } = new ObservableCollection<SessionSelectionRowViewModel>();
@@ -104,6 +104,14 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs
         }
 
         /// <summary>
+        /// A changed folder or structure needs a new scan before importing.
+        /// </summary>
+        private void ResetScan()
+        {
+            Step = BatchImportStep.SelectDirectoryStructure;
+        }
+
+        /// <summary>
         /// Lists the sessions of the chosen folder; on Merge, also every track a matched session
         /// lacks that another one has, and every database session with no match.
         /// </summary>
@@ -118,9 +126,11 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs
             SessionScanResult result;
             try
             {
+                // The folder browser gives a file system path; the scans take a storage path.
+                var storagePath = _storage.GetInfoLocal(SourcePath)?.Path ?? SourcePath;
                 result = ImportMode == ImportMode.Merge
-                    ? _importService.MergeScanDirectory(_storage, DataDirectoryStructure, SourcePath, _sessions)
-                    : _importService.ScanDirectory(_storage, DataDirectoryStructure, SourcePath);
+                    ? _importService.MergeScanDirectory(_storage, DataDirectoryStructure, storagePath, _sessions)
+                    : _importService.ScanDirectory(_storage, DataDirectoryStructure, storagePath);
             }
             catch (Exception e)
             {
