@@ -69,6 +69,10 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         public ICommand SetCustomColumnValueCommand { get; }
         public ICommand RedistributeCommand { get; }
         public ICommand RenameLabelTrackCommand { get; }
+        public ICommand ImportDataCommand { get; }
+        public ICommand EditTracksCommand { get; }
+        public ICommand GenerateLabelsCommand { get; }
+        public ICommand AugmentDataCommand { get; }
 
         public RedistributeOn TargetSizeType
         {
@@ -130,6 +134,207 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
             SetCustomColumnValueCommand = new DelegateCommand<System.Collections.IList>(SetCustomColumnValue);
             RedistributeCommand = new DelegateCommand(Redistribute);
             RenameLabelTrackCommand = new DelegateCommand<System.Collections.IList>(RenameLabelTrack);
+            ImportDataCommand = new DelegateCommand(ImportData);
+            EditTracksCommand = new DelegateCommand<System.Collections.IList>(EditTracks);
+            GenerateLabelsCommand = new DelegateCommand<System.Collections.IList>(GenerateLabels);
+            AugmentDataCommand = new DelegateCommand<System.Collections.IList>(AugmentData);
+        }
+
+        /// <summary>
+        /// Picks a technique, then runs it on the data files of the given sessions; the augmented
+        /// files go into a new folder beside the project, to be imported from there.
+        /// </summary>
+        private void AugmentData(System.Collections.IList sessions)
+        {
+            var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+            var files = sessions?.OfType<SessionViewModel>()
+                .Where(x => x.DataFilePath != null)
+                .Select(x => (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + x.DataFilePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath)
+                .Where(x => x != null)
+                .ToList();
+            var projectDirectory = (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+            if (files == null || files.Count == 0 || projectDirectory == null)
+            {
+                return;
+            }
+
+            _dialogService.ShowDialog(DialogNames.DataAugmentationWizardDialog, new DialogParameters(), wizard =>
+            {
+                if (wizard.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                var dialogName = wizard.Parameters.GetValue<AugmentationTechnique>("Technique") switch
+                {
+                    AugmentationTechnique.ModifyVolume => DialogNames.ModifyVolumeAugmentationDialog,
+                    AugmentationTechnique.SimulateDistance => DialogNames.SimulateDistanceAugmentationDialog,
+                    _ => DialogNames.AddBackgroundSoundAugmentationDialog,
+                };
+                var parameters = new DialogParameters
+                {
+                    { "Files", (IEnumerable<string>)files },
+                    { "OutputRootDirectory", projectDirectory },
+                    { "ProjectDirectory", projectDirectory },
+                };
+                _dialogService.ShowDialog(dialogName, parameters, result =>
+                {
+                    if (result.Result == ButtonResult.OK)
+                    {
+                        _dialogService.ShowInfoDialog("The augmented data is in " + result.Parameters.GetValue<string>("OutputDirectory") + ".");
+                    }
+                });
+            });
+        }
+
+        /// <summary>
+        /// Generates a label track in each given session file with the label generation wizard.
+        /// </summary>
+        private void GenerateLabels(System.Collections.IList sessions)
+        {
+            var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+            string FileSystemPath(string path) => path == null ? null : (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + path)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+            var selected = sessions?.OfType<SessionViewModel>().Where(x => FileSystemPath(x.SessionFilePath) != null).ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var labelTracks = selected.SelectMany(x => x.AvailableLabelTracks ?? new List<MiveLia.Track.Entity.ITrackEntity>()).ToList();
+            var parameters = new DialogParameters
+            {
+                { "ProjectFilePath", _project.FilePath },
+                { "InvalidLabelFileNames", labelTracks.OfType<MiveLia.Track.Entity.ILocalTrackEntity>().Select(x => x.FileName).ToHashSet() },
+                { "LabelTracks", (IEnumerable<string>)labelTracks.Select(x => x.Name).Distinct().ToList() },
+                { "Sessions", selected.Select(x => new Controls.LabelGeneration.LabelGenerationSessionInfo(FileSystemPath(x.DataFilePath), x.DataTrack?.Name, x.SessionId, FileSystemPath(x.SessionFilePath))).ToList() },
+            };
+            _dialogService.ShowDialog(DialogNames.GenerateLabelsWizardDialog, parameters, result =>
+            {
+                if (result.Result == ButtonResult.OK)
+                {
+                    SetProjectModified();
+                }
+            });
+        }
+
+        /// <summary>
+        /// Deletes the chosen tracks from the given sessions and their session files; the active
+        /// data and label tracks are not offered.
+        /// </summary>
+        private void EditTracks(System.Collections.IList sessions)
+        {
+            var selected = sessions?.OfType<SessionViewModel>().ToList();
+            if (selected == null || selected.Count == 0)
+            {
+                return;
+            }
+
+            var trackNames = selected
+                .SelectMany(x => (x.AvailableDataTracks ?? new List<MiveLia.Track.Entity.ITrackEntity>()).Concat(x.AvailableLabelTracks ?? new List<MiveLia.Track.Entity.ITrackEntity>())
+                    .Where(t => t.Id != x.DataTrack?.Id && t.Id != x.LabelTrack?.Id))
+                .Select(x => x.Name)
+                .Distinct()
+                .ToList();
+            _dialogService.ShowDialog(DialogNames.EditTracksDialog, new DialogParameters { { "TrackNames", trackNames } }, result =>
+            {
+                var deleted = result.Result == ButtonResult.OK ? result.Parameters.GetValue<List<string>>("DeletedTracks") : null;
+                if (deleted == null || deleted.Count == 0)
+                {
+                    return;
+                }
+
+                var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+                try
+                {
+                    foreach (var session in selected)
+                    {
+                        var sessionFile = (_project.Storage.GetInfo(Brirotra.Io.PathEx.Normalize(basePath + "/" + session.SessionFilePath)) as Brirotra.Natrix.Storage.Drive.FileStorageItem)?.FileSystemPath;
+                        if (sessionFile == null)
+                        {
+                            continue;
+                        }
+
+                        var context = new MiveLia.Track.Context.SessionFileContext(sessionFile);
+                        var timeline = context.GetTimelines().Single();
+                        foreach (var track in timeline.Tracks.Where(x => deleted.Contains(x.Name) && x.Id != session.DataTrack?.Id && x.Id != session.LabelTrack?.Id).ToList())
+                        {
+                            timeline.Tracks.Remove(track);
+                        }
+
+                        context.UpdateTimeline(timeline);
+                        session.AvailableDataTracks?.RemoveAll(x => deleted.Contains(x.Name) && x.Id != session.DataTrack?.Id);
+                        session.AvailableLabelTracks?.RemoveAll(x => deleted.Contains(x.Name) && x.Id != session.LabelTrack?.Id);
+                    }
+                }
+                catch (Exception e)
+                {
+                    _dialogService.ShowErrorDialog("Failed to delete the tracks. " + e.Message);
+                }
+
+                SetProjectModified();
+            });
+        }
+
+        /// <summary>
+        /// Adds the session files of a folder to the unassigned set, or merges a folder's tracks
+        /// into the database sessions of the same name.
+        /// </summary>
+        private void ImportData()
+        {
+            var basePath = Brirotra.Io.PathEx.Normalize(System.IO.Path.GetDirectoryName(_project.FilePath));
+            var parameters = new DialogParameters
+            {
+                { "Storage", _project.Storage },
+                { "Sessions", Sessions.Select(x => new Model.DatabaseSession(x.SessionId, Brirotra.Io.PathEx.Normalize(basePath + "/" + x.SessionFilePath))).ToList() },
+            };
+            _dialogService.ShowDialog(DialogNames.ImportDataDialog, parameters, result =>
+            {
+                if (result.Result != ButtonResult.OK)
+                {
+                    return;
+                }
+
+                foreach (var path in result.Parameters.GetValue<List<string>>("NewSessionFiles") ?? new List<string>())
+                {
+                    try
+                    {
+                        AddSession(basePath, path);
+                    }
+                    catch (Exception e)
+                    {
+                        _dialogService.ShowErrorDialog("Failed to add " + path + ". " + e.Message);
+                    }
+                }
+
+                SetModifiedAndUpdate();
+            });
+        }
+
+        /// <summary>
+        /// Adds a session file to the unassigned set, with its first data and label tracks active.
+        /// </summary>
+        private void AddSession(string basePath, string path)
+        {
+            var fsPath = ((Brirotra.Natrix.Storage.Drive.FileStorageItem)_project.Storage.GetInfo(path)).FileSystemPath;
+            var tracks = new MiveLia.Track.Context.SessionFileContext(fsPath).GetTimelines().Single().Tracks.ToList();
+            var labels = tracks.Where(x => x.IsLabelDataTrack || x.PayloadStreamFormat == MiveLia.Track.Context.PayloadStreamFormats.LabelCsv).ToList();
+            var data = tracks.Except(labels).ToList();
+            var relative = path.StartsWith(basePath + "/") ? path[(basePath.Length + 1)..] : path;
+            var directory = System.IO.Path.GetDirectoryName(relative)?.Replace('\\', '/');
+            string FilePath(MiveLia.Track.Entity.ITrackEntity track) => (track as MiveLia.Track.Entity.ILocalTrackEntity) is { } local ? directory + "/" + local.FileName : null;
+            var session = new Session(System.IO.Path.GetFileNameWithoutExtension(path), relative, data.FirstOrDefault(), data, FilePath(data.FirstOrDefault()), DateTime.MinValue,
+                labels.FirstOrDefault(), labels, FilePath(labels.FirstOrDefault()), DateTime.MinValue, Guid.NewGuid(), Guid.Empty, false, new Dictionary<Guid, CustomColumnValue>());
+            var vm = new SessionViewModel(_project.Storage, System.IO.Path.GetDirectoryName(_project.FilePath), PredefinedLabels, null, new ObservableCollection<SessionViewModel>());
+            vm.AssignFrom(session);
+            vm.Owner = UnassignedSet;
+            vm.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(SessionViewModel.Owner))
+                {
+                    SetModifiedAndUpdate();
+                }
+            };
+            Sessions.Add(vm);
         }
 
         /// <summary>
