@@ -162,7 +162,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
             // Only a SyntaxDocumentViewModel has an editor searcher; any other active document, or
             // none, makes this a no-op.
             if (_documentService.ActiveDocument is SyntaxDocumentViewModel document)
-                document.EditorView.Searcher.FindNext(CreateOptions());
+                _syntaxEditorService.SearchResult = document.EditorView.Searcher.FindNext(CreateOptions());
         }
 
         private void ReplaceNext()
@@ -176,7 +176,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
                 return;
 
             if (_documentService.ActiveDocument is SyntaxDocumentViewModel document)
-                document.EditorView.Searcher.ReplaceNext(CreateOptions());
+                _syntaxEditorService.SearchResult = document.EditorView.Searcher.ReplaceNext(CreateOptions());
         }
 
         private void FindAll()
@@ -187,7 +187,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
             // Unlike the other commands, a missing editor view or searcher is tolerated here
             // instead of throwing.
             if (_documentService.ActiveDocument is SyntaxDocumentViewModel document)
-                document.EditorView?.Searcher?.FindAll(CreateOptions());
+                _syntaxEditorService.SearchResult = document.EditorView?.Searcher?.FindAll(CreateOptions());
         }
 
         private void ReplaceAll()
@@ -199,7 +199,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
                 return;
 
             if (_documentService.ActiveDocument is SyntaxDocumentViewModel document)
-                document.EditorView.Searcher.ReplaceAll(CreateOptions());
+                _syntaxEditorService.SearchResult = document.EditorView.Searcher.ReplaceAll(CreateOptions());
         }
 
         /// <summary>

@@ -50,6 +50,7 @@ namespace MiveLia.Modules.SyntaxEditor.Views
 		{
 			var viewModel = (SyntaxDocumentViewModel)this.DataContext;
 			var editor = (QuaneniaSoftware.Windows.Controls.SyntaxEditor.SyntaxEditor)sender;
+			editor.Document = viewModel;
 			viewModel.EditorView = editor.ActiveView;
 		}
 	}
