@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Windows;
 using QuaneniaSoftware.Windows.Controls.Grids;
 using QuaneniaSoftware.Windows.Controls.Shell;
@@ -12,6 +13,18 @@ partial class SolutionExplorerToolItemView
     public SolutionExplorerToolItemView()
     {
         InitializeComponent();
+        // The tree's root is a view model of the workspace folder, made again when the workspace changes.
+        ((INotifyPropertyChanged)SolutionExplorerService).PropertyChanged += (sender, e) =>
+        {
+            if (e.PropertyName == nameof(ISolutionExplorerService.RootShellObject))
+                ShowRootShellObject();
+        };
+        ShowRootShellObject();
+    }
+
+    private void ShowRootShellObject()
+    {
+        _shellTreeListBox.RootItem = new ShellObjectViewModel(SolutionExplorerService.RootShellObject);
     }
 
     /// <summary>
