@@ -207,7 +207,8 @@ public class CloudServer : IDisposable
             case ("teams", 1, "POST"):
             {
                 Admin(me);
-                var team = NewTeam((string)json["name"], (bool)json["custom"], (int?)json["max_users"] ?? 0, (int?)json["max_concurrent"] ?? 0, (int?)json["credits"] ?? 0, me.Name);
+                // A null limit means no limit; null credits grant none.
+                var team = NewTeam((string)json["name"], (bool)json["custom"], (int?)json["max_users"] ?? int.MaxValue, (int?)json["max_concurrent"] ?? int.MaxValue, (int?)json["credits"] ?? 0, me.Name);
                 team.Invites = json["invites"]?.ToObject<string[]>() ?? [];
                 return team;
             }

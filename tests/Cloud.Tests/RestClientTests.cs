@@ -83,6 +83,18 @@ public class RestClientTests : IDisposable
     }
 
     [Fact]
+    public async Task Team_created_with_null_limits_has_no_limits()
+    {
+        using var admin = Connect("admin", "admin");
+        var trial = await admin.CreateTeam("trial@example.com", false, null, null, null);
+        Assert.Equal(int.MaxValue, trial.Subscription.MaxUsers);
+        Assert.Equal(int.MaxValue, trial.Subscription.MaxConcurrentJobs);
+
+        var limited = await admin.CreateTeam("limited", true, 3, 2, 10);
+        Assert.Equal((3, 2, 10), (limited.Subscription.MaxUsers, limited.Subscription.MaxConcurrentJobs, limited.Subscription.MonthlyCreditsQuota));
+    }
+
+    [Fact]
     public async Task Administrator_impersonates_a_user()
     {
         using var admin = Connect("admin", "admin");
