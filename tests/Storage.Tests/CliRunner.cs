@@ -34,5 +34,20 @@ public abstract class CliRunner : IDisposable
         }
     }
 
+    /// <summary>Runs the interactive shell on the file with the given lines as piped input.</summary>
+    protected static Task<(int Code, string Output)> Shell(string file, params string[] lines)
+    {
+        TextReader stdin = Console.In;
+        Console.SetIn(new StringReader(string.Join("\n", lines)));
+        try
+        {
+            return Run(file);
+        }
+        finally
+        {
+            Console.SetIn(stdin);
+        }
+    }
+
     public void Dispose() => Directory.Delete(Dir, recursive: true);
 }

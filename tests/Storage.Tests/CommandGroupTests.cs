@@ -110,6 +110,19 @@ public class CommandGroupTests : CliRunner
     }
 
     [Fact]
+    public async Task OpenCommand_ReadOnlyRefusesChangesAndCreateKeepsAnExistingFile()
+    {
+        var (first, second) = (File("a.h5"), File("b.h5"));
+        await Run(second, "mkdir", "/keep");
+
+        await Shell(first, $"open {second} -r", "mkdir /made", $"open {second} --create", "mkdir /more", "exit");
+
+        Assert.Null(await Entry(second, "/made"));
+        Assert.NotNull(await Entry(second, "/keep"));
+        Assert.NotNull(await Entry(second, "/more"));
+    }
+
+    [Fact]
     public async Task SchemaCommands_ValidateFailsForAMissingTrack()
     {
         var h5 = File("v.h5");

@@ -18,15 +18,15 @@ public sealed class Hdf5Storage : IStorage
         _fileId = fileId;
     }
 
-    /// <summary>Opens (Open, Read) or creates (Create truncates, CreateNew fails on an existing file) a storage file.</summary>
+    /// <summary>Opens (Open; Read and Metadata read-only) or creates (Create opens an existing file, CreateNew fails on one) a storage file.</summary>
     public static Task<Hdf5Storage> OpenAsync(string filePath, EntryOpenMode mode, CancellationToken cancellationToken = default)
     {
         Hdf5Native.Init();
         long id = mode switch
         {
-            EntryOpenMode.Create => H5F.create(filePath, H5F.ACC_TRUNC),
+            EntryOpenMode.Create when !File.Exists(filePath) => H5F.create(filePath, H5F.ACC_TRUNC),
             EntryOpenMode.CreateNew => H5F.create(filePath, H5F.ACC_EXCL),
-            EntryOpenMode.Read => H5F.open(filePath, H5F.ACC_RDONLY),
+            EntryOpenMode.Read or EntryOpenMode.Metadata => H5F.open(filePath, H5F.ACC_RDONLY),
             _ => H5F.open(filePath, H5F.ACC_RDWR)
         };
         if (id < 0)
