@@ -33,20 +33,20 @@ public static class ImValueTypeExtensions
     public static bool IsQuantized(this ImValueType type) => type.IsQFormat() || type.IsDFormat();
 
     /// <summary>
-    /// The CLR element type a tensor of this type is read as; quantized types read as the signed
-    /// integer of their width.
+    /// The CLR element type a tensor of this type is read as; Q formats read as the signed integer
+    /// of their width, D formats as the unsigned one.
     /// </summary>
     public static Type GetDotNetType(this ImValueType type) => type switch
     {
         ImValueType.Float32 => typeof(float),
         ImValueType.Float64 => typeof(double),
-        ImValueType.Int8 or ImValueType.Q7 or ImValueType.D8 => typeof(sbyte),
-        ImValueType.Int16 or ImValueType.Q15 or ImValueType.D16 => typeof(short),
-        ImValueType.Int32 or ImValueType.Q31 or ImValueType.D32 => typeof(int),
+        ImValueType.Int8 or ImValueType.Q7 => typeof(sbyte),
+        ImValueType.Int16 or ImValueType.Q15 => typeof(short),
+        ImValueType.Int32 or ImValueType.Q31 => typeof(int),
         ImValueType.Int64 => typeof(long),
-        ImValueType.UInt8 => typeof(byte),
-        ImValueType.UInt16 => typeof(ushort),
-        ImValueType.UInt32 => typeof(uint),
+        ImValueType.UInt8 or ImValueType.D8 => typeof(byte),
+        ImValueType.UInt16 or ImValueType.D16 => typeof(ushort),
+        ImValueType.UInt32 or ImValueType.D32 => typeof(uint),
         ImValueType.UInt64 => typeof(ulong),
         _ => throw new NotSupportedException($"Type {type} not supported")
     };

@@ -1,5 +1,6 @@
 using System.Text;
 using Brirotra.Storage;
+using Brirotra.Storage.Cli.Utilities;
 using Brirotra.Storage.Hdf5;
 
 namespace Storage.Tests;
@@ -107,6 +108,23 @@ public class CommandGroupTests : CliRunner
         var labels = await Entry(h5, "/rec/act");
         Assert.True(labels.TensorIsTimeCoded);
         Assert.Equal(["run", "walk"], labels.TensorShape[0].Labels);
+    }
+
+    [Fact]
+    public async Task QuantizedTypes_CreateAndImportQ15AndImportWavAsD16()
+    {
+        var h5 = File("q.h5");
+        DataFileHelper.SaveNpy(File("in.npy"), new[] { new short[] { 1, -2, 3 }, [4, 5, -6] });
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav([0x00, 0x80, 0xFF, 0xFF, 0x00, 0x00, 0xFF, 0x7F], channels: 2, rate: 100));
+
+        Assert.Equal(0, (await Run(h5, "create-tensor", "/q", "3", "q15", "--shifted", "2")).Code);
+        Assert.Equal(0, (await Run(h5, "import-npy", File("in.npy"), "/n", "--type", "q15", "--shifted", "2")).Code);
+        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/d", "-q", "d16", "--scale", "1", "--offset", "32768")).Code);
+        Assert.Equal(0, (await Run(h5, "export-csv", "/d", File("d.csv"))).Code);
+
+        Assert.Equal(ImValueType.Q15, (await Entry(h5, "/q")).TensorType);
+        Assert.Equal((2, ImValueType.Q15), ((await Entry(h5, "/n")).TensorCount, (await Entry(h5, "/n")).TensorType));
+        Assert.Equal(["0,32767", "32768,65535"], System.IO.File.ReadAllLines(File("d.csv")));
     }
 
     [Fact]

@@ -72,8 +72,8 @@ public static class TensorSampleReader
             case ImValueType.Uint64:
                 await ReadTypedSamplesAsync<ulong[]>((TensorStream<ulong[]>)(object)stream, start, count, samples, cancellationToken);
                 break;
-            // Quantized types are read with the same element type as the signed integer of equal
-            // width; their stored values stay raw until dequantized below.
+            // Quantized types are read with the element type of the integer of equal width (signed
+            // for Q, unsigned for D); their stored values stay raw until dequantized below.
             case ImValueType.Quantized8:
                 await ReadTypedSamplesAsync<sbyte[]>((TensorStream<sbyte[]>)(object)stream, start, count, samples, cancellationToken);
                 break;
@@ -84,15 +84,13 @@ public static class TensorSampleReader
                 await ReadTypedSamplesAsync<int[]>((TensorStream<int[]>)(object)stream, start, count, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU8:
-                // The unsigned quantized types are read as the signed array of equal width, so a
-                // stream whose runtime element type is unsigned fails the cast here.
-                await ReadTypedSamplesAsync<sbyte[]>((TensorStream<sbyte[]>)(object)stream, start, count, samples, cancellationToken);
+                await ReadTypedSamplesAsync<byte[]>((TensorStream<byte[]>)(object)stream, start, count, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU16:
-                await ReadTypedSamplesAsync<short[]>((TensorStream<short[]>)(object)stream, start, count, samples, cancellationToken);
+                await ReadTypedSamplesAsync<ushort[]>((TensorStream<ushort[]>)(object)stream, start, count, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU32:
-                await ReadTypedSamplesAsync<int[]>((TensorStream<int[]>)(object)stream, start, count, samples, cancellationToken);
+                await ReadTypedSamplesAsync<uint[]>((TensorStream<uint[]>)(object)stream, start, count, samples, cancellationToken);
                 break;
             default:
                 // Any type not listed, including ones added to ImValueType later, ends the read
@@ -188,13 +186,13 @@ public static class TensorSampleReader
                 await ReadTypedSamplesAtIndicesAsync<int[]>((TensorStream<int[]>)(object)stream, indices, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU8:
-                await ReadTypedSamplesAtIndicesAsync<sbyte[]>((TensorStream<sbyte[]>)(object)stream, indices, samples, cancellationToken);
+                await ReadTypedSamplesAtIndicesAsync<byte[]>((TensorStream<byte[]>)(object)stream, indices, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU16:
-                await ReadTypedSamplesAtIndicesAsync<short[]>((TensorStream<short[]>)(object)stream, indices, samples, cancellationToken);
+                await ReadTypedSamplesAtIndicesAsync<ushort[]>((TensorStream<ushort[]>)(object)stream, indices, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU32:
-                await ReadTypedSamplesAtIndicesAsync<int[]>((TensorStream<int[]>)(object)stream, indices, samples, cancellationToken);
+                await ReadTypedSamplesAtIndicesAsync<uint[]>((TensorStream<uint[]>)(object)stream, indices, samples, cancellationToken);
                 break;
             default:
                 throw new NotSupportedException($"Type {stream.Type} not supported for sample reading");
@@ -345,15 +343,13 @@ public static class TensorSampleReader
                 await ReadTimeCodedTypedSamplesAsync<int>((TensorStream<TimeCoded<int[]>>)(object)stream, start, count, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU8:
-                // As in the plain path, unsigned quantized streams are cast using the signed
-                // element type of equal width.
-                await ReadTimeCodedTypedSamplesAsync<sbyte>((TensorStream<TimeCoded<sbyte[]>>)(object)stream, start, count, samples, cancellationToken);
+                await ReadTimeCodedTypedSamplesAsync<byte>((TensorStream<TimeCoded<byte[]>>)(object)stream, start, count, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU16:
-                await ReadTimeCodedTypedSamplesAsync<short>((TensorStream<TimeCoded<short[]>>)(object)stream, start, count, samples, cancellationToken);
+                await ReadTimeCodedTypedSamplesAsync<ushort>((TensorStream<TimeCoded<ushort[]>>)(object)stream, start, count, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU32:
-                await ReadTimeCodedTypedSamplesAsync<int>((TensorStream<TimeCoded<int[]>>)(object)stream, start, count, samples, cancellationToken);
+                await ReadTimeCodedTypedSamplesAsync<uint>((TensorStream<TimeCoded<uint[]>>)(object)stream, start, count, samples, cancellationToken);
                 break;
             default:
                 throw new NotSupportedException($"Type {stream.Type} not supported for TimeCoded sample reading");
@@ -433,13 +429,13 @@ public static class TensorSampleReader
                 await ReadTimeCodedTypedSamplesAtIndicesAsync<int>((TensorStream<TimeCoded<int[]>>)(object)stream, indices, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU8:
-                await ReadTimeCodedTypedSamplesAtIndicesAsync<sbyte>((TensorStream<TimeCoded<sbyte[]>>)(object)stream, indices, samples, cancellationToken);
+                await ReadTimeCodedTypedSamplesAtIndicesAsync<byte>((TensorStream<TimeCoded<byte[]>>)(object)stream, indices, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU16:
-                await ReadTimeCodedTypedSamplesAtIndicesAsync<short>((TensorStream<TimeCoded<short[]>>)(object)stream, indices, samples, cancellationToken);
+                await ReadTimeCodedTypedSamplesAtIndicesAsync<ushort>((TensorStream<TimeCoded<ushort[]>>)(object)stream, indices, samples, cancellationToken);
                 break;
             case ImValueType.QuantizedU32:
-                await ReadTimeCodedTypedSamplesAtIndicesAsync<int>((TensorStream<TimeCoded<int[]>>)(object)stream, indices, samples, cancellationToken);
+                await ReadTimeCodedTypedSamplesAtIndicesAsync<uint>((TensorStream<TimeCoded<uint[]>>)(object)stream, indices, samples, cancellationToken);
                 break;
             default:
                 throw new NotSupportedException($"Type {stream.Type} not supported for TimeCoded sample reading");

@@ -168,7 +168,7 @@ public class CreateTensorCommand : CommandBase
         var shape = ParseShape(context, _shapeStr);
 
         // Parse value type from command-line string
-        var valueType = ParseValueType(context, _typeStr);
+        var valueType = ParseValueTypeAllowQuantized(context, _typeStr);
 
         // Parse dimension names if provided (comma-separated string)
         if (!string.IsNullOrEmpty(_dimNames))

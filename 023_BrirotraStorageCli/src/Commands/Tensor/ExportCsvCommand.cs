@@ -156,9 +156,9 @@ public class ExportCsvCommand : CommandBase
             ImValueType.UInt16 => await ExportCsvDataAsync((TensorStream<ushort[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
             ImValueType.UInt32 => await ExportCsvDataAsync((TensorStream<uint[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
             ImValueType.UInt64 => await ExportCsvDataAsync((TensorStream<ulong[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
-            ImValueType.QUInt8 => await ExportCsvDataAsync((TensorStream<sbyte[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
-            ImValueType.QUInt16 => await ExportCsvDataAsync((TensorStream<short[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
-            ImValueType.QUInt32 => await ExportCsvDataAsync((TensorStream<int[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
+            ImValueType.QUInt8 => await ExportCsvDataAsync((TensorStream<byte[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
+            ImValueType.QUInt16 => await ExportCsvDataAsync((TensorStream<ushort[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
+            ImValueType.QUInt32 => await ExportCsvDataAsync((TensorStream<uint[]>)tensor, outputFile, start, count, includeHeader, dequantize, cancellationToken),
             _ => throw new NotSupportedException($"Type {tensor.Type} not supported for CSV export")
         };
     }

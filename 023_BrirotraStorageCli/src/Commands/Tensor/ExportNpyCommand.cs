@@ -120,9 +120,9 @@ public class ExportNpyCommand : CommandBase
             Brirotra.Storage.ImValueType.QuantizedInt8 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<sbyte[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
             Brirotra.Storage.ImValueType.QuantizedInt16 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<short[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
             Brirotra.Storage.ImValueType.QuantizedInt32 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<int[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
-            Brirotra.Storage.ImValueType.QuantizedUInt8 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<sbyte[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
-            Brirotra.Storage.ImValueType.QuantizedUInt16 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<short[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
-            Brirotra.Storage.ImValueType.QuantizedUInt32 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<int[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
+            Brirotra.Storage.ImValueType.QuantizedUInt8 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<byte[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
+            Brirotra.Storage.ImValueType.QuantizedUInt16 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<ushort[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
+            Brirotra.Storage.ImValueType.QuantizedUInt32 => await ExportNpyDataAsync((Brirotra.Storage.TensorStream<uint[]>)tensor, outputFile, start, count, dequantize, cancellationToken),
             _ => throw new NotSupportedException($"Type {tensor.Type} not supported for NPY export")
         };
     }

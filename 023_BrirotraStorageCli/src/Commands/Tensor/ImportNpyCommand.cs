@@ -170,7 +170,7 @@ public class ImportNpyCommand : CommandBase
             // The override replaces the detected type for everything that follows, including the
             // generic type used to read the file, so the compatibility check below must pass
             // before any data is read.
-            valueType = ParseValueType(context, _typeStr);
+            valueType = ParseValueTypeAllowQuantized(context, _typeStr);
 
             // Verify that the quantization type is compatible with the NPY file data type
             // Compare base data types (ignoring quantization format)
@@ -178,8 +178,8 @@ public class ImportNpyCommand : CommandBase
             var npyBaseType = detectedValueType.GetDotNetType();
 
             // The override may only change how the stored integers are interpreted, never their
-            // width or sign. For example, an int16 file may become q15 or d16, but a float32 file
-            // cannot become d8, since the loaded array element type must match the switch below.
+            // width or sign. For example, an int16 file may become q15 and a uint16 file d16, but a
+            // float32 file cannot become d8, since the loaded array element type must match the switch below.
             if (quantBaseType != npyBaseType)
             {
                 throw new ArgumentException($"Quantization type {valueType} (base type: {quantBaseType.Name}) is incompatible with NPY file data type {detectedValueType} ({npyBaseType.Name})");
@@ -274,7 +274,7 @@ public class ImportNpyCommand : CommandBase
     private async Task<int> ImportNpyDataByTypeAsync(CommandContext context, StoragePath path, StorageShape shape, ImValueType valueType, TensorStreamMode mode, CompressionOptions? compression, ContentType contentType, string npyFile, CancellationToken cancellationToken)
     {
         // Q and D formats map to the same CLR element type as their base integer of equal width
-        // (Q15 and D16 both read shorts), so the file is loaded as the raw integers and the
+        // (Q15 reads shorts, D16 ushorts), so the file is loaded as the raw integers and the
         // quantization lives only in the tensor metadata.
         return valueType switch
         {
@@ -291,9 +291,9 @@ public class ImportNpyCommand : CommandBase
             ImValueType.Q7 => await ImportNpyDataAsync<sbyte>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
             ImValueType.Q15 => await ImportNpyDataAsync<short>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
             ImValueType.Q31 => await ImportNpyDataAsync<int>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
-            ImValueType.D8 => await ImportNpyDataAsync<sbyte>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
-            ImValueType.D16 => await ImportNpyDataAsync<short>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
-            ImValueType.D32 => await ImportNpyDataAsync<int>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
+            ImValueType.D8 => await ImportNpyDataAsync<byte>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
+            ImValueType.D16 => await ImportNpyDataAsync<ushort>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
+            ImValueType.D32 => await ImportNpyDataAsync<uint>(context, path, shape, valueType, mode, compression, contentType, npyFile, cancellationToken),
             _ => throw new NotSupportedException($"Type {valueType} not supported for NPY import")
         };
     }

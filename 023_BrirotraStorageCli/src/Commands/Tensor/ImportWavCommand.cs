@@ -424,12 +424,15 @@ public class ImportWavCommand : CommandBase
                 await ImportAudioDataAsync<int>(context, reader, path, shape, valueType, frequency, mode, compression, contentType, cancellationToken);
                 break;
             case ImValueType.UInt8:
+            case ImValueType.D8:
                 await ImportAudioDataAsync<byte>(context, reader, path, shape, valueType, frequency, mode, compression, contentType, cancellationToken);
                 break;
             case ImValueType.UInt16:
+            case ImValueType.D16:
                 await ImportAudioDataAsync<ushort>(context, reader, path, shape, valueType, frequency, mode, compression, contentType, cancellationToken);
                 break;
             case ImValueType.UInt32:
+            case ImValueType.D32:
                 await ImportAudioDataAsync<uint>(context, reader, path, shape, valueType, frequency, mode, compression, contentType, cancellationToken);
                 break;
             default:
@@ -573,6 +576,16 @@ public class ImportWavCommand : CommandBase
         }
         
         // PCM
+        if (format.BitsPerSample == 8)
+        {
+            // 8-bit PCM is stored unsigned; the bias 128 maps it onto the signed range.
+            byte value = buffer[offset];
+            if (typeof(T) == typeof(sbyte))
+            {
+                return (T)(object)(sbyte)(value - 128);
+            }
+            return (T)(object)value;
+        }
         if (format.BitsPerSample == 16)
         {
             short value = BitConverter.ToInt16(buffer, offset);
