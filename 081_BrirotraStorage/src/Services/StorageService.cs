@@ -1,6 +1,7 @@
 using Brirotra.Storage.Services.Core;
 using Brirotra.Storage.Services.DTOs;
 using NAudio.Wave;
+using NumSharp;
 
 namespace Brirotra.Storage.Services;
 
@@ -8,7 +9,9 @@ namespace Brirotra.Storage.Services;
 /// Imports sessions into a storage: one directory per session, one tensor per track. WAV files
 /// become int16 (16-bit PCM) or float32 tensors of [channels] at the sample rate; tables become
 /// float32 tensors of their columns (time-coded by their time column when the track is); label
-/// lists become time-coded float32 tensors over the label vocabulary (confidence at the label's index).
+/// lists become time-coded float32 tensors over the label vocabulary (confidence at the label's index);
+/// .npy arrays of [samples, elements] become float32 tensors. Blob tracks (video, images, label XML)
+/// are stored as blobs of the file's bytes. A session whose import fails is removed again.
 /// </summary>
 public sealed class StorageService : IAsyncDisposable
 {
@@ -39,14 +42,22 @@ public sealed class StorageService : IAsyncDisposable
             {
                 await SetMetadataAsync(sessionPath, session.Metadata, cancellationToken);
             }
-            foreach (var track in session.Tracks)
+            try
             {
-                var trackPath = sessionPath.Combine(track.Name);
-                await ImportTrackAsync(trackPath, track, cancellationToken);
-                if (options.IncludeSourceMetadata)
+                foreach (var track in session.Tracks)
                 {
-                    await SetMetadataAsync(trackPath, track.Metadata, cancellationToken);
+                    var trackPath = sessionPath.Combine(track.Name);
+                    await ImportTrackAsync(trackPath, track, cancellationToken);
+                    if (options.IncludeSourceMetadata)
+                    {
+                        await SetMetadataAsync(trackPath, track.Metadata, cancellationToken);
+                    }
                 }
+            }
+            catch
+            {
+                await _storage.DeleteAsync(sessionPath, cancellationToken);
+                throw;
             }
             progress?.Report((i + 1) / (double)sessions.Count);
         }
@@ -63,11 +74,16 @@ public sealed class StorageService : IAsyncDisposable
     private Task ImportTrackAsync(StoragePath path, TrackImportDto track, CancellationToken cancellationToken)
     {
         string file = track.SourceFilePath.ToString();
+        if (track.EntryType == EntryType.Blob)
+        {
+            return ImportBlobAsync(path, file, track, cancellationToken);
+        }
         return Path.GetExtension(file).ToLowerInvariant() switch
         {
             ".wav" => ImportWavAsync(path, file, track, cancellationToken),
             ".data" or ".csv" => ImportTableAsync(path, file, track, cancellationToken),
             ".label" => ImportLabelsAsync(path, file, track, cancellationToken),
+            ".npy" => ImportNpyAsync(path, file, track, cancellationToken),
             var other => throw new NotSupportedException($"Track '{track.Name}': files of type '{other}' cannot be imported")
         };
     }
@@ -133,6 +149,29 @@ public sealed class StorageService : IAsyncDisposable
             await using var tensor = await _storage.CreateTensorAsync<float[]>(path, shape, ImValueType.Float32, track.Frequency, contentType: contentType, cancellationToken: cancellationToken);
             await tensor.AppendManyAsync(samples.ToAsync(), cancellationToken);
         }
+    }
+
+    private async Task ImportNpyAsync(StoragePath path, string file, TrackImportDto track, CancellationToken cancellationToken)
+    {
+        var array = np.load_npy(file);
+        if (array.ndim != 2)
+        {
+            throw new NotSupportedException($"Track '{track.Name}': NPY file must be 2D array (samples x elements). Got {array.ndim}D.");
+        }
+        int elements = (int)array.shape[1];
+        var values = array.astype(np.float32).ToArray<float>();
+        var samples = Enumerable.Range(0, (int)array.shape[0]).Select(i => values[(i * elements)..((i + 1) * elements)]);
+        var shape = track.Shape ?? new StorageShape(new StorageDimension(elements, "columns"));
+        var contentType = track.ContentType == ContentType.Generic ? ContentType.Sensor : track.ContentType;
+        await using var tensor = await _storage.CreateTensorAsync<float[]>(path, shape, ImValueType.Float32, track.Frequency, contentType: contentType, cancellationToken: cancellationToken);
+        await tensor.AppendManyAsync(samples.ToAsync(), cancellationToken);
+    }
+
+    private async Task ImportBlobAsync(StoragePath path, string file, TrackImportDto track, CancellationToken cancellationToken)
+    {
+        await using var blob = await _storage.OpenBlobAsync(path, EntryOpenMode.Write, contentType: track.ContentType, cancellationToken: cancellationToken);
+        await using var source = File.OpenRead(file);
+        await source.CopyToAsync(blob, cancellationToken);
     }
 
     private async Task ImportLabelsAsync(StoragePath path, string file, TrackImportDto track, CancellationToken cancellationToken)

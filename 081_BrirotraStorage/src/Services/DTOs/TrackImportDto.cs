@@ -1,7 +1,8 @@
 namespace Brirotra.Storage.Services.DTOs;
 
 /// <summary>
-/// A track to import from a file on disk (SourceFilePath): .wav, .data/.csv tables or .label lists.
+/// A track to import from a file on disk (SourceFilePath): .wav, .data/.csv tables, .label lists or
+/// .npy arrays; a Blob track keeps the file's bytes.
 /// </summary>
 public sealed record TrackImportDto
 {
