@@ -1,6 +1,8 @@
 using System.Text;
 using Brirotra.Storage;
+using Brirotra.Storage.Cli.Utilities;
 using Brirotra.Storage.Hdf5;
+using NumSharp;
 
 namespace Storage.Tests;
 
@@ -107,6 +109,61 @@ public class CommandGroupTests : CliRunner
         var labels = await Entry(h5, "/rec/act");
         Assert.True(labels.TensorIsTimeCoded);
         Assert.Equal(["run", "walk"], labels.TensorShape[0].Labels);
+    }
+
+    [Fact]
+    public async Task SessionImport_MakesTensorsOfNpyAndBlobsOfOtherTracksAndLeavesNoHalfSession()
+    {
+        var h5 = File("n.h5");
+        DataFileHelper.SaveNpy(File("feat.npy"), new[] { new[] { 0.5f, 1 }, [2, 3], [4, 5.5f] });
+        np.save(File("cube.npy"), np.zeros(new[] { 1, 1, 2 }));
+        System.IO.File.WriteAllText(File("cam.mp4"), "not really a video");
+        System.IO.File.WriteAllText(File("rec.imsession"), """
+            <MiveLia version="1"><Timeline id="t"><Tracks>
+              <Track name="cam" id="1" type="VideoMp4"><PayloadFile>cam.mp4</PayloadFile></Track>
+              <Track name="feat" id="2" type="DataNpy" frequency="4"><PayloadFile>feat.npy</PayloadFile></Track>
+            </Tracks></Timeline></MiveLia>
+            """);
+        System.IO.File.WriteAllText(File("bad.imsession"), System.IO.File.ReadAllText(File("rec.imsession")).Replace("feat.npy", "cube.npy"));
+
+        Assert.Equal(0, (await Run(h5, "import-session", File("rec.imsession"))).Code);
+        Assert.Equal(1, (await Run(h5, "import-session", File("bad.imsession"))).Code);
+
+        var feat = await Entry(h5, "/rec/feat");
+        Assert.Equal((3, "[2]"), (feat.TensorCount, feat.TensorShape.ToString()));
+        Assert.Equal(0, (await Run(h5, "export-blob", "/rec/cam", File("back.mp4"))).Code);
+        Assert.Equal("not really a video", System.IO.File.ReadAllText(File("back.mp4")));
+        Assert.Null(await Entry(h5, "/bad"));
+    }
+
+    [Fact]
+    public async Task QuantizedTypes_CreateAndImportQ15AndImportWavAsD16()
+    {
+        var h5 = File("q.h5");
+        DataFileHelper.SaveNpy(File("in.npy"), new[] { new short[] { 1, -2, 3 }, [4, 5, -6] });
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav([0x00, 0x80, 0xFF, 0xFF, 0x00, 0x00, 0xFF, 0x7F], channels: 2, rate: 100));
+
+        Assert.Equal(0, (await Run(h5, "create-tensor", "/q", "3", "q15", "--shifted", "2")).Code);
+        Assert.Equal(0, (await Run(h5, "import-npy", File("in.npy"), "/n", "--type", "q15", "--shifted", "2")).Code);
+        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/d", "-q", "d16", "--scale", "1", "--offset", "32768")).Code);
+        Assert.Equal(0, (await Run(h5, "export-csv", "/d", File("d.csv"))).Code);
+
+        Assert.Equal(ImValueType.Q15, (await Entry(h5, "/q")).TensorType);
+        Assert.Equal((2, ImValueType.Q15), ((await Entry(h5, "/n")).TensorCount, (await Entry(h5, "/n")).TensorType));
+        Assert.Equal(["0,32767", "32768,65535"], System.IO.File.ReadAllLines(File("d.csv")));
+    }
+
+    [Fact]
+    public async Task OpenCommand_ReadOnlyRefusesChangesAndCreateKeepsAnExistingFile()
+    {
+        var (first, second) = (File("a.h5"), File("b.h5"));
+        await Run(second, "mkdir", "/keep");
+
+        await Shell(first, $"open {second} -r", "mkdir /made", $"open {second} --create", "mkdir /more", "exit");
+
+        Assert.Null(await Entry(second, "/made"));
+        Assert.NotNull(await Entry(second, "/keep"));
+        Assert.NotNull(await Entry(second, "/more"));
     }
 
     [Fact]
