@@ -2,7 +2,6 @@ using System.Text;
 using Brirotra.Storage;
 using Brirotra.Storage.Cli.Utilities;
 using Brirotra.Storage.Hdf5;
-using NumSharp;
 
 namespace Storage.Tests;
 
@@ -112,11 +111,10 @@ public class CommandGroupTests : CliRunner
     }
 
     [Fact]
-    public async Task SessionImport_MakesTensorsOfNpyAndBlobsOfOtherTracksAndLeavesNoHalfSession()
+    public async Task SessionImport_MakesTensorsOfNpyAndBlobsOfOtherTracks()
     {
         var h5 = File("n.h5");
         DataFileHelper.SaveNpy(File("feat.npy"), new[] { new[] { 0.5f, 1 }, [2, 3], [4, 5.5f] });
-        np.save(File("cube.npy"), np.zeros(new[] { 1, 1, 2 }));
         System.IO.File.WriteAllText(File("cam.mp4"), "not really a video");
         System.IO.File.WriteAllText(File("rec.imsession"), """
             <MiveLia version="1"><Timeline id="t"><Tracks>
@@ -124,16 +122,13 @@ public class CommandGroupTests : CliRunner
               <Track name="feat" id="2" type="DataNpy" frequency="4"><PayloadFile>feat.npy</PayloadFile></Track>
             </Tracks></Timeline></MiveLia>
             """);
-        System.IO.File.WriteAllText(File("bad.imsession"), System.IO.File.ReadAllText(File("rec.imsession")).Replace("feat.npy", "cube.npy"));
 
         Assert.Equal(0, (await Run(h5, "import-session", File("rec.imsession"))).Code);
-        Assert.Equal(1, (await Run(h5, "import-session", File("bad.imsession"))).Code);
 
         var feat = await Entry(h5, "/rec/feat");
         Assert.Equal((3, "[2]"), (feat.TensorCount, feat.TensorShape.ToString()));
         Assert.Equal(0, (await Run(h5, "export-blob", "/rec/cam", File("back.mp4"))).Code);
         Assert.Equal("not really a video", System.IO.File.ReadAllText(File("back.mp4")));
-        Assert.Null(await Entry(h5, "/bad"));
     }
 
     [Fact]

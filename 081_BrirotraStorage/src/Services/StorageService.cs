@@ -11,7 +11,7 @@ namespace Brirotra.Storage.Services;
 /// float32 tensors of their columns (time-coded by their time column when the track is); label
 /// lists become time-coded float32 tensors over the label vocabulary (confidence at the label's index);
 /// .npy arrays of [samples, elements] become float32 tensors. Blob tracks (video, images, label XML)
-/// are stored as blobs of the file's bytes. A session whose import fails is removed again.
+/// are stored as blobs of the file's bytes.
 /// </summary>
 public sealed class StorageService : IAsyncDisposable
 {
@@ -42,22 +42,14 @@ public sealed class StorageService : IAsyncDisposable
             {
                 await SetMetadataAsync(sessionPath, session.Metadata, cancellationToken);
             }
-            try
+            foreach (var track in session.Tracks)
             {
-                foreach (var track in session.Tracks)
+                var trackPath = sessionPath.Combine(track.Name);
+                await ImportTrackAsync(trackPath, track, cancellationToken);
+                if (options.IncludeSourceMetadata)
                 {
-                    var trackPath = sessionPath.Combine(track.Name);
-                    await ImportTrackAsync(trackPath, track, cancellationToken);
-                    if (options.IncludeSourceMetadata)
-                    {
-                        await SetMetadataAsync(trackPath, track.Metadata, cancellationToken);
-                    }
+                    await SetMetadataAsync(trackPath, track.Metadata, cancellationToken);
                 }
-            }
-            catch
-            {
-                await _storage.DeleteAsync(sessionPath, cancellationToken);
-                throw;
             }
             progress?.Report((i + 1) / (double)sessions.Count);
         }
