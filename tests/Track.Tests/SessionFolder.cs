@@ -15,14 +15,16 @@ public sealed class SessionFolder : IDisposable
 
     public SessionFileContext Context() => new(SessionPath) { WriteLegacy = true };
 
+    public List<ITrackRepository> Open() => OpenSession().Tracks.ToList();
+
     /// <summary>Opens the saved session as the Track Viewer does, scanning tracks that ask for it.</summary>
-    public List<ITrackRepository> Open()
+    public TimelineRepository OpenSession()
     {
         var context = Context();
         var repository = new TimelineRepository(context.GetTimelines().Single(), context);
         foreach (var track in repository.Tracks.Where(x => x.FullPayloadScanNeeded))
             track.ScanPayload();
-        return repository.Tracks.ToList();
+        return repository;
     }
 
     /// <summary>Saves a session holding one local track for a payload file.</summary>

@@ -55,6 +55,31 @@ public class SessionTests
         Assert.Equal(2, timeline.Tracks.Count);
     }
 
+    [Fact]
+    public void EveryTrackKeepsItsSamplesOverTwoSaves()
+    {
+        using var folder = new SessionFolder();
+        var session = new TimelineRepository(new TimelineEntity { Name = "s" }, folder.Context());
+        ((ITimeCodedDataTrackRepository)session.AddNewTrack("c", "c.csv", PayloadStreamFormats.DataCsv, TimeCodedType.TimestampBegin, new Shape(1))).CreatePayload([new(0, 0, [1f]), new(1, 0, [2f])]);
+        ((IFrequencyDataTrackRepository)session.AddNewTrack("w", "w.wav", PayloadStreamFormats.AudioWav, TimeCodedType.FixedFrequency, new Shape(1), 8000)).CreatePayload([[0.5f], [0f]]);
+        ((IFrequencyDataTrackRepository)session.AddNewTrack("n", "n.npy", PayloadStreamFormats.DataNpy, TimeCodedType.FixedFrequency, new Shape(1), 4)).CreatePayload([[1f], [2f]]);
+        foreach (var track in session.Tracks) track.ScanPayload();
+        ((ILabelTrackRepository)session.AddNewTrack("l", "l.label", PayloadStreamFormats.LabelCsv, TimeCodedType.TimestampBeginDuration, new Shape(1))).ReplaceAll([Label(0, 1, "a"), Label(1, 1, "b")]);
+
+        for (var round = 0; round < 2; round++)
+        {
+            session.Save(folder.SessionPath);
+            session = folder.OpenSession();
+            Assert.Equal(new[] { 2, 2, 2, 2 }, session.Tracks.Select(track => track switch
+            {
+                ITimeCodedDataTrackRepository x => x.Read(0, x.SampleCount).Length,
+                IFrequencyDataTrackRepository x => x.Read(0, x.SampleCount).Length,
+                ILabelTrackRepository x => x.Read().Length,
+                _ => -1,
+            }));
+        }
+    }
+
     private static TimeCoded<ILabelPrimitive> Label(double start, double duration, string text) =>
         new(start, duration, new MiveLia.Track.Io.LabelModel(text, start, duration, 0.9, ""));
 }

@@ -33,6 +33,7 @@ namespace MiveLia.Track.Repositories.TrackRepositories
       _context = context;
       _entity = entity;
       TrackName = entity.Name;
+      SampleCount = entity.Count;
 
       // A non-zero offset is refused because UpdateMeta resets the entity offset to zero.
       if (entity.Offset != TimeSpan.Zero)

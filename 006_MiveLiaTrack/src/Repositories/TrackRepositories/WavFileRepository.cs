@@ -34,8 +34,9 @@ public class WavFileRepository : IndexedRepositoryBase<float[]>, IFrequencyDataT
             _stream = context.OpenPayloadStream(_entity, false, false);
             _reader = new WaveFileReader(_stream);
             _format = _reader.WaveFormat;
-            // The interval depends on SampleCount and Frequency held by the entity and base, not
-            // on the header just read.
+            // The count and frequency saved in the entity give the interval, not the header just
+            // read.
+            SampleCount = entity.Count;
             UpdateTrackInterval();
         }
     }
