@@ -300,10 +300,12 @@ public class FileService
         xmlDocument.AppendChild(timelineNode);
 
         var timelineEntity = ToEntity(session);
+        // File names are relative to the session folder, as ParseSessionFile resolves them.
+        var folderPath = session.SessionFilePath.ParentPath!.Value;
         var imageTrack = new TrackEntity(timelineEntity)
         {
             Name = session.ImageFilePath.NameWithoutExtension,
-            FileName = Path.GetRelativePath(session.SessionFilePath.Path, session.ImageFilePath.Path),
+            FileName = session.ImageFilePath.RelativeTo(folderPath).Path,
             PayloadStreamFormat = session.ImageFilePath.Extension == ".png" ? "imagepng" : "imagejpg",
         };
         timelineEntity.Tracks.Add(imageTrack);
@@ -311,12 +313,14 @@ public class FileService
         var labelTrackTrackEntities = session.LabelTrackByLabelTrackFilePath.Keys.Select(x => new TrackEntity(timelineEntity)
         {
             Name = x.NameWithoutExtension,
-            FileName = Path.GetRelativePath(session.SessionFilePath.Path, session.ImageFilePath.Path),
+            FileName = x.RelativeTo(folderPath).Path,
             PayloadStreamFormat = "labelxml"
         });
         timelineEntity.Tracks.AddRange(labelTrackTrackEntities);
 
         _xmlFormatter.WriteElement(timelineNode, timelineEntity, includeChildren: true);
+
+        xmlDocument.Save(session.SessionFilePath.Path);
     }
 
     private static ITimelineEntity ToEntity(ImageSessionViewModel session)
