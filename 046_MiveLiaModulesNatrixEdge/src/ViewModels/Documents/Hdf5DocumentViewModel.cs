@@ -5,6 +5,7 @@ using Brirotra.Natrix.Storage.Drive;
 using Drarelix.Natrix.Hdf5;
 using MiveLia.Modules.NatrixEdge.ViewModels.Panels;
 using MiveLia.Modules.SolutionExplorer.Api;
+using MiveLia.Shell.Api.Document;
 using MiveLia.Shell.Api.Services;
 using MiveLia.Wpf.Utils;
 
@@ -14,10 +15,12 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels.Documents
     /// Document for an .h5 model: shows the model's metadata and offers the edge code generation
     /// and the Syntiant options.
     /// </summary>
-    internal class Hdf5DocumentViewModel : ValidatedDocumentViewModelBase
+    internal class Hdf5DocumentViewModel : ValidatedDocumentViewModelBase, IFileDocument
     {
         private readonly ISystemDialogService _dialogService;
         private Dictionary<string, object> _metaData;
+
+        public string SaveDescription { get; }
 
         public EdgeViewModel Edge { get; }
 
@@ -36,6 +39,14 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels.Documents
             Syntiant = new SyntiantViewModel(dialogService);
             Description = "TensorFlow Model";
             Icon = Images.FromResource("IconsVS/ModuleFile.png", "MiveLia.Wpf");
+        }
+
+        /// <summary>
+        /// Yields nothing, so the document offers no save.
+        /// </summary>
+        public IEnumerable<ISaveAction> GetSaveActions()
+        {
+            yield break;
         }
 
         /// <summary>
