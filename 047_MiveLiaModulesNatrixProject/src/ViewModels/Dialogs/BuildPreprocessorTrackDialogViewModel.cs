@@ -252,8 +252,8 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
         }
 
         /// <summary>
-        /// Python commands run through the tools' Python runner with an automatic shell choice, and
-        /// all other commands run in PowerShell. Completion is observed through Exited.
+        /// Python commands run through the tools' Python runner and all other commands as they are,
+        /// both in cmd, which expands %STUDIO_PYTHON%. Completion is observed through Exited.
         /// </summary>
         private void Execute(string workingDirectory, string command, bool runPython)
         {
@@ -261,7 +261,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
 
             if (runPython)
             {
-                process = _externalTools.RunPython(workingDirectory, command, ExecuteCommandShell.None, false);
+                process = _externalTools.RunPython(workingDirectory, command, ExecuteCommandShell.CmdClose, false);
             }
             else
             {
