@@ -482,8 +482,8 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Dialogs
                     new BuildStepViewModel(2, _project, new RegressionEvaluationsBuildStep(), _dialogService)
                 };
 
-                // MeanAbsoluteError is not offered for Regression, so a stored one falls back to MeanSquaredError.
-                if (modelFactory.LossFunction != LossFunction.MeanAbsoluteError)
+                // CategoricalCrossentropy is not offered for Regression, so a stored one falls back to MeanSquaredError.
+                if (modelFactory.LossFunction != LossFunction.CategoricalCrossentropy)
                 {
                     LossFunction = modelFactory.LossFunction;
                 }
