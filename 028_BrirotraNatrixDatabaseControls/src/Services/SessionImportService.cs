@@ -9,8 +9,11 @@ using Brirotra.Natrix.Storage.Drive;
 using Brirotra.Natrix.DatabaseControls.Model;
 using Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs;
 using Brirotra.Natrix.DatabaseControls.ViewModels.SessionSelection;
+using Brirotra.Natrix.Interoperability;
 using MiveLia.Track.Context;
 using MiveLia.Track.Entity;
+using MiveLia.Track.Io;
+using MiveLia.Track.Repositories;
 
 namespace Brirotra.Natrix.DatabaseControls.Services
 {
@@ -87,6 +90,53 @@ namespace Brirotra.Natrix.DatabaseControls.Services
                 }
 
                 result.RowsLoading.Add(row);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// The session as its payload files now are: their modification times, the label file's
+        /// histogram, and the data track's shape, sample rate and range. Paths are relative to the
+        /// storage folder basePath.
+        /// </summary>
+        public Session ScanMetadata(IStorage storage, string basePath, Session session)
+        {
+            FileStorageItem Item(string path) => path == null ? null : storage.GetInfo(PathEx.Normalize(basePath + "/" + path)) as FileStorageItem;
+            var data = Item(session.DataFilePath);
+            var labels = Item(session.LabelFilePath);
+            var result = new Session(session.Name, session.SessionFilePath, session.DataTrack, session.AvailableDataTracks?.ToList(), session.DataFilePath, data?.Modified ?? DateTime.MinValue,
+                session.LabelTrack, session.AvailableLabelTracks?.ToList(), session.LabelFilePath, labels?.Modified ?? DateTime.MinValue,
+                session.SessionId, session.OriginalSessionId, session.OwnerLocked, session.CustomColumnValueByColumnId)
+            {
+                Tags = session.Tags,
+                LabelSampleRate = session.LabelSampleRate,
+                LabelShape = session.LabelShape,
+            };
+            if (labels != null)
+            {
+                using var stream = File.OpenRead(labels.FileSystemPath);
+                foreach (var symbol in CsvLabelFile.Read(stream).GroupBy(x => x.Text))
+                {
+                    result.Histogram.Add(new SymbolBin(symbol.Key, symbol.Count(), TimeSpan.FromSeconds(symbol.Sum(x => x.Duration))));
+                }
+            }
+
+            var sessionFile = Item(session.SessionFilePath);
+            var context = data == null || sessionFile == null ? null : new SessionFileContext(sessionFile.FileSystemPath);
+            if (context != null && new TimelineRepository(context.GetTimelines().Single(), context).Tracks.FirstOrDefault(x => x.TrackName == session.DataTrack?.Name) is { } track)
+            {
+                track.ScanPayload();
+                var (shape, count) = track switch
+                {
+                    IIndexedTrackRepository<float[]> x => (x.Shape, x.SampleCount),
+                    IIndexedTrackRepository<TimeCoded<float[]>> x => (x.Shape, x.SampleCount),
+                    _ => (null, 0),
+                };
+                var length = track.TrackInterval.Length.TotalSeconds;
+                result.DataRange = new ValueRange(track.TrackInterval.Begin.TotalSeconds, length);
+                result.Shape = shape == null ? null : new Drarelix.Natrix.Object.Shape(shape.Select(x => x.Size).ToArray());
+                result.SampleRate = (uint)Math.Round(track is IFrequencyDataTrackRepository frequency ? frequency.Frequency : length > 0 ? (count - 1) / length : 0);
             }
 
             return result;

@@ -38,6 +38,13 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         private IReadOnlyList<SymbolViewModel> _symbols = Array.Empty<SymbolViewModel>();
 
         public UnitLibraryViewModel ExternalUnits { get; }
+
+        /// <summary>
+        /// The project's preprocessor and the selected model's network, which label generation
+        /// runs.
+        /// </summary>
+        public LayerListViewModel Preprocessor { get; set; }
+        public LayerListViewModel Network { get; set; }
         public ObservableCollection<SetViewModel> Sets { get; } = new ObservableCollection<SetViewModel>();
         public SetViewModel UnassignedSet { get; private set; }
         public SessionCollection Sessions { get; } = new SessionCollection();
@@ -207,6 +214,11 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
                 { "InvalidLabelFileNames", labelTracks.OfType<MiveLia.Track.Entity.ILocalTrackEntity>().Select(x => x.FileName).ToHashSet() },
                 { "LabelTracks", (IEnumerable<string>)labelTracks.Select(x => x.Name).Distinct().ToList() },
                 { "Sessions", selected.Select(x => new Controls.LabelGeneration.LabelGenerationSessionInfo(FileSystemPath(x.DataFilePath), x.DataTrack?.Name, x.SessionId, FileSystemPath(x.SessionFilePath))).ToList() },
+                { "OutputLabels", SymbolsExceptUnlabeled.OrderBy(x => x.Id).Select(x => x.Text).ToList() },
+                { "ExternalUnits", ExternalUnits },
+                { "Network", Network },
+                { "Preprocessor", Preprocessor },
+                { "Storage", _project.Storage },
             };
             _dialogService.ShowDialog(DialogNames.GenerateLabelsWizardDialog, parameters, result =>
             {
@@ -306,8 +318,27 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
                     }
                 }
 
+                RescanSessions();
                 SetModifiedAndUpdate();
             });
+        }
+
+        /// <summary>
+        /// Reads the metadata of the sessions whose payload files changed since it was last read,
+        /// and adds the label texts that are not yet symbols, with the next free ids.
+        /// </summary>
+        private void RescanSessions()
+        {
+            var service = new Services.SessionImportService();
+            var basePath = System.IO.Path.GetDirectoryName(_project.FilePath);
+            foreach (var session in Sessions.Where(x => x.PayloadFilesModifiedOnDisk()).ToList())
+            {
+                session.AssignFrom(service.ScanMetadata(_project.Storage, basePath, ToModel(session)));
+            }
+
+            var nextId = Symbols.Select(x => x.Id).DefaultIfEmpty().Max() + 1;
+            var texts = Sessions.SelectMany(x => x.Histogram.Select(y => y.Symbol)).Distinct().Except(Symbols.Select(x => x.Text)).ToList();
+            Symbols = Symbols.Concat(texts.Select((x, i) => new SymbolViewModel(x, nextId + i, 1, _project))).ToList();
         }
 
         /// <summary>
@@ -737,6 +768,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
                 .OrderBy(x => x.Id)
                 .Select(x => new SymbolViewModel(x.Symbol, x.Id, x.Weight, _project))
                 .ToList();
+            RescanSessions();
             UpdateAggregates();
             SessionTree.FilteredChildren.View?.Refresh();
             return Task.CompletedTask;

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Brirotra.Natrix.DatabaseControls.Controls.LabelGeneration;
 using Brirotra.Natrix.DatabaseControls.Services;
+using Brirotra.Natrix.LayerUIControls.ViewModels;
+using Brirotra.Natrix.Storage;
 using MiveLia.Shell.Api.Services;
 using Prism.Dialogs;
 
@@ -16,6 +18,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs
         private readonly ISystemDialogService _dialogService;
         private readonly ILabelGenerationService _labelGenerationService;
         private List<LabelGenerationSessionInfo> _sessions = new List<LabelGenerationSessionInfo>();
+        private IDialogParameters _parameters;
         private ILabelGenerationConfigurationViewModel _configuration;
 
         public ILabelGenerationConfigurationViewModel Configuration
@@ -46,7 +49,8 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs
                 }
                 else
                 {
-                    _labelGenerationService.GenerateFromModel(Configuration, new List<string>(), _sessions, null, null, null, null, null, null, null, e => error = e);
+                    _labelGenerationService.GenerateFromModel(Configuration, _parameters.GetValue<List<string>>("OutputLabels"), _sessions, _parameters.GetValue<UnitLibraryViewModel>("ExternalUnits"),
+                        _parameters.GetValue<LayerListViewModel>("Network"), _parameters.GetValue<LayerListViewModel>("Preprocessor"), _parameters.GetValue<IStorage>("Storage"), null, null, null, e => error = e);
                 }
             }
             catch (Exception e)
@@ -65,6 +69,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs
 
         public override void OnDialogOpened(IDialogParameters parameters)
         {
+            _parameters = parameters;
             _sessions = parameters.GetValue<List<LabelGenerationSessionInfo>>("Sessions");
             Configuration = _labelGenerationService.CreateConfiguration(_dialogService, parameters.GetValue<string>("ProjectFilePath"),
                 parameters.GetValue<HashSet<string>>("InvalidLabelFileNames"), parameters.GetValue<IEnumerable<string>>("LabelTracks"));

@@ -79,6 +79,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             set
             {
                 SetProperty(ref _selectedModel, value);
+                Database.Network = value?.Network;
 
                 if (SelectedModel == null) return;
 
@@ -165,6 +166,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             {
                 UnitFilter = UnitFilter.OnlyPreprocessorUnits
             };
+            Database.Preprocessor = Preprocessor;
             Postprocessor = new LayerListViewModel(dialogService, ExternalUnits.ResourceManager, this)
             {
                 UnitFilter = UnitFilter.OnlyPreprocessorUnits
