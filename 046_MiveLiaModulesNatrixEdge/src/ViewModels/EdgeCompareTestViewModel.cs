@@ -170,6 +170,19 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels
             UseDefaultConfig = model.UseDefaultConfig;
         }
 
+        /// <summary>
+        /// The test as the edge template writes it; files are relative to baseDirectory. With the
+        /// default configuration the template's own limits apply, else each enabled limit.
+        /// </summary>
+        public CModelCompareTest CreateCompareTest(string baseDirectory)
+        {
+            double? Limit(bool enabled, double value, double? standard) => UseDefaultConfig ? standard : enabled ? value : null;
+            return new CModelCompareTest(InputFile, ExpectedFile, Path.Combine(baseDirectory, InputFile), InputFileFormat, InputFileCsvHasHeader, InputFileCsvHasTimestamps, InputFileCsvHasDuration,
+                Path.Combine(baseDirectory, ExpectedFile), ExpectedFileFormat, ExpectedFileCsvHasHeader, ExpectedFileCsvHasTimestamps, ExpectedFileCsvHasDuration,
+                Limit(MaxAbsoluteErrorEnabled, MaxAbsoluteError, 1e-5), Limit(MaxArgmaxErrorEnabled, MaxArgmaxError, 0.0), Limit(MaxMeanErrorEnabled, MaxMeanError, null),
+                Limit(MaxRelativeErrorEnabled, MaxRelativeError, null), Limit(MaxTimestampErrorEnabled, MaxTimestampError, 1e-4));
+        }
+
         string BrowseFile(string filter)
         {
             var projectItem = _project.Storage.GetInfo(Path.GetDirectoryName(_project.FilePath));

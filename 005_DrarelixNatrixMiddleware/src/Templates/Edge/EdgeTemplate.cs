@@ -250,10 +250,11 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
             COptions? cOptions = null,
             CModelCompareTest? test = null,
             bool pythonBindings = false,
-            string? extraRunnerOptions = null)
+            string? extraRunnerOptions = null,
+            IQParamDict? qparams = null)
         {
 
-            var resources = GetFiles(factory, projectName, cOptions, test, pythonBindings, extraRunnerOptions);
+            var resources = GetFiles(factory, projectName, cOptions, test, pythonBindings, extraRunnerOptions, qparams);
             foreach (var res in resources)
             {
                 File.WriteAllText(directoryPath + "/" + res.Path, res.Content, new UTF8Encoding(false));
@@ -264,7 +265,8 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
             COptions? cOptions = null,
             CModelCompareTest? test = null,
             bool pythonBindings = false,
-            string? extraRunnerOptions = null)
+            string? extraRunnerOptions = null,
+            IQParamDict? qparams = null)
         {
             if(cOptions is null)
             {
@@ -274,7 +276,7 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
             var fragments = factory.Resources.Fragments;
 
             // C
-            var cObj = factory.Compile(Object.Functions.Language.C, Optimizations.O1, null, null);
+            var cObj = factory.Compile(Object.Functions.Language.C, Optimizations.O1, qparams, null);
             // Kept so callers can inspect the compiled object after enumeration.
             Result = cObj;
 
