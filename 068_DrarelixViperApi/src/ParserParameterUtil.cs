@@ -12,7 +12,7 @@ namespace Drarelix.Viper.Api
         /// that an expression sees the parameters declared before it. Options without a value take
         /// their contract's default, file and directory paths become absolute against
         /// projectDirectory, expressions are evaluated, a handle gets a static byte buffer of its
-        /// size, and an output socket without a tensor gets a new buffer of its shape and type. An
+        /// size, a stream the 8 bytes of its IPC handle, and an output socket without a tensor gets a new buffer of its shape and type. An
         /// input socket without a value fails unless it is optional.
         /// </summary>
         public static void Resolve(
@@ -84,6 +84,9 @@ namespace Drarelix.Viper.Api
                         value = parser.Evaluate(handle.SizeExpression) is int size
                             ? new Tensor(new Shape(size), ImValueType.Int8, MemorySegment.Static, label: name)
                             : throw new DrarelixException($"The size of handle {name} must be an int.");
+                        break;
+                    case FunctionUnitParameter.Stream:
+                        value = new Tensor(new Shape(8), ImValueType.Int8, MemorySegment.Static, label: name);
                         break;
                 }
                 parser.SetValue(name, value);

@@ -22,7 +22,7 @@ public class WaveFileReaderTests
             await reader.StartAsync(CancellationToken.None);
 
             var deadline = DateTime.UtcNow.AddSeconds(10);
-            while (pipe.Length < 16 && DateTime.UtcNow < deadline)
+            while (pipe.CanRead && pipe.Length < 16 && DateTime.UtcNow < deadline)
             {
                 await Task.Delay(10);
             }

@@ -86,11 +86,10 @@ public class BrirotraSerialCapture : IInterop, IAsyncDisposable
         string port = context.GetParameterValue<string>(Port);
         int baudRate = context.GetParameterValue<int>(BaudRate);
         int dataBits = context.GetParameterValue<int>(DataBits);
-        // Here the enums arrive as integers and are cast, while GetShapeAndType and UpdateUiAsync
-        // parse them from names; an out-of-range integer is cast without a check.
-        RJCP.IO.Ports.StopBits stopBits = (RJCP.IO.Ports.StopBits)context.GetParameterValue<int>(StopBits);
-        RJCP.IO.Ports.Parity parity = (RJCP.IO.Ports.Parity)context.GetParameterValue<int>(Parity);
-        FlowControl flowControl = (FlowControl)context.GetParameterValue<int>(FlowControl);
+        // The enums arrive as names, as GetShapeAndType and UpdateUiAsync parse them.
+        RJCP.IO.Ports.StopBits stopBits = Enum.Parse<RJCP.IO.Ports.StopBits>(context.GetParameterValue<string>(StopBits));
+        RJCP.IO.Ports.Parity parity = Enum.Parse<RJCP.IO.Ports.Parity>(context.GetParameterValue<string>(Parity));
+        FlowControl flowControl = Enum.Parse<FlowControl>(context.GetParameterValue<string>(FlowControl));
         _stream = context.GetParameterValue<Stream>(DataPipe);
         _sensorName = context.GetParameterValue<string>(Sensor);
 

@@ -76,7 +76,8 @@ namespace Drarelix.Units.Io.WaveFileReaderNAudio
                 _stream?.Write(outBuffer);
             }
 
-            // Clearing the stream marks the end of output; the stream itself is not disposed here.
+            // Closing the stream marks the end of output to the reading side.
+            _stream?.Dispose();
             _stream = null;
         }
         
