@@ -40,46 +40,36 @@ static inline int ipc_status(const int8_t *handle)
 	return ipc_handle(handle) ? 0 : -2;
 }
 
-/* Reads count bytes; -3 (stream end) once the other side has closed the pipe. */
-static inline int ipc_read(const int8_t *handle, void *buffer, int count)
+/* Reads or writes count bytes; -3 (stream end) once the other side has closed the pipe. */
+static inline int ipc_transfer(const int8_t *handle, char *position, int count, int writing)
 {
-	char *position = buffer;
 	while (count > 0)
 	{
 #if defined(_WIN32) || defined(__CYGWIN__)
-		DWORD read = 0;
-		if (!ReadFile((HANDLE)ipc_handle(handle), position, count, &read, NULL) || read == 0)
+		DWORD done = 0;
+		HANDLE pipe = (HANDLE)ipc_handle(handle);
+		if (!(writing ? WriteFile(pipe, position, count, &done, NULL) : ReadFile(pipe, position, count, &done, NULL)) || done == 0)
 			return -3;
 #else
-		ssize_t read = recv((int)ipc_handle(handle), position, count, 0);
-		if (read <= 0)
+		int descriptor = (int)ipc_handle(handle);
+		ssize_t done = writing ? send(descriptor, position, count, MSG_NOSIGNAL) : recv(descriptor, position, count, 0);
+		if (done <= 0)
 			return -3;
 #endif
-		position += read;
-		count -= read;
+		position += done;
+		count -= done;
 	}
 	return 0;
 }
 
-/* Writes count bytes; -3 (stream end) once the other side has closed the pipe. */
+static inline int ipc_read(const int8_t *handle, void *buffer, int count)
+{
+	return ipc_transfer(handle, buffer, count, 0);
+}
+
 static inline int ipc_write(const int8_t *handle, const void *buffer, int count)
 {
-	const char *position = buffer;
-	while (count > 0)
-	{
-#if defined(_WIN32) || defined(__CYGWIN__)
-		DWORD written = 0;
-		if (!WriteFile((HANDLE)ipc_handle(handle), position, count, &written, NULL) || written == 0)
-			return -3;
-#else
-		ssize_t written = send((int)ipc_handle(handle), position, count, MSG_NOSIGNAL);
-		if (written <= 0)
-			return -3;
-#endif
-		position += written;
-		count -= written;
-	}
-	return 0;
+	return ipc_transfer(handle, (char *)buffer, count, 1);
 }
 
 /* One packet of a track: its time values, then its data. */
