@@ -43,6 +43,36 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
+    public void QuantizesFunctionalConv1DClassifierWithNormalizationPoolingAndFlatten()
+    {
+        float[] kernel = KerasH5.Values(24, 1), bias = KerasH5.Values(4, 2), gamma = KerasH5.Values(4, 3), beta = KerasH5.Values(4, 4);
+        float[] mean = KerasH5.Values(4, 5), variance = KerasH5.Values(4, 6).Select(x => x + 1).ToArray(), dense = KerasH5.Values(48, 7), denseBias = KerasH5.Values(3, 8);
+        KerasH5.Write(Path.Combine(_dir, "classifier.h5"),
+            KerasH5.ModelConfig(true,
+                ("InputLayer", "input_1", "\"batch_input_shape\": [null, 10, 2]"),
+                ("Conv1D", "conv1d", "\"filters\": 4, \"kernel_size\": [3], \"strides\": [1], \"padding\": \"valid\", \"dilation_rate\": [1], \"activation\": \"relu\""),
+                ("MaxPooling1D", "max_pooling1d", "\"pool_size\": [2], \"strides\": [2], \"padding\": \"valid\""),
+                ("Dropout", "dropout", "\"rate\": 0.1"),
+                ("Flatten", "flatten", ""),
+                ("Dense", "dense", "\"units\": 3, \"activation\": \"softmax\"")),
+            null,
+            ("conv1d", "kernel", [3, 2, 4], kernel), ("conv1d", "bias", [4], bias),
+            ("batch_normalization", "gamma", [4], gamma), ("batch_normalization", "beta", [4], beta),
+            ("batch_normalization", "moving_mean", [4], mean), ("batch_normalization", "moving_variance", [4], variance),
+            ("dense", "kernel", [16, 3], dense), ("dense", "bias", [3], denseBias));
+        var input = KerasH5.Values(20, 9);
+        var x = KerasReference.Relu(KerasReference.Conv2D(input, 10, 1, kernel, 3, 1, bias));
+        var expected = KerasReference.Softmax(KerasReference.Dense(KerasReference.Pool(x, 8, 1, 2, 1, Enumerable.Max), dense, denseBias));
+
+        Assert.Equal(0, Run("-cs", "-oc", "stats.c", "-oh", "stats.h", "classifier.h5").code);
+        AssertClose(expected, CompileAndRun("stats", string.Join(",", input), "--output-bounds", "model.b"), 1e-5);
+        var (code, output) = Run("-q", "model.b", "-oc", "classifier.c", "-oh", "classifier.h", "classifier.h5");
+
+        Assert.True(code == 0, output);
+        AssertClose(expected, CompileAndRun("classifier", string.Join(",", input)), 0.01);
+    }
+
+    [Fact]
     public void WritesRunnerPythonBindingsAndXml()
     {
         KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "tanh", modelXml: true);
@@ -85,6 +115,9 @@ public sealed class CommandLineTests : IDisposable
         Assert.Contains("### Error:", output);
         Assert.False(File.Exists(Path.Combine(_dir, "x.c")));
     }
+
+    private static void AssertClose(float[] expected, string output, double tolerance) =>
+        Assert.Equal(expected.Select(x => (double)x), output.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)), (a, b) => Math.Abs(a - b) < tolerance);
 
     private (int code, string output) Run(params string[] args)
     {

@@ -68,6 +68,21 @@ public static class KerasH5
             ("conv1d", "bias", new[] { 2 }, new[] { 0.5f, -0.5f }));
     }
 
+    /// <summary>
+    /// The model_config of a Sequential model, or of a Functional one whose layers each take the
+    /// layer before; a layer is its class name, its name and the rest of its config.
+    /// </summary>
+    public static string ModelConfig(bool functional, params (string className, string name, string config)[] layers)
+    {
+        var json = layers.Select((x, i) => $"{{\"class_name\": \"{x.className}\", \"name\": \"{x.name}\", " +
+            $"\"config\": {{\"name\": \"{x.name}\", \"dtype\": \"float32\"{(x.config == "" ? "" : ", " + x.config)}}}, " +
+            $"\"inbound_nodes\": [{(i == 0 ? "" : $"[[\"{layers[i - 1].name}\", 0, 0, {{}}]]")}]}}");
+        return $"{{\"class_name\": \"{(functional ? "Functional" : "Sequential")}\", \"config\": {{\"name\": \"model\", \"layers\": [{string.Join(", ", json)}]}}}}";
+    }
+
+    /// <summary>count values in (-0.5, 0.5) that differ with seed.</summary>
+    public static float[] Values(int count, int seed) => Enumerable.Range(0, count).Select(i => MathF.Sin(i * 0.7f + seed) / 2).ToArray();
+
     private static void WriteStrings(long location, string name, params string[] values)
     {
         long type = H5T.create(H5T.class_t.STRING, H5T.VARIABLE);

@@ -26,8 +26,19 @@ static void activation_f32(const float *input, float *output, int count, int kin
 }
 #pragma DRARELIX_FRAGMENT_END
 
-#pragma DRARELIX_FRAGMENT_BEGIN "activation_q16"
+#pragma DRARELIX_FRAGMENT_BEGIN "activation_dq16"
 #pragma DRARELIX_FRAGMENT_DEPENDENCY "activation_f32"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "/BaseUnits/Quantize/quantize.c:dequantize_q16"
+/* Dequantizes, then applies the float activation, e.g. the float softmax after a quantized model. */
+static void activation_dq16(const int16_t *input, float *output, int count, int kind, float input_scale, float input_offset)
+{
+    dequantize_q16(input, output, count, input_scale, input_offset);
+    activation_f32(output, output, count, kind);
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "activation_q16"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "activation_dq16"
 #pragma DRARELIX_FRAGMENT_DEPENDENCY "/Units/Math/math.c:q16_saturate"
 /* Dequantizes, applies the float activation and quantizes again, one value at a time except
    for softmax, which needs all values. */
@@ -35,9 +46,7 @@ static void activation_q16(const int16_t *input, int16_t *output, int count, int
                            float input_scale, float input_offset, float output_scale, float output_offset)
 {
     float values[count];
-    for (int i = 0; i < count; i++)
-        values[i] = (input[i] - input_offset) * input_scale;
-    activation_f32(values, values, count, kind);
+    activation_dq16(input, values, count, kind, input_scale, input_offset);
     for (int i = 0; i < count; i++)
         output[i] = q16_saturate(values[i] / output_scale + output_offset);
 }
