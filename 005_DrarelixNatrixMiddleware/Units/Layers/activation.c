@@ -51,3 +51,19 @@ static void activation_q16(const int16_t *input, int16_t *output, int count, int
         output[i] = q16_saturate(values[i] / output_scale + output_offset);
 }
 #pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "leaky_relu_f32"
+static void leaky_relu_f32(const float *input, float *output, int count, float alpha)
+{
+    for (int i = 0; i < count; i++)
+        output[i] = input[i] > 0 ? input[i] : alpha * input[i];
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "rescaling_f32"
+static void rescaling_f32(const float *input, float *output, int count, float scale, float offset)
+{
+    for (int i = 0; i < count; i++)
+        output[i] = input[i] * scale + offset;
+}
+#pragma DRARELIX_FRAGMENT_END

@@ -1,5 +1,6 @@
 #pragma DRARELIX_INCLUDES_BEGIN
 #include <stdint.h>
+#include <math.h>
 #pragma DRARELIX_INCLUDES_END
 
 #pragma DRARELIX_FRAGMENT_BEGIN "global_average_pool1d_f32"
@@ -59,6 +60,36 @@ static void max_pool1d_q16(const int16_t *input, int16_t *output, int n_output_r
                 max = x > max ? x : max;
             }
             output[r * channels + c] = q16_saturate((max - input_offset) * input_scale / output_scale + output_offset);
+        }
+    }
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "pool2d_f32"
+/* Maximum, or with average the mean, per channel of each pool_rows x pool_columns window, taken
+   every stride_rows rows and stride_columns columns of an interleaved (rows x columns x channels)
+   input. Windows start top rows and left columns before the input ('same' padding); positions
+   outside the input are left out. */
+static void pool2d_f32(const float *input, float *output, int rows, int columns, int channels,
+                       int n_output_rows, int n_output_columns, int pool_rows, int pool_columns,
+                       int stride_rows, int stride_columns, int top, int left, int average)
+{
+    for (int r = 0; r < n_output_rows; r++) {
+        for (int c = 0; c < n_output_columns; c++) {
+            for (int k = 0; k < channels; k++) {
+                float value = average ? 0 : -INFINITY;
+                int count = 0;
+                for (int i = r * stride_rows - top; i < r * stride_rows - top + pool_rows; i++) {
+                    for (int j = c * stride_columns - left; j < c * stride_columns - left + pool_columns; j++) {
+                        if (i < 0 || i >= rows || j < 0 || j >= columns)
+                            continue;
+                        float x = input[(i * columns + j) * channels + k];
+                        value = average ? value + x : (x > value ? x : value);
+                        count++;
+                    }
+                }
+                output[(r * n_output_columns + c) * channels + k] = average ? value / count : value;
+            }
         }
     }
 }
