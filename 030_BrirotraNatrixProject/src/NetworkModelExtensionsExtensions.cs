@@ -2,6 +2,8 @@ using Drarelix.Natrix.Object;
 
 namespace Brirotra.Natrix.Project
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// Helpers that append one layer to the end of the network, so the call order is the layer
     /// order.

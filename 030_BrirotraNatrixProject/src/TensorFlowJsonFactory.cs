@@ -13,6 +13,8 @@ using Drarelix.Natrix.Object;
 
 namespace Brirotra.Natrix.Project
 {
+    using Shape = Drarelix.Natrix.Object.Shape;
+
     /// <summary>
     /// Builds a Keras-style Sequential model description from a layer list, resolving each layer's
     /// unit through the library to find its JSON class name and bound parameters.

@@ -43,6 +43,23 @@ public class ToolTests
     }
 
     [Fact]
+    public void GenerateAndExportConvolution2DModels()
+    {
+        using var folder = new ProjectFolder();
+        File.WriteAllText(folder.ProjectFile, File.ReadAllText(folder.ProjectFile).Replace("outshape=\"6,3\"", "outshape=\"20,8,3\"")
+            .Replace("<Database", "<ModelFactory><ModelFamily>Conv2D</ModelFamily></ModelFactory><Database"));
+        Assert.Equal(0, folder.RunTool("project.improj", "-gm").ExitCode);
+
+        var (exitCode, output) = folder.RunTool("project.improj", "-m", "models.zip");
+
+        Assert.True(exitCode == 0, output);
+        using var zip = ZipFile.OpenRead(folder.PathOf("models.zip"));
+        using var json = new StreamReader(zip.Entries.First(x => x.Name == "model_config.json").Open());
+        var layers = Newtonsoft.Json.Linq.JObject.Parse(json.ReadToEnd())["config"]!["layers"]!;
+        Assert.Equal("[3,3]", layers.First(x => (string)x["class_name"]! == "Conv2D")["config"]!["kernel_size"]!.ToString(Newtonsoft.Json.Formatting.None));
+    }
+
+    [Fact]
     public void ClearDatabase()
     {
         using var folder = new ProjectFolder();
