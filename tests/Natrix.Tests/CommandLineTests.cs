@@ -51,6 +51,7 @@ public sealed class CommandLineTests : IDisposable
             KerasH5.ModelConfig(true,
                 ("InputLayer", "input_1", "\"batch_input_shape\": [null, 10, 2]"),
                 ("Conv1D", "conv1d", "\"filters\": 4, \"kernel_size\": [3], \"strides\": [1], \"padding\": \"valid\", \"dilation_rate\": [1], \"activation\": \"relu\""),
+                ("BatchNormalization", "batch_normalization", "\"axis\": -1, \"epsilon\": 0.001"),
                 ("MaxPooling1D", "max_pooling1d", "\"pool_size\": [2], \"strides\": [2], \"padding\": \"valid\""),
                 ("Dropout", "dropout", "\"rate\": 0.1"),
                 ("Flatten", "flatten", ""),
@@ -61,7 +62,7 @@ public sealed class CommandLineTests : IDisposable
             ("batch_normalization", "moving_mean", [4], mean), ("batch_normalization", "moving_variance", [4], variance),
             ("dense", "kernel", [16, 3], dense), ("dense", "bias", [3], denseBias));
         var input = KerasH5.Values(20, 9);
-        var x = KerasReference.Relu(KerasReference.Conv2D(input, 10, 1, kernel, 3, 1, bias));
+        var x = KerasReference.BatchNormalization(KerasReference.Relu(KerasReference.Conv2D(input, 10, 1, kernel, 3, 1, bias)), gamma, beta, mean, variance);
         var expected = KerasReference.Softmax(KerasReference.Dense(KerasReference.Pool(x, 8, 1, 2, 1, Enumerable.Max), dense, denseBias));
 
         Assert.Equal(0, Run("-cs", "-oc", "stats.c", "-oh", "stats.h", "classifier.h5").code);
@@ -70,6 +71,49 @@ public sealed class CommandLineTests : IDisposable
 
         Assert.True(code == 0, output);
         AssertClose(expected, CompileAndRun("classifier", string.Join(",", input)), 0.01);
+    }
+
+    [Fact]
+    public void CompilesLstmAndGruClassifiers()
+    {
+        float[] kernel = KerasH5.Values(24, 1), recurrent = KerasH5.Values(36, 2), bias = KerasH5.Values(18, 3), dense = KerasH5.Values(6, 4), denseBias = KerasH5.Values(2, 5);
+        var input = KerasH5.Values(10, 6);
+        foreach (var (layer, gates, biasShape) in new[] { ("LSTM", 4, new[] { 12 }), ("GRU", 3, new[] { 2, 9 }) })
+        {
+            // A GRU (reset_after) has a row of input biases and a row of recurrent biases.
+            float[] layerKernel = kernel[..(6 * gates)], layerRecurrent = recurrent[..(9 * gates)], layerBias = bias[..(3 * gates * biasShape.Length)];
+            KerasH5.Write(Path.Combine(_dir, layer + ".h5"),
+                KerasH5.ModelConfig(false,
+                    (layer, "recurrent", "\"units\": 3, \"activation\": \"tanh\", \"recurrent_activation\": \"sigmoid\", \"return_sequences\": false, \"reset_after\": true, \"batch_input_shape\": [null, 5, 2]"),
+                    ("Dense", "dense", "\"units\": 2, \"activation\": \"softmax\"")),
+                null,
+                ("recurrent", "kernel", [2, 3 * gates], layerKernel), ("recurrent", "recurrent_kernel", [3, 3 * gates], layerRecurrent),
+                ("recurrent", "bias", biasShape, layerBias), ("dense", "kernel", [3, 2], dense), ("dense", "bias", [2], denseBias));
+            var expected = KerasReference.Softmax(KerasReference.Dense(KerasReference.Recurrent(input, 5, layerKernel, layerRecurrent, layerBias, 3, layer == "GRU"), dense, denseBias));
+
+            Assert.Equal(0, Run("-oc", layer + ".c", "-oh", layer + ".h", layer + ".h5").code);
+            AssertClose(expected, CompileAndRun(layer, string.Join(",", input)), 1e-5);
+        }
+    }
+
+    [Fact]
+    public void CompilesConvolution2DWithPooling()
+    {
+        float[] kernel = KerasH5.Values(36, 1), bias = KerasH5.Values(3, 2), dense = KerasH5.Values(6, 3), denseBias = KerasH5.Values(2, 4);
+        KerasH5.Write(Path.Combine(_dir, "conv2d.h5"),
+            KerasH5.ModelConfig(false,
+                ("Conv2D", "conv2d", "\"filters\": 3, \"kernel_size\": [3, 2], \"strides\": [1, 1], \"padding\": \"valid\", \"activation\": \"relu\", \"batch_input_shape\": [null, 6, 5, 2]"),
+                ("MaxPooling2D", "max_pooling2d", "\"pool_size\": [2, 2], \"strides\": [2, 2], \"padding\": \"valid\""),
+                ("GlobalAveragePooling2D", "global_average_pooling2d", ""),
+                ("Dense", "dense", "\"units\": 2, \"activation\": \"softmax\"")),
+            null,
+            ("conv2d", "kernel", [3, 2, 2, 3], kernel), ("conv2d", "bias", [3], bias), ("dense", "kernel", [3, 2], dense), ("dense", "bias", [2], denseBias));
+        var input = KerasH5.Values(60, 5);
+        var x = KerasReference.Pool(KerasReference.Relu(KerasReference.Conv2D(input, 6, 5, kernel, 3, 2, bias)), 4, 4, 2, 2, Enumerable.Max);
+        var expected = KerasReference.Softmax(KerasReference.Dense(KerasReference.Pool(x, 2, 2, 2, 2, Enumerable.Average), dense, denseBias));
+
+        Assert.Equal(0, Run("-oc", "conv2d.c", "-oh", "conv2d.h", "conv2d.h5").code);
+        AssertClose(expected, CompileAndRun("conv2d", string.Join(",", input)), 1e-5);
     }
 
     [Fact]

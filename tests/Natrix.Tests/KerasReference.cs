@@ -57,15 +57,15 @@ public static class KerasReference
         float[] h = new float[units], c = new float[units];
         for (int t = 0; t < steps; t++)
         {
-            // Per gate and unit: the input part (with its bias) and the recurrent part (with the recurrent bias of a GRU).
+            // Per gate and unit: the input part with its bias, and the recurrent part (with the recurrent bias of a GRU).
             var input = Dense(x[(t * inputs)..((t + 1) * inputs)], kernel, bias[..(gates * units)]);
             var recurrent = Dense(h, recurrentKernel, gru ? bias[(gates * units)..] : new float[gates * units]);
-            float Gate(int g, int u) => input[g * units + u] + (gru ? 0 : recurrent[g * units + u]);
+            float Gate(int g, int u) => input[g * units + u] + recurrent[g * units + u];
             h = Enumerable.Range(0, units).Select(u =>
             {
                 if (gru)
                 {
-                    float z = Sigmoid(input[u] + recurrent[u]), r = Sigmoid(input[units + u] + recurrent[units + u]);
+                    float z = Sigmoid(Gate(0, u)), r = Sigmoid(Gate(1, u));
                     return z * h[u] + (1 - z) * MathF.Tanh(input[2 * units + u] + r * recurrent[2 * units + u]);
                 }
                 c[u] = Sigmoid(Gate(1, u)) * c[u] + Sigmoid(Gate(0, u)) * MathF.Tanh(Gate(2, u));
