@@ -15,7 +15,14 @@ public sealed class ProjectFolder : IDisposable
 
     public string ProjectFile => Path.Combine(Directory, "project.improj");
 
-    public ProjectFolder()
+    /// <summary>The preprocessor of the project file: a relu over frames of 6 rows.</summary>
+    public const string ReluPreprocessor = """
+        <Preprocessor inshape="6,3" intype="f32" infreq="20" outshape="6,3" outtype="f32">
+          <Unit id="Core.Layers.Activation"><Argument param="activation" type="string">relu</Argument></Unit>
+        </Preprocessor>
+        """;
+
+    public ProjectFolder(string preprocessor = ReluPreprocessor)
     {
         foreach (var name in new[] { "s1", "s2" })
         {
@@ -35,9 +42,7 @@ public sealed class ProjectFolder : IDisposable
             <?xml version="1.0" encoding="utf-8"?>
             <MiveLia version="1.1.0">
               <ProjectType>Classification</ProjectType>
-              <Preprocessor inshape="6,3" intype="f32" infreq="20" outshape="6,3" outtype="f32">
-                <Unit id="Core.Layers.Activation"><Argument param="activation" type="string">relu</Argument></Unit>
-              </Preprocessor>
+              {preprocessor}
               <Database balance="AnnotatedLength">
                 <SymbolMap><Symbol name="walk" id="1" weight="1" /></SymbolMap>
                 <DataSet id="train" targetSize="0.5" labels="Complete">{Session("s1")}</DataSet>

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.Globalization;
 using System.IO.Compression;
 using Brirotra.Natrix.Project;
 
@@ -66,6 +68,47 @@ public class ToolTests
         Assert.True(File.Exists(folder.PathOf("data/s2/data_Preprocessor.data")));
         var session = ImProject.Load(folder.ProjectFile).Database["test"].Single();
         Assert.Contains(session.AvailableDataTracks, x => x.Name == "Preprocessor");
+    }
+
+    [Fact]
+    public void LegacyPreprocessorTracks()
+    {
+        using var folder = new ProjectFolder("""
+            <Preprocessor inshape="6,3" intype="f32" infreq="20" outshape="8,2" outtype="f32">
+              <Layer type="AverageSubtractLayer" />
+              <Layer type="HanningWindowLayer" />
+              <Layer type="FftLayer" />
+              <Layer type="ComplexAbsoluteLayer" />
+              <Layer type="SumLayer" />
+              <Layer type="SlidingWindowLayer"><WindowShape>8,2</WindowShape><Stride>1</Stride><BufferMultiplier>1</BufferMultiplier></Layer>
+            </Preprocessor>
+            """);
+        var (exitCode, output) = folder.RunTool("project.improj", "-gp");
+        Assert.True(exitCode == 0, output);
+
+        // Each frame of 6 rows (x, y, z) = (i, -i, i % 3): per row, subtract the mean, apply a
+        // symmetric Hann window, take the magnitudes of the real FFT, then sum them over the rows.
+        var expected = Enumerable.Range(0, 2).Select(frame => Enumerable.Range(0, 2).Select(k => Enumerable.Range(frame * 6, 6).Sum(i =>
+        {
+            var row = new double[] { i, -i, i % 3 }.Select(v => v - (i % 3) / 3.0).Select((v, t) => v * (0.5 - 0.5 * Math.Cos(2 * Math.PI * t / 2))).ToArray();
+            return Math.Sqrt(Math.Pow(row.Select((v, t) => v * Math.Cos(2 * Math.PI * k * t / 3)).Sum(), 2) + Math.Pow(row.Select((v, t) => v * Math.Sin(2 * Math.PI * k * t / 3)).Sum(), 2));
+        })).ToArray()).ToArray();
+        var lines = File.ReadAllLines(folder.PathOf("PreprocessorTrack/s1/data_Preprocessor.data")).Skip(1)
+            .Select(line => line.Split(',').Skip(1).Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray()).ToArray();
+        Assert.Equal(expected.Length, lines.Length);
+        for (int frame = 0; frame < lines.Length; frame++)
+            Assert.Equal(expected[frame], lines[frame], (a, b) => Math.Abs(a - b) < 1e-3);
+
+        // The models' samplers keep the sliding window; the first one compiles with gcc.
+        (exitCode, output) = folder.RunTool("project.improj", "-gm", "-m", "models.zip");
+        Assert.True(exitCode == 0, output);
+        ZipFile.ExtractToDirectory(folder.PathOf("models.zip"), folder.PathOf("models"));
+        var sampler = Directory.EnumerateFiles(folder.PathOf("models"), "sampler.c", SearchOption.AllDirectories).First();
+        using var gcc = Process.Start(new ProcessStartInfo("gcc", "-c sampler.c") { WorkingDirectory = Path.GetDirectoryName(sampler), RedirectStandardError = true })!;
+        var errors = gcc.StandardError.ReadToEnd();
+        gcc.WaitForExit();
+        Assert.True(gcc.ExitCode == 0, errors);
+        Assert.Contains("sliding_window_dequeue(", File.ReadAllText(sampler));
     }
 
     [Fact]
