@@ -58,6 +58,50 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
+    public void CompilesPreprocessorsOfMathSignalAndQueueUnits()
+    {
+        KerasH5.WriteDense(Path.Combine(_dir, "math.h5"), "relu", true, """
+            <Preprocessor intype="f32" inshape="4">
+              <Unit id="Core.Math.Clip"><Argument param="min" type="float">-1</Argument><Argument param="max" type="float">2</Argument></Unit>
+              <Unit id="Core.Math.Scale"><Argument param="A" type="float">2</Argument></Unit>
+              <Unit id="Core.Math.AddI"><Argument param="A" type="float">1</Argument></Unit>
+              <Unit id="Core.Math.SubIR"><Argument param="A" type="float">10</Argument></Unit>
+              <Unit id="Core.Math.Pow"><Argument param="exponent" type="float">2</Argument></Unit>
+              <Unit id="Core.Math.Log"><Argument param="base" type="float">10</Argument></Unit>
+            </Preprocessor>
+            """);
+        KerasH5.WriteDense(Path.Combine(_dir, "signal.h5"), "relu", true, """
+            <Preprocessor intype="f32" inshape="8">
+              <Unit id="Core.Math.Hamming"><Argument param="sym" type="bool">false</Argument></Unit>
+              <Unit id="Core.Math.Fft.Dct"><Argument param="axis" type="int">0</Argument><Argument param="output_count" type="int">3</Argument></Unit>
+              <Unit id="Core.Math.Pow"><Argument param="exponent" type="float">2</Argument></Unit>
+              <Unit id="Core.Signal.PowToDb"><Argument param="ref" type="double">2</Argument><Argument param="amin" type="double">1e-6</Argument><Argument param="topdb" type="double">9</Argument></Unit>
+            </Preprocessor>
+            """);
+        KerasH5.WriteDense(Path.Combine(_dir, "window.h5"), "relu", true, """
+            <Preprocessor intype="f32" inshape="2">
+              <Unit id="Core.Queues.SlidingWindow"><Argument param="window_shape" type="shape">3,2</Argument><Argument param="stride" type="int">2</Argument><Argument param="buffer_multiplier" type="double">1</Argument></Unit>
+              <Unit id="Core.Math.Max"><Argument param="axis" type="int">1</Argument></Unit>
+            </Preprocessor>
+            """);
+        foreach (var model in new[] { "math", "signal", "window" })
+            Assert.Equal(0, Run("--no-net", "-oc", model + ".c", "-oh", model + ".h", model + ".h5").code);
+
+        double[] input = [-3, 0.5, 1, 5];
+        var math = input.Select(x => Math.Log10(Math.Pow(10 - (1 + 2 * Math.Clamp(x, -1, 2)), 2)));
+        Assert.Equal(math, Values(CompileAndRun("math", string.Join(",", input))), (a, b) => Math.Abs(a - b) < 1e-4);
+
+        // Periodic Hamming window, orthonormal DCT-II, power, then dB against 2 within 9 dB of the largest.
+        var signal = Enumerable.Range(0, 8).Select(t => (t % 3 - 1.0) * (0.54 - 0.46 * Math.Cos(2 * Math.PI * t / 8))).ToArray();
+        var power = Enumerable.Range(0, 3).Select(k => Math.Pow(signal.Select((v, t) => v * Math.Cos(Math.PI * k * (2 * t + 1) / 16)).Sum() * Math.Sqrt((k == 0 ? 1.0 : 2.0) / 8), 2));
+        var decibels = power.Select(p => 10 * Math.Log10(Math.Max(p, 1e-6) / 2)).ToArray();
+        Assert.Equal(decibels.Select(d => Math.Max(d, decibels.Max() - 9)), Values(CompileAndRun("signal", "-1,0,1,-1,0,1,-1,0")), (a, b) => Math.Abs(a - b) < 1e-3);
+
+        // Windows of 3 frames of 2 values every 2 frames, each reduced to its maximum per column.
+        Assert.Equal("5,4\n7,9\n10,9", CompileAndRun("window", "1,2, 3,4, 5,0, 7,8, 0,9, 10,1, 2,2").ReplaceLineEndings("\n"));
+    }
+
+    [Fact]
     public void ListsApiMemoryLayersAndLibrary()
     {
         KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "relu");
@@ -85,6 +129,8 @@ public sealed class CommandLineTests : IDisposable
         Assert.Contains("### Error:", output);
         Assert.False(File.Exists(Path.Combine(_dir, "x.c")));
     }
+
+    private static double[] Values(string line) => line.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
 
     private (int code, string output) Run(params string[] args)
     {

@@ -45,14 +45,15 @@ public static class KerasH5
 
     /// <summary>
     /// A Dense layer of 3 units with the given activation over 4 inputs; with modelXml the file
-    /// also carries an immodel_config whose preprocessor passes the 4 inputs through.
+    /// also carries an immodel_config whose preprocessor passes the 4 inputs through, or the given
+    /// preprocessor element.
     /// </summary>
-    public static void WriteDense(string path, string activation, bool modelXml = false)
+    public static void WriteDense(string path, string activation, bool modelXml = false, string preprocessor = "<Preprocessor intype=\"f32\" inshape=\"[4]\" />")
     {
         Write(path,
             "{\"class_name\": \"Sequential\", \"config\": {\"name\": \"dense_model\", \"layers\": [" +
             "{\"class_name\": \"Dense\", \"config\": {\"name\": \"dense\", \"units\": 3, \"activation\": \"" + activation + "\", \"dtype\": \"float32\", \"batch_input_shape\": [null, 4]}}]}}",
-            modelXml ? "<MiveLia><Model name=\"dense_model\"><Preprocessor intype=\"f32\" inshape=\"[4]\" /></Model></MiveLia>" : null,
+            modelXml ? $"<MiveLia><Model name=\"dense_model\">{preprocessor}</Model></MiveLia>" : null,
             ("dense", "kernel", new[] { 4, 3 }, Enumerable.Range(0, 12).Select(i => (i - 6) / 10f).ToArray()),
             ("dense", "bias", new[] { 3 }, new[] { 0.1f, -0.2f, 0.3f }));
     }
