@@ -45,14 +45,15 @@ public static class KerasH5
 
     /// <summary>
     /// A Dense layer of 3 units with the given activation over 4 inputs; with modelXml the file
-    /// also carries an immodel_config whose preprocessor passes the 4 inputs through.
+    /// also carries an immodel_config whose preprocessor passes the 4 inputs through, or the given
+    /// preprocessor element.
     /// </summary>
-    public static void WriteDense(string path, string activation, bool modelXml = false)
+    public static void WriteDense(string path, string activation, bool modelXml = false, string preprocessor = "<Preprocessor intype=\"f32\" inshape=\"[4]\" />")
     {
         Write(path,
             "{\"class_name\": \"Sequential\", \"config\": {\"name\": \"dense_model\", \"layers\": [" +
             "{\"class_name\": \"Dense\", \"config\": {\"name\": \"dense\", \"units\": 3, \"activation\": \"" + activation + "\", \"dtype\": \"float32\", \"batch_input_shape\": [null, 4]}}]}}",
-            modelXml ? "<MiveLia><Model name=\"dense_model\"><Preprocessor intype=\"f32\" inshape=\"[4]\" /></Model></MiveLia>" : null,
+            modelXml ? $"<MiveLia><Model name=\"dense_model\">{preprocessor}</Model></MiveLia>" : null,
             ("dense", "kernel", new[] { 4, 3 }, Enumerable.Range(0, 12).Select(i => (i - 6) / 10f).ToArray()),
             ("dense", "bias", new[] { 3 }, new[] { 0.1f, -0.2f, 0.3f }));
     }
@@ -67,6 +68,21 @@ public static class KerasH5
             ("conv1d", "kernel", new[] { 3, 2, 2 }, Enumerable.Range(0, 12).Select(i => (i % 5 - 2) / 4f).ToArray()),
             ("conv1d", "bias", new[] { 2 }, new[] { 0.5f, -0.5f }));
     }
+
+    /// <summary>
+    /// The model_config of a Sequential model, or of a Functional one whose layers each take the
+    /// layer before; a layer is its class name, its name and the rest of its config.
+    /// </summary>
+    public static string ModelConfig(bool functional, params (string className, string name, string config)[] layers)
+    {
+        var json = layers.Select((x, i) => $"{{\"class_name\": \"{x.className}\", \"name\": \"{x.name}\", " +
+            $"\"config\": {{\"name\": \"{x.name}\", \"dtype\": \"float32\"{(x.config == "" ? "" : ", " + x.config)}}}, " +
+            $"\"inbound_nodes\": [{(i == 0 ? "" : $"[[\"{layers[i - 1].name}\", 0, 0, {{}}]]")}]}}");
+        return $"{{\"class_name\": \"{(functional ? "Functional" : "Sequential")}\", \"config\": {{\"name\": \"model\", \"layers\": [{string.Join(", ", json)}]}}}}";
+    }
+
+    /// <summary>count values in (-0.5, 0.5) that differ with seed.</summary>
+    public static float[] Values(int count, int seed) => Enumerable.Range(0, count).Select(i => MathF.Sin(i * 0.7f + seed) / 2).ToArray();
 
     private static void WriteStrings(long location, string name, params string[] values)
     {
