@@ -31,25 +31,41 @@ public class GraphAppTests
     {
         using var app = new GraphApp().Open();
 
-        app.Send(new Message.GenerateSourceCode(), new Message.GenerateInCodeGenerationDialog());
-        app.WaitFor(a => a.Commands.OfType<Command.SaveCodeFilesAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+        Assert.Equal("2 4 6 8", GenerateCompileAndRun(app, [1, 2, 3, 4], 4));
+    }
 
-        var save = app.Commands.OfType<Command.SaveCodeFilesAsync>().Single();
-        var directory = save.OutputDirectory.Path;
-        File.WriteAllText(Path.Combine(directory, "run.c"), $$"""
-            #include <stdio.h>
-            #include "{{save.OutputFileName}}.h"
-            int main(void)
-            {
-                float input[4] = { 1, 2, 3, 4 }, output[4];
-                IMAI_init();
-                IMAI_compute(input, output);
-                printf("%g %g %g %g", output[0], output[1], output[2], output[3]);
-                return 0;
-            }
+    [Fact]
+    public void MathUnitsComputeInTheGeneratedCode()
+    {
+        using var app = new GraphApp();
+        File.WriteAllText(app.MainUnitFile.Path, """
+            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
+            <Drarelix version="2.0.0.0">
+              <Compound unit="Demo.Main">
+                <Nodes>
+                  <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[2,3]" frequency="100" description="Input" /></ApiInputNode>
+                  <UnitNode id="clip" x="200" y="0" enabled="true" unit="Drarelix.Units.Math.Clip"><DoubleArgument param="min">0</DoubleArgument><DoubleArgument param="max">4</DoubleArgument></UnitNode>
+                  <UnitNode id="mul" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Mul" />
+                  <UnitNode id="sum" x="600" y="0" enabled="true" unit="Drarelix.Units.Math.Sum"><Int32Argument param="axis">0</Int32Argument></UnitNode>
+                  <UnitNode id="sub" x="800" y="0" enabled="true" unit="Drarelix.Units.Math.SubFromConstant"><DoubleArgument param="A">10</DoubleArgument></UnitNode>
+                  <ApiOutputNode id="out" x="1000" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+                </Nodes>
+                <Connections>
+                  <Connection><Source node="in" param="value" /><Target node="clip" param="input" /></Connection>
+                  <Connection><Source node="clip" param="output" /><Target node="mul" param="a" /></Connection>
+                  <Connection><Source node="in" param="value" /><Target node="mul" param="b" /></Connection>
+                  <Connection><Source node="mul" param="output" /><Target node="sum" param="input" /></Connection>
+                  <Connection><Source node="sum" param="output" /><Target node="sub" param="input" /></Connection>
+                  <Connection><Source node="sub" param="output" /><Target node="out" param="value" /></Connection>
+                </Connections>
+              </Compound>
+            </Drarelix>
             """);
-        Assert.Equal("", Run("gcc", $"-std=gnu99 -o run run.c {save.OutputFileName}.c", directory));
-        Assert.Equal("2 4 6 8", Run(Path.Combine(directory, "run"), "", directory));
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+
+        // Rows (1, 2, 3) and (4, 5, 6), clipped to [0, 4], times themselves, summed per row, from 10.
+        Assert.Equal("-4 -50", GenerateCompileAndRun(app, [1, 2, 3, 4, 5, 6], 2));
     }
 
     [Fact]
@@ -117,6 +133,34 @@ public class GraphAppTests
         var error = app.Events.OfType<Event.ShowErrorDialogRequested>().Single().ErrorMessage;
         Assert.Contains("C compilation failed", error);
         Assert.Contains("error: expected", error);
+    }
+
+    /// <summary>
+    /// Generates the graph's API files through the code generation dialog, builds them with a
+    /// program that computes one frame, and returns the outputs it prints.
+    /// </summary>
+    private static string GenerateCompileAndRun(GraphApp app, float[] input, int outputCount)
+    {
+        app.Send(new Message.GenerateSourceCode(), new Message.GenerateInCodeGenerationDialog());
+        app.WaitFor(a => a.Commands.OfType<Command.SaveCodeFilesAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+
+        var save = app.Commands.OfType<Command.SaveCodeFilesAsync>().Single();
+        var directory = save.OutputDirectory.Path;
+        File.WriteAllText(Path.Combine(directory, "run.c"), $$"""
+            #include <stdio.h>
+            #include "{{save.OutputFileName}}.h"
+            int main(void)
+            {
+                float input[{{input.Length}}] = { {{string.Join(", ", input)}} }, output[{{outputCount}}];
+                IMAI_init();
+                IMAI_compute(input, output);
+                for (int i = 0; i < {{outputCount}}; i++)
+                    printf(i ? " %g" : "%g", output[i]);
+                return 0;
+            }
+            """);
+        Assert.Equal("", Run("gcc", $"-std=gnu99 -o run run.c {save.OutputFileName}.c -lm", directory));
+        return Run(Path.Combine(directory, "run"), "", directory);
     }
 
     private static string Run(string file, string arguments, string directory)
