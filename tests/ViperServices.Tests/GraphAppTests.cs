@@ -35,7 +35,7 @@ public class GraphAppTests
     }
 
     [Fact]
-    public void MathUnitsComputeInTheGeneratedCode()
+    public void MathAndActivationUnitsComputeInTheGeneratedCode()
     {
         using var app = new GraphApp();
         File.WriteAllText(app.MainUnitFile.Path, """
@@ -47,8 +47,9 @@ public class GraphAppTests
                   <UnitNode id="clip" x="200" y="0" enabled="true" unit="Drarelix.Units.Math.Clip"><DoubleArgument param="min">0</DoubleArgument><DoubleArgument param="max">4</DoubleArgument></UnitNode>
                   <UnitNode id="mul" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Mul" />
                   <UnitNode id="sum" x="600" y="0" enabled="true" unit="Drarelix.Units.Math.Sum"><Int32Argument param="axis">0</Int32Argument></UnitNode>
-                  <UnitNode id="sub" x="800" y="0" enabled="true" unit="Drarelix.Units.Math.SubFromConstant"><DoubleArgument param="A">10</DoubleArgument></UnitNode>
-                  <ApiOutputNode id="out" x="1000" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+                  <UnitNode id="sub" x="800" y="0" enabled="true" unit="Drarelix.Units.Math.SubFromConstant"><DoubleArgument param="A">20</DoubleArgument></UnitNode>
+                  <UnitNode id="relu" x="1000" y="0" enabled="true" unit="Drarelix.Units.TensorFlow.Layers.Activation"><StringArgument param="activation">relu</StringArgument></UnitNode>
+                  <ApiOutputNode id="out" x="1200" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
                 </Nodes>
                 <Connections>
                   <Connection><Source node="in" param="value" /><Target node="clip" param="input" /></Connection>
@@ -56,7 +57,8 @@ public class GraphAppTests
                   <Connection><Source node="in" param="value" /><Target node="mul" param="b" /></Connection>
                   <Connection><Source node="mul" param="output" /><Target node="sum" param="input" /></Connection>
                   <Connection><Source node="sum" param="output" /><Target node="sub" param="input" /></Connection>
-                  <Connection><Source node="sub" param="output" /><Target node="out" param="value" /></Connection>
+                  <Connection><Source node="sub" param="output" /><Target node="relu" param="input" /></Connection>
+                  <Connection><Source node="relu" param="output" /><Target node="out" param="value" /></Connection>
                 </Connections>
               </Compound>
             </Drarelix>
@@ -64,8 +66,9 @@ public class GraphAppTests
         app.Open();
         Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
 
-        // Rows (1, 2, 3) and (4, 5, 6), clipped to [0, 4], times themselves, summed per row, from 10.
-        Assert.Equal("-4 -50", GenerateCompileAndRun(app, [1, 2, 3, 4, 5, 6], 2));
+        // Rows (1, 2, 3) and (4, 5, 6), clipped to [0, 4], times themselves, summed per row, from
+        // 20, then relu of 011.
+        Assert.Equal("6 0", GenerateCompileAndRun(app, [1, 2, 3, 4, 5, 6], 2));
     }
 
     [Fact]
