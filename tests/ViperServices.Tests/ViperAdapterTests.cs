@@ -8,10 +8,14 @@ namespace ViperServices.Tests;
 
 public class ViperAdapterTests
 {
-    /// <summary>A Keras file whose preprocessor halves its input (one Math.Scale unit).</summary>
+    /// <summary>
+    /// A Keras file whose preprocessor halves its input (one Math.Scale unit), then clips it with
+    /// the old name of Math.Clip.
+    /// </summary>
     private const string Preprocessor = """
         <MiveLia><Model><Preprocessor intype="f32" inshape="[4]" infreq="100">
           <Unit id="Drarelix.Units.Math.Scale"><Argument param="A" type="float">0.5</Argument></Unit>
+          <Unit id="Core.Math.Clip"><Argument param="min" type="float">-1</Argument><Argument param="max" type="float">1</Argument></Unit>
         </Preprocessor></Model></MiveLia>
         """;
 
@@ -42,6 +46,7 @@ public class ViperAdapterTests
         var c = File.ReadAllText(Path.Combine(directory, "preprocessor.c"));
         Assert.Contains("quantize_q15(", c);
         Assert.Contains("scale_f32(", c);
+        Assert.Contains("clip_f32(", c);
         Assert.Contains("dequantize_q15(", c);
         Assert.Contains("IMAI_compute(", File.ReadAllText(Path.Combine(directory, "preprocessor.h")));
     }
