@@ -8,7 +8,8 @@ using Unit = Drarelix.Viper.Model.Unit;
 namespace Units.Tests;
 
 /// <summary>
-/// Resolves Keras layer names to the units of 011's unit files, read from its assembly.
+/// Resolves Keras layer names to the units of 011's unit files that have one, read from its
+/// assembly.
 /// </summary>
 internal sealed class KerasLayers(string projectDirectory) : IUnitResolver
 {
@@ -19,6 +20,7 @@ internal sealed class KerasLayers(string projectDirectory) : IUnitResolver
         .GetManifestResourceNames()
         .Where(name => name.EndsWith(".imunit"))
         .Select(name => ImunitXml.ParseUnitAsync(typeof(Drarelix.Units.TensorFlow.Layers.Dense.Dense).Assembly.GetManifestResourceStream(name)).Result)
+        .Where(unit => unit.Info.KerasName is not null)
         .ToDictionary(unit => unit.Info.KerasName);
 
     public string ProjectDirectory => projectDirectory;
