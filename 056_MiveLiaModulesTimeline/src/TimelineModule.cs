@@ -2,6 +2,7 @@ using System;
 using MiveLia.Modules.SolutionExplorer.Api;
 using MiveLia.Modules.Timeline.Constants;
 using MiveLia.Modules.Timeline.Services;
+using MiveLia.Modules.Timeline.ViewModels;
 using MiveLia.Modules.Timeline.ViewModels.Dialogs;
 using MiveLia.Modules.Timeline.Views.Dialogs;
 using MiveLia.Modules.Timeline.Api;
@@ -70,6 +71,7 @@ namespace MiveLia.Modules.Timeline
         public void RegisterTypes(IContainerRegistry containerRegistry)
         {
             containerRegistry.RegisterSingleton<ITimelineService, TimelineService>();
+            containerRegistry.Register<ITimelineViewModel, TimelineViewModel>();
             containerRegistry.RegisterDialog<NewTrackBrowserDialog, NewTrackBrowserDialogViewModel>(DialogNames.NewTrackBrowserDialog);
             containerRegistry.RegisterDialog<SaveInMemoryTimelineDialog, SaveInMemoryTimelineViewModel>(DialogNames.SaveInMemoryTimelineDialog);
         }

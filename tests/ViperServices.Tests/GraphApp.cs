@@ -109,12 +109,12 @@ sealed class GraphApp : IDisposable
         new(Path.Combine(AppContext.BaseDirectory, name + ".dll"));
 
     /// <summary>
-    /// Loads the built-in unit libraries that this machine has beside the tests; the others (the
-    /// track units, Signal, Metaware) are WPF or device parts that are not built here.
+    /// Loads the built-in unit libraries but the live track units (MiveLia.Modules.*.Unit), which
+    /// are WPF parts that can't load here.
     /// </summary>
     private sealed class BuiltInLibrariesHere(IUnitLibraryService service) : IUnitLibraryService
     {
         public IAsyncEnumerable<UnitLibrary> LoadUnitLibrariesAsync(IEnumerable<string> builtInLibraryNames, IEnumerable<FileSystemPath> customLibraryPaths) =>
-            service.LoadUnitLibrariesAsync(builtInLibraryNames.Where(n => File.Exists(ResolveBuiltInLibraryPath(n).Path)), customLibraryPaths);
+            service.LoadUnitLibrariesAsync(builtInLibraryNames.Where(n => !n.StartsWith("MiveLia.Modules.")), customLibraryPaths);
     }
 }

@@ -27,6 +27,45 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void AFixedPointGraphIsCompiledWithGccAndMake()
+    {
+        using (var app = FixedPointGraph().Open())
+        {
+            app.Send(new Message.ExecuteGraph());
+            app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
+            Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
+        }
+        using (var app = FixedPointGraph().Open())
+        {
+            var zip = Path.Combine(app.Directory, "server.zip");
+            app.Send(new Message.ExecuteGraphRemote(), new Message.SaveServerInExecuteRemoteDialog(new FileSystemPath(zip)));
+            app.WaitFor(a => a.Commands.OfType<Command.SaveRemoteServerAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+            ZipFile.ExtractToDirectory(zip, app.Directory + "/server");
+            Assert.DoesNotContain("error", Run("make", "", app.Directory + "/server"));
+        }
+    }
+
+    /// <summary>The demo with input float[5] -> Scale(A=0.25) -> Quantize(q15) -> Dequantize -> output.</summary>
+    private static GraphApp FixedPointGraph()
+    {
+        var app = new GraphApp();
+        var main = Path.Combine(app.Directory, "Main.imunit");
+        File.WriteAllText(main, File.ReadAllText(main).Replace("[4]", "[5]").Replace(">2<", ">0.25<")
+            .Replace("""<Source node="node_1" param="output" />""", """<Source node="node_4" param="output" />""")
+            .Replace("</Nodes>", """
+                <UnitNode id="node_3" x="200" y="100" enabled="true" unit="Drarelix.Units.Math.Quantize" />
+                <UnitNode id="node_4" x="200" y="200" enabled="true" unit="Drarelix.Units.Math.Dequantize" />
+                </Nodes>
+                """)
+            .Replace("</Connections>", """
+                <Connection><Source node="node_1" param="output" /><Target node="node_3" param="input" /></Connection>
+                <Connection><Source node="node_3" param="output" /><Target node="node_4" param="input" /></Connection>
+                </Connections>
+                """));
+        return app;
+    }
+
+    [Fact]
     public void GeneratedApiFilesBuildWithAProgramThatCallsThem()
     {
         using var app = new GraphApp().Open();

@@ -70,7 +70,12 @@ public class CodeGenerationService : ICodeGenerationService
             var cOptions = CreateCOptions(api);
             var codeFiles = ImmutableList.CreateBuilder<CodeFile>();
             var cCode = new StringWriter();
-            // A runner is one C file: it includes no header of its own.
+            // A runner is one C file: it includes no header of its own, so its header's types
+            // (q7_t to q63_t) and declarations are written at its top.
+            if (api is null)
+            {
+                objectFile.WriteHFile(fragments, cCode, null, cOptions);
+            }
             objectFile.WriteCFile(fragments, cCode, api is null ? null : name + ".c", cOptions);
             codeFiles.Add(new CodeFile.CFile(cCode.ToString(), name + ".c"));
             if (api is not null)
