@@ -2,7 +2,9 @@ using System.Collections.Immutable;
 using System.IO.Compression;
 using Brirotra;
 using Drarelix.Viper.Core;
+using Drarelix.Viper.Infrastructure.FileSystem;
 using Drarelix.Viper.Model;
+using Drarelix.Viper.Services.Shell;
 
 namespace ViperServices.Tests;
 
@@ -41,7 +43,8 @@ public class GraphAppTests
             app.Send(new Message.ExecuteGraphRemote(), new Message.SaveServerInExecuteRemoteDialog(new FileSystemPath(zip)));
             app.WaitFor(a => a.Commands.OfType<Command.SaveRemoteServerAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
             ZipFile.ExtractToDirectory(zip, app.Directory + "/server");
-            Assert.DoesNotContain("error", Run("make", "", app.Directory + "/server"));
+            Assert.DoesNotContain("error:", Run("make", "", app.Directory + "/server"));
+            Assert.True(File.Exists(app.Directory + "/server/server"));
         }
     }
 
@@ -63,6 +66,58 @@ public class GraphAppTests
                 </Connections>
                 """));
         return app;
+    }
+
+    [Fact]
+    public void DroppedCsvAndWaveFilesAreReadThroughTheGeneratedC()
+    {
+        Assert.Equal("1 2\n3 4.5\n", ReadThroughGeneratedC("track.csv", "Drarelix.Units.Io.CsvFileReader",
+            path => File.WriteAllText(path, "Time (seconds),x,y\n0,1,2\n0.01,3,4.5\n")));
+        Assert.Equal("0 0.5\n-0.5 0.25\n", ReadThroughGeneratedC("sound.wav", "Drarelix.Units.Io.WaveFileReader", path =>
+        {
+            using var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(8000, 16, 2));
+            writer.WriteSamples([0, 16384, -16384, 8192], 0, 4);
+        }));
+    }
+
+    /// <summary>
+    /// Writes a file beside the main unit, makes it the file_path of a reader node (as 062's
+    /// DropHandler does for a dropped file) that feeds the API output, and runs the generated API
+    /// until the stream ends, printing two values a step.
+    /// </summary>
+    private static string ReadThroughGeneratedC(string fileName, string unitId, Action<string> writeFile)
+    {
+        using var app = new GraphApp();
+        writeFile(Path.Combine(app.Directory, fileName));
+        File.WriteAllText(app.MainUnitFile.Path, $$"""
+            <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
+              <UnitNode id="node_1" x="0" y="0" enabled="true" unit="{{unitId}}"><StringArgument param="file_path">{{fileName}}</StringArgument></UnitNode>
+              <ApiOutputNode id="node_2" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="value" /></Connection></Connections></Compound></Drarelix>
+            """);
+        app.Open();
+
+        // The code generation dialog offers no graph without an input: its service is called as the dialog's task calls it.
+        var service = new CodeGenerationService(new DiskFileSystem(), null, _ => default);
+        var config = new CodeGenerationConfig.Api(CodeGenerationTargetPlatform.GenericC99, false, "IMAI_", false, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, null, null, null);
+        var code = service.GenerateCodeAsync(app.Project, app.State.Hardware, app.MainDocument.Unit, config, "reader", null, (_, _) => { }, CancellationToken.None).Result;
+        var directory = app.Directory;
+        service.SaveCodeFilesAsync(new FileSystemPath(directory), "reader", code.CodeFiles).Wait();
+        File.WriteAllText(Path.Combine(directory, "run.c"), """
+            #include <stdio.h>
+            #include "reader.h"
+            int main(void)
+            {
+                float output[2];
+                IMAI_init();
+                while (IMAI_compute(output) == IMAI_RET_SUCCESS)
+                    printf("%g %g\n", output[0], output[1]);
+                IMAI_finalize();
+                return 0;
+            }
+            """);
+        Assert.Equal("", Run("gcc", "-std=gnu99 -o run run.c reader.c", directory));
+        return Run(Path.Combine(directory, "run"), "", directory);
     }
 
     [Fact]
