@@ -14,7 +14,7 @@ public class TfLiteModelTests
     public void Reads_shapes_types_quantization_and_output_labels_of_a_model()
     {
         var path = Path.Combine(Path.GetTempPath(), $"model-{Guid.NewGuid():N}.tflite");
-        File.WriteAllBytes(path, WithZip(Model(LabelMetadata("labels.json")), "labels.json", "{\"labels\": [\"cat\", \"dog\", \"bird\"]}"));
+        File.WriteAllBytes(path, WithZip(TfLiteFile.Model(LabelMetadata("labels.json")), "labels.json", "{\"labels\": [\"cat\", \"dog\", \"bird\"]}"));
         try
         {
             var model = TfLiteModelReader.LoadTfLiteModelCached(path);
@@ -42,7 +42,7 @@ public class TfLiteModelTests
     public void Without_flatbuffer_metadata_takes_labels_from_the_zip_metadata_in_class_index_order()
     {
         var path = Path.Combine(Path.GetTempPath(), $"model-{Guid.NewGuid():N}.tflite");
-        File.WriteAllBytes(path, WithZip(Model(null), "metadata.json", "{'name': 'yolo', 'names': {1: 'dog', 0: 'cat', 2: 'bird'}}"));
+        File.WriteAllBytes(path, WithZip(TfLiteFile.Model(null), "metadata.json", "{'name': 'yolo', 'names': {1: 'dog', 0: 'cat', 2: 'bird'}}"));
         try
         {
             var output = (Shape)TfLiteModelReader.LoadTfLiteModelCached(path)["output_shape"];
@@ -79,36 +79,6 @@ public class TfLiteModelTests
         ModelMetadata.AddSubgraphMetadata(meta, subgraphsMeta);
         ModelMetadata.FinishModelMetadataBuffer(meta, ModelMetadata.EndModelMetadata(meta));
         return meta.SizedByteArray();
-    }
-
-    /// <summary>
-    /// An int8 [1, 4] input and a float [1, 3] output, with the metadata (if any) in buffer 1.
-    /// </summary>
-    private static byte[] Model(byte[] metadataBuffer)
-    {
-        var b = new FlatBufferBuilder(1024);
-        var quantization = QuantizationParameters.CreateQuantizationParameters(b,
-            QuantizationParameters.CreateScaleVector(b, new[] { 0.5f }),
-            QuantizationParameters.CreateZeroPointVector(b, new[] { -3L }));
-        var input = Tensor.CreateTensor(b, Tensor.CreateShapeVector(b, new[] { 1, 4 }), TensorType.INT8, quantization);
-        var output = Tensor.CreateTensor(b, Tensor.CreateShapeVector(b, new[] { 1, 3 }), TensorType.FLOAT32);
-        var subgraph = SubGraph.CreateSubGraph(b,
-            SubGraph.CreateTensorsVector(b, new[] { input, output }),
-            SubGraph.CreateInputsVector(b, new[] { 0 }),
-            SubGraph.CreateOutputsVector(b, new[] { 1 }));
-        var buffers = tflite.Model.CreateBuffersVector(b, new[]
-        {
-            tflite.Buffer.CreateBuffer(b),
-            tflite.Buffer.CreateBuffer(b, tflite.Buffer.CreateDataVector(b, metadataBuffer ?? []))
-        });
-        var metadata = tflite.Model.CreateMetadataVector(b, metadataBuffer == null ? [] : new[] { Metadata.CreateMetadata(b, b.CreateString("TFLITE_METADATA"), 1) });
-        var subgraphs = tflite.Model.CreateSubgraphsVector(b, new[] { subgraph });
-        tflite.Model.StartModel(b);
-        tflite.Model.AddSubgraphs(b, subgraphs);
-        tflite.Model.AddBuffers(b, buffers);
-        tflite.Model.AddMetadata(b, metadata);
-        tflite.Model.FinishModelBuffer(b, tflite.Model.EndModel(b));
-        return b.SizedByteArray();
     }
 
     /// <summary>

@@ -5,6 +5,7 @@ using Drarelix.Viper.Core;
 using Drarelix.Viper.Infrastructure.FileSystem;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Services.Shell;
+using Units.Tests;
 
 namespace ViperServices.Tests;
 
@@ -78,6 +79,21 @@ public class GraphAppTests
             using var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(8000, 16, 2));
             writer.WriteSamples([0, 16384, -16384, 8192], 0, 4);
         }));
+    }
+
+    [Fact]
+    public void ADroppedTfLiteModelLinksAndItsCNeedsTheTensorFlowLiteRuntime()
+    {
+        using var app = new GraphApp();
+        File.WriteAllBytes(Path.Combine(app.Directory, "model.tflite"), TfLiteFile.Model(null));
+        File.WriteAllText(app.MainUnitFile.Path, File.ReadAllText(app.MainUnitFile.Path).Replace("Drarelix.Units.Math.Scale", "Drarelix.Units.TensorFlowLite.TfLiteModel")
+            .Replace("""<DoubleArgument param="A">2</DoubleArgument>""", """<StringArgument param="file_path">model.tflite</StringArgument>"""));
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+
+        app.Send(new Message.ExecuteGraph());
+        app.WaitFor(a => a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
+        Assert.Contains("tensorflow/lite/c/c_api.h", app.Events.OfType<Event.ShowErrorDialogRequested>().Single().ErrorMessage);
     }
 
     /// <summary>

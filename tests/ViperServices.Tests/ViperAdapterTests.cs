@@ -3,6 +3,7 @@ using Drarelix.Viper.Model;
 using Drarelix.Viper.NatrixAdapter;
 using Drarelix.Viper.NatrixAdapter.Api;
 using HDF.PInvoke;
+using Units.Tests;
 
 namespace ViperServices.Tests;
 
@@ -34,15 +35,16 @@ public class ViperAdapterTests
             file.SetAttributeStringArray("/", "immodel_config", Preprocessor);
         }
 
-        // The TensorFlow Lite model unit comes from a custom unit folder: 066 ships no unit file yet.
+        File.WriteAllBytes(Path.Combine(directory, "model.tflite"), TfLiteFile.Model(null));
         await new ViperAdapter().BuildAsync(h5, Path.Combine(directory, "model.tflite"), 4096, false,
-            [Path.Combine(AppContext.BaseDirectory, "TfLiteModel")], PreprocessorQuantization.Q15, CodeGenerationTargetPlatform.GenericC99,
+            [], PreprocessorQuantization.Q15, CodeGenerationTargetPlatform.GenericC99,
             "[4]", 100, directory, false, "IMAI_", "preprocessor", ["yes", "no"], [], CancellationToken.None);
 
         var c = File.ReadAllText(Path.Combine(directory, "preprocessor.c"));
         Assert.Contains("quantize_q15(", c);
         Assert.Contains("scale_f32(", c);
         Assert.Contains("dequantize_q15(", c);
+        Assert.Contains("tflite_invoke(", c);
         Assert.Contains("IMAI_compute(", File.ReadAllText(Path.Combine(directory, "preprocessor.h")));
     }
 }

@@ -111,6 +111,9 @@ namespace Drarelix.Units.TensorFlowLite.TfLiteModel
             // The quantization type follows the input tensor alone; the output type is not
             // consulted.
             values.Add("quantization_type", GetQuantizationType(input));
+            // The one input and one output read above.
+            values.Add("input_count", 1);
+            values.Add("output_count", 1);
 
             // Two threads loading the same changed file may both parse it; the last write wins.
             _cache[filePath] = result;

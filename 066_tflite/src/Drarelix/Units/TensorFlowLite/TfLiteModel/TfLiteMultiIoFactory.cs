@@ -1,6 +1,7 @@
 using Api = Drarelix.Viper.Api;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.Extensions;
+using Drarelix.Viper.Parser;
 
 namespace Drarelix.Units.TensorFlowLite.TfLiteModel
 {
@@ -11,6 +12,32 @@ namespace Drarelix.Units.TensorFlowLite.TfLiteModel
     /// </summary>
     public static class TfLiteMultiIoFactory
     {
+        /// <summary>
+        /// The content of the TfLiteModel unit: its input and output around the nodes that
+        /// AddTfLiteNodes adds for the model at file_path (relative to the unit's file, as a
+        /// dropped file is given).
+        /// </summary>
+        public static Unit Build(Api.IUnitResolver lib, Node.Unit node, IExpressionParser arguments)
+        {
+            if (!arguments.TryGetValue("file_path", out object file) || file is not string modelPath)
+                throw new Exception("Expected parameter file_path");
+            if (lib.TryGetUnitFilePath(node.Info.OwnerUnitId, out var unitPath))
+                modelPath = Path.GetFullPath(modelPath, Path.GetDirectoryName(unitPath)!);
+            int modelArenaSize = arguments.TryGetValue("model_arena_size", out object arena) && arena is int size ? size : 0;
+
+            // The model unit's options are inputs of its content too, used above.
+            var compound = Unit.Compound.CreateEmpty(new UnitId(Guid.NewGuid().ToString().ToLower()), UnitInfo.Empty)
+                .AddParameterInputNode(new InputParameter(new ParameterId("input"), "Input", null, new ParameterValueContract.Tensor()), null, out NodeId inputNodeId)
+                .AddParameterInputNode(new InputParameter(new ParameterId("file_path"), "File path", null, new ParameterValueContract.FileReference()), null, out _)
+                .AddParameterInputNode(new InputParameter(new ParameterId("model_arena_size"), "Model arena size", null, new ParameterValueContract.Integer(0, 0, null, null)), null, out _)
+                .AddParameterOutputNode(new OutputParameter(new ParameterId("output"), "Output", null, ParameterValueType.Tensor), out NodeId outputNodeId);
+            compound = AddTfLiteNodes(compound, modelPath, modelArenaSize, "float32", "float32", Path.GetFileNameWithoutExtension(modelPath),
+                out NodeId[] setInputNodeIds, out NodeId[] getOutputNodeIds);
+            return compound
+                .AddConnection(inputNodeId, new ParameterId("value"), setInputNodeIds[0], new ParameterId("input"))
+                .AddConnection(getOutputNodeIds[0], new ParameterId("output"), outputNodeId, new ParameterId("value"));
+        }
+
         /// <summary>
         /// Adds a TFLite model as a Compound node in the project. 
         /// It supports multiple inputs and outputs using dedicated nodes.
