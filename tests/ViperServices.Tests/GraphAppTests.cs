@@ -70,7 +70,7 @@ public class GraphAppTests
     }
 
     [Fact]
-    public void DroppedCsvAndWaveFilesAreReadThroughTheGeneratedC()
+    public void DroppedCsvWaveAndProjectFilesAreReadThroughTheGeneratedC()
     {
         Assert.Equal("1 2\n3 4.5\n", ReadThroughGeneratedC("track.csv", "Drarelix.Units.Io.CsvFileReader",
             path => File.WriteAllText(path, "Time (seconds),x,y\n0,1,2\n0.01,3,4.5\n")));
@@ -78,6 +78,16 @@ public class GraphAppTests
         {
             using var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(8000, 16, 2));
             writer.WriteSamples([0, 16384, -16384, 8192], 0, 4);
+        }));
+        Assert.Equal("1 2\n3 4\n", ReadThroughGeneratedC("dataset.improj", "Drarelix.Units.Io.DatasetReader", path =>
+        {
+            File.WriteAllText(path, """
+                <MiveLia><Database><DataSet id="train">
+                  <Session name="a"><DataFile>a.csv</DataFile></Session><Session name="b"><DataFile>b.csv</DataFile></Session>
+                </DataSet></Database></MiveLia>
+                """);
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(path)!, "a.csv"), "Time (seconds),x,y\n0,1,2\n");
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(path)!, "b.csv"), "Time (seconds),x,y\n0,3,4\n");
         }));
     }
 
