@@ -109,8 +109,8 @@ sealed class GraphApp : IDisposable
         new(Path.Combine(AppContext.BaseDirectory, name + ".dll"));
 
     /// <summary>
-    /// Loads the built-in unit libraries but the live track units (MiveLia.Modules.*.Unit), which
-    /// are WPF parts that can't load here.
+    /// Loads the built-in unit libraries but the live track units (MiveLia.Modules.*.Unit): they are
+    /// WPF parts, which the tests can't reference, so they are not beside them.
     /// </summary>
     private sealed class BuiltInLibrariesHere(IUnitLibraryService service) : IUnitLibraryService
     {

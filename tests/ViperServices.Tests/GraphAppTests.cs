@@ -123,7 +123,8 @@ public class GraphAppTests
             """);
         app.Open();
 
-        // The code generation dialog offers no graph without an input: its service is called as the dialog's task calls it.
+        // The code generation dialog would put an API input in place of the reader (a graph without
+        // one gets its input node replaced), so its service is called as its task calls it.
         var service = new CodeGenerationService(new DiskFileSystem(), null, _ => default);
         var config = new CodeGenerationConfig.Api(CodeGenerationTargetPlatform.GenericC99, false, "IMAI_", false, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, null, null, null);
         var code = service.GenerateCodeAsync(app.Project, app.State.Hardware, app.MainDocument.Unit, config, "reader", null, (_, _) => { }, CancellationToken.None).Result;
