@@ -2,7 +2,10 @@ using System.Collections.Immutable;
 using System.IO.Compression;
 using Brirotra;
 using Drarelix.Viper.Core;
+using Drarelix.Viper.Infrastructure.FileSystem;
 using Drarelix.Viper.Model;
+using Drarelix.Viper.Services.Shell;
+using Units.Tests;
 
 namespace ViperServices.Tests;
 
@@ -24,6 +27,124 @@ public class GraphAppTests
         var server = session.SessionInfo.LocalServerFilePath!.Value.Path;
         Assert.True(File.Exists(server));
         Assert.Contains("scale_f32(data_in, data_out, 4, 2);", File.ReadAllText(server + ".c"));
+    }
+
+    [Fact]
+    public void AFixedPointGraphIsCompiledWithGccAndMake()
+    {
+        using (var app = FixedPointGraph().Open())
+        {
+            app.Send(new Message.ExecuteGraph());
+            app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
+            Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
+        }
+        using (var app = FixedPointGraph().Open())
+        {
+            var zip = Path.Combine(app.Directory, "server.zip");
+            app.Send(new Message.ExecuteGraphRemote(), new Message.SaveServerInExecuteRemoteDialog(new FileSystemPath(zip)));
+            app.WaitFor(a => a.Commands.OfType<Command.SaveRemoteServerAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+            ZipFile.ExtractToDirectory(zip, app.Directory + "/server");
+            Assert.DoesNotContain("error:", Run("make", "", app.Directory + "/server"));
+            Assert.True(File.Exists(app.Directory + "/server/server"));
+        }
+    }
+
+    /// <summary>The demo with input float[5] -> Scale(A=0.25) -> Quantize(q15) -> Dequantize -> output.</summary>
+    private static GraphApp FixedPointGraph()
+    {
+        var app = new GraphApp();
+        var main = Path.Combine(app.Directory, "Main.imunit");
+        File.WriteAllText(main, File.ReadAllText(main).Replace("[4]", "[5]").Replace(">2<", ">0.25<")
+            .Replace("""<Source node="node_1" param="output" />""", """<Source node="node_4" param="output" />""")
+            .Replace("</Nodes>", """
+                <UnitNode id="node_3" x="200" y="100" enabled="true" unit="Drarelix.Units.Math.Quantize" />
+                <UnitNode id="node_4" x="200" y="200" enabled="true" unit="Drarelix.Units.Math.Dequantize" />
+                </Nodes>
+                """)
+            .Replace("</Connections>", """
+                <Connection><Source node="node_1" param="output" /><Target node="node_3" param="input" /></Connection>
+                <Connection><Source node="node_3" param="output" /><Target node="node_4" param="input" /></Connection>
+                </Connections>
+                """));
+        return app;
+    }
+
+    [Fact]
+    public void DroppedCsvWaveAndProjectFilesAreReadThroughTheGeneratedC()
+    {
+        Assert.Equal("1 2\n3 4.5\n", ReadThroughGeneratedC("track.csv", "Drarelix.Units.Io.CsvFileReader",
+            path => File.WriteAllText(path, "Time (seconds),x,y\n0,1,2\n0.01,3,4.5\n")));
+        Assert.Equal("0 0.5\n-0.5 0.25\n", ReadThroughGeneratedC("sound.wav", "Drarelix.Units.Io.WaveFileReader", path =>
+        {
+            using var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(8000, 16, 2));
+            writer.WriteSamples([0, 16384, -16384, 8192], 0, 4);
+        }));
+        Assert.Equal("1 2\n3 4\n", ReadThroughGeneratedC("dataset.improj", "Drarelix.Units.Io.DatasetReader", path =>
+        {
+            File.WriteAllText(path, """
+                <MiveLia><Database><DataSet id="train">
+                  <Session name="a"><DataFile>a.csv</DataFile></Session><Session name="b"><DataFile>b.csv</DataFile></Session>
+                </DataSet></Database></MiveLia>
+                """);
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(path)!, "a.csv"), "Time (seconds),x,y\n0,1,2\n");
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(path)!, "b.csv"), "Time (seconds),x,y\n0,3,4\n");
+        }));
+    }
+
+    [Fact]
+    public void ADroppedTfLiteModelLinksAndItsCNeedsTheTensorFlowLiteRuntime()
+    {
+        using var app = new GraphApp();
+        File.WriteAllBytes(Path.Combine(app.Directory, "model.tflite"), TfLiteFile.Model(null));
+        File.WriteAllText(app.MainUnitFile.Path, File.ReadAllText(app.MainUnitFile.Path).Replace("Drarelix.Units.Math.Scale", "Drarelix.Units.TensorFlowLite.TfLiteModel")
+            .Replace("""<DoubleArgument param="A">2</DoubleArgument>""", """<StringArgument param="file_path">model.tflite</StringArgument>"""));
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+
+        app.Send(new Message.ExecuteGraph());
+        app.WaitFor(a => a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
+        Assert.Contains("tensorflow/lite/c/c_api.h", app.Events.OfType<Event.ShowErrorDialogRequested>().Single().ErrorMessage);
+    }
+
+    /// <summary>
+    /// Writes a file beside the main unit, makes it the file_path of a reader node (as 062's
+    /// DropHandler does for a dropped file) that feeds the API output, and runs the generated API
+    /// until the stream ends, printing two values a step.
+    /// </summary>
+    private static string ReadThroughGeneratedC(string fileName, string unitId, Action<string> writeFile)
+    {
+        using var app = new GraphApp();
+        writeFile(Path.Combine(app.Directory, fileName));
+        File.WriteAllText(app.MainUnitFile.Path, $$"""
+            <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
+              <UnitNode id="node_1" x="0" y="0" enabled="true" unit="{{unitId}}"><StringArgument param="file_path">{{fileName}}</StringArgument></UnitNode>
+              <ApiOutputNode id="node_2" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="value" /></Connection></Connections></Compound></Drarelix>
+            """);
+        app.Open();
+
+        // The code generation dialog would put an API input in place of the reader (a graph without
+        // one gets its input node replaced), so its service is called as its task calls it.
+        var service = new CodeGenerationService(new DiskFileSystem(), null, _ => default);
+        var config = new CodeGenerationConfig.Api(CodeGenerationTargetPlatform.GenericC99, false, "IMAI_", false, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, null, null, null);
+        var code = service.GenerateCodeAsync(app.Project, app.State.Hardware, app.MainDocument.Unit, config, "reader", null, (_, _) => { }, CancellationToken.None).Result;
+        var directory = app.Directory;
+        service.SaveCodeFilesAsync(new FileSystemPath(directory), "reader", code.CodeFiles).Wait();
+        File.WriteAllText(Path.Combine(directory, "run.c"), """
+            #include <stdio.h>
+            #include "reader.h"
+            int main(void)
+            {
+                float output[2];
+                IMAI_init();
+                while (IMAI_compute(output) == IMAI_RET_SUCCESS)
+                    printf("%g %g\n", output[0], output[1]);
+                IMAI_finalize();
+                return 0;
+            }
+            """);
+        Assert.Equal("", Run("gcc", "-std=gnu99 -o run run.c reader.c", directory));
+        return Run(Path.Combine(directory, "run"), "", directory);
     }
 
     [Fact]
