@@ -3,7 +3,7 @@
 /* Per output position of an interleaved (rows x columns x channels) input: each channel is
    convolved with its depth_multiplier kernels (kernel_rows x kernel_columns, dilated), which
    gives channels * depth_multiplier values, and these are combined into filters outputs by a 1x1
-   convolution plus bias. Windows start top rows and left columns before the input ('same'
+   convolution plus bias, if any. Windows start top rows and left columns before the input ('same'
    padding), where the input counts as zero. The activation of kind follows, as in activation_f32. */
 static void separable_conv2d_f32(const float *input, const float *depthwise, const float *pointwise, const float *bias, float *output,
                                  int rows, int columns, int channels, int n_output_rows, int n_output_columns,
@@ -26,7 +26,7 @@ static void separable_conv2d_f32(const float *input, const float *depthwise, con
                 values[d] = sum;
             }
             for (int f = 0; f < filters; f++) {
-                float sum = bias[f];
+                float sum = bias ? bias[f] : 0;
                 for (int d = 0; d < depth; d++)
                     sum += values[d] * pointwise[d * filters + f];
                 output[(r * n_output_columns + c) * filters + f] = sum;
