@@ -117,6 +117,26 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
+    public void CompilesDilatedConvolution2DAndSeparableConvolution2DWithoutBias()
+    {
+        float[] kernel = KerasH5.Values(4, 1), bias = KerasH5.Values(1, 2), depthwise = KerasH5.Values(9, 3), pointwise = KerasH5.Values(2, 4);
+        KerasH5.Write(Path.Combine(_dir, "dilated.h5"),
+            KerasH5.ModelConfig(false,
+                ("Conv2D", "conv2d", "\"filters\": 1, \"kernel_size\": [2, 2], \"strides\": [1, 1], \"padding\": \"valid\", \"dilation_rate\": [2, 2], \"activation\": \"linear\", \"batch_input_shape\": [null, 6, 5, 1]"),
+                ("SeparableConv2D", "separable", "\"filters\": 2, \"kernel_size\": [3, 2], \"strides\": [1, 1], \"padding\": \"valid\", \"depth_multiplier\": 1, \"activation\": \"linear\", \"use_bias\": false")),
+            null,
+            ("conv2d", "kernel", [2, 2, 1, 1], kernel), ("conv2d", "bias", [1], bias),
+            ("separable", "depthwise_kernel", [3, 2, 1, 1], depthwise), ("separable", "pointwise_kernel", [1, 1, 1, 2], pointwise));
+        var input = KerasH5.Values(30, 5);
+        // Over one channel the separable convolution is a Conv2D whose kernel is depthwise times pointwise.
+        var separable = depthwise.SelectMany(d => pointwise.Select(p => d * p)).ToArray();
+        var expected = KerasReference.Conv2D(KerasReference.Conv2D(input, 6, 5, kernel, 2, 2, bias, 2), 4, 3, separable, 3, 2, new float[2]);
+
+        Assert.Equal(0, Run("-oc", "dilated.c", "-oh", "dilated.h", "dilated.h5").code);
+        AssertClose(expected, CompileAndRun("dilated", string.Join(",", input)), 1e-5);
+    }
+
+    [Fact]
     public void WritesRunnerPythonBindingsAndXml()
     {
         KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "tanh", modelXml: true);

@@ -19,10 +19,10 @@ public static class KerasReference
 
     public static float Sigmoid(float x) => 1 / (1 + MathF.Exp(-x));
 
-    /// <summary>Valid 2D convolution of an (rows, columns, channels) input; kernel is (kernel rows, kernel columns, channels, filters).</summary>
-    public static float[] Conv2D(float[] x, int rows, int columns, float[] kernel, int kernelRows, int kernelColumns, float[] bias)
+    /// <summary>Valid 2D convolution, dilated by dilation, of an (rows, columns, channels) input; kernel is (kernel rows, kernel columns, channels, filters).</summary>
+    public static float[] Conv2D(float[] x, int rows, int columns, float[] kernel, int kernelRows, int kernelColumns, float[] bias, int dilation = 1)
     {
-        int channels = x.Length / rows / columns, filters = bias.Length, outRows = rows - kernelRows + 1, outColumns = columns - kernelColumns + 1;
+        int channels = x.Length / rows / columns, filters = bias.Length, outRows = rows - (kernelRows - 1) * dilation, outColumns = columns - (kernelColumns - 1) * dilation;
         var output = new float[outRows * outColumns * filters];
         for (int r = 0; r < outRows; r++)
             for (int c = 0; c < outColumns; c++)
@@ -32,7 +32,7 @@ public static class KerasReference
                     for (int i = 0; i < kernelRows; i++)
                         for (int j = 0; j < kernelColumns; j++)
                             for (int k = 0; k < channels; k++)
-                                sum += x[((r + i) * columns + c + j) * channels + k] * kernel[((i * kernelColumns + j) * channels + k) * filters + f];
+                                sum += x[((r + i * dilation) * columns + c + j * dilation) * channels + k] * kernel[((i * kernelColumns + j) * channels + k) * filters + f];
                     output[(r * outColumns + c) * filters + f] = sum;
                 }
         return output;

@@ -10,7 +10,7 @@ using Drarelix.Natrix.Utils;
 
 namespace Drarelix.Natrix.Middleware.Layers.Conv2D {
 	public static class Factory {
-		public static void Build(IFunctionScope scope, IArrayBuffer input, System.Array weight, System.Array bias, string activation, string padding, int filters, Shape kernelSize, Shape strides, IArrayBuffer output) {
+		public static void Build(IFunctionScope scope, IArrayBuffer input, System.Array weight, System.Array bias, string activation, string padding, int filters, Shape kernelSize, Shape strides, Shape dilationRate, IArrayBuffer output) {
 			// The axis order 0, 3, 2, 1 must match the weight layout the Conv2DInternal unit
 			// expects.
 			var weightBuffer = ArrayExtensions.Transpose(weight, 0, 3, 2, 1).ToReadonlyBuffer(scope.IdFactory.NextId());
@@ -27,12 +27,12 @@ namespace Drarelix.Natrix.Middleware.Layers.Conv2D {
 			// activation, the add or the convolution.
 			if (bias == null) {
 				if (with_activation)
-					scope.Activation(activation, scope.Conv2DInternal(input, filters, kernelSize, strides, padding, weightBuffer), output);
+					scope.Activation(activation, scope.Conv2DInternal(input, filters, kernelSize, strides, dilationRate, padding, weightBuffer), output);
 				else
-					scope.Conv2DInternal(input, filters, kernelSize, strides, padding, weightBuffer, output);
+					scope.Conv2DInternal(input, filters, kernelSize, strides, dilationRate, padding, weightBuffer, output);
 			}
 			else {
-				var expCore = scope.Conv2DInternal(input, filters, kernelSize, strides, padding, weightBuffer);
+				var expCore = scope.Conv2DInternal(input, filters, kernelSize, strides, dilationRate, padding, weightBuffer);
 				var biasBuffer = bias.ToReadonlyBuffer(scope.IdFactory.NextId());
 				if (with_activation)
 					scope.Activation(activation, scope.Add(expCore, biasBuffer), output);
