@@ -211,9 +211,11 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
-    public void ReportsMissingModelMissingFileUnknownOptionAndInvalidModel()
+    public void ReportsMissingModelMissingFileUnknownOptionInvalidModelAndDenseOnTwoDimensions()
     {
         File.WriteAllText(Path.Combine(_dir, "notes.h5"), "not a model");
+        KerasH5.Write(Path.Combine(_dir, "dense2d.h5"), KerasH5.ModelConfig(false, ("Dense", "dense", "\"units\": 3, \"batch_input_shape\": [null, 4, 5]")), null,
+            ("dense", "kernel", [5, 3], KerasH5.Values(15, 1)), ("dense", "bias", [3], KerasH5.Values(3, 2)));
 
         Assert.Contains("Usage:", Run("-oc", "x.c").output);
         Assert.Contains("error: File not found " + Path.Combine(_dir, "missing.h5"), Run("missing.h5").output);
@@ -222,6 +224,9 @@ public sealed class CommandLineTests : IDisposable
         Assert.Equal(1, code);
         Assert.Contains("### Error:", output);
         Assert.False(File.Exists(Path.Combine(_dir, "x.c")));
+        (code, output) = Run("-oc", "dense2d.c", "dense2d.h5");
+        Assert.Equal(1, code);
+        Assert.Contains("Unsupported input shape [4,5]. Only a 1-D input is supported", output);
     }
 
     private static double[] Values(string line) => line.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
