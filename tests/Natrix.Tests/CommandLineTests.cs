@@ -117,6 +117,26 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
+    public void CompilesDilatedConvolution2DAndSeparableConvolution2DWithoutBias()
+    {
+        float[] kernel = KerasH5.Values(4, 1), bias = KerasH5.Values(1, 2), depthwise = KerasH5.Values(9, 3), pointwise = KerasH5.Values(2, 4);
+        KerasH5.Write(Path.Combine(_dir, "dilated.h5"),
+            KerasH5.ModelConfig(false,
+                ("Conv2D", "conv2d", "\"filters\": 1, \"kernel_size\": [2, 2], \"strides\": [1, 1], \"padding\": \"valid\", \"dilation_rate\": [2, 2], \"activation\": \"linear\", \"batch_input_shape\": [null, 6, 5, 1]"),
+                ("SeparableConv2D", "separable", "\"filters\": 2, \"kernel_size\": [3, 2], \"strides\": [1, 1], \"padding\": \"valid\", \"depth_multiplier\": 1, \"activation\": \"linear\", \"use_bias\": false")),
+            null,
+            ("conv2d", "kernel", [2, 2, 1, 1], kernel), ("conv2d", "bias", [1], bias),
+            ("separable", "depthwise_kernel", [3, 2, 1, 1], depthwise), ("separable", "pointwise_kernel", [1, 1, 1, 2], pointwise));
+        var input = KerasH5.Values(30, 5);
+        // Over one channel the separable convolution is a Conv2D whose kernel is depthwise times pointwise.
+        var separable = depthwise.SelectMany(d => pointwise.Select(p => d * p)).ToArray();
+        var expected = KerasReference.Conv2D(KerasReference.Conv2D(input, 6, 5, kernel, 2, 2, bias, 2), 4, 3, separable, 3, 2, new float[2]);
+
+        Assert.Equal(0, Run("-oc", "dilated.c", "-oh", "dilated.h", "dilated.h5").code);
+        AssertClose(expected, CompileAndRun("dilated", string.Join(",", input)), 1e-5);
+    }
+
+    [Fact]
     public void WritesRunnerPythonBindingsAndXml()
     {
         KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "tanh", modelXml: true);
@@ -191,9 +211,11 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
-    public void ReportsMissingModelMissingFileUnknownOptionAndInvalidModel()
+    public void ReportsMissingModelMissingFileUnknownOptionInvalidModelAndDenseOnTwoDimensions()
     {
         File.WriteAllText(Path.Combine(_dir, "notes.h5"), "not a model");
+        KerasH5.Write(Path.Combine(_dir, "dense2d.h5"), KerasH5.ModelConfig(false, ("Dense", "dense", "\"units\": 3, \"batch_input_shape\": [null, 4, 5]")), null,
+            ("dense", "kernel", [5, 3], KerasH5.Values(15, 1)), ("dense", "bias", [3], KerasH5.Values(3, 2)));
 
         Assert.Contains("Usage:", Run("-oc", "x.c").output);
         Assert.Contains("error: File not found " + Path.Combine(_dir, "missing.h5"), Run("missing.h5").output);
@@ -202,6 +224,9 @@ public sealed class CommandLineTests : IDisposable
         Assert.Equal(1, code);
         Assert.Contains("### Error:", output);
         Assert.False(File.Exists(Path.Combine(_dir, "x.c")));
+        (code, output) = Run("-oc", "dense2d.c", "dense2d.h5");
+        Assert.Equal(1, code);
+        Assert.Contains("Unsupported input shape [4,5]. Only a 1-D input is supported", output);
     }
 
     private static double[] Values(string line) => line.Split(',').Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
