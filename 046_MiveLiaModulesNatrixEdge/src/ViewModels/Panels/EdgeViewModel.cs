@@ -104,7 +104,7 @@ namespace MiveLia.Modules.NatrixEdge.ViewModels.Panels
                 { "Storage", _project.Storage },
                 { "BaseDir", Path.GetDirectoryName(ModelFile) },
                 { "Model", Quantization },
-                { "StoragePath", _project.FilePath },
+                { "StoragePath", Path.GetDirectoryName(_project.FilePath) },
             };
             _dialogService.ShowDialog("/Modules/NatrixEdge/Dialogs/QuantizationOptionsDialog", parameters, _ => { });
         }
