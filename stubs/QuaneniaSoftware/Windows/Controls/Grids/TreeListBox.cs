@@ -63,6 +63,9 @@ namespace QuaneniaSoftware.Windows.Controls.Grids
         public static readonly DependencyProperty ItemAdapterProperty = DependencyProperty.Register(
             nameof(ItemAdapter), typeof(TreeListBoxItemAdapter), typeof(TreeListBox), new PropertyMetadata(null));
 
+        public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(
+            nameof(SelectedItem), typeof(object), typeof(TreeListBox), new PropertyMetadata(null));
+
         public object RootItem
         {
             get => GetValue(RootItemProperty);
@@ -73,6 +76,12 @@ namespace QuaneniaSoftware.Windows.Controls.Grids
         {
             get => (TreeListBoxItemAdapter)GetValue(ItemAdapterProperty);
             set => SetValue(ItemAdapterProperty, value);
+        }
+
+        public object SelectedItem
+        {
+            get => GetValue(SelectedItemProperty);
+            set => SetValue(SelectedItemProperty, value);
         }
 
         public ObservableCollection<TreeListViewColumn> Columns { get; } = new ObservableCollection<TreeListViewColumn>();
