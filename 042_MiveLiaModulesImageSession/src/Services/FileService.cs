@@ -118,9 +118,8 @@ public class FileService
                         else if (track.PayloadStreamFormat == "labelxml" && track is ILocalTrackEntity { FileName: var labelFilleName })
                         {
                             var labelFilePath = folderPath.Value.CombineWith(labelFilleName);
-                            // The label stream is not disposed here, so the file stays open until
-                            // the stream is finalized.
-                            var annotations = XmlLabelFile.Read(File.OpenRead(labelFilePath.Path)).OfType<Track.Repositories.IBoundingBoxLabel>().Select(l => new ImageAnnotation(l.Text, new AnnotationBoundingBox(l.X, l.Y, l.Width, l.Height)));
+                            using var labelFileStream = File.OpenRead(labelFilePath.Path);
+                            var annotations = XmlLabelFile.Read(labelFileStream).OfType<Track.Repositories.IBoundingBoxLabel>().Select(l => new ImageAnnotation(l.Text, new AnnotationBoundingBox(l.X, l.Y, l.Width, l.Height)));
                             // Several tracks pointing at the same label file are merged into one
                             // track, appending their annotations in order.
                             var labelTrack = labelTrackByLabelTrackFilePath.GetValueOrDefault(labelFilePath, new LabelTrack(track.Name, labelFilePath, ImmutableList<ImageAnnotation>.Empty));
