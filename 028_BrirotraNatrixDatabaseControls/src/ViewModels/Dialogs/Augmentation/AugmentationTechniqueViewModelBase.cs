@@ -126,6 +126,8 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs.Augmentation
             var process = _externalToolsService.RunPythonWithIORedirection(outputDirectory, DatabaseControlsTool.AugmentationScript + " \"" + configPath + "\"", ExecuteCommandShell.CmdClose, false);
             process.OutputDataReceived += (s, e) => WriteOutput(e.Data, OutputTextDecorationType.Info);
             process.ErrorDataReceived += (s, e) => WriteOutput(e.Data, OutputTextDecorationType.Error);
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
             process.EnableRaisingEvents = true;
             process.Exited += (s, e) => Application.Current.Dispatcher.Invoke(() =>
             {
