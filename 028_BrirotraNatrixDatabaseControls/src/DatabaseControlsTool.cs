@@ -19,9 +19,10 @@ namespace Brirotra.Natrix.DatabaseControls
         public static string BackgroundSoundDataUrl { get; set; } = "http://localhost:8080/v1/Data";
 
         /// <summary>
-        /// The Python script the augmentation dialogs run with their configuration file's path.
+        /// The Python script the augmentation dialogs run with their configuration file's path;
+        /// by default the augment.py that ships beside the studio.
         /// </summary>
-        public static string AugmentationScript { get; set; } = "augment.py";
+        public static string AugmentationScript { get; set; } = System.IO.Path.Combine(System.AppContext.BaseDirectory, "augment.py");
 
         /// <summary>
         /// Registers the database dialogs once, however many modules call it.

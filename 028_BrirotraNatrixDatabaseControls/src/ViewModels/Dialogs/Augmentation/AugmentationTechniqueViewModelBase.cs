@@ -123,7 +123,7 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs.Augmentation
 
             LoadingMessage = "Augmenting Data";
             IsLoading = true;
-            var process = _externalToolsService.RunPythonWithIORedirection(outputDirectory, DatabaseControlsTool.AugmentationScript + " \"" + configPath + "\"", ExecuteCommandShell.CmdClose, false);
+            var process = _externalToolsService.RunPythonWithIORedirection(outputDirectory, "\"" + DatabaseControlsTool.AugmentationScript + "\" \"" + configPath + "\"", ExecuteCommandShell.CmdClose, false);
             process.OutputDataReceived += (s, e) => WriteOutput(e.Data, OutputTextDecorationType.Info);
             process.ErrorDataReceived += (s, e) => WriteOutput(e.Data, OutputTextDecorationType.Error);
             process.BeginOutputReadLine();
