@@ -59,6 +59,20 @@ public class CommandGroupTests : CliRunner
         Assert.Equal(16, (await Entry(h5, "/audio")).TensorCount);
     }
 
+    [Theory]
+    [InlineData("d16", 16)]
+    [InlineData("d32", 32)]
+    public async Task ImportExport_WavRoundTripOfDFormatsTakesOffTheBias(string type, short bits)
+    {
+        var h5 = File("d.h5");
+        byte[] pcm = [0x00, 0x80, 0xFF, 0xFF, 0x01, 0x00, 0xFF, 0x7F];
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav(pcm, channels: 1, rate: 100, bits));
+        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/d", "-q", type, "--scale", "1", "--offset", "0")).Code);
+        Assert.Equal(0, (await Run(h5, "export-wav", "/d", File("out.wav"))).Code);
+
+        Assert.Equal(pcm, System.IO.File.ReadAllBytes(File("out.wav"))[^pcm.Length..]);
+    }
+
     [Fact]
     public async Task MetadataCommands_SetGetRemoveAndClear()
     {
@@ -202,14 +216,14 @@ public class CommandGroupTests : CliRunner
         Assert.Contains(message, output);
     }
 
-    /// <summary>A 16-bit PCM WAV file of the given sample bytes.</summary>
-    private static byte[] Wav(byte[] pcm, short channels, int rate)
+    /// <summary>A PCM WAV file (16-bit unless bits says otherwise) of the given sample bytes.</summary>
+    private static byte[] Wav(byte[] pcm, short channels, int rate, short bits = 16)
     {
         var stream = new MemoryStream();
         var w = new BinaryWriter(stream, Encoding.ASCII);
         w.Write("RIFF".ToCharArray()); w.Write(36 + pcm.Length); w.Write("WAVEfmt ".ToCharArray());
-        w.Write(16); w.Write((short)1); w.Write(channels); w.Write(rate); w.Write(rate * channels * 2);
-        w.Write((short)(channels * 2)); w.Write((short)16); w.Write("data".ToCharArray()); w.Write(pcm.Length); w.Write(pcm);
+        w.Write(16); w.Write((short)1); w.Write(channels); w.Write(rate); w.Write(rate * channels * bits / 8);
+        w.Write((short)(channels * bits / 8)); w.Write(bits); w.Write("data".ToCharArray()); w.Write(pcm.Length); w.Write(pcm);
         return stream.ToArray();
     }
 }

@@ -317,7 +317,9 @@ public partial class ExportWavCommand : CommandBase
 
     /// <summary>
     /// Writes one value in the writer's format: a float for IEEE float files, otherwise the same
-    /// integer value as 16 or 32 bits, little-endian.
+    /// integer value as 16 or 32 bits, little-endian. D formats (byte, ushort, uint) hold the
+    /// sample biased to unsigned as import-wav stores it (by 128, 32768, 2^31); the bias is taken
+    /// off here.
     /// </summary>
     private static void WriteSample<T>(WaveFileWriter writer, T sample) where T : struct
     {
@@ -327,11 +329,11 @@ public partial class ExportWavCommand : CommandBase
         }
         else if (writer.WaveFormat.BitsPerSample == 32)
         {
-            writer.Write(BitConverter.GetBytes(Convert.ToInt32(sample)), 0, 4);
+            writer.Write(BitConverter.GetBytes(sample is uint d ? (int)(d - 2147483648L) : Convert.ToInt32(sample)), 0, 4);
         }
         else
         {
-            writer.Write(BitConverter.GetBytes(Convert.ToInt16(sample)), 0, 2);
+            writer.Write(BitConverter.GetBytes(sample switch { byte b => (short)(b - 128), ushort u => (short)(u - 32768), _ => Convert.ToInt16(sample) }), 0, 2);
         }
     }
 }
