@@ -74,6 +74,17 @@ public class CommandGroupTests : CliRunner
     }
 
     [Fact]
+    public async Task ImportWav_Reads24BitPcm()
+    {
+        var h5 = File("p.h5");
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav([0x00, 0x00, 0x80, 0xFF, 0xFF, 0x7F, 0x01, 0x00, 0x00], channels: 1, rate: 100, bits: 24));
+        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/p")).Code);
+        Assert.Equal(0, (await Run(h5, "export-csv", "/p", File("p.csv"))).Code);
+
+        Assert.Equal(["-8388608", "8388607", "1"], System.IO.File.ReadAllLines(File("p.csv")));
+    }
+
+    [Fact]
     public async Task MetadataCommands_SetGetRemoveAndClear()
     {
         var h5 = File("m.h5");

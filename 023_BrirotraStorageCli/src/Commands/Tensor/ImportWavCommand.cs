@@ -510,9 +510,11 @@ public class ImportWavCommand : CommandBase
         // Read data in chunks
         // AverageBytesPerSecond can be 0 for compressed formats, so ensure minimum buffer size
         int minBufferSize = 1024 * 1024; // 1MB minimum
-        // One second of audio per read, never below 1 MB; e.g. 48 kHz 16-bit stereo is 192000, so
-        // 1048576 is used.
+        // One second of audio per read, never below 1 MB, cut down to whole blocks (frames), which
+        // the reader demands; e.g. 48 kHz 16-bit stereo is 192000, so 1048576 is used, and 24-bit
+        // stereo (blocks of 6) gets 1048572.
         int bufferSize = Math.Max(waveFormat.AverageBytesPerSecond, minBufferSize);
+        bufferSize -= bufferSize % waveFormat.BlockAlign;
         byte[] buffer = new byte[bufferSize];
         
         // Collect samples in batches for efficient appending
