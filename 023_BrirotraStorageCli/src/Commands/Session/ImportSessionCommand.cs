@@ -200,10 +200,10 @@ public class ImportSessionCommand : CommandBase
                         // The bar is stopped before printing so the error line is not overwritten
                         // by the live progress display.
                         task.StopTask();
-                        AnsiConsole.MarkupLine($"\n[red]Import failed: {ex.Message}[/]");
+                        AnsiConsole.MarkupLine($"\n[red]Import failed: {Markup.Escape(ex.Message)}[/]");
                         if (ex.InnerException != null)
                         {
-                            AnsiConsole.MarkupLine($"[dim]{ex.InnerException.Message}[/]");
+                            AnsiConsole.MarkupLine($"[dim]{Markup.Escape(ex.InnerException.Message)}[/]");
                         }
                         // Rethrowing preserves the original exception so the command still fails
                         // after the message is shown.
