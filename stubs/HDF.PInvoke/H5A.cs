@@ -6,8 +6,14 @@ namespace HDF.PInvoke
 {
     public static partial class H5A
     {
-        [DllImport(H5.Lib, EntryPoint = "H5Acreate2")]
-        public static extern long create(long loc_id, string attr_name, long type_id, long space_id, long acpl_id = H5P.DEFAULT, long aapl_id = H5P.DEFAULT);
+        public static long create(long loc_id, string attr_name, long type_id, long space_id, long acpl_id = H5P.DEFAULT, long aapl_id = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Acreate2(loc_id, attr_name, type_id, space_id, acpl_id, aapl_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern long H5Acreate2(long loc_id, string attr_name, long type_id, long space_id, long acpl_id, long aapl_id);
 
         [DllImport(H5.Lib, EntryPoint = "H5Aopen")]
         public static extern long open(long obj_id, string attr_name, long aapl_id = H5P.DEFAULT);
@@ -18,8 +24,14 @@ namespace HDF.PInvoke
         [DllImport(H5.Lib, EntryPoint = "H5Aclose")]
         public static extern int close(long attr_id);
 
-        [DllImport(H5.Lib, EntryPoint = "H5Adelete")]
-        public static extern int delete(long loc_id, string name);
+        public static int delete(long loc_id, string name)
+        {
+            H5E.OnThread();
+            return H5Adelete(loc_id, name);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern int H5Adelete(long loc_id, string name);
 
         [DllImport(H5.Lib, EntryPoint = "H5Aexists")]
         public static extern int exists(long obj_id, string attr_name);

@@ -5,8 +5,14 @@ namespace HDF.PInvoke
 {
     public static partial class H5D
     {
-        [DllImport(H5.Lib, EntryPoint = "H5Dcreate2")]
-        public static extern long create(long loc_id, string name, long type_id, long space_id, long lcpl_id = H5P.DEFAULT, long dcpl_id = H5P.DEFAULT, long dapl_id = H5P.DEFAULT);
+        public static long create(long loc_id, string name, long type_id, long space_id, long lcpl_id = H5P.DEFAULT, long dcpl_id = H5P.DEFAULT, long dapl_id = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Dcreate2(loc_id, name, type_id, space_id, lcpl_id, dcpl_id, dapl_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern long H5Dcreate2(long loc_id, string name, long type_id, long space_id, long lcpl_id, long dcpl_id, long dapl_id);
 
         [DllImport(H5.Lib, EntryPoint = "H5Dopen2")]
         public static extern long open(long file_id, string name, long dapl_id = H5P.DEFAULT);
@@ -26,8 +32,14 @@ namespace HDF.PInvoke
         [DllImport(H5.Lib, EntryPoint = "H5Dread")]
         public static extern int read(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf);
 
-        [DllImport(H5.Lib, EntryPoint = "H5Dwrite")]
-        public static extern int write(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf);
+        public static int write(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf)
+        {
+            H5E.OnThread();
+            return H5Dwrite(dset_id, mem_type_id, mem_space_id, file_space_id, plist_id, buf);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern int H5Dwrite(long dset_id, long mem_type_id, long mem_space_id, long file_space_id, long plist_id, IntPtr buf);
 
         [DllImport(H5.Lib, EntryPoint = "H5Dget_storage_size")]
         public static extern ulong get_storage_size(long dset_id);
@@ -35,7 +47,13 @@ namespace HDF.PInvoke
         [DllImport(H5.Lib, EntryPoint = "H5Dvlen_reclaim")]
         public static extern int vlen_reclaim(long type_id, long space_id, long plist_id, IntPtr buf);
 
-        [DllImport(H5.Lib, EntryPoint = "H5Dset_extent")]
-        public static extern int set_extent(long dset_id, ulong[] size);
+        public static int set_extent(long dset_id, ulong[] size)
+        {
+            H5E.OnThread();
+            return H5Dset_extent(dset_id, size);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern int H5Dset_extent(long dset_id, ulong[] size);
     }
 }

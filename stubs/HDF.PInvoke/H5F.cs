@@ -12,14 +12,32 @@ namespace HDF.PInvoke
 
         public enum scope_t { LOCAL = 0, GLOBAL = 1 }
 
-        [DllImport(H5.Lib, EntryPoint = "H5Fcreate")]
-        public static extern long create(string filename, uint flags, long create_plist = H5P.DEFAULT, long access_plist = H5P.DEFAULT);
+        public static long create(string filename, uint flags, long create_plist = H5P.DEFAULT, long access_plist = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Fcreate(filename, flags, create_plist, access_plist);
+        }
 
-        [DllImport(H5.Lib, EntryPoint = "H5Fopen")]
-        public static extern long open(string filename, uint flags, long plist = H5P.DEFAULT);
+        [DllImport(H5.Lib)]
+        private static extern long H5Fcreate(string filename, uint flags, long create_plist, long access_plist);
 
-        [DllImport(H5.Lib, EntryPoint = "H5Fclose")]
-        public static extern int close(long file_id);
+        public static long open(string filename, uint flags, long plist = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Fopen(filename, flags, plist);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern long H5Fopen(string filename, uint flags, long plist);
+
+        public static int close(long file_id)
+        {
+            H5E.OnThread();
+            return H5Fclose(file_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern int H5Fclose(long file_id);
 
         [DllImport(H5.Lib, EntryPoint = "H5Fflush")]
         public static extern int flush(long object_id, scope_t scope);

@@ -16,8 +16,14 @@ namespace HDF.PInvoke
             [MarshalAs(UnmanagedType.U1)] public bool mounted;
         }
 
-        [DllImport(H5.Lib, EntryPoint = "H5Gcreate2")]
-        public static extern long create(long loc_id, string name, long lcpl_id = H5P.DEFAULT, long gcpl_id = H5P.DEFAULT, long gapl_id = H5P.DEFAULT);
+        public static long create(long loc_id, string name, long lcpl_id = H5P.DEFAULT, long gcpl_id = H5P.DEFAULT, long gapl_id = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Gcreate2(loc_id, name, lcpl_id, gcpl_id, gapl_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern long H5Gcreate2(long loc_id, string name, long lcpl_id, long gcpl_id, long gapl_id);
 
         [DllImport(H5.Lib, EntryPoint = "H5Gopen2")]
         public static extern long open(long loc_id, string name, long gapl_id = H5P.DEFAULT);

@@ -11,7 +11,13 @@ namespace HDF.PInvoke
         [DllImport(H5.Lib, EntryPoint = "H5Oclose")]
         public static extern int close(long object_id);
 
-        [DllImport(H5.Lib, EntryPoint = "H5Ocopy")]
-        public static extern int copy(long src_loc_id, string src_name, long dst_loc_id, string dst_name, long ocpypl_id = H5P.DEFAULT, long lcpl_id = H5P.DEFAULT);
+        public static int copy(long src_loc_id, string src_name, long dst_loc_id, string dst_name, long ocpypl_id = H5P.DEFAULT, long lcpl_id = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Ocopy(src_loc_id, src_name, dst_loc_id, dst_name, ocpypl_id, lcpl_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern int H5Ocopy(long src_loc_id, string src_name, long dst_loc_id, string dst_name, long ocpypl_id, long lcpl_id);
     }
 }
