@@ -16,7 +16,17 @@ namespace HDF.PInvoke
         internal static void Init()
         {
             NativeLibrary.SetDllImportResolver(typeof(H5).Assembly, Resolve);
+            // The lock that the library takes on an open file passes to each child process started
+            // meanwhile (gcc, make), and the file can't be opened again while that child runs; so
+            // files are not locked, unless the environment says otherwise.
+            if (!OperatingSystem.IsWindows())
+            {
+                setenv("HDF5_USE_FILE_LOCKING", "FALSE", 0);
+            }
         }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
 
         private static IntPtr Resolve(string name, Assembly assembly, DllImportSearchPath? path)
         {
