@@ -369,17 +369,17 @@ public class ValidationService(IBoardService BoardService) : IValidationService
     }
 
     /// <summary>
-    /// A compound is a candidate main unit only if it has at least one enabled parameter input or
-    /// output node.
+    /// A compound is a candidate main unit only if it has no enabled parameter input or output
+    /// node: those are the sub-units that other graphs call.
     /// </summary>
     private IEnumerable<Compound> GetRootCandidates(IEnumerable<Compound> unfiltered)
     {
-        // Get all units that have nodes which can have external links.
+        // Units with parameter nodes are linked only under the graphs that call them.
         foreach (var unit in unfiltered.ToArray())
         {
-            if (unit.Nodes.Any(n =>
+            if (!unit.Nodes.Any(n =>
                 n.Info.IsEnabled
-                && (n is Node.ParameterInput || n is Node.ParameterOutput || n is Node.ApiInput || n is Node.ApiOutput)))
+                && (n is Node.ParameterInput || n is Node.ParameterOutput)))
             {
                 yield return unit;
             }
