@@ -72,6 +72,10 @@ sealed class GraphApp : IDisposable
 
     public IEnumerable<Event> Events => Commands.OfType<Command.RaiseEvent>().Select(c => c.Event);
 
+    /// <summary>The lines a server printed to the output window, after the linker's notes on the nodes.</summary>
+    public IEnumerable<string> ServerLines => Events.OfType<Event.WriteToOutputWindowRequested>()
+        .Where(e => !e.IsError && !string.IsNullOrEmpty(e.Message) && !e.Message.StartsWith("Node ")).Select(e => e.Message);
+
     public void Send(params Message[] messages)
     {
         foreach (var message in messages)

@@ -2,9 +2,7 @@ using System.Collections.Immutable;
 using System.IO.Compression;
 using Brirotra;
 using Drarelix.Viper.Core;
-using Drarelix.Viper.Infrastructure.FileSystem;
 using Drarelix.Viper.Model;
-using Drarelix.Viper.Services.Shell;
 using Units.Tests;
 
 namespace ViperServices.Tests;
@@ -70,16 +68,16 @@ public class GraphAppTests
     }
 
     [Fact]
-    public void DroppedCsvWaveAndProjectFilesAreReadThroughTheGeneratedC()
+    public void DroppedCsvWaveAndProjectFilesAreStreamedToTheirEndThroughTheGeneratedC()
     {
-        Assert.Equal("1 2\n3 4.5\n", ReadThroughGeneratedC("track.csv", "Drarelix.Units.Io.CsvFileReader",
+        Assert.Equal(["1 2", "3 4.5"], ReadThroughGeneratedC("track.csv", "Drarelix.Units.Io.CsvFileReader",
             path => File.WriteAllText(path, "Time (seconds),x,y\n0,1,2\n0.01,3,4.5\n")));
-        Assert.Equal("0 0.5\n-0.5 0.25\n", ReadThroughGeneratedC("sound.wav", "Drarelix.Units.Io.WaveFileReader", path =>
+        Assert.Equal(["0 0.5", "-0.5 0.25"], ReadThroughGeneratedC("sound.wav", "Drarelix.Units.Io.WaveFileReader", path =>
         {
             using var writer = new NAudio.Wave.WaveFileWriter(path, new NAudio.Wave.WaveFormat(8000, 16, 2));
             writer.WriteSamples([0, 16384, -16384, 8192], 0, 4);
         }));
-        Assert.Equal("1 2\n3 4\n", ReadThroughGeneratedC("dataset.improj", "Drarelix.Units.Io.DatasetReader", path =>
+        Assert.Equal(["1 2", "3 4"], ReadThroughGeneratedC("dataset.improj", "Drarelix.Units.Io.DatasetReader", path =>
         {
             File.WriteAllText(path, """
                 <MiveLia><Database><DataSet id="train">
@@ -108,43 +106,25 @@ public class GraphAppTests
 
     /// <summary>
     /// Writes a file beside the main unit, makes it the file_path of a reader node (as 062's
-    /// DropHandler does for a dropped file) that feeds the API output, and runs the generated API
-    /// until the stream ends, printing two values a step.
+    /// DropHandler does for a dropped file) that feeds a print node, and pre-processes the graph:
+    /// its server prints the values of each step until the stream ends.
     /// </summary>
-    private static string ReadThroughGeneratedC(string fileName, string unitId, Action<string> writeFile)
+    private static IEnumerable<string> ReadThroughGeneratedC(string fileName, string unitId, Action<string> writeFile)
     {
         using var app = new GraphApp();
         writeFile(Path.Combine(app.Directory, fileName));
         File.WriteAllText(app.MainUnitFile.Path, $$"""
             <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
               <UnitNode id="node_1" x="0" y="0" enabled="true" unit="{{unitId}}"><StringArgument param="file_path">{{fileName}}</StringArgument></UnitNode>
-              <ApiOutputNode id="node_2" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
-            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="value" /></Connection></Connections></Compound></Drarelix>
+              <UnitNode id="node_2" x="400" y="0" enabled="true" unit="Demo.Print" />
+            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="input" /></Connection></Connections></Compound></Drarelix>
             """);
         app.Open();
 
-        // The code generation dialog would put an API input in place of the reader (a graph without
-        // one gets its input node replaced), so its service is called as its task calls it.
-        var service = new CodeGenerationService(new DiskFileSystem(), null, _ => default);
-        var config = new CodeGenerationConfig.Api(CodeGenerationTargetPlatform.GenericC99, false, "IMAI_", false, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, null, null, null);
-        var code = service.GenerateCodeAsync(app.Project, app.State.Hardware, app.MainDocument.Unit, config, "reader", null, (_, _) => { }, CancellationToken.None).Result;
-        var directory = app.Directory;
-        service.SaveCodeFilesAsync(new FileSystemPath(directory), "reader", code.CodeFiles).Wait();
-        File.WriteAllText(Path.Combine(directory, "run.c"), """
-            #include <stdio.h>
-            #include "reader.h"
-            int main(void)
-            {
-                float output[2];
-                IMAI_init();
-                while (IMAI_compute(output) == IMAI_RET_SUCCESS)
-                    printf("%g %g\n", output[0], output[1]);
-                IMAI_finalize();
-                return 0;
-            }
-            """);
-        Assert.Equal("", Run("gcc", "-std=gnu99 -o run run.c reader.c", directory));
-        return Run(Path.Combine(directory, "run"), "", directory);
+        app.Send(new Message.PreProcessData());
+        app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+        Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
+        return app.ServerLines;
     }
 
     [Fact]

@@ -1,4 +1,8 @@
+using System.Diagnostics;
+using Drarelix.Viper.Api;
 using Drarelix.Viper.Core;
+using Drarelix.Viper.Model;
+using Drarelix.Viper.Services.Shell.Interop;
 using NAudio.Wave;
 
 namespace ViperServices.Tests;
@@ -31,8 +35,81 @@ public class InteropUnitTests
         app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
 
         Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
-        // The server's lines, after the linker's notes on the nodes.
-        var lines = app.Events.OfType<Event.WriteToOutputWindowRequested>().Where(e => !e.IsError).Select(e => e.Message);
-        Assert.Equal(["0 1", "-1 0.5"], lines.Where(l => !string.IsNullOrEmpty(l) && !l.StartsWith("Node ")));
+        Assert.Equal(["0 1", "-1 0.5"], app.ServerLines);
     }
+
+    [Fact]
+    public async Task ASourceToTrackGraphLinksAndItsRunnerStreamsAWholeCsvThroughThePipe()
+    {
+        using var app = TrackGraph().Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts[new LinkedNodePath(new UnitId("Demo.Main"), null)].Errors.Entities);
+
+        app.Send(new Message.ExecuteGraph());
+        // What 058's LocalSession does: it runs the server, then the interops connect to its pipes.
+        var session = OpenedSession(app);
+        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
+        Assert.Equal(new[] { 1, 2, 3, 4.5f, 5, 6 }, await TrackValues(session));
+    }
+
+    private static ViperSessionInfo OpenedSession(GraphApp app)
+    {
+        app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
+        Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
+        return Assert.Single(app.State.Documents.Entities.Values.OfType<Document.ViperSession>()).SessionInfo;
+    }
+
+    /// <summary>Starts the interops of a session, and returns what its track read to the end.</summary>
+    private static async Task<float[]> TrackValues(ViperSessionInfo session)
+    {
+        await using var interops = new InteropInstanceManager(session.GraphExecutionContext.Interops, Path.GetTempPath(), null);
+        await interops.InitializeAsync();
+        await interops.StartAsync(CancellationToken.None);
+        return TrackStandIn.Values;
+    }
+
+    /// <summary>CSV reader -> 010's data track, whose interop is <see cref="TrackStandIn"/>.</summary>
+    private static GraphApp TrackGraph()
+    {
+        var app = new GraphApp();
+        File.WriteAllText(Path.Combine(app.Directory, "track.csv"), "Time (seconds),x,y\n0,1,2\n0.01,3,4.5\n0.02,5,6\n");
+        Directory.CreateDirectory(Path.Combine(app.Directory, "Track"));
+        File.WriteAllText(Path.Combine(app.Directory, "Track", "DataTrack.imunit"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Track", "DataTrack.imunit"))
+            .Replace("""assembly="MiveLia.Modules.DataTrack.Unit" class="MiveLia.Modules.DataTrack.Unit.DataTrack" """, """assembly="ViperServices.Tests" class="ViperServices.Tests.TrackStandIn" """));
+        File.WriteAllText(app.MainUnitFile.Path, """
+            <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
+              <UnitNode id="node_1" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">track.csv</StringArgument></UnitNode>
+              <UnitNode id="node_2" x="400" y="0" enabled="true" unit="MiveLia.Modules.DataTrack" />
+            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="data" /></Connection></Connections></Compound></Drarelix>
+            """);
+        return app;
+    }
+}
+
+/// <summary>
+/// Stands in for the interop class of 010's data track (a WPF class): reads the track's pipe to its
+/// end and keeps the floats.
+/// </summary>
+public sealed class TrackStandIn : IInterop
+{
+    private Stream _pipe;
+
+    public static float[] Values { get; private set; }
+
+    public Task InitializeAsync(IInteropContext context)
+    {
+        _pipe = (Stream)context.RawArgs["pipe"];
+        return Task.CompletedTask;
+    }
+
+    public Task StartAsync(CancellationToken cancellationToken) => Task.Run(() =>
+    {
+        using var data = new MemoryStream();
+        _pipe.CopyTo(data);
+        Values = new float[data.Length / 4];
+        Buffer.BlockCopy(data.ToArray(), 0, Values, 0, data.ToArray().Length);
+    });
+
+    public Task StopWriteAsync() => Task.CompletedTask;
+
+    public ValueTask DisposeAsync() => ValueTask.CompletedTask;
 }

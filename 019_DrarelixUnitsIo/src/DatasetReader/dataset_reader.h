@@ -40,3 +40,13 @@ static inline int dataset_reader_read(int8_t* restrict handle, float* restrict o
 	return 0;
 }
 #pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "dataset_reader_status"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "../CsvFileReader/csv_file_reader.h:csv_file_reader_status"
+static inline int dataset_reader_status(int8_t* restrict handle)
+{
+	// Stream end once no file is left in the list and the open one is read to its end.
+	const char* files = *(const char**)(handle + sizeof(FILE*));
+	return *files != '\0' || (*(FILE**)handle != NULL && csv_file_reader_status(handle) == 0) ? 0 : -3;
+}
+#pragma DRARELIX_FRAGMENT_END
