@@ -45,7 +45,7 @@ public static class RemoteDeploymentEffects
         return context.ExecuteWithCancellationAsync(
             taskId,
             (service, token) =>
-                service.DeployAndRunRemoteServerAsync(codeFiles, host, user, location, commandLine, token),
+                service.DeployAndRunRemoteServerAsync(codeFiles, host, location, user, commandLine, token),
             null,
             () => new Message.OnDeployAndRunRemoteServerSucceeded(taskId),
             exception => new Message.OnDeployAndRunRemoteServerFailed(taskId, exception),
