@@ -51,6 +51,22 @@ public class InteropUnitTests
         Assert.Equal(new[] { 1, 2, 3, 4.5f, 5, 6 }, await TrackValues(session));
     }
 
+    [Fact]
+    public async Task TheRemoteServerOfASourceToTrackGraphIsMadeWithItsMakefileAndTalksTcp()
+    {
+        using var app = TrackGraph().Open();
+
+        // The remote host setting points at this machine: the deploy command unpacks the zip here,
+        // and its Makefile builds and runs the server in the background.
+        app.Send(new Message.ExecuteGraphRemote(),
+            new Message.SetLocationInExecuteRemoteDialog(Path.Combine(app.Directory, "remote")),
+            new Message.SetCommandLineInExecuteRemoteDialog("python3 -m zipfile -e server.zip {Location} && cd {Location} && (timeout 60 make > make.log 2>&1 &)"),
+            new Message.StartInExecuteRemoteDialog());
+        // What 058's RemoteSession does: the interops connect to the server's ports.
+        Assert.Equal(new[] { 1, 2, 3, 4.5f, 5, 6 }, await TrackValues(OpenedSession(app)));
+        Assert.True(File.Exists(Path.Combine(app.Directory, "remote", "server")));
+    }
+
     private static ViperSessionInfo OpenedSession(GraphApp app)
     {
         app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());

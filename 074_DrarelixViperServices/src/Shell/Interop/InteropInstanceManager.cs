@@ -40,9 +40,9 @@ public sealed class InteropInstanceManager : IAsyncDisposable
             var streams = new List<IpcStream>();
             foreach (var endpoint in unitInterop.IpcEndpointConfigs)
             {
-                IpcStream stream = endpoint.IpcConfig is IpcConfig.NamedPipes
-                    ? new NamedPipeStream(endpoint.Key.ToString(), endpoint.IsWritable)
-                    : throw new NotSupportedException($"IPC endpoint {endpoint.ParameterName}: only named pipes are served here.");
+                IpcStream stream = endpoint.IpcConfig is IpcConfig.Network(var host, var firstPort)
+                    ? new TcpStream(host, firstPort + endpoint.EndpointIndex)
+                    : new NamedPipeStream(endpoint.Key.ToString(), endpoint.IsWritable);
                 streams.Add(stream);
                 args[endpoint.ParameterName] = stream;
             }
