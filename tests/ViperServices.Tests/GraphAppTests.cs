@@ -5,6 +5,7 @@ using Drarelix.Viper.Core;
 using Drarelix.Viper.Infrastructure.FileSystem;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Services.Shell;
+using Natrix.Tests;
 using Units.Tests;
 
 namespace ViperServices.Tests;
@@ -193,6 +194,54 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void AKerasModelWithConvolutionNormalizationPoolingAndLstmComputesInTheGeneratedCode()
+    {
+        float[] kernel = KerasH5.Values(24, 1), bias = KerasH5.Values(4, 2), gamma = KerasH5.Values(4, 3), beta = KerasH5.Values(4, 4), mean = KerasH5.Values(4, 5);
+        float[] variance = KerasH5.Values(4, 6).Select(x => x + 1).ToArray(), lstm = KerasH5.Values(48, 7), recurrent = KerasH5.Values(36, 8), lstmBias = KerasH5.Values(12, 9);
+        using var app = new GraphApp();
+        KerasH5.Write(Path.Combine(app.Directory, "model.h5"),
+            KerasH5.ModelConfig(false,
+                ("InputLayer", "input_1", "\"batch_input_shape\": [null, 10, 2]"),
+                ("Conv1D", "conv1d", "\"filters\": 4, \"kernel_size\": [3], \"strides\": [1], \"padding\": \"valid\", \"dilation_rate\": [1], \"activation\": \"relu\""),
+                ("BatchNormalization", "batch_normalization", "\"axis\": -1, \"epsilon\": 0.001"),
+                ("MaxPooling1D", "max_pooling1d", "\"pool_size\": [2], \"strides\": [2], \"padding\": \"valid\""),
+                ("LSTM", "lstm", "\"units\": 3, \"activation\": \"tanh\", \"recurrent_activation\": \"sigmoid\", \"return_sequences\": false")),
+            null,
+            ("conv1d", "kernel", [3, 2, 4], kernel), ("conv1d", "bias", [4], bias),
+            ("batch_normalization", "gamma", [4], gamma), ("batch_normalization", "beta", [4], beta),
+            ("batch_normalization", "moving_mean", [4], mean), ("batch_normalization", "moving_variance", [4], variance),
+            ("lstm", "kernel", [4, 12], lstm), ("lstm", "recurrent_kernel", [3, 12], recurrent), ("lstm", "bias", [12], lstmBias));
+        // The model node as the .h5 file dropped on the graph gives it, between the API input and output.
+        File.WriteAllText(app.MainUnitFile.Path, """
+            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
+            <Drarelix version="2.0.0.0">
+              <Compound unit="Demo.Main">
+                <Nodes>
+                  <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[10,2]" frequency="100" description="Input" /></ApiInputNode>
+                  <DotNetNode id="model" x="200" y="0" enabled="true">
+                    <Interop assembly="Drarelix.Units.KerasModel" class="Drarelix.Units.KerasModel.KerasModel" method="LoadNetwork" />
+                    <Input param="File" type="FileReference"><StringArgument>model.h5</StringArgument></Input>
+                    <Input param="input" type="Tensor" />
+                    <Output param="output" type="Tensor" />
+                  </DotNetNode>
+                  <ApiOutputNode id="out" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+                </Nodes>
+                <Connections>
+                  <Connection><Source node="in" param="value" /><Target node="model" param="input" /></Connection>
+                  <Connection><Source node="model" param="output" /><Target node="out" param="value" /></Connection>
+                </Connections>
+              </Compound>
+            </Drarelix>
+            """);
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+
+        var input = KerasH5.Values(20, 10);
+        var x = KerasReference.BatchNormalization(KerasReference.Relu(KerasReference.Conv2D(input, 10, 1, kernel, 3, 1, bias)), gamma, beta, mean, variance);
+        AssertClose(KerasReference.Recurrent(KerasReference.Pool(x, 8, 1, 2, 1, Enumerable.Max), 4, lstm, recurrent, lstmBias, 3, false), GenerateCompileAndRun(app, input, 3));
+    }
+
+    [Fact]
     public void RemoteServerIsSavedAsAZipWithItsMakefile()
     {
         using var app = new GraphApp().Open();
@@ -286,6 +335,9 @@ public class GraphAppTests
         Assert.Equal("", Run("gcc", $"-std=gnu99 -o run run.c {save.OutputFileName}.c -lm", directory));
         return Run(Path.Combine(directory, "run"), "", directory);
     }
+
+    private static void AssertClose(float[] expected, string output) =>
+        Assert.Equal(expected, output.Split(' ').Select(float.Parse), (a, b) => Math.Abs(a - b) < 1e-4);
 
     private static string Run(string file, string arguments, string directory)
     {
