@@ -242,6 +242,36 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void AnOldGraphWithHannAndRealFftComputesInTheGeneratedCode()
+    {
+        using var app = new GraphApp();
+        File.WriteAllText(app.MainUnitFile.Path, """
+            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
+            <Drarelix version="2.0.0.0">
+              <Compound unit="Demo.Main">
+                <Nodes>
+                  <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[4]" frequency="100" description="Input" /></ApiInputNode>
+                  <UnitNode id="hann" x="200" y="0" enabled="true" unit="Core.Math.Hann"><BooleanArgument param="sym">false</BooleanArgument></UnitNode>
+                  <UnitNode id="fft" x="400" y="0" enabled="true" unit="Core.Math.Fft.RealFft" />
+                  <ApiOutputNode id="out" x="600" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+                </Nodes>
+                <Connections>
+                  <Connection><Source node="in" param="value" /><Target node="hann" param="input" /></Connection>
+                  <Connection><Source node="hann" param="output" /><Target node="fft" param="input" /></Connection>
+                  <Connection><Source node="fft" param="output" /><Target node="out" param="value" /></Connection>
+                </Connections>
+              </Compound>
+            </Drarelix>
+            """);
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+
+        // A periodic Hann window of 4 is (0, 0.5, 1, 0.5): (0, 1, 3, 2), whose DFT at 0, 1 and 2 is
+        // 6, -3 + i and 0.
+        AssertClose([6, 0, -3, 1, 0, 0], GenerateCompileAndRun(app, [1, 2, 3, 4], 6));
+    }
+
+    [Fact]
     public void RemoteServerIsSavedAsAZipWithItsMakefile()
     {
         using var app = new GraphApp().Open();
