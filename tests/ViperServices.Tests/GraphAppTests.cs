@@ -123,28 +123,38 @@ public class GraphAppTests
             </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="value" /></Connection></Connections></Compound></Drarelix>
             """);
         app.Open();
-
-        // The code generation dialog would put an API input in place of the reader (a graph without
-        // one gets its input node replaced), so its service is called as its task calls it.
-        var service = new CodeGenerationService(new DiskFileSystem(), null, _ => default);
-        var config = new CodeGenerationConfig.Api(CodeGenerationTargetPlatform.GenericC99, false, "IMAI_", false, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, null, null, null);
-        var code = service.GenerateCodeAsync(app.Project, app.State.Hardware, app.MainDocument.Unit, config, "reader", null, (_, _) => { }, CancellationToken.None).Result;
-        var directory = app.Directory;
-        service.SaveCodeFilesAsync(new FileSystemPath(directory), "reader", code.CodeFiles).Wait();
-        File.WriteAllText(Path.Combine(directory, "run.c"), """
-            #include <stdio.h>
-            #include "reader.h"
-            int main(void)
-            {
+        return RunTheGeneratedApi(app, """
                 float output[2];
-                IMAI_init();
                 while (IMAI_compute(output) == IMAI_RET_SUCCESS)
                     printf("%g %g\n", output[0], output[1]);
+            """);
+    }
+
+    /// <summary>
+    /// Generates the graph's API files and runs them with a program that calls the given
+    /// statements between IMAI_init and IMAI_finalize. The code generation dialog would put an API
+    /// input in place of a reader (a graph without one gets its input node replaced), so its
+    /// service is called as its task calls it.
+    /// </summary>
+    private static string RunTheGeneratedApi(GraphApp app, string steps)
+    {
+        var service = new CodeGenerationService(new DiskFileSystem(), null, _ => default);
+        var config = new CodeGenerationConfig.Api(CodeGenerationTargetPlatform.GenericC99, false, "IMAI_", false, false, TfLiteApi.TensorFlowLiteMicro_BrirotraTinyCWrapper, true, null, null, null);
+        var code = service.GenerateCodeAsync(app.Project, app.State.Hardware, app.MainDocument.Unit, config, "graph", null, (_, _) => { }, CancellationToken.None).Result;
+        var directory = app.Directory;
+        service.SaveCodeFilesAsync(new FileSystemPath(directory), "graph", code.CodeFiles).Wait();
+        File.WriteAllText(Path.Combine(directory, "run.c"), $$"""
+            #include <stdio.h>
+            #include "graph.h"
+            int main(void)
+            {
+                IMAI_init();
+            {{steps}}
                 IMAI_finalize();
                 return 0;
             }
             """);
-        Assert.Equal("", Run("gcc", "-std=gnu99 -o run run.c reader.c", directory));
+        Assert.Equal("", Run("gcc", "-std=gnu99 -o run run.c graph.c -lm", directory));
         return Run(Path.Combine(directory, "run"), "", directory);
     }
 
@@ -269,6 +279,43 @@ public class GraphAppTests
         // A periodic Hann window of 4 is (0, 0.5, 1, 0.5): (0, 1, 3, 2), whose DFT at 0, 1 and 2 is
         // 6, -3 + i and 0.
         AssertClose([6, 0, -3, 1, 0, 0], GenerateCompileAndRun(app, [1, 2, 3, 4], 6));
+    }
+
+    [Fact]
+    public void TwoSourcesAtDifferentRatesMeetInOneUnitThroughTheTimeStampedQueues()
+    {
+        using var app = new GraphApp();
+        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n0,1\n0.01,2\n0.02,3\n0.03,4\n0.04,5\n0.05,6\n");
+        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n0,10\n0.01,20\n0.02,30\n0.03,40\n0.04,50\n0.05,60\n");
+        // a.csv gives a window of two rows every second step, b.csv a row every step.
+        File.WriteAllText(app.MainUnitFile.Path, """
+            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
+            <Drarelix version="2.0.0.0">
+              <Compound unit="Demo.Main">
+                <Nodes>
+                  <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
+                  <UnitNode id="window" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
+                  <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument></UnitNode>
+                  <UnitNode id="add" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Add" />
+                  <UnitNode id="print" x="600" y="0" enabled="true" unit="Demo.Print" />
+                </Nodes>
+                <Connections>
+                  <Connection><Source node="a" param="output" /><Target node="window" param="input" /></Connection>
+                  <Connection><Source node="window" param="output" /><Target node="add" param="a" /></Connection>
+                  <Connection><Source node="b" param="output" /><Target node="add" param="b" /></Connection>
+                  <Connection><Source node="add" param="output" /><Target node="print" param="input" /></Connection>
+                </Connections>
+              </Compound>
+            </Drarelix>
+            """);
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
+
+        // Each window meets the oldest row of b.csv still queued.
+        Assert.Equal("11 12\n23 24\n35 36\n", RunTheGeneratedApi(app, """
+                while (IMAI_compute() != IMAI_RET_STREAMEND)
+                    ;
+            """));
     }
 
     [Fact]

@@ -87,9 +87,9 @@ internal static class TimeDomainSynchronization
         var prepareCanDequeueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_dequeue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_dequeue",
             ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
             ("win_count", ParameterAttributes.Input, new Int32Constant(1)));
-        prepareCanDequeueStatement.Function.Attributes |= FunctionAttributes.None;
-        prepareCanDequeueStatement.ReturnBehaviour = CallReturnBehaviour.AlwaysReturn;
-        // Inserted first with Pass, so the dequeue scope passes when there is nothing to dequeue.
+        prepareCanDequeueStatement.Function.Attributes |= FunctionAttributes.CanFail;
+        prepareCanDequeueStatement.ReturnBehaviour = CallReturnBehaviour.ReturnEmpty;
+        // Inserted first, so the dequeue scope returns 0 when there is nothing to dequeue.
         scope.Function.Body.Insert(0, prepareCanDequeueStatement);
 
         return buffer;

@@ -254,11 +254,9 @@ internal static class BuildUnitNode
 			linkedScope.Function.CallFunction(context.Linker.UnitResolver, unit.NewDomain, parser, unit.Parameters, call =>
 			{
 				context.Linker.CallToNodeMap[call] = new(context, node);
-				// 067's functions carry no time-domain-sync flag, so no return is rewritten to a
-				// sampling break here.
-				if (false
-					&& call.ReturnBehaviour == CallReturnBehaviour.IgnoreReturn
-					&& !context.Linker.Options.EnableEnqueueDequeueApi)
+				// Without the enqueue/dequeue API the new domain runs in the loop forked above, which
+				// it leaves when it has no more data, so the statements after the loop still run.
+				if (!context.Linker.Options.EnableEnqueueDequeueApi)
 					call.ReturnBehaviour = CallReturnBehaviour.BreakEmpty;
 			});
 		}
