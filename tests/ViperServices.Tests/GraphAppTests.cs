@@ -170,33 +170,23 @@ public class GraphAppTests
     public void MathAndActivationUnitsComputeInTheGeneratedCode()
     {
         using var app = new GraphApp();
-        File.WriteAllText(app.MainUnitFile.Path, """
-            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
-            <Drarelix version="2.0.0.0">
-              <Compound unit="Demo.Main">
-                <Nodes>
-                  <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[2,3]" frequency="100" description="Input" /></ApiInputNode>
-                  <UnitNode id="clip" x="200" y="0" enabled="true" unit="Drarelix.Units.Math.Clip"><DoubleArgument param="min">0</DoubleArgument><DoubleArgument param="max">4</DoubleArgument></UnitNode>
-                  <UnitNode id="mul" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Mul" />
-                  <UnitNode id="sum" x="600" y="0" enabled="true" unit="Drarelix.Units.Math.Sum"><Int32Argument param="axis">0</Int32Argument></UnitNode>
-                  <UnitNode id="sub" x="800" y="0" enabled="true" unit="Drarelix.Units.Math.SubFromConstant"><DoubleArgument param="A">20</DoubleArgument></UnitNode>
-                  <UnitNode id="relu" x="1000" y="0" enabled="true" unit="Drarelix.Units.TensorFlow.Layers.Activation"><StringArgument param="activation">relu</StringArgument></UnitNode>
-                  <ApiOutputNode id="out" x="1200" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
-                </Nodes>
-                <Connections>
-                  <Connection><Source node="in" param="value" /><Target node="clip" param="input" /></Connection>
-                  <Connection><Source node="clip" param="output" /><Target node="mul" param="a" /></Connection>
-                  <Connection><Source node="in" param="value" /><Target node="mul" param="b" /></Connection>
-                  <Connection><Source node="mul" param="output" /><Target node="sum" param="input" /></Connection>
-                  <Connection><Source node="sum" param="output" /><Target node="sub" param="input" /></Connection>
-                  <Connection><Source node="sub" param="output" /><Target node="relu" param="input" /></Connection>
-                  <Connection><Source node="relu" param="output" /><Target node="out" param="value" /></Connection>
-                </Connections>
-              </Compound>
-            </Drarelix>
+        OpenGraph(app, """
+            <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[2,3]" frequency="100" description="Input" /></ApiInputNode>
+            <UnitNode id="clip" x="200" y="0" enabled="true" unit="Drarelix.Units.Math.Clip"><DoubleArgument param="min">0</DoubleArgument><DoubleArgument param="max">4</DoubleArgument></UnitNode>
+            <UnitNode id="mul" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Mul" />
+            <UnitNode id="sum" x="600" y="0" enabled="true" unit="Drarelix.Units.Math.Sum"><Int32Argument param="axis">0</Int32Argument></UnitNode>
+            <UnitNode id="sub" x="800" y="0" enabled="true" unit="Drarelix.Units.Math.SubFromConstant"><DoubleArgument param="A">20</DoubleArgument></UnitNode>
+            <UnitNode id="relu" x="1000" y="0" enabled="true" unit="Drarelix.Units.TensorFlow.Layers.Activation"><StringArgument param="activation">relu</StringArgument></UnitNode>
+            <ApiOutputNode id="out" x="1200" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+            """, """
+            <Connection><Source node="in" param="value" /><Target node="clip" param="input" /></Connection>
+            <Connection><Source node="clip" param="output" /><Target node="mul" param="a" /></Connection>
+            <Connection><Source node="in" param="value" /><Target node="mul" param="b" /></Connection>
+            <Connection><Source node="mul" param="output" /><Target node="sum" param="input" /></Connection>
+            <Connection><Source node="sum" param="output" /><Target node="sub" param="input" /></Connection>
+            <Connection><Source node="sub" param="output" /><Target node="relu" param="input" /></Connection>
+            <Connection><Source node="relu" param="output" /><Target node="out" param="value" /></Connection>
             """);
-        app.Open();
-        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
 
         // Rows (1, 2, 3) and (4, 5, 6), clipped to [0, 4], times themselves, summed per row, from
         // 20, then relu of 011.
@@ -222,29 +212,19 @@ public class GraphAppTests
             ("batch_normalization", "moving_mean", [4], mean), ("batch_normalization", "moving_variance", [4], variance),
             ("lstm", "kernel", [4, 12], lstm), ("lstm", "recurrent_kernel", [3, 12], recurrent), ("lstm", "bias", [12], lstmBias));
         // The model node as the .h5 file dropped on the graph gives it, between the API input and output.
-        File.WriteAllText(app.MainUnitFile.Path, """
-            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
-            <Drarelix version="2.0.0.0">
-              <Compound unit="Demo.Main">
-                <Nodes>
-                  <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[10,2]" frequency="100" description="Input" /></ApiInputNode>
-                  <DotNetNode id="model" x="200" y="0" enabled="true">
-                    <Interop assembly="Drarelix.Units.KerasModel" class="Drarelix.Units.KerasModel.KerasModel" method="LoadNetwork" />
-                    <Input param="File" type="FileReference"><StringArgument>model.h5</StringArgument></Input>
-                    <Input param="input" type="Tensor" />
-                    <Output param="output" type="Tensor" />
-                  </DotNetNode>
-                  <ApiOutputNode id="out" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
-                </Nodes>
-                <Connections>
-                  <Connection><Source node="in" param="value" /><Target node="model" param="input" /></Connection>
-                  <Connection><Source node="model" param="output" /><Target node="out" param="value" /></Connection>
-                </Connections>
-              </Compound>
-            </Drarelix>
+        OpenGraph(app, """
+            <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[10,2]" frequency="100" description="Input" /></ApiInputNode>
+            <DotNetNode id="model" x="200" y="0" enabled="true">
+              <Interop assembly="Drarelix.Units.KerasModel" class="Drarelix.Units.KerasModel.KerasModel" method="LoadNetwork" />
+              <Input param="File" type="FileReference"><StringArgument>model.h5</StringArgument></Input>
+              <Input param="input" type="Tensor" />
+              <Output param="output" type="Tensor" />
+            </DotNetNode>
+            <ApiOutputNode id="out" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+            """, """
+            <Connection><Source node="in" param="value" /><Target node="model" param="input" /></Connection>
+            <Connection><Source node="model" param="output" /><Target node="out" param="value" /></Connection>
             """);
-        app.Open();
-        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
 
         var input = KerasH5.Values(20, 10);
         var x = KerasReference.BatchNormalization(KerasReference.Relu(KerasReference.Conv2D(input, 10, 1, kernel, 3, 1, bias)), gamma, beta, mean, variance);
@@ -255,26 +235,16 @@ public class GraphAppTests
     public void AnOldGraphWithHannAndRealFftComputesInTheGeneratedCode()
     {
         using var app = new GraphApp();
-        File.WriteAllText(app.MainUnitFile.Path, """
-            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
-            <Drarelix version="2.0.0.0">
-              <Compound unit="Demo.Main">
-                <Nodes>
-                  <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[4]" frequency="100" description="Input" /></ApiInputNode>
-                  <UnitNode id="hann" x="200" y="0" enabled="true" unit="Core.Math.Hann"><BooleanArgument param="sym">false</BooleanArgument></UnitNode>
-                  <UnitNode id="fft" x="400" y="0" enabled="true" unit="Core.Math.Fft.RealFft" />
-                  <ApiOutputNode id="out" x="600" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
-                </Nodes>
-                <Connections>
-                  <Connection><Source node="in" param="value" /><Target node="hann" param="input" /></Connection>
-                  <Connection><Source node="hann" param="output" /><Target node="fft" param="input" /></Connection>
-                  <Connection><Source node="fft" param="output" /><Target node="out" param="value" /></Connection>
-                </Connections>
-              </Compound>
-            </Drarelix>
+        OpenGraph(app, """
+            <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[4]" frequency="100" description="Input" /></ApiInputNode>
+            <UnitNode id="hann" x="200" y="0" enabled="true" unit="Core.Math.Hann"><BooleanArgument param="sym">false</BooleanArgument></UnitNode>
+            <UnitNode id="fft" x="400" y="0" enabled="true" unit="Core.Math.Fft.RealFft" />
+            <ApiOutputNode id="out" x="600" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+            """, """
+            <Connection><Source node="in" param="value" /><Target node="hann" param="input" /></Connection>
+            <Connection><Source node="hann" param="output" /><Target node="fft" param="input" /></Connection>
+            <Connection><Source node="fft" param="output" /><Target node="out" param="value" /></Connection>
             """);
-        app.Open();
-        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
 
         // A periodic Hann window of 4 is (0, 0.5, 1, 0.5): (0, 1, 3, 2), whose DFT at 0, 1 and 2 is
         // 6, -3 + i and 0.
@@ -288,28 +258,18 @@ public class GraphAppTests
         File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n0,1\n0.01,2\n0.02,3\n0.03,4\n0.04,5\n0.05,6\n");
         File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n0,10\n0.01,20\n0.02,30\n0.03,40\n0.04,50\n0.05,60\n");
         // a.csv gives a window of two rows every second step, b.csv a row every step.
-        File.WriteAllText(app.MainUnitFile.Path, """
-            <?xml version="1.0" encoding="utf-8" standalone="yes"?>
-            <Drarelix version="2.0.0.0">
-              <Compound unit="Demo.Main">
-                <Nodes>
-                  <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
-                  <UnitNode id="window" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
-                  <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument></UnitNode>
-                  <UnitNode id="add" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Add" />
-                  <UnitNode id="print" x="600" y="0" enabled="true" unit="Demo.Print" />
-                </Nodes>
-                <Connections>
-                  <Connection><Source node="a" param="output" /><Target node="window" param="input" /></Connection>
-                  <Connection><Source node="window" param="output" /><Target node="add" param="a" /></Connection>
-                  <Connection><Source node="b" param="output" /><Target node="add" param="b" /></Connection>
-                  <Connection><Source node="add" param="output" /><Target node="print" param="input" /></Connection>
-                </Connections>
-              </Compound>
-            </Drarelix>
+        OpenGraph(app, """
+            <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
+            <UnitNode id="window" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
+            <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument></UnitNode>
+            <UnitNode id="add" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Add" />
+            <UnitNode id="print" x="600" y="0" enabled="true" unit="Demo.Print" />
+            """, """
+            <Connection><Source node="a" param="output" /><Target node="window" param="input" /></Connection>
+            <Connection><Source node="window" param="output" /><Target node="add" param="a" /></Connection>
+            <Connection><Source node="b" param="output" /><Target node="add" param="b" /></Connection>
+            <Connection><Source node="add" param="output" /><Target node="print" param="input" /></Connection>
             """);
-        app.Open();
-        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
 
         // Each window meets the oldest row of b.csv still queued.
         Assert.Equal("11 12\n23 24\n35 36\n", RunTheGeneratedApi(app, """
@@ -411,6 +371,21 @@ public class GraphAppTests
             """);
         Assert.Equal("", Run("gcc", $"-std=gnu99 -o run run.c {save.OutputFileName}.c -lm", directory));
         return Run(Path.Combine(directory, "run"), "", directory);
+    }
+
+    /// <summary>
+    /// Opens the demo project with a main unit of the given nodes and connections, and checks that
+    /// it links without errors.
+    /// </summary>
+    private static void OpenGraph(GraphApp app, string nodes, string connections)
+    {
+        File.WriteAllText(app.MainUnitFile.Path, $"""
+            <Drarelix version="2.0.0.0"><Compound unit="Demo.Main">
+            <Nodes>{nodes}</Nodes><Connections>{connections}</Connections>
+            </Compound></Drarelix>
+            """);
+        app.Open();
+        Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
     }
 
     private static void AssertClose(float[] expected, string output) =>
