@@ -36,9 +36,10 @@ static inline int csv_file_reader_read(int8_t* restrict handle, float* restrict 
 	double value;
 	for (int i = 0; i < time_columns + count; ++i)
 	{
-		// A value, then the comma or the end of the line.
+		// A value, then the comma or the end of the line. At the end of the file there is no
+		// more data (-1), and the status ends the stream.
 		if (fscanf(file, " %lf ,", &value) != 1)
-			return -3;
+			return feof(file) ? -1 : -2;
 		if (i >= time_columns)
 			output[i - time_columns] = (float)value;
 	}

@@ -27,8 +27,9 @@ static inline int dataset_reader_read(int8_t* restrict handle, float* restrict o
 		const char* end = strchr(files, ';');
 		if (end == NULL || end - files >= (long)sizeof path)
 		{
+			// With no file left there is no more data (-1), and the status ends the stream.
 			*(FILE**)handle = NULL;
-			return -3;
+			return end == NULL ? -1 : -2;
 		}
 		memcpy(path, files, end - files);
 		path[end - files] = '\0';

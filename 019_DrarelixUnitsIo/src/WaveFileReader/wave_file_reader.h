@@ -38,8 +38,9 @@ static inline int wave_file_reader_read(int8_t* restrict handle, float* restrict
 		return -2;
 	for (int i = 0; i < count; ++i)
 	{
+		// At the end of the file there is no more data (-1), and the status ends the stream.
 		if (fread(sample, is_float ? 4 : 2, 1, file) != 1)
-			return -3;
+			return feof(file) ? -1 : -2;
 		if (is_float)
 			memcpy(&output[i], sample, 4);
 		else
