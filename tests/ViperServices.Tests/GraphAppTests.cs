@@ -114,13 +114,10 @@ public class GraphAppTests
     {
         using var app = new GraphApp();
         writeFile(Path.Combine(app.Directory, fileName));
-        File.WriteAllText(app.MainUnitFile.Path, $$"""
-            <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
-              <UnitNode id="node_1" x="0" y="0" enabled="true" unit="{{unitId}}"><StringArgument param="file_path">{{fileName}}</StringArgument></UnitNode>
-              <UnitNode id="node_2" x="400" y="0" enabled="true" unit="Demo.Print" />
-            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="input" /></Connection></Connections></Compound></Drarelix>
-            """);
-        app.Open();
+        OpenGraph(app, $$"""
+            <UnitNode id="node_1" x="0" y="0" enabled="true" unit="{{unitId}}"><StringArgument param="file_path">{{fileName}}</StringArgument></UnitNode>
+            <UnitNode id="node_2" x="400" y="0" enabled="true" unit="Demo.Print" />
+            """, """<Connection><Source node="node_1" param="output" /><Target node="node_2" param="input" /></Connection>""");
 
         app.Send(new Message.PreProcessData());
         app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
