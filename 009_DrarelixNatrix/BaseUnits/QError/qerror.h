@@ -61,3 +61,12 @@ static void qerror_update_q16(const int16_t *input, const float *expected, int c
         qerror_add(key, fabs((input[i] - input_offset) * input_scale - expected[i]));
 }
 #pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "qerror_update_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "qerror_table"
+static void qerror_update_q8(const int8_t *input, const float *expected, int count, int key, float input_scale, float input_offset)
+{
+    for (int i = 0; i < count; i++)
+        qerror_add(key, fabs((input[i] - input_offset) * input_scale - expected[i]));
+}
+#pragma DRARELIX_FRAGMENT_END
