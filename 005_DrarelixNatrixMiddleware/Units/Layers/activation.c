@@ -52,6 +52,29 @@ static void activation_q16(const int16_t *input, int16_t *output, int count, int
 }
 #pragma DRARELIX_FRAGMENT_END
 
+#pragma DRARELIX_FRAGMENT_BEGIN "activation_dq8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "activation_f32"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "/BaseUnits/Quantize/quantize.c:dequantize_q8"
+static void activation_dq8(const int8_t *input, float *output, int count, int kind, float input_scale, float input_offset)
+{
+    dequantize_q8(input, output, count, input_scale, input_offset);
+    activation_f32(output, output, count, kind);
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "activation_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "activation_dq8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "/Units/Math/math.c:q8_saturate"
+static void activation_q8(const int8_t *input, int8_t *output, int count, int kind,
+                          float input_scale, float input_offset, float output_scale, float output_offset)
+{
+    float values[count];
+    activation_dq8(input, values, count, kind, input_scale, input_offset);
+    for (int i = 0; i < count; i++)
+        output[i] = q8_saturate(values[i] / output_scale + output_offset);
+}
+#pragma DRARELIX_FRAGMENT_END
+
 #pragma DRARELIX_FRAGMENT_BEGIN "leaky_relu_f32"
 static void leaky_relu_f32(const float *input, float *output, int count, float alpha)
 {

@@ -30,6 +30,20 @@ static void global_average_pool1d_q16(const int16_t *input, int16_t *output, int
 }
 #pragma DRARELIX_FRAGMENT_END
 
+#pragma DRARELIX_FRAGMENT_BEGIN "global_average_pool1d_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "/Units/Math/math.c:q8_saturate"
+static void global_average_pool1d_q8(const int8_t *input, int8_t *output, int rows, int channels,
+                                     float input_scale, float input_offset, float output_scale, float output_offset)
+{
+    for (int c = 0; c < channels; c++) {
+        float sum = 0;
+        for (int r = 0; r < rows; r++)
+            sum += input[r * channels + c] - input_offset;
+        output[c] = q8_saturate(sum / rows * input_scale / output_scale + output_offset);
+    }
+}
+#pragma DRARELIX_FRAGMENT_END
+
 #pragma DRARELIX_FRAGMENT_BEGIN "max_pool1d_f32"
 /* Output row r holds, per channel, the largest of the pool_size input rows from r * strides on. */
 static void max_pool1d_f32(const float *input, float *output, int n_output_rows, int channels, int pool_size, int strides)
@@ -60,6 +74,24 @@ static void max_pool1d_q16(const int16_t *input, int16_t *output, int n_output_r
                 max = x > max ? x : max;
             }
             output[r * channels + c] = q16_saturate((max - input_offset) * input_scale / output_scale + output_offset);
+        }
+    }
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "max_pool1d_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "/Units/Math/math.c:q8_saturate"
+static void max_pool1d_q8(const int8_t *input, int8_t *output, int n_output_rows, int channels, int pool_size, int strides,
+                          float input_scale, float input_offset, float output_scale, float output_offset)
+{
+    for (int r = 0; r < n_output_rows; r++) {
+        for (int c = 0; c < channels; c++) {
+            int8_t max = input[r * strides * channels + c];
+            for (int t = 1; t < pool_size; t++) {
+                int8_t x = input[(r * strides + t) * channels + c];
+                max = x > max ? x : max;
+            }
+            output[r * channels + c] = q8_saturate((max - input_offset) * input_scale / output_scale + output_offset);
         }
     }
 }

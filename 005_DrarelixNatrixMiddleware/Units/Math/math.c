@@ -11,6 +11,14 @@ static int16_t q16_saturate(float value)
 }
 #pragma DRARELIX_FRAGMENT_END
 
+#pragma DRARELIX_FRAGMENT_BEGIN "q8_saturate"
+static int8_t q8_saturate(float value)
+{
+    long q = lroundf(value);
+    return (int8_t)(q > 127 ? 127 : (q < -128 ? -128 : q));
+}
+#pragma DRARELIX_FRAGMENT_END
+
 #pragma DRARELIX_FRAGMENT_BEGIN "dot_t_f32"
 /* output[i][j] = sum over t of a[j][t] * b[i][t]; a is m x k, b is n x k. */
 static void dot_t_f32(const float *a, const float *b, float *output, int m, int k, int n)
@@ -43,6 +51,22 @@ static void dot_t_q16(const int16_t *a, const int16_t *b, int16_t *output, int m
 }
 #pragma DRARELIX_FRAGMENT_END
 
+#pragma DRARELIX_FRAGMENT_BEGIN "dot_t_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "q8_saturate"
+static void dot_t_q8(const int8_t *a, const int8_t *b, int8_t *output, int m, int k, int n,
+                     float mult, float a_offset, float b_offset, float output_offset)
+{
+    for (int i = 0; i < n; i++) {
+        for (int j = 0; j < m; j++) {
+            float sum = 0;
+            for (int t = 0; t < k; t++)
+                sum += (a[j * k + t] - a_offset) * (b[i * k + t] - b_offset);
+            output[i * m + j] = q8_saturate(sum * mult + output_offset);
+        }
+    }
+}
+#pragma DRARELIX_FRAGMENT_END
+
 #pragma DRARELIX_FRAGMENT_BEGIN "add_f32"
 /* b repeats over a when it holds fewer values, e.g. a bias added to every row. */
 static void add_f32(const float *a, const float *b, float *output, int count, int b_count)
@@ -64,6 +88,18 @@ static void add_q16(const int16_t *a, const int16_t *b, int16_t *output, int cou
 }
 #pragma DRARELIX_FRAGMENT_END
 
+#pragma DRARELIX_FRAGMENT_BEGIN "add_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "q8_saturate"
+static void add_q8(const int8_t *a, const int8_t *b, int8_t *output, int count, int b_count,
+                   float a_scale, float a_offset, float b_scale, float b_offset, float output_scale, float output_offset)
+{
+    for (int i = 0; i < count; i++) {
+        float value = (a[i] - a_offset) * a_scale + (b[i % b_count] - b_offset) * b_scale;
+        output[i] = q8_saturate(value / output_scale + output_offset);
+    }
+}
+#pragma DRARELIX_FRAGMENT_END
+
 #pragma DRARELIX_FRAGMENT_BEGIN "mul_f32"
 /* b repeats over a when it holds fewer values, e.g. a per-channel scale applied to every row. */
 static void mul_f32(const float *a, const float *b, float *output, int count, int b_count)
@@ -81,6 +117,16 @@ static void mul_q16(const int16_t *a, const int16_t *b, int16_t *output, int cou
 {
     for (int i = 0; i < count; i++)
         output[i] = q16_saturate((a[i] - a_offset) * (b[i % b_count] - b_offset) * mult + output_offset);
+}
+#pragma DRARELIX_FRAGMENT_END
+
+#pragma DRARELIX_FRAGMENT_BEGIN "mul_q8"
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "q8_saturate"
+static void mul_q8(const int8_t *a, const int8_t *b, int8_t *output, int count, int b_count,
+                   float mult, float a_offset, float b_offset, float output_offset)
+{
+    for (int i = 0; i < count; i++)
+        output[i] = q8_saturate((a[i] - a_offset) * (b[i % b_count] - b_offset) * mult + output_offset);
 }
 #pragma DRARELIX_FRAGMENT_END
 
