@@ -42,8 +42,11 @@ public sealed class CommandLineTests : IDisposable
         Assert.Equal(new[] { 0.1, 0.8, 2.3 }, values, (a, b) => Math.Abs(a - b) < 0.01);
     }
 
-    [Fact]
-    public void QuantizesFunctionalConv1DClassifierWithNormalizationPoolingAndFlatten()
+    [Theory]
+    [InlineData(16, false)]
+    [InlineData(8, false)]
+    [InlineData(8, true)]
+    public void QuantizesFunctionalConv1DClassifierWithNormalizationPoolingAndFlatten(int bits, bool hybrid)
     {
         float[] kernel = KerasH5.Values(24, 1), bias = KerasH5.Values(4, 2), gamma = KerasH5.Values(4, 3), beta = KerasH5.Values(4, 4);
         float[] mean = KerasH5.Values(4, 5), variance = KerasH5.Values(4, 6).Select(x => x + 1).ToArray(), dense = KerasH5.Values(48, 7), denseBias = KerasH5.Values(3, 8);
@@ -67,10 +70,14 @@ public sealed class CommandLineTests : IDisposable
 
         Assert.Equal(0, Run("-cs", "-oc", "stats.c", "-oh", "stats.h", "classifier.h5").code);
         AssertClose(expected, CompileAndRun("stats", string.Join(",", input), "--output-bounds", "model.b"), 1e-5);
-        var (code, output) = Run("-q", "model.b", "-oc", "classifier.c", "-oh", "classifier.h", "classifier.h5");
+        // Rows of name, min, max, bits and saturated give the width.
+        var bounds = Path.Combine(_dir, "model.b");
+        File.WriteAllLines(bounds, File.ReadAllLines(bounds).Select(x => x.StartsWith('#') ? x + ",bits,saturated" : $"{x},{bits},True"));
+        var (code, output) = Run([.. hybrid ? ["--hybrid"] : Array.Empty<string>(), "-q", "model.b", "-oc", "classifier.c", "-oh", "classifier.h", "classifier.h5"]);
 
         Assert.True(code == 0, output);
-        AssertClose(expected, CompileAndRun("classifier", string.Join(",", input)), 0.01);
+        // Within one step of the softmax's [0, 1] at that width.
+        AssertClose(expected, CompileAndRun("classifier", string.Join(",", input)), 1.0 / ((1 << bits) - 1));
     }
 
     [Fact]
