@@ -222,13 +222,14 @@ public class GraphAppTests
     public void TwoSourcesAtDifferentRatesMeetInOneUnitThroughTheTimeStampedQueues()
     {
         using var app = new GraphApp();
-        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n0,1\n0.01,2\n0.02,3\n0.03,4\n0.04,5\n0.05,6\n");
-        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n0,10\n0.01,20\n0.02,30\n0.03,40\n0.04,50\n0.05,60\n");
-        // a.csv gives a window of two rows every second step, b.csv a row every step.
+        // 10 s of each: row i of a.csv (100 Hz) holds i, row i of b.csv (50 Hz) 1000 * i.
+        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 1000).Select(i => FormattableString.Invariant($"{i / 100.0},{i}\n"))));
+        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 500).Select(i => FormattableString.Invariant($"{i / 50.0},{1000 * i}\n"))));
+        // a.csv gives a window of two rows every second step (50 Hz), b.csv a row every step.
         OpenGraph(app, """
             <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
             <UnitNode id="window" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
-            <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument></UnitNode>
+            <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument><DoubleArgument param="frequency">50</DoubleArgument></UnitNode>
             <UnitNode id="add" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Add" />
             <UnitNode id="print" x="600" y="0" enabled="true" unit="Demo.Print" />
             """, """
@@ -238,10 +239,10 @@ public class GraphAppTests
             <Connection><Source node="add" param="output" /><Target node="print" param="input" /></Connection>
             """);
 
-        // Each window meets the oldest row of b.csv still queued.
+        // Window k (rows 2k and 2k + 1) meets row k of b.csv, and none is lost.
         app.Send(new Message.PreProcessData());
         app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
-        Assert.Equal(["11 12", "23 24", "35 36"], app.ServerLines);
+        Assert.Equal(Enumerable.Range(0, 500).Select(k => $"{1002 * k} {1002 * k + 1}"), app.ServerLines);
     }
 
     [Fact]

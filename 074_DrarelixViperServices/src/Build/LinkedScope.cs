@@ -20,6 +20,12 @@ public class LinkedScope
     public ITensor? Timestamps { get; set; }
 
     /// <summary>
+    /// The loop of the source whose steps this scope's statements run in (the first loop forked),
+    /// or null outside a loop.
+    /// </summary>
+    public LoopStatement? Step { get; private set; }
+
+    /// <summary>
     /// Without a body, a fresh enabled function named "compute" serves as input, output and current
     /// scope at once.
     /// </summary>
@@ -44,6 +50,7 @@ public class LinkedScope
         Function = other.Function;
         Input = other.Input;
         Output = other.Output;
+        Step = other.Step;
     }
 
     public LinkedScope ForkEnqueueDequeue()
@@ -127,6 +134,7 @@ public class LinkedScope
         LoopStatement loop = new(count);
         target.Body.Add(loop);
         copy.Function = loop;
+        copy.Step ??= loop;
 
         return copy;
     }

@@ -49,19 +49,20 @@ internal static class TimeDomainSynchronization
         var prepareCanEnqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_enqueue",
             ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
             ("win_count", ParameterAttributes.Input, new Int32Constant(1)));
-        prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.None;
-        prepareCanEnqueueStatement.ReturnBehaviour = CallReturnBehaviour.ReturnError;
-        // Placed first so the producer fails with an error before doing work when the queue has no
-        // room for one element.
-        connectionScope.Function.Body.Insert(0, prepareCanEnqueueStatement);
+        prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.CanFail;
+        prepareCanEnqueueStatement.ReturnBehaviour = connectionScope.Step is null ? CallReturnBehaviour.ReturnError : CallReturnBehaviour.BreakError;
+        // Placed first in the step of the producer's source, so a full queue stops that step before
+        // it reads; the other sources then run and the consumer drains the queue. A producer outside
+        // a loop fails with an error before doing work.
+        (connectionScope.Step ?? connectionScope.Function).Body.Insert(0, prepareCanEnqueueStatement);
 
         var enqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_enqueue",
             ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
             ("data", ParameterAttributes.Input, connectionTensor),
             ("time", ParameterAttributes.Input, (IExpression?)connectionScope.Timestamps ?? new NullConstant()),
             ("time_count", ParameterAttributes.Input, new Int32Constant(connectionScope.Timestamps?.Shape.Flat ?? 0)));
-        enqueueStatement.Function.Attributes |= FunctionAttributes.None;
-        enqueueStatement.ReturnBehaviour = CallReturnBehaviour.IgnoreReturn;
+        enqueueStatement.Function.Attributes |= FunctionAttributes.CanFail;
+        enqueueStatement.ReturnBehaviour = CallReturnBehaviour.ReturnError;
         connectionScope.Function.Body.Add(enqueueStatement);
         // After each enqueue the producer at once runs the dequeue scope, so consumers advance
         // when data arrives.
