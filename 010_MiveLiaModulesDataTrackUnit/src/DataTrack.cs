@@ -133,7 +133,7 @@ public class ViperFrequencyDataRepository : VirtualRepositoryBase<float[]>, IFre
     public override void AddData(float[] dataBuf, float[]? timeBuf)
     {
         AddDataInternally(dataBuf);
-        if (timeBuf != null && _detectedOffset == null)
+        if (timeBuf is { Length: > 0 } && _detectedOffset == null)
             _detectedOffset = TimeSpan.FromSeconds((timeBuf.Max() - timeBuf.Min()) / 2); // Assume single TimeCode per package
     }
 
