@@ -48,7 +48,7 @@ public class InteropUnitTests
         // What 058's LocalSession does: it runs the server, then the interops connect to its pipes.
         var session = OpenedSession(app);
         using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
-        Assert.Equal(new[] { 1, 2, 3, 4.5f, 5, 6 }, await TrackValues(session));
+        Assert.Equal(TrackPackets, await TrackValues(session));
     }
 
     [Fact]
@@ -63,7 +63,7 @@ public class InteropUnitTests
             new Message.SetCommandLineInExecuteRemoteDialog("python3 -m zipfile -e server.zip {Location} && cd {Location} && (timeout 60 make > make.log 2>&1 &)"),
             new Message.StartInExecuteRemoteDialog());
         // What 058's RemoteSession does: the interops connect to the server's ports.
-        Assert.Equal(new[] { 1, 2, 3, 4.5f, 5, 6 }, await TrackValues(OpenedSession(app)));
+        Assert.Equal(TrackPackets, await TrackValues(OpenedSession(app)));
         Assert.True(File.Exists(Path.Combine(app.Directory, "remote", "server")));
     }
 
@@ -83,11 +83,17 @@ public class InteropUnitTests
         return TrackStandIn.Values;
     }
 
+    /// <summary>
+    /// The packets of the track: each row's begin (its time column) and end (a period of the reader's
+    /// 100 rows a second later), then its values.
+    /// </summary>
+    private static readonly float[] TrackPackets = [1, 1.01f, 1, 2, 1.25f, 1.26f, 3, 4.5f, 1.5f, 1.51f, 5, 6];
+
     /// <summary>CSV reader -> 010's data track, whose interop is <see cref="TrackStandIn"/>.</summary>
     private static GraphApp TrackGraph()
     {
         var app = new GraphApp();
-        File.WriteAllText(Path.Combine(app.Directory, "track.csv"), "Time (seconds),x,y\n0,1,2\n0.01,3,4.5\n0.02,5,6\n");
+        File.WriteAllText(Path.Combine(app.Directory, "track.csv"), "Time (seconds),x,y\n1,1,2\n1.25,3,4.5\n1.5,5,6\n");
         Directory.CreateDirectory(Path.Combine(app.Directory, "Track"));
         File.WriteAllText(Path.Combine(app.Directory, "Track", "DataTrack.imunit"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Track", "DataTrack.imunit"))
             .Replace("""assembly="MiveLia.Modules.DataTrack.Unit" class="MiveLia.Modules.DataTrack.Unit.DataTrack" """, """assembly="ViperServices.Tests" class="ViperServices.Tests.TrackStandIn" """));

@@ -16,11 +16,11 @@ static inline void dataset_reader_init(int8_t* restrict handle, const char* file
 #pragma DRARELIX_FRAGMENT_DEPENDENCY "../CsvFileReader/csv_file_reader.h:csv_file_reader_init"
 #pragma DRARELIX_FRAGMENT_DEPENDENCY "../CsvFileReader/csv_file_reader.h:csv_file_reader_read"
 #pragma DRARELIX_FRAGMENT_DEPENDENCY "../CsvFileReader/csv_file_reader.h:csv_file_reader_close"
-static inline int dataset_reader_read(int8_t* restrict handle, float* restrict output, int count, int time_columns)
+static inline int dataset_reader_read(int8_t* restrict handle, float* restrict output, int count, int time_columns, int8_t* restrict frames, float* restrict time, double rate)
 {
 	// Reads a row of the open data file; at its end, opens the next file of the list.
 	char path[4096];
-	while (*(FILE**)handle == NULL || csv_file_reader_read(handle, output, count, time_columns) != 0)
+	while (*(FILE**)handle == NULL || csv_file_reader_read(handle, output, count, time_columns, frames, time, rate) != 0)
 	{
 		csv_file_reader_close(handle);
 		const char* files = *(const char**)(handle + sizeof(FILE*));

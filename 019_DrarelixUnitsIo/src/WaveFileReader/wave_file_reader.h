@@ -29,7 +29,8 @@ static inline void wave_file_reader_init(int8_t* restrict handle, const char* fi
 #pragma DRARELIX_FRAGMENT_END
 
 #pragma DRARELIX_FRAGMENT_BEGIN "wave_file_reader_read"
-static inline int wave_file_reader_read(int8_t* restrict handle, float* restrict output, int count)
+#pragma DRARELIX_FRAGMENT_DEPENDENCY "../CsvFileReader/csv_file_reader.h:frame_time"
+static inline int wave_file_reader_read(int8_t* restrict handle, float* restrict output, int count, int8_t* restrict frames, float* restrict time, double rate)
 {
 	FILE* file = *(FILE**)handle;
 	int is_float = *(uint16_t*)(handle + sizeof(FILE*)) == 3;
@@ -46,6 +47,7 @@ static inline int wave_file_reader_read(int8_t* restrict handle, float* restrict
 		else
 			output[i] = (int16_t)(sample[0] | sample[1] << 8) / 32768.0f;
 	}
+	frame_time(frames, time, rate);
 	return 0;
 }
 #pragma DRARELIX_FRAGMENT_END
