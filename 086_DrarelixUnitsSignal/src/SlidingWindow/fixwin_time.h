@@ -56,9 +56,9 @@ static int fixwin_time_can_enqueue(void *handle, int win_count)
 
 #pragma DRARELIX_FRAGMENT_BEGIN "fixwin_time_enqueue"
 #pragma DRARELIX_FRAGMENT_DEPENDENCY "fixwin_time_can_enqueue"
-/* Appends data with the last of its time_count time stamps (0 without any); returns 0, or -2 when
-   the queue is full. */
-static int fixwin_time_enqueue(void *handle, const void *data, const double *time, int time_count)
+/* Appends data with the last of its time_count time stamps (0 without any), Float32 as the sources
+   give them; returns 0, or -2 when the queue is full. */
+static int fixwin_time_enqueue(void *handle, const void *data, const float *time, int time_count)
 {
     fixwin_time_state *s = (fixwin_time_state *)handle;
     double stamp = time != NULL && time_count > 0 ? time[time_count - 1] : 0;
