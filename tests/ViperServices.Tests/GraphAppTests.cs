@@ -246,6 +246,41 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void ThreeSourcesMeetInAChainOfTwoUnits()
+    {
+        using var app = new GraphApp();
+        // 10 s of each: row i of a.csv (100 Hz) holds i, of b.csv (50 Hz) 1000 * i, of c.csv (200 Hz) i.
+        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 1000).Select(i => FormattableString.Invariant($"{i / 100.0},{i}\n"))));
+        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 500).Select(i => FormattableString.Invariant($"{i / 50.0},{1000 * i}\n"))));
+        File.WriteAllText(Path.Combine(app.Directory, "c.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 2000).Select(i => FormattableString.Invariant($"{i / 200.0},{i}\n"))));
+        // a's windows [2]/2 meet b's rows in add1, whose sums meet c's windows [2]/4 in add2: all at
+        // 50 Hz. c's loop comes first, so compute calls add2's scope before add1's, which calls it too.
+        OpenGraph(app, """
+            <UnitNode id="c" x="0" y="400" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">c.csv</StringArgument><DoubleArgument param="frequency">200</DoubleArgument></UnitNode>
+            <UnitNode id="window_c" x="200" y="400" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">4</Int32Argument></UnitNode>
+            <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
+            <UnitNode id="window_a" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
+            <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument><DoubleArgument param="frequency">50</DoubleArgument></UnitNode>
+            <UnitNode id="add1" x="400" y="0" enabled="true" unit="Drarelix.Units.Math.Add" />
+            <UnitNode id="add2" x="600" y="0" enabled="true" unit="Drarelix.Units.Math.Add" />
+            <UnitNode id="print" x="800" y="0" enabled="true" unit="Demo.Print" />
+            """, """
+            <Connection><Source node="a" param="output" /><Target node="window_a" param="input" /></Connection>
+            <Connection><Source node="window_a" param="output" /><Target node="add1" param="a" /></Connection>
+            <Connection><Source node="b" param="output" /><Target node="add1" param="b" /></Connection>
+            <Connection><Source node="c" param="output" /><Target node="window_c" param="input" /></Connection>
+            <Connection><Source node="add1" param="output" /><Target node="add2" param="a" /></Connection>
+            <Connection><Source node="window_c" param="output" /><Target node="add2" param="b" /></Connection>
+            <Connection><Source node="add2" param="output" /><Target node="print" param="input" /></Connection>
+            """);
+
+        // Sum k of add1 (1002 * k, 1002 * k + 1) meets window k of c.csv (rows 4k, 4k + 1).
+        app.Send(new Message.PreProcessData());
+        app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+        Assert.Equal(Enumerable.Range(0, 500).Select(k => $"{1006 * k} {1006 * k + 2}"), app.ServerLines);
+    }
+
+    [Fact]
     public void RemoteServerIsSavedAsAZipWithItsMakefile()
     {
         using var app = new GraphApp().Open();

@@ -72,14 +72,14 @@ public class ImpSelector
             } while (true);
         }
         _processed.Add(function.Name, function);
-        // Inserting at the front puts callees ahead of the functions that reached them, in reverse
-        // order of discovery.
-        _processedList.Insert(0, function);
         // The stack top is the function whose body is being walked; a called unit that can fail
         // marks that function as able to fail.
         _fnStack.Push(function);
         TraverseStatements(function.Body);
         _fnStack.Pop();
+        // Added once its body is walked, so every function comes after the functions it calls,
+        // also those that another caller reached first.
+        _processedList.Add(function);
     }
 
     private void TraverseStatements(IList<IStatement> statements)

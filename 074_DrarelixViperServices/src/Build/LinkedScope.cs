@@ -20,10 +20,10 @@ public class LinkedScope
     public ITensor? Timestamps { get; set; }
 
     /// <summary>
-    /// The loop of the source whose steps this scope's statements run in (the first loop forked),
-    /// or null outside a loop.
+    /// The loops of the sources whose steps this scope's statements run in: the first loop forked,
+    /// or for a meeting's scope those of the sources that feed it; empty outside a loop.
     /// </summary>
-    public LoopStatement? Step { get; private set; }
+    public List<LoopStatement> Steps { get; private set; } = [];
 
     /// <summary>
     /// Without a body, a fresh enabled function named "compute" serves as input, output and current
@@ -50,7 +50,7 @@ public class LinkedScope
         Function = other.Function;
         Input = other.Input;
         Output = other.Output;
-        Step = other.Step;
+        Steps = other.Steps;
     }
 
     public LinkedScope ForkEnqueueDequeue()
@@ -134,7 +134,8 @@ public class LinkedScope
         LoopStatement loop = new(count);
         target.Body.Add(loop);
         copy.Function = loop;
-        copy.Step ??= loop;
+        if (copy.Steps.Count == 0)
+            copy.Steps = [loop];
 
         return copy;
     }

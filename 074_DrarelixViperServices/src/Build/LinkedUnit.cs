@@ -130,7 +130,9 @@ public class LinkedUnit
     /// </summary>
     public bool BuildRecursive()
     {
-        Queue<Node> nodes = new(Unit.Nodes.Where(n => Linker.Options.NodeFilter(n)));
+        // In the graph's own order: the node dictionary enumerates in the order of the ids' hash
+        // codes, which differ from process to process, and the order of the sources' loops follows.
+        Queue<Node> nodes = new(Unit.Nodes.IdsAndTypes.Select(x => Unit.Nodes.Nodes[x.Id]).Where(n => Linker.Options.NodeFilter(n)));
         Queue<Node> deferred = [];
 
         while (true)

@@ -46,15 +46,21 @@ internal static class TimeDomainSynchronization
             ("window_count", ParameterAttributes.Input, new Int32Constant(maxQueueElements)));
         linker.Init.Body.Add(initStatement);
 
-        var prepareCanEnqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_enqueue",
-            ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
-            ("win_count", ParameterAttributes.Input, new Int32Constant(1)));
-        prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.CanFail;
-        prepareCanEnqueueStatement.ReturnBehaviour = connectionScope.Step is null ? CallReturnBehaviour.ReturnError : CallReturnBehaviour.BreakError;
-        // Placed first in the step of the producer's source, so a full queue stops that step before
-        // it reads; the other sources then run and the consumer drains the queue. A producer outside
-        // a loop fails with an error before doing work.
-        (connectionScope.Step ?? connectionScope.Function).Body.Insert(0, prepareCanEnqueueStatement);
+        // Placed first in the step of each source the producer runs in, so a full queue stops that
+        // step before it reads; the other sources then run and the consumer drains the queue. A
+        // producer outside a loop fails with an error before doing work.
+        foreach (var step in connectionScope.Steps.DefaultIfEmpty())
+        {
+            var prepareCanEnqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_enqueue",
+                ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
+                ("win_count", ParameterAttributes.Input, new Int32Constant(1)));
+            prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.CanFail;
+            prepareCanEnqueueStatement.ReturnBehaviour = step is null ? CallReturnBehaviour.ReturnError : CallReturnBehaviour.BreakError;
+            (step ?? connectionScope.Function).Body.Insert(0, prepareCanEnqueueStatement);
+        }
+        // The consumer's scope runs in the steps of all the sources that feed it, so a queue it
+        // produces into is checked at the start of each of them.
+        scope.Steps.AddRange(connectionScope.Steps.Except(scope.Steps));
 
         var enqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_enqueue",
             ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),
