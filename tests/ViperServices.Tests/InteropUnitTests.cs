@@ -52,6 +52,21 @@ public class InteropUnitTests
     }
 
     [Fact]
+    public async Task ATrackBehindAWindowGetsForEachWindowTheTimesOfTheRowThatCompletedIt()
+    {
+        using var app = TrackGraph("Time (seconds),x\n1,1\n1.25,2\n1.5,3\n1.75,4\n", """
+            <UnitNode id="between" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
+            """).Open();
+
+        app.Send(new Message.ExecuteGraph());
+        var session = OpenedSession(app);
+        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
+        // The window has no times of its own: each window (rows 2k and 2k + 1) keeps those of the
+        // row that completed it.
+        Assert.Equal(new[] { 1.25f, 1.26f, 1, 2, 1.75f, 1.76f, 3, 4 }, await TrackValues(session));
+    }
+
+    [Fact]
     public async Task TheRemoteServerOfASourceToTrackGraphIsMadeWithItsMakefileAndTalksTcp()
     {
         using var app = TrackGraph().Open();
@@ -89,19 +104,25 @@ public class InteropUnitTests
     /// </summary>
     private static readonly float[] TrackPackets = [1, 1.01f, 1, 2, 1.25f, 1.26f, 3, 4.5f, 1.5f, 1.51f, 5, 6];
 
-    /// <summary>CSV reader -> 010's data track, whose interop is <see cref="TrackStandIn"/>.</summary>
-    private static GraphApp TrackGraph()
+    /// <summary>
+    /// CSV reader -> 010's data track, whose interop is <see cref="TrackStandIn"/>; the node
+    /// <paramref name="between"/> (id "between", input "input", output "output"), if given, stands
+    /// between them.
+    /// </summary>
+    private static GraphApp TrackGraph(string csv = "Time (seconds),x,y\n1,1,2\n1.25,3,4.5\n1.5,5,6\n", string between = "")
     {
         var app = new GraphApp();
-        File.WriteAllText(Path.Combine(app.Directory, "track.csv"), "Time (seconds),x,y\n1,1,2\n1.25,3,4.5\n1.5,5,6\n");
+        File.WriteAllText(Path.Combine(app.Directory, "track.csv"), csv);
         Directory.CreateDirectory(Path.Combine(app.Directory, "Track"));
         File.WriteAllText(Path.Combine(app.Directory, "Track", "DataTrack.imunit"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Track", "DataTrack.imunit"))
             .Replace("""assembly="MiveLia.Modules.DataTrack.Unit" class="MiveLia.Modules.DataTrack.Unit.DataTrack" """, """assembly="ViperServices.Tests" class="ViperServices.Tests.TrackStandIn" """));
-        File.WriteAllText(app.MainUnitFile.Path, """
+        var feed = between == "" ? "node_1" : "between";
+        File.WriteAllText(app.MainUnitFile.Path, $"""
             <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
               <UnitNode id="node_1" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">track.csv</StringArgument></UnitNode>
+              {between}
               <UnitNode id="node_2" x="400" y="0" enabled="true" unit="MiveLia.Modules.DataTrack" />
-            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="data" /></Connection></Connections></Compound></Drarelix>
+            </Nodes><Connections>{(between == "" ? "" : """<Connection><Source node="node_1" param="output" /><Target node="between" param="input" /></Connection>""")}<Connection><Source node="{feed}" param="output" /><Target node="node_2" param="data" /></Connection></Connections></Compound></Drarelix>
             """);
         return app;
     }
