@@ -67,6 +67,32 @@ public class InteropUnitTests
         Assert.True(File.Exists(Path.Combine(app.Directory, "remote", "server")));
     }
 
+    [Fact]
+    public async Task AMeetingOfTwoSourcesGivesItsTrackEachPacketsFloat32Times()
+    {
+        using var app = TrackGraph("""
+            <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument><DoubleArgument param="frequency">10</DoubleArgument></UnitNode>
+            <UnitNode id="window" x="200" y="0" enabled="true" unit="Core.Queues.SlidingWindow"><ShapeArgument param="window_shape">[2]</ShapeArgument><Int32Argument param="stride">2</Int32Argument></UnitNode>
+            <UnitNode id="b" x="0" y="200" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">b.csv</StringArgument><DoubleArgument param="frequency">5</DoubleArgument></UnitNode>
+            <UnitNode id="node_1" x="200" y="100" enabled="true" unit="Drarelix.Units.Math.Add" />
+            """, """
+            <Connection><Source node="a" param="output" /><Target node="window" param="input" /></Connection>
+            <Connection><Source node="window" param="output" /><Target node="node_1" param="a" /></Connection>
+            <Connection><Source node="b" param="output" /><Target node="node_1" param="b" /></Connection>
+            """);
+        // 4 s of each, without time columns: row i of a.csv (10 Hz) holds i, row k of b.csv (5 Hz) 100 * k.
+        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "x\n" + string.Concat(Enumerable.Range(0, 40).Select(i => $"{i}\n")));
+        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "x\n" + string.Concat(Enumerable.Range(0, 20).Select(k => $"{100 * k}\n")));
+        app.Open();
+
+        app.Send(new Message.ExecuteGraph());
+        var session = OpenedSession(app);
+        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
+        // Window k (rows 2k and 2k + 1) meets row k of b.csv. Both end at (k + 1) / 5 s: the first and
+        // last of the frames' end stamps, the packet's (begin, end).
+        Assert.Equal(Enumerable.Range(0, 20).SelectMany(k => new[] { (float)((k + 1) / 5.0), (float)((k + 1) / 5.0), 102 * k, 102 * k + 1 }), await TrackValues(session));
+    }
+
     private static ViperSessionInfo OpenedSession(GraphApp app)
     {
         app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
@@ -89,19 +115,22 @@ public class InteropUnitTests
     /// </summary>
     private static readonly float[] TrackPackets = [1, 1.01f, 1, 2, 1.25f, 1.26f, 3, 4.5f, 1.5f, 1.51f, 5, 6];
 
-    /// <summary>CSV reader -> 010's data track, whose interop is <see cref="TrackStandIn"/>.</summary>
-    private static GraphApp TrackGraph()
+    /// <summary>
+    /// The given nodes (by default a CSV reader of track.csv) -> 010's data track, whose interop is
+    /// <see cref="TrackStandIn"/>, from node_1's output.
+    /// </summary>
+    private static GraphApp TrackGraph(string nodes = """<UnitNode id="node_1" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">track.csv</StringArgument></UnitNode>""", string connections = "")
     {
         var app = new GraphApp();
         File.WriteAllText(Path.Combine(app.Directory, "track.csv"), "Time (seconds),x,y\n1,1,2\n1.25,3,4.5\n1.5,5,6\n");
         Directory.CreateDirectory(Path.Combine(app.Directory, "Track"));
         File.WriteAllText(Path.Combine(app.Directory, "Track", "DataTrack.imunit"), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Track", "DataTrack.imunit"))
             .Replace("""assembly="MiveLia.Modules.DataTrack.Unit" class="MiveLia.Modules.DataTrack.Unit.DataTrack" """, """assembly="ViperServices.Tests" class="ViperServices.Tests.TrackStandIn" """));
-        File.WriteAllText(app.MainUnitFile.Path, """
+        File.WriteAllText(app.MainUnitFile.Path, $$"""
             <Drarelix version="2.0.0.0"><Compound unit="Demo.Main"><Nodes>
-              <UnitNode id="node_1" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">track.csv</StringArgument></UnitNode>
+              {{nodes}}
               <UnitNode id="node_2" x="400" y="0" enabled="true" unit="MiveLia.Modules.DataTrack" />
-            </Nodes><Connections><Connection><Source node="node_1" param="output" /><Target node="node_2" param="data" /></Connection></Connections></Compound></Drarelix>
+            </Nodes><Connections>{{connections}}<Connection><Source node="node_1" param="output" /><Target node="node_2" param="data" /></Connection></Connections></Compound></Drarelix>
             """);
         return app;
     }

@@ -50,6 +50,7 @@ public class LinkedScope
         Function = other.Function;
         Input = other.Input;
         Output = other.Output;
+        Timestamps = other.Timestamps;
         Step = other.Step;
     }
 

@@ -22,7 +22,7 @@ internal static class TimeDomainSynchronization
     {
         var scope = new LinkedScope(new StatementListFunction($"try_advance_scope"));
 
-        scope.Timestamps = new Tensor(new Shape(2), ImValueType.Float64, MemorySegment.Buffer, null);
+        scope.Timestamps = new Tensor(new Shape(2), ImValueType.Float32, MemorySegment.Buffer, null);
         var setTimestampsStatement = CallHelper.CreateCall(parser, "fixwin_time_clear", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_clear",
             ("buffer", ParameterAttributes.Output, scope.Timestamps));
         scope.Function.Body.Add(setTimestampsStatement);

@@ -21,11 +21,8 @@ static inline int8_t *fixwin_time_slot(fixwin_time_state *s, int index)
 #pragma DRARELIX_FRAGMENT_END
 
 #pragma DRARELIX_FRAGMENT_BEGIN "fixwin_time_clear"
-/* The generated code names the type of these time stamps float64_t, as CMSIS does. */
-typedef double float64_t;
-
 /* Clears the (first, last) time stamps of the data taken in one step. */
-static void fixwin_time_clear(double *buffer)
+static void fixwin_time_clear(float *buffer)
 {
     buffer[0] = 0;
     buffer[1] = 0;
@@ -87,7 +84,7 @@ static int fixwin_time_can_dequeue(void *handle, int win_count)
 /* Copies the data of the oldest win_count elements into data and drops stride_count of them;
    with merge_time, time (first, last) is widened by their time stamps. Returns 0, or -1 while
    fewer than win_count elements are queued, leaving data as it was. */
-static int fixwin_time_dequeue(void *handle, void *data, int win_count, int stride_count, double *time, int merge_time)
+static int fixwin_time_dequeue(void *handle, void *data, int win_count, int stride_count, float *time, int merge_time)
 {
     fixwin_time_state *s = (fixwin_time_state *)handle;
     if (fixwin_time_can_dequeue(handle, win_count) != 0)
