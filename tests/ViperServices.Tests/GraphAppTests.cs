@@ -218,13 +218,16 @@ public class GraphAppTests
         AssertClose([6, 0, -3, 1, 0, 0], GenerateCompileAndRun(app, [1, 2, 3, 4], 6));
     }
 
-    [Fact]
-    public void TwoSourcesAtDifferentRatesMeetInOneUnitThroughTheTimeStampedQueues()
+    [Theory]
+    [InlineData(10, 10)]
+    [InlineData(10, 12)]
+    [InlineData(12, 10)]
+    public void TwoSourcesAtDifferentRatesMeetInOneUnitThroughTheTimeStampedQueues(int aSeconds, int bSeconds)
     {
         using var app = new GraphApp();
-        // 10 s of each: row i of a.csv (100 Hz) holds i, row i of b.csv (50 Hz) 1000 * i.
-        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 1000).Select(i => FormattableString.Invariant($"{i / 100.0},{i}\n"))));
-        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 500).Select(i => FormattableString.Invariant($"{i / 50.0},{1000 * i}\n"))));
+        // Row i of a.csv (100 Hz) holds i, row i of b.csv (50 Hz) 1000 * i.
+        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 100 * aSeconds).Select(i => FormattableString.Invariant($"{i / 100.0},{i}\n"))));
+        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 50 * bSeconds).Select(i => FormattableString.Invariant($"{i / 50.0},{1000 * i}\n"))));
         // a.csv gives a window of two rows every second step (50 Hz), b.csv a row every step.
         OpenGraph(app, """
             <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
@@ -239,10 +242,35 @@ public class GraphAppTests
             <Connection><Source node="add" param="output" /><Target node="print" param="input" /></Connection>
             """);
 
-        // Window k (rows 2k and 2k + 1) meets row k of b.csv, and none is lost.
+        // Window k (rows 2k and 2k + 1) meets row k of b.csv, and none is lost; the run ends with
+        // the shorter file.
         app.Send(new Message.PreProcessData());
         app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
-        Assert.Equal(Enumerable.Range(0, 500).Select(k => $"{1002 * k} {1002 * k + 1}"), app.ServerLines);
+        Assert.Equal(Enumerable.Range(0, 50 * Math.Min(aSeconds, bSeconds)).Select(k => $"{1002 * k} {1002 * k + 1}"), app.ServerLines);
+    }
+
+    [Fact]
+    public void CancelOfPreProcessDataEndsTheServer()
+    {
+        using var app = new GraphApp();
+        // A Print that never returns keeps the server running.
+        var print = Path.Combine(app.Directory, "Print", "print.h");
+        File.WriteAllText(print, File.ReadAllText(print).Replace("""printf("\n");""", "for (;;) ;"));
+        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "x\n1\n");
+        OpenGraph(app, """
+            <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
+            <UnitNode id="print" x="200" y="0" enabled="true" unit="Demo.Print" />
+            """, """
+            <Connection><Source node="a" param="output" /><Target node="print" param="input" /></Connection>
+            """);
+
+        app.Send(new Message.PreProcessData());
+        app.WaitFor(a => a.Commands.OfType<Command.RunCodeAsync>().Any());
+        var run = app.Commands.OfType<Command.RunCodeAsync>().Single();
+        var server = Path.GetFileName(run.ServerPath.Path);
+        app.WaitFor(_ => System.Diagnostics.Process.GetProcessesByName(server).Any());
+        app.Send(new Message.CancelBackgroundTask(run.TaskId));
+        app.WaitFor(_ => !System.Diagnostics.Process.GetProcessesByName(server).Any());
     }
 
     [Fact]

@@ -176,16 +176,17 @@ namespace Drarelix.Viper.Infrastructure.Process
 
             public async Task<ProcessExecutionResult> WaitForExitAsync(CancellationToken cancellationToken)
             {
-                await _process.WaitForExitAsync(cancellationToken);
-
-                // Kills the process on cancellation, so a cancelled wait does not leave it
-                // running.
-                if (cancellationToken.IsCancellationRequested)
+                try
                 {
-                    Kill();
+                    await _process.WaitForExitAsync(cancellationToken);
                 }
-
-                cancellationToken.ThrowIfCancellationRequested();
+                catch (OperationCanceledException)
+                {
+                    // Kills the process on cancellation, so a cancelled wait does not leave it
+                    // running.
+                    Kill();
+                    throw;
+                }
 
                 return await GetExecutionResultAsync();
             }

@@ -56,6 +56,11 @@ public class LinkedGraph {
 
     public WhileStatement? MainConsumeLoop { get; private set; }
 
+    /// <summary>
+    /// The main loop's conditional of each source with a status, by the loop of its steps.
+    /// </summary>
+    internal Dictionary<LoopStatement, FunctionCall> StepConditionals { get; } = new();
+
     public LinkedGraph(IUnitResolver unitResolver, IBoardService boardService, LinkerOptions options) {
         UnitResolver = unitResolver;
         Options = options;
@@ -131,6 +136,31 @@ public class LinkedGraph {
             Scope.Function = MainConsumeLoop;
         }
         MainConsumeLoop.Conditionals.Add(condition);
+    }
+
+    /// <summary>
+    /// A check put at the start of a source's steps counts in the source's conditional too: the
+    /// conditional becomes a call of a function that returns the error of each such check, else
+    /// the status. So a source whose queue is full while its partners have ended ends the run.
+    /// </summary>
+    public void AddStepCheck(LoopStatement step, FunctionCall check) {
+        if (!StepConditionals.TryGetValue(step, out var condition)) {
+            return;
+        }
+        if (condition.Function is not StatementListFunction function) {
+            function = new StatementListFunction("try_step_scope");
+            condition.ReturnBehaviour = CallReturnBehaviour.AlwaysReturn;
+            function.Body.Add(condition);
+            StepConditionals[step] = new FunctionCall(function, condition.ParserContext);
+            MainConsumeLoop!.Conditionals[MainConsumeLoop.Conditionals.IndexOf(condition)] = StepConditionals[step];
+        }
+
+        // A copy of the check that returns its error, where the step's own check breaks.
+        var copy = new FunctionCall(check.Function, check.ParserContext) { ReturnBehaviour = CallReturnBehaviour.ReturnError };
+        foreach (var argument in check.Arguments) {
+            copy.BindArgument(argument.Name, argument.Value);
+        }
+        function.Body.Insert(0, copy);
     }
 
     /// <summary>

@@ -52,9 +52,12 @@ internal static class TimeDomainSynchronization
         prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.CanFail;
         prepareCanEnqueueStatement.ReturnBehaviour = connectionScope.Step is null ? CallReturnBehaviour.ReturnError : CallReturnBehaviour.BreakError;
         // Placed first in the step of the producer's source, so a full queue stops that step before
-        // it reads; the other sources then run and the consumer drains the queue. A producer outside
-        // a loop fails with an error before doing work.
+        // it reads; the other sources then run and the consumer drains the queue. It holds back the
+        // source's conditional of the main loop too, so the run ends when the queue stays full. A
+        // producer outside a loop fails with an error before doing work.
         (connectionScope.Step ?? connectionScope.Function).Body.Insert(0, prepareCanEnqueueStatement);
+        if (connectionScope.Step is not null)
+            linker.AddStepCheck(connectionScope.Step, prepareCanEnqueueStatement);
 
         var enqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_enqueue",
             ("handle", ParameterAttributes.Reference | ParameterAttributes.None, win),

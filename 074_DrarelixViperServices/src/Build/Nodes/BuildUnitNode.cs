@@ -212,13 +212,14 @@ internal static class BuildUnitNode
 			else
 			{
 				bool usesFeaturelessQueue = unit.Info.Tags.OfType<UnitTag.ContextPushData>().Any();
+				FunctionCall? condition = null;
 				if (unit.Status is not null)
 				{
 					if (!usesFeaturelessQueue)
 					{
-						var subCall = new FunctionCall(unit.Status, parser);
-						subCall.BindArguments(parser.Values);
-						context.Linker.AddConditional(subCall);
+						condition = new FunctionCall(unit.Status, parser);
+						condition.BindArguments(parser.Values);
+						context.Linker.AddConditional(condition);
 					}
 					else
 					{
@@ -246,8 +247,10 @@ internal static class BuildUnitNode
 				else
 				{
 					// Without a featureless queue the new domain runs in its own loop with no
-					// parent function.
+					// parent function; the source's conditional is kept by that loop.
 					linkedScope = linkedScope.ForkLoop(255, null);
+					if (condition is not null)
+						context.Linker.StepConditionals.TryAdd(linkedScope.Step!, condition);
 				}
 			}
 
