@@ -47,8 +47,9 @@ internal static class TimeDomainSynchronization
         linker.Init.Body.Add(initStatement);
 
         // Placed first in the step of each source the producer runs in, so a full queue stops that
-        // step before it reads; the other sources then run and the consumer drains the queue. A
-        // producer outside a loop fails with an error before doing work.
+        // step before it reads; the other sources then run and the consumer drains the queue. It holds
+        // back the source's conditional of the main loop too, so the run ends when the queue stays
+        // full. A producer outside a loop fails with an error before doing work.
         foreach (var step in connectionScope.Steps.DefaultIfEmpty())
         {
             var prepareCanEnqueueStatement = CallHelper.CreateCall(parser, "fixwin_time_can_enqueue", "Drarelix.Units.Signal.SlidingWindow", "fixwin_time.h:fixwin_time_can_enqueue",
@@ -57,6 +58,8 @@ internal static class TimeDomainSynchronization
             prepareCanEnqueueStatement.Function.Attributes |= FunctionAttributes.CanFail;
             prepareCanEnqueueStatement.ReturnBehaviour = step is null ? CallReturnBehaviour.ReturnError : CallReturnBehaviour.BreakError;
             (step ?? connectionScope.Function).Body.Insert(0, prepareCanEnqueueStatement);
+            if (step is not null)
+                linker.AddStepCheck(step, prepareCanEnqueueStatement);
         }
         // The consumer's scope runs in the steps of all the sources that feed it, so a queue it
         // produces into is checked at the start of each of them.
