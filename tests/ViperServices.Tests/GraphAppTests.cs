@@ -226,8 +226,8 @@ public class GraphAppTests
     {
         using var app = new GraphApp();
         // Row i of a.csv (100 Hz) holds i, row i of b.csv (50 Hz) 1000 * i.
-        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 100 * aSeconds).Select(i => FormattableString.Invariant($"{i / 100.0},{i}\n"))));
-        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 50 * bSeconds).Select(i => FormattableString.Invariant($"{i / 50.0},{1000 * i}\n"))));
+        WriteCsv(app, "a.csv", 100, aSeconds);
+        WriteCsv(app, "b.csv", 50, bSeconds, 1000);
         // a.csv gives a window of two rows every second step (50 Hz), b.csv a row every step.
         OpenGraph(app, """
             <UnitNode id="a" x="0" y="0" enabled="true" unit="Drarelix.Units.Io.CsvFileReader"><StringArgument param="file_path">a.csv</StringArgument></UnitNode>
@@ -278,9 +278,9 @@ public class GraphAppTests
     {
         using var app = new GraphApp();
         // 10 s of each: row i of a.csv (100 Hz) holds i, of b.csv (50 Hz) 1000 * i, of c.csv (200 Hz) i.
-        File.WriteAllText(Path.Combine(app.Directory, "a.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 1000).Select(i => FormattableString.Invariant($"{i / 100.0},{i}\n"))));
-        File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 500).Select(i => FormattableString.Invariant($"{i / 50.0},{1000 * i}\n"))));
-        File.WriteAllText(Path.Combine(app.Directory, "c.csv"), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, 2000).Select(i => FormattableString.Invariant($"{i / 200.0},{i}\n"))));
+        WriteCsv(app, "a.csv", 100, 10);
+        WriteCsv(app, "b.csv", 50, 10, 1000);
+        WriteCsv(app, "c.csv", 200, 10);
         // a's windows [2]/2 meet b's rows in add1, whose sums meet c's windows [2]/4 in add2: all at
         // 50 Hz. c's loop comes first, so compute calls add2's scope before add1's, which calls it too.
         OpenGraph(app, """
@@ -417,6 +417,10 @@ public class GraphAppTests
         app.Open();
         Assert.Empty(app.Project.LinkResults!.Contexts.Values.SelectMany(c => c.Errors.Entities));
     }
+
+    /// <summary>Writes seconds of a CSV at rate rows a second with its time column: row i holds i * scale.</summary>
+    private static void WriteCsv(GraphApp app, string name, int rate, int seconds, int scale = 1) =>
+        File.WriteAllText(Path.Combine(app.Directory, name), "Time (seconds),x\n" + string.Concat(Enumerable.Range(0, rate * seconds).Select(i => FormattableString.Invariant($"{i / (double)rate},{scale * i}\n"))));
 
     private static void AssertClose(float[] expected, string output) =>
         Assert.Equal(expected, output.Split(' ').Select(float.Parse), (a, b) => Math.Abs(a - b) < 1e-4);

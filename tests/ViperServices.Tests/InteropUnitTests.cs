@@ -44,11 +44,7 @@ public class InteropUnitTests
         using var app = TrackGraph().Open();
         Assert.Empty(app.Project.LinkResults!.Contexts[new LinkedNodePath(new UnitId("Demo.Main"), null)].Errors.Entities);
 
-        app.Send(new Message.ExecuteGraph());
-        // What 058's LocalSession does: it runs the server, then the interops connect to its pipes.
-        var session = OpenedSession(app);
-        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
-        Assert.Equal(TrackPackets, await TrackValues(session));
+        Assert.Equal(TrackPackets, await LocalTrackValues(app));
     }
 
     [Fact]
@@ -61,12 +57,9 @@ public class InteropUnitTests
         File.WriteAllText(Path.Combine(app.Directory, "window.csv"), "Time (seconds),x\n1,1\n1.25,2\n1.5,3\n1.75,4\n");
         app.Open();
 
-        app.Send(new Message.ExecuteGraph());
-        var session = OpenedSession(app);
-        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
         // The window has no times of its own: each window (rows 2k and 2k + 1) keeps those of the
         // row that completed it.
-        Assert.Equal(new[] { 1.25f, 1.26f, 1, 2, 1.75f, 1.76f, 3, 4 }, await TrackValues(session));
+        Assert.Equal(new[] { 1.25f, 1.26f, 1, 2, 1.75f, 1.76f, 3, 4 }, await LocalTrackValues(app));
     }
 
     [Fact]
@@ -103,12 +96,9 @@ public class InteropUnitTests
         File.WriteAllText(Path.Combine(app.Directory, "b.csv"), "x\n" + string.Concat(Enumerable.Range(0, 20).Select(k => $"{100 * k}\n")));
         app.Open();
 
-        app.Send(new Message.ExecuteGraph());
-        var session = OpenedSession(app);
-        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
         // Window k (rows 2k and 2k + 1) meets row k of b.csv. Both end at (k + 1) / 5 s: the first and
         // last of the frames' end stamps, the packet's (begin, end).
-        Assert.Equal(Enumerable.Range(0, 20).SelectMany(k => new[] { (float)((k + 1) / 5.0), (float)((k + 1) / 5.0), 102 * k, 102 * k + 1 }), await TrackValues(session));
+        Assert.Equal(Enumerable.Range(0, 20).SelectMany(k => new[] { (float)((k + 1) / 5.0), (float)((k + 1) / 5.0), 102 * k, 102 * k + 1 }), await LocalTrackValues(app));
     }
 
     private static ViperSessionInfo OpenedSession(GraphApp app)
@@ -116,6 +106,16 @@ public class InteropUnitTests
         app.WaitFor(a => a.State.Documents.Entities.Values.OfType<Document.ViperSession>().Any() || a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
         Assert.Empty(app.Events.OfType<Event.ShowErrorDialogRequested>());
         return Assert.Single(app.State.Documents.Entities.Values.OfType<Document.ViperSession>()).SessionInfo;
+    }
+
+    /// <summary>Starts the graph and the server as 058's LocalSession does (it runs the server, then the
+    /// interops connect to its pipes), and returns what the track read to the end.</summary>
+    private static async Task<float[]> LocalTrackValues(GraphApp app)
+    {
+        app.Send(new Message.ExecuteGraph());
+        var session = OpenedSession(app);
+        using var server = Process.Start("timeout", $"60 {session.LocalServerFilePath!.Value.Path}");
+        return await TrackValues(session);
     }
 
     /// <summary>Starts the interops of a session, and returns what its track read to the end.</summary>
