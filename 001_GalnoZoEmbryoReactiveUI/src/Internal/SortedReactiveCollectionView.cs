@@ -65,6 +65,8 @@ internal class SortedReactiveCollectionView<T, TSortParams> : IReactiveCollectio
     {
         if (_sortParamsSource != null)
         {
+            Refresh();
+
             // Each new distinct parameter value rebuilds the comparer and re-sorts everything;
             // with no parameter stream the sort happens once here.
             _subscription = _sortParamsSource
@@ -92,6 +94,11 @@ internal class SortedReactiveCollectionView<T, TSortParams> : IReactiveCollectio
             _source.CollectionChanged -= OnSourceCollectionChanged;
             _subscription?.Dispose();
             _subscription = null;
+
+            foreach (var item in _original.OfType<INotifyPropertyChanged>())
+            {
+                item.PropertyChanged -= OnItemPropertyChanged;
+            }
         }
     }
 
@@ -167,6 +174,8 @@ internal class SortedReactiveCollectionView<T, TSortParams> : IReactiveCollectio
     {
         if (!_isDisposed)
         {
+            Deactivate();
+
             _subscription?.Dispose();
             _subscription = null;
 
