@@ -125,7 +125,8 @@ namespace MiveLia.Modules.ConfusionMatrix.ViewModels
             SetFilePath(filePath);
             // The storage root is the workspace when the file lies under it, otherwise the file's
             // own folder. GetInfoLocal below rejects any path outside that root.
-            var storage = filePath.StartsWith(_solutionExplorerService.WorkspaceDirectory)
+            var workspaceRoot = Path.GetFullPath(_solutionExplorerService.WorkspaceDirectory).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+            var storage = Path.GetFullPath(filePath).StartsWith(workspaceRoot)
                 ? new FileStorage(_solutionExplorerService.WorkspaceDirectory, enableEvents: false)
                 : new FileStorage(Path.GetDirectoryName(filePath), enableEvents: false);
             Storage = storage;
