@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
 using MiveLia.Track.Repositories;
 using System.Xml;
@@ -97,12 +98,12 @@ namespace MiveLia.Track.Io
 		static void CreateObjectBoundingBox(XmlElement objectElement, IBoundingBoxLabel boundingBox)
 		{
 			var bndbox = objectElement.AddElement("Bndbox");
-			// ToString uses the current culture, so the decimal separator depends on the machine
-			// writing the file.
-			bndbox.AddElement("X").InnerText = boundingBox.X.ToString();
-			bndbox.AddElement("Y").InnerText = boundingBox.Y.ToString();
-			bndbox.AddElement("Width").InnerText = boundingBox.Width.ToString();
-			bndbox.AddElement("Height").InnerText = boundingBox.Height.ToString();
+			// Values are written with the invariant culture, so the decimal separator does not
+			// depend on the machine writing the file.
+			bndbox.AddElement("X").InnerText = boundingBox.X.ToString(CultureInfo.InvariantCulture);
+			bndbox.AddElement("Y").InnerText = boundingBox.Y.ToString(CultureInfo.InvariantCulture);
+			bndbox.AddElement("Width").InnerText = boundingBox.Width.ToString(CultureInfo.InvariantCulture);
+			bndbox.AddElement("Height").InnerText = boundingBox.Height.ToString(CultureInfo.InvariantCulture);
 		}
 
 		static void CreateObjectName(XmlElement objectElement, string name)
