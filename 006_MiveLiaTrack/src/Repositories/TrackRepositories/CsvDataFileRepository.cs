@@ -46,12 +46,14 @@ namespace MiveLia.Track.Repositories.TrackRepositories
     {
       // The cached samples are shifted in place and the interval is shifted with them, so the two
       // stay in step.
-      for (var i = 0; i < _fileData.Length; i++) _fileData[i] = _fileData[i].WithOffset(delta.TotalSeconds);
+      EnsureAllDataLoaded();
+      for (var i = 0; i < (_fileData?.Length ?? 0); i++) _fileData[i] = _fileData[i].WithOffset(delta.TotalSeconds);
       TrackInterval = TrackInterval.WithOffset(delta);
     }
 
     public void WritePayload()
     {
+      EnsureAllDataLoaded();
       var dataCsvHeaderLine = new List<string>();
       var formatOptions = new DataCsvFormatOptions();
 
