@@ -134,8 +134,11 @@ namespace MiveLia.Track.Repositories.TrackRepositories
 
     protected override void ScanPayloadInternal()
     {
-      using (Stream stream = _context.OpenPayloadStream(_entity, false, false))
-        _entity.PayloadMd5 = Md5Helper.GetMd5Hash(stream);
+      if (!PayloadFileNotFound)
+      {
+        using (Stream stream = _context.OpenPayloadStream(_entity, false, false))
+          if (stream is not null) _entity.PayloadMd5 = Md5Helper.GetMd5Hash(stream);
+      }
 
       _labels = null;
       EnsureAllDataLoaded();
