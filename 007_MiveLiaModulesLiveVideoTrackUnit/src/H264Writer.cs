@@ -35,7 +35,7 @@ internal class H264Writer : IDisposable
         using IMFMediaType outputMediaType = MediaFactory.MFCreateMediaType();
         outputMediaType.Set(MediaTypeAttributeKeys.MajorType, MediaTypeGuids.Video);
         outputMediaType.Set(MediaTypeAttributeKeys.Subtype, VideoFormatGuids.H264);
-        outputMediaType.Set(MediaTypeAttributeKeys.AvgBitrate, (float)bitRate);
+        outputMediaType.Set(MediaTypeAttributeKeys.AvgBitrate, (uint)bitRate);
         outputMediaType.Set(MediaTypeAttributeKeys.InterlaceMode, (uint)VideoInterlaceMode.Progressive);
         MediaFactory.MFSetAttributeSize(outputMediaType, MediaTypeAttributeKeys.FrameSize, (uint)_width, (uint)_height);
         // The frame rate is stored as a ratio over 1024 so fractional rates survive; 29.97 fps
