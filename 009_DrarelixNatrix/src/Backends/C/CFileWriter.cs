@@ -563,7 +563,14 @@ namespace Drarelix.Natrix.Backends.C
                         }
                         break;
                     case ValueType.Int64:
-                        bytes.AddRange(BitConverter.GetBytes((ulong)val));
+                        if (val is long l64)
+                        {
+                            bytes.AddRange(BitConverter.GetBytes(l64));
+                        }
+                        else if (val is ulong u64)
+                        {
+                            bytes.AddRange(BitConverter.GetBytes(u64));
+                        }
                         break;
                     case ValueType.None:
                         break;
