@@ -145,8 +145,8 @@ namespace Drarelix.Natrix.Backends.C
                 Code.Line($"#define {prefix}_TYPE_ID {GetDefine(tensor.Type)}");
                 // Non-quantized tensors get scale 1 and offset 0, which makes the macros below
                 // identity mappings.
-                Code.Line($"#define {prefix}_SCALE ({tensor.Quantized?.Scale ?? 1})");
-                Code.Line($"#define {prefix}_OFFSET ({tensor.Quantized?.Offset ?? 0})");
+                Code.Line(FormattableString.Invariant($"#define {prefix}_SCALE ({tensor.Quantized?.Scale ?? 1})"));
+                Code.Line(FormattableString.Invariant($"#define {prefix}_OFFSET ({tensor.Quantized?.Offset ?? 0})"));
                 Code.Line($"#define {prefix}_IS_QUANTIZED ({(tensor.Type.IsQDyn() ? "1" : "0")})");
                 Code.Line();
             }
