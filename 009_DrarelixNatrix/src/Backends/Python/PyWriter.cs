@@ -381,8 +381,8 @@ public class PyWriter : IDisposable
     {
         Shape arrayShape = buffer.Shape;
         // Constants are written out as float32 in E20 notation with invariant culture. The decimal
-        // point never depends on the locale, and the value becomes NumPy's default float dtype
-        // whatever the buffer's type.
+        // point never depends on the locale, and the array is given the dtype of the buffer's
+        // type.
         Array values = buffer.InitValues.CastToFloat();
         Append(Options.InternalPrefix + buffer.Name);
         Append(" = np.array([");
@@ -390,7 +390,7 @@ public class PyWriter : IDisposable
         {
             Append(((float)v).ToString("E20", System.Globalization.CultureInfo.InvariantCulture) + ", ");
         }
-        Append("])");
+        Append($"], dtype={GetPythonType(buffer.Type) ?? "None"})");
         Append(".reshape(" + arrayShape.GetShapeString("(", ")", ",") + ")");
         LineFeed();
     }
