@@ -55,11 +55,16 @@ namespace Drarelix.Natrix.CompilerService
 
 		public void MapMemory(IEnumerable<DynamicFunction> functions)
 		{
+			// References are counted over all functions first, so a buffer used by several
+			// functions stays allocated, at one offset, from its first use to its last.
+			_pass = MemoryMapperPass.Count;
 			foreach (var function in functions)
 			{
-				_pass = MemoryMapperPass.Count;
 				TraverseFunction(function);
+			}
 
+			foreach (var function in functions)
+			{
 				_pass = MemoryMapperPass.Allocate;
 				TraverseFunction(function);
 
@@ -74,14 +79,14 @@ namespace Drarelix.Natrix.CompilerService
 							new MemorySegmentInfo(allocator.Value.BlockSize, allocator.Value.PeakUsage));
 					}
 				}
+			}
 
-				// Every Buffer-segment allocation must be freed by the end of a function; other
-				// segments are never released.
-				var leak = _allocators[MemorySegment.Buffer].Current;
-				if (leak != 0)
-				{
-					throw new System.InvalidOperationException($"Not all memory have been returned. {leak} bytes left.");
-				}
+			// Every Buffer-segment allocation must be freed by the end of the last function;
+			// other segments are never released.
+			var leak = _allocators[MemorySegment.Buffer].Current;
+			if (leak != 0)
+			{
+				throw new System.InvalidOperationException($"Not all memory have been returned. {leak} bytes left.");
 			}
 		}
 
