@@ -276,8 +276,7 @@ public class Optimizer : StatementTraverser
 
     /// <summary>
     /// Inlines loops that run exactly once. Iterators are replaced by their source buffers, and the
-    /// body statements are appended to the end of this list rather than placed where the loop
-    /// stood.
+    /// body statements are placed where the loop stood.
     /// </summary>
     private void RemoveLoopStatement(IList<IStatement> statements, ref int index)
     {
@@ -285,6 +284,7 @@ public class Optimizer : StatementTraverser
         {
             if (loop.Count == 1)
             {
+                var position = index;
                 statements.Remove(loop);
 
                 if (index > 0)
@@ -299,7 +299,7 @@ public class Optimizer : StatementTraverser
 
                 foreach (var stat in loop.Body)
                 {
-                    statements.Add(stat);
+                    statements.Insert(position++, stat);
                 }
             }
         }
