@@ -32,6 +32,10 @@ public class QErrorCheckInjector
     /// the same shadow.
     /// </summary>
     private Dictionary<IExpression, IExpression> _shadowBuffers;
+    /// <summary>
+    /// Shadow parameters already declared, so later calls bind to them instead of declaring again.
+    /// </summary>
+    private HashSet<object> _shadowParams = new HashSet<object>();
 
     private QErrorCheckInjector(IUnitLibrary unitLibrary, ObjectFileFactory obj)
     {
@@ -142,8 +146,12 @@ public class QErrorCheckInjector
     private void ShadowCopyArgumentsAndParameters(FunctionCall call)
     {
         var func = call.Function;
+        var declared = _done.Contains(func);
         // ToList snapshots the parameters because DeclareParameter adds to them during the loop.
         foreach (var param in func.Parameters.ToList()) {
+            if (_shadowParams.Contains(param)) {
+                continue;
+            }
             var ca = call.GetArgument(param.Name);
             var sarg = (GetOrCreateShadowExpression(ca.Value));
             var parg = param.Assignment;
@@ -152,7 +160,10 @@ public class QErrorCheckInjector
                 throw new Exception();
             }
             var pparg = (IArrayBuffer)GetOrCreateShadowExpression(param.Assignment);
-            var sparam = func.DeclareParameter("_" + pparg.Name, param.Attributes);
+            var sparam = declared
+                ? func.Parameters.First(x => x.Name == "_" + pparg.Name)
+                : func.DeclareParameter("_" + pparg.Name, param.Attributes);
+            _shadowParams.Add(sparam);
             sparam.Assignment = pparg;
             // The shadow parameter's buffer is moved to the stack segment.
             sparam.Assignment.Segment = MemorySegment.Stack;
