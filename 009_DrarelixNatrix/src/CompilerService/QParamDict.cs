@@ -31,9 +31,8 @@ public class QParamDict : KeyedCollection<int, QParam>, IQParamDict
             using (var writer = new CsvWriter(File.Create(outputFile))) {
                 writer.WriteLine(new[] { "# time, data" });
                 foreach (var columns in reader) {
-                    // Parsed with the current culture, unlike LoadQFile, which uses the invariant
-                    // culture.
-                    var row = columns.Select(x => double.Parse(x)).ToArray();
+                    // Parsed with the invariant culture, like LoadQFile.
+                    var row = columns.Select(x => double.Parse(x, CultureInfo.InvariantCulture)).ToArray();
                     // Column 0 is the time and is copied unquantized; every other column is
                     // quantized with the same range.
                     for (var i = 1; i < row.Length; i++) {
