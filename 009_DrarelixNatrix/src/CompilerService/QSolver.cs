@@ -164,11 +164,14 @@ namespace Drarelix.Natrix.CompilerService
 
 					break;
 				}
-				// Calls to functions already traversed are not matched here and fall through to
-				// the default case, which throws.
-				case FunctionCall { Function: DynamicFunction dynamicFunction } functionCall when !_done.Contains(dynamicFunction):
+				// Calls to functions already traversed still link their arguments but are not
+				// queued again.
+				case FunctionCall { Function: DynamicFunction dynamicFunction } functionCall:
 				{
-					_todo.Add(dynamicFunction);
+					if (!_done.Contains(dynamicFunction))
+					{
+						_todo.Add(dynamicFunction);
+					}
 
 					foreach (CallArgument arg in functionCall.Arguments)
 					{
