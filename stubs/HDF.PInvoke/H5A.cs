@@ -15,6 +15,15 @@ namespace HDF.PInvoke
         [DllImport(H5.Lib)]
         private static extern long H5Acreate2(long loc_id, string attr_name, long type_id, long space_id, long acpl_id, long aapl_id);
 
+        public static long create_by_name(long loc_id, string obj_name, string attr_name, long type_id, long space_id, long acpl_id = H5P.DEFAULT, long aapl_id = H5P.DEFAULT, long lapl_id = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Acreate_by_name(loc_id, obj_name, attr_name, type_id, space_id, acpl_id, aapl_id, lapl_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern long H5Acreate_by_name(long loc_id, string obj_name, string attr_name, long type_id, long space_id, long acpl_id, long aapl_id, long lapl_id);
+
         [DllImport(H5.Lib, EntryPoint = "H5Aopen")]
         public static extern long open(long obj_id, string attr_name, long aapl_id = H5P.DEFAULT);
 
@@ -32,6 +41,15 @@ namespace HDF.PInvoke
 
         [DllImport(H5.Lib)]
         private static extern int H5Adelete(long loc_id, string name);
+
+        public static int delete_by_name(long loc_id, string obj_name, string attr_name, long lapl_id = H5P.DEFAULT)
+        {
+            H5E.OnThread();
+            return H5Adelete_by_name(loc_id, obj_name, attr_name, lapl_id);
+        }
+
+        [DllImport(H5.Lib)]
+        private static extern int H5Adelete_by_name(long loc_id, string obj_name, string attr_name, long lapl_id);
 
         [DllImport(H5.Lib, EntryPoint = "H5Aexists")]
         public static extern int exists(long obj_id, string attr_name);

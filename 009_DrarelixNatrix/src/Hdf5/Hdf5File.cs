@@ -48,18 +48,18 @@ namespace Drarelix.Natrix.Hdf5
             if (aid1 != -1)
             {
                 // Attribute already exists.
-                H5A.delete(_fileId, attributeName);
+                H5A.delete_by_name(_fileId, path, attributeName);
             }
 
             H5A.close(aid1);
-            aid1 = H5A.create(_fileId, attributeName, atype, space);
+            aid1 = H5A.create_by_name(_fileId, path, attributeName, atype, space);
 
             // Create pointers to each string
             GCHandle[] stringHandles = new GCHandle[values.Length];
             IntPtr[] stringPointers = new IntPtr[values.Length];
             for (int i = 0; i < values.Length; i++)
             {
-                stringHandles[i] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[i]), GCHandleType.Pinned);
+                stringHandles[i] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[i] + "\0"), GCHandleType.Pinned);
                 stringPointers[i] = stringHandles[i].AddrOfPinnedObject();
             }
 
@@ -92,6 +92,12 @@ namespace Drarelix.Natrix.Hdf5
             long space = H5D.get_space(did);
             long type = H5D.get_type(did);
             Type dataType = GetCliType(type);
+            if (dataType == null)
+            {
+                H5D.close(did);
+                H5S.close(space);
+                return null;
+            }
             int dimensions = H5S.get_simple_extent_ndims(space);
             Array array;
             long totalSize = H5S.get_simple_extent_npoints(space);
