@@ -62,7 +62,7 @@ namespace Drarelix.Natrix.Lexer
             var token = Current();
             // At the end there is no current token, so the file name is taken from the token
             // before, and line and column are -1.
-            var fileName = token?.File ?? Current(-1)?.File;
+            var fileName = token?.File ?? (_currentToken > 0 ? Current(-1)?.File : null);
 
             throw new FileParseException(message, fileName, token?.Line ?? -1, token?.Column ?? -1, token?.LineContent);
         }
