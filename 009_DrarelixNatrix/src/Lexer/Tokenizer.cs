@@ -257,13 +257,14 @@ namespace Drarelix.Natrix.Lexer
         {
             if (CurrentIs(Symbols.Quotes))
             {
+                if (current.Length == 0) TokenError("Quoted string must not be empty.");
                 FinalizeToken(TokenType.QuotedString);
                 SetState(TokenizerState.NewToken);
             }
             else if (CurrentIs('\n'))
             {
-                // A quoted string may not run over a line break. An empty string "" reaches
-                // FinalizeToken with no text and throws there.
+                // A quoted string may not run over a line break. An empty string "" is reported
+                // as a parse error when it closes.
                 TokenError("Quoted string must be closed on same line.");
             }
             else
@@ -312,7 +313,7 @@ namespace Drarelix.Natrix.Lexer
         {
             if (CurrentIs('\n'))
             {
-                FinalizeToken(TokenType.LineComment);
+                if (current.Length > 0) FinalizeToken(TokenType.LineComment);
                 SetState(TokenizerState.NewToken);
             }
             else
@@ -364,8 +365,12 @@ namespace Drarelix.Natrix.Lexer
         {
             if (CurrentIs('/'))
             {
-                FinalizeToken(TokenType.BlockComment);
+                if (current.Length > 0) FinalizeToken(TokenType.BlockComment);
                 SetState(TokenizerState.NewToken);
+            }
+            else if (CurrentIs('*'))
+            {
+                current.Append(previousChar);
             }
             else
             {
