@@ -15,11 +15,11 @@ namespace Drarelix.Natrix.Model
                 throw new ArgumentException("Factorial is only defined for positive numbers");
             }
             int product = 1;
-            // The int product overflows silently from 13! on, since unchecked arithmetic wraps
+            // The int product overflows from 13! on; checked arithmetic throws instead of wrapping
             // around.
             for (int i = a; i > 0; i--)
             {
-                product *= i;
+                product = checked(product * i);
             }
             return product;
         }
