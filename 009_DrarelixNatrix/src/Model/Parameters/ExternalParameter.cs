@@ -33,7 +33,7 @@ namespace Drarelix.Natrix.Model.Parameters
 
             // Accepts text such as "Compute(a, b)": a name of letters, digits and underscores,
             // then a bracketed comma list; each argument is captured separately.
-            var match = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
+            var match = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(?>\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
             if (!match.Success)
             {
                 // Any other call text is rejected while the unit is being built, so a bad call
