@@ -29,7 +29,7 @@ public class InlineFunction : Function
         // The call text must look like name(arg, arg); parameter names are letters, digits,
         // underscores and spaces, so a trailing space inside a name is kept as part of the
         // captured argument.
-        var m = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
+        var m = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(?>\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
         if (!m.Success)
         {
             throw new DrarelixException("Failed to parse call: " + call);
