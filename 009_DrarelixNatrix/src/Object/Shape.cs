@@ -159,7 +159,7 @@ namespace Drarelix.Natrix.Object
 
                     // Gaps are padded with ones, so e.g. setting index 3 on a two-axis shape gives
                     // a count of 4.
-                    for (int i = 0; i < index-_items.Count; i++)
+                    while (_items.Count < index)
                     {
                         _items.Add(1);
                     }
@@ -314,7 +314,7 @@ namespace Drarelix.Natrix.Object
             if (index >= _items.Count)
             {
                 // Index past the end pads with ones before appending, like the indexer setter.
-                for (int i = 0; i < index - _items.Count; i++)
+                while (_items.Count < index)
                 {
                     _items.Add(1);
                 }
