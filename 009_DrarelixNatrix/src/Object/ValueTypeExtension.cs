@@ -231,12 +231,11 @@ namespace Drarelix.Natrix.Object
                 case ValueType.Int16:
                     return "int16_t";
                 case ValueType.Int32:
-                    // Int32 and Int64 use the plain C names int and long, while QDyn32 uses
-                    // int32_t; generated code depends on the target's int and long widths for
-                    // these two.
+                    // Int32 uses the plain C name int, while Int64 and QDyn32 use int64_t and
+                    // int32_t; generated code depends on the target's int width for Int32.
                     return "int";
                 case ValueType.Int64:
-                    return "long";
+                    return "int64_t";
                 case ValueType.QDyn8:
                     return "int8_t";
                 case ValueType.QDyn16:
