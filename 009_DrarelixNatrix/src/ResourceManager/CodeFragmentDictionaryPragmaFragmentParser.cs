@@ -26,7 +26,7 @@ namespace Drarelix.Natrix.ResourceManager
                 var trimmedLine = line.Trim();
                 if (trimmedLine.StartsWith("#pragma DRARELIX_", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    var parts = trimmedLine.Split();
+                    var parts = trimmedLine.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                     var directive = parts[1].Trim();
                     var arg = parts.Length > 2 ? parts[2].Trim('"') : null;
 
