@@ -89,7 +89,7 @@ namespace Drarelix.Natrix.ResourceManager.CodeResources
                 yield break;
             }
 
-            var moduleRegex = new Regex(@"^\s?(?<module>[a-zA-Z0-9_.]+)(\sas\s(?<name>[a-zA-Z0-9]+))?\s?$");
+            var moduleRegex = new Regex(@"^\s?(?<module>[a-zA-Z0-9_.]+)(\sas\s(?<name>[a-zA-Z0-9_]+))?\s?$");
             // A leading "from X" clause is consumed first; the remainder must then start with
             // "import".
             var fromRegex = new Regex(@"^\s?from\s?(?<from>[a-zA-Z0-9_.]+)\s?");
