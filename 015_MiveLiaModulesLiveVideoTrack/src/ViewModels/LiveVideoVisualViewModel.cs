@@ -17,6 +17,7 @@ internal class LiveVideoVisualViewModel : BindableTracked, ITrackVisualizer
     private ImageSource? _videoFrame;
     private bool _visible;
     private DispatcherTimer? _resetBboxesTimer;
+    private IBoundingBoxViewModel? _boundingBoxTrack;
 
     public LiveVideoVisualViewModel(LiveVideoTrackViewModel track)
     {
@@ -53,6 +54,11 @@ internal class LiveVideoVisualViewModel : BindableTracked, ITrackVisualizer
         // This scan runs on every change to the track collection. Only the first
         // IBoundingBoxViewModel track found supplies boxes.
         var videoTrack = _track.Timeline.Tracks.OfType<IBoundingBoxViewModel>().FirstOrDefault();
+        if (_boundingBoxTrack != null)
+        {
+            _boundingBoxTrack.Repository.OnStreamData -= BoundingBoxData;
+        }
+        _boundingBoxTrack = videoTrack;
         if (videoTrack != null)
         {
             videoTrack.Repository.OnStreamData += BoundingBoxData;
