@@ -71,7 +71,7 @@ internal class ViperLabelTrackRepository : VirtualRepositoryBase<TimeCoded<ILabe
 
     // Fuse with the previous label if the index matches and the value is above the exit threshold.
     if (_previousLabel is not null
-        && _previousLabel.Text == Shape[0].IndexNames?.ElementAtOrDefault(maxIndex))
+        && _previousLabel.Text == (Shape[0].IndexNames?.ElementAtOrDefault(maxIndex) ?? maxIndex.ToString()))
     {
       if (maxValue < ThresholdExit)
       {
@@ -123,7 +123,7 @@ internal class ViperLabelTrackRepository : VirtualRepositoryBase<TimeCoded<ILabe
       // Null when the shape has no index names, and then the previous label is neither closed nor
       // extended.
       int? previousIndex = Shape[0].IndexNames?.IndexOf(_previousLabel.Text);
-      if (previousIndex is {} indexV)
+      if (previousIndex is {} indexV && indexV >= 0)
       {
         if (dataBuf[indexV] < ThresholdExit)
         {
