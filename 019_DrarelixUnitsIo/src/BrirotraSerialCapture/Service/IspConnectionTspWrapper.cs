@@ -95,6 +95,8 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
 
                     // At most 10 responses are read; data and empty responses are skipped until
                     // capabilities arrive.
+                    try
+                    {
                     for (var i = 0; i < MaxSensors; i++)
                     {
                         Protocol.Response response;
@@ -195,6 +197,13 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                             default:
                                 break;
                         }
+                    }
+                    }
+                    catch (Exception) when (State == SerialConnectionState.Init)
+                    {
+                        if (_serialPort.IsOpen) _serialPort.Close();
+                        State = SerialConnectionState.Closed;
+                        throw;
                     }
 
                     // Reached only when no capabilities came within the tries; the port is
@@ -374,7 +383,14 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                     Protocol.Response response;
                     lock (_serialPort)
                     {
-                        response = Protocol.Response.Parser.ParseDelimitedFrom(_serialPort);
+                        try
+                        {
+                            response = Protocol.Response.Parser.ParseDelimitedFrom(_serialPort);
+                        }
+                        catch (TimeoutException)
+                        {
+                            continue;
+                        }
                     }
                     switch (response.ResponseTypeCase)
                     {
