@@ -25,9 +25,10 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                 _portCache = searcher.GetInstances()
                     .Cast<ManagementObject>()
                     .Where(x => x.GetPropertyValue("ClassGuid")?.ToString()?.ToUpper() == "{4D36E978-E325-11CE-BFC1-08002BE10318}")
+                    .GroupBy(x => Registry.GetValue($@"HKEY_LOCAL_MACHINE\System\CurrentControlSet\Enum\{x.GetPropertyValue("PNPDeviceID")}\Device Parameters", "PortName", "")?.ToString() ?? "")
                     .ToDictionary(
-                        x => Registry.GetValue($@"HKEY_LOCAL_MACHINE\System\CurrentControlSet\Enum\{x.GetPropertyValue("PNPDeviceID")}\Device Parameters", "PortName", "")?.ToString()!,
-                        x => (x.GetPropertyValue("Caption") as string)!);
+                        g => g.Key,
+                        g => (g.First().GetPropertyValue("Caption") as string)!);
 
                 _portCacheTime = DateTime.UtcNow;
             }
@@ -49,7 +50,7 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                 if (_connections.TryGetValue(port, out var connection))
                 {
                     var age = DateTime.UtcNow - connection!.BoardConfig.Time;
-                    if (age < maxAge && connection.PortConfig == config)
+                    if ((age < maxAge && connection.PortConfig == config) || connection.State == SerialConnectionState.Ready)
                     {
                         return connection.BoardConfig;
                     }
