@@ -19,6 +19,7 @@ namespace Drarelix.Units.Io.VideoFileReader
         public static readonly ParameterId DataCount = new("data_count");
 
         private Stream? _stream;
+        private readonly object _streamLock = new();
         private CancellationTokenSource? _cancellationTokenSource;
         private string? _filePath;
         private bool _isGrayscale;
@@ -109,12 +110,19 @@ namespace Drarelix.Units.Io.VideoFileReader
                     }
                 } while (!flags.HasFlag(SourceReaderFlag.Endofstream));
             }
+            catch (Exception e)
+            {
+                System.Diagnostics.Trace.TraceError("VideoFileReader worker failed: " + e);
+            }
             finally
             {
                 // Runs on every exit, including errors, so the pipe is always closed and the
                 // MFStartup call is balanced.
-                _stream?.Dispose();
-                _stream = null;
+                lock (_streamLock)
+                {
+                    _stream?.Dispose();
+                    _stream = null;
+                }
                 
                 MediaFactory.MFShutdown();
             }
@@ -134,7 +142,10 @@ namespace Drarelix.Units.Io.VideoFileReader
                 // Copies only the first _dataSize bytes, which for NV12 is the luma plane and
                 // drops the chroma.
                 var span = new ReadOnlySpan<byte>(pointer.ToPointer(), _dataSize);
-                _stream?.Write(span);
+                lock (_streamLock)
+                {
+                    _stream?.Write(span);
+                }
             }
 
             // Unlock is skipped if Write throws, since it is not in a finally block.
@@ -145,14 +156,19 @@ namespace Drarelix.Units.Io.VideoFileReader
         {
             await _cancellationTokenSource!.CancelAsync();
             
-            if (_stream != null)
+            Stream? stream;
+            lock (_streamLock)
             {
-                // The worker may still be writing; the worker's null checks on the field are what
-                // keep later writes off this stream.
-                await _stream.DisposeAsync();
+                stream = _stream;
+                _stream = null;
             }
             
-            _stream = null;
+            if (stream != null)
+            {
+                // The field is cleared under the lock, so the worker cannot be writing to this
+                // stream while it is disposed and skips later writes.
+                await stream.DisposeAsync();
+            }
         }
 
         public static ValueCollection GetShapeAndFps(string filePath, string type)
