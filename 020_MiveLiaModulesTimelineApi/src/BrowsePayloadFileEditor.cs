@@ -61,14 +61,14 @@ namespace MiveLia.Modules.Timeline.Api
             if (result == true && File.Exists(dlg.FileName))
             {
                 var relativePath = GetRelativePath(timeline.Timeline.DirectoryPath, dlg.FileName);
-                timeline.FileName = relativePath;
+                timeline.FileName = relativePath ?? dlg.FileName;
             }
         }
 
         private string GetRelativePath(string timelinePath, string trackFullPath)
         {
-            // If either path is blank, the result is null, and the caller then assigns null to
-            // FileName.
+            // If either path is blank, the result is null, and the caller then keeps the full
+            // path as FileName.
             if (string.IsNullOrWhiteSpace(trackFullPath) || string.IsNullOrWhiteSpace(timelinePath)) return null;
             return PathEx.GetRelativePath(timelinePath, trackFullPath);
         }
