@@ -593,16 +593,15 @@ internal class PythonContext : IPythonContext {
 			return false;
 		}
 
-		// Equality compares only InitializationSnapshotRange, while the hash is taken from
-		// SnapshotOffset. Two contexts can therefore be equal yet hash differently, so don't use
-		// them as dictionary or set keys without reconciling the two.
+		// Equality compares only InitializationSnapshotRange, and the hash is taken from the same
+		// value, so equal contexts always hash alike.
 		return this.InitializationSnapshotRange == other.InitializationSnapshotRange;
 	}
 
 	/// <summary>Serves as a hash function for a particular type.</summary>
 	/// <returns>A hash code for the current object.</returns>
 	public override int GetHashCode() {
-		return this.SnapshotOffset.GetHashCode();
+		return this.InitializationSnapshotRange.GetHashCode();
 	}
 
 	/// <summary>Resolves entities in context.</summary>
