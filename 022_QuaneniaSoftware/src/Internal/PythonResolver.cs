@@ -1470,6 +1470,7 @@ namespace QuaneniaSoftware.Internal
 								{
 									scope.Reset();
 									scope.AddType(typeResult.Type, null, true);
+									resolved = true;
 								}
 							}
 							break;
