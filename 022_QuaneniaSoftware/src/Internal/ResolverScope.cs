@@ -276,13 +276,13 @@ namespace QuaneniaSoftware.Internal
 			ITypeResolverResult typeResolverResult;
 			// Fallback for an untyped parameter: the type is looked up by the parameter's own
 			// name, not the alias, in the type results gathered for this scope.
-			if (type == null && this.typeResults != null && this.typeResults.TryGetValue(parameter.Name, out typeResolverResult))
+			if (type == null && this.typeResults != null && parameter.Name != null && this.typeResults.TryGetValue(parameter.Name, out typeResolverResult))
 			{
 				type = typeResolverResult.Type;
 				typeIsInstance = typeResolverResult.TypeIsInstance;
 			}
-			// Checked only after the type lookup, so a nameless parameter still performs that
-			// lookup before being dropped.
+			// Checked only after the type lookup, which is skipped when the parameter's own name
+			// is null.
 			if (resultName == null)
 			{
 				return;
