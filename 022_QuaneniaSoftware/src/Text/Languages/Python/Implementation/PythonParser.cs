@@ -124,11 +124,9 @@ public partial class PythonParser : LLParserBase
         /// </returns>
         public override ITokenReader CreateTokenReader(ITextBufferReader reader)
         {
-            // Unlike the base parser, this reuses one lexer for every token reader, created on
-            // first use. With a single static instance, every ParseExpression call shares that
-            // lexer.
-            _pythonLexer ??= new PythonLexer();
-            return new PythonTokenReader(reader, _pythonLexer);
+            // Lexers are not thread-safe, so each token reader gets its own lexer instance,
+            // even though a single static instance serves every ParseExpression call.
+            return new PythonTokenReader(reader, new PythonLexer());
         }
     }
 }
