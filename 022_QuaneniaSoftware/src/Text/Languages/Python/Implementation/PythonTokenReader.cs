@@ -236,14 +236,20 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
             continue;
           case 14003:
             // The matching closing ID goes to the front, so the most recently opened one is first.
-            this.stateInfo.PrependPendingId(14004);
-            return this.ResolveOutdentStream(token);
+            token = this.ResolveOutdentStream(token);
+            if (token.Id == 14003)
+              this.stateInfo.PrependPendingId(14004);
+            return token;
           case 14005:
-            this.stateInfo.PrependPendingId(14006);
-            return this.ResolveOutdentStream(token);
+            token = this.ResolveOutdentStream(token);
+            if (token.Id == 14005)
+              this.stateInfo.PrependPendingId(14006);
+            return token;
           case 14007:
-            this.stateInfo.PrependPendingId(14008);
-            return this.ResolveOutdentStream(token);
+            token = this.ResolveOutdentStream(token);
+            if (token.Id == 14007)
+              this.stateInfo.PrependPendingId(14008);
+            return token;
           case 14004:
           case 14006:
           case 14008:
