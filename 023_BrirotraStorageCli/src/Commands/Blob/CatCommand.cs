@@ -61,9 +61,13 @@ public class CatCommand : CommandBase
             var blobSize = blob.Length;
             // The entire blob is read into one array, so memory use grows with blob size.
             var buffer = new byte[blobSize];
-            // Only the bytes actually read are shown below, so a short read prints fewer bytes
-            // than the reported size.
-            var bytesRead = await blob.ReadAsync(buffer, cancellationToken);
+            // Only the bytes actually read are shown below, so a stream that ends early prints fewer
+            // bytes than the reported size.
+            var bytesRead = 0;
+            int read;
+            while (bytesRead < buffer.Length &&
+                   (read = await blob.ReadAsync(buffer.AsMemory(bytesRead), cancellationToken)) > 0)
+                bytesRead += read;
             
             var format = _format.ToLower();
             switch (format)
