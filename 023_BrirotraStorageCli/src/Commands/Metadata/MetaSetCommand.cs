@@ -101,7 +101,7 @@ public class MetaSetCommand : CommandBase
         {
             "string" => value,
             "int" => int.Parse(value, CultureInfo.InvariantCulture),
-            "float" => double.Parse(value, CultureInfo.InvariantCulture),
+            "float" => double.Parse(value, NumberStyles.Float, CultureInfo.InvariantCulture),
             "bool" => bool.Parse(value),
             _ => throw new ArgumentException($"Unsupported type: {type}")
         };
