@@ -116,19 +116,19 @@ public class ImportSessionCommand : CommandBase
             // partly valid batch; in dry run they are only reported so every file gets checked.
             try
             {
-                AnsiConsole.MarkupLine($"[dim]Parsing: {Path.GetFileName(filePath)}[/]");
+                AnsiConsole.MarkupLine($"[dim]Parsing: {Markup.Escape(Path.GetFileName(filePath))}[/]");
                 var imsessionData = ImsessionParser.Parse(filePath);
                 var sessionDto = ImsessionConverter.Convert(imsessionData);
-                AnsiConsole.MarkupLine($"  [green]✓[/] Session: [bold]{sessionDto.Path.Name}[/] ({sessionDto.Tracks.Count} tracks)");
+                AnsiConsole.MarkupLine($"  [green]✓[/] Session: [bold]{Markup.Escape(sessionDto.Path.Name)}[/] ({sessionDto.Tracks.Count} tracks)");
                 foreach (var track in sessionDto.Tracks)
                 {
-                    AnsiConsole.MarkupLine($"    - {track.Name} ({track.EntryType})");
+                    AnsiConsole.MarkupLine($"    - {Markup.Escape(track.Name ?? string.Empty)} ({track.EntryType})");
                 }
                 sessions.Add(sessionDto);
             }
             catch (Exception ex)
             {
-                AnsiConsole.MarkupLine($"  [red]✗[/] Failed to parse: {ex.Message}");
+                AnsiConsole.MarkupLine($"  [red]✗[/] Failed to parse: {Markup.Escape(ex.Message)}");
                 if (!_dryRun)
                 {
                     throw new InvalidDataException($"Failed to parse {Path.GetFileName(filePath)}: {ex.Message}");
@@ -218,7 +218,7 @@ public class ImportSessionCommand : CommandBase
                 // This rebuilds the displayed path the same way the base path and session name are
                 // combined for import; it is for display only.
                 var sessionPath = new StoragePath(_basePath ?? "/").Combine(session.Path.Name);
-                AnsiConsole.MarkupLine($"  • {sessionPath}");
+                AnsiConsole.MarkupLine($"  • {Markup.Escape(sessionPath.ToString())}");
             }
         }
         finally
