@@ -60,6 +60,11 @@ public class MkdirCommand : CommandBase
 
         try
         {
+            // The storage creates missing parents itself; with --parents an existing directory is
+            // no error.
+            if (_parents && (await context.Storage.TryGetAsync(targetPath, cancellationToken))?.Type == EntryType.Directory)
+                return;
+
             await context.Storage.CreateDirectoryAsync(targetPath, cancellationToken);
             context.Console.WriteLine($"Directory created: '{targetPath}'");
         }
