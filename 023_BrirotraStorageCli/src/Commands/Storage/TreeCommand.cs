@@ -327,9 +327,9 @@ public class TreeCommand : CommandBase
         List<string> metadataKeys, Dictionary<string, int> metadataColumnWidths)
     {
         // Depth 0 is the root node, which is printed by the caller rather than here. The check
-        // runs before a node is printed, so a node at depth d appears only when d is below the
+        // runs before a node is printed, so a node at depth d appears only when d is at most the
         // limit.
-        if (depth >= _maxDepth)
+        if (depth > _maxDepth)
         {
             return;
         }
