@@ -238,6 +238,7 @@ public class ImportWavCommand : CommandBase
                 WaveFormatEncoding.Pcm when waveFormat.BitsPerSample == 16 => ImValueType.Int16,
                 WaveFormatEncoding.Pcm when waveFormat.BitsPerSample == 24 => ImValueType.Int32,
                 WaveFormatEncoding.Pcm when waveFormat.BitsPerSample == 32 => ImValueType.Int32,
+                WaveFormatEncoding.IeeeFloat when waveFormat.BitsPerSample == 64 => ImValueType.Double,
                 WaveFormatEncoding.IeeeFloat => ImValueType.Float,
                 _ => throw new NotSupportedException($"Unsupported WAV format: {waveFormat.BitsPerSample}-bit {waveFormat.Encoding}")
             };
@@ -573,6 +574,8 @@ public class ImportWavCommand : CommandBase
     {
         if (format.Encoding == WaveFormatEncoding.IeeeFloat)
         {
+            if (format.BitsPerSample == 64)
+                return (T)(object)BitConverter.ToDouble(buffer, offset);
             float value = BitConverter.ToSingle(buffer, offset);
             return (T)(object)value;
         }
