@@ -61,8 +61,8 @@ namespace Brirotra.ConfusionMatrix
                         throw new FormatException("Failed to parse score attribute '" + scoreStr + "'");
                     }
 
-                    // Index 5 must exist in every row, yet Save writes only five columns.
-                    var session = row[5];
+                    // Session is absent in files written by Save, which writes only five columns.
+                    var session = row.Length > 5 ? row[5] : null;
                     
                     // Confidence defaults to 1 when the column is absent; when present but
                     // unparsable, TryParse leaves it 0 and only a console message is written.
