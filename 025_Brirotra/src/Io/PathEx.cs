@@ -300,6 +300,8 @@ namespace Brirotra.Io
 		{
 			// Nothing is reported at position 0 or for an empty stream, which also avoids dividing
 			// by zero.
+			if (_size == null && !_stream.CanSeek)
+				return;
 			if (Position == 0 || Length == 0)
 				return;
 
