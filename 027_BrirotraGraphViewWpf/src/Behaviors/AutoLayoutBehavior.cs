@@ -55,11 +55,20 @@ namespace Brirotra.GraphView.Wpf.Behaviors
             base.OnAttached();
 
             AssociatedObject.NodeLayoutChanged += OnNodeLayoutChanged;
+
+            if (Handler != null)
+            {
+                Handler.LayoutRequested -= OnLayoutRequested;
+                Handler.LayoutRequested += OnLayoutRequested;
+            }
         }
 
         protected override void OnDetaching()
         {
             AssociatedObject.NodeLayoutChanged -= OnNodeLayoutChanged;
+
+            if (Handler != null)
+                Handler.LayoutRequested -= OnLayoutRequested;
 
             _subscription?.Dispose();
             _subscription = null;
