@@ -314,12 +314,18 @@ public class GraphControl : ItemsControl
     }
 
     /// <summary>
-    /// Only NewItems and OldItems are used. A Reset event has neither, so it changes nothing until
-    /// the next full resync. A Move has the same item in both lists, so that node is recreated and
-    /// then removed. Its index entry is dropped while the item stays in the collection.
+    /// Only NewItems and OldItems are used. A Reset event has neither, so it runs a full resync.
+    /// A Move has the same item in both lists and changes no container, so it is ignored.
     /// </summary>
     private void OnNodesCollectionCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
+        if (e.Action == NotifyCollectionChangedAction.Move)
+            return;
+        if (e.Action == NotifyCollectionChangedAction.Reset)
+        {
+            OnNodesPropertyChanged();
+            return;
+        }
         var addedNodes = e.NewItems?.OfType<INodeViewModel>() ?? Enumerable.Empty<INodeViewModel>();
         var removedNodes = e.OldItems?.OfType<INodeViewModel>() ?? Enumerable.Empty<INodeViewModel>();
         UpdateNodeContainers(addedNodes, removedNodes);
@@ -432,6 +438,13 @@ public class GraphControl : ItemsControl
     private void OnConnectionsCollectionCollectionChanged(object? sender,
         NotifyCollectionChangedEventArgs e)
     {
+        if (e.Action == NotifyCollectionChangedAction.Move)
+            return;
+        if (e.Action == NotifyCollectionChangedAction.Reset)
+        {
+            OnConnectionsPropertyChanged();
+            return;
+        }
         var addedConnections = e.NewItems?.OfType<IConnectionViewModel>() ??
                                Enumerable.Empty<IConnectionViewModel>();
         var removedConnections = e.OldItems?.OfType<IConnectionViewModel>() ??
