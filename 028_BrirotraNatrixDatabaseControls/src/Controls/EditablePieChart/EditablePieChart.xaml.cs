@@ -52,14 +52,15 @@ public partial class EditablePieChart : UserControl
 
     private void RebuildContent(IEnumerable<SetViewModel> items)
     {
-        _source = items.ToList();
+        _source = items?.ToList() ?? new List<SetViewModel>();
+        _activeIndex = 0;
         _sectors = [];
         _labels = [];
         _grabbers = [];
 
         // Starts the one-time factors from the stored split, so one-time edits begin where the
         // stored values are.
-        foreach (var i in Sets) i.OneTimeTargetSizeFactor = i.TargetSizeFactor;
+        foreach (var i in _source) i.OneTimeTargetSizeFactor = i.TargetSizeFactor;
         // Start angle of each sector. For factors [2, 1, 1] this gives 0, π and 3π/2.
         var radians = ConvertToRadians(_source.Select(x => x.TargetSizeFactor).ToList()).ToList();
         for (var n = 0; n < _source.Count; n++)
@@ -99,7 +100,7 @@ public partial class EditablePieChart : UserControl
         foreach (var label in _labels) Grid.Children.Add(label);
         foreach (var grabber in _grabbers) Grid.Children.Add(grabber);
 
-        UpdateLabels();
+        if (_source.Count > 0) UpdateLabels();
     }
 
     private void OnMoved(object sender, GrabberMovedEvent e)
