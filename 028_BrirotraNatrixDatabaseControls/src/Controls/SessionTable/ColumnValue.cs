@@ -42,7 +42,8 @@ public class ColumnValue : BindableBase
 
         if (isEnabled.HasValue)
         {
-            IsEnabled = isEnabled;
+            SetIsEnabled(isEnabled);
+            OnToggleEnabled();
         }
         else if (Children.Any())
         {
