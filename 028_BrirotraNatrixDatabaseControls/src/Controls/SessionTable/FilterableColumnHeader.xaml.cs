@@ -308,9 +308,9 @@ public partial class FilterableColumnHeader : INotifyPropertyChanged
                 .Select(x =>
                 {
                     var enabled = true;
-                    if (!completeReset)
+                    if (!completeReset && oldColumnValues.TryGetValue(x, out var oldEnabled))
                     {
-                        oldColumnValues.TryGetValue(x, out enabled);
+                        enabled = oldEnabled;
                     }
 
                     return new ColumnValue(x, new List<ColumnValue>(), enabled);
@@ -416,9 +416,9 @@ public partial class FilterableColumnHeader : INotifyPropertyChanged
             return;
         }
 
-        if (FilterPropertyName.Contains('['))
+        if (propName.Contains('['))
         {
-            AddIndexedPropertyInfoToCache(src, propName);
+            _propertyCache.Add(propName, src.GetProperty(propName.Split('[')[0]));
             return;
         }
 
