@@ -289,9 +289,9 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels.Dialogs.Augmentation
                         if (!nodes.TryGetValue(category, out var node))
                         {
                             // Only the first selectable category created starts out selected.
-                            // Ancestor nodes are created selected while selectNode is still true,
-                            // but they are not selectable and have no change handler.
-                            node = new BackgroundSoundCategoryTreeNode(category, selectNode, i == parentIndexToSelect);
+                            // Ancestor nodes are created unselected, are not selectable and have
+                            // no change handler.
+                            node = new BackgroundSoundCategoryTreeNode(category, selectNode && i == parentIndexToSelect, i == parentIndexToSelect);
                             _backgroundSoundCategories.Add(node);
                             nodes.Add(category, node);
 
