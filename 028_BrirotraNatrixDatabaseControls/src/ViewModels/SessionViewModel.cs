@@ -370,9 +370,11 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
 
         private void DeleteSession()
         {
-            // The set asks the user to confirm; when cancelled the session stays in the set but
-            // still leaves its original's Children below.
+            // The set asks the user to confirm; when cancelled the session stays in the set and
+            // keeps its place in its original's Children.
             Owner?.RemoveSessionFromDatabase(this);
+            if (Owner != null && Owner.Contains(this))
+                return;
 
             // Only a child session has an original whose Children list must forget it.
             if (OriginalSessionId != Guid.Empty)
@@ -432,7 +434,14 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
 
             // Clipboard.SetText throws when given an empty string or when the clipboard is held by
             // another process.
-            Clipboard.SetText(fsPath);
+            try
+            {
+                Clipboard.SetText(fsPath);
+            }
+            catch (Exception e)
+            {
+                System.Windows.MessageBox.Show(e.Message, "Unable to copy path", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void UpdateOwnerOfAugmentedVersions()
