@@ -120,7 +120,7 @@ namespace Brirotra.Natrix.LayerUIControls.ViewModels
         {
             // Only editable composite layers can be unpacked; SubUnits is null for unresolved
             // units.
-            if (IsReadonly || SubUnits == null)
+            if (IsReadonly || SubUnits == null || SubUnits.Any(x => x.Unit == null))
             {
                 return;
             }
