@@ -29,7 +29,7 @@ public static class ArgumentElementHelper
 
     // Type names are matched in lower case, so the capitalised names WriteValue emits ("Int32",
     // "Single", "Null", "Layer") are accepted on reading along with their aliases.
-    switch (type.ToLower())
+    switch (type.ToLowerInvariant())
     {
       case "int":
       case "int32":
@@ -514,23 +514,23 @@ public class EdgeCompareTest
 
     var maxAbsoluteError = element.AddElement("MaxAbsoluteError");
     maxAbsoluteError.SetAttribute("enabled", this.MaxAbsoluteErrorEnabled.ToString());
-    maxAbsoluteError.InnerText = this.MaxAbsoluteError.ToString();
+    maxAbsoluteError.InnerText = this.MaxAbsoluteError.ToString(CultureInfo.InvariantCulture);
 
     var maxRelativeError = element.AddElement("MaxRelativeError");
     maxRelativeError.SetAttribute("enabled", this.MaxRelativeErrorEnabled.ToString());
-    maxRelativeError.InnerText = this.MaxRelativeError.ToString();
+    maxRelativeError.InnerText = this.MaxRelativeError.ToString(CultureInfo.InvariantCulture);
 
     var maxMeanError = element.AddElement("MaxMeanError");
     maxMeanError.SetAttribute("enabled", this.MaxMeanErrorEnabled.ToString());
-    maxMeanError.InnerText = this.MaxMeanError.ToString();
+    maxMeanError.InnerText = this.MaxMeanError.ToString(CultureInfo.InvariantCulture);
 
     var maxArgmaxError = element.AddElement("MaxArgmaxError");
     maxArgmaxError.SetAttribute("enabled", this.MaxArgmaxErrorEnabled.ToString());
-    maxArgmaxError.InnerText = this.MaxArgmaxError.ToString();
+    maxArgmaxError.InnerText = this.MaxArgmaxError.ToString(CultureInfo.InvariantCulture);
 
     var maxTimestampError = element.AddElement("MaxTimestampError");
     maxTimestampError.SetAttribute("enabled", this.MaxTimestampErrorEnabled.ToString());
-    maxTimestampError.InnerText = this.MaxTimestampError.ToString();
+    maxTimestampError.InnerText = this.MaxTimestampError.ToString(CultureInfo.InvariantCulture);
 
     var inputFile = element.AddElement("InputFile");
     inputFile.InnerText = this.InputTestFile;
