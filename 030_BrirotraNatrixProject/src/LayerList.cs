@@ -112,9 +112,10 @@ namespace Brirotra.Natrix.Project
         /// <returns>A new list of layers.</returns>
         public LayerList Clone()
         {
-            // Clone carries over shapes and types but not InputFrequency or ListReadOnly, which
-            // take their defaults in the copy.
+            // Clone carries over shapes, types and InputFrequency but not ListReadOnly, which
+            // takes its default in the copy.
             var result = new LayerList(InputShape, InputType, OutputShape, OutputType);
+            result.InputFrequency = InputFrequency;
             foreach (var item in this)
             {
                 result.Add(item.Clone());
