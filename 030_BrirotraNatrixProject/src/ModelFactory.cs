@@ -221,6 +221,7 @@ namespace Brirotra.Natrix.Project
             element.AddElement("TrainingEnvironment").InnerText = this.TrainingEnvironment;
 
             element.AddElement("ModelFamily").InnerText = this.ModelFamily.ToString();
+            element.AddElement("ModelSize").InnerText = this.ModelSize.ToString();
             element.AddElement("ModelFlavor").InnerText = this.ModelFlavor.ToString();
             element.AddElement("ClassifierType").InnerText = this.ClassifierType.ToString();
             element.AddElement("Optimization").InnerText = this.Optimization.ToString();
@@ -1054,7 +1055,7 @@ namespace Brirotra.Natrix.Project
                 // normalization and ReLU after the loop are still added.
                 if (!UpdateOutputDim(kernel, strides, padding, dim))
                 {
-                    return;
+                    break;
                 }
                 if (dim == 2)
                 {
