@@ -185,7 +185,7 @@ namespace Brirotra.Natrix.Project
             // Parse clears the build steps first, so a missing BuildSteps element leaves the list
             // empty.
             BuildSteps.Parse(element.SelectSingleNode("BuildSteps") as XmlElement);
-            TrainingEnvironment = element.GetStringAttribute("TrainingEnvironment", null, null);
+            TrainingEnvironment = element.GetStringValue("TrainingEnvironment", null);
 
             CustomSymbolWeights.ParseXml(element.SelectSingleNode("SymbolWeights") as XmlElement);
             // The override flag is read as an attribute of the SymbolWeights child and decides
@@ -219,8 +219,7 @@ namespace Brirotra.Natrix.Project
                 element.SetAttribute("id", Id.ToString());
             }
 
-            // TrainingEnvironment is written as a child element while ParseProjectXml reads it as
-            // an attribute.
+            // TrainingEnvironment is written as a child element, as ParseProjectXml reads it.
             element.AddElement("LossFunction").InnerText = LossFunction.ToString();
             element.AddElement("Epochs").InnerText = Epochs.ToString();
             element.AddElement("BatchSize").InnerText = BatchSize.ToString();
@@ -334,9 +333,9 @@ namespace Brirotra.Natrix.Project
             }
             else
             {
-                // Unlike UpdateModelXml this dereferences the shared resources without a null
-                // check.
-                _resources.Preprocessor.Build(factory);
+                // Like UpdateModelXml, nothing is built from the shared resources when there are
+                // none.
+                _resources?.Preprocessor.Build(factory);
             }
             var file = factory.Compile(Language.Python, Optimizations.Sampler, null, new string[] { "/Common/Return/ReturnStatus.py:ReturnStatus" });
 
