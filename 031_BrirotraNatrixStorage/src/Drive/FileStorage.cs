@@ -378,6 +378,7 @@ namespace Brirotra.Natrix.Storage.Drive
                 {
                     // Without truncate, existing bytes stay, and writing from position 0
                     // overwrites only as far as the new data reaches.
+                    bool isNew = !File.Exists(fullPath);
                     Stream stream = new FileStream(fullPath, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite);
                     if (truncate)
                     {
@@ -386,7 +387,7 @@ namespace Brirotra.Natrix.Storage.Drive
                     // The wrapper raises Modified on Flush and Close once something was written or
                     // the length changed.
                     stream = new FileStorageStream(stream, this, path);
-                    if (!File.Exists(fullPath))
+                    if (isNew)
                     {
                         this.RaiseCreated(false, path, DateTime.UtcNow, 0);
                     }
