@@ -105,7 +105,6 @@ namespace Brirotra.Natrix.Storage.Drive
             if (disposing)
             {
                 _stream.Dispose();
-                _storage.Dispose();
             }
 
             base.Dispose(disposing);
