@@ -155,7 +155,7 @@ namespace Brirotra.Natrix.Storage.Ftp
 
             var request = CreateRequest(fromPath, WebRequestMethods.Ftp.Rename);
             request.RenameTo = toPath;
-            _ = (FtpWebResponse)request.GetResponse();
+            request.GetResponse().Dispose();
             // A directory moved inside its parent is one rename notice; across parents it is a
             // delete plus a create.
             if (fromInfo.IsDirectory)
@@ -244,7 +244,7 @@ namespace Brirotra.Natrix.Storage.Ftp
                     continue;
                 }
                 var request = CreateRequest(dir, WebRequestMethods.Ftp.MakeDirectory);
-                var response = (FtpWebResponse)request.GetResponse();
+                using var response = (FtpWebResponse)request.GetResponse();
                 switch (response.StatusCode)
                 {
                     case FtpStatusCode.CommandOK:
@@ -297,7 +297,7 @@ namespace Brirotra.Natrix.Storage.Ftp
         private void RemoveDirectory(string path)
         {
             var request = CreateRequest(path, WebRequestMethods.Ftp.RemoveDirectory);
-            var response = (FtpWebResponse)request.GetResponse();
+            using var response = (FtpWebResponse)request.GetResponse();
             switch (response.StatusCode)
             {
                 case FtpStatusCode.CommandOK:
@@ -314,7 +314,7 @@ namespace Brirotra.Natrix.Storage.Ftp
         private void DeleteFile(string path)
         {
             var request = CreateRequest(path, WebRequestMethods.Ftp.DeleteFile);
-            var response = (FtpWebResponse)request.GetResponse();
+            using var response = (FtpWebResponse)request.GetResponse();
             switch (response.StatusCode)
             {
                 case FtpStatusCode.CommandOK:
