@@ -47,7 +47,7 @@ namespace Brirotra.Natrix.Storage.Ftp
         {
             // Matches Unix-style listing lines only; the date ends either in "HH:mm" (recent
             // entries) or a four-digit year, never both.
-            var regex = new Regex(@"^(?<Attribute>[drwlxs-]{10})\s+(?<Number>\d+)\s+(?<User>\w+)\s+(?<Group>\w+)\s+(?<Size>\d+)\s+(?<Month>\w+)\s+(?<Date>\d+)\s+((?<Time>\d\d:\d\d)|(?<Year>\d\d\d\d))\s+(?<Name>.*)$");
+            var regex = new Regex(@"^(?<Attribute>[drwlxsStT-]{10})\s+(?<Number>\d+)\s+(?<User>\S+)\s+(?<Group>\S+)\s+(?<Size>\d+)\s+(?<Month>\w+)\s+(?<Date>\d+)\s+((?<Time>\d\d:\d\d)|(?<Year>\d\d\d\d))\s+(?<Name>.*)$");
             var match = regex.Match(line);
             if (!match.Success)
             {
@@ -65,6 +65,10 @@ namespace Brirotra.Natrix.Storage.Ftp
             var time = match.Groups["Time"].Value;
             var year = match.Groups["Year"].Value;
             var name = match.Groups["Name"].Value;
+            if (attribute[0] == 'l' && name.Contains(" -> "))
+            {
+                name = name.Substring(0, name.IndexOf(" -> ", StringComparison.Ordinal));
+            }
             // Built from the parts present, e.g. "Mar 5 14:30" uses "MMM d HH:mm" and "Mar 5 2021"
             // uses "MMM d yyyy".
             string formateString = "";
@@ -84,9 +88,13 @@ namespace Brirotra.Natrix.Storage.Ftp
             {
                 formateString += " yyyy";
             }
-            // With only a time, ParseExact assumes the current year, so entries from late last
-            // year can land in the future.
+            // With only a time, ParseExact assumes the current year, so a date that lands in the
+            // future belongs to the previous year.
             DateTime dateTime = DateTime.ParseExact(month + " " + date + " " + time + year, formateString.Trim(), CultureInfo.InvariantCulture);
+            if (string.IsNullOrWhiteSpace(year) && dateTime > DateTime.Now.AddDays(1))
+            {
+                dateTime = dateTime.AddYears(-1);
+            }
             // Position 0 of the attribute string is the type; 'd' marks a directory, and links and
             // others count as files.
             var isDir = attribute[0] == 'd';
