@@ -17,6 +17,8 @@ namespace Brirotra.Natrix.Storage
         /// queued.
         /// </summary>
         private readonly ConcurrentDictionary<string, StorageMonitorEventArgs>? _pendingEvents;
+        private readonly object _pendingLock = new object();
+        private Timer? _eventTimer;
 
         protected StorageBase(bool enableEvents)
         {
@@ -27,12 +29,12 @@ namespace Brirotra.Natrix.Storage
         }
 
         /// <summary>
-        /// The timer polls every 100 ms; it is held only by the local and is not stopped in
-        /// Dispose.
+        /// The timer polls every 100 ms; it is held in a field and disposed in Dispose.
         /// </summary>
         protected void StartEventWorker()
         {
             var timer = new Timer(100);
+            _eventTimer = timer;
             timer.Elapsed += OnTimerElapsed;
             timer.Start();
         }
@@ -54,7 +56,13 @@ namespace Brirotra.Natrix.Storage
                 if (a.EventTime + a.Throttled < DateTime.UtcNow)
                 {
                     // TryRemove guards against firing a notice twice when ticks overlap.
-                    if (_pendingEvents.TryRemove(evt.Key, out var eventArgs))
+                    bool removed;
+                    StorageMonitorEventArgs? eventArgs;
+                    lock (_pendingLock)
+                    {
+                        removed = _pendingEvents.TryRemove(evt.Key, out eventArgs);
+                    }
+                    if (removed && eventArgs != null)
                     {
                         Changed?.Invoke(this, eventArgs);
                     }
@@ -72,6 +80,8 @@ namespace Brirotra.Natrix.Storage
                 return;
             }
 
+            lock (_pendingLock)
+            {
             if (_pendingEvents.TryGetValue(path, out var args))
             {
                 args.EventTime = DateTime.UtcNow;
@@ -88,6 +98,7 @@ namespace Brirotra.Natrix.Storage
                 args = new StorageMonitorEventArgs(StorageMonitorChangeType.Modified, DateTime.UtcNow, throttle, path, isDirectory, size, modified, null);
                 _pendingEvents[path] = args;
             }
+            }
         }
         internal void RaiseDeleted(bool isDirectory, string path, DateTime deletedTime)
         {
@@ -99,6 +110,8 @@ namespace Brirotra.Natrix.Storage
             // Deletes use a 1 ms throttle so they are raised on the next tick, not held back by
             // the default throttle.
             var throttle = TimeSpan.FromMilliseconds(1);
+            lock (_pendingLock)
+            {
             if (_pendingEvents.TryGetValue(path, out var args))
             {
                 args.EventTime = DateTime.UtcNow;
@@ -116,6 +129,7 @@ namespace Brirotra.Natrix.Storage
                 args = new StorageMonitorEventArgs(StorageMonitorChangeType.Deleted, DateTime.UtcNow, throttle, path, isDirectory, -1, deletedTime, null);
                 _pendingEvents[path] = args;
             }
+            }
         }
         internal void RaiseCreated(bool isDirectory, string path, DateTime createdTime, long size)
         {
@@ -124,6 +138,8 @@ namespace Brirotra.Natrix.Storage
                 return;
             }
 
+            lock (_pendingLock)
+            {
             if (_pendingEvents.TryGetValue(path, out var args))
             {
                 args.EventTime = DateTime.UtcNow;
@@ -141,6 +157,7 @@ namespace Brirotra.Natrix.Storage
             {
                 args = new StorageMonitorEventArgs(StorageMonitorChangeType.Created, DateTime.UtcNow, EventThrottle, path, isDirectory, size, createdTime, null);
                 _pendingEvents[path] = args;
+            }
             }
         }
         internal void RaiseRenamed(bool isDirectory, string oldPath, string path, DateTime renamedTime)
@@ -161,6 +178,8 @@ namespace Brirotra.Natrix.Storage
 
             // Pending notices are keyed by the new path; a notice queued under the old path stays
             // there.
+            lock (_pendingLock)
+            {
             if (_pendingEvents.TryGetValue(path, out var args))
             {
                 args.EventTime = DateTime.UtcNow;
@@ -178,6 +197,7 @@ namespace Brirotra.Natrix.Storage
                 args = new StorageMonitorEventArgs(StorageMonitorChangeType.Renamed, DateTime.UtcNow, EventThrottle, path, isDirectory, -1, renamedTime, oldPath);
                 _pendingEvents[path] = args;
             }
+            }
         }
 
 
@@ -187,8 +207,12 @@ namespace Brirotra.Natrix.Storage
         {
             if (!disposedValue)
             {
-                // Dropping all handlers stops further raising even while the timer keeps ticking.
+                // Dropping all handlers stops further raising.
                 Changed = null;
+                if (disposing)
+                {
+                    _eventTimer?.Dispose();
+                }
                 disposedValue = true;
             }
         }
