@@ -28,10 +28,11 @@ namespace Brirotra.Natrix.Storage
 
         public static void ThrowIfPathInvalid(string path, bool allowOutside = false)
         {
-            // Without allowOutside, "../", "..\\" and ":" are refused; a trailing ".." with no
-            // separator passes this check.
+            // Without allowOutside, "../", "..\\", ":" and a lone or trailing ".." parent
+            // reference are refused.
             if (string.IsNullOrEmpty(path) ||
-                (!allowOutside && (path.Contains("../") || path.Contains("..\\") || path.Contains(":"))))
+                (!allowOutside && (path.Contains("../") || path.Contains("..\\") || path.Contains(":") ||
+                    path == ".." || path.EndsWith("/..") || path.EndsWith("\\.."))))
             {
                 throw new ArgumentException("Path is outside of workspace: " + path);
             }
