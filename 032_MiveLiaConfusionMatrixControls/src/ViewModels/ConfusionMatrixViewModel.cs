@@ -244,6 +244,8 @@ namespace MiveLia.ConfusionMatrixControls.ViewModels
 
       if (selected.Count > 0)
       {
+        PaginatedObservations = new PaginatedCollection<ConfusionSession>(_paginationCount);
+        TotalObservationCount = 0;
         for (int i = 0; i < Cells.Count; i++)
         {
           if (selected.Contains(i))
