@@ -29,11 +29,12 @@ internal class CrashReportingService : ICrashReportingService
     }
 
     /// <summary>
-    /// A null stack trace counts as no match, so the exception is not reported.
+    /// The aggregate was never thrown and has no stack trace, so its inner exceptions are checked.
     /// </summary>
     private void TaskScheduler_UnobservedTaskException(object? sender, UnobservedTaskExceptionEventArgs e)
     {
-        if (e.Exception.StackTrace?.Contains("Brirotra") ?? false)
+        if ((e.Exception.StackTrace?.Contains("Brirotra") ?? false)
+            || e.Exception.Flatten().InnerExceptions.Any(inner => inner.StackTrace?.Contains("Brirotra") ?? false))
             ReportCrash(e.Exception, e.GetType().Name);
     }
     /// <summary>
