@@ -214,7 +214,7 @@ namespace MiveLia.Modules.BackgroundTasks.Services
                 // The completed callback runs on the UI thread, after Status is already Completed.
                 DispatcherHelper.Invoke(() => _completed?.Invoke(this));
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 // A cancelled job returns quietly: no Error is set and no failure callback runs.
                 return;
@@ -225,7 +225,7 @@ namespace MiveLia.Modules.BackgroundTasks.Services
                 {
                     // A cancellation wrapped in an AggregateException, for example from Task.Wait,
                     // is also treated as quiet cancellation.
-                    case AggregateException e when e.InnerExceptions.OfType<TaskCanceledException>().Any():
+                    case AggregateException e when e.InnerExceptions.OfType<OperationCanceledException>().Any():
                         return;
                     default:
                         Error = ex;
