@@ -544,7 +544,7 @@ internal class DataConversionService : IDataConversionService
             var (columns, firstDataRow) = ReadCsvHeader(sourcePath);
             var timestampColumnIndex = timestampColumn != null ? Array.IndexOf(columns, timestampColumn) : -1;
             var firstTimestamp = timestampColumnIndex >= 0 && firstDataRow != null ?
-                double.Parse(firstDataRow[timestampColumnIndex]) : 0;
+                double.Parse(firstDataRow[timestampColumnIndex], CultureInfo.InvariantCulture) : 0;
             double timestampOffset = 0;
             // Float has a 24-bit mantissa, so beyond 2^23 (8,388,608) whole milliseconds cannot be
             // kept. That is roughly 2.3 hours. Example: 10,000 s is 10,000,000 ms, which is over
@@ -591,7 +591,7 @@ internal class DataConversionService : IDataConversionService
                 {
                     // The offset is in source units, so it is subtracted before converting
                     // milliseconds to seconds.
-                    var value = double.Parse(values[timestampColumnIndex]) - timestampOffset;
+                    var value = double.Parse(values[timestampColumnIndex], CultureInfo.InvariantCulture) - timestampOffset;
                     if (timestampUnit == TimeUnit.Milliseconds)
                     {
                         value /= 1000;
@@ -612,7 +612,7 @@ internal class DataConversionService : IDataConversionService
 
                 if (durationColumnIndex >= 0)
                 {
-                    var value = double.Parse(values[durationColumnIndex]);
+                    var value = double.Parse(values[durationColumnIndex], CultureInfo.InvariantCulture);
                     if (durationUnit == TimeUnit.Milliseconds)
                     {
                         value /= 1000;
@@ -652,7 +652,7 @@ internal class DataConversionService : IDataConversionService
             var (columns, firstDataRow) = ReadCsvHeader(sourcePath);
             var timestampColumnIndex = timestampColumn != null ? Array.IndexOf(columns, timestampColumn) : -1;
             var firstTimestamp = timestampColumnIndex >= 0 && firstDataRow != null ?
-                double.Parse(firstDataRow[timestampColumnIndex]) : 0;
+                double.Parse(firstDataRow[timestampColumnIndex], CultureInfo.InvariantCulture) : 0;
             double timestampOffset = 0;
             // Uses the same shift as ConvertDataFiles, so the generated labels line up with the
             // converted data.
@@ -684,7 +684,7 @@ internal class DataConversionService : IDataConversionService
             {
                 if (timestampColumnIndex >= 0)
                 {
-                    currentTimestamp = double.Parse(values[timestampColumnIndex]) - timestampOffset;
+                    currentTimestamp = double.Parse(values[timestampColumnIndex], CultureInfo.InvariantCulture) - timestampOffset;
                     if (timestampUnit == TimeUnit.Milliseconds)
                     {
                         currentTimestamp /= 1000;
@@ -722,7 +722,7 @@ internal class DataConversionService : IDataConversionService
 
                 if (durationColumnIndex >= 0)
                 {
-                    currentDuration = double.Parse(values[durationColumnIndex]);
+                    currentDuration = double.Parse(values[durationColumnIndex], CultureInfo.InvariantCulture);
                     if (durationUnit == TimeUnit.Milliseconds)
                     {
                         currentDuration /= 1000;
