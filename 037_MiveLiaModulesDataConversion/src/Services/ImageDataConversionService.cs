@@ -15,7 +15,7 @@ namespace MiveLia.Modules.DataConversion.Services;
 /// </summary>
 internal class ImageDataConversionService : IImageDataConversionService
 {
-    readonly HashSet<string> _supportedImageFormats = new HashSet<string> { ".jpg", ".jpeg", ".png" };
+    readonly HashSet<string> _supportedImageFormats = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { ".jpg", ".jpeg", ".png" };
 
     readonly ReadOnlyDictionary<ImageAnnotationFormat, HashSet<string>> _annotationFileExtensionsByAnnotationFormat =
         new(new Dictionary<ImageAnnotationFormat, HashSet<string>>
@@ -92,11 +92,12 @@ internal class ImageDataConversionService : IImageDataConversionService
         // otherwise a folder named after the image is made under the mirrored relative path. For
         // example, source C:\data with C:\data\a\b.png gives target\a\b, and C:\data\a\a.png gives
         // target\a.
+        var relativeDirectoryPath = Path.GetRelativePath(sourceRootDirectoryPath, directoryPath!);
         var sessionDirectoryPath = fileNameWithoutExtension == directoryName
             ? Path.Combine(targetRootPath,
-                directoryPath == sourceRootDirectoryPath ? directoryName : directoryPath.Replace(sourceRootDirectoryPath + "\\", "")) 
+                relativeDirectoryPath == "." ? directoryName : relativeDirectoryPath) 
             : Path.Combine(targetRootPath,
-                directoryPath == sourceRootDirectoryPath ? "" : directoryPath.Replace(sourceRootDirectoryPath + "\\", ""), fileNameWithoutExtension);
+                relativeDirectoryPath == "." ? "" : relativeDirectoryPath, fileNameWithoutExtension);
         // This guard rejects any resolved path that falls outside the target root.
         if (!sessionDirectoryPath.StartsWith(targetRootPath))
         {
@@ -281,7 +282,7 @@ internal class ImageDataConversionService : IImageDataConversionService
 
     /// <summary>
     /// A COCO json file applies to the images in its own folder. Every image read under a json is
-    /// kept by file path, and annotations are then looked up by file name only.
+    /// kept by file path, and its annotation is looked up by file name among that json's results.
     /// </summary>
     private List<ImageSample> GetCocoImageSamples(List<string> files, HashSet<string> annotationFileExtensions,
         Action<string>? onProgressCallback, double reportProgressThreshold, int filesCount)
@@ -292,8 +293,8 @@ internal class ImageDataConversionService : IImageDataConversionService
             .Where(x => x.Key != null).ToDictionary(x => x.Key!);
         var annotationFilePaths =
             files.Where(x => annotationFileExtensions.Contains(Path.GetExtension(x)));
-        var imageAnnotations = new List<ImageAnnotation>();
         var imageInfosByImageFilePath = new Dictionary<string, ImageInfo>();
+        var annotationsByImagePath = new Dictionary<string, ImageAnnotation>();
         int counter = 0;
         int progress = 0;
         foreach (var annotationFilePath in annotationFilePaths)
@@ -312,26 +313,25 @@ internal class ImageDataConversionService : IImageDataConversionService
                     onProgressCallback?.Invoke($"Parsing {counter} of {filesCount} ({progress}%)");
                 }
                 var annotationsSubset = annotationHelper.GetImageSetAnnotations(annotationFilePath, imageInfos).ToList();
-                List<ImageAnnotation> combinedAnnotations = [..imageAnnotations, ..annotationsSubset];
-                imageAnnotations = combinedAnnotations;
+                var annotationsSubsetByFileName = annotationsSubset.Where(x => x.Path != null).ToLookup(x => x.Path!);
                 foreach (var imageInfo in imageInfos)
                 {
-                    // If two json files share a folder, the same images are added twice and Add
-                    // throws on the duplicate path.
-                    imageInfosByImageFilePath.Add(imageInfo.FilePath, imageInfo);
+                    // If two json files share a folder, each image is kept once and a later json's
+                    // annotation replaces an earlier one.
+                    imageInfosByImageFilePath[imageInfo.FilePath] = imageInfo;
+                    var imageAnnotation = annotationsSubsetByFileName[Path.GetFileName(imageInfo.FilePath)].FirstOrDefault();
+                    if (imageAnnotation != null) annotationsByImagePath[imageInfo.FilePath] = imageAnnotation;
                 }
             }
         }
 
-        var annotationsByImagePath = imageAnnotations.Where(x => x.Path != null)
-            .ToDictionary(x => x.Path!);
         if (imageInfosByImageFilePath.Count == 0) return [];
-        var imageSamples = imageFilePaths.Select(x =>
+        var imageSamples = imageFilePaths.Where(x => imageInfosByImageFilePath.ContainsKey(x)).Select(x =>
         {
-            // Every image must have been seen next to a json file. An image in a folder without
-            // one throws KeyNotFoundException once any other folder has matched.
+            // Only images seen next to a json file are kept; images in a folder without one are
+            // skipped.
             var imageInfo = imageInfosByImageFilePath[x];
-            annotationsByImagePath.TryGetValue(Path.GetFileName(x), out var imageAnnotation);
+            annotationsByImagePath.TryGetValue(x, out var imageAnnotation);
             var imageSample = new ImageSample(imageInfo, imageAnnotation);
             return imageSample;
         }).ToList();
