@@ -487,9 +487,8 @@ internal static class SessionImportHelper
         var fullPath = sessionDirectoryPath + "/" + (fileName ?? "label.label");
 
         var extension = Path.GetExtension(fullPath);
-        // OpenWrite does not truncate, so a longer existing file keeps its trailing bytes after
-        // the empty label content.
-        using var stream = File.OpenWrite(fullPath);
+        // Create truncates, so an existing file is fully replaced by the empty label content.
+        using var stream = File.Create(fullPath);
         string? writtenStreamFormat = null;
         switch (extension)
         {
