@@ -283,13 +283,13 @@ internal class RemoveDuplicateSessionsStep : StepperStepBase, IDataImportWizardS
 
         // If we have both duplicate session names and duplicate session IDs where both duplicates are still included for
         // import we can't proceed so notify the user they need to exclude at least one duplicate in each case
-        var nameAndIDDuplicatesIncluded = allDuplicateSessions.Where(x => x.IsIncluded).GroupBy(x => x.SessionName).Where(x => x.Count() > 1).Any()
-            && allDuplicateSessions.Where(x => x.IsIncluded).GroupBy(x => x.SessionId).Where(x => x.Count() > 1).Any();
+        var nameAndIDDuplicatesIncluded = allDuplicateSessions.Where(x => x.IsIncluded).DistinctBy(x => x.SessionDirectoryPath).GroupBy(x => x.SessionName).Where(x => x.Count() > 1).Any()
+            && allDuplicateSessions.Where(x => x.IsIncluded).DistinctBy(x => x.SessionDirectoryPath).GroupBy(x => x.SessionId).Where(x => x.Count() > 1).Any();
 
         // Checked separately so the message can say whether names, IDs or both are still
         // duplicated; the combined case must be tested first.
-        var nameDuplicatesIncluded = allDuplicateSessions.Where(x => x.IsIncluded).GroupBy(x => x.SessionName).Where(x => x.Count() > 1).Any();
-        var idDuplicatesIncluded = allDuplicateSessions.Where(x => x.IsIncluded).GroupBy(x => x.SessionId).Where(x => x.Count() > 1).Any();
+        var nameDuplicatesIncluded = allDuplicateSessions.Where(x => x.IsIncluded).DistinctBy(x => x.SessionDirectoryPath).GroupBy(x => x.SessionName).Where(x => x.Count() > 1).Any();
+        var idDuplicatesIncluded = allDuplicateSessions.Where(x => x.IsIncluded).DistinctBy(x => x.SessionDirectoryPath).GroupBy(x => x.SessionId).Where(x => x.Count() > 1).Any();
 
         if (nameAndIDDuplicatesIncluded)
         {
@@ -344,8 +344,10 @@ internal class RemoveDuplicateSessionsStep : StepperStepBase, IDataImportWizardS
             // tri-state via the setter.
             ActiveDuplicateSessions = DuplicateSessionNames;
 
-            // HasDuplicates is set last so views bound to it see both lists already filled.
+            // HasDuplicates is set after the lists so views bound to it see both lists already filled.
             HasDuplicates = DuplicateSessionNames.Count != 0 || DuplicateSessionIds.Count != 0;
+
+            IsLoading = false;
         });
     }
 }
