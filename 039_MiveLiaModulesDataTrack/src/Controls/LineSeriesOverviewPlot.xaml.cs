@@ -99,6 +99,7 @@ namespace MiveLia.Modules.DataTrack.Controls
             if (newValue is INotifyCollectionChanged newInotify)
             {
                 newInotify.CollectionChanged += OnDataCollectionChanged;
+                _series.ClearPoints();
                 AddPoints(newValue);
             }
         }
