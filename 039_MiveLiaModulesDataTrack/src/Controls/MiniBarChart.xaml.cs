@@ -236,7 +236,7 @@ namespace MiveLia.Modules.DataTrack.Controls
                         Title = AxisNames?.ElementAtOrDefault(i),
                         LabelPlacement = LabelPlacement.Outside,
                         LabelFormatString = (updatedBars.Count < 5 ? "{0:.00}" : null),
-                        FillColor = BarColors.ElementAtOrDefault(i).ToOxyColor(),
+                        FillColor = BarColors?.ElementAtOrDefault(i).ToOxyColor() ?? OxyColors.Automatic,
                     });
                 }
             } else {
