@@ -91,8 +91,8 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
         newValue);
       if(_heatmap != null)
       {
-        _heatmap.X0 = newValue.Begin.TotalSeconds;
-        _heatmap.X1 = newValue.End.TotalSeconds;
+        _heatmap.X0 = DataPoints?.Count > 0 ? GetBeginTime() : newValue.Begin.TotalSeconds;
+        _heatmap.X1 = DataPoints?.Count > 0 ? GetEndTime() : newValue.End.TotalSeconds;
       }
 
       PlotView.InvalidatePlot();
