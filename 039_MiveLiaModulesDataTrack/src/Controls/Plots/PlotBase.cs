@@ -73,7 +73,10 @@ namespace MiveLia.Modules.DataTrack.Controls.Plots
             // replaced by a new one stops adding points. A list that does not raise change
             // notifications is never plotted, not even its first items.
             if (oldValue is INotifyCollectionChanged oldCollection)
+            {
                 oldCollection.CollectionChanged -= OnDataCollectionChanged;
+                ClearPoints();
+            }
 
             if (newValue is INotifyCollectionChanged newCollection)
             {
