@@ -45,9 +45,9 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Dialogs
         {
             base.PreviewPayload();
 
-            // InfoMessage == null means the base found the file, so _fullPayloadFilePath is
-            // current.
-            if (Path.GetExtension(PayloadFile)?.ToLower() == ".wav" && InfoMessage == null)
+            // InfoMessage == null with a non-null path means the base found the file, so
+            // _fullPayloadFilePath is current.
+            if (Path.GetExtension(PayloadFile)?.ToLower() == ".wav" && InfoMessage == null && _fullPayloadFilePath != null)
             {
                 FrequencyIsEditable = false;
                 using (var reader = new WaveFileReader(_fullPayloadFilePath))
