@@ -73,7 +73,7 @@ internal class RepositoryCollection<T> : IReadOnlyList<T>, IList, INotifyPropert
 
     public void CopyTo(Array array, int index)
     {
-        _repository.Read(index, Int32.MaxValue).CopyTo((T[])array);
+        _repository.Read(0, Int32.MaxValue).ToArray().CopyTo(array, index);
     }
 
     public int Count => _repository.SampleCount;
