@@ -190,9 +190,9 @@ internal class PlotImageExporter
                 float[]? p = items[j] as float[];
                 if (p is not null)
                 {
-                    // For plain arrays the step is frequency * j. For example, offset 1 s,
-                    // frequency 0.5 and j = 4 give 3 s.
-                    x = offset.TotalSeconds + frequency * j;
+                    // For plain arrays the step is j / frequency. For example, offset 1 s,
+                    // frequency 10 and j = 4 give 1.4 s.
+                    x = offset.TotalSeconds + j / frequency;
                 }
                 else if (items[j] is TimeCoded<float[]> tc)
                 {
@@ -242,7 +242,8 @@ internal class PlotImageExporter
         // NOTE must be reset to restart reading.
         stream.Seek(0, SeekOrigin.Begin);
 
-        return (Bitmap)System.Drawing.Image.FromStream(stream);
+        using System.Drawing.Image image = System.Drawing.Image.FromStream(stream);
+        return new Bitmap(image);
     }
 
     /// <summary>
