@@ -723,9 +723,9 @@ public class ImageSessionDocumentViewModel : BindableBase, IImageSessionViewMode
     {
       var session = _sessionFileService.CreateImageSession(ImageFolderPath, FileNameTemplate, e.ImageData, e.ImageFileType);
       SessionFilePaths.Add(session);
-      // This relies on the newly captured session being the last entry added to the dictionary.
+      // This relies on the newly captured session being the last entry appended to Sessions.
       // Adding the path loads it synchronously through the collection handler.
-      SelectedSession = _imageSessionByFilePath.Values.Last();
+      SelectedSession = Sessions.Last();
     }
     catch (Exception exception)
     {
@@ -904,7 +904,10 @@ public class ImageSessionDocumentViewModel : BindableBase, IImageSessionViewMode
                 }
 
                 var colorIndex = labelNameForEachTrack.Keys.OrderBy(x => x).ToList().IndexOf(labelName);
-                _labelColors[labelName] = new SolidColorBrush(BoundingBoxColors.Colors[colorIndex % BoundingBoxColors.Colors.Count]); ;
+                if (colorIndex >= 0)
+                {
+                  _labelColors[labelName] = new SolidColorBrush(BoundingBoxColors.Colors[colorIndex % BoundingBoxColors.Colors.Count]); ;
+                }
               }
             }
           }
@@ -955,7 +958,7 @@ public class ImageSessionDocumentViewModel : BindableBase, IImageSessionViewMode
   }
   /// <summary>
   /// Saves only modified sessions. The modified flags of the annotations, tracks, session and
-  /// document are cleared afterwards, even when the save failed and the error was shown.
+  /// document are cleared afterwards, unless the save failed and the error was shown.
   /// </summary>
   public async Task SaveSession(ImageSessionViewModel session)
   {
@@ -971,6 +974,7 @@ public class ImageSessionDocumentViewModel : BindableBase, IImageSessionViewMode
     catch (Exception e)
     {
       this._dialogService.ShowErrorDialog($"Failed to save session. Reason: {e.Message}", MessageBoxButton.OK);
+      return;
     }
 
     foreach (var labelTrackViewModel in session.LabelTrackByLabelTrackFilePath.Values)
