@@ -105,11 +105,11 @@ namespace MiveLia.Modules.ImageSession.ViewModels
 
         private void Annotation_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Copies the annotation's flag as it is, so an annotation being reset to false also
-            // clears the track's flag, even if other annotations are still modified.
-            if (e.PropertyName == nameof(IsModified) && sender is ImageSessionLabelTrackAnnotationViewModel annotation)
+            // Only raises the track's flag; an annotation being reset to false leaves the track's
+            // flag as it is.
+            if (e.PropertyName == nameof(IsModified) && sender is ImageSessionLabelTrackAnnotationViewModel annotation && annotation.IsModified)
             {
-                IsModified = annotation.IsModified;
+                IsModified = true;
             }
         }
 
