@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Brirotra;
 using Prism.Mvvm;
 
@@ -47,9 +48,8 @@ public class ImageSessionViewModel : BindableBase
     {
         if (e.PropertyName == nameof(IsModified) && sender is ImageSessionLabelTrackViewModel labelTrackViewModel)
         {
-            // Mirrors the flag of whichever track last changed. That track clearing its flag also
-            // clears the session's flag, even if another track is still modified.
-            IsModified = labelTrackViewModel.IsModified;
+            // The session stays modified while any of its tracks is still modified.
+            IsModified = labelTrackViewModel.IsModified || LabelTrackByLabelTrackFilePath.Values.Any(t => t.IsModified);
         }
     }
 }
