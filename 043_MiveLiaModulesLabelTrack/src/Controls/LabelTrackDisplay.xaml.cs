@@ -1,6 +1,7 @@
 using Brirotra;
 using MiveLia.Track.Repositories;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -20,7 +21,20 @@ internal partial class LabelTrackDisplay : UserControl
             DataPropertyChanged));
     private static void DataPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
     {
-        ((LabelTrackDisplay)d).InvalidateVisual();
+        var self = (LabelTrackDisplay)d;
+        if (e.OldValue is ObservableCollection<ILabel> oldData)
+        {
+            oldData.CollectionChanged -= self.Data_CollectionChanged;
+        }
+        if (e.NewValue is ObservableCollection<ILabel> newData)
+        {
+            newData.CollectionChanged += self.Data_CollectionChanged;
+        }
+        self.InvalidateVisual();
+    }
+    private void Data_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+        InvalidateVisual();
     }
     public ObservableCollection<ILabel> Data
     {
@@ -172,10 +186,13 @@ internal partial class LabelTrackDisplay : UserControl
             }
 
             // Each row index steps 10 px down from a 2 px top margin and wraps within the height
-            // minus the bar; ActualHeight of 8 or less makes this a modulo by zero or by a
-            // negative value.
+            // minus the bar; when that wrap height is zero the offset is left unwrapped.
             var t = YIndex * 10 + 2;
-            t = t % ((int)ActualHeight - 8);
+            var wrap = (int)ActualHeight - 8;
+            if (wrap != 0)
+            {
+                t = t % wrap;
+            }
 
             var r = new Rect(stIdx, t, enIdx - stIdx, 8);
             drawingContext.DrawRectangle(FillBrush, _borderPen, r);
