@@ -126,7 +126,7 @@ namespace MiveLia.Modules.LabelTrack.Controls
 
     void ExecuteCutCommand(object sender, ExecutedRoutedEventArgs e)
     {
-      (SelectedLabel as EditableLabel)!.CutCommand.Execute(null);
+      (SelectedLabel as EditableLabel)?.CutCommand.Execute(null);
     }
 
     void CanExecuteDeleteCommand(object sender, CanExecuteRoutedEventArgs e)
@@ -136,7 +136,7 @@ namespace MiveLia.Modules.LabelTrack.Controls
 
     void ExecuteDeleteCommand(object sender, ExecutedRoutedEventArgs e)
     {
-      (SelectedLabel as EditableLabel)!.DeleteCommand.Execute(null);
+      (SelectedLabel as EditableLabel)?.DeleteCommand.Execute(null);
     }
 
     private static void Labels_PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
