@@ -502,7 +502,7 @@ internal class CloudService: BindableBase, ICloudService
             ActiveTeam = newActiveTeam;
 
             // admin do not have a set team, and application cannot update team that it doesn't have access to
-            if (_user.IsSystemAdministrator) return;
+            if (_user?.IsSystemAdministrator == true) return;
 
             try
             {
