@@ -740,11 +740,18 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Documents
                     // invited users and their memberships live on the user records.
                     this.Update(updatedTeam);
 
-                    var allUsers = await _client.GetUserList();
+                    try
+                    {
+                        var allUsers = await _client.GetUserList();
 
-                    _allUsers = allUsers;
+                        _allUsers = allUsers;
                     
-                    this.UpdateView();
+                        this.UpdateView();
+                    }
+                    catch (Exception ex)
+                    {
+                        _dialogService.ShowErrorDialog(ex.Message);
+                    }
                 }
             });
         }
@@ -815,6 +822,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Documents
             {
                 // Stopping the timer ends polling. The Tick handler stays attached until a later
                 // tick sees _closed, which only happens if the timer runs again.
+                _closed = true;
                 _updateTimer.Stop();
             }
 
