@@ -83,6 +83,12 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Panels
         /// </summary>
         private async void UpdatePassword()
         {
+            if(Password != PasswordConfirm)
+            {
+                _dialogService.ShowErrorDialog("Passwords do not match");
+                return;
+            }
+
             try
             {
                 // Only the password is sent; the two null arguments are passed as null.
