@@ -471,11 +471,11 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
             this.BoxLossPlot = model.Log?.BoxLoss?.Select((value, index) => new DataPoint(index, value)).ToList() ?? null;
             this.ClsLossPlot = model.Log?.ClsLoss?.Select((value, index) => new DataPoint(index, value)).ToList() ?? null;
             this.DflLossPlot = model.Log?.DflLoss?.Select((value, index) => new DataPoint(index, value)).ToList() ?? null;
-            // NaN values are excluded before taking the minimum. If a series contains only NaN,
-            // Min on the empty sequence throws InvalidOperationException. A null series gives
+            // NaN values are excluded before taking the minimum. If a series is empty or contains
+            // only NaN, the result is null. A null series gives
             // null.
-            this.TrainBestLoss = model.Log?.Loss?.Where(x => !double.IsNaN(x))?.Min() ?? null;
-            this.ValidationBestLoss = model.Log?.ValidationLoss?.Where(x => !double.IsNaN(x))?.Min() ?? null;
+            this.TrainBestLoss = model.Log?.Loss?.Where(x => !double.IsNaN(x))?.Select(x => (double?)x).Min() ?? null;
+            this.ValidationBestLoss = model.Log?.ValidationLoss?.Where(x => !double.IsNaN(x))?.Select(x => (double?)x).Min() ?? null;
         }
 
         /// <summary>
