@@ -168,6 +168,10 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
                     else
                     {
                         // find the user index 
+                        if (credit.User == null)
+                        {
+                            continue;
+                        }
                         var userIndex = indexByUser[credit.User];
 
                         // add the credit to the total  
