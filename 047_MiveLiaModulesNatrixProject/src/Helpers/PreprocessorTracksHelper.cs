@@ -58,7 +58,7 @@ namespace MiveLia.Modules.NatrixProject.Helpers
             var makefileFileName = projectRelativeFactoryRoot + "/Makefile";
             var missingOutputFilesFileName = projectRelativeFactoryRoot + "/filelist.txt";
             project.Storage.CreateDirectory(projectRelativeFactoryRoot);
-            var outputDirectoryFullPath = ((FileStorageItem)project.Storage.GetInfo(outputDirectory))?.FileSystemPath;
+            var outputDirectoryFullPath = ((FileStorageItem)project.Storage.GetInfo(PathEx.Normalize(projectRoot + "/" + outputDirectory)))?.FileSystemPath;
             // Check if iniput files exists
             var transientFileNames = new[]
             {
