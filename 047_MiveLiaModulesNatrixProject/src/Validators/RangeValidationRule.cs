@@ -14,9 +14,9 @@ namespace MiveLia.Modules.NatrixProject.Validators
         public override ValidationResult Validate(object value, CultureInfo cultureInfo)
         {
             string errorMessage = string.Format("Must be between {0} and {1}", MinValue, MaxValue);
-            // Parses with the invariant culture, so "1.5" is accepted and "1,5" is read with the
-            // comma as a group separator; a null value throws here.
-            if (!double.TryParse(value.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out double res))
+            // Parses with the culture the binding converts with, so the checked number matches the
+            // stored one; a null value throws here.
+            if (!double.TryParse(value.ToString(), NumberStyles.Number, cultureInfo, out double res))
             {
                 return new ValidationResult(false, "Not a number");
             }
