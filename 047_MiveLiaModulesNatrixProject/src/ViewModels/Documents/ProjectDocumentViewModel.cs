@@ -579,6 +579,8 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
                 var maxNumberOfConvLayers = Models.Max(model => model.Network.Layers.Count(x => x.UnitName == "Core.Layers.Convolution1D"));
                 foreach (var networkModel in Models)
                 {
+                    if (networkModel.Network.Layers.Count == 0)
+                        continue;
                     // This compares the shape of the last layer with the network input. Anomaly
                     // models must reproduce their input.
                     if (networkModel.Network.Layers[networkModel.Network.Layers.Count - 1].Shape != networkModel.Network.InputShape)
@@ -617,8 +619,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             var project = new ImProject();
             project.ProjectType = ProjectType;
 
-            // A failed UpdateModel only shows an error. The export task below still runs with a
-            // partly filled project.
+            // A failed UpdateModel shows an error and the export is not started.
             try
             {
                 UpdateModel(project);
@@ -626,6 +627,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             catch (Exception ex)
             {
                 _dialogService.ShowErrorDialog(ex.Message);
+                return;
             }
 
             // The archive is written on a background task. The target file is created, or
