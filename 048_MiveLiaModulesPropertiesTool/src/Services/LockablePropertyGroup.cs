@@ -155,8 +155,8 @@ namespace MiveLia.Modules.PropertiesTool.Services
 
         private void PropertyChanged(object? source, PropertyChangedEventArgs e)
         {
-            string propertyName = e.PropertyName!;
-            if (!_propertyNames.TryGetValue(propertyName, out var lockName))
+            string? propertyName = e.PropertyName;
+            if (propertyName is null || !_propertyNames.TryGetValue(propertyName, out var lockName))
             {
                 return;
             }
