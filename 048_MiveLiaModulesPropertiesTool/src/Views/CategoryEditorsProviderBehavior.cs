@@ -23,6 +23,8 @@ namespace MiveLia.Modules.PropertiesTool.Views
                 typeof(CategoryEditorsProviderBehavior),
                 new FrameworkPropertyMetadata(null, OnCategoryEditorsChanged));
 
+        private readonly List<CategoryEditor> _addedCategoryEditors = new List<CategoryEditor>();
+
         public IEnumerable<CategoryEditor> CategoryEditors
         {
             get => (IEnumerable<CategoryEditor>) GetValue(CategoryEditorsProperty);
@@ -87,6 +89,13 @@ namespace MiveLia.Modules.PropertiesTool.Views
         /// </summary>
         private void OnCategoryEditorsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                RemoveCategoryEditors(_addedCategoryEditors.ToList());
+                AddCategoryEditors(((IEnumerable) sender).OfType<CategoryEditor>());
+                return;
+            }
+
             var oldCategoryEditors = e.OldItems;
             if (oldCategoryEditors != null)
                 RemoveCategoryEditors(oldCategoryEditors.OfType<CategoryEditor>());
@@ -112,13 +121,19 @@ namespace MiveLia.Modules.PropertiesTool.Views
         private void AddCategoryEditors(IEnumerable<CategoryEditor> categoryEditors)
         {
             foreach (var categoryEditor in categoryEditors)
+            {
                 AssociatedObject.CategoryEditors.Add(categoryEditor);
+                _addedCategoryEditors.Add(categoryEditor);
+            }
         }
 
         private void RemoveCategoryEditors(IEnumerable<CategoryEditor> categoryEditors)
         {
             foreach (var categoryEditor in categoryEditors)
+            {
                 AssociatedObject.CategoryEditors.Remove(categoryEditor);
+                _addedCategoryEditors.Remove(categoryEditor);
+            }
         }
     }
 }
