@@ -24,6 +24,9 @@ namespace MiveLia.Modules.PropertiesTool.Views
                 new FrameworkPropertyMetadata(OnPropertyEditorsChanged)
             );
 
+        // Editors this behavior has put into the grid, so a Reset can take them out again.
+        private readonly List<PropertyEditor> addedPropertyEditors = new();
+
         public IEnumerable<PropertyEditor> PropertyEditors
         {
             get => (IEnumerable<PropertyEditor>)GetValue(PropertyEditorsProperty);
@@ -78,6 +81,18 @@ namespace MiveLia.Modules.PropertiesTool.Views
 
         private void OnPropertyEditorsCollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
         {
+            // A Reset carries no old items, so every editor added here is removed and the current
+            // contents are added again.
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                RemovePropertyEditors(addedPropertyEditors.ToList());
+                if (sender is IEnumerable<PropertyEditor> currentPropertyEditors)
+                {
+                    AddPropertyEditors(currentPropertyEditors);
+                }
+                return;
+            }
+
             // Old items are removed before new ones are added so a Replace action leaves only the
             // new editor in the grid.
             if (e.OldItems is IList oldItems)
@@ -120,6 +135,7 @@ namespace MiveLia.Modules.PropertiesTool.Views
             foreach (var propertyEditor in propertyEditors)
             {
                 AssociatedObject!.PropertyEditors.Add(propertyEditor);
+                addedPropertyEditors.Add(propertyEditor);
             }
         }
 
@@ -128,6 +144,7 @@ namespace MiveLia.Modules.PropertiesTool.Views
             foreach (var propertyEditor in propertyEditors)
             {
                 AssociatedObject!.PropertyEditors.Remove(propertyEditor);
+                addedPropertyEditors.Remove(propertyEditor);
             }
         }
     }
