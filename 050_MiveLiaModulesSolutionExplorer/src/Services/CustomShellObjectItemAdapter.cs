@@ -361,8 +361,8 @@ namespace MiveLia.Modules.SolutionExplorer.Services
             else
             {
                 string targetType;
-                // IsDirectory and IsFile read attributes from disk, so a path that no longer
-                // exists throws here, before any dialog is shown.
+                // IsDirectory and IsFile read attributes from disk; a path that no longer
+                // exists counts as neither.
                 if (targets.All(IsDirectory))
                 {
                     targetType = "directories and their contents";
@@ -525,9 +525,10 @@ namespace MiveLia.Modules.SolutionExplorer.Services
                     if (_explorer.RootShellObject?.FindShellObject(parentPath) is { AreChildrenLoaded: true } parent)
                     {
                         // IndexOf returns -1 when the original is not among the parent's children,
-                        // so the substitution assumes it is there.
+                        // and the substitution is then skipped.
                         int pos = parent.Children.IndexOf(shellObject);
-                        parent.Children[pos] = e.ShellObject;
+                        if (pos >= 0)
+                            parent.Children[pos] = e.ShellObject;
                     }
                 }
             }
@@ -623,6 +624,9 @@ namespace MiveLia.Modules.SolutionExplorer.Services
 
         private static bool IsDirectory(string path)
         {
+            if (!File.Exists(path) && !Directory.Exists(path))
+                return false;
+
             // get the file attributes for file or directory
             FileAttributes attr = File.GetAttributes(path);
 
@@ -632,6 +636,9 @@ namespace MiveLia.Modules.SolutionExplorer.Services
 
         private static bool IsFile(string path)
         {
+            if (!File.Exists(path) && !Directory.Exists(path))
+                return false;
+
             // get the file attributes for file or directory
             FileAttributes attr = File.GetAttributes(path);
 
