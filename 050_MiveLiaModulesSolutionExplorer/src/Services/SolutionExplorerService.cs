@@ -470,7 +470,7 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
         var path = GetFilePath(arg);
         if (path != null)
         {
-            var extension = Path.GetExtension(path);
+            var extension = GetExtensionOrFileName(path);
             return GetFileBindingByExtension(extension) != null;
         }
         return false;
@@ -735,7 +735,13 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
                         case ButtonResult.Yes:
                             try
                             {
-                                opened.SaveAsync().RunSynchronously();
+                                // Saves may continue on the UI thread, so the dispatcher keeps
+                                // running while the save is waited for.
+                                var save = opened.SaveAsync();
+                                var frame = new System.Windows.Threading.DispatcherFrame();
+                                save.ContinueWith(_ => frame.Continue = false, TaskScheduler.Default);
+                                System.Windows.Threading.Dispatcher.PushFrame(frame);
+                                save.GetAwaiter().GetResult();
                                 opened.IsOpen = false;
                             }
                             catch (Exception e)
