@@ -351,7 +351,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
             // Stopping the timer means each burst of changes causes only one tick.
             timer.Stop();
 
-            // SilentUpdate sets this flag, so the one tick that follows a reload is skipped.
+            // While this flag is set, the next tick is skipped.
             if (_ignoreNextAutoLoad)
             {
                 _ignoreNextAutoLoad = false;
@@ -376,7 +376,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
 
                     if (result?.Result == ButtonResult.OK)
                     {
-                        var newText = File.ReadAllText(FileName);
+                        var newText = File.ReadAllText(FileName, Encoding);
                         SilentUpdate(newText);
                         IsModified = false;
                     }
@@ -385,7 +385,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
                 } 
                     
                 {
-                    var newText = File.ReadAllText(FileName);
+                    var newText = File.ReadAllText(FileName, Encoding);
                     SilentUpdate(newText);
                 }
             }
@@ -402,7 +402,7 @@ namespace MiveLia.Modules.SyntaxEditor.ViewModels
             var options = new TextChangeOptions { RetainSelection = true };
             var change = CurrentSnapshot.CreateTextChange(TextChangeTypes.AutoReplace, options);
 
-            _ignoreNextAutoLoad = true;
+            _ignoreNextAutoLoad = false;
             change.SetText(newText, false);
             change.Apply();
 
