@@ -56,9 +56,9 @@ namespace MiveLia.Modules.SyntaxEditor.Views
 			// If we're working with the syntax editor, then we want to select the range for the user
 			if (document is ISyntaxDocument syntaxDocument && syntaxDocument != null)
 			{
-				// Translating against the range's own snapshot yields its TextRange unchanged in
-				// offsets.
-				TextRange textRange = range.TranslateTo(range.Snapshot, TextRangeTrackingModes.Default).TextRange;
+				// Translating against the document's current snapshot maps the range onto the
+				// current text offsets.
+				TextRange textRange = range.TranslateTo(range.Snapshot.Document.CurrentSnapshot, TextRangeTrackingModes.Default).TextRange;
 				syntaxDocument.Select(textRange);
 			}
 		}
