@@ -186,6 +186,11 @@ namespace MiveLia.Modules.TemplateBrowser.ViewModels.Dialogs
             }
 
             HaveDataDownload = SelectedTemplate.ProjectPackageNoDataUri != null;
+            if (!HaveDataDownload && !_includeProjectData)
+            {
+                _includeProjectData = true;
+                RaisePropertyChanged(nameof(IncludeProjectData));
+            }
             DataDownloadSize = SelectedTemplate.DataPackageSize;
             // Without data the size is the full package minus the data part, for example 500 - 300
             // = 200 bytes.
@@ -502,15 +507,15 @@ namespace MiveLia.Modules.TemplateBrowser.ViewModels.Dialogs
               
             }
             Root = root;
-            // The current folder is kept while it still holds matching templates. Otherwise the
-            // first folder with templates is selected.
+            // The tree is built anew, so the folder that holds the selected template is selected.
+            // Otherwise the first folder with templates is selected.
             if (SelectedFolder == null || !leafs.Contains(SelectedFolder))
             {
-                SelectedFolder = firstLeaf;
+                SelectedFolder = leafs.FirstOrDefault(x => x.Templates.Contains(SelectedTemplate)) ?? firstLeaf;
             }
-            // The selection survives only if it is in firstLeaf, so a selection found only in
-            // another folder is also cleared.
-            if (SelectedTemplate == null || (firstLeaf == null || !firstLeaf.Templates.Contains(SelectedTemplate)))
+            // The selection survives only if it is in the selected folder, so a selection found
+            // only in another folder is cleared.
+            if (SelectedTemplate == null || SelectedFolder == null || !leafs.TryGetValue(SelectedFolder, out var shownFolder) || !shownFolder.Templates.Contains(SelectedTemplate))
             {
                 SelectedTemplate = null;
             }
