@@ -253,7 +253,7 @@ namespace MiveLia.Modules.Timeline.Controls
         /// </summary>
         private double TimeToScreen(TimeSpan seconds)
         {
-            if (this.Viewport == TimeInterval.Zero)
+            if (this.Viewport == TimeInterval.Zero || this.Viewport.Length == TimeSpan.Zero)
             {
                 return 0;
             }
