@@ -606,9 +606,8 @@ namespace MiveLia.Modules.Timeline.ViewModels.Documents
           var extraLabels = labels.Except(Timeline.PredefinedLabels.Select(x => x.Name));
           Timeline.PredefinedLabels.AddRange(extraLabels.Select((x, i) => new TimelinePredefinedLabel(x, i)));
 
-          // Every such call adds another live labeling track; nothing here checks for an existing
-          // one.
-          if (Timeline.IsVirtual && Timeline.PredefinedLabels.Any())
+          // A live labeling track is added only when the timeline does not have one yet.
+          if (Timeline.IsVirtual && Timeline.PredefinedLabels.Any() && !Timeline.Tracks.Contains(Timeline.LiveLabelingTrack))
           {
             // Add a track for live labeling.
             var liveLabelingTrack = (IEditableLabelTrack)Timeline.AddNewTrack("Live Labeling", string.Empty, "labelcsv", Track.Context.TimeCodedType.TimestampBeginDuration, new Shape(1));
