@@ -82,7 +82,7 @@ public class PayloadFileMonitor : IDisposable
       EnableRaisingEvents = true,
       NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName |
                      NotifyFilters.LastWrite,
-      IncludeSubdirectories = true,
+      IncludeSubdirectories = false,
     };
 
     // Set up event handlers.
