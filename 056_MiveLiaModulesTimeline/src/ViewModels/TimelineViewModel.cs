@@ -230,6 +230,8 @@ internal class
                 // the final duration back to the clock and rewinds to zero.
                 var stopTime = Viewport.Begin.TotalSeconds;
                 LiveLabelingTrack?.StopLiveLabeling(stopTime);
+                foreach (var track in Tracks)
+                    track.IsEnabled = true;
                 ClockService.SetDuration(TimelineInterval.Length);
                 ClockService.Seek(TimeSpan.Zero.TotalSeconds);
                 return;
