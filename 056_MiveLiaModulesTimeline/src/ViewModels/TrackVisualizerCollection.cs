@@ -31,8 +31,8 @@ namespace MiveLia.Modules.Timeline.ViewModels
 
 
         /// <summary>
-        /// Nulls sort first; visualizers of the same track compare equal here, so their relative
-        /// order is left to the view.
+        /// Nulls sort first; visualizers of the same track are ordered by their position in that
+        /// track's Visualizers list.
         /// </summary>
         static int Compare(ITrackVisualizer x, ITrackVisualizer y)
         {
@@ -50,7 +50,7 @@ namespace MiveLia.Modules.Timeline.ViewModels
             }
             if (ReferenceEquals(x.Track, y.Track))
             {
-                return 0;
+                return x.Track is null ? 0 : x.Track.Visualizers.IndexOf(x).CompareTo(x.Track.Visualizers.IndexOf(y));
             }
             if (y.Track is null)
             {
