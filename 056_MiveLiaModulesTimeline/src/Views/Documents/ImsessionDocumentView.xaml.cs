@@ -24,6 +24,22 @@ namespace MiveLia.Modules.Timeline.Views.Documents
             DataContextChanged += OnDataContextChanged;
         }
 
+        // The timeline whose labels currently provide this view's shortcut bindings.
+        private TimelineViewModel _boundTimeline;
+
+        private void DetachTimeline()
+        {
+            if (_boundTimeline == null)
+                return;
+
+            _boundTimeline.PredefinedLabels.CollectionChanged -= AddInputBindings;
+            _boundTimeline.PropertyChanged -= OnTimeLinePropertyChanged;
+            foreach (var binding in InputBindings.Cast<object>().ToList())
+                if (binding is KeyBinding ib && ib.Command == _boundTimeline.ActivatePredefinedLabelCommand)
+                    InputBindings.Remove(ib);
+            _boundTimeline = null;
+        }
+
         private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (e.OldValue is ImsessionDocumentViewModel oldViewModel)
@@ -32,6 +48,7 @@ namespace MiveLia.Modules.Timeline.Views.Documents
                 // this view.
                 oldViewModel.Timeline.PredefinedLabels.CollectionChanged -= AddInputBindings;
                 oldViewModel.PropertyChanged -= OnViewModelPropertyChanged;
+                DetachTimeline();
             }
 
             if (e.NewValue is ImsessionDocumentViewModel newViewModel)
@@ -40,6 +57,7 @@ namespace MiveLia.Modules.Timeline.Views.Documents
                 // Timeline property changes.
                 if (newViewModel.Timeline is TimelineViewModel timeline)
                 {
+                    _boundTimeline = timeline;
                     timeline.PredefinedLabels.CollectionChanged += AddInputBindings;
                     foreach (var label in timeline.PredefinedLabels)
                         AddInputBinding(timeline, label);
@@ -55,8 +73,11 @@ namespace MiveLia.Modules.Timeline.Views.Documents
             if (e.PropertyName != nameof(ImsessionDocumentViewModel.Timeline))
                 return;
 
+            DetachTimeline();
+
             if (DataContext is ImsessionDocumentViewModel { Timeline: TimelineViewModel timeline })
             {
+                _boundTimeline = timeline;
                 timeline.PredefinedLabels.CollectionChanged += AddInputBindings;
                 // Listen for disposal so this view stops tracking the timeline's labels once it is
                 // torn down.
