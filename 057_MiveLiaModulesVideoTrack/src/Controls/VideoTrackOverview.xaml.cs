@@ -107,8 +107,9 @@ namespace MiveLia.Modules.VideoTrack.Controls
             // tall.
             var y = YIndex * 10 + 2;
             // Wraps rows back into the strip height. With ActualHeight 30 the modulus is 22, so
-            // index 2 (y 22) lands at 0. A height of 8 makes the modulus zero and throws.
-            y %= (int)ActualHeight - 8;
+            // index 2 (y 22) lands at 0. A height of 8 makes the modulus zero, so the row sits at 0.
+            var wrap = (int)ActualHeight - 8;
+            y = wrap != 0 ? y % wrap : 0;
             var rect = new Rect(start, y, end - start, 8);
             // Zero-width pen: the marker is effectively fill only.
             var pen = new Pen(LabelBorderBrush, 0);
