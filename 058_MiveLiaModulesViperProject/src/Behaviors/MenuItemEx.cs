@@ -17,6 +17,9 @@ public static class MenuItemEx
     public static readonly DependencyProperty CommandParameterProperty =
         DependencyProperty.RegisterAttached("CommandParameter", typeof(object), typeof(MenuItemEx), new FrameworkPropertyMetadata(null, OnCommandParameterChanged));
 
+    private static readonly DependencyProperty RequeryHandlerProperty =
+        DependencyProperty.RegisterAttached("RequeryHandler", typeof(System.EventHandler), typeof(MenuItemEx), new PropertyMetadata(null));
+
     public static ICommand GetCommand(DependencyObject d)
     {
         return (ICommand)d.GetValue(CommandProperty);
@@ -41,17 +44,37 @@ public static class MenuItemEx
     {
         if (d is MenuItem menuItem)
         {
-            // Handlers are added only when the command goes from null to a value, so swapping one
-            // command for another does not add a second Click handler.
+            // Handlers are added only when the command goes from null to a value and removed when it
+            // goes back to null, so swapping one command for another does not add a second Click handler.
             if (e.OldValue is null && e.NewValue is ICommand)
             {
                 menuItem.Click += OnMenuItemClicked;
 
-                menuItem.DataContextChanged += (_, _) => RefreshCanExecute(menuItem);
+                menuItem.DataContextChanged += OnMenuItemDataContextChanged;
 
-                CommandManager.RequerySuggested += (_, _) => RefreshCanExecute(menuItem);
+                System.EventHandler requeryHandler = (_, _) => RefreshCanExecute(menuItem);
+                menuItem.SetValue(RequeryHandlerProperty, requeryHandler);
+                CommandManager.RequerySuggested += requeryHandler;
+            }
+            else if (e.OldValue is ICommand && e.NewValue is null)
+            {
+                menuItem.Click -= OnMenuItemClicked;
+                menuItem.DataContextChanged -= OnMenuItemDataContextChanged;
+                if (menuItem.GetValue(RequeryHandlerProperty) is System.EventHandler requeryHandler)
+                {
+                    CommandManager.RequerySuggested -= requeryHandler;
+                    menuItem.ClearValue(RequeryHandlerProperty);
+                }
             }
 
+            RefreshCanExecute(menuItem);
+        }
+    }
+
+    private static void OnMenuItemDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+    {
+        if (sender is MenuItem menuItem)
+        {
             RefreshCanExecute(menuItem);
         }
     }
