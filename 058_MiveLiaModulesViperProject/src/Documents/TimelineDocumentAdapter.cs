@@ -292,13 +292,15 @@ public class TimelineDocumentAdapter : IDocumentWrapper
 
 		try
 		{
-			// Errors while initializing are shown in a dialog and not rethrown; the session stays
-			// assigned.
+			// Errors while initializing release the session and are rethrown for the caller to
+			// report.
 			await _activeSession.InitializeAsync();
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
-			_systemDialogService.ShowErrorDialog(ex.Message);
+			await _activeSession.DisposeAsync();
+			_activeSession = null;
+			throw;
 		}
 	}
 
@@ -406,6 +408,7 @@ public class TimelineDocumentAdapter : IDocumentWrapper
 		Unsubscribe();
 
 		// Remove temp session folder
-		Directory.Delete(_tempSessionFolderPath, true);
+		if (Directory.Exists(_tempSessionFolderPath))
+			Directory.Delete(_tempSessionFolderPath, true);
 	}
 }
