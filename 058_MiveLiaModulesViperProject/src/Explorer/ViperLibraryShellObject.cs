@@ -129,9 +129,9 @@ public class ViperLibraryShellObject : VirtualDirectoryShellObject, IViewModelSh
         while (queue.Count > 0)
         {
             var categoryName = queue.Dequeue();
-            // SingleOrDefault throws if two children share a name; new folders are only added when
-            // none matches, so this code never creates a duplicate.
-            var category = cobject.Children.OfType<VirtualShellObject>().SingleOrDefault(x => x.Name == categoryName);
+            // Only folder nodes are matched, so entries are never used as folders; new folders are
+            // only added when none matches, so this code never creates a duplicate.
+            var category = cobject.Children.OfType<VirtualDirectoryShellObject>().FirstOrDefault(x => x.Name == categoryName);
             if (category == null)
             {
                 var newCategory = new VirtualDirectoryShellObject(ShellService, categoryName);
