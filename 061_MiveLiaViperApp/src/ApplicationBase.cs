@@ -110,16 +110,16 @@ public abstract class ApplicationBase : IDisposable
         // listening once a result is set.
         using (responseMessages.Subscribe(m =>
                {
-                   // A message can be of both types or match twice; a second SetResult or
-                   // SetException on an already completed source throws inside the subscriber.
+                   // A message can be of both types or match twice; only the first completion of
+                   // the source takes effect.
                    if (m is TSuccessResponseMessage sm && successPredicate(sm))
                    {
-                       completionSource.SetResult();
+                       completionSource.TrySetResult();
                    }
 
                    if (m is TErrorResponseMessage em && errorPredicate(em))
                    {
-                       completionSource.SetException(getException(em));
+                       completionSource.TrySetException(getException(em));
                    }
                }))
         {
@@ -149,12 +149,12 @@ public abstract class ApplicationBase : IDisposable
                {
                    if (m is TSuccessResponseMessage sm && successPredicate(sm))
                    {
-                       completionSource.SetResult(getResult(sm));
+                       completionSource.TrySetResult(getResult(sm));
                    }
 
                    if (m is TErrorResponseMessage em && errorPredicate(em))
                    {
-                       completionSource.SetException(getException(em));
+                       completionSource.TrySetException(getException(em));
                    }
                }))
         {
