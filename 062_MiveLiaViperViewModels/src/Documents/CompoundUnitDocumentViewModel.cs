@@ -44,9 +44,9 @@ namespace MiveLia.Viper.ViewModels.Documents
             var showExecuteGraphRemoteButton = isDefaultLinkName.Select(e => e && BuildConfigurationProxy.IsDebugBuild);
             var showGenerateSourceCodeCodeButton = isDefaultLinkName.Select(e => !e);
             // This is true only when the unit has a context and the link context is non-null with
-            // a non-null NodeIdPath. The "not" pattern also rejects a null LinkContext, so a
+            // a non-null NodeIdPath. The "not null" pattern also rejects a null LinkContext, so a
             // missing link never enables context selection.
-            var canSelectContext = documentContext.Select(c => c is { UnitHasContext: true, LinkContext: not { LinkedNodePath.NodeIdPath: null } });
+            var canSelectContext = documentContext.Select(c => c is { UnitHasContext: true, LinkContext: not null and not { LinkedNodePath.NodeIdPath: null } });
             // A null link context becomes an empty list, so the "Nodes with Error" submenu stays
             // disabled instead of failing on Count.
             var errorNodeList = linkContext.Select(c => c?.Errors.Ids ?? (IImmutableList<NodeId>)ImmutableArray<NodeId>.Empty);
