@@ -41,7 +41,8 @@ public class UnitNodeViewModel : NodeViewModel
 
         IObservable<bool> canOpenMethodCanExecute = nodeContext.Select(c => c.CanOpen);
         canOpen = CreateOneWayBinding(canOpenMethodCanExecute, nameof(CanOpen));
-        OpenNodeCommand = BindCommand(() => dispatch(new Message.OpenGraphNode(id)));
+        OpenNodeCommand = BindCommand(() => dispatch(new Message.OpenGraphNode(id)),
+            canOpenMethodCanExecute);
 
         // Only composite units can be unwrapped. The same stream drives both the property and the
         // command's enabled state.
@@ -72,7 +73,7 @@ public class UnitNodeViewModel : NodeViewModel
                 node.SelectDistinct(n => n.ParameterValueOverrides.Ids),
                 createInputConnector, (vm, p) => vm.Id.ParameterId == p)
             .Filter(connectedInputParameterIdsShared, (connnectedIds, vm) => !connnectedIds.Contains(vm.Id.ParameterId))
-            .Filter(unitContext, (u, vm) => u == null || !u.ParameterExists(vm.Id.ParameterId));
+            .Filter(nodeContext.SelectDistinct(c => c.Unit), (u, vm) => u == null || !u.ParameterExists(vm.Id.ParameterId));
 
         OutputConnectors = BindListAsViewModels(
             outputParameterIds, createOutputConnector, (vm, p) => vm.Id.ParameterId == p);
