@@ -25,6 +25,11 @@ public class NodeExplorerUnitsLibraryRootViewModel : NodeExplorerRootViewModel
         PropertyChanged += NodeExplorerUnitsLibraryRootViewModel_PropertyChanged;
 
         Children = [];
+
+        if (NodeLibrary.Value != null)
+        {
+            UpdateChildren();
+        }
     }
 
     private readonly Action<Message> _dispatch;
@@ -75,9 +80,9 @@ public class NodeExplorerUnitsLibraryRootViewModel : NodeExplorerRootViewModel
         while (queue.Count > 0)
         {
             var categoryName = queue.Dequeue();
-            // SingleOrDefault throws if two siblings share a name; a unit and a folder with the
-            // same name at one level would hit this.
-            var existingCategory = folder.SingleOrDefault(x => x.Name == categoryName);
+            // Only folders are matched, so a unit with the same name at one level is never reused
+            // as a folder.
+            var existingCategory = folder.SingleOrDefault(x => x.IsFolder && x.Name == categoryName);
             if (existingCategory == null)
             {
                 // Folders get no dispatch, so selecting them never sends a message.
