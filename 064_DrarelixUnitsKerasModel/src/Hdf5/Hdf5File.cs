@@ -48,9 +48,9 @@ namespace Drarelix.Units.KerasModel.Hdf5
 
       // An existing attribute is removed first so the new one can be created with the new length.
       if (attributeId != -1)
-        H5A.delete(_fileId, attributeName);
+        H5A.delete_by_name(_fileId, path, attributeName);
 
-      attributeId = H5A.create(_fileId, attributeName, stringType, spaceId);
+      attributeId = H5A.create_by_name(_fileId, path, attributeName, stringType, spaceId);
 
       // Each UTF-8 buffer is pinned so the pointer array handed to HDF5 stays valid until the
       // write returns.
@@ -58,7 +58,7 @@ namespace Drarelix.Units.KerasModel.Hdf5
       var stringValuesPtr = new IntPtr[values.Length];
       for (var i = 0; i < values.Length; i++)
       {
-        valueHandles[i] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[i]), GCHandleType.Pinned);
+        valueHandles[i] = GCHandle.Alloc(Encoding.UTF8.GetBytes(values[i] + "\0"), GCHandleType.Pinned);
         stringValuesPtr[i] = valueHandles[i].AddrOfPinnedObject();
       }
       var stringValuesHandle = GCHandle.Alloc(stringValuesPtr, GCHandleType.Pinned);
