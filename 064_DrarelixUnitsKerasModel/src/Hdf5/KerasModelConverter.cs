@@ -114,9 +114,10 @@ public class KerasModelConverter
                                                 .Values<int>()
                                                 .ToArray());
                             break;
-                        // A regularizer contract is still added under a null name with a null
-                        // value; Dictionary.Add throws on a null key.
+                        // A regularizer contract is added under its parameter name with a null
+                        // value.
                         case ParameterValueContract.Regularizer:
+                            paramName = input.ExternalInput.Id.Name;
                             break;
                         // Unknown contracts skip the node, so no entry is added for it.
                         default:
@@ -273,8 +274,8 @@ public class KerasModelConverter
     }
 
     /// <summary>
-    /// Reads a value at a JSON path. An empty path gives the caller's default, but a path that
-    /// matches nothing gives default(T), not that default.
+    /// Reads a value at a JSON path. An empty path or a path that matches nothing gives the
+    /// caller's default.
     /// </summary>
     private static T? Primitive<T>(JToken? json, string? jsonPath, T? defaultValue)
     {
@@ -287,7 +288,7 @@ public class KerasModelConverter
 
         if (jToken == null)
         {
-            return default;
+            return defaultValue;
         }
 
         // JToken.ToObject<object>() will return contents wrapped in a JToken
