@@ -43,7 +43,7 @@ public class MetawareModelReader
         if (_cache.TryGetValue(filePath, out var cached))
         {
             var fileType = cached["file_type"];
-            if (fileType is ModelFileType ft && ft == ModelFileType.Binary)
+            if (fileType is ModelFileType ft && ft == ModelFileType.Binary && cached["modified_utc"] is DateTime cdt && cdt == modifiedUTC)
             {
                 return cached;
             }
