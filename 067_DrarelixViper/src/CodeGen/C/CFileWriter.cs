@@ -493,9 +493,8 @@ public class CFileWriter : CCodeWriterBase
         {
             ITensor tensor = buffer.Key;
             var sb = new StringBuilder($"#define {iPrefix}{tensor.Name.ToUpper(),-15} (({tensor.Type.GetCType()} *)");
-            // This rounds the stored offset up to the tensor's alignment, then adds the result to
-            // the original offset. For example, an offset of 6 with alignment 4 yields 6 + 8 = 14
-            // (0x0000000e).
+            // Align gives the padding up to the tensor's alignment, which is added to the stored
+            // offset. For example, an offset of 6 with alignment 4 yields 6 + 2 = 8 (0x00000008).
             int offs = MemoryUtils.Align((int)buffer.Value, tensor.ByteAlignment);
             switch (tensor.Segment)
             {
@@ -551,10 +550,9 @@ public class CFileWriter : CCodeWriterBase
             Code.LineComment("Parameters");
             foreach (ITensor buffer in buffers2)
             {
-                // This parses as (PreferDecimal && Float32) || Float64. So every Float64 buffer
-                // goes through the decimal writer, while Float32 does only when decimal output is
-                // preferred.
-                switch (buffer.Attributes.HasFlag(TensorAttributes.PreferDecimalRepresentation) && buffer.Type == ImValueType.Float32 || buffer.Type == ImValueType.Float64)
+                // Only Float32 buffers that prefer decimal output go through the decimal writer.
+                // Every other buffer, including Float64, is written as binary words.
+                switch (buffer.Attributes.HasFlag(TensorAttributes.PreferDecimalRepresentation) && buffer.Type == ImValueType.Float32)
                 {
                     case true:
                         WriteReadOnlyBufferDecimal(buffer);
@@ -594,7 +592,7 @@ public class CFileWriter : CCodeWriterBase
         var data = buffer.InitValues.Cast<float>().ToArray();
         for (int i = 0; i < count; i++)
         {
-            Code.Append($"{data[i]}");
+            Code.Append(data[i].ToString(CultureInfo.InvariantCulture));
             if (i != count - 1)
             {
                 Code.Append(", ");
@@ -835,18 +833,17 @@ public class CFileWriter : CCodeWriterBase
             Code.Line("{");
             Code.IndentCount++;
             Code.Line($"name: \"{prefix + func.Name}\",");
-            // Only newlines are escaped. A quote or backslash in the description is written
-            // through as is.
-            Code.Line($"description: \"{func.Description?.Trim().Replace("\n", "\\n")}\",");
+            // Backslashes, quotes and newlines are escaped for the C string literal.
+            Code.Line($"description: \"{func.Description?.Trim().Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n")}\",");
             Code.Line($"fn_ptr: {prefix + func.Name},");
             Code.Line($"attrib: {(int)func.Attributes},");
-            Code.Line($"param_count: {func.Parameters.Count()},");
+            Code.Line($"param_count: {func.Parameters.Count(x => x.Assignment is ITensor)},");
             Code.Line("param_list: (" + prefix + "param_def[]) {");
             Code.IndentCount++;
             foreach (FunctionParameter p in func.Parameters)
             {
-                // Parameters not bound to a tensor are skipped, yet param_count above still counts
-                // them, so the count can exceed the number of entries.
+                // Parameters not bound to a tensor are skipped, and param_count above counts only
+                // the bound ones.
                 if (p.Assignment is ITensor tensor)
                 {
                     Code.Line("{");
@@ -882,7 +879,7 @@ public class CFileWriter : CCodeWriterBase
                     Code.Line($"shift: {tensor.Shifted.GetValueOrDefault()},");
                     // A missing scale is written as 1 so it acts as the identity. Missing shift
                     // and offset fall back to 0.
-                    Code.Line($"scale: {(tensor.Scale.HasValue ? tensor.Scale.GetValueOrDefault() : 1)},");
+                    Code.Line(FormattableString.Invariant($"scale: {(tensor.Scale.HasValue ? tensor.Scale.GetValueOrDefault() : 1)},"));
                     Code.Line($"offset: {tensor.Offset.GetValueOrDefault()},");
                     Code.IndentCount--;
                     Code.Line("},");
