@@ -121,9 +121,9 @@ namespace Drarelix.Viper.CodeGen.C
                             // the identity quantization.
                             Code.Line($"#define {name}_SHIFT {tensor.Shifted ?? 0}");
                             Code.Line($"#define {name}_OFFSET {tensor.Offset ?? 0}");
-                            // Scale is formatted with the current culture and may print a comma
+                            // Scale is formatted with the invariant culture so it prints a dot
                             // decimal separator.
-                            Code.Line($"#define {name}_SCALE {tensor.Scale ?? 1.0}");
+                            Code.Line(FormattableString.Invariant($"#define {name}_SCALE {tensor.Scale ?? 1.0}"));
 
                             // Only the first dimension's index names become symbol labels; without
                             // any, an empty initializer is written.
