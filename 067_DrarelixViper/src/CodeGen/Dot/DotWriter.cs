@@ -60,9 +60,13 @@ namespace Drarelix.Viper.CodeGen.Dot
                         if (call.Function is StatementListFunction internalFunc)
                         {
                             // Points at the callee's first statement, because functions have no
-                            // node of their own. An empty callee body makes this index throw.
-                            IStatement entryPoint = internalFunc.Body[0];
-                            _writer.WriteLine($"    c{call.GetHashCode()} -> c{entryPoint.GetHashCode()} [dir=none, color=blue]");
+                            // node of their own. An empty callee body has no first statement and
+                            // gets no edge.
+                            IStatement entryPoint = internalFunc.Body.FirstOrDefault();
+                            if (entryPoint != null)
+                            {
+                                _writer.WriteLine($"    c{call.GetHashCode()} -> c{entryPoint.GetHashCode()} [dir=none, color=blue]");
+                            }
                         }
                     }
                 }
