@@ -161,9 +161,17 @@ public class ImpSelector
                     break;
                 }
                 case WhileStatement whileStatement:
-                    // The conditionals are copied into a new list, so a removal inside them does
-                    // not change the loop's own conditionals.
-                    TraverseStatements(whileStatement.Conditionals.Cast<IStatement>().ToList());
+                    // The conditionals are copied into a new list, and any removal made inside it
+                    // is then applied to the loop's own conditionals.
+                    var conditionals = whileStatement.Conditionals.Cast<IStatement>().ToList();
+                    TraverseStatements(conditionals);
+                    foreach (var conditional in whileStatement.Conditionals.ToList())
+                    {
+                        if (!conditionals.Contains(conditional))
+                        {
+                            whileStatement.Conditionals.Remove(conditional);
+                        }
+                    }
                     TraverseStatements(whileStatement.Body);
                     break;
 
