@@ -74,6 +74,8 @@ namespace Drarelix.Viper.CompilerService
         /// </summary>
         void RemoveAddZero(IList<IStatement> statements, ref int index)
         {
+            if (index >= statements.Count)
+                return;
             FunctionCall add = statements[index] as FunctionCall;
             if (add != null && add.Function.Name == "Drarelix.Units.Math.Add")
             {
@@ -246,6 +248,8 @@ namespace Drarelix.Viper.CompilerService
         /// </summary>
         void RemoveLinearActivations(IList<IStatement> statements, ref int index)
         {
+            if (index >= statements.Count)
+                return;
             FunctionCall activate = statements[index] as FunctionCall;
             if (activate != null && activate.Function.Name == "Drarelix.Units.TensorFlow.Layers.Activation")
             {
@@ -264,14 +268,14 @@ namespace Drarelix.Viper.CompilerService
 
         /// <summary>
         /// Inlines a loop that runs once and is not a break scope. Each iterator is replaced by its
-        /// source. The body is appended at the end of the list rather than put in the loop's place,
-        /// so the statement order changes.
+        /// source. The body is put in the loop's place, so the statement order is kept.
         /// </summary>
         void RemoveLoopStatement(IList<IStatement> statements, ref int index)
         {
             LoopStatement loop = statements[index] as LoopStatement;
             if (loop != null && loop.Count == 1 && !loop.IsBreakScope)
             {
+                int position = index;
                 statements.Remove(loop);
                 if (index > 0)
                     index--;
@@ -281,7 +285,7 @@ namespace Drarelix.Viper.CompilerService
                 }
                 foreach (IStatement st in loop.Body)
                 {
-                    statements.Add(st);
+                    statements.Insert(position++, st);
                 }
             }
         }
