@@ -1,5 +1,6 @@
 using Drarelix.Viper.Object.Functions;
 using System;
+using System.Collections.Generic;
 using Drarelix.Viper.Object.Statements;
 using Drarelix.Viper.Object.Expressions;
 
@@ -11,6 +12,7 @@ namespace Drarelix.Viper.CompilerService
     /// </summary>
     public abstract class StatementTraverser
     {
+        private readonly HashSet<Function> functionsInProgress = new HashSet<Function>();
         protected virtual void TraverseFunction(StatementListFunction function)
         {
             foreach (IStatement st in function.Body)
@@ -94,8 +96,20 @@ namespace Drarelix.Viper.CompilerService
                 TraverseExpression(param.Value);
             }
             // This also descends into the called function, so a function reached through several
-            // calls is visited again each time.
-            TraverseFunction(call.Function);
+            // calls is visited again each time. A function already being traversed further up is
+            // not entered again.
+            if (!functionsInProgress.Add(call.Function))
+            {
+                return;
+            }
+            try
+            {
+                TraverseFunction(call.Function);
+            }
+            finally
+            {
+                functionsInProgress.Remove(call.Function);
+            }
         }
         protected virtual void TraverseExpression(ITensor expression)
         {
