@@ -211,9 +211,8 @@ namespace Drarelix.Viper.Fragments
                 // Include-section lines are parsed as dependencies and never become fragment code.
                 if (inIncludePragma)
                 {
-                    // Returns null for unknown extensions, which makes the following loop throw on
-                    // any include line in such a file.
-                    var parsedDependencies = ParseByExtension(path, lineA);
+                    // Returns null for unknown extensions; such include lines yield no dependencies.
+                    var parsedDependencies = ParseByExtension(path, lineA) ?? Enumerable.Empty<IFragment>();
 
                     foreach (var codeFragment in parsedDependencies)
                     {
