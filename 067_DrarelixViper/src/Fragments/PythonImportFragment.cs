@@ -82,7 +82,7 @@ namespace Drarelix.Viper.Fragments
             if (string.IsNullOrEmpty(text))
                 yield break;
 
-            var moduleRegex = new Regex(@"^\s?(?<module>[a-zA-Z0-9_.]+)(\sas\s(?<name>[a-zA-Z0-9]+))?\s?$");
+            var moduleRegex = new Regex(@"^\s?(?<module>[a-zA-Z0-9_.]+)(\sas\s(?<name>[a-zA-Z0-9_]+))?\s?$");
 
             // Get module
             var fromRegex = new Regex(@"^\s?from\s?(?<from>[a-zA-Z0-9_.]+)\s?");
