@@ -39,7 +39,7 @@ namespace Drarelix.Viper
             Map.Add("Core.Math.Clip", "Drarelix.Units.Math.Clip");
             Map.Add("Core.Math.Div", "Drarelix.Units.Math.Div");
             Map.Add("Core.Math.DotT", "Drarelix.Units.Math.DotT");
-            Map.Add("Core.Math.Index", "Drarelix.Units.Math.Index");
+            Map.Add("Core.Math.Index", "Drarelix.Units.Math.Take");
             Map.Add("Core.Math.Log", "Drarelix.Units.Math.Log");
             Map.Add("Core.Math.Max", "Drarelix.Units.Math.Max");
             Map.Add("Core.Math.Mul", "Drarelix.Units.Math.Mul");
@@ -103,8 +103,8 @@ namespace Drarelix.Viper
             Map.Add("Core.Plots.LineChart", "MiveLia.Modules.DataTrack");
             Map.Add("Core.Tracks.LabelTrack", "MiveLia.Modules.LabelTrack");
 
-            // Lookups take a single step and do not chain, so "Core.Math.Index" resolves to
-            // "Drarelix.Units.Math.Index" and not on to "Take". To carry old files to the latest
+            // Lookups take a single step and do not chain, so "Core.Math.Index" is mapped straight
+            // to "Take" and not through "Drarelix.Units.Math.Index". To carry old files to the latest
             // name, map every key straight to its final target.
             Map.Add("Drarelix.Units.Math.Index", "Drarelix.Units.Math.Take");
 
