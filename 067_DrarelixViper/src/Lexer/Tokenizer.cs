@@ -305,7 +305,10 @@ namespace Drarelix.Viper.Lexer
         {
             if (this.CurrentIs('\n'))
             {
-                this.FinalizeToken(TokenType.LineComment);
+                if (this.current.Length > 0)
+                {
+                    this.FinalizeToken(TokenType.LineComment);
+                }
                 this.SetState(TokenizerState.NewToken);
                 return;
             }
@@ -318,7 +321,7 @@ namespace Drarelix.Viper.Lexer
             if (this.CurrentIs('/'))
             {
                 // Line comment text excludes the // itself; an empty comment followed by newline
-                // fails as an empty token.
+                // produces no token.
                 this.SetState(TokenizerState.LineComment);
                 return;
             }
@@ -349,6 +352,12 @@ namespace Drarelix.Viper.Lexer
             {
                 this.FinalizeToken(TokenType.BlockComment);
                 this.SetState(TokenizerState.NewToken);
+                return;
+            }
+
+            if (this.CurrentIs('*'))
+            {
+                this.current.Append(this.previousChar);
                 return;
             }
 
