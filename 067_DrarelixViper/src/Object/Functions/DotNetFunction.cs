@@ -23,7 +23,7 @@ public class DotNetFunction : Function
         Arguments = new List<string>();
 
         // Parse arguments
-        var match = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
+        var match = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?((?>\s?(?<param>[a-zA-Z0-9_\s]+)\s?),?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
         if (!match.Success)
         {
             throw new DrarelixException("Failed to parse call: " + call);
