@@ -179,9 +179,9 @@ public static class ValueTypeExtension
 			ImValueType.Q7 => typeof(Q7),
 			ImValueType.Q15 => typeof(Q15),
 			ImValueType.Q31 => typeof(Q31),
-			ImValueType.D8 => typeof(int),
+			ImValueType.D8 => typeof(sbyte),
 			ImValueType.D16 => typeof(short),
-			ImValueType.D32 => typeof(long),
+			ImValueType.D32 => typeof(int),
 			_ => throw new ArgumentException()
 		};
 	}
