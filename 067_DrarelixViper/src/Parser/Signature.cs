@@ -58,7 +58,7 @@ public class Signature : IEquatable<Signature>
 		}
 
 		// interface?
-		if (argumentType != null && parameterType.GetInterfaces().Contains(argumentType))
+		if (argumentType != null && argumentType.GetInterfaces().Contains(parameterType))
 		{
 			return 0;
 		}
