@@ -538,7 +538,7 @@ public static class CodeGenerationDialogStateActions
 		// Add connections
 		foreach (var connection in unit.Connections)
 		{
-			if (reachableNodeIds.Contains(connection.TargetNodeId) && reachableNodeIds.Contains(connection.SourceNodeId))
+			if (reachableNodeIds.Contains(connection.TargetNodeId) && reachableNodeIds.Contains(connection.SourceNodeId) && !originalNodeIdToApiNodeId.ContainsKey(connection.SourceNodeId))
 			{
 				if (nodeIdLookup.TryGetValue(connection.SourceNodeId, out var sourceId) && nodeIdLookup.TryGetValue(connection.TargetNodeId, out var targetId))
 				{
