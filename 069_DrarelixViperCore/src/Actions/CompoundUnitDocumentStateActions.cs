@@ -173,9 +173,9 @@ public static class CompoundUnitDocumentStateActions
             {
                 // Ask me if the open document is modified and we are not asking already
                 askNow = context.State.ActiveDocumentId == d.DocumentId && !d.IsAskingForReload;
-                // When the user is asked now, the pending flag stays off, because the dialog
-                // answer decides the reload.
-                return d with { HasPendingReload = !askNow };
+                // The pending flag is set in both cases. When the user is asked now, the dialog
+                // answer decides whether the pending reload is applied or dropped.
+                return d with { HasPendingReload = true };
             }
 
             return d.Reload(p, context.State.Hardware, unit, lastModified);
@@ -399,10 +399,13 @@ public static class CompoundUnitDocumentStateActions
             var documentState = d.DeselectAll();
             foreach (var (source, target) in connectionsToAdd)
             {
+                var existingIds = documentState.Unit.Connections.GetConnectionsBySource(source.NodeId)
+                    .Select(c => c.Id).ToHashSet();
                 documentState = documentState.AddConnection(p, context.State.Hardware, source, target);
-                // The new connection is found again through its source node. This expects exactly
-                // one connection from that node at this point.
-                addedConnectionIds.Add(documentState.Unit.Connections.GetConnectionsBySource(source.NodeId).Single().Id);
+                // The new connection is found again through its source node, as the one that did
+                // not exist before it was added.
+                addedConnectionIds.AddRange(documentState.Unit.Connections.GetConnectionsBySource(source.NodeId)
+                    .Select(c => c.Id).Where(id => !existingIds.Contains(id)));
             }
 
             return documentState.Select(nodeIds, addedConnectionIds);
