@@ -36,6 +36,8 @@ public static class SettingsActions
         var nodeLibrary = state.BuiltInUnitLibraries.Select(x => x.Value)
                                .Aggregate(NodeLibrary.Empty.AddBuiltInNodes(),
                                           (nodeLib, lib) => nodeLib.AddUnitLibrary(lib, enabled, state.DevelopmentFeaturesEnabled));
+        if (state.DevelopmentFeaturesEnabled)
+            nodeLibrary = nodeLibrary.AddDevelopmentNodes();
         return context.WithState(state with
         {
             ExperimentalFeaturesEnabled = enabled,
@@ -50,8 +52,8 @@ public static class SettingsActions
                                .Aggregate(NodeLibrary.Empty.AddBuiltInNodes(),
                                           (nodeLib, lib) => nodeLib.AddUnitLibrary(lib, state.ExperimentalFeaturesEnabled, enabled));
 
-        // Development nodes are added only here and in the load handler; the experimental setter
-        // rebuilds without them, so both paths must agree on this step.
+        // Development nodes are added here, in the experimental setter and in the load handler,
+        // so all paths must agree on this step.
         if (enabled)
             nodeLibrary = nodeLibrary.AddDevelopmentNodes();
 
