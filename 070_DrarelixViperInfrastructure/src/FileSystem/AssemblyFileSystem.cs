@@ -48,10 +48,10 @@ namespace Drarelix.Viper.Infrastructure.FileSystem
         {
             if (!recurse)
             {
-                return _paths.Keys.Where(p => p.ParentPath == directoryPath && searchPatterns.Any(s => p.Path.Like(s)));
+                return _paths.Keys.Where(p => p.ParentPath == directoryPath && searchPatterns.Any(s => p.Path.Like(s) || System.IO.Path.GetFileName(p.Path).Like(s)));
             }
 
-            return _paths.Keys.Where(p => p.IsChildOf(directoryPath) && searchPatterns.Any(s => p.Path.Like(s)));
+            return _paths.Keys.Where(p => p.IsChildOf(directoryPath) && searchPatterns.Any(s => p.Path.Like(s) || System.IO.Path.GetFileName(p.Path).Like(s)));
         }
 
         private FileSystemPath GetPath(string resourceName)
