@@ -92,12 +92,15 @@ namespace Drarelix.Viper.Infrastructure.Process
             private readonly System.Diagnostics.Process _process;
 
             private bool _wasStarted;
+
+            private readonly Lazy<Task<ProcessExecutionResult>> _executionResult;
             private DateTime _startTime;
 
             public ProcessWrapper(IFileSystem fileSystem, ProcessStartInfo startInfo, FileSystemPath? exitCodeFilePath = null)
             {
                 _fileSystem = fileSystem;
                 _exitCodeFilePath = exitCodeFilePath;
+                _executionResult = new Lazy<Task<ProcessExecutionResult>>(GetExecutionResultAsync);
                 _process = new System.Diagnostics.Process
                 {
                     StartInfo = startInfo,
@@ -108,7 +111,7 @@ namespace Drarelix.Viper.Infrastructure.Process
 
                 // Blocks the event thread on the result, which may poll the exit code file for up
                 // to ten seconds.
-                _process.Exited += (_, _) => Exited?.Invoke(GetExecutionResultAsync().Result);
+                _process.Exited += (_, _) => Exited?.Invoke(_executionResult.Value.Result);
 
                 if (startInfo.RedirectStandardOutput)
                 {
@@ -188,7 +191,7 @@ namespace Drarelix.Viper.Infrastructure.Process
                     throw;
                 }
 
-                return await GetExecutionResultAsync();
+                return await _executionResult.Value;
             }
 
             public event Action<ProcessExecutionResult> Exited;
