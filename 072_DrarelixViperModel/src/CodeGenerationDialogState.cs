@@ -40,7 +40,7 @@ public sealed record CodeGenerationDialogState(
 		{
 			yield return "Output file name cannot be empty.";
 		}
-		if (outputFileName.Contains(' '))
+		if (outputFileName?.Contains(' ') == true)
 		{
 			yield return "Output file name cannot contain space.";
 		}
