@@ -1439,7 +1439,7 @@ public sealed record CompoundUnitDocumentState(
         }
 
         // Check that the value types are compatible
-        if (input.ValueType != contract.ValueType)
+        if (contract is null || input.ValueType != contract.ValueType)
         {
             return this;
         }
