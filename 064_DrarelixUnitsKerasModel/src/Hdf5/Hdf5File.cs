@@ -87,6 +87,12 @@ namespace Drarelix.Units.KerasModel.Hdf5
       // Only 1 to 8 byte integers and 4 or 8 byte floats map to a CLR type; other classes give
       // null.
       var type = GetCliType(typeId);
+      if (type == null)
+      {
+        H5D.close(datasetId);
+        H5S.close(spaceId);
+        return null;
+      }
       var rank = H5S.get_simple_extent_ndims(spaceId);
       var npoints = H5S.get_simple_extent_npoints(spaceId);
       Array data;
