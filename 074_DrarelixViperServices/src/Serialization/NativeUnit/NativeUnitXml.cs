@@ -359,7 +359,7 @@ please refer to the following link: https://docs.example/edge-optimization/drare
             // digits and underscores, and may contain inner whitespace. "f(x, y)" gives function
             // "f" with parameters "x" and "y". "f()" gives no parameters. Anything else, such as
             // dotted names or nested calls, fails.
-            Match match = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
+            Match match = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(?>\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
             if (!match.Success) { throw new FormatException("Failed to parse call: " + call); }
             string function = match.Groups["function"].Value;
             // ExplicitCapture keeps only the named groups. Each repetition of the param group adds
