@@ -14,7 +14,7 @@ public sealed class MathLib
         int product = 1;
         for (int i = a; i > 0; i--)
         {
-            product *= i;
+            product = checked(product * i);
         }
         return product;
     }
