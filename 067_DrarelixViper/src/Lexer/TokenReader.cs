@@ -36,7 +36,7 @@ namespace Drarelix.Viper.Lexer
             var t = Current();
             // At end of input Current is null, so the previous token supplies the file; line and
             // column become -1.
-            var file = t?.File ?? Current(-1)?.File;
+            var file = t?.File ?? (_currentToken > 0 ? Current(-1)?.File : null);
             throw new FileParseException(message, file, t?.Line ?? -1, t?.Column ?? -1, t?.LineContent);
         }
 
