@@ -67,12 +67,18 @@ public class MemoryMapper : StatementTraverser
 
     public void MapMemory(IEnumerable<StatementListFunction> functions)
     {
+        // Both passes walk the functions in the same order, so reference counts from the first
+        // pass match the releases in the second. References are counted over all functions first,
+        // so a buffer used by several functions stays allocated, at one offset, from its first
+        // use to its last.
+        _pass = MemoryMapperPass.Count;
         foreach (var fn in functions)
         {
-            // Both passes walk the function in the same order, so reference counts from the first
-            // pass match the releases in the second.
-            _pass = MemoryMapperPass.Count;
             TraverseFunction(fn);
+        }
+
+        foreach (var fn in functions)
+        {
             _pass = MemoryMapperPass.Allocate;
             TraverseFunction(fn);
             Segments.Clear();
@@ -85,15 +91,15 @@ public class MemoryMapper : StatementTraverser
                         new MemorySegmentInfo(allocator.Value.BlockSize, allocator.Value.PeakUsage));
                 }
             }
+        }
 
-            var buffered = _allocators[MemorySegment.Buffer].Current;
+        var buffered = _allocators[MemorySegment.Buffer].Current;
 
-            // Every Buffer-segment allocation must have been freed once its last use passed; a
-            // non-zero remainder means counts and releases disagree.
-            if (buffered != 0)
-            {
-                throw new InvalidOperationException($"Not all memory have been returned. {buffered} bytes left.");
-            }
+        // Every Buffer-segment allocation must have been freed once its last use passed; a
+        // non-zero remainder means counts and releases disagree.
+        if (buffered != 0)
+        {
+            throw new InvalidOperationException($"Not all memory have been returned. {buffered} bytes left.");
         }
     }
 
