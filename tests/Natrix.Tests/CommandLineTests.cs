@@ -10,6 +10,7 @@ namespace Natrix.Tests;
 public sealed class CommandLineTests : IDisposable
 {
     private readonly string _dir = Directory.CreateTempSubdirectory("natrix").FullName;
+    private string _locale;
 
     public void Dispose() => Directory.Delete(_dir, true);
 
@@ -26,9 +27,13 @@ public sealed class CommandLineTests : IDisposable
         Assert.Equal("1,0,1,0,1,0,1,0,1,0,1,0", CompileAndRun("conv1d", string.Join(",", Enumerable.Repeat("-1", 16))));
     }
 
-    [Fact]
-    public void QuantizesWithBoundsFileCollectedByTheRunner()
+    [Theory]
+    [InlineData(null)]
+    // Under a locale whose decimal separator is a comma, the header's quantization scale keeps its point.
+    [InlineData("de_DE.UTF-8")]
+    public void QuantizesWithBoundsFileCollectedByTheRunner(string locale)
     {
+        _locale = locale;
         KerasH5.WriteDense(Path.Combine(_dir, "dense.h5"), "relu");
         Assert.Equal(0, Run("-cs", "-oc", "stats.c", "-oh", "stats.h", "dense.h5").code);
         Assert.Equal("0.1,0.8,2.3", CompileAndRun("stats", "1,2,3,4", "--output-bounds", "model.b"));
@@ -246,6 +251,10 @@ public sealed class CommandLineTests : IDisposable
         var start = new ProcessStartInfo("dotnet") { WorkingDirectory = _dir, RedirectStandardOutput = true, RedirectStandardError = true };
         start.ArgumentList.Add(typeof(Drarelix.Natrix.CommandLine.Program).Assembly.Location);
         args.ToList().ForEach(start.ArgumentList.Add);
+        if (_locale != null)
+        {
+            start.Environment["LC_ALL"] = _locale;
+        }
         return Execute(start, null);
     }
 
