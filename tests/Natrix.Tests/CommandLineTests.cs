@@ -109,6 +109,25 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
+    public void CompilesOneStepGruBeforeDense()
+    {
+        float[] kernel = KerasH5.Values(18, 1), recurrent = KerasH5.Values(27, 2), bias = KerasH5.Values(18, 3), dense = KerasH5.Values(6, 4), denseBias = KerasH5.Values(2, 5);
+        KerasH5.Write(Path.Combine(_dir, "gru.h5"),
+            KerasH5.ModelConfig(false,
+                ("GRU", "recurrent", "\"units\": 3, \"activation\": \"tanh\", \"recurrent_activation\": \"sigmoid\", \"return_sequences\": false, \"reset_after\": true, \"batch_input_shape\": [null, 1, 2]"),
+                ("Dense", "dense", "\"units\": 2, \"activation\": \"softmax\"")),
+            null,
+            ("recurrent", "kernel", [2, 9], kernel), ("recurrent", "recurrent_kernel", [3, 9], recurrent),
+            ("recurrent", "bias", [2, 9], bias), ("dense", "kernel", [3, 2], dense), ("dense", "bias", [2], denseBias));
+        var input = KerasH5.Values(2, 6);
+        var expected = KerasReference.Softmax(KerasReference.Dense(KerasReference.Recurrent(input, 1, kernel, recurrent, bias, 3, true), dense, denseBias));
+
+        // The loop of a single step is inlined where it stood, before the Dense that reads its output.
+        Assert.Equal(0, Run("-oc", "gru.c", "-oh", "gru.h", "gru.h5").code);
+        AssertClose(expected, CompileAndRun("gru", string.Join(",", input)), 1e-5);
+    }
+
+    [Fact]
     public void CompilesConvolution2DWithPooling()
     {
         float[] kernel = KerasH5.Values(36, 1), bias = KerasH5.Values(3, 2), dense = KerasH5.Values(6, 3), denseBias = KerasH5.Values(2, 4);
