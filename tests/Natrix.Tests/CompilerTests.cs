@@ -1,0 +1,40 @@
+using Drarelix.Natrix.CompilerService;
+using Drarelix.Natrix.Factory;
+using Drarelix.Natrix.Object;
+using Drarelix.Natrix.Object.Expressions;
+using Drarelix.Natrix.Object.Functions;
+using Drarelix.Natrix.Object.Statements;
+
+namespace Natrix.Tests;
+
+/// <summary>The compiler's passes over the object model.</summary>
+public class CompilerTests
+{
+    [Fact]
+    public void MemoryMapperKeepsABufferOfTwoFunctionsApartFromTheBuffersBesideIt()
+    {
+        var ids = new IdFactory();
+        DynamicFunction Function(string name) => new(name, new Variables(), null, ids);
+        var (first, second, callee) = (Function("first"), Function("second"), Function("callee"));
+        var (shared, a, b) = (first.DeclareBuffer(new Shape(4), Drarelix.Natrix.Object.ValueType.Float32), first.DeclareBuffer(new Shape(4), Drarelix.Natrix.Object.ValueType.Float32), second.DeclareBuffer(new Shape(4), Drarelix.Natrix.Object.ValueType.Float32));
+        FunctionCall Call(params IArrayBuffer[] buffers)
+        {
+            var call = new FunctionCall(callee, null);
+            for (var i = 0; i < buffers.Length; i++)
+            {
+                call.BindArgument("p" + i, buffers[i]);
+            }
+            return call;
+        }
+        first.Body.Add(Call(shared, a));
+        second.Body.Add(Call(b));
+        second.Body.Add(Call(b, shared));
+
+        var mapper = new MemoryMapper(null);
+        mapper.MapMemory([first, second]);
+
+        // shared lives beside a in the first function and beside b in the second.
+        Assert.NotEqual(mapper.MappedMemory[shared], mapper.MappedMemory[a]);
+        Assert.NotEqual(mapper.MappedMemory[shared], mapper.MappedMemory[b]);
+    }
+}
