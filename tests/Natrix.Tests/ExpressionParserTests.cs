@@ -36,5 +36,6 @@ public class ExpressionParserTests
         Assert.Throws<FormatException>(() => parser.Evaluate("missing + 1"));
         Assert.Throws<FormatException>(() => parser.Evaluate("Math.max('a', 1)"));
         Assert.Throws<Drarelix.Natrix.FileParseException>(() => parser.Evaluate("(1 + 2"));
+        Assert.Throws<Drarelix.Natrix.FileParseException>(() => parser.Evaluate(""));
     }
 }
