@@ -17,6 +17,7 @@ sealed class FakeProjectService : IProjectService
 {
     public Dictionary<FileSystemPath, LoadProjectResult> Projects { get; } = new();
     public Dictionary<FileSystemPath, Unit.Compound> SavedUnits { get; } = new();
+    public Dictionary<FileSystemPath, LoadUnitResult> Units { get; } = new();
 
     public Task<LoadProjectResult> LoadProjectAsync(FileSystemPath projectFilePath) =>
         Projects.TryGetValue(projectFilePath, out var result)
@@ -29,7 +30,10 @@ sealed class FakeProjectService : IProjectService
         return Task.FromResult(new DateTime(2026, 1, 2));
     }
 
-    public Task<LoadUnitResult> LoadUnitAsync(FileSystemPath unitFilePath) => throw new NotSupportedException();
+    public Task<LoadUnitResult> LoadUnitAsync(FileSystemPath unitFilePath) =>
+        Units.TryGetValue(unitFilePath, out var result)
+            ? Task.FromResult(result)
+            : Task.FromException<LoadUnitResult>(new FileNotFoundException($"Could not find file '{unitFilePath.Path}'."));
     public Task<CreateNativeUnitResult> CreateNativeUnitAsync(FileSystemPath location, string unitName, string mainMethodName) => throw new NotSupportedException();
     public Task SaveProjectDefinitionAsync(FileSystemPath projectFilePath, ProjectDefinition projectDefinition) => Task.CompletedTask;
     public Task<ProjectDefinition> LoadProjectDefinitionAsync(FileSystemPath projectFilePath) => throw new NotSupportedException();

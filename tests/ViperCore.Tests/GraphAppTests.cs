@@ -78,6 +78,24 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void ANodeCollectionWhoseSourceFeedsTwoNodesIsAddedWithBothConnectionsSelected()
+    {
+        using var app = new GraphApp().Open();
+        var collection = new NodeTemplate.Collection(
+            [new NodeTemplate.ApiInput("data_in", new Brirotra.Shape(16), Drarelix.Viper.Object.ImValueType.Float32, 100, "Input features"),
+             new NodeTemplate.Unit("Scale", new UnitId("scale")), new NodeTemplate.Unit("Scale", new UnitId("scale"))],
+            [new ConnectionTemplate(0, new ParameterId("value"), 1, new ParameterId("frames")),
+             new ConnectionTemplate(0, new ParameterId("value"), 2, new ParameterId("frames"))]);
+
+        app.Send(new Message.AddNodeCollectionToGraph(app.MainDocument.DocumentId, collection, 0, 0));
+
+        var document = app.MainDocument;
+        Assert.Equal(3, document.SelectedNodeIds.Count);
+        Assert.Equal(2, document.Unit.Connections.Count);
+        Assert.True(document.SelectedConnectionIds.SetEquals(document.Unit.Connections.Select(c => c.Id)));
+    }
+
+    [Fact]
     public void SavingWritesTheUnitAndClearsTheModifiedFlag()
     {
         using var app = new GraphApp().Open();
@@ -88,6 +106,21 @@ public class GraphAppTests
         Assert.Single(app.Projects.SavedUnits[GraphApp.MainUnitFile].Connections);
         Assert.False(app.MainDocument.IsModified);
         Assert.False(app.MainDocument.IsSaving);
+    }
+
+    [Fact]
+    public void AModifiedDocumentWhoseFileChangedIsReloadedWhenTheUserConfirms()
+    {
+        using var app = new GraphApp().Open();
+        app.AddTwoConnectedNodes();
+        app.Projects.Units[GraphApp.MainUnitFile] = new Drarelix.Viper.Services.Api.LoadUnitResult(Unit.Compound.CreateEmpty(new UnitId("main"), UnitInfo.Empty), new DateTime(2026, 1, 3));
+
+        app.Send(new Message.OnUnitFileModified(GraphApp.MainUnitFile));
+        Assert.Single(app.Events.OfType<Event.ShowReloadModifiedUnitFileDialogRequested>());
+        app.Send(new Message.OnReloadModifiedUnitFileDialogOk(app.Project.Id, app.MainDocument.DocumentId, false));
+
+        Assert.Empty(app.MainDocument.Unit.Nodes);
+        Assert.False(app.MainDocument.IsModified);
     }
 
     [Fact]
