@@ -1,6 +1,9 @@
 using System.Diagnostics;
+using System.Globalization;
 using Drarelix.Viper.CodeGen;
 using Drarelix.Viper.CodeGen.Dot;
+using Drarelix.Viper.Object;
+using Drarelix.Viper.Object.Expressions;
 
 namespace Viper.Tests;
 
@@ -30,6 +33,32 @@ public class CodeGenTests
         Assert.Contains("void IMAI_model(const float *restrict input, float *restrict output);", File.ReadAllText(Path.Combine(dir, "model.h")));
         Assert.Equal("", Run("gcc", "-std=c99 -o model main.c model.c", dir));
         Assert.Equal("4 6 8 10", Run(Path.Combine(dir, "model"), "", dir));
+    }
+
+    [Fact]
+    public void WritesDecimalPointsUnderACommaLocale()
+    {
+        var obj = SmallGraph.Compile();
+        var bias = (Tensor)obj.MemoryMap.Keys.Single(x => x.Segment == MemorySegment.ReadOnly);
+        bias.Attributes |= TensorAttributes.PreferDecimalRepresentation;
+        bias.InitValues!.SetValue(1.5f, 0);
+        ((ITensor)obj.Functions.Single().Parameters[0].Assignment!).Scale = 0.5;
+        var (c, h) = (new StringWriter(), new StringWriter());
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("sv-SE");
+        try
+        {
+            obj.WriteCFile(null, c);
+            obj.WriteHFile(null, h);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        Assert.Contains("1.5, 2, 3, 4", c.ToString());
+        Assert.Contains("scale: 0.5,", c.ToString());
+        Assert.Contains("#define IMAI_INPUT_SCALE 0.5", h.ToString());
     }
 
     [Fact]

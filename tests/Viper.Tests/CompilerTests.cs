@@ -37,6 +37,28 @@ public class CompilerTests
     }
 
     [Fact]
+    public void OptimizerInlinesALoopThatRunsOnceWhereItStood()
+    {
+        var add = SmallGraph.AddUnit();
+        var model = new StatementListFunction("model") { Attributes = FunctionAttributes.Public };
+        var input = Buffer("input");
+        model.DeclareInputParameter("input", input, "");
+        var (t1, t2) = (Buffer("t1"), Buffer("t2"));
+        var n = new Int32Constant(4);
+        var loop = new LoopStatement(1);
+        loop.Body.Add(SmallGraph.Call(add, ("a", input), ("b", input), ("out", t1), ("n", n)));
+        var reader = SmallGraph.Call(add, ("a", t1), ("b", t1), ("out", t2), ("n", n));
+        model.Body.Add(loop);
+        model.Body.Add(reader);
+
+        new Optimizer(Optimizations.Default).Optimize(new[] { model });
+
+        // The call that reads t1 stays after the call that writes it.
+        Assert.Equal(2, model.Body.Count);
+        Assert.Same(reader, model.Body[1]);
+    }
+
+    [Fact]
     public void ImpSelectorPicksTheImplementationWhoseConstraintsPass()
     {
         var add = SmallGraph.AddUnit();
