@@ -54,13 +54,14 @@ sealed class FakeUnitLibraryService : IUnitLibraryService
 sealed class FakeValidationService : IValidationService
 {
     public int LinkCount { get; private set; }
+    public ImmutableDictionary<ConnectionId, object> ConnectionValues { get; set; } = ImmutableDictionary<ConnectionId, object>.Empty;
 
     public Task<LinkResults> LinkProjectAsync(Project project, Hardware hardware)
     {
         LinkCount++;
         var units = project.ProjectUnits.Values.OfType<Unit.Compound>().ToList();
         var contexts = units.ToImmutableDictionary(u => new LinkedNodePath(u.Id, null), u => new LinkContext(
-            new LinkedNodePath(u.Id, null), u.Id, false, false, ImmutableDictionary<ConnectionId, object>.Empty,
+            new LinkedNodePath(u.Id, null), u.Id, false, false, ConnectionValues,
             EntityCollection<NodeId, Exception>.Empty, EntityCollection<NodeId, string>.Empty, EntityCollection<NodeId, string>.Empty,
             ImmutableDictionary<NodeId, Unit>.Empty, ImmutableDictionary<NodeId, EntityCollection<ParameterId, InputParameter>>.Empty,
             ImmutableDictionary<NodeId, EntityCollection<ParameterId, OutputParameter>>.Empty, ImmutableList<NodeId>.Empty, ImmutableList<string>.Empty));

@@ -78,6 +78,30 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void GeneratingFromANodeChosenAsInputFeedsItsTargetOnlyFromTheNewApiInput()
+    {
+        using var app = new GraphApp().Open();
+        app.Send(
+            new Message.AddLibraryNodeToGraph(new NodeTemplate.Unit("First", new UnitId("scale")), 0, 0),
+            new Message.AddLibraryNodeToGraph(new NodeTemplate.Unit("Second", new UnitId("scale")), 200, 0));
+        var (first, second) = (app.MainDocument.Unit.Nodes.First().Id, app.MainDocument.Unit.Nodes.Last().Id);
+        app.Send(new Message.AddConnectionToGraph(new ConnectorId(first, new ParameterId("result")), new ConnectorId(second, new ParameterId("frames"))));
+        var connection = Assert.Single(app.MainDocument.Unit.Connections).Id;
+        app.Validation.ConnectionValues = app.Validation.ConnectionValues.Add(connection,
+            new Drarelix.Viper.Object.Expressions.Tensor(new Brirotra.Shape(16), Drarelix.Viper.Object.ImValueType.Float32, Drarelix.Viper.Object.MemorySegment.Buffer));
+
+        app.Send(new Message.LinkProject(app.Project.Id), new Message.GenerateSourceCode(),
+            new Message.SetInputNodeIdInCodeGenerationDialog(first), new Message.SetOutputNodeIdInCodeGenerationDialog(second),
+            new Message.GenerateInCodeGenerationDialog());
+
+        // The first node is replaced by an API input, whose value is the only input of the second.
+        var unit = Assert.Single(app.CodeGeneration.Requests).Unit;
+        var input = Assert.Single(unit.Nodes.OfType<Node.ApiInput>()).Id;
+        var feed = Assert.Single(unit.Connections, c => c.TargetParameterId == new ParameterId("frames"));
+        Assert.Equal(new ConnectorId(input, new ParameterId("value")), feed.SourceConnectorId);
+    }
+
+    [Fact]
     public void ANodeCollectionWhoseSourceFeedsTwoNodesIsAddedWithBothConnectionsSelected()
     {
         using var app = new GraphApp().Open();
