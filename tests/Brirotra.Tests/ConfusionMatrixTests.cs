@@ -30,6 +30,17 @@ public class ConfusionMatrixTests
     }
 
     [Fact]
+    public void SavedFileLoadsBack()
+    {
+        var stream = new MemoryStream();
+        ConfusionCsvFile.Save(stream, [new ConfusionSession("yes", "no", 1, 0.5, 2)]);
+
+        var session = ConfusionCsvFile.Load(new MemoryStream(stream.ToArray())).Single();
+
+        Assert.Equal(("yes", "no", 0.5, 2.0), (session.PredictedSymbol, session.ActualSymbol, session.Start, session.Duration));
+    }
+
+    [Fact]
     public void UnparsableStartIsRefused()
     {
         var bad = "Predicted,Actual,Start,Duration,Score,Session\nyes,yes,x,1,1,s\n";
