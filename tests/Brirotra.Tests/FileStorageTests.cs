@@ -25,6 +25,21 @@ public class FileStorageTests : IDisposable
     }
 
     [Fact]
+    public void OpenWriteOfANewFileRaisesCreatedAfterTheStreamCloses()
+    {
+        using var storage = new FileStorage(_root) { EventThrottle = TimeSpan.FromMilliseconds(10) };
+        var raised = new TaskCompletionSource<StorageMonitorEventArgs>();
+        storage.Changed += (_, e) => raised.TrySetResult(e);
+        using (var stream = storage.OpenWrite("/new.bin", false))
+        {
+            stream.WriteByte(1);
+        }
+
+        Assert.True(raised.Task.Wait(5000));
+        Assert.Equal(StorageMonitorChangeType.Created | StorageMonitorChangeType.Modified, raised.Task.Result.Events);
+    }
+
+    [Fact]
     public void PathLeavingTheRootIsRefused()
     {
         Assert.Throws<ArgumentException>(() => StoragePath.ThrowIfPathInvalid("/sessions/../../etc/passwd"));
