@@ -261,7 +261,7 @@ namespace Brirotra.Natrix.Storage.Ftp
 
         protected override void Dispose(bool disposing)
         {
-
+            base.Dispose(disposing);
         }
 
         /// <summary>
