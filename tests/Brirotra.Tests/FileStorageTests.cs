@@ -45,5 +45,6 @@ public class FileStorageTests : IDisposable
         Assert.Throws<ArgumentException>(() => StoragePath.ThrowIfPathInvalid("/sessions/../../etc/passwd"));
         using var storage = new FileStorage(_root, enableEvents: false);
         Assert.Throws<ArgumentException>(() => storage.Read("../outside.bin"));
+        Assert.Null(storage.List(".."));
     }
 }
