@@ -1,7 +1,10 @@
 using System.Text;
 using Brirotra.Storage;
+using Brirotra.Storage.Cli.Core;
+using Brirotra.Storage.Cli.Interactive;
 using Brirotra.Storage.Cli.Utilities;
 using Brirotra.Storage.Hdf5;
+using Spectre.Console;
 
 namespace Storage.Tests;
 
@@ -19,6 +22,7 @@ public class CommandGroupTests : CliRunner
     {
         var h5 = File("s.h5");
         Assert.Equal(0, (await Run(h5, "mkdir", "/a/b")).Code);
+        Assert.Equal(0, (await Run(h5, "mkdir", "-p", "/a/b")).Code);
         Assert.Equal(0, (await Run(h5, "mv", "/a/b", "/c")).Code);
         Assert.Equal(0, (await Run(h5, "cp", "/c", "/d")).Code);
         Assert.Equal(0, (await Run(h5, "rm", "/a")).Code);
@@ -85,12 +89,24 @@ public class CommandGroupTests : CliRunner
     }
 
     [Fact]
+    public async Task ImportWav_Reads64BitFloat()
+    {
+        var h5 = File("f.h5");
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav([.. BitConverter.GetBytes(0.5), .. BitConverter.GetBytes(-0.25)], channels: 1, rate: 100, bits: 64, format: 3));
+        Assert.Equal(0, (await Run(h5, "import-wav", File("in.wav"), "/f")).Code);
+        Assert.Equal(0, (await Run(h5, "export-csv", "/f", File("f.csv"))).Code);
+
+        Assert.Equal(["0.5", "-0.25"], System.IO.File.ReadAllLines(File("f.csv")));
+    }
+
+    [Fact]
     public async Task MetadataCommands_SetGetRemoveAndClear()
     {
         var h5 = File("m.h5");
         await Run(h5, "mkdir", "/d");
         Assert.Equal(0, (await Run(h5, "meta-set", "/d", "rate", "42", "--type", "int")).Code);
         Assert.Equal(0, (await Run(h5, "meta-set", "/d", "who", "me")).Code);
+        Assert.Equal(1, (await Run(h5, "meta-set", "/d", "gain", "1,5", "--type", "float")).Code);
         Assert.Contains("42", (await Run(h5, "meta-get", "/d", "rate")).Output);
         Assert.Equal(0, (await Run(h5, "meta-rm", "/d", "rate")).Code);
         Assert.Equal(["who"], (await Entry(h5, "/d")).Metadata.Keys);
@@ -154,6 +170,31 @@ public class CommandGroupTests : CliRunner
         Assert.Equal((3, "[2]"), (feat.TensorCount, feat.TensorShape.ToString()));
         Assert.Equal(0, (await Run(h5, "export-blob", "/rec/cam", File("back.mp4"))).Code);
         Assert.Equal("not really a video", System.IO.File.ReadAllText(File("back.mp4")));
+    }
+
+    [Fact]
+    public async Task SessionImport_TakesBracketsInFileAndTrackNames()
+    {
+        var h5 = File("k.h5");
+        System.IO.File.WriteAllText(File("acc.data"), "Time (seconds),x\n0,1\n");
+        System.IO.File.WriteAllText(File("rec[1].imsession"), """
+            <MiveLia version="1"><Timeline id="t"><Tracks>
+              <Track name="acc[x]" id="1" type="DataCsv" frequency="10"><PayloadFile>acc.data</PayloadFile></Track>
+            </Tracks></Timeline></MiveLia>
+            """);
+
+        Assert.Equal(0, (await Run(h5, "import-session", File("rec[1].imsession"))).Code);
+
+        Assert.Equal(1, (await Entry(h5, "/rec[1]/acc[x]")).TensorCount);
+    }
+
+    [Fact]
+    public async Task Shell_ShowsAFileAndAPathWithBrackets()
+    {
+        var prompt = new Prompt(new CommandContext { CurrentPath = new StoragePath("/x[1]") }).Build();
+
+        Assert.Equal("brirotra:/x[1]> ", Markup.Remove(prompt));
+        Assert.Equal(0, (await Shell(File("d[1].h5"), "exit")).Code);
     }
 
     [Fact]
@@ -227,13 +268,13 @@ public class CommandGroupTests : CliRunner
         Assert.Contains(message, output);
     }
 
-    /// <summary>A PCM WAV file (16-bit unless bits says otherwise) of the given sample bytes.</summary>
-    private static byte[] Wav(byte[] pcm, short channels, int rate, short bits = 16)
+    /// <summary>A PCM WAV file (16-bit unless bits says otherwise; format 3 is IEEE float) of the given sample bytes.</summary>
+    private static byte[] Wav(byte[] pcm, short channels, int rate, short bits = 16, short format = 1)
     {
         var stream = new MemoryStream();
         var w = new BinaryWriter(stream, Encoding.ASCII);
         w.Write("RIFF".ToCharArray()); w.Write(36 + pcm.Length); w.Write("WAVEfmt ".ToCharArray());
-        w.Write(16); w.Write((short)1); w.Write(channels); w.Write(rate); w.Write(rate * channels * bits / 8);
+        w.Write(16); w.Write(format); w.Write(channels); w.Write(rate); w.Write(rate * channels * bits / 8);
         w.Write((short)(channels * bits / 8)); w.Write(bits); w.Write("data".ToCharArray()); w.Write(pcm.Length); w.Write(pcm);
         return stream.ToArray();
     }
