@@ -70,6 +70,49 @@ public class IspConnectionTests
         Assert.Equal(SerialConnectionState.Error, connection.State);
     }
 
+    [Fact]
+    public void A_board_that_does_not_answer_leaves_the_connection_closed_so_it_can_connect_again()
+    {
+        using var board = PseudoTerminal.Open(out var port);
+        using var connection = new IspConnectionTspWrapper(port, Config);
+
+        var unanswered = Task.Run(connection.Connect);
+        Request.Parser.ParseDelimitedFrom(board);
+        Request.Parser.ParseDelimitedFrom(board);
+        Assert.IsType<TimeoutException>(Assert.Throws<AggregateException>(() => unanswered.Wait(5000)).InnerException);
+        Assert.Equal(SerialConnectionState.Closed, connection.State);
+
+        // The board end reads only while the port is open again.
+        var connect = Task.Run(connection.Connect);
+        Assert.True(SpinWait.SpinUntil(() => connection.State != SerialConnectionState.Closed, 5000));
+        Assert.Equal(-1, Request.Parser.ParseDelimitedFrom(board).Stop.Device);
+        Assert.Equal(-1, Request.Parser.ParseDelimitedFrom(board).Capabilities.Device);
+        Send(board, new Response { Capabilities = new BoardCapabilitiesResponse { Board = Board() } });
+        Assert.True(connect.Wait(5000));
+        Assert.Equal(SerialConnectionState.Ready, connection.State);
+    }
+
+    [Fact]
+    public void Streaming_goes_on_after_a_sensor_is_silent_for_longer_than_the_read_timeout()
+    {
+        using var board = PseudoTerminal.Open(out var port);
+        using var connection = new IspConnectionTspWrapper(port, Config);
+        var connect = Task.Run(connection.Connect);
+        Request.Parser.ParseDelimitedFrom(board);
+        Request.Parser.ParseDelimitedFrom(board);
+        Send(board, new Response { Capabilities = new BoardCapabilitiesResponse { Board = Board() } });
+        Assert.True(connect.Wait(5000));
+
+        var received = new TaskCompletionSource<SensorDataMessage>();
+        connection.Subscribe("accel", new DeviceOptions(null), message => received.TrySetResult(message));
+        Request.Parser.ParseDelimitedFrom(board);
+        Thread.Sleep(2500);
+
+        Send(board, new Response { Data = new DataChunk { Device = 2, FrameCount = 1, Payload = ByteString.CopyFrom(1, 0, 2, 0, 3, 0) } });
+        Assert.True(received.Task.Wait(5000));
+        Assert.Equal(SerialConnectionState.Ready, connection.State);
+    }
+
     private static void Send(Stream board, Response response)
     {
         response.WriteDelimitedTo(board);
