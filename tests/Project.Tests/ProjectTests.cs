@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using Brirotra.Natrix.Project;
 using Brirotra.Natrix.Storage.Drive;
@@ -13,7 +14,10 @@ public class ProjectTests
     public void ProjectLoadSaveLoad()
     {
         using var folder = new ProjectFolder();
-        ImProject.Load(folder.ProjectFile).Save(folder.PathOf("copy.improj"));
+        var original = ImProject.Load(folder.ProjectFile);
+        original.ModelFactory.ModelSize = ModelSize.Large;
+        original.Models.Add(new NetworkModel(original) { TrainingEnvironment = "cloud" });
+        original.Save(folder.PathOf("copy.improj"));
 
         var project = ImProject.Load(folder.PathOf("copy.improj"));
 
@@ -21,6 +25,30 @@ public class ProjectTests
         Assert.All(project.Database.SelectMany(x => x), x => Assert.Equal(("data", "labels"), (x.DataTrack.Name, x.LabelTrack.Name)));
         Assert.Equal("Core.Layers.Activation", project.Preprocessor.Single().UnitName);
         Assert.Equal("[6,3]", project.Preprocessor.OutputShape.ToString());
+        Assert.Equal(ModelSize.Large, project.ModelFactory.ModelSize);
+        Assert.Equal("cloud", project.Models.Single().TrainingEnvironment);
+    }
+
+    [Fact]
+    public void IntegerArgumentsAndCompareLimitsReadBackUnderATurkishLocale()
+    {
+        using var folder = new ProjectFolder(ProjectFolder.ReluPreprocessor.Replace("</Unit>", "<Argument param=\"axis\" type=\"Int32\">1</Argument></Unit>"));
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
+        try
+        {
+            Assert.Equal(1, ImProject.Load(folder.ProjectFile).Preprocessor.Single().Arguments["axis"]);
+
+            var edge = new Edge();
+            edge.CompareTest.MaxAbsoluteError = 0.001;
+            var read = new Edge();
+            read.Parse(edge.GetXmlDocument().DocumentElement!["Edge"]);
+            Assert.Equal(0.001, read.CompareTest.MaxAbsoluteError);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Fact]
@@ -49,6 +77,7 @@ public class ProjectTests
         Assert.NotEmpty(project.Models);
         Assert.All(project.Models, x => Assert.Equal(("[6,3]", "[2]"), (x.Network.InputShape.ToString(), x.Network.OutputShape.ToString())));
         Assert.All(project.Models, x => Assert.Equal("softmax", x.Network[^1].Arguments["activation"]));
+        Assert.All(project.Models, x => Assert.Equal(20, x.CustomPreprocessor.InputFrequency));
     }
 
     [Fact]
