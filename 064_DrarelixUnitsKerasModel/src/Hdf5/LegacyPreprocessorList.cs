@@ -106,7 +106,7 @@ public record LegacyPreprocessorList(Shape InputShape, ImValueType InputType, do
         var type = argXml.GetStringAttribute("type", null, () => throw new FormatException("<Argument> element requires 'type' attribute."));
 
         // Type names are matched case-insensitively, and several aliases map to the same type.
-        switch (type.ToLower())
+        switch (type.ToLowerInvariant())
         {
             case "int":
             case "int32":
