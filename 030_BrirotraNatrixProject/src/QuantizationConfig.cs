@@ -43,15 +43,15 @@ public class QuantizationConfig
 
     var maxAbsoluteError = element.AddElement("MaxAbsoluteError");
     maxAbsoluteError.SetAttribute("enabled", this.QuantizedMaxAbsoluteErrorEnabled.ToString());
-    maxAbsoluteError.InnerText = this.QuantizedMaxAbsoluteError.ToString();
+    maxAbsoluteError.InnerText = this.QuantizedMaxAbsoluteError.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
     var maxMeanError = element.AddElement("MaxMeanError");
     maxMeanError.SetAttribute("enabled", this.QuantizedMaxMeanErrorEnabled.ToString());
-    maxMeanError.InnerText = this.QuantizedMaxMeanError.ToString();
+    maxMeanError.InnerText = this.QuantizedMaxMeanError.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
     var maxArgmaxError = element.AddElement("MaxArgmaxError");
     maxArgmaxError.SetAttribute("enabled", this.QuantizedMaxArgmaxErrorEnabled.ToString());
-    maxArgmaxError.InnerText = this.QuantizedMaxArgmaxError.ToString();
+    maxArgmaxError.InnerText = this.QuantizedMaxArgmaxError.ToString(System.Globalization.CultureInfo.InvariantCulture);
   }
 
   /// <summary>
