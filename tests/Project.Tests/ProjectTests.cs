@@ -41,9 +41,11 @@ public class ProjectTests
 
             var edge = new Edge();
             edge.CompareTest.MaxAbsoluteError = 0.001;
+            edge.Quantization.QuantizedMaxAbsoluteError = 0.001;
             var read = new Edge();
             read.Parse(edge.GetXmlDocument().DocumentElement!["Edge"]);
             Assert.Equal(0.001, read.CompareTest.MaxAbsoluteError);
+            Assert.Equal(0.001, read.Quantization.QuantizedMaxAbsoluteError);
         }
         finally
         {
