@@ -1,3 +1,4 @@
+using System.Globalization;
 using Brirotra;
 using MiveLia.Track.Context;
 using MiveLia.Track.Entity;
@@ -24,6 +25,20 @@ public class FormatTests
         Assert.Equal(2, track.Read(TimeSpan.Zero, TimeSpan.FromSeconds(0.6)).Length);
         Assert.Equal(new float[] { 5, 6 }, track.Read(2, 1)[0].Value);
         Assert.Equal(3.5, track.Statistics.Mean);
+    }
+
+    [Fact]
+    public void TimestampedCsvShiftedAndSavedBeforeAnyRead()
+    {
+        using var folder = new SessionFolder();
+        File.WriteAllText(folder.File("data.csv"), "Time (seconds),x\n0,1\n0.5,3\n");
+        var entity = new TrackEntity(new TimelineEntity()) { FileName = "data.csv", TimeCoded = TimeCodedType.TimestampBegin, Shape = Shape.FromTuple((1, "", ["x"])) };
+
+        var track = new CsvDataFileRepository(entity, folder.Context());
+        track.AdjustOffset(TimeSpan.FromSeconds(1));
+        track.WritePayload();
+
+        Assert.Equal(new[] { 1.0, 1.5 }, new CsvDataFileRepository(entity, folder.Context()).Read(0, 2).ToArray().Select(x => x.Begin));
     }
 
     [Fact]
@@ -94,7 +109,17 @@ public class FormatTests
     public void LabelXmlWithAndWithoutBox()
     {
         using var stream = new MemoryStream();
-        XmlLabelFile.Write(stream, [new BoundingBoxLabelModel("cat", 1, "", 0.5, 0.25, 0.2, 0.1), new ImageLabel("dog", 1, "")]);
+        // Written on a machine whose decimal separator is a comma.
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("de-DE");
+        try
+        {
+            XmlLabelFile.Write(stream, [new BoundingBoxLabelModel("cat", 1, "", 0.5, 0.25, 0.2, 0.1), new ImageLabel("dog", 1, "")]);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         stream.Position = 0;
 
         var labels = XmlLabelFile.Read(stream).ToList();
