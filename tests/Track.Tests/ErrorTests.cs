@@ -31,6 +31,18 @@ public class ErrorTests
     }
 
     [Fact]
+    public void MissingLabelPayloadIsReportedWhenScanned()
+    {
+        using var folder = new SessionFolder();
+        folder.SaveWithTrack("l.label", PayloadStreamFormats.LabelCsv, TimeCodedType.TimestampBeginDuration);
+
+        var track = (ILabelTrackRepository)folder.Open().Single();
+
+        Assert.True(track.PayloadFileNotFound);
+        Assert.Equal(0, track.SampleCount);
+    }
+
+    [Fact]
     public void MalformedSessionFileGivesNoTimeline()
     {
         using var folder = new SessionFolder();
