@@ -21,4 +21,18 @@ public class LabelTrackTests
         var labels = repository.Read(0, repository.SampleCount).ToArray().Select(x => (IVirtualLabel)x.Value);
         Assert.Equal([("walk", 0.5, 1.5), ("run", 1.5, 2.0)], labels.Select(l => (l.Text, l.Start, l.End)));
     }
+
+    [Fact]
+    public void ClassesWithoutIndexNamesAreLabelledByTheirNumber()
+    {
+        var repository = new ViperLabelTrackRepository(Shape.FromTuple((3, "class", ["unlabeled", "walk"])), "labels");
+        repository.AddData([0.1f, 0.1f, 0.8f], [0, 0.5f]);
+        repository.AddData([0.1f, 0.1f, 0.7f], [0.5f, 1]);
+        // Walk leads but stays below the enter threshold, so only the open label is checked.
+        repository.AddData([0.3f, 0.4f, 0.3f], [1, 1.5f]);
+        repository.UiRefresh();
+
+        var labels = repository.Read(0, repository.SampleCount).ToArray().Select(x => (IVirtualLabel)x.Value);
+        Assert.Equal([("2", 0.0, 1.0)], labels.Select(l => (l.Text, l.Start, l.End)));
+    }
 }
