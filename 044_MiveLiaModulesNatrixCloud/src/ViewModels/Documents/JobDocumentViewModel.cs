@@ -273,7 +273,14 @@ internal class JobDocumentViewModel : DocumentBase, ISaveableDocument
         builder.AppendLine($"User         : {User}");
         builder.AppendLine($"Team         : {TeamName}");
 
-        Clipboard.SetText(builder.ToString());
+        try
+        {
+            Clipboard.SetText(builder.ToString());
+        }
+        catch (Exception e)
+        {
+            _dialogService.ShowErrorDialog(e.Message, MessageBoxButton.OK, "_Yes", "_No", "_OK", "_Cancel", "Do this for all items", false);
+        }
     }
 
     private void ShowEditJobDetailsDialog()
