@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
+using Brirotra.Io;
 using Brirotra.Natrix.Project;
 using Brirotra.Natrix.Storage.Drive;
 using Drarelix.Natrix.Hdf5;
@@ -56,7 +57,7 @@ namespace Brirotra.Natrix.DatabaseControls.Services
             PreprocessorTracksHelper.BuildPreprocessorTracks(project, layers, false, DataFileFormat.Zip, "Predictions", outputDirectory, () => true, execute);
 
             var result = new Dictionary<Guid, List<ILabel>>();
-            foreach (var file in project.Storage.List(outputDirectory, true, "*.imsession").OfType<FileStorageItem>())
+            foreach (var file in project.Storage.List(PathEx.Normalize(Path.GetDirectoryName(project.FilePath) + "/" + outputDirectory), true, "*.imsession").OfType<FileStorageItem>())
             {
                 var timeline = new SessionFileContext(file.FileSystemPath).GetTimelines().Single();
                 var rows = File.ReadLines(Path.Combine(Path.GetDirectoryName(file.FileSystemPath), ((ILocalTrackEntity)timeline.Tracks.Single()).FileName)).Skip(1)
