@@ -29,8 +29,11 @@ public class DatabaseTests
         Assert.Equal(File.GetLastWriteTimeUtc(folder.PathOf("data/s1/labels.csv")), session.LabelFileLastModified.ToUniversalTime());
     }
 
-    [Fact]
-    public void ModelLabelsEachRunOfFramesWithItsBestOutput()
+    [Theory]
+    [InlineData("/project.improj", "data/")]
+    // A project file in a subfolder of the storage: the output folder is relative to it.
+    [InlineData("/data/project.improj", "")]
+    public void ModelLabelsEachRunOfFramesWithItsBestOutput(string projectFile, string sessionFolder)
     {
         using var folder = new ProjectFolder();
         // out0 = relu(z), out1 = relu(1 - z) over the rows (i, -i, i % 3).
@@ -43,10 +46,10 @@ public class DatabaseTests
         var project = new PreprocessorProject
         {
             Storage = new FileStorage(folder.Directory, false, true),
-            FilePath = "/project.improj",
+            FilePath = projectFile,
             LayerListInput = new LayerList(),
             ResourceManager = new Drarelix.Natrix.Middleware.ResourceManager(true),
-            SourceSessionFiles = [new SessionFiles { DataFilePath = "data/s1/data.csv", SessionFilePath = "data/s1/s1.imsession" }],
+            SourceSessionFiles = [new SessionFiles { DataFilePath = sessionFolder + "s1/data.csv", SessionFilePath = sessionFolder + "s1/s1.imsession" }],
         };
 
         var labels = ModelLabelGeneration.Run(project, [], folder.PathOf("model.h5"), ["walk", "run"], 0.5, Enumerable.Max, "labels",
