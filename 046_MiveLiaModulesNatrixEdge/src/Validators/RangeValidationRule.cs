@@ -11,9 +11,9 @@ namespace MiveLia.Modules.NatrixEdge.Validators
 		public override ValidationResult Validate(object value, CultureInfo cultureInfo)
 		{
 			string errorHelpMessage = $"Must be between {MinValue} and {MaxValue}";
-			// Parsing uses the invariant culture, so "0,5" is rejected even where the comma is the
-			// decimal separator. A null value throws here.
-			if (!double.TryParse(value.ToString(), NumberStyles.Number, CultureInfo.InvariantCulture, out double result))
+			// Parsing uses the culture the binding converts with, so the checked number matches the
+			// stored one. A null value throws here.
+			if (!double.TryParse(value.ToString(), NumberStyles.Number, cultureInfo, out double result))
 			{
 				return new ValidationResult(false, "Not a number");
 			}
