@@ -47,7 +47,7 @@ internal static class SessionImportHelper
 
         foreach (var filePath in sortedFilePaths)
         {
-            var extension = Path.GetExtension(filePath);
+            var extension = Path.GetExtension(filePath).ToLowerInvariant();
             switch (extension)
             {
                 case ".data" or ".jpeg" or ".csv" or ".wav" or ".mp4" or ".jpg" or ".png" or ".label" or ".labelxml":
@@ -129,7 +129,7 @@ internal static class SessionImportHelper
 
         foreach (SessionTrackImport trackImport in trackImportByFilePath.Values)
         {
-            var extension = Path.GetExtension(trackImport.FilePath);
+            var extension = Path.GetExtension(trackImport.FilePath).ToLowerInvariant();
             // Tracks are merged across sessions by name and extension, e.g. "audio#.wav"; one
             // ProjectTrackImport stands for that track in every session and Count tallies the
             // files.
@@ -197,7 +197,7 @@ internal static class SessionImportHelper
                     // both counts.
                     if (sessionTrackImports.Any(x =>
                         {
-                            var extension = Path.GetExtension(x.FilePath);
+                            var extension = Path.GetExtension(x.FilePath).ToLowerInvariant();
                             return extension is not (".jpg" or ".jpeg" or ".png" or ".labelxml");
                         }))
                     {
