@@ -9,10 +9,9 @@ namespace MiveLia.Modules.DataImport.Helpers
 	{
 		public static ILocalTrackEntity ScanFileBasic(string sessionDirectory, string dataFilePath)
 		{
-			var extension = Path.GetExtension(dataFilePath);
+			var extension = Path.GetExtension(dataFilePath).ToLowerInvariant();
 			var fileName = Path.GetFileName(dataFilePath);
-			// Matching is exact and case-sensitive, so ".JPG" or ".Wav" yields null and the file
-			// is skipped.
+			// Matching ignores case, so ".JPG" is read like ".jpg".
 			var payloadStreamFormat = extension switch
 			{
 				".data" => "datacsv",
