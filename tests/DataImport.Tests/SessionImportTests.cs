@@ -54,6 +54,19 @@ public class SessionImportTests : IDisposable
     }
 
     [Fact]
+    public void Images_with_upper_case_extensions_are_imported()
+    {
+        Directory.CreateDirectory(Path.Combine(_dir, "s3"));
+        File.WriteAllBytes(Path.Combine(_dir, "s3", "s3.JPG"), [0xFF, 0xD8, 0xFF, 0xD9]);
+
+        var scan = SessionImportHelper.ScanDirectory(_dir, DataImportProjectType.Anomaly);
+        Assert.Contains(scan.ProjectTrackImports, x => x.TrackName == "image" && x.IsIncluded);
+
+        var sessionFiles = SessionImportHelper.CompleteImport(scan.ProjectTrackImports.Where(x => x.IsIncluded).ToList(), scan.SessionTrackImportsBySessionDirectory, scan.ExistingSessions);
+        Assert.Equal([Path.Combine(_dir, "s3", "s3.imsession")], sessionFiles);
+    }
+
+    [Fact]
     public void Class_maps_are_read_from_lists_and_maps()
     {
         var list = Path.Combine(_dir, "list.yaml");
