@@ -252,6 +252,11 @@ public class Optimizer : StatementTraverser
     /// </summary>
     private void RemoveLinearActivations(IList<IStatement> statements, ref int index)
     {
+        if (index >= statements.Count)
+        {
+            return;
+        }
+
         if (statements[index] is FunctionCall call && call.Function.Name == "Core.Layers.Activation")
         {
             var activationNameArg = call.GetArgument("activation").Value as StringConstant;
