@@ -253,8 +253,12 @@ namespace Drarelix.Viper.Lexer
         {
             if (this.CurrentIs(Symbols.Quotes))
             {
-                // Any quote ends the string, so 'abc" is accepted; an empty pair "" fails because
-                // empty tokens are refused.
+                // Any quote ends the string, so 'abc" is accepted; an empty pair "" is reported as a
+                // parse error.
+                if (this.current.Length == 0)
+                {
+                    this.TokenError("Quoted string must not be empty.");
+                }
                 this.FinalizeToken(TokenType.QuotedString);
                 this.SetState(TokenizerState.NewToken);
                 return;
@@ -350,7 +354,10 @@ namespace Drarelix.Viper.Lexer
         {
             if (this.CurrentIs('/'))
             {
-                this.FinalizeToken(TokenType.BlockComment);
+                if (this.current.Length > 0)
+                {
+                    this.FinalizeToken(TokenType.BlockComment);
+                }
                 this.SetState(TokenizerState.NewToken);
                 return;
             }
