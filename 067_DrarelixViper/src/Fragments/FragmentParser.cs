@@ -29,7 +29,7 @@ namespace Drarelix.Viper.Fragments
                     //
                     // This is a code fragment delimiter, DRARELIX_DEPENDENCY is used for stand allone dependencies
                     //
-                    var splitted = line.Split();
+                    var splitted = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                     var directive = splitted[1].Trim();
                     // Only the third whitespace-separated part is taken, so an argument containing
                     // spaces is cut at the first space.
