@@ -152,8 +152,8 @@ public static class ValueTypeExtension
 		ImValueType.Q7 => "q7_t",
 		ImValueType.Q15 => "q15_t",
 		ImValueType.Q31 => "q31_t",
-		ImValueType.Int64 => "long",
-		ImValueType.UInt64 => "unsigned long",
+		ImValueType.Int64 => "int64_t",
+		ImValueType.UInt64 => "uint64_t",
 		ImValueType.Bool => "bool",
 		ImValueType.String => "char *",
 		_ => throw new ArgumentException()
