@@ -77,8 +77,7 @@ public class InteractiveMode
     {
         if (_context.ColorEnabled)
         {
-            // With colour on, the prompt is Spectre markup; a path containing '[' or ']' would be
-            // read as markup.
+            // With colour on, the prompt is Spectre markup, its path escaped by Prompt.
             AnsiConsole.Markup(prompt);
         }
         else
@@ -201,7 +200,7 @@ public class InteractiveMode
         {
             var fileInfo = string.IsNullOrEmpty(_context.OpenFilePath)
                 ? "[gray]No file open[/] - use [cyan]'open <file>'[/] to get started"
-                : $"File: [yellow]{_context.OpenFilePath}[/]";
+                : $"File: [yellow]{Markup.Escape(_context.OpenFilePath)}[/]";
 
             // Spectre markup is used only on the colour path; the plain banner must not contain
             // markup tags.
