@@ -20,7 +20,7 @@ namespace Drarelix.Natrix.Object
             // Matching is case-insensitive and a leading "System." is dropped, so "System.Single",
             // "SINGLE" and "f32" all give Float32; a null name falls to the default branch and
             // returns false.
-            string t = type?.ToLower();
+            string t = type?.ToLowerInvariant();
             if (t != null && t.StartsWith("system."))
                 t = t.Substring("system.".Length);
 
