@@ -23,7 +23,7 @@ public static class ValueTypeExtension
 	{
 		// Matching ignores case and a leading "system." prefix, so CLI type names such as
 		// System.Int32 also parse.
-		string tLower = type?.ToLower();
+		string tLower = type?.ToLowerInvariant();
 		if(tLower != null && tLower.StartsWith("system."))
 		{
 			tLower = tLower["system.".Length..];
