@@ -1,5 +1,6 @@
 namespace Brirotra.Natrix.Project;
 
+using System.Globalization;
 using System.Xml;
 using Brirotra.Xml;
 
@@ -43,15 +44,15 @@ public class QuantizationConfig
 
     var maxAbsoluteError = element.AddElement("MaxAbsoluteError");
     maxAbsoluteError.SetAttribute("enabled", this.QuantizedMaxAbsoluteErrorEnabled.ToString());
-    maxAbsoluteError.InnerText = this.QuantizedMaxAbsoluteError.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    maxAbsoluteError.InnerText = this.QuantizedMaxAbsoluteError.ToString(CultureInfo.InvariantCulture);
 
     var maxMeanError = element.AddElement("MaxMeanError");
     maxMeanError.SetAttribute("enabled", this.QuantizedMaxMeanErrorEnabled.ToString());
-    maxMeanError.InnerText = this.QuantizedMaxMeanError.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    maxMeanError.InnerText = this.QuantizedMaxMeanError.ToString(CultureInfo.InvariantCulture);
 
     var maxArgmaxError = element.AddElement("MaxArgmaxError");
     maxArgmaxError.SetAttribute("enabled", this.QuantizedMaxArgmaxErrorEnabled.ToString());
-    maxArgmaxError.InnerText = this.QuantizedMaxArgmaxError.ToString(System.Globalization.CultureInfo.InvariantCulture);
+    maxArgmaxError.InnerText = this.QuantizedMaxArgmaxError.ToString(CultureInfo.InvariantCulture);
   }
 
   /// <summary>
