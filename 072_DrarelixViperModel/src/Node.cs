@@ -370,7 +370,7 @@ public abstract partial record Node
     /// <param name="Info">Node information (position and display title)</param>
     /// <param name="KerasJsonBinding">The member name of the layer object</param>
     public sealed record Layer(NodeId Id, NodeInfo Info, string KerasJsonBinding)
-        : Node(Id, NodeType.Recurrent, Info)
+        : Node(Id, NodeType.Layer, Info)
     {
         /// <summary>
         /// Layer has no arm in the Find methods either, so these two parameters are reachable only
