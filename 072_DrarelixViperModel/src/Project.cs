@@ -202,12 +202,13 @@ public sealed record Project
                     newProjectUnits = newProjectUnits.SetItem(unit.Id, unit);
                     newProjectUnitPaths = newProjectUnitPaths.SetItem(unit.Id, filePath);
                     // Reads the original ProjectUnitPaths, because newProjectUnitPaths already
-                    // points at the duplicate. When the id was not mapped before, the by-path
-                    // entry is not added.
+                    // points at the duplicate. When the id was not mapped before, only the
+                    // by-path entry for the duplicate is added.
                     if (ProjectUnitPaths.TryGetValue(unit.Id, out var unloadedPath))
                     {
-                        newProjectUnitIdsByPath = newProjectUnitIdsByPath.Remove(unloadedPath).SetItem(filePath, unit.Id);
+                        newProjectUnitIdsByPath = newProjectUnitIdsByPath.Remove(unloadedPath);
                     }
+                    newProjectUnitIdsByPath = newProjectUnitIdsByPath.SetItem(filePath, unit.Id);
                 }
             }
         }
@@ -392,8 +393,9 @@ public sealed record Project
                     // duplicate's path.
                     if (ProjectUnitPaths.TryGetValue(unit.Id, out var unloadedPath))
                     {
-                        newProjectUnitIdsByPath = newProjectUnitIdsByPath.Remove(unloadedPath).SetItem(filePath, unit.Id);
+                        newProjectUnitIdsByPath = newProjectUnitIdsByPath.Remove(unloadedPath);
                     }
+                    newProjectUnitIdsByPath = newProjectUnitIdsByPath.SetItem(filePath, unit.Id);
                 }
             }
         }

@@ -1,4 +1,6 @@
+using System.Collections.Immutable;
 using System.Text.Json;
+using Brirotra;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Model.Extensions;
 
@@ -47,5 +49,31 @@ public class ModelTests
         var changed = defaults with { ExecuteRemoteDialogUser = "me", GraphUxExecutionProfile = GraphUxExecutionProfile.HardwareSimilarity };
         var loaded = JsonSerializer.Deserialize<UserSettings>(JsonSerializer.Serialize(changed));
         Assert.Equal(changed, loaded);
+    }
+
+    [Fact]
+    public void DuplicateUnitTakesOverAFreedId()
+    {
+        var x = Unit.Compound.CreateEmpty(new UnitId("x"), UnitInfo.Empty);
+        var y = Unit.Compound.CreateEmpty(new UnitId("y"), UnitInfo.Empty);
+        FileSystemPath a = new("/p/a.imunit"), b = new("/p/b.imunit"), c = new("/p/sub/c.imunit");
+        var id = new ProjectId(Guid.NewGuid());
+        var project = new Project(id, new("/p/p.improj"),
+            new ProjectDefinition(id, false, ImmutableList<FileSystemPath>.Empty, ImmutableList<string>.Empty, ImmutableDictionary<UnitId, CodeGenerationParams>.Empty),
+            NodeLibrary.Empty, ImmutableList<UnitLibrary>.Empty, ImmutableDictionary<UnitId, Unit>.Empty,
+            ImmutableDictionary<UnitId, Unit>.Empty.Add(x.Id, x).Add(y.Id, y),
+            ImmutableDictionary<UnitId, FileSystemPath>.Empty.Add(x.Id, a).Add(y.Id, c),
+            ImmutableDictionary<FileSystemPath, UnitId>.Empty.Add(a, x.Id).Add(c, y.Id),
+            ImmutableDictionary<FileSystemPath, UnitFileState>.Empty.Add(a, new UnitFileState.Loaded(default))
+                .Add(b, new UnitFileState.LoadedDuplicate(default, x)).Add(c, new UnitFileState.Loaded(default)),
+            ImmutableDictionary<UnitId, CompoundUnitDocumentState>.Empty, null!, false, false, false);
+
+        // A failed reload of a frees id x; the duplicate b takes it over at the next deletion.
+        project = project.StartLoadingProjectUnit(a).OnProjectUnitLoadFailed(a, new Exception("bad"));
+        foreach (var promoted in new[] { project.OnUnitFileDeleted(c), project.OnDirectoryDeleted(new("/p/sub")) })
+        {
+            Assert.Equal(b, promoted.FindUnitPath(x.Id));
+            Assert.Same(x, promoted.FindProjectUnit(b));
+        }
     }
 }
