@@ -52,6 +52,17 @@ public class ModelTests
     }
 
     [Fact]
+    public void ZoomKeepsThePointUnderTheCursor()
+    {
+        // The canvas shows graph point g at Scale * (g + Offset); the wheel passes g.
+        var view = new ViewTransform(10, -4, 1);
+        var zoomed = view.ZoomAroundPoint(5, 20, 1);
+        Assert.Equal(2, zoomed.Scale);
+        Assert.Equal(1 * (5 + 10), zoomed.Scale * (5 + zoomed.OffsetX), 9);
+        Assert.Equal(1 * (20 - 4), zoomed.Scale * (20 + zoomed.OffsetY), 9);
+    }
+
+    [Fact]
     public void DuplicateUnitTakesOverAFreedId()
     {
         var x = Unit.Compound.CreateEmpty(new UnitId("x"), UnitInfo.Empty);
