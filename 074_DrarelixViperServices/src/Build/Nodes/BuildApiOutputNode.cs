@@ -39,7 +39,7 @@ internal static class BuildApiOutputNode
         }
 
         // Single parameter destination for now
-        Connection connIn = context.GetConnectionsByTarget(node).Single();
+        Connection connIn = connectionsIn.Single();
         ITensor dataIn = (ITensor)context.Values[connIn];
 
         var localScope = context.GetLinkedScope(node);
