@@ -310,6 +310,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
                             _ => null
                         },
                         ParameterValueContract.Real when value is float floatValue => new OptionValueFloat(parameterId, floatValue),
+                        ParameterValueContract.Real when value is double doubleValue => new OptionValueFloat(parameterId, (float)doubleValue),
                         ParameterValueContract.FileReference when value is string path => ReadBlob(context, node, parameterId, path),
                         ParameterValueContract.String strParam => strParam.IsPassword switch
                         {
@@ -379,9 +380,8 @@ namespace Drarelix.Viper.Services.Build.Nodes
                         }
                         break;
                     case ParameterValueContract.Real param:
-                        // Only double is checked here, while GetDeviceOptions only emits real
-                        // options for float values, so a given real value passes through at most
-                        // one of the two paths.
+                        // Only double is checked here, while GetDeviceOptions emits real options
+                        // for both float and double values.
                         if (value is not double realValue)
                         {
                             continue;
