@@ -23,8 +23,10 @@ internal static class BuildRecurrentNode
         linkedScopeDict[name] = linkedScope;
     }
 
-    // Throws if "input" is unwired or still has no value; it must be a tensor.
-    var input = (ITensor)valueDict["input"]!;
+    // Returns false if "input" is unwired or still has no value; it must be a tensor.
+    if (!valueDict.TryGetValue("input", out var inputValue))
+      return false;
+    var input = (ITensor)inputValue!;
 
     if (!IsKernelOutputAssigned(context, node))
     {
@@ -36,8 +38,8 @@ internal static class BuildRecurrentNode
         shape.RemoveLast();
 
       var tensor = new Tensor(shape, input.Type, MemorySegment.Buffer, null, null);
-      // Throws KeyNotFoundException if the input connection has no scope.
-      var linkedScope = new LinkedScope(linkedScopeDict["input"]);
+      // The linker's root scope is used if the input connection has no scope.
+      var linkedScope = new LinkedScope(linkedScopeDict.GetValueOrDefault("input") ?? context.Linker.Scope);
 
       foreach (var connection in context.GetConnectionsBySource(node).Where(x => x.SourceParameterId.Name == "kernel_output"))
       {
