@@ -161,14 +161,15 @@ namespace Drarelix.Viper.Services.MlCoretools
                             );
             }
             if (!Directory.Exists(outputDirectory)) Directory.CreateDirectory(outputDirectory);
-            // Clears every file left from a previous run except the calibration data and the
-            // report, so those survive between runs. This happens before the new config is
+            // Clears every file left from a previous run except the calibration data, the
+            // validation data and the report, so those survive between runs. This happens before the new config is
             // written, so the config is never deleted.
             foreach (var file in Directory.EnumerateFiles(outputDirectory, "*", SearchOption.AllDirectories))
             {
                 // The comparison needs both sides normalized, because calibrationDataFile was
                 // normalized above.
                 if ((PathEx.Normalize(file) != calibrationDataFile) &&
+                    (PathEx.Normalize(file) != validationDataFile) &&
                     (Path.GetFileName(file) != runOptions.ReportFileName)) File.Delete(file);
             }
 
