@@ -64,7 +64,7 @@ internal static class ApiInputNodeXml
             new XAttribute("type", node.ValueType),
             new XAttribute("shape", node.Shape.GetShapeString()),
             new XAttribute("frequency", node.Frequency.ToString(CultureInfo.InvariantCulture)),
-            new XAttribute("description", node.Description)));
+            node.Description != null ? new XAttribute("description", node.Description) : null));
 
         return element;
     }
