@@ -46,7 +46,7 @@ internal static class ApiOutputNodeXml
 
         element.Add(new XElement("Argument",
             new XAttribute("name", node.SourceParameterName ?? "data_out"),
-            new XAttribute("description", node.Description)));
+            node.Description == null ? null : new XAttribute("description", node.Description)));
 
         return element;
     }
