@@ -185,8 +185,8 @@ namespace Drarelix.Viper.Services.Serialization.Helpers
         }
 
         /// <summary>
-        /// Only two tag kinds can be written; any other tag throws ArgumentOutOfRangeException,
-        /// even though ParseTag accepts eight.
+        /// Every tag kind that ParseTag accepts can be written; any other tag throws
+        /// ArgumentOutOfRangeException.
         /// </summary>
         private static XElement CreateTagsElement(IEnumerable<UnitTag> tags)
         {
@@ -197,6 +197,12 @@ namespace Drarelix.Viper.Services.Serialization.Helpers
                 {
                     UnitTag.ExcludeFromApiCodeGen _ => new XElement("ExcludeFromApiCodeGen"),
                     UnitTag.HideInLibrary _ => new XElement("HideInLibrary"),
+                    UnitTag.ContextPushData _ => new XElement("ContextPushData"),
+                    UnitTag.Experimental _ => new XElement("Experimental"),
+                    UnitTag.RecordingDevice _ => new XElement("RecordingDevice"),
+                    UnitTag.Track _ => new XElement("Track"),
+                    UnitTag.DatasetGen _ => new XElement("DatasetGen"),
+                    UnitTag.DebugBuild _ => new XElement("DebugBuild"),
                     _ => throw new ArgumentOutOfRangeException(nameof(tag))
                 });
             }
