@@ -72,7 +72,7 @@ public static class ViperDirectoryParsingUtil
                 {
                     // Errors are keyed by the path as enumerated, while fragments are keyed by the
                     // normalized path.
-                    codeFileLoadErrors.Add(codeFilePath, e.Message);
+                    codeFileLoadErrors[codeFilePath] = e.Message;
                 }
 
                 if (fragments == null)
@@ -108,7 +108,7 @@ public static class ViperDirectoryParsingUtil
                 }
                 catch (Exception e)
                 {
-                    codeFileLoadErrors.Add(codeFilePath, e.Message);
+                    codeFileLoadErrors[codeFilePath] = e.Message;
                 }
 
                 if (fragments == null)
