@@ -75,8 +75,8 @@ internal class Program
         // Storage is rooted at the project file's directory, so paths handed to it are relative to
         // that directory.
         using var storage = new FileStorage(Path.GetDirectoryName(_projectFile), false, true);
-        // LoadFile reports parse failures on the console and returns a project anyway, so the
-        // steps below still run against it.
+        // LoadFile reports parse failures on the console and rethrows them, so the steps below
+        // never run against an unloaded project.
         var project = LoadFile(_projectFile, storage);
 
         // The steps run in this fixed order whatever the argument order: exports see any freshly
@@ -327,6 +327,7 @@ internal class Program
         catch (Exception e)
         {
             Console.WriteLine("Failed to load " + filePath + ". " + e.Message);
+            throw;
         }
 
         return project;
