@@ -418,7 +418,7 @@ internal static class BuildUnitNode
 			// Single throws unless exactly one output node matches the name and exactly one
 			// connection feeds it after filtering.
 			var pOut = unit.Nodes.OfType<ParameterOutput>().Single(x => x.ExternalOutput.Id.Name == paramName);
-			var sourceConn = unit.GetConnectionsByTarget(pOut, context.Linker.Options.NodeFilter).Single();
+			var sourceConn = unit.GetConnectionsByTarget(pOut, context.Linker.Options.NodeFilter).Single(x => x.TargetConnectorId.ParameterId.Name == "value");
 			if (subContext.Values.TryGetValue(sourceConn, out var value))
 			{
 				context.Values.Add(conn, value);
