@@ -6,6 +6,7 @@ using Drarelix.Viper.Infrastructure.Process;
 using Drarelix.Viper.Model;
 using Drarelix.Viper.Services;
 using Drarelix.Viper.Services.Api;
+using Drarelix.Viper.Services.Api.StreamingProtocol;
 using Drarelix.Viper.Services.Shell;
 using Drarelix.Viper.Services.Shell.Boards;
 using GalnoZo.Embryo.App;
@@ -24,7 +25,7 @@ sealed class GraphApp : IDisposable
     private readonly CommandHandler _commandHandler;
     private readonly List<Command> _commands = new();
 
-    public GraphApp()
+    public GraphApp(IBoardService? boards = null)
     {
         Directory = System.IO.Directory.CreateTempSubdirectory("viper-services").FullName;
         foreach (var file in System.IO.Directory.EnumerateFiles(Path.Combine(AppContext.BaseDirectory, "Demo"), "*", SearchOption.AllDirectories))
@@ -36,7 +37,7 @@ sealed class GraphApp : IDisposable
 
         var fileSystem = new DiskFileSystem();
         var processFactory = new ProcessFactory(fileSystem, () => new FileSystemPath("/usr/bin"));
-        var boardService = new BoardService();
+        var boardService = boards ?? new BoardService();
         _program = Program.Create<State, Message, Command>(
             init: () => Reducer.Init(UserSettings.Default),
             update: Reducer.SafeUpdate,

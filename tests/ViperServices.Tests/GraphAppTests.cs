@@ -3,6 +3,9 @@ using System.IO.Compression;
 using Brirotra;
 using Drarelix.Viper.Core;
 using Drarelix.Viper.Model;
+using Drarelix.Viper.Model.HardwareDevices.Boards;
+using Drarelix.Viper.Services.Api.StreamingProtocol;
+using GalnoZo.Embryo.Entities;
 using Natrix.Tests;
 using Units.Tests;
 
@@ -103,6 +106,42 @@ public class GraphAppTests
         app.Send(new Message.ExecuteGraph());
         app.WaitFor(a => a.Events.OfType<Event.ShowErrorDialogRequested>().Any());
         Assert.Contains("tensorflow/lite/c/c_api.h", app.Events.OfType<Event.ShowErrorDialogRequested>().Single().ErrorMessage);
+    }
+
+    [Fact]
+    public void ADeviceNodesRealOptionIsSentToTheBoard()
+    {
+        var boards = new RecordingBoardService();
+        using var app = new GraphApp(boards);
+        app.Send(new Message.RefreshBoards());
+        app.WaitFor(a => a.State.Hardware.Boards.Count == 1);
+        OpenGraph(app, $"""
+            <DeviceNode id="dev" x="0" y="0" enabled="true" board="{RecordingBoardService.Board.Id.Id}" device="1"><DoubleArgument param="gain_3">1.5</DoubleArgument></DeviceNode>
+            """, "");
+
+        Assert.Equal([new OptionValueFloat(3, 1.5f)], boards.Options);
+    }
+
+    /// <summary>A board with one device of a real option, gain_3, which records the options it is configured with.</summary>
+    private sealed class RecordingBoardService : IBoardService
+    {
+        private static readonly Device Device = new(new DeviceId(1), "Sensor", "", DeviceType.Unspecified,
+            EntityCollection<ParameterId, InputParameter>.Empty.Add(new ParameterId("gain_3"), InputParameter.Real("gain_3", "Gain")));
+        public static readonly Board Board = new(new BoardId(Guid.NewGuid()), "Board", "", new(), new(), null, EntityCollection<DeviceId, Device>.Empty.Add(Device.Id, Device));
+
+        public IReadOnlyList<OptionValue> Options { get; private set; } = [];
+        public event EventHandler<BoardsConnectionsChangedEventArgs>? OnBoardsChanged { add { } remove { } }
+        public bool LegacyDeviceNodeServiceEnabled => false;
+        public IStaticBoardConfigurationService StaticBoardConfiguration => null!;
+        public IEnumerable<Board> GetAvailableBoards() => [Board];
+        public Task<DeviceState?> TryConfigureAsync(BoardId boardId, string boardName, DeviceId deviceId, IEnumerable<OptionValue> options, TimeSpan timeout)
+        {
+            Options = options.ToList();
+            return Task.FromResult<DeviceState?>(new DeviceState(deviceId, default, "", ImmutableList<DeviceStream>.Empty));
+        }
+        public Task<bool> ResetBoardAsync(BoardId boardId, TimeSpan timeout) => throw new NotSupportedException();
+        public Task<IDeviceConnection> ConnectDeviceAsync(BoardId boardId, string boardName, DeviceId deviceId, IEnumerable<OptionValue> configurations, TimeSpan timeout) => throw new NotSupportedException();
+        public void Dispose() { }
     }
 
     /// <summary>
