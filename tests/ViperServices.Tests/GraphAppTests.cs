@@ -109,6 +109,32 @@ public class GraphAppTests
     }
 
     [Fact]
+    public void AConnectionToNoInputOfAnOutputNodeIsIgnoredByTheLink()
+    {
+        using var app = new GraphApp();
+        Directory.CreateDirectory(Path.Combine(app.Directory, "Sub"));
+        File.WriteAllText(Path.Combine(app.Directory, "Sub", "Sub.imunit"), """
+            <Drarelix version="2.0.0.0"><Compound unit="Demo.Sub"><Nodes>
+            <TensorInputNode id="i" x="0" y="0" enabled="true" param="input" />
+            <TensorOutputNode id="o" x="200" y="0" enabled="true" param="output" />
+            </Nodes><Connections>
+            <Connection><Source node="i" param="value" /><Target node="o" param="value" /></Connection>
+            <Connection><Source node="i" param="value" /><Target node="o" param="enabled" /></Connection>
+            </Connections></Compound></Drarelix>
+            """);
+        // Both output nodes also have a connection to an input they don't have.
+        OpenGraph(app, """
+            <ApiInputNode id="in" x="0" y="0" enabled="true"><Argument name="data_in" type="Float32" shape="[4]" frequency="100" description="Input" /></ApiInputNode>
+            <UnitNode id="sub" x="200" y="0" enabled="true" unit="Demo.Sub" />
+            <ApiOutputNode id="out" x="400" y="0" enabled="true"><Argument name="data_out" description="Output" /></ApiOutputNode>
+            """, """
+            <Connection><Source node="in" param="value" /><Target node="sub" param="input" /></Connection>
+            <Connection><Source node="sub" param="output" /><Target node="out" param="value" /></Connection>
+            <Connection><Source node="in" param="value" /><Target node="out" param="enabled" /></Connection>
+            """);
+    }
+
+    [Fact]
     public void ADeviceNodesRealOptionIsSentToTheBoard()
     {
         var boards = new RecordingBoardService();
