@@ -135,5 +135,11 @@ public class ToolTests
 
         Assert.Contains("Usage:", folder.RunTool().Output);
         Assert.Contains("error: File not found", folder.RunTool("missing.improj", "-cd").Output);
+
+        // A project that fails to load is not saved over: the run fails and the file is left as it was.
+        var broken = File.ReadAllText(folder.ProjectFile).Replace("</MiveLia>", "");
+        File.WriteAllText(folder.ProjectFile, broken);
+        Assert.NotEqual(0, folder.RunTool("project.improj", "-cd").ExitCode);
+        Assert.Equal(broken, File.ReadAllText(folder.ProjectFile));
     }
 }
