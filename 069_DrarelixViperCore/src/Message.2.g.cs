@@ -65,7 +65,7 @@ namespace Drarelix.Viper.Core
             /// <param name="NodeId">The ID of the node whose ParentFolder property is to be updated.</param>
             /// <param name="Path">The value that the ParentFolder property of the specified node is to be updated to.</param>
             /// <param name="UpdateImageCollectionDocuments">Whether or not the documents of the image collection are to be updated after updating the relevant node.</param>
-            public SetCompoundUnitDocumentImageCollectionNodeParentFolder(Drarelix.Viper.Model.DocumentId DocumentId, Drarelix.Viper.Model.NodeId NodeId, global::Brirotra.FileSystemPath Path, bool UpdateImageCollectionDocuments) : base(120)
+            public SetCompoundUnitDocumentImageCollectionNodeParentFolder(Drarelix.Viper.Model.DocumentId DocumentId, Drarelix.Viper.Model.NodeId NodeId, global::Brirotra.FileSystemPath Path, bool UpdateImageCollectionDocuments) : base(_SetCompoundUnitDocumentImageCollectionNodeParentFolderTag)
             {
                 this.DocumentId = DocumentId;
                 this.NodeId = NodeId;
@@ -176,7 +176,7 @@ namespace Drarelix.Viper.Core
             /// <param name="NodeId">The ID of the node whose selected camera is to be updated.</param>
             /// <param name="CameraId">The ID of the camera that is to be selected for the specified node, or null to select no camera.</param>
             /// <param name="UpdateImageCollectionDocuments">Whether or not the documents of the image collection are to be updated after updating the relevant node.</param>
-            public SetCompoundUnitDocumentImageCollectionSelectedCamera(Drarelix.Viper.Model.DocumentId DocumentId, Drarelix.Viper.Model.NodeId NodeId, Drarelix.Viper.Model.HardwareDevices.Cameras.CameraId? CameraId, bool UpdateImageCollectionDocuments) : base(121)
+            public SetCompoundUnitDocumentImageCollectionSelectedCamera(Drarelix.Viper.Model.DocumentId DocumentId, Drarelix.Viper.Model.NodeId NodeId, Drarelix.Viper.Model.HardwareDevices.Cameras.CameraId? CameraId, bool UpdateImageCollectionDocuments) : base(_SetCompoundUnitDocumentImageCollectionSelectedCameraTag)
             {
                 this.DocumentId = DocumentId;
                 this.NodeId = NodeId;
@@ -279,7 +279,7 @@ namespace Drarelix.Viper.Core
             /// <summary>Initializes a new instance of the <see cref="SetConnectorBoolValue"/> class.</summary>
             /// <param name="ConnectorId">The ID of the connector that is to be assigned the specified boolean value.</param>
             /// <param name="Value">The value that the connector is to be assigned.</param>
-            public SetConnectorBoolValue(Drarelix.Viper.Model.ConnectorId ConnectorId, bool Value) : base(122)
+            public SetConnectorBoolValue(Drarelix.Viper.Model.ConnectorId ConnectorId, bool Value) : base(_SetConnectorBoolValueTag)
             {
                 this.ConnectorId = ConnectorId;
                 this.Value = Value;
@@ -366,7 +366,7 @@ namespace Drarelix.Viper.Core
             /// <summary>Initializes a new instance of the <see cref="SetConnectorDirectoryReferenceValue"/> class.</summary>
             /// <param name="ConnectorId">The ID of the connector that is to be assigned the specified value.</param>
             /// <param name="Value">The value that the connector is to be assigned.</param>
-            public SetConnectorDirectoryReferenceValue(Drarelix.Viper.Model.ConnectorId ConnectorId, string? Value) : base(123)
+            public SetConnectorDirectoryReferenceValue(Drarelix.Viper.Model.ConnectorId ConnectorId, string? Value) : base(_SetConnectorDirectoryReferenceValueTag)
             {
                 this.ConnectorId = ConnectorId;
                 this.Value = Value;
@@ -453,7 +453,7 @@ namespace Drarelix.Viper.Core
             /// <summary>Initializes a new instance of the <see cref="SetConnectorDoubleValue"/> class.</summary>
             /// <param name="ConnectorId">The ID of the connector that is to be assigned the specified number.</param>
             /// <param name="Value">The value that the connector is to be assigned.</param>
-            public SetConnectorDoubleValue(Drarelix.Viper.Model.ConnectorId ConnectorId, double Value) : base(124)
+            public SetConnectorDoubleValue(Drarelix.Viper.Model.ConnectorId ConnectorId, double Value) : base(_SetConnectorDoubleValueTag)
             {
                 this.ConnectorId = ConnectorId;
                 this.Value = Value;

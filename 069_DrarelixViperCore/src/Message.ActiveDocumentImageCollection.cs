@@ -9,7 +9,7 @@ namespace Drarelix.Viper.Core
         public sealed record SetActiveDocumentImageCollectionSelectedCamera(
                 Model.HardwareDevices.Cameras.CameraId? CameraId,
                 Model.NodeId NodeId,
-                bool UpdateImageCollectionDocuments) : Message(106);
+                bool UpdateImageCollectionDocuments) : Message(_SetActiveDocumentImageCollectionSelectedCameraTag);
 
         public sealed partial record SetActiveDocumentImageCollectionCameraSettings : Message
         {
@@ -32,17 +32,17 @@ namespace Drarelix.Viper.Core
         public sealed record SetActiveDocumentImageCollectionNodeParentFolder(
                 Model.NodeId NodeId,
                 Brirotra.FileSystemPath Path,
-                bool UpdateImageCollectionDocuments) : Message(105);
+                bool UpdateImageCollectionDocuments) : Message(_SetActiveDocumentImageCollectionNodeParentFolderTag);
 
         public sealed record SetActiveDocumentImageCollectionNodeFileNameTemplate(
                 Model.NodeId NodeId,
                 string FileNameTemplate,
-                bool UpdateImageCollectionDocuments) : Message(103);
+                bool UpdateImageCollectionDocuments) : Message(_SetActiveDocumentImageCollectionNodeFileNameTemplateTag);
 
         public sealed record SetActiveDocumentImageCollectionNodeFileType(
                 Model.NodeId NodeId,
                 Model.ImageFileType FileType,
-                bool UpdateImageCollectionDocuments) : Message(104);
+                bool UpdateImageCollectionDocuments) : Message(_SetActiveDocumentImageCollectionNodeFileTypeTag);
 
         /// <summary>
         /// The flag tells the handler whether to also refresh the related capture documents after
@@ -51,10 +51,10 @@ namespace Drarelix.Viper.Core
         public sealed record SetActiveDocumentImageCollectionNodCameraBurstMode(
                 Model.NodeId NodeId,
                 bool BurstMode,
-                bool UpdateImageCollectionDocuments) : Message(102);
+                bool UpdateImageCollectionDocuments) : Message(_SetActiveDocumentImageCollectionNodCameraBurstModeTag);
 
         public sealed partial record SetApiInputNodeDescription(
             Model.NodeId NodeId,
-            string Description) : Message(107);
+            string Description) : Message(_SetApiInputNodeDescriptionTag);
     }
 }

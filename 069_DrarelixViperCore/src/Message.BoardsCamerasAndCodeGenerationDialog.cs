@@ -12,29 +12,29 @@ public abstract partial record Message
 {
     //any events depending on the processing on the remote.
 
-    public sealed record OnGetAvailableBoardsCompleted(IImmutableList<Board> Boards) : Message(19);
+    public sealed record OnGetAvailableBoardsCompleted(IImmutableList<Board> Boards) : Message(_OnGetAvailableBoardsCompletedTag);
 
-    public sealed record RefreshBoards() : Message(20);
+    public sealed record RefreshBoards() : Message(_RefreshBoardsTag);
 
-    public sealed record ResetBoard(BoardId BoardId) : Message(21);
+    public sealed record ResetBoard(BoardId BoardId) : Message(_ResetBoardTag);
 
-    public sealed record LoadCameraDevices() : Message(22);
+    public sealed record LoadCameraDevices() : Message(_LoadCameraDevicesTag);
 
-    public sealed record OnLoadCameraDevicesFailed(Exception Exception) : Message(23);
+    public sealed record OnLoadCameraDevicesFailed(Exception Exception) : Message(_OnLoadCameraDevicesFailedTag);
     /// <summary>
     /// Record equality compares this list by reference, so two messages listing the same cameras
     /// are equal only when they share one list instance.
     /// </summary>
-    public sealed record OnLoadCameraDevicesSucceeded(List<Camera> Cameras) : Message(24);
+    public sealed record OnLoadCameraDevicesSucceeded(List<Camera> Cameras) : Message(_OnLoadCameraDevicesSucceededTag);
 
 
-    public sealed record CancelInCodeGenerationDialog() : Message(25);
+    public sealed record CancelInCodeGenerationDialog() : Message(_CancelInCodeGenerationDialogTag);
 
 
-    public sealed record GenerateInCodeGenerationDialog() : Message(26);
-    public sealed record SetArchitectureInCodeGenerationDialog(CodeGenerationArchitecture Architecture) : Message(27);
+    public sealed record GenerateInCodeGenerationDialog() : Message(_GenerateInCodeGenerationDialogTag);
+    public sealed record SetArchitectureInCodeGenerationDialog(CodeGenerationArchitecture Architecture) : Message(_SetArchitectureInCodeGenerationDialogTag);
     /// <summary>
     /// The prefix is stored as given; nothing here rejects null, empty or whitespace text.
     /// </summary>
-    public sealed partial record SetCPrefixInCodeGenerationDialog(string CPrefix) : Message(28);
+    public sealed partial record SetCPrefixInCodeGenerationDialog(string CPrefix) : Message(_SetCPrefixInCodeGenerationDialogTag);
 }

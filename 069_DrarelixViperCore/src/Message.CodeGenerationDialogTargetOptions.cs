@@ -13,43 +13,43 @@ namespace Drarelix.Viper.Core {
         /// </summary>
         public sealed record SetEthosUMemoryModeInCodeGenerationDialog(
             EthosUMemoryMode EthosUMemoryMode
-        ) : Message(29);
+        ) : Message(_SetEthosUMemoryModeInCodeGenerationDialogTag);
 
         public sealed record SetEthosUOptimizeInCodeGenerationDialog(
             EthosUOptimize EthosUOptimize
-        ) : Message(30);
+        ) : Message(_SetEthosUOptimizeInCodeGenerationDialogTag);
 
         public sealed record SetEthosUSystemConfigInCodeGenerationDialog(
             EthosUSystemConfig EthosUSystemConfig
-        ) : Message(31);
+        ) : Message(_SetEthosUSystemConfigInCodeGenerationDialogTag);
 
         public sealed record SetEthosUTensorAllocatorInCodeGenerationDialog(
             EthosUTensorAllocator EthosUTensorAllocator
-        ) : Message(32);
+        ) : Message(_SetEthosUTensorAllocatorInCodeGenerationDialogTag);
 
         /// <summary>
         /// InputNodeId is nullable, so null is a valid payload.
         /// </summary>
         public sealed record SetInputNodeIdInCodeGenerationDialog(
             NodeId? InputNodeId
-        ) : Message(33);
+        ) : Message(_SetInputNodeIdInCodeGenerationDialogTag);
 
         /// <summary>
         /// No range check is made here. Zero or negative values are carried as given.
         /// </summary>
         public sealed record SetMaxBlockDependencyInCodeGenerationDialog(
             int MaxBlockDependency
-        ) : Message(34);
+        ) : Message(_SetMaxBlockDependencyInCodeGenerationDialogTag);
 
         /// <summary>
         /// BatchSize is unchecked here too.
         /// </summary>
         public sealed record SetMetaWareOptionsBatchSizeInCodeGenerationDialog(
             int BatchSize
-        ) : Message(35);
+        ) : Message(_SetMetaWareOptionsBatchSizeInCodeGenerationDialogTag);
 
         public sealed partial record SetMetaWareOptionsClustersInCodeGenerationDialog(
             int Clusters
-        ) : Message(36);
+        ) : Message(_SetMetaWareOptionsClustersInCodeGenerationDialogTag);
     }
 }

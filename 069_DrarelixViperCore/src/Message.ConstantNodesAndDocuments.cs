@@ -8,16 +8,16 @@ namespace Drarelix.Viper.Core {
     /// Each message passes its own fixed tag to the base record; tags here run 148 to 155
     /// without repeats.
     /// </summary>
-    public sealed record UnwrapNode(NodeId NodeId) : Message(148);
-    public sealed record UpdateConstantNodeType(NodeId NodeId, ParameterValueType NewType) : Message(149);
-    public sealed record UpdateConstantNodeValue(NodeId NodeId, object? Value) : Message(150);
-    public sealed record ZoomGraphAroundPoint(double X, double Y, double Delta) : Message(151);
-    public sealed record CloseDocument(DocumentId DocumentId) : Message(152);
+    public sealed record UnwrapNode(NodeId NodeId) : Message(_UnwrapNodeTag);
+    public sealed record UpdateConstantNodeType(NodeId NodeId, ParameterValueType NewType) : Message(_UpdateConstantNodeTypeTag);
+    public sealed record UpdateConstantNodeValue(NodeId NodeId, object? Value) : Message(_UpdateConstantNodeValueTag);
+    public sealed record ZoomGraphAroundPoint(double X, double Y, double Delta) : Message(_ZoomGraphAroundPointTag);
+    public sealed record CloseDocument(DocumentId DocumentId) : Message(_CloseDocumentTag);
     /// <summary>
     /// DocumentId is nullable, so this message may carry no document.
     /// </summary>
-    public sealed record SetActiveDocumentId(DocumentId? DocumentId) : Message(153);
-    public sealed record SetViperSessionDocumentIsPreviewTab(Drarelix.Viper.Model.DocumentId DocumentId, bool IsPreviewTab) : Message(154);
-    public sealed partial record WriteToOutputWindow(string Message, bool IsError) : Message(155);
+    public sealed record SetActiveDocumentId(DocumentId? DocumentId) : Message(_SetActiveDocumentIdTag);
+    public sealed record SetViperSessionDocumentIsPreviewTab(Drarelix.Viper.Model.DocumentId DocumentId, bool IsPreviewTab) : Message(_SetViperSessionDocumentIsPreviewTabTag);
+    public sealed partial record WriteToOutputWindow(string Message, bool IsError) : Message(_WriteToOutputWindowTag);
   }
 }

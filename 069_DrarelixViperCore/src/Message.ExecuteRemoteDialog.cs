@@ -20,51 +20,51 @@ namespace Drarelix.Viper.Core
 		/// <summary>
 		/// Cancels the execution, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record CancelInExecuteRemoteDialog() : Message(156);
+		public sealed partial record CancelInExecuteRemoteDialog() : Message(_CancelInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Resets the command line arguments to default, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record ResetCommandLineInExecuteRemoteDialog() : Message(157);
+		public sealed partial record ResetCommandLineInExecuteRemoteDialog() : Message(_ResetCommandLineInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Saves the server and uri to the given path, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SaveServerInExecuteRemoteDialog(FileSystemPath ZipFilePath) : Message(158);
+		public sealed partial record SaveServerInExecuteRemoteDialog(FileSystemPath ZipFilePath) : Message(_SaveServerInExecuteRemoteDialogTag);
 
 		/// <summary>
 		/// Sets the command line arguments for the execute remote, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SetCommandLineInExecuteRemoteDialog(string? CommandLine) : Message(159);
+		public sealed partial record SetCommandLineInExecuteRemoteDialog(string? CommandLine) : Message(_SetCommandLineInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Sets if to deploy zip file with the viper, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SetDeployServerInExecuteRemoteDialog(bool DeployServer) : Message(160);
+		public sealed partial record SetDeployServerInExecuteRemoteDialog(bool DeployServer) : Message(_SetDeployServerInExecuteRemoteDialogTag);
 
 		/// <summary>
 		/// Sets the first port for execution, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SetFirstPortInExecuteRemoteDialog(int FirstPort) : Message(161);
+		public sealed partial record SetFirstPortInExecuteRemoteDialog(int FirstPort) : Message(_SetFirstPortInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Sets the host for execution, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SetHostInExecuteRemoteDialog(string? Host) : Message(162);
+		public sealed partial record SetHostInExecuteRemoteDialog(string? Host) : Message(_SetHostInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Sets the location for execution, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SetLocationInExecuteRemoteDialog(string? Location) : Message(163);
+		public sealed partial record SetLocationInExecuteRemoteDialog(string? Location) : Message(_SetLocationInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Sets the user for execution, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record SetUserInExecuteRemoteDialog(string? User) : Message(164);
+		public sealed partial record SetUserInExecuteRemoteDialog(string? User) : Message(_SetUserInExecuteRemoteDialogTag);
 		
 		/// <summary>
 		/// Starts the execution, called by the ExecuteRemote dialog
 		/// </summary>
-		public sealed partial record StartInExecuteRemoteDialog() : Message(165);
+		public sealed partial record StartInExecuteRemoteDialog() : Message(_StartInExecuteRemoteDialogTag);
 	}
 }

@@ -8,26 +8,26 @@ namespace Drarelix.Viper.Core;
 /// </summary>
 public abstract partial record Message
 {
-    public sealed record PasteGraphItems(string Xml, Model.Point Position) : Message(91);
+    public sealed record PasteGraphItems(string Xml, Model.Point Position) : Message(_PasteGraphItemsTag);
 
     /// <summary>
     /// Both the success and failure outcomes carry the DocumentId, so either result can be tied to
     /// its document.
     /// </summary>
-    public sealed record OnSerializeCutGraphDataSucceeded(Model.DocumentId DocumentId, string Xml, Model.GraphClipboardData CutData) : Message(87);
+    public sealed record OnSerializeCutGraphDataSucceeded(Model.DocumentId DocumentId, string Xml, Model.GraphClipboardData CutData) : Message(_OnSerializeCutGraphDataSucceededTag);
 
-    public sealed record OnSerializeCutGraphDataFailed(Model.DocumentId DocumentId, Exception Exception) : Message(86);
+    public sealed record OnSerializeCutGraphDataFailed(Model.DocumentId DocumentId, Exception Exception) : Message(_OnSerializeCutGraphDataFailedTag);
 
-    public sealed record PanGraph(double DeltaX, double DeltaY) : Message(90);
+    public sealed record PanGraph(double DeltaX, double DeltaY) : Message(_PanGraphTag);
 
-    public sealed record OpenGraphNode(Model.NodeId NodeId) : Message(88);
+    public sealed record OpenGraphNode(Model.NodeId NodeId) : Message(_OpenGraphNodeTag);
 
-    public sealed record RemoveInputFromAssertNode(Model.NodeId NodeId, Model.ParameterId ParameterId) : Message(93);
+    public sealed record RemoveInputFromAssertNode(Model.NodeId NodeId, Model.ParameterId ParameterId) : Message(_RemoveInputFromAssertNodeTag);
 
     /// <summary>
     /// Carries no payload of its own.
     /// </summary>
-    public sealed record PreProcessData() : Message(92);
+    public sealed record PreProcessData() : Message(_PreProcessDataTag);
 
-    public sealed record OverrideSelectedNodesConnectorVisibility(bool IsVisible) : Message(89);
+    public sealed record OverrideSelectedNodesConnectorVisibility(bool IsVisible) : Message(_OverrideSelectedNodesConnectorVisibilityTag);
 }

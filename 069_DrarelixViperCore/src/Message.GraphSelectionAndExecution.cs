@@ -9,58 +9,58 @@ public abstract partial record class Message
     /// Deletes the selected nodes and connections on the graph.
     /// </summary>
     public sealed record class DeleteSelectedGraphElements(
-    ) : Message(62);
+    ) : Message(_DeleteSelectedGraphElementsTag);
 
     /// <summary>
     /// Deselects all nodes and connections on the graph.
     /// </summary>
     public sealed record class DeselectAllGraphElements(
-    ) : Message(63);
+    ) : Message(_DeselectAllGraphElementsTag);
 
     /// <summary>
     /// Deselects the specified nodes and connections on the graph.
     /// </summary>
-    public sealed record class DeselectGraphElements(IImmutableSet<NodeId> NodeIds, IImmutableSet<ConnectionId> ConnectionIds) : Message(64);
+    public sealed record class DeselectGraphElements(IImmutableSet<NodeId> NodeIds, IImmutableSet<ConnectionId> ConnectionIds) : Message(_DeselectGraphElementsTag);
 
     /// <summary>
     /// Triggers Machine Lab Studio execution of the graph
     /// </summary>
     public sealed record class ExecuteGraph(
-    ) : Message(65);
+    ) : Message(_ExecuteGraphTag);
 
     /// <summary>
     /// Triggers Machine Lab Studio remote execution of the graph
     /// </summary>
     public sealed record class ExecuteGraphRemote(
-    ) : Message(66);
+    ) : Message(_ExecuteGraphRemoteTag);
 
     /// <summary>
     /// Executes the selected command from the node's context menu
     /// </summary>
-    public sealed record class ExecuteNodeContextMenuCommand(NodeId NodeId, UiCommand Command) : Message(67);
+    public sealed record class ExecuteNodeContextMenuCommand(NodeId NodeId, UiCommand Command) : Message(_ExecuteNodeContextMenuCommandTag);
 
     /// <summary>
     /// Focuses the selected node in the graph
     /// </summary>
-    public sealed record class FocusNode(NodeId NodeId) : Message(68);
+    public sealed record class FocusNode(NodeId NodeId) : Message(_FocusNodeTag);
 
     /// <summary>
     /// Triggers Machine Lab Studio export the source code of the graph
     /// </summary>
     public sealed record class GenerateSourceCode(
-    ) : Message(69);
+    ) : Message(_GenerateSourceCodeTag);
 
     /// <summary>
     /// Inspect Graph code
     /// </summary>
     public sealed record class InspectGraphCode(
-    ) : Message(70);
+    ) : Message(_InspectGraphCodeTag);
 
     /// <summary>
     /// Triggers automatic graph layout
     /// </summary>
     public sealed record class LayoutGraph(
-    ) : Message(71);
+    ) : Message(_LayoutGraphTag);
 
     /// <summary>
     /// Loads an HDF5 file into the graph at the given position
@@ -69,5 +69,5 @@ public abstract partial record class Message
         string FilePath,
         double X,
         double Y
-    ) : Message(72);
+    ) : Message(_LoadH5FileToGraphTag);
 }

@@ -28,19 +28,19 @@ public abstract partial record Message
         DocumentId Id,
         string FileNameTemplate,
         bool UpdateParentDocument)
-        : Message(173);
+        : Message(_SetImageCollectionDocumentFileNameTemplateTag);
 
     public sealed record SetImageCollectionDocumentFileType(
         DocumentId Id,
         ImageFileType FileType,
         bool UpdateParentDocument)
-        : Message(174);
+        : Message(_SetImageCollectionDocumentFileTypeTag);
 
     public sealed record SetImageCollectionDocumentTargetFolder(
         DocumentId Id,
         FileSystemPath Path,
         bool UpdateParentDocument)
-        : Message(175);
+        : Message(_SetImageCollectionDocumentTargetFolderTag);
 
     /// <summary>
     /// A null CameraId is allowed here and leaves the node with no camera selected.
@@ -49,18 +49,18 @@ public abstract partial record Message
         DocumentId DocumentId,
         CameraId? CameraId,
         bool UpdateParentDocument)
-        : Message(176);
+        : Message(_SetImageCollectionNodeSelectedCameraTag);
 
     public sealed record SetImageCollectionNodeSelectedCameraSettings(
         DocumentId DocumentId,
         CameraSettings Settings,
         bool UpdateParentDocument)
-        : Message(177);
+        : Message(_SetImageCollectionNodeSelectedCameraSettingsTag);
 
     /// <summary>
     /// Carries no data; only its kind number tells it apart from the create message.
     /// </summary>
-    public sealed record CancelInNativeUnitWizardDialog() : Message(178);
+    public sealed record CancelInNativeUnitWizardDialog() : Message(_CancelInNativeUnitWizardDialogTag);
 
-    public sealed partial record CreateInNativeUnitWizardDialog() : Message(179);
+    public sealed partial record CreateInNativeUnitWizardDialog() : Message(_CreateInNativeUnitWizardDialogTag);
 }

@@ -26,31 +26,31 @@ namespace Drarelix.Viper.Core
         /// number is fixed per message kind rather than per instance. The constants in this block
         /// run from 202 to 210 with no value shared.
         /// </summary>
-        internal const int OpenUnitFile_Id = 202;
+        internal const int OpenUnitFile_Id = _OpenUnitFileTag;
 
         //ctor: (Brirotra.FileSystemPath ProjectFilePath)
         public sealed record ReloadProject (Brirotra.FileSystemPath ProjectFilePath)
             : Message (ReloadProject_Id);
 
-        internal const int ReloadProject_Id = 203;
+        internal const int ReloadProject_Id = _ReloadProjectTag;
 
         //ctor: (Drarelix.Viper.Model.UnitId UnitId)
         public sealed record SelectBuiltInLibraryUnit (Drarelix.Viper.Model.UnitId UnitId)
             : Message (SelectBuiltInLibraryUnit_Id);
 
-        internal const int SelectBuiltInLibraryUnit_Id = 204;
+        internal const int SelectBuiltInLibraryUnit_Id = _SelectBuiltInLibraryUnitTag;
 
         //ctor: (Brirotra.FileSystemPath ProjectFilePath, Drarelix.Viper.Model.UnitId UnitId)
         public sealed record SelectLibraryUnit (Brirotra.FileSystemPath ProjectFilePath, Drarelix.Viper.Model.UnitId UnitId)
             : Message (SelectLibraryUnit_Id);
 
-        internal const int SelectLibraryUnit_Id = 205;
+        internal const int SelectLibraryUnit_Id = _SelectLibraryUnitTag;
 
         //ctor: (Drarelix.Viper.Model.HardwareDevices.Boards.BoardId BoardId)
         public sealed record SelectNodeExplorerBoard (Drarelix.Viper.Model.HardwareDevices.Boards.BoardId BoardId)
             : Message (SelectNodeExplorerBoard_Id);
 
-        internal const int SelectNodeExplorerBoard_Id = 206;
+        internal const int SelectNodeExplorerBoard_Id = _SelectNodeExplorerBoardTag;
 
         //ctor: (Drarelix.Viper.Model.HardwareDevices.Boards.BoardId BoardId, Drarelix.Viper.Model.HardwareDevices.Boards.DeviceId DeviceId)
         public sealed record SelectNodeExplorerDevice (Drarelix.Viper.Model.HardwareDevices.Boards.BoardId BoardId, Drarelix.Viper.Model.HardwareDevices.Boards.DeviceId DeviceId)
@@ -60,13 +60,13 @@ namespace Drarelix.Viper.Core
         /// SelectNodeExplorerDevice carries a BoardId as well as a DeviceId, and it has its own
         /// number (207), separate from SelectNodeExplorerBoard's 206.
         /// </summary>
-        internal const int SelectNodeExplorerDevice_Id = 207;
+        internal const int SelectNodeExplorerDevice_Id = _SelectNodeExplorerDeviceTag;
 
         //ctor: (Brirotra.FileSystemPath ProjectFilePath)
         public sealed record ShowProjectMessages (Brirotra.FileSystemPath ProjectFilePath)
             : Message (ShowProjectMessages_Id);
 
-        internal const int ShowProjectMessages_Id = 208;
+        internal const int ShowProjectMessages_Id = _ShowProjectMessagesTag;
 
         //ctor: (Brirotra.FileSystemPath UnitFilePath)
         public sealed record StartUnitSession (Brirotra.FileSystemPath UnitFilePath)
@@ -76,7 +76,7 @@ namespace Drarelix.Viper.Core
         /// StartUnitSession takes the same single file-path argument as OpenUnitFile, yet it passes
         /// a different number to the base, 209 against 202.
         /// </summary>
-        internal const int StartUnitSession_Id = 209;
+        internal const int StartUnitSession_Id = _StartUnitSessionTag;
 
         //ctor: (bool Enabled)
         public sealed partial record SetDevelopmentFeaturesEnabled (bool Enabled)
@@ -86,6 +86,6 @@ namespace Drarelix.Viper.Core
         /// This is the last value of the consecutive run. Reusing any number from 202 to 210 for
         /// another record would give two message kinds the same base value.
         /// </summary>
-        internal const int SetDevelopmentFeaturesEnabled_Id = 210;
+        internal const int SetDevelopmentFeaturesEnabled_Id = _SetDevelopmentFeaturesEnabledTag;
     }
 }

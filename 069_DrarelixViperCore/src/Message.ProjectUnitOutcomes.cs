@@ -10,13 +10,13 @@ public abstract partial record class Message
         ProjectId ProjectId,
         FileSystemPath UnitFilePath,
         Unit Unit,
-        DateTime LastModified) : Message(196);
+        DateTime LastModified) : Message(_OnLoadProjectUnitSucceededTag);
 
-    public sealed record class OnNewProjectCreated(FileSystemPath ProjectFilePath) : Message(197);
+    public sealed record class OnNewProjectCreated(FileSystemPath ProjectFilePath) : Message(_OnNewProjectCreatedTag);
 
     public sealed record class OnSaveNewUnitFailed(
         FileSystemPath FilePath,
-        Exception Exception) : Message(198);
+        Exception Exception) : Message(_OnSaveNewUnitFailedTag);
 
     /// <summary>
     /// Unlike the load messages, ProjectId here may be null.
@@ -26,13 +26,13 @@ public abstract partial record class Message
         Unit.Compound Unit,
         FileSystemPath FilePath,
         DateTime LastModified,
-        bool Open) : Message(199);
+        bool Open) : Message(_OnSaveNewUnitSucceededTag);
 
     public sealed record class OnSaveProjectDefinitionFailed(
         FileSystemPath ProjectFilePath,
-        Exception Exception) : Message(200);
+        Exception Exception) : Message(_OnSaveProjectDefinitionFailedTag);
 
     public sealed partial record class OpenLibraryUnit(
         FileSystemPath ProjectFilePath,
-        UnitId UnitId) : Message(201);
+        UnitId UnitId) : Message(_OpenLibraryUnitTag);
 }

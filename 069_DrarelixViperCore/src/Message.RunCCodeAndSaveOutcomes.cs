@@ -19,7 +19,7 @@ public abstract partial record Message
         /// file.
         /// </summary>
         public OnRunCCodeFailed(BackgroundTaskId TaskId, Exception Exception)
-            : base(12)
+            : base(_OnRunCCodeFailedTag)
         {
             this.TaskId = TaskId;
             this.Exception = Exception;
@@ -57,7 +57,7 @@ public abstract partial record Message
         public OnRunCCodeSucceeded(
             BackgroundTaskId TaskId,
             IPreprocessingSession PreprocessingSession)
-            : base(13)
+            : base(_OnRunCCodeSucceededTag)
         {
             this.TaskId = TaskId;
             this.PreprocessingSession = PreprocessingSession;
@@ -86,7 +86,7 @@ public abstract partial record Message
         : Message
     {
         public OnSaveCodeFilesFailed(BackgroundTaskId TaskId, Exception Exception)
-            : base(14)
+            : base(_OnSaveCodeFilesFailedTag)
         {
             this.TaskId = TaskId;
             this.Exception = Exception;
@@ -117,7 +117,7 @@ public abstract partial record Message
         public OnSaveCodeFilesSucceeded(
             BackgroundTaskId TaskId,
             IImmutableList<FileSystemPath> FilePaths)
-            : base(15)
+            : base(_OnSaveCodeFilesSucceededTag)
         {
             this.TaskId = TaskId;
             this.FilePaths = FilePaths;
@@ -151,13 +151,13 @@ public abstract partial record Message
     /// siblings above.
     /// </summary>
     public sealed record OnSaveRemoteServerCancelled(BackgroundTaskId TaskId)
-        : Message(16);
+        : Message(_OnSaveRemoteServerCancelledTag);
 
     public sealed record OnSaveRemoteServerFailed
         : Message
     {
         public OnSaveRemoteServerFailed(BackgroundTaskId TaskId, Exception Exception)
-            : base(17)
+            : base(_OnSaveRemoteServerFailedTag)
         {
             this.TaskId = TaskId;
             this.Exception = Exception;
@@ -183,5 +183,5 @@ public abstract partial record Message
     }
 
     public sealed partial record OnSaveRemoteServerSucceeded(BackgroundTaskId TaskId)
-        : Message(18);
+        : Message(_OnSaveRemoteServerSucceededTag);
 }

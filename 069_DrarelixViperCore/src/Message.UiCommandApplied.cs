@@ -5,7 +5,7 @@ public partial record Message {
   /// Runtime failed while updating the unit UI for the project unit set.
   /// </summary>
   public sealed record class OnUpdateUnitUiFailed(Model.ProjectId ProjectId, Exception Exception)
-    : Message(226);
+    : Message(_OnUpdateUnitUiFailedTag);
 
   //Issued: UI
   /// <summary>
@@ -16,7 +16,7 @@ public partial record Message {
     Model.UnitId OwnerUnitId,
     Model.NodeId NodeId,
     Exception Exception
-  ) : Message(225);
+  ) : Message(_OnUnitUiTransactionRecordingFailedTag);
 
   //Issued: UI
   /// <summary>
@@ -31,13 +31,13 @@ public partial record Message {
         System.Collections.Immutable.IImmutableSet<Model.UiCommand>
       >
     > ExecutableNodeUiCommands
-  ) : Message(227);
+  ) : Message(_OnUpdateUnitUiSucceededTag);
 
   //Issued: UI
   /// <summary>
   /// Opens the unit document associated with the requested file path.
   /// </summary>
-  public sealed record class UnitUiOpenDocumentFile(Brirotra.FileSystemPath FilePath) : Message(228);
+  public sealed record class UnitUiOpenDocumentFile(Brirotra.FileSystemPath FilePath) : Message(_UnitUiOpenDocumentFileTag);
 
   //Issued: UI
   /// <summary>
@@ -54,5 +54,5 @@ public partial record Message {
     Model.NodeId NodeId,
     Model.ParameterId ParameterId,
     Model.ParameterValueContract Contract
-  ) : Message(229);
+  ) : Message(_UnitUiOverrideNodeInputParameterContractTag);
 }

@@ -18,15 +18,15 @@ public abstract partial record Message
             LoadResult = this.LoadResult;
         }
     }
-    public sealed record OnLoadUnitLibrariesFailed(BackgroundTaskId TaskId, Exception Exception) : Message(218);
-    public sealed record OnLoadUnitLibrariesSucceeded(BackgroundTaskId TaskId, IImmutableList<UnitLibrary> LoadedUnitLibraries) : Message(219);
-    public sealed record CloseTool(ToolId ToolId) : Message(220);
-    public sealed record OnLoadBuiltInUnitLibrariesSucceeded(BackgroundTaskId TaskId, IImmutableList<UnitLibrary> LoadedUnitLibraries) : Message(221);
+    public sealed record OnLoadUnitLibrariesFailed(BackgroundTaskId TaskId, Exception Exception) : Message(_OnLoadUnitLibrariesFailedTag);
+    public sealed record OnLoadUnitLibrariesSucceeded(BackgroundTaskId TaskId, IImmutableList<UnitLibrary> LoadedUnitLibraries) : Message(_OnLoadUnitLibrariesSucceededTag);
+    public sealed record CloseTool(ToolId ToolId) : Message(_CloseToolTag);
+    public sealed record OnLoadBuiltInUnitLibrariesSucceeded(BackgroundTaskId TaskId, IImmutableList<UnitLibrary> LoadedUnitLibraries) : Message(_OnLoadBuiltInUnitLibrariesSucceededTag);
     /// <summary>
     /// Messages is typed as Message, so a transaction can itself contain further ExecuteTransaction
     /// entries.
     /// </summary>
-    public sealed record ExecuteTransaction(IImmutableList<Message> Messages) : Message(222);
-    public sealed record OnExecuteUiCommandFailed(ProjectId ProjectId, UnitId OwnerUnitId, NodeId NodeId, UiCommand UiCommand, Exception Exception) : Message(223);
-    public sealed partial record OnExecuteUiCommandSucceeded(ProjectId ProjectId, UnitId OwnerUnitId, NodeId NodeId, UiCommand UiCommand) : Message(224);
+    public sealed record ExecuteTransaction(IImmutableList<Message> Messages) : Message(_ExecuteTransactionTag);
+    public sealed record OnExecuteUiCommandFailed(ProjectId ProjectId, UnitId OwnerUnitId, NodeId NodeId, UiCommand UiCommand, Exception Exception) : Message(_OnExecuteUiCommandFailedTag);
+    public sealed partial record OnExecuteUiCommandSucceeded(ProjectId ProjectId, UnitId OwnerUnitId, NodeId NodeId, UiCommand UiCommand) : Message(_OnExecuteUiCommandSucceededTag);
 }

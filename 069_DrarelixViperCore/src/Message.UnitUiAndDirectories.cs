@@ -15,7 +15,7 @@ public abstract partial record Message
     /// <param name="ProjectId">Identifies the project component that is assumed to instantiate the unit.</param>
     /// <param name="Unit">Specifies the new compound unit.</param>
     /// <param name="FilePath">Specifies the file path on disk to store the new compound unit configuration.</param>
-    public sealed record UnitUiSaveNewUnitFile(ProjectId ProjectId, Unit.Compound Unit, FileSystemPath FilePath) : Message(230);
+    public sealed record UnitUiSaveNewUnitFile(ProjectId ProjectId, Unit.Compound Unit, FileSystemPath FilePath) : Message(_UnitUiSaveNewUnitFileTag);
 
 
     /// <summary>
@@ -26,7 +26,7 @@ public abstract partial record Message
                                               UnitId OwnerUnitId,
                                               NodeId NodeId,
                                               ParameterId ParameterId,
-                                              object Value) : Message(231);
+                                              object Value) : Message(_UnitUiSetOptionValueTag);
 
 
     /// <summary>
@@ -35,14 +35,14 @@ public abstract partial record Message
     /// </summary>
     /// <param name="ProjectId">Identifies the project component that currently instantiates the unit.</param>
     /// <param name="Unit">Specifies the new compound unit including its configured nested units.</param>
-    public sealed record UnitUiUpdateCompoundUnit(ProjectId ProjectId, Unit.Compound Unit) : Message(232);
+    public sealed record UnitUiUpdateCompoundUnit(ProjectId ProjectId, Unit.Compound Unit) : Message(_UnitUiUpdateCompoundUnitTag);
 
 
     /// <summary>
     /// Notifies subscribers that a directory on disk was deleted.
     /// </summary>
     /// <param name="DirectoryPath">Specifies the full directory path to the directory that was deleted.</param>
-    public sealed record OnDirectoryDeleted(FileSystemPath DirectoryPath) : Message(233);
+    public sealed record OnDirectoryDeleted(FileSystemPath DirectoryPath) : Message(_OnDirectoryDeletedTag);
 
 
     /// <summary>
@@ -50,7 +50,7 @@ public abstract partial record Message
     /// </summary>
     /// <param name="NewDirectoryPath">Specifies the full directory path to the new directory name.</param>
     /// <param name="OldDirectoryPath">Specifies the full directory path to the old directory name.</param>
-    public sealed record OnDirectoryRenamed(FileSystemPath NewDirectoryPath, FileSystemPath OldDirectoryPath) : Message(234);
+    public sealed record OnDirectoryRenamed(FileSystemPath NewDirectoryPath, FileSystemPath OldDirectoryPath) : Message(_OnDirectoryRenamedTag);
 
 
     /// <summary>
@@ -58,7 +58,7 @@ public abstract partial record Message
     /// </summary>
     /// <param name="ProjectId">Identifies the project instance to whose file content the specified exception refers.</param>
     /// <param name="Exception">Describes an exception that occurred while loading or parsing the project definition content.</param>
-    public sealed record OnLoadProjectDefinitionFailed(ProjectId ProjectId, Exception Exception) : Message(235);
+    public sealed record OnLoadProjectDefinitionFailed(ProjectId ProjectId, Exception Exception) : Message(_OnLoadProjectDefinitionFailedTag);
 
 
     /// <summary>
@@ -66,5 +66,5 @@ public abstract partial record Message
     /// </summary>
     /// <param name="ProjectId">Identifies the project instance to whose file content the specified model refers.</param>
     /// <param name="ProjectDefinition">Specifies the parsed content of the project file(s).</param>
-    public sealed partial record OnLoadProjectDefinitionSucceeded(ProjectId ProjectId, ProjectDefinition ProjectDefinition) : Message(236);
+    public sealed partial record OnLoadProjectDefinitionSucceeded(ProjectId ProjectId, ProjectDefinition ProjectDefinition) : Message(_OnLoadProjectDefinitionSucceededTag);
 }

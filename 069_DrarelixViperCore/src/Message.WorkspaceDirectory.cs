@@ -18,7 +18,7 @@ public abstract partial record Message
 		public
 		SetWorkspaceDirectory(
 			FileSystemPath WorkspaceDirectory)
-			: base(245)
+			: base(_SetWorkspaceDirectoryTag)
 		{
 			// The parameter shadows the property, so this. is needed to assign it.
 			this.WorkspaceDirectory = WorkspaceDirectory;

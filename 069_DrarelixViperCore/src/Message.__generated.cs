@@ -18,35 +18,35 @@ namespace Drarelix.Viper.Core
 		/// equality alone cannot tell repeated settings apart.
 		/// </summary>
 		public sealed record SetMetaWareOptionsReGenerateDataInCodeGenerationDialog(Boolean ReGenerateData)
-			: Message(37)
+			: Message(_SetMetaWareOptionsReGenerateDataInCodeGenerationDialogTag)
 		{
 		
 		}
 		
 		
 		public sealed record SetMetaWareOptionsSampleCountInCodeGenerationDialog(Int32 SampleCount)
-			: Message(38)
+			: Message(_SetMetaWareOptionsSampleCountInCodeGenerationDialogTag)
 		{
 		
 		}
 		
 		
 		public sealed record SetMetaWareOptionsVBufSizeInCodeGenerationDialog(Int32 VBufferSize)
-			: Message(39)
+			: Message(_SetMetaWareOptionsVBufSizeInCodeGenerationDialogTag)
 		{
 		
 		}
 		
 		
 		public sealed record SetOutputDirectoryInCodeGenerationDialog(FileSystemPath OutputDirectory)
-			: Message(40)
+			: Message(_SetOutputDirectoryInCodeGenerationDialogTag)
 		{
 		
 		}
 		
 		
 		public sealed record SetOutputFileNameInCodeGenerationDialog(String OutputFileName)
-			: Message(41)
+			: Message(_SetOutputFileNameInCodeGenerationDialogTag)
 		{
 		
 		}
@@ -56,21 +56,21 @@ namespace Drarelix.Viper.Core
 		/// OutputNodeId may be null, so this message can carry no node at all.
 		/// </summary>
 		public sealed record SetOutputNodeIdInCodeGenerationDialog(NodeId? OutputNodeId)
-			: Message(42)
+			: Message(_SetOutputNodeIdInCodeGenerationDialogTag)
 		{
 		
 		}
 		
 		
 		public sealed record SetRecursionLimitInCodeGenerationDialog(Int32 RecursionLimit)
-			: Message(43)
+			: Message(_SetRecursionLimitInCodeGenerationDialogTag)
 		{
 		
 		}
 		
 		
 		public sealed record SetRelativeOutputDirectoryInCodeGenerationDialog(String RelativeOutputDirectory)
-			: Message(44)
+			: Message(_SetRelativeOutputDirectoryInCodeGenerationDialogTag)
 		{
 		
 		}

@@ -9,19 +9,19 @@ namespace Drarelix.Viper.Core;
 
 public abstract partial record Message
 {
-	public sealed record LoadImageCollectionNode(DocumentId DocumentId) : Message(166);
-	public sealed record OnDeleteImageSessionsFailed(Exception Exception) : Message(167);
+	public sealed record LoadImageCollectionNode(DocumentId DocumentId) : Message(_LoadImageCollectionNodeTag);
+	public sealed record OnDeleteImageSessionsFailed(Exception Exception) : Message(_OnDeleteImageSessionsFailedTag);
 
 	public sealed record OnDeleteImageSessionsSucceeded(
 		NodeId NodeId,
-		DocumentId DocumentId) : Message(168);
+		DocumentId DocumentId) : Message(_OnDeleteImageSessionsSucceededTag);
 
-	public sealed record OnLoadImageSessionsFailed(Exception Exception) : Message(169);
+	public sealed record OnLoadImageSessionsFailed(Exception Exception) : Message(_OnLoadImageSessionsFailedTag);
 	/// <summary>
 	/// Record equality compares SessionFiles by list reference, so two messages holding the same
 	/// paths in separate lists are unequal, and the list can still change after sending.
 	/// </summary>
-	public sealed record OnLoadImageSessionsSucceeded(DocumentId DocumentId, List<FileSystemPath> SessionFiles) : Message(170);
-	public sealed record SetImageCollectionCameraBurstMode(DocumentId Id, bool BurstMode, bool UpdateParentDocument) : Message(171);
-	public sealed partial record SetImageCollectionDocumentCameraBurstMode(DocumentId Id, bool BurstMode, bool UpdateParentDocument) : Message(172);
+	public sealed record OnLoadImageSessionsSucceeded(DocumentId DocumentId, List<FileSystemPath> SessionFiles) : Message(_OnLoadImageSessionsSucceededTag);
+	public sealed record SetImageCollectionCameraBurstMode(DocumentId Id, bool BurstMode, bool UpdateParentDocument) : Message(_SetImageCollectionCameraBurstModeTag);
+	public sealed partial record SetImageCollectionDocumentCameraBurstMode(DocumentId Id, bool BurstMode, bool UpdateParentDocument) : Message(_SetImageCollectionDocumentCameraBurstModeTag);
 }

@@ -10,42 +10,42 @@ public abstract partial record class Message : IEquatable<Message>
 
     public sealed partial record class SetConnectorFileReferenceValue(ConnectorId ConnectorId, string Value
     ) : Message(
-        125
+        _SetConnectorFileReferenceValueTag
     ), IEquatable<SetConnectorFileReferenceValue>;
 
     public sealed record class SetConnectorIntValue(ConnectorId ConnectorId, int Value
     ) : Message(
-        126
+        _SetConnectorIntValueTag
     ), IEquatable<SetConnectorIntValue>;
 
     public sealed record class SetConnectorRegularizerL1Value(ConnectorId ConnectorId, double Value
     ) : Message(
-        127
+        _SetConnectorRegularizerL1ValueTag
     ), IEquatable<SetConnectorRegularizerL1Value>;
 
     public sealed record class SetConnectorRegularizerL2Value(ConnectorId ConnectorId, double Value
     ) : Message(
-        128
+        _SetConnectorRegularizerL2ValueTag
     ), IEquatable<SetConnectorRegularizerL2Value>;
 
     public sealed record class SetConnectorShapeValue(ConnectorId ConnectorId, Shape Value
     ) : Message(
-        129
+        _SetConnectorShapeValueTag
     ), IEquatable<SetConnectorShapeValue>;
 
     public sealed record class SetConnectorStringValue(ConnectorId ConnectorId, string Value
     ) : Message(
-        130
+        _SetConnectorStringValueTag
     ), IEquatable<SetConnectorStringValue>;
 
     public sealed record class SetEditableConnectorName(NodeId NodeId, ParameterId ParameterId, string Name
     ) : Message(
-        131
+        _SetEditableConnectorNameTag
     ), IEquatable<SetEditableConnectorName>;
 
     public sealed partial record class SetEditableConnectorValueType(NodeId NodeId, ParameterId ParameterId, ParameterValueType ValueType
     ) : Message(
-        132
+        _SetEditableConnectorValueTypeTag
     ), IEquatable<SetEditableConnectorValueType>;
 
     #endregion
