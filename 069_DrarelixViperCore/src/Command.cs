@@ -185,7 +185,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record GetAvailableBoards : Command
         {
-            public GetAvailableBoards() : base(1)
+            public GetAvailableBoards() : base(_GetAvailableBoardsTag)
             {
             }
 
@@ -217,7 +217,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record ResetBoard : Command
         {
-            public ResetBoard(BoardId BoardId) : base(2)
+            public ResetBoard(BoardId BoardId) : base(_ResetBoardTag)
             {
                 this.BoardId = BoardId;
             }
@@ -262,7 +262,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record CompileCCodeAsync : Command
         {
-            public CompileCCodeAsync(string Code, IEnumerable<CodePackage> CodePackages, BackgroundTaskId TaskId) : base(3)
+            public CompileCCodeAsync(string Code, IEnumerable<CodePackage> CodePackages, BackgroundTaskId TaskId) : base(_CompileCCodeAsyncTag)
             {
                 this.Code = Code;
                 this.CodePackages = CodePackages;
@@ -321,7 +321,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record DeleteBinary : Command
         {
-            public DeleteBinary(FileSystemPath Path) : base(4)
+            public DeleteBinary(FileSystemPath Path) : base(_DeleteBinaryTag)
             {
                 this.Path = Path;
             }
@@ -363,7 +363,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record RunCodeAsync : Command
         {
-            public RunCodeAsync(GraphExecutionContext ExecutionContext, FileSystemPath ServerPath, BackgroundTaskId TaskId) : base(5)
+            public RunCodeAsync(GraphExecutionContext ExecutionContext, FileSystemPath ServerPath, BackgroundTaskId TaskId) : base(_RunCodeAsyncTag)
             {
                 this.ExecutionContext = ExecutionContext;
                 this.ServerPath = ServerPath;
@@ -420,7 +420,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record DeserializePastedGraphDataAsync : Command
         {
-            public DeserializePastedGraphDataAsync(DocumentId DocumentId, string Xml, Point Position, UnitId OwnerUnitId) : base(6)
+            public DeserializePastedGraphDataAsync(DocumentId DocumentId, string Xml, Point Position, UnitId OwnerUnitId) : base(_DeserializePastedGraphDataAsyncTag)
             {
                 this.DocumentId = DocumentId;
                 this.Xml = Xml;
@@ -483,7 +483,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SerializeCopiedGraphDataAsync : Command
         {
-            public SerializeCopiedGraphDataAsync(DocumentId DocumentId, GraphClipboardData GraphClipboardData) : base(7)
+            public SerializeCopiedGraphDataAsync(DocumentId DocumentId, GraphClipboardData GraphClipboardData) : base(_SerializeCopiedGraphDataAsyncTag)
             {
                 this.DocumentId = DocumentId;
                 this.GraphClipboardData = GraphClipboardData;
@@ -532,7 +532,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SerializeCutGraphDataAsync : Command
         {
-            public SerializeCutGraphDataAsync(DocumentId DocumentId, GraphClipboardData GraphClipboardData) : base(8)
+            public SerializeCutGraphDataAsync(DocumentId DocumentId, GraphClipboardData GraphClipboardData) : base(_SerializeCutGraphDataAsyncTag)
             {
                 this.DocumentId = DocumentId;
                 this.GraphClipboardData = GraphClipboardData;
@@ -581,7 +581,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record GenerateCodeAsync : Command
         {
-            public GenerateCodeAsync(Project Project, Model.HardwareDevices.Hardware Hardware, Unit Unit, CodeGenerationConfig Config, string OutputFileName, FileSystemPath? OutputDirectory, BackgroundTaskId TaskId) : base(9)
+            public GenerateCodeAsync(Project Project, Model.HardwareDevices.Hardware Hardware, Unit Unit, CodeGenerationConfig Config, string OutputFileName, FileSystemPath? OutputDirectory, BackgroundTaskId TaskId) : base(_GenerateCodeAsyncTag)
             {
                 this.Project = Project;
                 this.Hardware = Hardware;
@@ -668,7 +668,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SaveCodeFilesAsync : Command
         {
-            public SaveCodeFilesAsync(FileSystemPath OutputDirectory, string OutputFileName, IImmutableList<CodeFile> CodeFiles, BackgroundTaskId TaskId) : base(10)
+            public SaveCodeFilesAsync(FileSystemPath OutputDirectory, string OutputFileName, IImmutableList<CodeFile> CodeFiles, BackgroundTaskId TaskId) : base(_SaveCodeFilesAsyncTag)
             {
                 this.OutputDirectory = OutputDirectory;
                 this.OutputFileName = OutputFileName;
@@ -731,7 +731,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadImageDevices : Command
         {
-            public LoadImageDevices() : base(11)
+            public LoadImageDevices() : base(_LoadImageDevicesTag)
             {
             }
 
@@ -760,7 +760,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadImageSessions : Command
         {
-            public LoadImageSessions(FileSystemPath Directory, DocumentId DocumentId) : base(12)
+            public LoadImageSessions(FileSystemPath Directory, DocumentId DocumentId) : base(_LoadImageSessionsTag)
             {
                 this.Directory = Directory;
                 this.DocumentId = DocumentId;
@@ -809,7 +809,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record CreateNativeUnitAsync : Command
         {
-            public CreateNativeUnitAsync(ProjectId? ProjectId, FileSystemPath Location, string UnitName, string MainMethodName, bool Open) : base(13)
+            public CreateNativeUnitAsync(ProjectId? ProjectId, FileSystemPath Location, string UnitName, string MainMethodName, bool Open) : base(_CreateNativeUnitAsyncTag)
             {
                 this.ProjectId = ProjectId;
                 this.Location = Location;
@@ -876,7 +876,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadH5FileAsUnitAsync : Command
         {
-            public LoadH5FileAsUnitAsync(DocumentId DocumentId, FileSystemPath H5FilePath, double X, double Y) : base(14)
+            public LoadH5FileAsUnitAsync(DocumentId DocumentId, FileSystemPath H5FilePath, double X, double Y) : base(_LoadH5FileAsUnitAsyncTag)
             {
                 this.DocumentId = DocumentId;
                 this.H5FilePath = H5FilePath;
@@ -944,7 +944,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadProjectAsync : Command
         {
-            public LoadProjectAsync(FileSystemPath ProjectFilePath, BackgroundTaskId TaskId) : base(15)
+            public LoadProjectAsync(FileSystemPath ProjectFilePath, BackgroundTaskId TaskId) : base(_LoadProjectAsyncTag)
             {
                 this.ProjectFilePath = ProjectFilePath;
                 this.TaskId = TaskId;
@@ -993,7 +993,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadProjectDefinitionAsync : Command
         {
-            public LoadProjectDefinitionAsync(ProjectId ProjectId, FileSystemPath ProjectFilePath) : base(16)
+            public LoadProjectDefinitionAsync(ProjectId ProjectId, FileSystemPath ProjectFilePath) : base(_LoadProjectDefinitionAsyncTag)
             {
                 this.ProjectId = ProjectId;
                 this.ProjectFilePath = ProjectFilePath;
@@ -1041,7 +1041,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadProjectUnitAsync : Command
         {
-            public LoadProjectUnitAsync(ProjectId ProjectId, FileSystemPath UnitFilePath) : base(17)
+            public LoadProjectUnitAsync(ProjectId ProjectId, FileSystemPath UnitFilePath) : base(_LoadProjectUnitAsyncTag)
             {
                 this.ProjectId = ProjectId;
                 this.UnitFilePath = UnitFilePath;
@@ -1090,7 +1090,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SaveNewUnitAsync : Command
         {
-            public SaveNewUnitAsync(ProjectId? ProjectId, Unit.Compound Unit, FileSystemPath FilePath, bool Open) : base(18)
+            public SaveNewUnitAsync(ProjectId? ProjectId, Unit.Compound Unit, FileSystemPath FilePath, bool Open) : base(_SaveNewUnitAsyncTag)
             {
                 this.ProjectId = ProjectId;
                 this.Unit = Unit;
@@ -1150,7 +1150,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SaveProjectDefinitionAsync : Command
         {
-            public SaveProjectDefinitionAsync(FileSystemPath ProjectFilePath, ProjectDefinition ProjectDefinition) : base(19)
+            public SaveProjectDefinitionAsync(FileSystemPath ProjectFilePath, ProjectDefinition ProjectDefinition) : base(_SaveProjectDefinitionAsyncTag)
             {
                 this.ProjectFilePath = ProjectFilePath;
                 this.ProjectDefinition = ProjectDefinition;
@@ -1199,7 +1199,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SaveUnitDocumentAsync : Command
         {
-            public SaveUnitDocumentAsync(DocumentId DocumentId, Unit.Compound Unit, FileSystemPath FilePath) : base(20)
+            public SaveUnitDocumentAsync(DocumentId DocumentId, Unit.Compound Unit, FileSystemPath FilePath) : base(_SaveUnitDocumentAsyncTag)
             {
                 this.DocumentId = DocumentId;
                 this.Unit = Unit;
@@ -1253,7 +1253,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record DeployAndRunRemoteServerAsync : Command
         {
-            public DeployAndRunRemoteServerAsync(IImmutableList<CodeFile> CodeFiles, string Host, string User, string Location, string CommandLine, BackgroundTaskId TaskId) : base(21)
+            public DeployAndRunRemoteServerAsync(IImmutableList<CodeFile> CodeFiles, string Host, string User, string Location, string CommandLine, BackgroundTaskId TaskId) : base(_DeployAndRunRemoteServerAsyncTag)
             {
                 this.CodeFiles = CodeFiles;
                 this.Host = Host;
@@ -1329,7 +1329,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record SaveRemoteServerAsync : Command
         {
-            public SaveRemoteServerAsync(IImmutableList<CodeFile> CodeFiles, FileSystemPath ZipFilePath, BackgroundTaskId TaskId) : base(22)
+            public SaveRemoteServerAsync(IImmutableList<CodeFile> CodeFiles, FileSystemPath ZipFilePath, BackgroundTaskId TaskId) : base(_SaveRemoteServerAsyncTag)
             {
                 this.CodeFiles = CodeFiles;
                 this.ZipFilePath = ZipFilePath;
@@ -1384,7 +1384,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadBuiltInUnitLibrariesAsync : Command
         {
-            public LoadBuiltInUnitLibrariesAsync(IImmutableList<string> BuiltInLibraryNames, IImmutableList<FileSystemPath> CustomLibraryPaths, BackgroundTaskId TaskId) : base(23)
+            public LoadBuiltInUnitLibrariesAsync(IImmutableList<string> BuiltInLibraryNames, IImmutableList<FileSystemPath> CustomLibraryPaths, BackgroundTaskId TaskId) : base(_LoadBuiltInUnitLibrariesAsyncTag)
             {
                 this.BuiltInLibraryNames = BuiltInLibraryNames;
                 this.CustomLibraryPaths = CustomLibraryPaths;
@@ -1440,7 +1440,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LoadUnitLibrariesAsync : Command
         {
-            public LoadUnitLibrariesAsync(IImmutableList<string> BuiltInLibraryNames, IImmutableList<FileSystemPath> CustomLibraryPaths, BackgroundTaskId TaskId) : base(24)
+            public LoadUnitLibrariesAsync(IImmutableList<string> BuiltInLibraryNames, IImmutableList<FileSystemPath> CustomLibraryPaths, BackgroundTaskId TaskId) : base(_LoadUnitLibrariesAsyncTag)
             {
                 this.BuiltInLibraryNames = BuiltInLibraryNames;
                 this.CustomLibraryPaths = CustomLibraryPaths;
@@ -1495,7 +1495,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record ExecuteUiCommandAsync : Command
         {
-            public ExecuteUiCommandAsync(LinkResults LinkResults, LinkedNodePath LinkedNodePath, Node.Unit UnitNode, UiCommand UiCommand) : base(25)
+            public ExecuteUiCommandAsync(LinkResults LinkResults, LinkedNodePath LinkedNodePath, Node.Unit UnitNode, UiCommand UiCommand) : base(_ExecuteUiCommandAsyncTag)
             {
                 this.LinkResults = LinkResults;
                 this.LinkedNodePath = LinkedNodePath;
@@ -1556,7 +1556,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record UpdateUnitUiAsync : Command
         {
-            public UpdateUnitUiAsync(Project Project, Model.HardwareDevices.Hardware Hardware, LinkResults LinkResults) : base(26)
+            public UpdateUnitUiAsync(Project Project, Model.HardwareDevices.Hardware Hardware, LinkResults LinkResults) : base(_UpdateUnitUiAsyncTag)
             {
                 this.Project = Project;
                 this.Hardware = Hardware;
@@ -1613,7 +1613,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record CancelBackgroundTask : Command
         {
-            public CancelBackgroundTask(BackgroundTaskId TaskId) : base(27)
+            public CancelBackgroundTask(BackgroundTaskId TaskId) : base(_CancelBackgroundTaskTag)
             {
                 this.TaskId = TaskId;
             }
@@ -1656,7 +1656,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LinkNewProjectAsync : Command
         {
-            public LinkNewProjectAsync(Project Project, Model.HardwareDevices.Hardware Hardware, BackgroundTaskId TaskId) : base(28)
+            public LinkNewProjectAsync(Project Project, Model.HardwareDevices.Hardware Hardware, BackgroundTaskId TaskId) : base(_LinkNewProjectAsyncTag)
             {
                 this.Project = Project;
                 this.Hardware = Hardware;
@@ -1711,7 +1711,7 @@ namespace Drarelix.Viper.Core
         /// </summary>
         public sealed record LinkProjectAsync : Command
         {
-            public LinkProjectAsync(Project Project, Model.HardwareDevices.Hardware Hardware) : base(29)
+            public LinkProjectAsync(Project Project, Model.HardwareDevices.Hardware Hardware) : base(_LinkProjectAsyncTag)
             {
                 this.Project = Project;
                 this.Hardware = Hardware;
