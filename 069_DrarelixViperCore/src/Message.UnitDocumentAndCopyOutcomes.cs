@@ -7,16 +7,16 @@ public partial record Message : IEquatable<Message>
 {
 	public sealed partial record OnLoadH5FileSucceeded
 	{
-		private double pm = Y;
+		private double y = Y;
 
 		/// <summary>
-		/// Y is stored in pm, so setting Y through init or a with-expression changes what
+		/// Y is stored in y, so setting Y through init or a with-expression changes what
 		/// Deconstruct returns.
 		/// </summary>
 		public double Y
 		{
-			get => pm;
-			init => pm = value;
+			get => y;
+			init => y = value;
 		}
 
 		/// <summary>
