@@ -50,8 +50,8 @@ public static class BackgroundTaskActions
     {
         // Inspection needs link results for this unit. Without them, no task is started and the
         // context is returned unchanged.
-        var context0 = project.LinkResults?.Contexts.GetValueOrDefault(new LinkedNodePath(unit.Id, null));
-        if (project.LinkResults == null || context0 == null)
+        var linkContext = project.LinkResults?.Contexts.GetValueOrDefault(new LinkedNodePath(unit.Id, null));
+        if (project.LinkResults == null || linkContext == null)
             return context;
         var ipcConfig = new IpcConfig.NamedPipes();
         // Generated code is written beside the unit file, under the unit's name with a .debug
