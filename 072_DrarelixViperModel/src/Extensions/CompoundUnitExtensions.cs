@@ -493,8 +493,8 @@ public static class CompoundUnitExtensions
                 if (unitToUnwrap.Nodes.TryGetNode(connectionToWrap.SourceNodeId, out Node? sourceNode) && sourceNode is Node.ParameterInput parameterInput)
                 {
                     InputParameter inputParameter = parameterInput.ExternalInput;
-                    object value2 = parameterValueOverrides.Entities.TryGetValue(inputParameter.Id, out object? overrideValue) ? overrideValue : inputParameter.ValueContract.GetDefaultValue();
-                    newUnit = newUnit.SetConnectorValueOverride(project, t, value2);
+                    object parameterValue = parameterValueOverrides.Entities.TryGetValue(inputParameter.Id, out object? overrideValue) ? overrideValue : inputParameter.ValueContract.GetDefaultValue();
+                    newUnit = newUnit.SetConnectorValueOverride(project, t, parameterValue);
                 }
             }
             
