@@ -22,7 +22,7 @@ public static class ClipboardNodeXml
         var document = await XDocument.LoadAsync(stream, LoadOptions.None, CancellationToken.None);
         // Every child element of Nodes is passed to NodeXml.Parse, whatever its tag, so the node
         // kind is left for NodeXml to tell apart.
-        var studio = document.XPathSelectElements("MiveLia/Nodes/*")
+        var nodes = document.XPathSelectElements("MiveLia/Nodes/*")
                                 .Select(n => NodeXml.Parse(n, ownerUnitId))
                                 .ToImmutableArray();
         // Only elements named Connection are read; any other child of Connections is ignored.
@@ -30,7 +30,7 @@ public static class ClipboardNodeXml
                                     .Select(ConnectionXml.Parse)
                                     .ToImmutableArray();
 
-        var clipboard = new GraphClipboardData(studio, connections);
+        var clipboard = new GraphClipboardData(nodes, connections);
 
         return clipboard;
     }

@@ -220,7 +220,7 @@ public static class ImprojvXml
 
         var metaWareOptions = element.Element(nameof(CodeGenerationParams.MetaWareOptions));
 
-        var batchSizeV2 =
+        var batchSize =
             metaWareOptions?.Element(nameof(MetaWareOptions.BatchSize))?.Value.ParseInteger()
             ;
         var sampleCount = metaWareOptions?.Element(nameof(MetaWareOptions.SampleCount))?.Value.ParseInteger()
@@ -236,7 +236,7 @@ public static class ImprojvXml
         // at their defaults.
         var parsedMetaWareOptions = fallback.MetaWareOptions with
         {
-            BatchSize = batchSizeV2 ?? fallback.MetaWareOptions.BatchSize,
+            BatchSize = batchSize ?? fallback.MetaWareOptions.BatchSize,
             VBufferSize = vBufferSize ?? fallback.MetaWareOptions.VBufferSize,
             SampleCount = sampleCount ?? fallback.MetaWareOptions.SampleCount,
             Clusters = clusters ?? fallback.MetaWareOptions.Clusters,

@@ -74,11 +74,11 @@ internal static class BuildApiOutputNode
             // scope's timestamps for the output below.
             if (usesTimestamps && !usesScope)
             {
-                var tensor2 = new Tensor(localScope.Timestamps.Shape, localScope.Timestamps.Type, MemorySegment.Buffer);
+                var timestampsCopy = new Tensor(localScope.Timestamps.Shape, localScope.Timestamps.Type, MemorySegment.Buffer);
 
-                localScope.Function.CallFunctionUnit(context.Linker.UnitResolver, CopyUnitName, ("input", localScope.Timestamps), ("output", tensor2));
+                localScope.Function.CallFunctionUnit(context.Linker.UnitResolver, CopyUnitName, ("input", localScope.Timestamps), ("output", timestampsCopy));
 
-                localScope.Timestamps = tensor2;
+                localScope.Timestamps = timestampsCopy;
             }
         }
 

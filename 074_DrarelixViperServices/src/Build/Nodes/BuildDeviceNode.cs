@@ -419,7 +419,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
             return new OptionValueBlob(id, new byte[0]);
         }
 
-        private static void InjectDeviceReadPipe(LinkedScope scope, LinkedGraph graph, Tensor pipe, ImValueType pipeDateType, Tensor output)
+        private static void InjectDeviceReadPipe(LinkedScope scope, LinkedGraph graph, Tensor pipe, ImValueType pipeDataType, Tensor output)
         {
             var parser = new ImunitExpressionParser();
 
@@ -430,7 +430,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
 
             FunctionCall call;
             // Force float loggers to read as floats if float mode is set
-            if (pipeDateType != output.Type)
+            if (pipeDataType != output.Type)
             {
                 call = CallHelper.CreateCall(parser, "device_read_convert_gen_time", "Drarelix.Units.Base.Device", "device.h:device_read_convert_gen_time",
                     ("handle", ParameterAttributes.Input, handle),
@@ -440,7 +440,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
                     ("time", ParameterAttributes.Output, timestamps),
                     ("time_count", ParameterAttributes.Input, new Int32Constant(timestamps.Shape.Flat)),
                     ("period", ParameterAttributes.Input, new DoubleConstant(1.0 / output.Frequency)),
-                    ("ft", ParameterAttributes.Input, new Int32Constant((int)pipeDateType)),
+                    ("ft", ParameterAttributes.Input, new Int32Constant((int)pipeDataType)),
                     ("tt", ParameterAttributes.Input, new Int32Constant((int)output.Type)),
                     ("rescale", ParameterAttributes.Input, new BoolConstant(true))
                     );
@@ -474,7 +474,7 @@ namespace Drarelix.Viper.Services.Build.Nodes
             graph.AddConditional(breakCall);
         }
 
-        private static void InjectDeviceWritePipe(LinkedScope scope, LinkedGraph graph, Tensor pipe, ImValueType pipeDateType, Tensor input)
+        private static void InjectDeviceWritePipe(LinkedScope scope, LinkedGraph graph, Tensor pipe, ImValueType pipeDataType, Tensor input)
         {
             var parser = new ImunitExpressionParser();
 

@@ -39,21 +39,21 @@ internal static class AssertNodeXml
 
         // Tests are keyed by their position, so the first test parsed gets key 0, the second 1,
         // and so on, keeping document order.
-        var test = EntityCollection<int, AssertTest>.Empty;
+        var tests = EntityCollection<int, AssertTest>.Empty;
         foreach (var testElement in element.XPathSelectElements("Tests/Test"))
         {
             // A missing "assert" or "error" attribute becomes an empty string rather than failing
             // the parse.
-            string test2 = testElement.Attribute("assert")?.Value ?? string.Empty;
+            string expressionText = testElement.Attribute("assert")?.Value ?? string.Empty;
             string assertError = testElement.Attribute("error")?.Value ?? string.Empty;
-            test = test.Add(test.Count, new AssertTest(test2, assertError));
+            tests = tests.Add(tests.Count, new AssertTest(expressionText, assertError));
         }
 
         var node = new Node.Assert(
             nodeId,
             info,
             inputParam,
-            test);
+            tests);
 
         return node;
     }

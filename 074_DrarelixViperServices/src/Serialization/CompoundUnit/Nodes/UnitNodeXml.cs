@@ -56,11 +56,11 @@ namespace Drarelix.Viper.Services.Serialization.CompoundUnit.Nodes
 
             foreach (var (parameterId, value) in node.ParameterValueOverrides.Entities)
             {
-                var element2 = XmlHelpers.GetParameterValueXml(value);
+                var valueElement = XmlHelpers.GetParameterValueXml(value);
                 // The 'param' attribute is added after the value element is built, and Parse reads
                 // it back from the same child.
-                element2.Add(new XAttribute("param", parameterId.Name));
-                element.Add(element2);
+                valueElement.Add(new XAttribute("param", parameterId.Name));
+                element.Add(valueElement);
             }
             return element;
         }
