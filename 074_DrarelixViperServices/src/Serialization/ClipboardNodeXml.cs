@@ -30,9 +30,7 @@ public static class ClipboardNodeXml
                                     .Select(ConnectionXml.Parse)
                                     .ToImmutableArray();
 
-        var clipboard = new GraphClipboardData(nodes, connections);
-
-        return clipboard;
+        return new GraphClipboardData(nodes, connections);
     }
 
     public static async Task WriteClipboardDataAsync(Stream stream, GraphClipboardData data)

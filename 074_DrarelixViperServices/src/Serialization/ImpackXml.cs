@@ -13,9 +13,7 @@ public static class ImpackXml
     {
         var packages = await Load(filePath);
 
-        var only = packages.Single();
-
-        return only;
+        return packages.Single();
     }
 
     public static async Task<CodePackage[]> Load(string filePath)

@@ -203,7 +203,6 @@ public static class ImprojvXml
         {
             throw new FormatException($"Attribute unit is required for element {element.Name.LocalName}");
         }
-        var id = idString;
         var inputNode = element.Element("Input")?.Value;
         var outputNode = element.Element("Output")?.Value;
         var platform = element.Element("Platform")?.Value.ParseEnum<CodeGenerationTargetPlatform>();
@@ -307,6 +306,6 @@ public static class ImprojvXml
             timestampTracking ?? fallback.EnableTimestampTracking, useCmsis ?? fallback.UseCmsis, tfLiteApi ?? fallback.TfLiteApi,
             parsedMetaWareOptions, parsedMlCoretoolsOptions);
 
-        return new KeyValuePair<UnitId, CodeGenerationParams>(new UnitId(id), codeGenState);
+        return new KeyValuePair<UnitId, CodeGenerationParams>(new UnitId(idString), codeGenState);
     }
 }

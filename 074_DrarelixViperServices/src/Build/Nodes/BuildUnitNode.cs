@@ -177,7 +177,7 @@ internal static class BuildUnitNode
 					BuildIpcEndpoint.InjectCode(context.Linker, endpointConfig, (Tensor)parser.GetValue(endpointConfig.ParameterName));
 				}
 
-				var arguments = unit.Parameters.ToImmutableDictionary(p => p.Info.Name, p => (object) parser.GetValue(p.Info.Name));
+				var arguments = unit.Parameters.ToImmutableDictionary(p => p.Info.Name, p => parser.GetValue(p.Info.Name));
 				context.Linker.Interops.Add(new UnitInterop(node, unit, arguments, ipcEndpointConfigs.ToImmutableArray()));
 			}
 		}
