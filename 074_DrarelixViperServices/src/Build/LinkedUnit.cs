@@ -116,7 +116,7 @@ public class LinkedUnit
 
     public static LinkedUnit CreateRootNode(LinkedGraph linker, Unit.Compound unit)
     {
-        var pruned = PrunedContext.CrateRoot(
+        var pruned = PrunedContext.CreateRoot(
             linker.UnitResolver,
             unit);
 

@@ -23,7 +23,7 @@ public class PrunedContext : IPrunedContext
     /// Builds the top-level context and prunes it at once, so IsNodePruned is valid as soon as this
     /// returns.
     /// </summary>
-    public static PrunedContext CrateRoot(IUnitResolver unitResolver, Compound compound)
+    public static PrunedContext CreateRoot(IUnitResolver unitResolver, Compound compound)
     {
         var root = new PrunedContext(unitResolver, compound, null, null);
         root.PruneNodes();
