@@ -18,7 +18,7 @@ public partial class ViewModelFactory
     private NodePropertyGridViewModel CreateNodePropertyGridViewModel(PropertyGridKey.Node nodeKey)
     {
         var compoundUnitDocumentContext =
-            cw.SelectNotNullDistinct(s => s.GetCompoundUnitDocumentContext(nodeKey.DocumentId));
+            _state.SelectNotNullDistinct(s => s.GetCompoundUnitDocumentContext(nodeKey.DocumentId));
         var nodeContext =
             compoundUnitDocumentContext.SelectNotNullDistinct(d => d.GetNodeContext(nodeKey.NodeId));
 
@@ -63,7 +63,7 @@ public partial class ViewModelFactory
                 nodeKey.NodeId,
                 node.Select(n => n.ExpressionText),
                 isReadOnly,
-                cy);
+                _dispatch);
 
         var inputParameterIds = node.Select(n => n.Inputs.Ids);
         // Expression nodes expose no output id list here, so the output editors are always handed
@@ -78,7 +78,7 @@ public partial class ViewModelFactory
             parameterId => CreateEditableInputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId, inputParameterIds),
             parameterId => CreateEditableOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId, outputParameterIds),
             createNodeViewModel,
-            cy);
+            _dispatch);
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public partial class ViewModelFactory
             validTypes,
             createNodeViewModel,
             parameterId => CreateEditableOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
-            cy);
+            _dispatch);
     }
 
     private AssertNodePropertyGridViewModel CreateAssertNodePropertyGridViewModel(
@@ -122,7 +122,7 @@ public partial class ViewModelFactory
                 nodeKey.NodeId,
                 node.SelectNotNullDistinct(n => n.Tests.TryGet(testId, out var t) ? t : null),
                 isReadOnly,
-                cy);
+                _dispatch);
 
         var inputParameterIds = node.Select(n => n.Inputs.Ids);
         return new AssertNodePropertyGridViewModel(
@@ -132,7 +132,7 @@ public partial class ViewModelFactory
             parameterId => CreateEditableInputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId, inputParameterIds),
             createAssertTestPropertyEditorViewModel,
             createNodeViewModel,
-            cy);
+            _dispatch);
     }
 
     private KernelNodePropertyGridViewModel CreateKernelNodePropertyGridViewModel(
@@ -148,6 +148,6 @@ public partial class ViewModelFactory
             node,
             isReadOnly,
             createNodeViewModel,
-            cy);
+            _dispatch);
     }
 }

@@ -20,9 +20,9 @@ namespace MiveLia.Viper.App
 		/// </summary>
 		public ViewModelFactory(IObservable<State> state, IObservable<Event> events, Action<Message> dispatch)
 		{
-			cw = state;
-			cx = events;
-			cy = dispatch;
+			_state = state;
+			_events = events;
+			_dispatch = dispatch;
 		}
 
 		private NodeViewModel CreateNodeViewModel(IObservable<CompoundUnitDocumentContext> documentContext, NodeId nodeId, NodeType nodeType)
@@ -34,21 +34,21 @@ namespace MiveLia.Viper.App
 			// SelectNotNullDistinct drops it. An unknown kind throws.
 			return nodeType switch
 			{
-				NodeType.ApiInput => new ApiInputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ApiInput), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.ApiOutput => new ApiOutputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ApiOutput), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), cy),
-				NodeType.Expression => new ExpressionNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Expression), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.Assert => new AssertNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Assert), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), cy),
-				NodeType.Kernel => new KernelNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Kernel), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.Recurrent => new RecurrentNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Recurrent), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.Layer => new LayerNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Layer), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.Unit => new UnitNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Drarelix.Viper.Model.Node.Unit), nodeContext.SelectDistinct(c => c.Unit switch { Drarelix.Viper.Model.Unit.Compound cu => cu.Nodes.InputParameters.Ids, Drarelix.Viper.Model.Unit.Function f => f.InputParameters.Ids, null => ImmutableArray<ParameterId>.Empty, _ => throw new ArgumentException() }), nodeContext.SelectDistinct(c => c.Unit switch { Drarelix.Viper.Model.Unit.Compound cu => cu.Nodes.OutputParameters.Ids, Drarelix.Viper.Model.Unit.Function f => f.OutputParameters.Ids, null => ImmutableArray<ParameterId>.Empty, _ => throw new ArgumentException() }), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.DotNet => new DotNetNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as DotNet), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.ParameterInput => new ParameterInputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ParameterInput), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.ParameterOutput => new ParameterOutputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ParameterOutput), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), cy),
-				NodeType.LabelList => new LabelListNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as LabelList), cy),
-				NodeType.ImageCollection => new ImageCollectionNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ImageCollection), cy),
-				NodeType.Constant => new ConstantNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Constant), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
-				NodeType.Device => new DeviceNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Device), ConfigInputParameterIds(nodeId, nodeContext), StreamInputParameterIds(nodeId, nodeContext), nodeContext.SelectNotNullDistinct(c => c.Node.FindOutputs(c.Project, c.LinkContext?.LinkedNodePath).Select(o => o.Id).ToImmutableList()), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), cy),
+				NodeType.ApiInput => new ApiInputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ApiInput), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.ApiOutput => new ApiOutputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ApiOutput), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), _dispatch),
+				NodeType.Expression => new ExpressionNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Expression), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.Assert => new AssertNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Assert), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), _dispatch),
+				NodeType.Kernel => new KernelNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Kernel), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.Recurrent => new RecurrentNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Recurrent), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.Layer => new LayerNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Layer), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.Unit => new UnitNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Drarelix.Viper.Model.Node.Unit), nodeContext.SelectDistinct(c => c.Unit switch { Drarelix.Viper.Model.Unit.Compound cu => cu.Nodes.InputParameters.Ids, Drarelix.Viper.Model.Unit.Function f => f.InputParameters.Ids, null => ImmutableArray<ParameterId>.Empty, _ => throw new ArgumentException() }), nodeContext.SelectDistinct(c => c.Unit switch { Drarelix.Viper.Model.Unit.Compound cu => cu.Nodes.OutputParameters.Ids, Drarelix.Viper.Model.Unit.Function f => f.OutputParameters.Ids, null => ImmutableArray<ParameterId>.Empty, _ => throw new ArgumentException() }), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.DotNet => new DotNetNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as DotNet), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.ParameterInput => new ParameterInputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ParameterInput), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.ParameterOutput => new ParameterOutputNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ParameterOutput), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), _dispatch),
+				NodeType.LabelList => new LabelListNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as LabelList), _dispatch),
+				NodeType.ImageCollection => new ImageCollectionNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as ImageCollection), _dispatch),
+				NodeType.Constant => new ConstantNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Constant), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
+				NodeType.Device => new DeviceNodeViewModel(nodeId, nodeContext, nodeContext.SelectNotNullDistinct(c => c.Node as Device), ConfigInputParameterIds(nodeId, nodeContext), StreamInputParameterIds(nodeId, nodeContext), nodeContext.SelectNotNullDistinct(c => c.Node.FindOutputs(c.Project, c.LinkContext?.LinkedNodePath).Select(o => o.Id).ToImmutableList()), inputParameterId => CreateInputConnectorViewModel(nodeContext, nodeId, inputParameterId), outputParameterId => CreateOutputConnectorViewModel(nodeContext, nodeId, outputParameterId), _dispatch),
 				_ => throw new ArgumentException()
 			};
 		}
@@ -136,7 +136,7 @@ namespace MiveLia.Viper.App
 			var style = documentContext.SelectDistinct(c => c.LinkContext).Select(c => c?.ConnectionValues.GetValueOrDefault(connectionId)?.GetType().Name);
 			var canSelect = documentContext.Select(c => c.State.Unit.Connections.FindConnection(connectionId) is not null);
 			var canDeleteSelection = documentContext.Select(d => d.State.CanDeleteSelection);
-			return new ConnectionViewModel(connectionId, connection, isSelected, canSelect, valueType, style, canDeleteSelection, cy);
+			return new ConnectionViewModel(connectionId, connection, isSelected, canSelect, valueType, style, canDeleteSelection, _dispatch);
 		}
 	}
 }

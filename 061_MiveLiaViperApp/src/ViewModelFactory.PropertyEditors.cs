@@ -54,7 +54,7 @@ public partial class ViewModelFactory
             inputParameter,
             standardValueOverride,
             inputParameter => CreateConnectorValueEditorViewModel(inputParameter, nodeContext, connectorId),
-            cy);
+            _dispatch);
     }
 
     private EditableOutputConnectorPropertyEditorViewModel CreateEditableOutputConnectorPropertyEditorViewModel(
@@ -83,7 +83,7 @@ public partial class ViewModelFactory
             outputParameter,
             standardValueOverride,
             outputParameter => CreateConnectorValueEditorViewModel(outputParameter, nodeContext, connectorId),
-            cy);
+            _dispatch);
     }
 
     private OutputConnectorPropertyEditorViewModel CreateOutputConnectorPropertyEditorViewModel(
@@ -166,7 +166,7 @@ public partial class ViewModelFactory
         return new IntegerConnectorValueEditorViewModel(connectorId,
             fetchValue,
             fetchOptions,
-            cy);
+            _dispatch);
     }
 
     private RealConnectorValueEditorViewModel CreateRealConnectorValueEditorViewModel(
@@ -182,7 +182,7 @@ public partial class ViewModelFactory
         return new RealConnectorValueEditorViewModel(connectorId,
             fetchValue,
             fetchOptions,
-            cy);
+            _dispatch);
     }
 
     private BooleanConnectorValueEditorViewModel CreateBooleanConnectorValueEditorViewModel(
@@ -194,7 +194,7 @@ public partial class ViewModelFactory
 
         return new BooleanConnectorValueEditorViewModel(connectorId,
             fetchValue,
-            cy);
+            _dispatch);
     }
 
     private ShapeConnectorValueEditorViewModel CreateShapeConnectorValueEditorViewModel(
@@ -209,7 +209,7 @@ public partial class ViewModelFactory
         return new ShapeConnectorValueEditorViewModel(connectorId,
             fetchValue,
             fetchOptions,
-            cy);
+            _dispatch);
     }
     private StringConnectorValueEditorViewModel CreateStringConnectorValueEditorViewModel(
         IObservable<NodeContext> nodeContext,
@@ -223,7 +223,7 @@ public partial class ViewModelFactory
         return new StringConnectorValueEditorViewModel(connectorId,
             fetchValue,
             fetchOptions,
-            cy);
+            _dispatch);
     }
 
     private FileReferenceConnectorValueEditorViewModel CreateFileReferenceConnectorValueEditorViewModel(
@@ -239,7 +239,7 @@ public partial class ViewModelFactory
         return new FileReferenceConnectorValueEditorViewModel(connectorId,
             fetchValue,
             fetchInitialDirectoryPath,
-            cy);
+            _dispatch);
     }
 
     private DirectoryReferenceConnectorValueEditorViewModel CreateDirectoryReferenceConnectorValueEditorViewModel(
@@ -254,7 +254,7 @@ public partial class ViewModelFactory
         return new DirectoryReferenceConnectorValueEditorViewModel(connectorId,
             fetchValue,
             fetchInitialDirectoryPath,
-            cy);
+            _dispatch);
     }
 
     // If file path is not set: Unit File's parent directory
@@ -289,7 +289,7 @@ public partial class ViewModelFactory
 
         return new RegularizerConnectorValueEditorViewModel(connectorId,
             fetchValue,
-            cy);
+            _dispatch);
     }
 
     #endregion Shared Parameter Editors
@@ -298,7 +298,7 @@ public partial class ViewModelFactory
     {
         // Emits only while the document exists and is an image collection. Otherwise nothing is
         // emitted, so the settings editor below keeps the last node it saw.
-        var node = cw.SelectNotNull(s => s.Documents.TryGet(imageCollectionKey.DocumentId, out var document) &&
+        var node = _state.SelectNotNull(s => s.Documents.TryGet(imageCollectionKey.DocumentId, out var document) &&
                         document is Document.ViperImageCollection viperImageCollection ? viperImageCollection.Node : null);
 
         return new ImageCollectionDocumentPropertyGridViewModel(
@@ -306,7 +306,7 @@ public partial class ViewModelFactory
             node,
             () => CreateCameraSelectionEditorViewModel(imageCollectionKey),
             () => CreateCameraSettingsEditorViewModel(imageCollectionKey, node),
-            cy);
+            _dispatch);
     }
 
     /// <summary>
@@ -315,10 +315,10 @@ public partial class ViewModelFactory
     /// </summary>
     private CameraSelectionEditorViewModel CreateCameraSelectionEditorViewModel(PropertyGridKey.ImageCollection imageCollectionKey)
         => new(
-            cw.Select(s => s.Hardware.Cameras.Entities.Values.ToImmutableList()),
-            cw.Select(s => s.GetImageCollectionDocumentSelectedCamera(imageCollectionKey.DocumentId)),
-            c => cy(new Message.SetImageCollectionNodeSelectedCamera(imageCollectionKey.DocumentId, c?.Id, UpdateParentDocument: true)),
-            cy);
+            _state.Select(s => s.Hardware.Cameras.Entities.Values.ToImmutableList()),
+            _state.Select(s => s.GetImageCollectionDocumentSelectedCamera(imageCollectionKey.DocumentId)),
+            c => _dispatch(new Message.SetImageCollectionNodeSelectedCamera(imageCollectionKey.DocumentId, c?.Id, UpdateParentDocument: true)),
+            _dispatch);
 
     /// <summary>
     /// With no selected camera, the available settings are an empty list, not null. The selected
@@ -328,16 +328,16 @@ public partial class ViewModelFactory
         PropertyGridKey.ImageCollection imageCollectionKey,
         IObservable<Drarelix.Viper.Model.Node.ImageCollection> node)
         => new(
-            cw.Select(s => s.GetImageCollectionDocumentSelectedCamera(imageCollectionKey.DocumentId)?.AvailableSettings ?? ImmutableList<CameraSettings>.Empty),
+            _state.Select(s => s.GetImageCollectionDocumentSelectedCamera(imageCollectionKey.DocumentId)?.AvailableSettings ?? ImmutableList<CameraSettings>.Empty),
             node.Select(n => n.SelectedCameraSettings),
-            s => cy(new Message.SetImageCollectionNodeSelectedCameraSettings(imageCollectionKey.DocumentId, s, UpdateParentDocument: true)));
+            s => _dispatch(new Message.SetImageCollectionNodeSelectedCameraSettings(imageCollectionKey.DocumentId, s, UpdateParentDocument: true)));
 
     public ViperProjectShellViewModel CreateViperProjectShellViewModel(FileSystemPath projectDirectory)
     {
         // No disposal since the state observable is always present and nothing else is subscribed to these observables
         
         // Note: DistinctUntilChanged is present so the view model can optimize updating internal observable
-        var project = cw.SelectDistinct(s => s.FindProjectInDirectory(projectDirectory));
+        var project = _state.SelectDistinct(s => s.FindProjectInDirectory(projectDirectory));
         // A missing project gives false here rather than stopping the stream, because project is
         // not filtered for null.
         var exists = project.Select(p => p is not null);
@@ -348,18 +348,18 @@ public partial class ViewModelFactory
             projectDirectory,
             exists,
             hasErrors,
-            cy);
+            _dispatch);
     }
 
     public ViperLibraryShellViewModel CreateViperLibraryShellViewModel(FileSystemPath projectFilePath)
     {
         // This filters out nulls, so no value is emitted until the project and its node library
         // are found.
-        var project = cw.SelectNotNullDistinct(s => s.FindProject(projectFilePath)?.NodeLibrary);
+        var project = _state.SelectNotNullDistinct(s => s.FindProject(projectFilePath)?.NodeLibrary);
 
         return new ViperLibraryShellViewModel(
             projectFilePath,
             project,
-            cy);
+            _dispatch);
     }
 }

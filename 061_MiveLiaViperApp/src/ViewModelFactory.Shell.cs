@@ -23,14 +23,14 @@ public partial class ViewModelFactory
     /// </summary>
     public ShellViewModel CreateShellViewModel()
     {
-        var documentIds = cw.Select(s => s.Documents.Ids);
-        var toolIds = cw.Select(s => s.Tools.Ids);
-        var activeDocumentId = cw.Select(s => s.ActiveDocumentId);
-        var lastSelectedPropertyId = cw.Select(s => s.LastSelectedPropertyGridKey);
-        var backgroundTaskIds = cw.Select(s => s.BackgroundTasks.Ids);
+        var documentIds = _state.Select(s => s.Documents.Ids);
+        var toolIds = _state.Select(s => s.Tools.Ids);
+        var activeDocumentId = _state.Select(s => s.ActiveDocumentId);
+        var lastSelectedPropertyId = _state.Select(s => s.LastSelectedPropertyGridKey);
+        var backgroundTaskIds = _state.Select(s => s.BackgroundTasks.Ids);
 
         return new ShellViewModel(
-            cx,
+            _events,
             documentIds, toolIds,
             activeDocumentId,
             lastSelectedPropertyId,
@@ -39,12 +39,12 @@ public partial class ViewModelFactory
             CreateDocumentViewModel,
             CreateToolViewModel,
             CreateBackgroundTaskViewModel,
-            cy);
+            _dispatch);
     }
 
     ProjectDocumentViewModel CreateProjectDocumentViewModel(DocumentId id)
     {
-        var project = cw.SelectNotNullDistinct(s =>
+        var project = _state.SelectNotNullDistinct(s =>
         {
             // Only a project document resolves to a project; a missing document, another kind, or
             // a project absent from the map all yield null, and nothing is emitted.
@@ -53,7 +53,7 @@ public partial class ViewModelFactory
                 return s.Projects.GetValueOrDefault(projectDocument.ProjectId);
             return null;
         });
-        return new ProjectDocumentViewModel(id, project, cy);
+        return new ProjectDocumentViewModel(id, project, _dispatch);
     }
 
     /// <summary>
@@ -74,7 +74,7 @@ public partial class ViewModelFactory
     {
         // SelectDistinct on the document map first means the per-id lookup only runs when the
         // document collection itself changes.
-        var viperImageCollection = cw
+        var viperImageCollection = _state
             .SelectDistinct(s => s.Documents)
             .SelectNotNullDistinct(d =>
             {
@@ -85,12 +85,12 @@ public partial class ViewModelFactory
                 // view model only ever sees an image collection.
                 return doc as Document.ViperImageCollection;
             });
-        return new ViperImageCollectionDocumentViewModel(id, viperImageCollection, cy);
+        return new ViperImageCollectionDocumentViewModel(id, viperImageCollection, _dispatch);
     }
 
     ViperSessionDocumentViewModel CreateViperSessionDocumentViewModel(DocumentId id)
     {
-        var viperSession = cw
+        var viperSession = _state
             .SelectDistinct(s => s.Documents)
             .SelectNotNullDistinct(d =>
             {
@@ -101,21 +101,21 @@ public partial class ViewModelFactory
                 // view model only ever sees a session.
                 return doc as Document.ViperSession;
             });
-        return new ViperSessionDocumentViewModel(id, viperSession, cy);
+        return new ViperSessionDocumentViewModel(id, viperSession, _dispatch);
     }
 
     BackgroundTaskViewModel CreateBackgroundTaskViewModel(BackgroundTaskId id)
     {
         // Once the task leaves the collection the stream goes quiet instead of pushing null into
         // the view model.
-        var task = cw.SelectDistinct(s => s.BackgroundTasks).SelectNotNullDistinct(t =>
+        var task = _state.SelectDistinct(s => s.BackgroundTasks).SelectNotNullDistinct(t =>
         {
             if (!t.TryGet(id, out var task))
                 return null;
 
             return task;
         });
-        return new BackgroundTaskViewModel(id, task, cy);
+        return new BackgroundTaskViewModel(id, task, _dispatch);
     }
 
     /// <summary>
@@ -134,31 +134,31 @@ public partial class ViewModelFactory
     public ExecuteRemoteDialogViewModel CreateExecuteRemoteDialogViewModel()
     {
         return new ExecuteRemoteDialogViewModel(
-            cw.SelectNotNullDistinct(s => s.ExecuteRemoteDialogState),
-            cy);
+            _state.SelectNotNullDistinct(s => s.ExecuteRemoteDialogState),
+            _dispatch);
     }
 
     public NativeUnitWizardDialogViewModel CreateNativeUnitWizardDialogViewModel()
     {
         return new NativeUnitWizardDialogViewModel(
-            cw.SelectNotNullDistinct(s => s.NativeUnitWizardDialogState),
-            cy);
+            _state.SelectNotNullDistinct(s => s.NativeUnitWizardDialogState),
+            _dispatch);
     }
 
     NodeExplorerToolViewModel CreateNodeExplorerViewModel(ToolId id)
-        => new NodeExplorerToolViewModel(id, cy,
+        => new NodeExplorerToolViewModel(id, _dispatch,
             CreateBoardsRootViewModel(),
             CreateNodeExplorerUnitsLibraryRootViewModel());
 
     NodeExplorerBoardsRootViewModel CreateBoardsRootViewModel()
     {
-        var innerBoards = cw.SelectNotNullDistinct(x => x.Hardware.Boards.Ids);
+        var innerBoards = _state.SelectNotNullDistinct(x => x.Hardware.Boards.Ids);
         return new NodeExplorerBoardsRootViewModel(innerBoards, CreateNodeExplorerBoardViewModel);
     }
 
     NodeExplorerBoardViewModel CreateNodeExplorerBoardViewModel(BoardId boardId)
     {
-        var board = cw.SelectNotNullDistinct(x =>
+        var board = _state.SelectNotNullDistinct(x =>
         {
             if (!x.Hardware.Boards.TryGet(boardId, out var board))
                 return null;
@@ -169,7 +169,7 @@ public partial class ViewModelFactory
         var name = board.SelectNotNullDistinct(b => b.Name);
         var devices = board.SelectNotNullDistinct(b => b.Devices.Ids);
 
-        return new NodeExplorerBoardViewModel(boardId, cy, name, devices, CreateNodeExplorerDeviceViewModel);
+        return new NodeExplorerBoardViewModel(boardId, _dispatch, name, devices, CreateNodeExplorerDeviceViewModel);
     }
 
 
@@ -178,7 +178,7 @@ public partial class ViewModelFactory
     {
         // The board is looked up again rather than passed in; this stream stops emitting once the
         // board disappears, and boardName stays the value captured at creation.
-        var board = cw.SelectNotNullDistinct(x =>
+        var board = _state.SelectNotNullDistinct(x =>
         {
             if (!x.Hardware.Boards.TryGet(boardId, out var board))
                 return null;
@@ -200,13 +200,13 @@ public partial class ViewModelFactory
             return device.Type;
         });
 
-        return new NodeExplorerDeviceViewModel(boardId, boardName, deviceId, cy, name, type);
+        return new NodeExplorerDeviceViewModel(boardId, boardName, deviceId, _dispatch, name, type);
     }
 
     NodeExplorerUnitsLibraryRootViewModel CreateNodeExplorerUnitsLibraryRootViewModel()
     {
-        var library = cw.SelectNotNullDistinct(x => x.BuiltInNodeLibrary);
-        return new NodeExplorerUnitsLibraryRootViewModel(library, cy);
+        var library = _state.SelectNotNullDistinct(x => x.BuiltInNodeLibrary);
+        return new NodeExplorerUnitsLibraryRootViewModel(library, _dispatch);
     }
 
     /// <summary>
@@ -227,7 +227,7 @@ public partial class ViewModelFactory
         PropertyGridKey.NodeExplorerBoard neb)
     {
         var boardId = neb.BoardId;
-        var board = cw.SelectNotNullDistinct(s =>
+        var board = _state.SelectNotNullDistinct(s =>
         {
             if (!s.Hardware.Boards.TryGet(boardId, out var board))
                 return null;
@@ -250,7 +250,7 @@ public partial class ViewModelFactory
 
         return new NodeExplorerBoardPropertyGridViewModel(
             neb,
-            cy,
+            _dispatch,
             neb.BoardId,
             boardName, connectionDescription, firmwareVersion, protocolVersion,
             devicesIdList,
@@ -262,7 +262,7 @@ public partial class ViewModelFactory
     {
         // Board, then device, then name are filtered in turn, so a removed board or device stops
         // updates rather than producing a null name.
-        var deviceName = cw.SelectNotNullDistinct(s =>
+        var deviceName = _state.SelectNotNullDistinct(s =>
             {
                 if (!s.Hardware.Boards.TryGet(tuple.BoardId, out var board))
                     return null;

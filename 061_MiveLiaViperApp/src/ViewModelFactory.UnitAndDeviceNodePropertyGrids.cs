@@ -62,7 +62,7 @@ namespace MiveLia.Viper.App
                 parameterId => CreateInputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 parameterId => CreateOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -83,7 +83,7 @@ namespace MiveLia.Viper.App
                 parameterId => CreateInputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 parameterId => CreateOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -109,7 +109,7 @@ namespace MiveLia.Viper.App
                 isReadOnly,
                 minimumIsReadOnly,
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -135,7 +135,7 @@ namespace MiveLia.Viper.App
                 isReadOnly,
                 minimumIsReadOnly,
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -151,7 +151,7 @@ namespace MiveLia.Viper.App
                 unit,
                 isReadOnly,
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -167,7 +167,7 @@ namespace MiveLia.Viper.App
                 unit,
                 isReadOnly,
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -183,7 +183,7 @@ namespace MiveLia.Viper.App
                 unit,
                 isReadOnly,
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -203,7 +203,7 @@ namespace MiveLia.Viper.App
                 createNodeViewModel,
                 () => CreateCameraSelectionEditorViewModel(nodeKey),
                 () => CreateCameraSettingsEditorViewModel(nodeKey, node),
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -213,11 +213,11 @@ namespace MiveLia.Viper.App
         /// context, so they follow hardware changes even when the node is unchanged.
         /// </summary>
         private CameraSelectionEditorViewModel CreateCameraSelectionEditorViewModel(PropertyGridKey.Node nodeKey) =>
-            new(cw.Select(s => s.Hardware.Cameras.Entities.Values.ToImmutableList()),
-                cw.Select(s => s.GetImageCollectionNodeSelectedCamera(nodeKey.DocumentId, nodeKey.NodeId)),
-                c => cy(new Message.SetCompoundUnitDocumentImageCollectionSelectedCamera(nodeKey.DocumentId,
+            new(_state.Select(s => s.Hardware.Cameras.Entities.Values.ToImmutableList()),
+                _state.Select(s => s.GetImageCollectionNodeSelectedCamera(nodeKey.DocumentId, nodeKey.NodeId)),
+                c => _dispatch(new Message.SetCompoundUnitDocumentImageCollectionSelectedCamera(nodeKey.DocumentId,
                     nodeKey.NodeId, c?.Id, true)),
-                cy);
+                _dispatch);
 
 
         /// <summary>
@@ -226,11 +226,11 @@ namespace MiveLia.Viper.App
         /// </summary>
         private CameraSettingsEditorViewModel CreateCameraSettingsEditorViewModel(PropertyGridKey.Node nodeKey,
             IObservable<Node.ImageCollection> node) =>
-            new(cw
+            new(_state
                 .Select(s => s.GetImageCollectionNodeSelectedCamera(nodeKey.DocumentId, nodeKey.NodeId)
                     ?.AvailableSettings ?? []),
                 node.Select(n => n.SelectedCameraSettings),
-                s => cy(new Message.SetCompoundUnitDocumentImageCollectionCameraSettings(nodeKey.DocumentId,
+                s => _dispatch(new Message.SetCompoundUnitDocumentImageCollectionCameraSettings(nodeKey.DocumentId,
                     nodeKey.NodeId, s, true)));
 
 
@@ -252,7 +252,7 @@ namespace MiveLia.Viper.App
                 parameterId => CreateInputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 parameterId => CreateOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 createNodeViewModel,
-                cy);
+                _dispatch);
             return nodePropertyGridViewModel;
         }
 
@@ -278,7 +278,7 @@ namespace MiveLia.Viper.App
             var minimumIsReadOnly = nodeContext.Select(c => c.ConnectedInputParameterIds.Contains(parameterId));
             var viewModel =
                 new EditableConnectorPropertyEditorViewModel(parameterId, nodeId, name, parameterIds,  valueType,
-                    isReadOnly, minimumIsReadOnly, cy);
+                    isReadOnly, minimumIsReadOnly, _dispatch);
             return viewModel;
         }
 
@@ -295,7 +295,7 @@ namespace MiveLia.Viper.App
             var minimumIsReadOnly = nodeContext.Select(c => c.ConnectedOutputParameterIds.Contains(parameterId));
             var viewModel =
                 new EditableConnectorPropertyEditorViewModel(parameterId, nodeId, name, parameterIds, valueType, isReadOnly, minimumIsReadOnly,
-                    cy);
+                    _dispatch);
             return viewModel;
         }
     }

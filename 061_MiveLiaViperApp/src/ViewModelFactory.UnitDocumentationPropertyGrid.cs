@@ -20,7 +20,7 @@ public partial class ViewModelFactory
     /// </summary>
     private PropertyGridViewModel CreateNodeExplorerDevicePropertyGridViewModel(PropertyGridKey.NodeExplorerDevice ned)
     {
-        var device = cw
+        var device = _state
             .SelectNotNullDistinct(s => s.Hardware.Boards.TryGet(ned.BoardId, out var b) ? b : null)
             .SelectNotNullDistinct(b => b.Devices.Entities.TryGetValue(ned.DeviceId, out var d) ? d : null);
 
@@ -45,7 +45,7 @@ public partial class ViewModelFactory
     private PropertyGridViewModel CreateBuiltInUnitDocumentationPropertyGridViewModel(
         PropertyGridKey.BuiltInLibraryUnit builtInLibraryUnitKey)
     {
-        var unit = cw.SelectNotNullDistinct(s => s.BuiltInLibraryUnits.GetValueOrDefault(builtInLibraryUnitKey.UnitId));
+        var unit = _state.SelectNotNullDistinct(s => s.BuiltInLibraryUnits.GetValueOrDefault(builtInLibraryUnitKey.UnitId));
         // Only Function and Compound units carry parameters; any other unit yields null and
         // SelectNotNullDistinct drops it, so the id list never emits for such units.
         var inputParameterIds = unit.SelectNotNullDistinct(u => u switch
@@ -122,7 +122,7 @@ public partial class ViewModelFactory
     {
         // Searches every built-in library and takes the first that resolves the reference; with no
         // match the stream emits nothing rather than an empty code block.
-        var code = cw.SelectNotNullDistinct(s =>
+        var code = _state.SelectNotNullDistinct(s =>
         {
             foreach (var library in s.BuiltInUnitLibraries.Values)
             {
@@ -147,7 +147,7 @@ public partial class ViewModelFactory
     {
         // First library that resolves the resource wins; an unresolved image leaves the uri stream
         // silent.
-        var uri = cw.SelectNotNullDistinct(s =>
+        var uri = _state.SelectNotNullDistinct(s =>
         {
             foreach (var library in s.BuiltInUnitLibraries.Values)
             {

@@ -19,7 +19,7 @@ namespace MiveLia.Viper.App
         public UnitFileShellViewModel CreateUnitFileShellViewModel(FileSystemPath path)
         {
             // The project that holds the unit file; its state flags are read by path.
-            var projectObservable = this.cw.SelectNotNullDistinct(s => s.FindProjectContainingPath(path));
+            var projectObservable = this._state.SelectNotNullDistinct(s => s.FindProjectContainingPath(path));
             // The unit is pushed on only when it differs from the previous one, not on every
             // project change.
             var unitObservable = projectObservable.SelectNotNullDistinct(p => p.FindProjectUnit(path));
@@ -42,7 +42,7 @@ namespace MiveLia.Viper.App
                 canStart,
                 isModified,
                 isDuplicate,
-                this.cy);
+                this._dispatch);
         }
 
         internal static string FormatTensor(ITensor tensor)

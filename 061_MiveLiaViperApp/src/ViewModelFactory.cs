@@ -16,16 +16,16 @@ namespace MiveLia.Viper.App;
 public partial class ViewModelFactory
 	// The state and event streams and the dispatch callback, set once by the constructor.
 {
-	private IObservable<State> cw;
+	private IObservable<State> _state;
 
-	private IObservable<Event> cx;
+	private IObservable<Event> _events;
 
-	private Action<Message> cy;
+	private Action<Message> _dispatch;
 
 	public MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel CreateCodeGenerationDialogViewModel()
 	{
 
-		var dialogState = cw.SelectNotNullDistinct(s => s.CodeGenerationDialogState);
+		var dialogState = _state.SelectNotNullDistinct(s => s.CodeGenerationDialogState);
 		Func<NodeId, MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel> createNodeItem = delegate(NodeId nodeId)
 		{
 			// SelectNotNull drops states where the node is missing, so the display name holds its
@@ -62,7 +62,7 @@ public partial class ViewModelFactory
 			var nodeAvailable2 = dialogState.SelectDistinct((Drarelix.Viper.Model.CodeGenerationDialogState s) => s.AvailableOutputCandidateNodes.Single((CodeGenerationOutputCandidateNode x) => x.OutputNodeId == nodeId).Available);
 			return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel(nodeId, second, nodeName2, nodeAvailable2);
 		};
-		return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel(dialogState, cw.Select((State s) => s.ExperimentalFeaturesEnabled), cy, createNodeItem, createOutputCandidateNodeItem);
+		return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel(dialogState, _state.Select((State s) => s.ExperimentalFeaturesEnabled), _dispatch, createNodeItem, createOutputCandidateNodeItem);
 	}
 
 	public CompoundUnitDocumentViewModel CreateCompoundUnitDocumentViewModel(DocumentId documentId)
@@ -70,8 +70,8 @@ public partial class ViewModelFactory
 
 		// Every child view model below shares this one stream, so all of them see the same
 		// document context per state change.
-		var documentContext = cw.SelectNotNullDistinct(s => s.GetCompoundUnitDocumentContext(documentId));
-		var hasUnsavedChanges = cw.SelectNotNullDistinct(delegate(State s)
+		var documentContext = _state.SelectNotNullDistinct(s => s.GetCompoundUnitDocumentContext(documentId));
+		var hasUnsavedChanges = _state.SelectNotNullDistinct(delegate(State s)
 		{
 			if (s.Documents.Entities.GetValueOrDefault(documentId) is Document.CompoundUnit compoundUnit)
 			{
@@ -80,7 +80,7 @@ public partial class ViewModelFactory
 			return (Document.CompoundUnit?)null;
 		}).Select((Document.CompoundUnit d) => d.DeletedState?.IsModified);
 
-		return new CompoundUnitDocumentViewModel(documentId, documentContext, hasUnsavedChanges, () => CreateCompoundUnitGraphViewModel(documentId, documentContext), () => CreateUnitUsageTreeViewModel(documentContext), (NodeId nodeId) => CreateErrorNodeMenuItemViewModel(nodeId, documentContext), cy);
+		return new CompoundUnitDocumentViewModel(documentId, documentContext, hasUnsavedChanges, () => CreateCompoundUnitGraphViewModel(documentId, documentContext), () => CreateUnitUsageTreeViewModel(documentContext), (NodeId nodeId) => CreateErrorNodeMenuItemViewModel(nodeId, documentContext), _dispatch);
 	}
 
 	private CompoundUnitGraphViewModel CreateCompoundUnitGraphViewModel(DocumentId documentId, IObservable<CompoundUnitDocumentContext> documentContext)
@@ -90,7 +90,7 @@ public partial class ViewModelFactory
 		var ctx = documentContext.SelectDistinct((CompoundUnitDocumentContext c) => c.State);
 		var projectFolder = documentContext.Select((CompoundUnitDocumentContext c) => c.Project.FilePath.ParentPath.Value);
 		var connections = compound.SelectDistinct((Compound u) => u.Connections);
-		return new CompoundUnitGraphViewModel(documentId, compound, ctx, projectFolder, cx, (NodeId id, NodeType type) => CreateNodeViewModel(documentContext, id, type), (ConnectionId id) => CreateConnectionViewModel(documentContext, connections, id), cy);
+		return new CompoundUnitGraphViewModel(documentId, compound, ctx, projectFolder, _events, (NodeId id, NodeType type) => CreateNodeViewModel(documentContext, id, type), (ConnectionId id) => CreateConnectionViewModel(documentContext, connections, id), _dispatch);
 	}
 
 	private UnitUsageTreeViewModel CreateUnitUsageTreeViewModel(IObservable<CompoundUnitDocumentContext> documentContext)
@@ -151,7 +151,7 @@ public partial class ViewModelFactory
 		var observable = selectedPath.Select((LinkedNodePath? p) => p == path);
 		// Children reuse the same context tree and selection streams, keeping the whole subtree
 		// tied to one document.
-		return new UnitUsageTreeItemViewModel(path, item, observable, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath), cy);
+		return new UnitUsageTreeItemViewModel(path, item, observable, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath), _dispatch);
 	}
 
 	private MenuItemViewModelBase CreateErrorNodeMenuItemViewModel(NodeId nodeId, IObservable<CompoundUnitDocumentContext> context)
@@ -173,7 +173,7 @@ public partial class ViewModelFactory
 		}), "IconsExtra/LogError_Color_24x.png", null, delegate
 		{
 			// Only the node id is sent; the node is looked up again when the message is handled.
-			cy(new Message.FocusNode(nodeId));
+			_dispatch(new Message.FocusNode(nodeId));
 		}, null);
 	}
 }
