@@ -30,37 +30,37 @@ public partial class ViewModelFactory
 		{
 			// SelectNotNull drops states where the node is missing, so the display name holds its
 			// last value instead of going null; the user name below does emit null.
-			var first = dialogState.SelectNotNull(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
+			var displayName = dialogState.SelectNotNull(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
 			{
 				Node? node = s.Unit.Nodes.FindNode<Node>(nodeId);
 				return (node == null) ? null : node.GetDisplayName(s.Project);
 			});
 			var nodeName = dialogState.Select(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
 			{
-				Node? obj = s.Unit.Nodes.FindNode<Node>(nodeId);
-				return (obj == null) ? null : obj.Info.UserName;
+				Node? node = s.Unit.Nodes.FindNode<Node>(nodeId);
+				return (node == null) ? null : node.Info.UserName;
 			});
 			// Ordinary node items are always reported as available; only output candidates track
 			// availability from the dialog state.
 			var nodeAvailable = Observable.Return(value: true);
-			return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel(nodeId, first, nodeName, nodeAvailable);
+			return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel(nodeId, displayName, nodeName, nodeAvailable);
 		};
 		Func<NodeId, MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel> createOutputCandidateNodeItem = delegate(NodeId nodeId)
 		{
-			var second = dialogState.SelectNotNull(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
+			var displayName = dialogState.SelectNotNull(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
 			{
-				Node? obj2 = s.Unit.Nodes.FindNode<Node>(nodeId);
-				return (obj2 == null) ? null : obj2.GetDisplayName(s.Project);
+				Node? node = s.Unit.Nodes.FindNode<Node>(nodeId);
+				return (node == null) ? null : node.GetDisplayName(s.Project);
 			});
-			var nodeName2 = dialogState.Select(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
+			var nodeName = dialogState.Select(delegate(Drarelix.Viper.Model.CodeGenerationDialogState s)
 			{
-				Node? obj3 = s.Unit.Nodes.FindNode<Node>(nodeId);
-				return (obj3 == null) ? null : obj3.Info.UserName;
+				Node? node = s.Unit.Nodes.FindNode<Node>(nodeId);
+				return (node == null) ? null : node.Info.UserName;
 			});
 			// Single throws if the state's output candidate list lacks this node id or lists it
 			// twice, so the list must keep exactly one entry per candidate shown.
-			var nodeAvailable2 = dialogState.SelectDistinct((Drarelix.Viper.Model.CodeGenerationDialogState s) => s.AvailableOutputCandidateNodes.Single((CodeGenerationOutputCandidateNode x) => x.OutputNodeId == nodeId).Available);
-			return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel(nodeId, second, nodeName2, nodeAvailable2);
+			var nodeAvailable = dialogState.SelectDistinct((Drarelix.Viper.Model.CodeGenerationDialogState s) => s.AvailableOutputCandidateNodes.Single((CodeGenerationOutputCandidateNode x) => x.OutputNodeId == nodeId).Available);
+			return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogNodeItemViewModel(nodeId, displayName, nodeName, nodeAvailable);
 		};
 		return new MiveLia.Viper.ViewModels.Dialogs.CodeGenerationDialogViewModel(dialogState, _state.Select((State s) => s.ExperimentalFeaturesEnabled), _dispatch, createNodeItem, createOutputCandidateNodeItem);
 	}
@@ -148,10 +148,10 @@ public partial class ViewModelFactory
 		var item = contextTree.SelectNotNull((ContextTree t) => t.Items.GetValueOrDefault(path));
 		// Each item compares its own path with the selection, so at most one item whose path
 		// equals the selected path is marked selected.
-		var observable = selectedPath.Select((LinkedNodePath? p) => p == path);
+		var isSelected = selectedPath.Select((LinkedNodePath? p) => p == path);
 		// Children reuse the same context tree and selection streams, keeping the whole subtree
 		// tied to one document.
-		return new UnitUsageTreeItemViewModel(path, item, observable, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath), _dispatch);
+		return new UnitUsageTreeItemViewModel(path, item, isSelected, (LinkedNodePath p) => CreateUnitUsageTreeItemViewModel(p, contextTree, selectedPath), _dispatch);
 	}
 
 	private MenuItemViewModelBase CreateErrorNodeMenuItemViewModel(NodeId nodeId, IObservable<CompoundUnitDocumentContext> context)
