@@ -51,7 +51,7 @@ namespace MiveLia.Viper.App
                 null => c.ConnectedOutputParameterIds,
                 _ => throw new ArgumentException()
             });
-            var nodePropertyGridViewModel = new UnitNodePropertyGridViewModel(
+            return new UnitNodePropertyGridViewModel(
                 nodeKey,
                 unit,
                 isReadOnly,
@@ -63,7 +63,6 @@ namespace MiveLia.Viper.App
                 parameterId => CreateOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -76,7 +75,7 @@ namespace MiveLia.Viper.App
         {
             var node = nodeContext.SelectNotNullDistinct(c => c.Node as Node.DotNet);
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
-            var nodePropertyGridViewModel = new DotNetNodePropertyGridViewModel(
+            return new DotNetNodePropertyGridViewModel(
                 nodeKey,
                 node,
                 isReadOnly,
@@ -84,7 +83,6 @@ namespace MiveLia.Viper.App
                 parameterId => CreateOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -103,14 +101,13 @@ namespace MiveLia.Viper.App
             var minimumIsReadOnly = nodeContext.Select(c =>
                 c.Node is Node.ParameterInput { Output: { } parameterOutput} &&
                 c.ConnectedOutputParameterIds.Contains(parameterOutput.Id));
-            var nodePropertyGridViewModel = new ParameterInputNodePropertyGridViewModel(
+            return new ParameterInputNodePropertyGridViewModel(
                 nodeKey,
                 node,
                 isReadOnly,
                 minimumIsReadOnly,
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -129,14 +126,13 @@ namespace MiveLia.Viper.App
             var minimumIsReadOnly = nodeContext.Select(c =>
                 c.Node is Node.ParameterOutput { Input: { } parameterInput } &&
                 c.ConnectedInputParameterIds.Contains(parameterInput.Id));
-            var nodePropertyGridViewModel = new ParameterOutputNodePropertyGridViewModel(
+            return new ParameterOutputNodePropertyGridViewModel(
                 nodeKey,
                 node,
                 isReadOnly,
                 minimumIsReadOnly,
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -146,13 +142,12 @@ namespace MiveLia.Viper.App
         {
             var unit = nodeContext.SelectNotNullDistinct(c => c.Node as Node.ApiInput);
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
-            var nodePropertyGridViewModel = new ApiInputNodePropertyGridViewModel(
+            return new ApiInputNodePropertyGridViewModel(
                 nodeKey,
                 unit,
                 isReadOnly,
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -162,13 +157,12 @@ namespace MiveLia.Viper.App
         {
             var unit = nodeContext.SelectNotNullDistinct(c => c.Node as Node.ApiOutput);
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
-            var nodePropertyGridViewModel = new ApiOutputNodePropertyGridViewModel(
+            return new ApiOutputNodePropertyGridViewModel(
                 nodeKey,
                 unit,
                 isReadOnly,
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -178,13 +172,12 @@ namespace MiveLia.Viper.App
         {
             var unit = nodeContext.SelectNotNullDistinct(c => c.Node as Node.LabelList);
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
-            var nodePropertyGridViewModel = new LabelListNodePropertyGridViewModel(
+            return new LabelListNodePropertyGridViewModel(
                 nodeKey,
                 unit,
                 isReadOnly,
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -196,7 +189,7 @@ namespace MiveLia.Viper.App
             // non-null node.
             var node = nodeContext.SelectNotNullDistinct(c => c.Node as Node.ImageCollection);
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
-            var nodePropertyGridViewModel = new ImageCollectionNodePropertyGridViewModel(
+            return new ImageCollectionNodePropertyGridViewModel(
                 nodeKey,
                 node,
                 isReadOnly,
@@ -204,7 +197,6 @@ namespace MiveLia.Viper.App
                 () => CreateCameraSelectionEditorViewModel(nodeKey),
                 () => CreateCameraSettingsEditorViewModel(nodeKey, node),
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -244,7 +236,7 @@ namespace MiveLia.Viper.App
         {
             var node = nodeContext.SelectNotNullDistinct(c => c.Node as Node.Device);
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
-            var nodePropertyGridViewModel = new DeviceNodePropertyGridViewModel(
+            return new DeviceNodePropertyGridViewModel(
                 nodeKey,
                 nodeContext,
                 node,
@@ -253,7 +245,6 @@ namespace MiveLia.Viper.App
                 parameterId => CreateOutputConnectorPropertyEditorViewModel(nodeContext, nodeKey.NodeId, parameterId),
                 createNodeViewModel,
                 _dispatch);
-            return nodePropertyGridViewModel;
         }
 
 
@@ -276,10 +267,9 @@ namespace MiveLia.Viper.App
             // A connected input locks its minimum, which keeps the bound from being edited under
             // an existing connection.
             var minimumIsReadOnly = nodeContext.Select(c => c.ConnectedInputParameterIds.Contains(parameterId));
-            var viewModel =
+            return
                 new EditableConnectorPropertyEditorViewModel(parameterId, nodeId, name, parameterIds,  valueType,
                     isReadOnly, minimumIsReadOnly, _dispatch);
-            return viewModel;
         }
 
         private EditableConnectorPropertyEditorViewModel CreateEditableOutputConnectorPropertyEditorViewModel(
@@ -293,10 +283,9 @@ namespace MiveLia.Viper.App
             var isReadOnly = nodeContext.Select(c => c.IsReadOnly);
             // A connected output locks its minimum, matching the input connector rule.
             var minimumIsReadOnly = nodeContext.Select(c => c.ConnectedOutputParameterIds.Contains(parameterId));
-            var viewModel =
+            return
                 new EditableConnectorPropertyEditorViewModel(parameterId, nodeId, name, parameterIds, valueType, isReadOnly, minimumIsReadOnly,
                     _dispatch);
-            return viewModel;
         }
     }
 }

@@ -517,7 +517,6 @@ public class GraphControl : ItemsControl
     /// </summary>
     internal NodeContainer? FindNodeContainer(INodeViewModel nodeViewModel)
     {
-        var res = _nodeContainers.GetValueOrDefault(nodeViewModel);
-        return res;
+        return _nodeContainers.GetValueOrDefault(nodeViewModel);
     }
 }
