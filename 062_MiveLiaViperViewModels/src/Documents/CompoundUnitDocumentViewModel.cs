@@ -42,7 +42,7 @@ namespace MiveLia.Viper.ViewModels.Documents
             // The debug-build check is applied to every emitted value, so in release builds this
             // is always false.
             var showExecuteGraphRemoteButton = isDefaultLinkName.Select(e => e && BuildConfigurationProxy.IsDebugBuild);
-            var showGenerateSourceCodeCodeButton = isDefaultLinkName.Select(e => !e);
+            var isNotDefaultLinkName = isDefaultLinkName.Select(e => !e);
             // This is true only when the unit has a context and the link context is non-null with
             // a non-null NodeIdPath. The "not null" pattern also rejects a null LinkContext, so a
             // missing link never enables context selection.
@@ -59,12 +59,12 @@ namespace MiveLia.Viper.ViewModels.Documents
             var showStartButton = isDefaultLinkName;
             // The remote command is enabled by canAccessLink, while its button is shown by
             // isDefaultLinkName, so the button can appear with the command disabled.
-            var showExecuteGraphRemoteButton1 = canAccessLink.Select(s => s && BuildConfigurationProxy.IsDebugBuild);
+            var canExecuteGraphRemote = canAccessLink.Select(s => s && BuildConfigurationProxy.IsDebugBuild);
             // The Generate Source Code button is hidden when the link is not the default, but its
             // command is enabled under the opposite condition, whenever the link is the default.
-            var showGenerateSourceCodeCodeButton1 = isDefaultLinkName;
+            var showGenerateSourceCodeCodeButton = isDefaultLinkName;
             var showInspectGraphCodeCommandButton = showExecuteGraphRemoteButton;
-            var showContextTree = showGenerateSourceCodeCodeButton;
+            var showContextTree = isNotDefaultLinkName;
             var hasDeprecatedProtocolCaptureNode = linkContext.Select(c => c?.HasDeprecatedProtocolCaptureNode is true);
             documentTitleBinding = CreateOneWayBinding(name, nameof(DocumentTitle));
             filePathBinding = CreateOneWayBinding(filePath, nameof(FilePath));
@@ -108,13 +108,13 @@ namespace MiveLia.Viper.ViewModels.Documents
                                .Items;
             showStartButtonBinding = CreateOneWayBinding(showStartButton, nameof(ShowStartButton));
             showExecuteGraphRemoteButtonBinding = CreateOneWayBinding(showExecuteGraphRemoteButton, nameof(ShowExecuteGraphRemoteButton));
-            showGenerateSourceCodeCodeButtonBinding = CreateOneWayBinding(showGenerateSourceCodeCodeButton1, nameof(ShowGenerateSourceCodeCodeButton));
+            showGenerateSourceCodeCodeButtonBinding = CreateOneWayBinding(showGenerateSourceCodeCodeButton, nameof(ShowGenerateSourceCodeCodeButton));
             showInspectGraphCodeCommandButtonBinding = CreateOneWayBinding(showInspectGraphCodeCommandButton, nameof(ShowInspectGraphCodeCommandButton));
             showContextTreeBinding = CreateOneWayBinding(showContextTree, nameof(ShowContextTree));
             canSelectContextBinding = CreateOneWayBinding(canSelectContext, nameof(CanSelectContext));
             ExecuteGraphCommand = BindCommand(() => dispatch(new Message.ExecuteGraph()), canDebugExecute);
-            ExecuteGraphRemoteCommand = BindCommand(() => dispatch(new Message.ExecuteGraphRemote()), showExecuteGraphRemoteButton1);
-            GenerateSourceCodeCommand = BindCommand(() => dispatch(new Message.GenerateSourceCode()), showGenerateSourceCodeCodeButton1);
+            ExecuteGraphRemoteCommand = BindCommand(() => dispatch(new Message.ExecuteGraphRemote()), canExecuteGraphRemote);
+            GenerateSourceCodeCommand = BindCommand(() => dispatch(new Message.GenerateSourceCode()), showGenerateSourceCodeCodeButton);
             InspectGraphCodeCommand = BindCommand(() => dispatch(new Message.InspectGraphCode()), showInspectGraphCodeCommandButton);
             PreProcessDataCommand = BindCommand(() => dispatch(new Message.PreProcessData()), canAccessLink);
 
