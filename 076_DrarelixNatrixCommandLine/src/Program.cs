@@ -144,10 +144,10 @@ public class Program
 		Program program = new Program();
 		// A non-null result means argument handling already decided the exit code, so nothing is
 		// loaded.
-		int? num = program.ParseArgs();
-		if (num.HasValue)
+		int? exitCode = program.ParseArgs();
+		if (exitCode.HasValue)
 		{
-			return num.GetValueOrDefault();
+			return exitCode.GetValueOrDefault();
 		}
 		try
 		{
@@ -177,30 +177,30 @@ public class Program
 				Console.WriteLine(string.Join('\n', ex.Call.GetConstraintsSummary((FunctionImplementation x) => x.Language == Language.C, (ConstraintResult x) => true)).Trim());
 			}
 		}
-		catch (FileParseException ex2)
+		catch (FileParseException ex)
 		{
-			Console.WriteLine($"### Error:  in file {ex2.File} at line {ex2.Line}:");
-			Console.WriteLine(ex2.LineContent ?? "");
+			Console.WriteLine($"### Error:  in file {ex.File} at line {ex.Line}:");
+			Console.WriteLine(ex.LineContent ?? "");
 			// Column is treated as 1-based. The caret is padded by Column - 1 spaces so it sits
 			// under the failing character.
-			if (ex2.Column >= 1)
+			if (ex.Column >= 1)
 			{
-				Console.WriteLine(new string(' ', ex2.Column - 1) + "^--- " + ex2.Message);
+				Console.WriteLine(new string(' ', ex.Column - 1) + "^--- " + ex.Message);
 			}
 			else
 			{
-				Console.WriteLine(ex2.Message);
+				Console.WriteLine(ex.Message);
 			}
 			return 1;
 		}
-		catch (DrarelixException ex3)
+		catch (DrarelixException ex)
 		{
-			Console.WriteLine("### Error:\n" + ex3.Message);
+			Console.WriteLine("### Error:\n" + ex.Message);
 			return 1;
 		}
-		catch (Exception ex4)
+		catch (Exception ex)
 		{
-			Console.WriteLine("### Error:  " + ex4.Message);
+			Console.WriteLine("### Error:  " + ex.Message);
 			return 1;
 		}
 		return 0;
@@ -289,13 +289,13 @@ public class Program
 				// A value that itself contains '=' splits into more than two parts and is
 				// rejected. A duplicate key makes Dictionary.Add throw, and that exception is not
 				// caught here.
-				string[] array = item.Split('=');
-				if (array.Length != 2 || string.IsNullOrWhiteSpace(array[0]))
+				string[] parts = item.Split('=');
+				if (parts.Length != 2 || string.IsNullOrWhiteSpace(parts[0]))
 				{
 					Console.WriteLine("Invalid syntax. Use --set key1=value1 key2=value2 ...");
 					return 1;
 				}
-				config.Add(array[0].Trim(), array[1].Trim());
+				config.Add(parts[0].Trim(), parts[1].Trim());
 			}
 		}
 		// Statistics collection instruments a float build, so it is refused together with bounds
@@ -357,25 +357,25 @@ public class Program
 		}
 		if (HasOption(WriteConsole.Api))
 		{
-			IArrayBuffer pipe = factory.GetPipe("data", input: true);
-			IArrayBuffer pipe2 = factory.GetPipe("data", input: false);
-			string str2;
+			IArrayBuffer inputPipe = factory.GetPipe("data", input: true);
+			IArrayBuffer outputPipe = factory.GetPipe("data", input: false);
+			string apiName;
 			// The same function taking input and returning output means the direct call API.
 			// Separate functions mean the queue API.
 			if (cObj.InputFunction == cObj.OutputFunction)
 			{
-				str2 = "C Function API";
+				apiName = "C Function API";
 			}
 			else
 			{
-				str2 = "C Queue API";
+				apiName = "C Queue API";
 			}
 			// Timestamp tracking is detected from a "time_in" parameter on the input function, not
 			// from the --timestamp-api flag.
-			str2 = ((!((Function)cObj.InputFunction).HasParameter("time_in")) ? (str2 + " without timestamps tracking") : (str2 + " with timestamps tracking"));
-			Console.WriteLine(str2);
-			Console.WriteLine($" Input shape          {pipe.Shape} {pipe.Type.GetShortName()}");
-			Console.WriteLine($" Output shape         {pipe2.Shape} {pipe2.Type.GetShortName()}");
+			apiName = ((!((Function)cObj.InputFunction).HasParameter("time_in")) ? (apiName + " without timestamps tracking") : (apiName + " with timestamps tracking"));
+			Console.WriteLine(apiName);
+			Console.WriteLine($" Input shape          {inputPipe.Shape} {inputPipe.Type.GetShortName()}");
+			Console.WriteLine($" Output shape         {outputPipe.Shape} {outputPipe.Type.GetShortName()}");
 			Console.WriteLine();
 		}
 		if (HasOption(WriteConsole.Meta))
@@ -395,12 +395,12 @@ public class Program
 		}
 		if (HasOption(WriteConsole.Layers))
 		{
-			var array = cObj.Functions.SelectMany((DynamicFunction x) => x.Meta.Layers.Select((MetaLayerDescription y) => new { y, x })).ToArray();
+			var layers = cObj.Functions.SelectMany((DynamicFunction x) => x.Meta.Layers.Select((MetaLayerDescription y) => new { y, x })).ToArray();
 			Console.WriteLine($"{"Layer",-35} {"Shape",-15} {"Type",-10} Function");
-			var array2 = array;
-			foreach (var anon in array2)
+			var layerArray = layers;
+			foreach (var layer in layerArray)
 			{
-				Console.WriteLine($" {anon.y.Unit.DisplayName,-35} {anon.y.Output.Shape,-15} {anon.y.Output.Type.GetCType(),-10} {anon.x.Name}");
+				Console.WriteLine($" {layer.y.Unit.DisplayName,-35} {layer.y.Output.Shape,-15} {layer.y.Output.Type.GetCType(),-10} {layer.x.Name}");
 			}
 			Console.WriteLine();
 		}
@@ -409,11 +409,11 @@ public class Program
 			Console.WriteLine($"Memory    {"Size",-25} Efficiency");
 			// The Stack segment is excluded before the switch, so the switch's default throws only
 			// for any other unexpected segment.
-			KeyValuePair<MemorySegment, MemorySegmentInfo>[] array3 = cObj.MemorySegments.Where((KeyValuePair<MemorySegment, MemorySegmentInfo> x) => x.Key != MemorySegment.Stack).ToArray();
-			for (int i = 0; i < array3.Length; i++)
+			KeyValuePair<MemorySegment, MemorySegmentInfo>[] segments = cObj.MemorySegments.Where((KeyValuePair<MemorySegment, MemorySegmentInfo> x) => x.Key != MemorySegment.Stack).ToArray();
+			for (int i = 0; i < segments.Length; i++)
 			{
-				KeyValuePair<MemorySegment, MemorySegmentInfo> keyValuePair = array3[i];
-				switch (keyValuePair.Key)
+				KeyValuePair<MemorySegment, MemorySegmentInfo> segment = segments[i];
+				switch (segment.Key)
 				{
 				default:
 					throw new ArgumentOutOfRangeException();
@@ -421,14 +421,14 @@ public class Program
 				{
 					// P0 formats the efficiency fraction as a whole percent. For example, 0.875
 					// prints as "88 %", with spacing depending on culture.
-					Console.WriteLine($" Buffers   {$"{keyValuePair.Value.Size} bytes (RAM)",-25} {keyValuePair.Value.Efficiency:P0}");
+					Console.WriteLine($" Buffers   {$"{segment.Value.Size} bytes (RAM)",-25} {segment.Value.Efficiency:P0}");
 					break;
 				}
 				case MemorySegment.Static:
-					Console.WriteLine($" State     {$"{keyValuePair.Value.Size} bytes (RAM)",-25} {keyValuePair.Value.Efficiency:P0}");
+					Console.WriteLine($" State     {$"{segment.Value.Size} bytes (RAM)",-25} {segment.Value.Efficiency:P0}");
 					break;
 				case MemorySegment.ReadOnly:
-					Console.WriteLine($" Readonly  {$"{keyValuePair.Value.Size} bytes (Flash)",-25} {keyValuePair.Value.Efficiency:P0}");
+					Console.WriteLine($" Readonly  {$"{segment.Value.Size} bytes (Flash)",-25} {segment.Value.Efficiency:P0}");
 					break;
 				}
 			}
@@ -495,13 +495,13 @@ public class Program
 			{
 				Console.WriteLine("Saving C source " + Path.GetFileName(cOutputFile));
 			}
-			string text = Path.GetFileNameWithoutExtension(cOutputFile);
+			string cName = Path.GetFileNameWithoutExtension(cOutputFile);
 			// The project-name macros are reset before each output, so each file gets its own base
 			// name. For example, model.c gets "model".
-			macroDictionary.SetProjectNameMacros(text);
-			macroDictionary.CreateResource(text, delegate(TextWriter x)
+			macroDictionary.SetProjectNameMacros(cName);
+			macroDictionary.CreateResource(cName, delegate(TextWriter x)
 			{
-				cObj.WriteCFile(x, text, cOptions);
+				cObj.WriteCFile(x, cName, cOptions);
 			}).Save(cOutputFile);
 		}
 		if (!string.IsNullOrWhiteSpace(hOutputFile))
@@ -510,11 +510,11 @@ public class Program
 			{
 				Console.WriteLine("Saving C header " + Path.GetFileName(hOutputFile));
 			}
-			string text2 = Path.GetFileNameWithoutExtension(hOutputFile);
-			macroDictionary.SetProjectNameMacros(text2);
-			macroDictionary.CreateResource(text2, delegate(TextWriter x)
+			string hName = Path.GetFileNameWithoutExtension(hOutputFile);
+			macroDictionary.SetProjectNameMacros(hName);
+			macroDictionary.CreateResource(hName, delegate(TextWriter x)
 			{
-				cObj.WriteHFile(x, text2, cOptions);
+				cObj.WriteHFile(x, hName, cOptions);
 			}).Save(hOutputFile);
 		}
 		if (!string.IsNullOrWhiteSpace(pyBindingsOutputFile))
@@ -523,12 +523,12 @@ public class Program
 			{
 				Console.WriteLine("Saving Python bindings " + Path.GetFileName(pyBindingsOutputFile));
 			}
-			string path = Path.GetFileNameWithoutExtension(pyBindingsOutputFile);
-			macroDictionary.SetProjectNameMacros(path);
+			string pyName = Path.GetFileNameWithoutExtension(pyBindingsOutputFile);
+			macroDictionary.SetProjectNameMacros(pyName);
 			// The bindings template follows the API shape: function, queue with timestamps, or
 			// queue without timestamps. This is the same test PrintInfo uses.
-			string item = ((cObj.InputFunction == cObj.OutputFunction) ? "/Common/PyBindings/python_function.py:function" : (((Function)cObj.InputFunction).HasParameter("time_in") ? "/Common/PyBindings/python_queue.py:queue" : "/Common/PyBindings/python_queue_notime.py:queue_notime"));
-			macroDictionary.GetCodeResource(lib.Fragments, path + ".py", item).Save(pyBindingsOutputFile);
+			string fragmentKey = ((cObj.InputFunction == cObj.OutputFunction) ? "/Common/PyBindings/python_function.py:function" : (((Function)cObj.InputFunction).HasParameter("time_in") ? "/Common/PyBindings/python_queue.py:queue" : "/Common/PyBindings/python_queue_notime.py:queue_notime"));
+			macroDictionary.GetCodeResource(lib.Fragments, pyName + ".py", fragmentKey).Save(pyBindingsOutputFile);
 		}
 	}
 
@@ -554,14 +554,14 @@ public class Program
 			xmlTextWriter.Formatting = Formatting.Indented;
 			tensorFlowFile.ImModelConfig.WriteContentTo(xmlTextWriter);
 		}
-		bool flag = false;
+		bool preprocessorBuilt = false;
 		if (includeEmbeddedPreprocessor && tensorFlowFile.ImModelConfig != null)
 		{
 			NetworkModel networkModel = new NetworkModel(null);
 			networkModel.ParseProjectXml((XmlElement)tensorFlowFile.ImModelConfig.SelectSingleNode("MiveLia/Model"));
 			factory.ModelId = networkModel.Id;
 			networkModel.CustomPreprocessor.Build(factory);
-			flag = true;
+			preprocessorBuilt = true;
 			foreach (KeyValuePair<string, object> metaDatum in tensorFlowFile.MetaData)
 			{
 				factory.OutputScope.Meta.Objects.Add(metaDatum.Key, metaDatum.Value);
@@ -571,7 +571,7 @@ public class Program
 		}
 		// Without the preprocessor, the network input pipe "data" is created straight from the
 		// file's input shape and type.
-		if (!flag)
+		if (!preprocessorBuilt)
 		{
 			factory.CreatePipe(tensorFlowFile.InputShape, tensorFlowFile.InputType, "data");
 		}
@@ -581,12 +581,12 @@ public class Program
 		}
 		if (hybrid)
 		{
-			IArrayBuffer obj = (IArrayBuffer)factory.OutputScope.Variables["data"];
+			IArrayBuffer dataBuffer = (IArrayBuffer)factory.OutputScope.Variables["data"];
 			// Peeks the id the Quantize output will get and moves the loaded bounds from the
 			// "data" buffer to it. Then the quantized tensor uses the preprocessor output's
 			// bounds.
-			int num = factory.IdFactory.PeekId();
-			qparams.Move(obj.Id, num);
+			int quantizeId = factory.IdFactory.PeekId();
+			qparams.Move(dataBuffer.Id, quantizeId);
 			factory.OutputScope.CallFunctionUnit(addMeta: false, "Core.Base.Quantize");
 		}
 		else
@@ -595,15 +595,15 @@ public class Program
 			// files in both modes.
 			factory.IdFactory.NextId();
 		}
-		TensorFlowLayer[] array = tensorFlowFile.ParseLayers(factory.Resources.UnitLibrary);
-		for (int i = 0; i < array.Length; i++)
+		TensorFlowLayer[] tensorFlowLayers = tensorFlowFile.ParseLayers(factory.Resources.UnitLibrary);
+		for (int i = 0; i < tensorFlowLayers.Length; i++)
 		{
 			// Stops after the first N layers. For example, with N = 3, layers 0 to 2 are built.
 			if (buildOnlyTopNLayers >= 0 && i >= buildOnlyTopNLayers)
 			{
 				break;
 			}
-			TensorFlowLayer tensorFlowLayer = array[i];
+			TensorFlowLayer tensorFlowLayer = tensorFlowLayers[i];
 			DynamicFunction outputScope = factory.OutputScope;
 			IArrayBuffer arrayBuffer = outputScope.CallFunction(tensorFlowLayer.Unit.Function, tensorFlowLayer.Unit.Parameters, tensorFlowLayer.Unit.Contracts, tensorFlowLayer.Arguments);
 			outputScope.Meta.AddLayer(tensorFlowLayer.Unit, arrayBuffer, tensorFlowLayer.Arguments);
@@ -614,7 +614,7 @@ public class Program
 				throw new DrarelixException("Quantization for layer " + tensorFlowLayer.Unit.DisplayName + " is not implemented. You can add unit implementations with --include-lib option.");
 			}
 		}
-		bool flag2 = false;
+		bool softmaxReplaced = false;
 		// Only the last call's activation is checked. A trailing softmax is changed to linear so
 		// the layer stays linear, including in quantized form.
 		if (factory.OutputScope.Body.Last() is FunctionCall functionCall)
@@ -623,7 +623,7 @@ public class Program
 			if (argument != null && argument.Value is StringConstant { StringValue: "softmax" })
 			{
 				argument.Value = new StringConstant("linear");
-				flag2 = true;
+				softmaxReplaced = true;
 			}
 		}
 		if (hybrid)
@@ -632,12 +632,12 @@ public class Program
 		}
 		// The softmax is added back as a separate float step after Dequantize. With --no-softmax
 		// it is dropped, and the output stays as logits.
-		if (!skipSoftMax && flag2)
+		if (!skipSoftMax && softmaxReplaced)
 		{
 			CSharpBinding.Activation(factory.OutputScope, "softmax", null, false);
-			if (factory.OutputScope.Body.Last() is FunctionCall functionCall2)
+			if (factory.OutputScope.Body.Last() is FunctionCall softmaxCall)
 			{
-				functionCall2.CallAttributes |= FunctionCallAttributes.NoQuantization;
+				softmaxCall.CallAttributes |= FunctionCallAttributes.NoQuantization;
 			}
 		}
 	}
@@ -665,15 +665,15 @@ public class Program
 			{
 				Console.WriteLine("Scanning directory for imunit files " + includeDir);
 			}
-			LibraryUnit[] array = lib.LoadDirectory(includeDir, allowUnitReplace: true);
+			LibraryUnit[] loadedUnits = lib.LoadDirectory(includeDir, allowUnitReplace: true);
 			// Unit loads are listed only when IO or Library output was requested. The loading
 			// itself always happens.
 			if (!HasOption(WriteConsole.IO) && !HasOption(WriteConsole.Library))
 			{
 				continue;
 			}
-			LibraryUnit[] array2 = array;
-			foreach (LibraryUnit libraryUnit in array2)
+			LibraryUnit[] unitArray = loadedUnits;
+			foreach (LibraryUnit libraryUnit in unitArray)
 			{
 				Console.WriteLine("Loaded additional unit '" + libraryUnit.DisplayName + "' from " + libraryUnit.SourcePath);
 			}
@@ -685,15 +685,15 @@ public class Program
 		Console.WriteLine("Available Layers");
 		// Only units with a DisplayPath are listed, sorted by path, then TensorFlow name, then
 		// display name.
-		LibraryUnit[] array3 = (from x in lib.UnitLibrary.Values.OfType<LibraryUnit>()
+		LibraryUnit[] listedUnits = (from x in lib.UnitLibrary.Values.OfType<LibraryUnit>()
 			where x.DisplayPath != null
 			orderby x.DisplayPath, x.JsonName, x.DisplayName
 			select x).ToArray();
-		foreach (LibraryUnit libraryUnit2 in array3)
+		foreach (LibraryUnit listedUnit in listedUnits)
 		{
-			string text = libraryUnit2.DisplayPath.Trim('/');
-			string text2 = (string.IsNullOrWhiteSpace(libraryUnit2.JsonName) ? string.Empty : ("(TensorFlow: " + libraryUnit2.JsonName + ")"));
-			Console.WriteLine($"  ({text}) {libraryUnit2.DisplayName} {text2}");
+			string displayPath = listedUnit.DisplayPath.Trim('/');
+			string tensorFlowName = (string.IsNullOrWhiteSpace(listedUnit.JsonName) ? string.Empty : ("(TensorFlow: " + listedUnit.JsonName + ")"));
+			Console.WriteLine($"  ({displayPath}) {listedUnit.DisplayName} {tensorFlowName}");
 		}
 		Console.WriteLine();
 	}
