@@ -372,7 +372,7 @@ public class Program
 			}
 			// Timestamp tracking is detected from a "time_in" parameter on the input function, not
 			// from the --timestamp-api flag.
-			apiName = ((!((Function)cObj.InputFunction).HasParameter("time_in")) ? (apiName + " without timestamps tracking") : (apiName + " with timestamps tracking"));
+			apiName = ((!cObj.InputFunction.HasParameter("time_in")) ? (apiName + " without timestamps tracking") : (apiName + " with timestamps tracking"));
 			Console.WriteLine(apiName);
 			Console.WriteLine($" Input shape          {inputPipe.Shape} {inputPipe.Type.GetShortName()}");
 			Console.WriteLine($" Output shape         {outputPipe.Shape} {outputPipe.Type.GetShortName()}");
@@ -397,8 +397,7 @@ public class Program
 		{
 			var layers = cObj.Functions.SelectMany((DynamicFunction x) => x.Meta.Layers.Select((MetaLayerDescription y) => new { y, x })).ToArray();
 			Console.WriteLine($"{"Layer",-35} {"Shape",-15} {"Type",-10} Function");
-			var layerArray = layers;
-			foreach (var layer in layerArray)
+			foreach (var layer in layers)
 			{
 				Console.WriteLine($" {layer.y.Unit.DisplayName,-35} {layer.y.Output.Shape,-15} {layer.y.Output.Type.GetCType(),-10} {layer.x.Name}");
 			}
@@ -438,8 +437,7 @@ public class Program
 		{
 			return;
 		}
-		List<CompileMessage> log = cObj.Log;
-		foreach (CompileMessage compileMessage in log)
+		foreach (CompileMessage compileMessage in cObj.Log)
 		{
 			Console.WriteLine($"[{compileMessage.Severity}] {compileMessage.Text}");
 		}
@@ -527,7 +525,7 @@ public class Program
 			macroDictionary.SetProjectNameMacros(pyName);
 			// The bindings template follows the API shape: function, queue with timestamps, or
 			// queue without timestamps. This is the same test PrintInfo uses.
-			string fragmentKey = ((cObj.InputFunction == cObj.OutputFunction) ? "/Common/PyBindings/python_function.py:function" : (((Function)cObj.InputFunction).HasParameter("time_in") ? "/Common/PyBindings/python_queue.py:queue" : "/Common/PyBindings/python_queue_notime.py:queue_notime"));
+			string fragmentKey = ((cObj.InputFunction == cObj.OutputFunction) ? "/Common/PyBindings/python_function.py:function" : (cObj.InputFunction.HasParameter("time_in") ? "/Common/PyBindings/python_queue.py:queue" : "/Common/PyBindings/python_queue_notime.py:queue_notime"));
 			macroDictionary.GetCodeResource(lib.Fragments, pyName + ".py", fragmentKey).Save(pyBindingsOutputFile);
 		}
 	}
@@ -672,8 +670,7 @@ public class Program
 			{
 				continue;
 			}
-			LibraryUnit[] unitArray = loadedUnits;
-			foreach (LibraryUnit libraryUnit in unitArray)
+			foreach (LibraryUnit libraryUnit in loadedUnits)
 			{
 				Console.WriteLine("Loaded additional unit '" + libraryUnit.DisplayName + "' from " + libraryUnit.SourcePath);
 			}
