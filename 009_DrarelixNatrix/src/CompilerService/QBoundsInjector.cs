@@ -70,7 +70,7 @@ public class QBoundsInjector : StatementTraverser
         _parser.Resolve(_bounds.Parameters, null, false);
 
         var call = new FunctionCall(_bounds.Function, _parser);
-        call.BindArgumnets(_parser.Values);
+        call.BindArguments(_parser.Values);
 
         var impl = ((ExternalFunction)_bounds.Function).Implementations.Single(x => x.Language == Language.C);
         ((IDictionary<FunctionCall, FunctionImplementation>)_obj.Calls).Add(call, impl);

@@ -189,7 +189,7 @@ public class QErrorCheckInjector
         var shcall = new FunctionCall(call.Function, parser);
         // Marked NoQuantization so traversal skips the shadow call.
         shcall.CallAttributes |= FunctionCallAttributes.NoQuantization;
-        shcall.BindArgumnets(parser.Values);
+        shcall.BindArguments(parser.Values);
         return shcall;
     }
 
@@ -204,7 +204,7 @@ public class QErrorCheckInjector
         parser.Resolve(_check.Parameters, new Variables(), false);
         var callcheck = new FunctionCall(_check.Function, parser);
         callcheck.CallAttributes |= FunctionCallAttributes.NoQuantization;
-        callcheck.BindArgumnets(parser.Values);
+        callcheck.BindArguments(parser.Values);
         return callcheck;
     }
 

@@ -137,12 +137,12 @@ namespace Drarelix.Natrix.Factory
             parser.CheckContracts(unit.Contracts);
 
             var init = new FunctionCall(unit.Init, parser);
-            init.BindArgumnets(parser.Values);
+            init.BindArguments(parser.Values);
 
             scope.InitScope.Body.Add(init);
 
             var enqueue = new FunctionCall(unit.Enqueue, parser);
-            enqueue.BindArgumnets(parser.Values);
+            enqueue.BindArguments(parser.Values);
 
             scope.OutputScope.Body.Add(enqueue);
 
@@ -151,7 +151,7 @@ namespace Drarelix.Natrix.Factory
             scope.AdvanceScope();
 
             var dequeue = new FunctionCall(unit.Dequeue, parser);
-            dequeue.BindArgumnets(parser.Values);
+            dequeue.BindArguments(parser.Values);
 
             scope.OutputScope.Body.Add(dequeue);
 

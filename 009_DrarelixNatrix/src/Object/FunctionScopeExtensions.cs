@@ -176,7 +176,7 @@ namespace Drarelix.Natrix.Object
             }
 
             var call = new FunctionCall(function, parser);
-            call.BindArgumnets(parser.Values);
+            call.BindArguments(parser.Values);
 
             scope.Body.Add(call);
             return output;

@@ -66,7 +66,7 @@ namespace Drarelix.Natrix.Object.Statements
         /// expression built from null. Arguments already bound are kept, so calling this twice
         /// duplicates them.
         /// </summary>
-        public void BindArgumnets(IReadOnlyDictionary<string, object> values)
+        public void BindArguments(IReadOnlyDictionary<string, object> values)
         {
             foreach (var param in this.Function.Parameters)
             {
