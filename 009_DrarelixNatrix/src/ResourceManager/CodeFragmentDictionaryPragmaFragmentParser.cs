@@ -16,8 +16,8 @@ namespace Drarelix.Natrix.ResourceManager
         {
             // Dependencies and tests declared outside any fragment apply to every fragment that
             // begins after them in the same file.
-            var independentDDependencies = new HashSet<ICodeResource>();
-            var independentTTDependencies = new HashSet<ICodeResource>();
+            var independentDependencies = new HashSet<ICodeResource>();
+            var independentTests = new HashSet<ICodeResource>();
             var includeMode = false;
             CodeFragment fragment = null;
             var newFragments = new HashSet<CodeFragment>();
@@ -63,11 +63,11 @@ namespace Drarelix.Natrix.ResourceManager
                             // The fragment is registered at once, so a key repeated later in the
                             // same file is also rejected.
                             fragments.Add(arg, fragment);
-                            foreach (var x in independentDDependencies)
+                            foreach (var x in independentDependencies)
                             {
                                 fragment.Dependencies.Add(x);
                             }
-                            foreach (var x in independentTTDependencies)
+                            foreach (var x in independentTests)
                             {
                                 fragment.Tests.Add(x);
                             }
@@ -89,7 +89,7 @@ namespace Drarelix.Natrix.ResourceManager
                             var unresolvedDependency = new UnresolvedReference(arg);
                             if (fragment == null)
                             {
-                                independentDDependencies.Add(unresolvedDependency);
+                                independentDependencies.Add(unresolvedDependency);
                             }
                             else
                             {
@@ -118,7 +118,7 @@ namespace Drarelix.Natrix.ResourceManager
                             var unresolvedTest = new UnresolvedReference(arg);
                             if (fragment == null)
                             {
-                                independentTTDependencies.Add(unresolvedTest);
+                                independentTests.Add(unresolvedTest);
                             }
                             else
                             {
@@ -140,7 +140,7 @@ namespace Drarelix.Natrix.ResourceManager
                         {
                             if (fragment == null)
                             {
-                                independentDDependencies.Add(resource);
+                                independentDependencies.Add(resource);
                             }
                             else
                             {
