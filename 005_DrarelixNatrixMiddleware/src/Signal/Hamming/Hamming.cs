@@ -39,8 +39,8 @@ public static class Hamming
         {
             // The fraction runs from 0 to exactly 1 when sym, and stops one step short of 1
             // otherwise.
-            var QuarterIndex = sym ? i / (double)(data.Length - 1) : i / (double)data.Length;
-            data[i] = (float)(a0 - a1 * System.Math.Cos(2 * System.Math.PI * QuarterIndex));
+            var fraction = sym ? i / (double)(data.Length - 1) : i / (double)data.Length;
+            data[i] = (float)(a0 - a1 * System.Math.Cos(2 * System.Math.PI * fraction));
         }
 
         return data;

@@ -97,47 +97,47 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
                 (expectedFileCsvHasTimestamps, expectedFileCsvHasDuration) = GetHasDurationAndHasTimeStamps(ExpectedFileAbsolutePath);
             }
 
-            var out1 = "";
+            var commandLine = "";
             if(MaxRelativeError != null)
             {
-                out1 += " --test-relerr " + MaxRelativeError.Value.ToString(CultureInfo.InvariantCulture);
+                commandLine += " --test-relerr " + MaxRelativeError.Value.ToString(CultureInfo.InvariantCulture);
             }
             if(MaxAbsError != null)
             {
-                out1 += " --test-abserr " + MaxAbsError.Value.ToString(CultureInfo.InvariantCulture);
+                commandLine += " --test-abserr " + MaxAbsError.Value.ToString(CultureInfo.InvariantCulture);
             }
             if(MaxArgmaxError != null)
             {
-                out1 += " --test-argmax " + MaxArgmaxError.Value.ToString(CultureInfo.InvariantCulture);
+                commandLine += " --test-argmax " + MaxArgmaxError.Value.ToString(CultureInfo.InvariantCulture);
             }
             if(MaxMeanError != null)
             {
-                out1 += " --test-meanerr " + MaxMeanError.Value.ToString(CultureInfo.InvariantCulture);
+                commandLine += " --test-meanerr " + MaxMeanError.Value.ToString(CultureInfo.InvariantCulture);
             }
             if(MaxTimestampError != null)
             {
-                out1 += " --test-timestamp " + MaxTimestampError.Value.ToString(CultureInfo.InvariantCulture);
+                commandLine += " --test-timestamp " + MaxTimestampError.Value.ToString(CultureInfo.InvariantCulture);
             }
 
             // An unknown enum value throws, so a new format must be added to both switches.
             switch (InputFileFormat)
             {
                 case TestFileFormat.BrirotraDataFile:
-                    out1 += " --input-format csv";
+                    commandLine += " --input-format csv";
                     if(!inputFileCsvHasTimestamps)
                     {
-                        out1 += " --input-no-timestamp";
+                        commandLine += " --input-no-timestamp";
                     }
                     if(inputFileCsvHasDuration)
                     {
-                        out1 += " --input-has-duration";
+                        commandLine += " --input-has-duration";
                     }
                     break;
                 case TestFileFormat.WaveFile:
-                    out1 += " --input-format wav";
+                    commandLine += " --input-format wav";
                     break;
                 case TestFileFormat.CsvFile:
-                    out1 += " --input-format csv";
+                    commandLine += " --input-format csv";
                     break;
                 case TestFileFormat.Auto:
                     // do nothing
@@ -152,36 +152,36 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
             {
                 if(!InputFileCsvHasHeader)
                 {
-                    out1 += " --input-no-header";
+                    commandLine += " --input-no-header";
                 }
                 if(!inputFileCsvHasTimestamps)
                 {
-                    out1 += " --input-no-timestamp";
+                    commandLine += " --input-no-timestamp";
                 }
                 if(inputFileCsvHasDuration)
                 {
-                    out1 += " --input-has-duration";
+                    commandLine += " --input-has-duration";
                 }
             }
 
             switch (ExpectedFileFormat)
             {
                 case TestFileFormat.BrirotraDataFile:
-                    out1 += " --expected-format csv";
+                    commandLine += " --expected-format csv";
                     if(!expectedFileCsvHasTimestamps)
                     {
-                        out1 += " --expected-no-timestamp";
+                        commandLine += " --expected-no-timestamp";
                     }
                     if(expectedFileCsvHasDuration)
                     {
-                        out1 += " --expected-has-duration";
+                        commandLine += " --expected-has-duration";
                     }
                     break;
                 case TestFileFormat.WaveFile:
-                    out1 += " --expected-format wav";
+                    commandLine += " --expected-format wav";
                     break;
                 case TestFileFormat.CsvFile:
-                    out1 += " --expected-format csv";
+                    commandLine += " --expected-format csv";
                     break;
                 case TestFileFormat.Auto:
                     // do nothing
@@ -194,19 +194,19 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
             {
                 if(!ExpectedFileCsvHasHeader)
                 {
-                    out1 += " --expected-no-header";
+                    commandLine += " --expected-no-header";
                 }
                 if(!expectedFileCsvHasTimestamps)
                 {
-                    out1 += " --expected-no-timestamp";
+                    commandLine += " --expected-no-timestamp";
                 }
                 if(expectedFileCsvHasDuration)
                 {
-                    out1 += " --expected-has-duration";
+                    commandLine += " --expected-has-duration";
                 }
             }
 
-            return out1;
+            return commandLine;
         }
 
         /// <summary>

@@ -38,8 +38,8 @@ namespace Drarelix.Natrix.Middleware.Templates.Quantization
             bool batchIndividualTest = false)
         {
             var macro = new MacroDictionary();
-            COptions C95options = new();
-            macro.SetCMacros(C95options);
+            COptions cOptions = new();
+            macro.SetCMacros(cOptions);
 
             // Fragment names under /Templates/Quantization/Makefile, joined in this order; "base"
             // always comes first.
