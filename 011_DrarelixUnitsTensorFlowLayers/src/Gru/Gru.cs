@@ -63,7 +63,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Gru
             var type = input.Type;
             var n2 = input.Shape.FlatDimension;
             var kernelshape = new Shape { n1, n2 };
-            var recurentkernelshape = new Shape { n1, n1 };
+            var recurrentKernelShape = new Shape { n1, n1 };
             var biasshape = new Shape { Dimension.Identity, n1 };
             var vectorshape = new Shape { Dimension.Identity, n1 };
 
@@ -117,7 +117,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Gru
                 Hh = cell.Add(lib, Hh, bh);
             }
 
-            var Uz = recurrentKernelSplit[0].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentkernelshape, type, "uz");
+            var Uz = recurrentKernelSplit[0].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type, "uz");
             var Uz2 = cell.DotT(lib, Uz, h1);
 
             if (bias != null)
@@ -126,7 +126,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Gru
                 Uz2 = cell.Add(lib, Uz2, br);
             }
 
-            var Ur = recurrentKernelSplit[1].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentkernelshape, type, "ur");
+            var Ur = recurrentKernelSplit[1].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type, "ur");
             var Ur2 = cell.DotT(lib, Ur, h1);
 
             if (bias != null)
@@ -135,7 +135,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Gru
                 Ur2 = cell.Add(lib, Ur2, cr);
             }
 
-            var Uh = recurrentKernelSplit[2].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentkernelshape, type, "uh");
+            var Uh = recurrentKernelSplit[2].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type, "uh");
             var Uh2 = cell.DotT(lib, Uh, h1);
 
             if (bias != null)

@@ -58,7 +58,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
             var type = input.Type;
             var n2 = input.Shape.FlatDimension;
             var shapekernel = new Shape { n1, n2 };
-            var recurentshapekernel = new Shape { n1, n1 };
+            var recurrentKernelShape = new Shape { n1, n1 };
             var biasshape = new Shape { Dimension.Identity, n1 };
             var vectorshape = new Shape { Dimension.Identity, n1 };
 
@@ -91,7 +91,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
             // Activation kernel
 
             var Wi = kernelSplit[0].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(shapekernel, type);
-            var Ui = recurrentKernelSplit[0].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentshapekernel, type);
+            var Ui = recurrentKernelSplit[0].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type);
 
             // Every gate reads the old h1. The gates must therefore be built before h1 is
             // overwritten at the end.
@@ -109,7 +109,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
             // Forget kernel
 
             var Wf = kernelSplit[1].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(shapekernel, type);
-            var Uf = recurrentKernelSplit[1].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentshapekernel, type);
+            var Uf = recurrentKernelSplit[1].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type);
 
             var Ff = cell.Add(lib, cell.DotT(lib, Wf, input), cell.DotT(lib, Uf, h1));
             if (bias != null)
@@ -123,7 +123,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
             // Activation vector
 
             var Wc = kernelSplit[2].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(shapekernel, type);
-            var Uc = recurrentKernelSplit[2].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentshapekernel, type);
+            var Uc = recurrentKernelSplit[2].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type);
 
             var Cc = cell.Add(lib, cell.DotT(lib, Wc, input), cell.DotT(lib, Uc, h1));
             if (bias != null)
@@ -136,7 +136,7 @@ namespace Drarelix.Units.TensorFlow.Layers.Lstm
             // Output kernel
 
             var Wo = kernelSplit[3].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(shapekernel, type);
-            var Uo = recurrentKernelSplit[3].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurentshapekernel, type);
+            var Uo = recurrentKernelSplit[3].Transpose(new[] { 0, 1 }).ToReadonlyBuffer(recurrentKernelShape, type);
 
             var Oo = cell.Add(lib, cell.DotT(lib, Wo, input), cell.DotT(lib, Uo, h1));
             if (bias != null)
