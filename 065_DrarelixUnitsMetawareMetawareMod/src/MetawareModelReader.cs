@@ -148,8 +148,7 @@ public class MetawareModelReader
         var options = new JsonSerializerOptions();
         // A report whose whole content is the JSON literal null deserializes to null and is
         // rejected here.
-        var result = JsonSerializer.Deserialize<QuantizationReport>(info, options) ?? throw new ArgumentException();
-        return result;
+        return JsonSerializer.Deserialize<QuantizationReport>(info, options) ?? throw new ArgumentException();
     }
 
     private enum ModelFileType
@@ -176,7 +175,6 @@ public class MetawareModelReader
     {
         var info = File.ReadAllText(filePath);
         var options = new JsonSerializerOptions();
-        var result = JsonSerializer.Deserialize<MemoryRequirements>(info, options) ?? throw new ArgumentException();
-        return result;
+        return JsonSerializer.Deserialize<MemoryRequirements>(info, options) ?? throw new ArgumentException();
     }
 }
