@@ -18,8 +18,7 @@ namespace Drarelix.Natrix.Object
         {
             // Each declared buffer takes a fresh id from the scope's factory; no storage is
             // attached, only shape and type.
-            var buffer = new ArrayBuffer(scope.IdFactory.NextId(), shape, type, MemorySegment.Buffer, null, label);
-            return buffer;
+            return new ArrayBuffer(scope.IdFactory.NextId(), shape, type, MemorySegment.Buffer, null, label);
         }
     }
 }
