@@ -90,11 +90,11 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
             // override the constructor values.
             if (InputFileFormat == TestFileFormat.BrirotraDataFile)
             {
-                (inputFileCsvHasTimestamps, inputFileCsvHasDuration) = GetHasDurationAndHasTimeStamps(InputFileAbsolutePath);
+                (inputFileCsvHasTimestamps, inputFileCsvHasDuration) = GetHasTimestampsAndHasDuration(InputFileAbsolutePath);
             }
             if (ExpectedFileFormat == TestFileFormat.BrirotraDataFile)
             {
-                (expectedFileCsvHasTimestamps, expectedFileCsvHasDuration) = GetHasDurationAndHasTimeStamps(ExpectedFileAbsolutePath);
+                (expectedFileCsvHasTimestamps, expectedFileCsvHasDuration) = GetHasTimestampsAndHasDuration(ExpectedFileAbsolutePath);
             }
 
             var commandLine = "";
@@ -215,7 +215,7 @@ namespace Drarelix.Natrix.Middleware.Templates.Edge
         /// <param name="filePath"></param>
         /// <returns>Both headers are expected, if header doesn't fit hasDuration and hasTimestamps are false</returns>
         /// <exception cref="FormatException">Header is missing in csv data file</exception>
-        private (bool hasTimestamps, bool hasDuration) GetHasDurationAndHasTimeStamps(string filePath)
+        private (bool hasTimestamps, bool hasDuration) GetHasTimestampsAndHasDuration(string filePath)
         {
             using var fileStream = File.OpenRead(filePath);
             using var reader = new Brirotra.Io.Csv.CsvReader(fileStream, true, ',', true);
