@@ -38,7 +38,7 @@ namespace Drarelix.Natrix.CompilerService
             {
                 if (parameter.Assignment != null)
                 {
-                    Allocated.Add((IArrayBuffer)parameter.Assignment.SourceBuffer);
+                    Allocated.Add(parameter.Assignment.SourceBuffer);
                 }
             }
         }
@@ -51,7 +51,7 @@ namespace Drarelix.Natrix.CompilerService
                     foreach (var arg in call.Arguments)
                     {
                         if (arg.Value is IArrayBuffer buffer)
-                            Allocated.Add((IArrayBuffer)buffer.SourceBuffer);
+                            Allocated.Add(buffer.SourceBuffer);
                         else if (arg.Value is ComputedConstant constant)
                         {
                             ComputedConstants.Add(constant);
