@@ -192,11 +192,11 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
         /// With no name, stops every channel; otherwise stops just that sensor. Errors are
         /// swallowed, and the connection closes once no subscription is left.
         /// </summary>
-        public void Unsubscribe(string? senssorStr = null)
+        public void Unsubscribe(string? sensorName = null)
         {
             try
             {
-                if (string.IsNullOrWhiteSpace(senssorStr))
+                if (string.IsNullOrWhiteSpace(sensorName))
                 {
                     _connection.Write("unsubscribe\r\n");
                     foreach (var sensor in _sensors)
@@ -209,10 +209,10 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                 }
                 else
                 {
-                    var id = BoardConfig!.Sensors.FirstOrDefault(x => string.Equals(x.Name, senssorStr, StringComparison.CurrentCultureIgnoreCase))?.Id;
+                    var id = BoardConfig!.Sensors.FirstOrDefault(x => string.Equals(x.Name, sensorName, StringComparison.CurrentCultureIgnoreCase))?.Id;
                     if (id == null)
                     {
-                        throw new Exception("No sensor with name " + senssorStr + " found.");
+                        throw new Exception("No sensor with name " + sensorName + " found.");
                     }
                     var sensorInfo = _sensors[id.Value];
                     _connection.Write($"unsubscribe,{sensorInfo.Id}\r\n");
