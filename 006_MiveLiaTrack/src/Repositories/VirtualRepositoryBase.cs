@@ -94,12 +94,12 @@ public abstract partial class VirtualRepositoryBase<T>
     {
         // When the range runs past the end, the count is shortened to the samples available; the
         // span then ends at the last cached sample.
-        var lenghtAvailable = count + startIndex > _cache.Count ? _cache.Count - startIndex : count;
+        var lengthAvailable = count + startIndex > _cache.Count ? _cache.Count - startIndex : count;
 
         // The flattened copy is built lazily and reused until Map replaces the cache.
         _cacheAsArray ??=_cache.ToArray();
 
-        return new Span<T>(_cacheAsArray, startIndex, lenghtAvailable);
+        return new Span<T>(_cacheAsArray, startIndex, lengthAvailable);
     }
 
     public void ReplaceAll(IEnumerable<T> values)
