@@ -122,7 +122,7 @@ namespace MiveLia.Modules.VideoTrack.Controls
 
             var pixelWidth = ActualWidth / TotalRange.Length.TotalSeconds;
             var begin = TotalRange.Begin - TotalRange.Length / 2;
-            return ((TimeSpan)(time - begin)).TotalSeconds * pixelWidth;
+            return (time - begin).TotalSeconds * pixelWidth;
         }
     }
 }
