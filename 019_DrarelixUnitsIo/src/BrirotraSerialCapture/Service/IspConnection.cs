@@ -351,9 +351,7 @@ namespace Drarelix.Units.Io.BrirotraSerialCapture.Service
                     // example a shape of [3] with 4-byte floats and 50 frames gives 600 bytes.
                     var bytes = sensor.Shape.Flat * sensor.ValueType.ByteSize() * frameCount;
                     var data = _connection.ReadBytes(bytes);
-                    var message = new SensorDataMessage(data, frameCount, sensor);
-
-                    return message;
+                    return new SensorDataMessage(data, frameCount, sensor);
                 }
                 case 'E': // Start of error
                     {
