@@ -179,8 +179,8 @@ namespace MiveLia.Track.Repositories.TrackRepositories
         default:
           throw new ArgumentOutOfRangeException();
       }
-      IEnumerable<string> featureLables = GetFeatureLabelsFromShape(Shape);
-      dataCsvHeaderLine.AddRange(featureLables);
+      IEnumerable<string> featureLabels = GetFeatureLabelsFromShape(Shape);
+      dataCsvHeaderLine.AddRange(featureLabels);
       CsvDataFile.Write(_context.OpenPayloadStream(_entity, true, true), values, formatOptions, dataCsvHeaderLine.ToArray());
     }
   }

@@ -107,8 +107,8 @@ namespace MiveLia.Track.Repositories.TrackRepositories
       var formatOptions = new DataCsvFormatOptions();
       formatOptions.HasDurationColumn = false;
       formatOptions.HasTimeColumn = false;
-      IEnumerable<string> featureLables = GetFeatureLabelsFromShape(Shape);
-      dataCsvHeaderLine.AddRange(featureLables);
+      IEnumerable<string> featureLabels = GetFeatureLabelsFromShape(Shape);
+      dataCsvHeaderLine.AddRange(featureLabels);
       // No time column is written: times follow from Offset and Frequency, and EnsureAllDataLoaded
       // refuses files with one.
       CsvDataFile.Write(_context.OpenPayloadStream(_entity, true, true), dataArray, formatOptions, dataCsvHeaderLine.ToArray());
