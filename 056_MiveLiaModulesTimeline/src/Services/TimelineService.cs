@@ -121,9 +121,9 @@ namespace MiveLia.Modules.Timeline.Services
             if (e.PropertyName == nameof(_documentService.ActiveDocument))
             {
                 //Test for null is needed, becaues ActiveDocument can become null, if last document is closed.
-                if (_documentService.ActiveDocument is ITimelineDocument documect)
+                if (_documentService.ActiveDocument is ITimelineDocument document)
                 {
-                    ActiveTimeline = documect.Timeline;
+                    ActiveTimeline = document.Timeline;
                 }
                 else
                 {

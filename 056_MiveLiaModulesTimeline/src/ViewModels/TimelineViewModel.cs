@@ -810,7 +810,7 @@ internal class
     private void UpdateDataAndTimelineRange()
     {
         UpdateTimelineRange();
-        UpdadateDataRange();
+        UpdateDataRange();
     }
 
     /// <summary>
@@ -838,7 +838,7 @@ internal class
         return (min, max);
     }
 
-    private void UpdadateDataRange()
+    private void UpdateDataRange()
     {
         (var min, var max) = GetRangeMinMax(Tracks.Where(x => x is not ILabelTrack)
                                                   .ToList());
