@@ -128,7 +128,7 @@ internal class BoundingBoxTrackRepository(Shape shape, string trackName, Boundin
             float width;
             float height;
             float score;
-            int label0 = 0;
+            int bestLabel = 0;
 
             switch (axisOrder)
             {
@@ -155,7 +155,7 @@ internal class BoundingBoxTrackRepository(Shape shape, string trackName, Boundin
                         }
 
                         score = confidenceN;
-                        label0 = label;
+                        bestLabel = label;
                     }
 
                     break;
@@ -180,7 +180,7 @@ internal class BoundingBoxTrackRepository(Shape shape, string trackName, Boundin
                         }
 
                         score = confidenceN;
-                        label0 = label;
+                        bestLabel = label;
                     }
 
                     break;
@@ -195,7 +195,7 @@ internal class BoundingBoxTrackRepository(Shape shape, string trackName, Boundin
                 continue;
             }
 
-            if (ignoreClass0 && label0 == 0)
+            if (ignoreClass0 && bestLabel == 0)
             {
                 continue;
             }
@@ -207,10 +207,10 @@ internal class BoundingBoxTrackRepository(Shape shape, string trackName, Boundin
 
             // Index names cover every channel, including the box and objectness ones, so the class
             // index is shifted past them; with 4 box channels, class 2 reads name 6.
-            var labelIndex = label0 + confidenceSize;
+            var labelIndex = bestLabel + confidenceSize;
 
             // Fallback used when the axis has no names or too few of them.
-            var labelName = $"Label {label0}";
+            var labelName = $"Label {bestLabel}";
 
             if (indexNames != null && labelIndex < indexNames.Count)
             {
