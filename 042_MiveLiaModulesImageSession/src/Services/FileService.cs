@@ -115,9 +115,9 @@ public class FileService
                                 break;
                             }
                         }
-                        else if (track.PayloadStreamFormat == "labelxml" && track is ILocalTrackEntity { FileName: var labelFilleName })
+                        else if (track.PayloadStreamFormat == "labelxml" && track is ILocalTrackEntity { FileName: var labelFileName })
                         {
-                            var labelFilePath = folderPath.Value.CombineWith(labelFilleName);
+                            var labelFilePath = folderPath.Value.CombineWith(labelFileName);
                             using var labelFileStream = File.OpenRead(labelFilePath.Path);
                             var annotations = XmlLabelFile.Read(labelFileStream).OfType<Track.Repositories.IBoundingBoxLabel>().Select(l => new ImageAnnotation(l.Text, new AnnotationBoundingBox(l.X, l.Y, l.Width, l.Height)));
                             // Several tracks pointing at the same label file are merged into one
