@@ -69,24 +69,24 @@ namespace MiveLia.Modules.Timeline.Controls
             // The scrollbar works in seconds: its range is TotalRange, its value is Viewport.Begin
             // and its thumb size is Viewport.Length. Both property callbacks rerun this, so a
             // change on either side keeps the bar in step.
-            this.scollbar.Minimum = this.TotalRange.Begin.TotalSeconds;
-            this.scollbar.Maximum = this.TotalRange.End.TotalSeconds;
-            this.scollbar.Value = this.Viewport.Begin.TotalSeconds;
-            this.scollbar.ViewportSize = this.Viewport.Length.TotalSeconds;
+            this.scrollbar.Minimum = this.TotalRange.Begin.TotalSeconds;
+            this.scrollbar.Maximum = this.TotalRange.End.TotalSeconds;
+            this.scrollbar.Value = this.Viewport.Begin.TotalSeconds;
+            this.scrollbar.ViewportSize = this.Viewport.Length.TotalSeconds;
         }
 
         #endregion
 
         #region *** Evenhandling ***
 
-        private void OnScollbarMouseDown(object sender, MouseButtonEventArgs e)
+        private void OnScrollbarMouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 // The click position as a fraction of the bar width maps linearly onto TotalRange.
                 // Example: a click at 50 px on a 200 px bar over 0 to 100 s sets Begin to 25 s and
                 // keeps the Length.
-                double relative = e.GetPosition(this.scollbar).X / this.scollbar.ActualWidth;
+                double relative = e.GetPosition(this.scrollbar).X / this.scrollbar.ActualWidth;
                 this.Viewport = new TimeInterval(relative * this.TotalRange.Length + this.TotalRange.Begin, this.Viewport.Length);
             }
         }
@@ -94,7 +94,7 @@ namespace MiveLia.Modules.Timeline.Controls
         private void OnScrollBarScroll(object sender, System.Windows.Controls.Primitives.ScrollEventArgs e)
         {
             // Length is taken from ViewportSize, which UpdateScale last set from Viewport.Length.
-            Viewport = new TimeInterval(e.NewValue, scollbar.ViewportSize);
+            Viewport = new TimeInterval(e.NewValue, scrollbar.ViewportSize);
         }
 
         #endregion

@@ -29,11 +29,11 @@ internal partial class TimelineView
         if (!newValue)
         {
             // Auto lets the hidden row collapse to its content instead of keeping 200 px.
-            VizualizersGridRow.Height = GridLength.Auto;
+            VisualizersGridRow.Height = GridLength.Auto;
         }
         else
         {
-            VizualizersGridRow.Height = new GridLength(200, GridUnitType.Pixel);
+            VisualizersGridRow.Height = new GridLength(200, GridUnitType.Pixel);
         }
 
         // The setting is updated on every toggle, so the next view opens with the same panel
@@ -60,7 +60,7 @@ internal partial class TimelineView
         VisualizerRowVisible = Properties.Settings.Default.TrackUtilsPanelVisible;
         if (VisualizerRowVisible)
         {
-            VizualizersGridRow.Height = new GridLength(200, GridUnitType.Pixel);
+            VisualizersGridRow.Height = new GridLength(200, GridUnitType.Pixel);
         }
 
         Unloaded += TimelineView_Unloaded;
