@@ -123,7 +123,7 @@ public static class CsvDataFile
         culture.NumberFormat.NumberDecimalSeparator = options.DecimalPoint.ToString();
 
         using var writer = new CsvWriter(target, options.FieldDelimiter, culture);
-        var dimensiCount = dataList[0].Length;
+        var columnCount = dataList[0].Length;
 
         if (options.HasHeader)
         {
@@ -132,7 +132,7 @@ public static class CsvDataFile
 
         foreach (var entry in dataList)
         {
-            if (entry.Length != dimensiCount) throw new InvalidDataException("The number of columns is not consistent.");
+            if (entry.Length != columnCount) throw new InvalidDataException("The number of columns is not consistent.");
             // Rows are written without any time column; HasTimeColumn, HasDurationColumn and
             // TimeUnit are not used here.
             writer.WriteLine(entry.Select(c => (double)c).ToArray());
