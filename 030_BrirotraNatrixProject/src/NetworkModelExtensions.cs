@@ -8,7 +8,7 @@ namespace Brirotra.Natrix.Project
     /// Helpers that append one layer to the end of the network, so the call order is the layer
     /// order.
     /// </summary>
-    public static class NetworkModelExtensionsExtensions
+    public static class NetworkModelExtensions
     {
         public static void Relu(this NetworkModel model)
         {
