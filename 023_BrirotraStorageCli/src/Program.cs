@@ -95,10 +95,10 @@ class Program
         // Check if help was requested or no command given
         if (parseResult.Errors.Any())
         {
-            var console0 = new SystemConsole();
+            var errorConsole = new SystemConsole();
             foreach (var error in parseResult.Errors)
             {
-                console0.WriteError(error.Message);
+                errorConsole.WriteError(error.Message);
             }
             return 1;
         }

@@ -955,7 +955,7 @@ public class LabeledDatabase
             {
                 // The suffix is in the singular for exactly one session and gives the number
                 // otherwise.
-                var count2 = count.Value == 1
+                var sessionCountText = count.Value == 1
                     ? "In one session."
                     : $"In {count.Value} sessions.";
 
@@ -964,58 +964,58 @@ public class LabeledDatabase
                     case SessionTags.None:
                         break;
                     case SessionTags.LabelsIoError:
-                        errors.Add("Failed to open or parse label file. " + count2);
+                        errors.Add("Failed to open or parse label file. " + sessionCountText);
                         break;
                     case SessionTags.LabelsOverlapping:
-                        errors.Add("Label file contains overlapping label(s). " + count2);
+                        errors.Add("Label file contains overlapping label(s). " + sessionCountText);
                         break;
                     case SessionTags.LabelsInvalidSymbol:
-                        errors.Add("There is a label with empty text or only white space. " + count2);
+                        errors.Add("There is a label with empty text or only white space. " + sessionCountText);
                         break;
                     case SessionTags.LabelsMissing:
-                        warnings.Add("Label file contains no labels (after clipping). " + count2);
+                        warnings.Add("Label file contains no labels (after clipping). " + sessionCountText);
                         break;
                     case SessionTags.LabelsUnsorted:
-                        warnings.Add("Label file is not sorted in time order. " + count2);
+                        warnings.Add("Label file is not sorted in time order. " + sessionCountText);
                         break;
                     case SessionTags.LabelsInvalidLength:
-                        errors.Add("Label file contains label(s) of zero or negative length. " + count2);
+                        errors.Add("Label file contains label(s) of zero or negative length. " + sessionCountText);
                         break;
                     case SessionTags.LabelsPartialOutsideData:
-                        errors.Add("There is one or more labels partial outside data. " + count2);
+                        errors.Add("There is one or more labels partial outside data. " + sessionCountText);
                         break;
                     case SessionTags.DataIoError:
-                        errors.Add("Failed to open or parse data file. " + count2);
+                        errors.Add("Failed to open or parse data file. " + sessionCountText);
                         break;
                     case SessionTags.DataInconsistentShape:
-                        errors.Add("Some row(s) have the wrong number of columns. " + count2);
+                        errors.Add("Some row(s) have the wrong number of columns. " + sessionCountText);
                         break;
                     case SessionTags.LabelDataInconsistentShape:
-                        errors.Add("Some row(s) have the wrong number of columns in label. " + count2);
+                        errors.Add("Some row(s) have the wrong number of columns in label. " + sessionCountText);
                         break;
                     case SessionTags.DataEmpty:
-                        errors.Add("Data file is empty. " + count2);
+                        errors.Add("Data file is empty. " + sessionCountText);
                         break;
                     case SessionTags.DataUnsorted:
-                        errors.Add("Timestamps are not sorted in data file. " + count2);
+                        errors.Add("Timestamps are not sorted in data file. " + sessionCountText);
                         break;
                     case SessionTags.DataTimestampsNotUnique:
-                        errors.Add("Timestamps are not unique. " + count2);
+                        errors.Add("Timestamps are not unique. " + sessionCountText);
                         break;
                     case SessionTags.DataTimestampsNotUniqueAsFloat32:
-                        errors.Add("Timestamps are too large. Please make sure that timestamps start at 0. " + count2);
+                        errors.Add("Timestamps are too large. Please make sure that timestamps start at 0. " + sessionCountText);
                         break;
                     case SessionTags.FrequencyNotConsistentWarning:
-                        warnings.Add($"The frequency differs between sessions by a value between 5%-20% from most frequent value ({modusFrequency} Hz). This might indicate a problem with your data. {count2}");
+                        warnings.Add($"The frequency differs between sessions by a value between 5%-20% from most frequent value ({modusFrequency} Hz). This might indicate a problem with your data. {sessionCountText}");
                         break;
                     case SessionTags.FrequencyNotConsistentError:
-                        errors.Add($"The frequency differs between sessions by more than 20% from most frequent value ({modusFrequency} Hz). This indicates a problem with your data. Remove or fix problematic sessions. {count2}");
+                        errors.Add($"The frequency differs between sessions by more than 20% from most frequent value ({modusFrequency} Hz). This indicates a problem with your data. Remove or fix problematic sessions. {sessionCountText}");
                         break;
                     case SessionTags.DataTrackMissing:
-                        warnings.Add("Data track is missing. " + count2);
+                        warnings.Add("Data track is missing. " + sessionCountText);
                         break;
                     case SessionTags.LabelTrackMissing:
-                        warnings.Add("Label track is missing. " + count2);
+                        warnings.Add("Label track is missing. " + sessionCountText);
                         break;
                     default:
                         // A tag value with no message here throws, so new SessionTags values need

@@ -63,12 +63,12 @@ namespace Brirotra.Natrix.Project
         /// Only the build step list is copied; the optimizer, weights and layer lists passed in are
         /// shared with the caller.
         /// </summary>
-        public NetworkModel(ISharedNetworkResources resources, Guid id, string name, int epocs, int batchSize, int splitCount, int patience, LossFunction lossFunction, Optimizer optimizer, SymbolWeights customSymbolWeights, bool customSymbolWeightsEnabled, LayerList customPreprocessor, bool customPreprocessorEnabled, LayerList network, LayerList customPostprocessor, bool customPostprocessorEnabled, BuildStepList buildSteps, string trainingEnvironment)
+        public NetworkModel(ISharedNetworkResources resources, Guid id, string name, int epochs, int batchSize, int splitCount, int patience, LossFunction lossFunction, Optimizer optimizer, SymbolWeights customSymbolWeights, bool customSymbolWeightsEnabled, LayerList customPreprocessor, bool customPreprocessorEnabled, LayerList network, LayerList customPostprocessor, bool customPostprocessorEnabled, BuildStepList buildSteps, string trainingEnvironment)
         {
             _resources = resources;
             Id = id;
             Name = name;
-            Epochs = epocs;
+            Epochs = epochs;
             LossFunction = lossFunction;
             BatchSize = batchSize;
             SplitCount = splitCount;

@@ -38,7 +38,7 @@ namespace Brirotra.Natrix.DatabaseControls.Services
             Brirotra.Natrix.Storage.IStorage storage,
             Action onProcessingStarted,
             Action OnGenerationDone,
-            Action<string> OnMessageRecieved,
+            Action<string> OnMessageReceived,
             Action<string> OnErrorReceived);
     }
 }

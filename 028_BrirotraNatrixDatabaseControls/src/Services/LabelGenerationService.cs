@@ -126,7 +126,7 @@ namespace Brirotra.Natrix.DatabaseControls.Services
         /// </summary>
         public CancellationTokenSource GenerateFromModel(ILabelGenerationConfigurationViewModel configuration, List<string> _outputLabels, IEnumerable<LabelGenerationSessionInfo> sessionInfos,
             UnitLibraryViewModel externalUnitLibrary, LayerListViewModel network, LayerListViewModel preprocessor, IStorage storage,
-            Action onProcessingStarted, Action OnGenerationDone, Action<string> OnMessageRecieved, Action<string> OnErrorReceived)
+            Action onProcessingStarted, Action OnGenerationDone, Action<string> OnMessageReceived, Action<string> OnErrorReceived)
         {
             onProcessingStarted?.Invoke();
             string Local(string path) => PathEx.GetRelativePath(configuration.LocalProjectDir, storage.GetInfoLocal(path).Path);

@@ -102,11 +102,11 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
         {
             var systemDialogService = ContainerLocator.Current.Resolve<ISystemDialogService>();
 
-            var confrimResult = systemDialogService.ShowWarningDialog(
+            var confirmResult = systemDialogService.ShowWarningDialog(
                     "Do you want to remove session " + session.Name + "?",
                     MessageBoxButton.OKCancel
                 );
-            if (confrimResult.Result != ButtonResult.OK)
+            if (confirmResult.Result != ButtonResult.OK)
             {
                 return;
             }

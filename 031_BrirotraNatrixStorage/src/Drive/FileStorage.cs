@@ -616,13 +616,13 @@ namespace Brirotra.Natrix.Storage.Drive
 
             path = Path.GetFullPath(path);
 
-            var relPathDontUse = Path.GetRelativePath(RootDirectory, path);
+            var relativePath = Path.GetRelativePath(RootDirectory, path);
 
             if (IsPathInsideOther(path, RootDirectory) == false)
             {
                 if (_allowOutside)
                 {
-                    path = relPathDontUse;
+                    path = relativePath;
                     path = PathEx.Normalize(path);
                     return path;
                 }

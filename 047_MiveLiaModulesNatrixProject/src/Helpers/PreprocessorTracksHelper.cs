@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using Drarelix.Natrix.Factory;
 using CSamplerToTrackTemplateTools = Drarelix.Natrix.Middleware.Templates.CSamplerToTrack.TemplateTools;
-using PythonSamlerToTrackTemplateTools = Drarelix.Natrix.Middleware.Templates.PythonSamplerToTrack.TemplateTools;
+using PythonSamplerToTrackTemplateTools = Drarelix.Natrix.Middleware.Templates.PythonSamplerToTrack.TemplateTools;
 using Brirotra.Io;
 #if WINDOWS
 using Brirotra.Natrix.LayerUIControls.ViewModels;
@@ -197,7 +197,7 @@ namespace MiveLia.Modules.NatrixProject.Helpers
             }
             else
             {
-                PythonSamlerToTrackTemplateTools.CreateFiles(
+                PythonSamplerToTrackTemplateTools.CreateFiles(
                     project.Storage,
                     factory,
                     samplerPythonFileName,

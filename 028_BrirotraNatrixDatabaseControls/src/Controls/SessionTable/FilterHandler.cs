@@ -35,7 +35,7 @@ public class FilterHandler
     /// <summary>
     /// The subscribers' targets in subscription order.
     /// </summary>
-    public IEnumerable<object> GetAllInvokationTargets() =>
+    public IEnumerable<object> GetAllInvocationTargets() =>
         _filter?.GetInvocationList().Select(x => x.Target) ?? Enumerable.Empty<object>();
 
     public void Refresh() => _source.View?.Refresh();

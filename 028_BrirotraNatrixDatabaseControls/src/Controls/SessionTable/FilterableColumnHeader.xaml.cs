@@ -473,7 +473,7 @@ public partial class FilterableColumnHeader : INotifyPropertyChanged
 
         // Subscribers come in subscription order, so the last one is the most recently added
         // filter.
-        var invocationList = FilterHandler.GetAllInvokationTargets()
+        var invocationList = FilterHandler.GetAllInvocationTargets()
             .OfType<FilterableColumnHeader>()
             .ToList();
 
@@ -488,7 +488,7 @@ public partial class FilterableColumnHeader : INotifyPropertyChanged
             FilterHandler.Filter -= Filter;
             FilterActive = false;
             _needsRefresh = true;
-            invocationList = FilterHandler.GetAllInvokationTargets()
+            invocationList = FilterHandler.GetAllInvocationTargets()
                 .OfType<FilterableColumnHeader>()
                 .ToList();
             // The filter that is now last becomes the one that merges hidden values on refresh.
@@ -498,7 +498,7 @@ public partial class FilterableColumnHeader : INotifyPropertyChanged
         else if (!invocationList.Contains(this))
         {
             FilterHandler.Filter += Filter;
-            invocationList = FilterHandler.GetAllInvokationTargets()
+            invocationList = FilterHandler.GetAllInvocationTargets()
                 .OfType<FilterableColumnHeader>()
                 .ToList();
             // The previous last filter is no longer last.

@@ -47,7 +47,7 @@ internal class Program
     /// Exit codes are 0 for success and also for help or argument errors, and -1 when an operation
     /// throws.
     /// </summary>
-    private static int Main(string[] e)
+    private static int Main(string[] args)
     {
         var program = new Program();
         // A non-null result means parsing ended the run, so no project is loaded.
@@ -174,7 +174,7 @@ internal class Program
             }
         }
 
-        var preprocased = new PreprocessorProject
+        var preprocessorProject = new PreprocessorProject
         {
             Storage = storage,
             FilePath = "/" + Path.GetFileName(_projectFile),
@@ -200,7 +200,7 @@ internal class Program
         Console.WriteLine($"Build preprocessor tracks");
 
         PreprocessorTracksHelper.BuildPreprocessorTracks(
-            preprocased,
+            preprocessorProject,
             layers,
             false,
             DataFileFormat.Zip,
