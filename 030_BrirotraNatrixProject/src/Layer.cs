@@ -86,8 +86,7 @@ namespace Brirotra.Natrix.Project
         /// </summary>
         public IArrayBuffer Build(IFactoryScope factory)
         {
-            var result = factory.CallUnit(UnitName, true, ResolveArguments(factory.Resources.UnitLibrary), null);
-            return result;
+            return factory.CallUnit(UnitName, true, ResolveArguments(factory.Resources.UnitLibrary), null);
         }
 
         /// <summary>

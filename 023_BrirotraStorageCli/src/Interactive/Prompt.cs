@@ -43,7 +43,6 @@ public class Prompt
     {
         // Returns markup; callers must render it with AnsiConsole.Markup, not write it as plain
         // text.
-        var pathColored = $"[green]brirotra[/]:[cyan]{Markup.Escape(_context.CurrentPath?.ToString() ?? string.Empty)}[/]> ";
-        return pathColored;
+        return $"[green]brirotra[/]:[cyan]{Markup.Escape(_context.CurrentPath?.ToString() ?? string.Empty)}[/]> ";
     }
 }
