@@ -29,7 +29,7 @@ namespace MiveLia.Modules.PropertiesTool.Views
             _stringFilter.Value = filterTextBox.Text;
         }
 
-        private void InitializeAdditionaLocklColumn()
+        private void InitializeAdditionalLockColumn()
         {
             var column = new TreeListViewColumn
             {
@@ -83,7 +83,7 @@ namespace MiveLia.Modules.PropertiesTool.Views
             if (propGrid.DataObject?.GetType().GetCustomAttribute<ShowLockablePropertyColumnAttribute>() != null)
             {
                 if (propGrid.Columns.Count == 2)
-                    InitializeAdditionaLocklColumn();
+                    InitializeAdditionalLockColumn();
             }
             else if (propGrid.Columns.Count == 3) // We need to remove the additional column that has been added before.
                 propGrid.Columns.RemoveAt(1);
