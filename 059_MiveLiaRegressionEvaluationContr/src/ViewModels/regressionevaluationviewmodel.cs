@@ -260,15 +260,15 @@ namespace MiveLia.RegressionEvaluationControls.ViewModels
         {
             //This logic was taken from Python's statsmodel project, function "qqplot" in info_plots.py
             //https://github.com/statsmodels/statsmodels/blob/v0.12.1/statsmodels/graphics/gofplots.py#L1007-L1012
-            var theorealQuantiles = residuals.Select((x, i) => Normal.InvCDF(0.0, 1.0, (i + 1) * 1.0 / residuals.Length)).ToArray();
+            var theoreticalQuantiles = residuals.Select((x, i) => Normal.InvCDF(0.0, 1.0, (i + 1) * 1.0 / residuals.Length)).ToArray();
             // Point i pairs the (i+1)/n normal quantile with residual i, which assumes the
             // residuals are sorted ascending; the last point uses probability 1, giving an
             // infinite quantile.
             var scatterSeries = new ScatterSeries { MarkerType = MarkerType.Circle };
 
             var lineSeries = new LineSeries { StrokeThickness = 1, Color = OxyColors.Red };
-            var theorealQuantilesQ1 = Normal.InvCDF(0.0, 1.0, 0.25);
-            var theorealQuantilesQ3 = Normal.InvCDF(0.0, 1.0, 0.75);
+            var theoreticalQuantilesQ1 = Normal.InvCDF(0.0, 1.0, 0.25);
+            var theoreticalQuantilesQ3 = Normal.InvCDF(0.0, 1.0, 0.75);
             // These are the quartiles by index into the residuals. Example: with n = 8 they are
             // elements 2 and 6.
             var q1 = residuals[residuals.Length / 4];
@@ -276,13 +276,13 @@ namespace MiveLia.RegressionEvaluationControls.ViewModels
             // The reference line passes through the two quartile pairs. Its slope is the residual
             // interquartile spread divided by the normal spread of about 1.349, and x is its
             // intercept.
-            var slope = (q3 - q1) / (theorealQuantilesQ3 - theorealQuantilesQ1);
-            var x = q1 - slope * theorealQuantilesQ1;
+            var slope = (q3 - q1) / (theoreticalQuantilesQ3 - theoreticalQuantilesQ1);
+            var x = q1 - slope * theoreticalQuantilesQ1;
 
             for (int i = 0; i < residuals.Length; i++)
             {
-                scatterSeries.Points.Add(new ScatterPoint(theorealQuantiles[i], residuals[i]));
-                lineSeries.Points.Add(new DataPoint(theorealQuantiles[i], slope * theorealQuantiles[i] + x));
+                scatterSeries.Points.Add(new ScatterPoint(theoreticalQuantiles[i], residuals[i]));
+                lineSeries.Points.Add(new DataPoint(theoreticalQuantiles[i], slope * theoreticalQuantiles[i] + x));
             }
 
             return (scatterSeries, lineSeries);
