@@ -245,15 +245,15 @@ namespace MiveLia.Modules.SyntaxEditor
 		/// </summary>
 		protected void OnExit()
 		{
-			IParseRequestDispatcher lParserResults = AmbientParseRequestDispatcherProvider.Dispatcher;
-			if (lParserResults != null)
+			IParseRequestDispatcher parseRequestDispatcher = AmbientParseRequestDispatcherProvider.Dispatcher;
+			if (parseRequestDispatcher != null)
 			{
 				AmbientParseRequestDispatcherProvider.Dispatcher = null;
-				lParserResults.Dispose();
+				parseRequestDispatcher.Dispose();
 			}
-			IAssemblyRepository lAssemblyRepository = AmbientAssemblyRepositoryProvider.Repository;
-			if (lAssemblyRepository != null)
-				lAssemblyRepository.PruneCache();
+			IAssemblyRepository assemblyRepository = AmbientAssemblyRepositoryProvider.Repository;
+			if (assemblyRepository != null)
+				assemblyRepository.PruneCache();
 		}
 
 		/// <summary>
