@@ -230,10 +230,10 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 	{
 		if (ActiveStep != null)
 		{
-			int num = Steps.IndexOf(ActiveStep) + 1;
-			if (num < Steps.Count)
+			int nextIndex = Steps.IndexOf(ActiveStep) + 1;
+			if (nextIndex < Steps.Count)
 			{
-				ActiveStep = Steps[num];
+				ActiveStep = Steps[nextIndex];
 				ActiveStep.Activate(previousStepArgs);
 				if (ActiveStep is DataImportReviewStep toScan)
 				{
@@ -250,11 +250,11 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 			return;
 		}
 		// On the first step the index is -1, so going back does nothing.
-		int num = Steps.IndexOf(ActiveStep) - 1;
-		if (num >= 0)
+		int previousIndex = Steps.IndexOf(ActiveStep) - 1;
+		if (previousIndex >= 0)
 		{
 			ActiveStep.Deactivate();
-			ActiveStep = Steps[num];
+			ActiveStep = Steps[previousIndex];
 			ActiveStep.Activate();
 		}
 	}
