@@ -259,10 +259,10 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
         internal static void ExtractToFile(ZipArchiveEntry zipEntry, string target)
         {
             using (Stream stream = zipEntry.Open())
-            using (FileStream target1 = File.OpenWrite(target))
+            using (FileStream targetStream = File.OpenWrite(target))
             {
-                target1.SetLength(0);
-                stream.CopyTo((Stream)target1);
+                targetStream.SetLength(0);
+                stream.CopyTo((Stream)targetStream);
             }
         }
         /// <summary>
@@ -491,12 +491,12 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
             var ct = source.Matrix?.Count ?? 0;
             for (var j = 0; j < ct; ++j) {
                 for (var k = 0; k < ct; ++k) {
-                    var val1 = source.Matrix[j][k];
+                    var score = source.Matrix[j][k];
 
                     var classCand = j == 0 ? "(none)" : symbols[j - 1];
                     var classRes = k == 0 ? "(none)" : symbols[k - 1];
 
-                    var session = new ConfusionSession(classRes, classCand, val1, 0, 0, null, 0);
+                    var session = new ConfusionSession(classRes, classCand, score, 0, 0, null, 0);
                     sessions.Add(session);
                 }
             }
