@@ -285,7 +285,7 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 	/// </summary>
 	private void CompleteImport(ITaskHandle obj, List<ProjectTrackImport> projectTracks, Dictionary<string, List<SessionTrackImport>> sessionTrackImportsBySessionDirectory, List<ExistingSession> existingSessions, IEnumerable<string> excludedSessions)
 	{
-		DispatcherHelper.Invoke((Action)delegate
+		DispatcherHelper.Invoke(delegate
 		{
 			_solutionExplorerService.StopFileWatcher();
 		});
@@ -293,12 +293,12 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 		// not report into this closed wizard.
 		SessionImportHelper.ProgressCallback = OnImportProgress;
 		HashSet<string> sessionPaths = SessionImportHelper.CompleteImport(projectTracks, sessionTrackImportsBySessionDirectory, existingSessions, null, generateEmptyLabelTrack: false, excludedSessions);
-		DispatcherHelper.Invoke((Action)delegate
+		DispatcherHelper.Invoke(delegate
 		{
 			_solutionExplorerService.StartFileWatcher();
 		});
 		string projectDirectory = Path.GetDirectoryName(_projectFilePath);
-		DispatcherHelper.Invoke((Action)delegate
+		DispatcherHelper.Invoke(delegate
 		{
 			IFileDocument fileDocument = _documentService.Documents.OfType<IFileDocument>().FirstOrDefault((IFileDocument x) => x.FileName == _projectFilePath);
 			if (fileDocument != null)

@@ -13,7 +13,7 @@ internal class BindingProxy: Freezable
     
     public object Data
     {
-        get { return (object)GetValue(DataProperty); }
+        get { return GetValue(DataProperty); }
         set { SetValue(DataProperty, value); }
     }
 

@@ -165,7 +165,7 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
 
         SaveActiveDocumentAsCommand = new DelegateCommand(ExecuteSaveActiveDocumentAs, CanExecuteSaveActiveDocumentAs);
 
-        ((INotifyPropertyChanged)documentService).PropertyChanged += DocumentServicePropertyChanged;
+        documentService.PropertyChanged += DocumentServicePropertyChanged;
 
         processService.ProcessArguments += ProcessService_ProcessArguments;
 

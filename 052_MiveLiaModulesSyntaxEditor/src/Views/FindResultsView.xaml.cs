@@ -40,7 +40,7 @@ namespace MiveLia.Modules.SyntaxEditor.Views
 			{
 				if (document is IFileDocument fileDocument)
 				{
-					document = (IDocument)SolutionExplorer.Api.Services.SolutionExplorerService.OpenFile(fileDocument.FileName);
+					document = SolutionExplorer.Api.Services.SolutionExplorerService.OpenFile(fileDocument.FileName);
 					// OpenFile may fail to produce a document, so there is nothing to select.
 					if (document == null)
 						return;

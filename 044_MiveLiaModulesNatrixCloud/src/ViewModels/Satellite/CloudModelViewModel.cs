@@ -262,7 +262,7 @@ namespace MiveLia.Modules.NatrixCloud.ViewModels.Satellite
             using (FileStream targetStream = File.OpenWrite(target))
             {
                 targetStream.SetLength(0);
-                stream.CopyTo((Stream)targetStream);
+                stream.CopyTo(targetStream);
             }
         }
         /// <summary>
