@@ -52,8 +52,7 @@ class YoloAnnotationHelper : IAnnotationHelper
                     objects.Add(obj);
                 }
             }
-            var annotations = new ImageAnnotation(image.FilePath, objects);
-            return annotations;
+            return new ImageAnnotation(image.FilePath, objects);
         }
         catch (Exception ex)
         {

@@ -332,8 +332,7 @@ internal class ImageDataConversionService : IImageDataConversionService
             // skipped.
             var imageInfo = imageInfosByImageFilePath[x];
             annotationsByImagePath.TryGetValue(x, out var imageAnnotation);
-            var imageSample = new ImageSample(imageInfo, imageAnnotation);
-            return imageSample;
+            return new ImageSample(imageInfo, imageAnnotation);
         }).ToList();
         return imageSamples;
     }

@@ -248,8 +248,7 @@ internal static class SessionImportHelper
             { NumberOfExcludedSessions, excludedSessions.Count },
         };
 
-        var importSummary = new ImportSummary(columnToCountDictionary, missingTracks, excludedSessions, sessionDirectoriesWithMissingLabel);
-        return importSummary;
+        return new ImportSummary(columnToCountDictionary, missingTracks, excludedSessions, sessionDirectoriesWithMissingLabel);
     }
 
     public static HashSet<string> CompleteImport(

@@ -17,8 +17,7 @@ namespace MiveLia.Modules.PropertiesTool.Views
     {
         protected override IPropertyModel CreatePropertyModel(object target, PropertyDescriptor propertyDescriptor, IDataFactoryRequest request)
         {
-            var model = new ExtendedPropertyModel(target, propertyDescriptor);
-            return model;
+            return new ExtendedPropertyModel(target, propertyDescriptor);
         }
 
         /// <summary>
