@@ -228,12 +228,12 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
     public void DoEnforceWindowRegistryFileAssociationUpdate()
     {
         HashSet<string> binding = new HashSet<string>();
-        HashSet<string> notabinding = new HashSet<string>();
+        HashSet<string> unbinding = new HashSet<string>();
 
         foreach (var association in _fileAssociations)
         {
-            bool anotherHandler = HasWindowsAssociation(association.Extension);
-            if (association.WindowAssociation != anotherHandler)
+            bool associatedInWindows = HasWindowsAssociation(association.Extension);
+            if (association.WindowAssociation != associatedInWindows)
             {
                 if (association.WindowAssociation)
                 {
@@ -241,7 +241,7 @@ internal class SolutionExplorerService : BindableBase, ISolutionExplorerService
                 }
                 else
                 {
-                    notabinding.Add(association.Extension);
+                    unbinding.Add(association.Extension);
                 }
             }
         }
