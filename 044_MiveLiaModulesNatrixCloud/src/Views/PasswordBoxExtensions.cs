@@ -45,17 +45,17 @@ internal static class PasswordBoxExtensions
             return;
         }
 
-        var passwordBoxExists = (bool)e.OldValue;
-        var boolNewValue = (bool)e.NewValue;
+        var wasBound = (bool)e.OldValue;
+        var isBound = (bool)e.NewValue;
 
         // An old value of true means the handler is attached, so it is removed before it may be
         // added again; this avoids a double subscription.
-        if (passwordBoxExists)
+        if (wasBound)
         {
             passwordBox.PasswordChanged -= HandlePasswordChanged;
         }
 
-        if (boolNewValue)
+        if (isBound)
         {
             passwordBox.PasswordChanged += HandlePasswordChanged;
         }
