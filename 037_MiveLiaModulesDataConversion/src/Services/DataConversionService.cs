@@ -88,9 +88,9 @@ internal class DataConversionService : IDataConversionService
         var dataFiles = new List<string>();
         foreach (var file in files)
         {
-            var test = PathEx.GetRelativePath(sourceFolder, file);
-            var extension = Path.GetExtension(test).ToLower();
-            if (Match(test, dataFilePattern, out _, out _))
+            var relativePath = PathEx.GetRelativePath(sourceFolder, file);
+            var extension = Path.GetExtension(relativePath).ToLower();
+            if (Match(relativePath, dataFilePattern, out _, out _))
             {
                 dataFiles.Add(file);
             }
@@ -471,37 +471,37 @@ internal class DataConversionService : IDataConversionService
 
         foreach (var file in files)
         {
-            var test = PathEx.GetRelativePath(sourceFolder, file);
-            var extension = Path.GetExtension(test).ToLower();
+            var relativePath = PathEx.GetRelativePath(sourceFolder, file);
+            var extension = Path.GetExtension(relativePath).ToLower();
             var matchesData = false;
             // A file may match the data, label and video patterns independently. Only a
             // data-and-label overlap is an error, and it is reported after the full scan.
-            if (Match(test, dataFilePattern, out var session, out var track))
+            if (Match(relativePath, dataFilePattern, out var session, out var track))
             {
                 matchesData = true;
                 // Without [TRACK], a file is named after its kind: data, label or video.
-                dataFiles.Add((test, session, track ?? "data")!);
+                dataFiles.Add((relativePath, session, track ?? "data")!);
             }
-            if (Match(test, labelFilePattern, out session, out track))
+            if (Match(relativePath, labelFilePattern, out session, out track))
             {
                 if(matchesData)
                 {
                     duplicateMatchingFileCount++;
-                    duplicateMatchingFile ??= test;
+                    duplicateMatchingFile ??= relativePath;
                 }
                 if (extension != ".label" && extension != ".csv")
                 {
                     throw new Exception("Invalid file extension " + extension + " for label files; must be .csv or .label.");
                 }
-                labelFiles.Add((test, session, track ?? "label")!);
+                labelFiles.Add((relativePath, session, track ?? "label")!);
             }
-            if (Match(test, videoFilePattern, out session, out track))
+            if (Match(relativePath, videoFilePattern, out session, out track))
             {
                 if (extension != ".mp4")
                 {
                     throw new Exception("Invalid file extension " + extension + " for video files; must be .mp4.");
                 }
-                videoFiles.Add((test, session, track ?? "video")!);
+                videoFiles.Add((relativePath, session, track ?? "video")!);
             }
         }
 
