@@ -96,12 +96,12 @@ namespace MiveLia.Modules.TemplateBrowser.Services
             _builtInProjectTemplates = new List<ProjectTemplate>();
             // Without an entry assembly no URL is set. The commands are then also left null,
             // because the constructor returns before creating them.
-            var version = Assembly.GetEntryAssembly();
-            if (version == null)
+            var entryAssembly = Assembly.GetEntryAssembly();
+            if (entryAssembly == null)
             {
                 return;
             }
-            var simpleVersion = version.GetName().Version.ToString();
+            var simpleVersion = entryAssembly.GetName().Version.ToString();
             var tokens = simpleVersion.Split('.');
             if (tokens.Length < 3)
             {
