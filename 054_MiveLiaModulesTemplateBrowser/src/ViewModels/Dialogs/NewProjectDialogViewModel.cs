@@ -436,8 +436,8 @@ namespace MiveLia.Modules.TemplateBrowser.ViewModels.Dialogs
 
         private bool CheckLocation()
         {
-            var resolver = ContainerLocator.Container.Resolve<ISolutionExplorerService>();
-            var workspacePath = Path.GetFullPath(resolver.WorkspaceDirectory + Path.DirectorySeparatorChar);
+            var solutionService = ContainerLocator.Container.Resolve<ISolutionExplorerService>();
+            var workspacePath = Path.GetFullPath(solutionService.WorkspaceDirectory + Path.DirectorySeparatorChar);
             // Both paths are normalised with a trailing separator so the prefix test compares
             // whole folder names.
             var locationPath = Path.GetFullPath(Location + Path.DirectorySeparatorChar);
