@@ -232,10 +232,9 @@ namespace MiveLia.ConfusionMatrixControls.ViewModels
 
       for (int i = 0; i < model.Classes.Count; i++)
       {
-        int c = i;
         // Size factors divide by the total sum; a zero total gives NaN or infinity.
-        classes[i].PredictedSizeFactor = model.RowSum[c] / _totalSum;
-        classes[i].ActualSizeFactor = model.ColumnSum[c] / _totalSum;
+        classes[i].PredictedSizeFactor = model.RowSum[i] / _totalSum;
+        classes[i].ActualSizeFactor = model.ColumnSum[i] / _totalSum;
       }
 
       // Cells are published before reselecting, so restored selections refill the paged
