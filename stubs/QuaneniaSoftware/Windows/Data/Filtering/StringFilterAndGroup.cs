@@ -1,4 +1,4 @@
-// Stand-in for the suite's string filter and filter group, used by the properties tool (issue D1).
+// Stand-in for the suite's string filter and filter group, used by the properties tool.
 using System.Collections.ObjectModel;
 using QuaneniaSoftware.Windows.Controls.Grids.PropertyData;
 

@@ -1,5 +1,5 @@
 // Stand-in for Prism.Core's CollectionExtensions (namespace System.Collections.ObjectModel), added
-// for the shell's modules (issue D1).
+// for the shell's modules.
 namespace System.Collections.ObjectModel
 {
     public static class CollectionExtensions

@@ -1,7 +1,7 @@
-// Stand-in for members of the suite's editor collections that the shell's modules call (issue D1).
+// Stand-in for members of the suite's editor collections that the shell's modules call.
 namespace QuaneniaSoftware.Windows.Controls.Grids.PropertyEditors
 {
-    public static class EditorCollectionForShellExtensions
+    public static class EditorCollectionExtensions
     {
         public static void AddRange(this PropertyEditorCollection collection, IEnumerable<PropertyEditor> items)
         {
