@@ -370,7 +370,7 @@ internal class AstModuleBuilder
 					string.IsNullOrEmpty(fromImportStatement.ModuleName.Original))
 					break;
 
-				var importDefinition = new ImportStatement2();
+				var importDefinition = new ImportDefinition();
 				importDefinition.source = new AliasedText(fromImportStatement.ModuleName.Original, null);
 
 				if (fromImportStatement.HasIdentifiers)
@@ -432,7 +432,7 @@ internal class AstModuleBuilder
 				{
 					if (boundName is { } && !string.IsNullOrEmpty(boundName.Original))
 					{
-						var importDefinition = new ImportStatement2();
+						var importDefinition = new ImportDefinition();
 						importDefinition.source = new AliasedText(boundName.Original, boundName.Binding);
 						importDefinitions.Add(importDefinition);
 					}
@@ -890,22 +890,22 @@ internal class AstModuleBuilder
 
 		if (!reflectionDefinitionByAstNode.TryGetValue(parameter, out IReflectionDefinition? reflectionDefinition))
 		{
-			ParameterKind2 kind;
+			ParameterDefinitionKind kind;
 			switch (parameter.Kind)
 			{
 				case ParameterKind.Tuple:
-					kind = ParameterKind2.Tuple;
+					kind = ParameterDefinitionKind.Tuple;
 					break;
 				case ParameterKind.Dictionary:
-					kind = ParameterKind2.Dictionary;
+					kind = ParameterDefinitionKind.Dictionary;
 					break;
 				default:
 					// A plain parameter becomes optional when it has a default value. The tuple
 					// and dictionary kinds stay as they are, even with an initializer.
 					if (parameter.InitializerExpression is not null)
-						kind = ParameterKind2.Optional;
+						kind = ParameterDefinitionKind.Optional;
 					else
-						kind = ParameterKind2.Normal;
+						kind = ParameterDefinitionKind.Normal;
 					break;
 			}
 			reflectionDefinition = new ParameterDefinition(parameter.Name.Text, kind);

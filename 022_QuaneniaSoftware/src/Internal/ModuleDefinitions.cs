@@ -51,7 +51,7 @@ namespace QuaneniaSoftware.Internal {
     private static BuiltinConstants constants;
     private static BuiltinFunctionRegistry functionRegistry;
     private static IModuleReference builtinModuleReference;
-    private static PythonBuiltins2 builtinTypes;
+    private static BuiltinTypes builtinTypes;
     private static ModuleCollection modules;
     private static PythonBuiltins entryInstance;
     /// <summary>
@@ -215,12 +215,12 @@ namespace QuaneniaSoftware.Internal {
                                  }
     /// <summary>
     /// BuiltinFunctionRegistry's constructor calls this getter for every entry. All of those calls
-    /// therefore receive the same PythonBuiltins2 instance.
+    /// therefore receive the same BuiltinTypes instance.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    public static PythonBuiltins2 GetBuiltinTypes() {
+    public static BuiltinTypes GetBuiltinTypes() {
                                     if (builtinTypes == null)
-                                       builtinTypes = new PythonBuiltins2();
+                                       builtinTypes = new BuiltinTypes();
                                     return builtinTypes;
                                  }
     internal static bool IsEntryInstanceUnset()=> entryInstance == null;
@@ -244,241 +244,241 @@ namespace QuaneniaSoftware.Internal {
     /// </summary>
     public BuiltinFunctionRegistry() {
        SetFunctionDefinitions(FunctionCollection.FromItems(new IFunctionDefinition[] {new ReflectionFunctionDefinition(ResourceCipher.ReadString(1490), ResourceCipher.ReadString(1500), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-           new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterKind2.Normal)}),
+           new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(1586), ResourceCipher.ReadString(1600), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(1726), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(1726), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(1758), ResourceCipher.ReadString(1768), PythonBuiltins.GetBuiltinTypes().GetStrType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(1958), ResourceCipher.ReadString(1972), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
          new[] {
-          new ParameterDefinition(ResourceCipher.ReadString(2222), ParameterKind2.Normal),
-          new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterKind2.Optional)
+          new ParameterDefinition(ResourceCipher.ReadString(2222), ParameterDefinitionKind.Normal),
+          new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterDefinitionKind.Optional)
          }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(2272), ResourceCipher.ReadString(2282), PythonBuiltins.GetBuiltinTypes().GetStrType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(2468), ResourceCipher.ReadString(2482), PythonBuiltins.GetBuiltinTypes().GetBytesType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(2738), ResourceCipher.ReadString(2762), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(2860), ParameterKind2.KeywordArgumentList)
+         new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(2860), ParameterDefinitionKind.KeywordArgumentList)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(2870), ResourceCipher.ReadString(2880), PythonBuiltins.GetBuiltinTypes().GetBytesType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(2974), ResourceCipher.ReadString(2994), PythonBuiltins.GetBuiltinTypes().GetStrType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(3134), ResourceCipher.ReadString(3144), PythonBuiltins.GetBuiltinTypes().GetBytesType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(3320), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(3320), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(3326), ResourceCipher.ReadString(3352), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(364), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(364), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(3430), ResourceCipher.ReadString(3440), PythonBuiltins.GetBuiltinTypes().GetStringType(), new[] {
-            new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterKind2.Normal),
-            new ParameterDefinition(ResourceCipher.ReadString(3610), ParameterKind2.Normal)
+            new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterDefinitionKind.Normal),
+            new ParameterDefinition(ResourceCipher.ReadString(3610), ParameterDefinitionKind.Normal)
            }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(3616), ResourceCipher.ReadString(3634), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(3732), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3748), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3768), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3780), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(3794), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(3822), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(3732), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3748), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3768), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3780), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(3794), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(3822), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(3842), ResourceCipher.ReadString(3860), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(3992), ResourceCipher.ReadString(4002), PythonBuiltins.GetBuiltinTypes().GetSequenceType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Optional)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Optional)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4308), ResourceCipher.ReadString(4324), PythonBuiltins.GetBuiltinTypes().Tuple, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(4616), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(4622), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(4616), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(4622), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4628), ResourceCipher.ReadString(4650), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(4708), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(4708), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4722), ResourceCipher.ReadString(4734), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(4816), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(4840), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(4858), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(4816), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(4840), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(4858), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4874), ResourceCipher.ReadString(4886), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(4840), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(4858), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(4972), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(4840), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(4858), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(4972), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4990), ResourceCipher.ReadString(5010), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(3748), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(4840), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(4858), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(3748), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(4840), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(4858), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(5110), ResourceCipher.ReadString(5122), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(5110), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3768), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(5228), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(5110), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3768), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(5228), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(5250), ResourceCipher.ReadString(5266), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(364), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(364), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(5448), ResourceCipher.ReadString(5464), PythonBuiltins.GetBuiltinTypes().GetBytesType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1380), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(5624), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(1380), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(5624), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(5650), ResourceCipher.ReadString(5668), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4840), ResourceCipher.ReadString(5776), PythonBuiltins.GetBuiltinTypes().GetBoolType(),
          System.Array.Empty<IParameterDefinition>()),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(5910), ResourceCipher.ReadString(5928), PythonBuiltins.GetBuiltinTypes().GetStrType(),
          new[] {
-          new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-          new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterKind2.Optional)
+          new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+          new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterDefinitionKind.Optional)
          }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(6104), ResourceCipher.ReadString(6116), PythonBuiltins.GetBuiltinTypes().GetStringType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(6224), ResourceCipher.ReadString(6236), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(6304), ResourceCipher.ReadString(6314), PythonBuiltins.GetBuiltinTypes().GetBytesType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(6476), ResourceCipher.ReadString(6484), PythonBuiltins.GetBuiltinTypes().GetStringType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(6558), ResourceCipher.ReadString(6572), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(6770), ParameterKind2.Optional)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(6770), ParameterDefinitionKind.Optional)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(118), ResourceCipher.ReadString(6786), PythonBuiltins.GetBuiltinTypes().GetStrType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(7062), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(7062), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(142), ResourceCipher.ReadString(7084), PythonBuiltins.GetBuiltinTypes().GetStrType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(7252), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(7062), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(7252), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(7062), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(7266), ResourceCipher.ReadString(7278), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(7334), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(7334), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(7354), ResourceCipher.ReadString(7364), PythonBuiltins.GetBuiltinTypes().GetStringType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(7474), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(7474), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(7480), ResourceCipher.ReadString(7364), PythonBuiltins.GetBuiltinTypes().GetSequenceType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(7474), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(7474), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(4858), ResourceCipher.ReadString(7492), PythonBuiltins.GetBuiltinTypes().GetBoolType(),
          System.Array.Empty<IParameterDefinition>()),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(7624), ResourceCipher.ReadString(7634), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(364), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.ArgumentList)
+         new ParameterDefinition(ResourceCipher.ReadString(364), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.ArgumentList)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(7824), ResourceCipher.ReadString(7834), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal),
-         new ParameterDefinition(null, ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(null, ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(7824), ResourceCipher.ReadString(7926), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(8018), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(8030), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(8018), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(8030), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8042), ResourceCipher.ReadString(8052), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal),
-         new ParameterDefinition(null, ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(null, ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8042), ResourceCipher.ReadString(8136), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(8018), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(8030), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(8018), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(8030), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8230), ResourceCipher.ReadString(8242), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(8398), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(8398), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(2254), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8418), ResourceCipher.ReadString(8428), PythonBuiltins.GetBuiltinTypes().GetBytesType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8522), ResourceCipher.ReadString(5122), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(5110), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3768), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(5228), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(8534), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(8554), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(8570), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(8588), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(8606), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(5110), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3768), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(5228), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(8534), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(8554), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(8570), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(8588), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(8606), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8622), ResourceCipher.ReadString(8632), PythonBuiltins.GetBuiltinTypes().GetStringType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(8782), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(8782), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8788), ResourceCipher.ReadString(8798), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3610), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(8978), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(1580), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3610), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(8978), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(8984), ResourceCipher.ReadString(8998), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(9156), ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(9174), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(9184), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(5110), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(9194), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(9156), ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(9174), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(9184), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(5110), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(9194), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(9208), ResourceCipher.ReadString(9228), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(9288), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(9300), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(9312), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(9324), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(9288), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(9300), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(9312), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(9324), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(9334), ResourceCipher.ReadString(6572), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(6770), ParameterKind2.Optional)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(6770), ParameterDefinitionKind.Optional)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(9356), ResourceCipher.ReadString(9372), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(364), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(9660), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(364), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(9660), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(9686), ResourceCipher.ReadString(9702), null,
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(444), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(444), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(9778), ResourceCipher.ReadString(9790), PythonBuiltins.GetBuiltinTypes().GetBytesType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(9928), ResourceCipher.ReadString(9948), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(10004), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(10004), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10014), ResourceCipher.ReadString(10028), PythonBuiltins.GetBuiltinTypes().GetListType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(10218), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(10234), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(10218), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(10234), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10252), ResourceCipher.ReadString(10270), null, new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(1380), ParameterKind2.Normal)
+         new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(3980), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(1380), ParameterDefinitionKind.Normal)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10368), ResourceCipher.ReadString(10382), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(10514), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(10514), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10368), ResourceCipher.ReadString(10382), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(4708), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(10514), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(10526), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(4708), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(10514), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(10526), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10538), ResourceCipher.ReadString(10554), PythonBuiltins.GetBuiltinTypes().GetSequenceType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(10666), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(7916), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(10666), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10684), ResourceCipher.ReadString(10712), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(364), ParameterKind2.Normal)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(364), ParameterDefinitionKind.Normal)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10792), ResourceCipher.ReadString(10802), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterKind2.Normal),
-         new ParameterDefinition(ResourceCipher.ReadString(4708), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(1938), ParameterDefinitionKind.Normal),
+         new ParameterDefinition(ResourceCipher.ReadString(4708), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(10990), ResourceCipher.ReadString(11004), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(106), ParameterKind2.Optional),
-         new ParameterDefinition(ResourceCipher.ReadString(11186), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(106), ParameterDefinitionKind.Optional),
+         new ParameterDefinition(ResourceCipher.ReadString(11186), ParameterDefinitionKind.Optional)
         }),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(11218), ResourceCipher.ReadString(11230), PythonBuiltins.GetBuiltinTypes().GetObjectType(),
-         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterKind2.Optional)}),
+         new[] {new ParameterDefinition(ResourceCipher.ReadString(2722), ParameterDefinitionKind.Optional)}),
         new ReflectionFunctionDefinition(ResourceCipher.ReadString(11448), ResourceCipher.ReadString(11458), PythonBuiltins.GetBuiltinTypes().GetObjectType(), new[] {
-         new ParameterDefinition(ResourceCipher.ReadString(11600), ParameterKind2.ArgumentList),
-         new ParameterDefinition(ResourceCipher.ReadString(11622), ParameterKind2.Optional)
+         new ParameterDefinition(ResourceCipher.ReadString(11600), ParameterDefinitionKind.ArgumentList),
+         new ParameterDefinition(ResourceCipher.ReadString(11622), ParameterDefinitionKind.Optional)
         })}));}
     /// <summary>
     /// Returns the collection set in the constructor. It is not null once construction has

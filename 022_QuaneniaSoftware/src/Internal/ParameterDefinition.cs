@@ -10,7 +10,7 @@ namespace QuaneniaSoftware.Internal;
 /// </summary>
 internal class ParameterDefinition : IParameterDefinition, IReflectionDefinition
 {
-    private ParameterKind2 parameterKind;
+    private ParameterDefinitionKind parameterKind;
 
     private string parameterName;
 
@@ -24,7 +24,7 @@ internal class ParameterDefinition : IParameterDefinition, IReflectionDefinition
 
     public static readonly ParameterDefinition PlainParameter;
 
-    public ParameterDefinition(string name, ParameterKind2 kind = ParameterKind2.Normal)
+    public ParameterDefinition(string name, ParameterDefinitionKind kind = ParameterDefinitionKind.Normal)
     {
         // Starts with no known type-expression span until one is assigned through the internal
         // field.
@@ -33,11 +33,11 @@ internal class ParameterDefinition : IParameterDefinition, IReflectionDefinition
         parameterKind = kind;
     }
 
-    public bool IsDictionary => parameterKind == ParameterKind2.Dictionary;
+    public bool IsDictionary => parameterKind == ParameterDefinitionKind.Dictionary;
 
-    public bool IsOptional => parameterKind == ParameterKind2.OptionalNormal;
+    public bool IsOptional => parameterKind == ParameterDefinitionKind.OptionalNormal;
 
-    public bool IsTuple => parameterKind == ParameterKind2.Tuple;
+    public bool IsTuple => parameterKind == ParameterDefinitionKind.Tuple;
 
     public string Name => parameterName;
 
@@ -75,8 +75,8 @@ internal class ParameterDefinition : IParameterDefinition, IReflectionDefinition
     /// </summary>
     static ParameterDefinition()
     {
-        TupleParameter = new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterKind2.Tuple);
-        DictionaryParameter = new ParameterDefinition(ResourceCipher.ReadString(67536), ParameterKind2.Dictionary);
-        PlainParameter = new ParameterDefinition(ResourceCipher.ReadString(67552), ParameterKind2.Normal);
+        TupleParameter = new ParameterDefinition(ResourceCipher.ReadString(2848), ParameterDefinitionKind.Tuple);
+        DictionaryParameter = new ParameterDefinition(ResourceCipher.ReadString(67536), ParameterDefinitionKind.Dictionary);
+        PlainParameter = new ParameterDefinition(ResourceCipher.ReadString(67552), ParameterDefinitionKind.Normal);
     }
 }

@@ -299,11 +299,11 @@ namespace QuaneniaSoftware.Internal
 			return variables;
 		}
 
-		private static ImportStatement2 ReadImport(BinaryReader reader, SerializationContext context)
+		private static ImportDefinition ReadImport(BinaryReader reader, SerializationContext context)
 		{
 			var source = ReadAliasedText(reader, context);
 			var targetNames = ReadAliasedTexts(reader, context);
-			return new ImportStatement2
+			return new ImportDefinition
 			{
 				source = source,
 				mergedNames = targetNames
@@ -416,16 +416,16 @@ namespace QuaneniaSoftware.Internal
 		{
 			var name = context.InternString(reader.ReadString());
 
-			var kind = ParameterKind2.Normal;
+			var kind = ParameterDefinitionKind.Normal;
 			var kindText = context.InternString(reader.ReadString());
 			// The kind is stored as one of three fixed strings written by WriteParameter. An empty
 			// string or any unknown string means a normal parameter.
 			if (kindText == ResourceCipher.ReadString(67262))
-				kind = ParameterKind2.Optional;
+				kind = ParameterDefinitionKind.Optional;
 			else if (kindText == ResourceCipher.ReadString(67282))
-				kind = ParameterKind2.Tuple;
+				kind = ParameterDefinitionKind.Tuple;
 			else if (kindText == ResourceCipher.ReadString(67296))
-				kind = ParameterKind2.Dictionary;
+				kind = ParameterDefinitionKind.Dictionary;
 
 			var typeIndex = reader.ReadInt32();
 			var typeExpressionTextRange = ReadTextRange(reader);

@@ -6,7 +6,7 @@ namespace QuaneniaSoftware.Internal
 	/// <summary>
 	/// An import, either a plain import of Source or an import of MergedNames from Source.
 	/// </summary>
-	internal class ImportStatement2 : IImportDefinition
+	internal class ImportDefinition : IImportDefinition
 	{
 		internal IAliasedTextCollection mergedNames;
 

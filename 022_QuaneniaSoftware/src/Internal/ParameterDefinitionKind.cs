@@ -4,7 +4,7 @@ namespace QuaneniaSoftware.Internal;
 /// Identifies the kind of a reflected parameter. A list parameter (<c>*args</c>) is a tuple and a
 /// keyword parameter (<c>**kwargs</c>) a dictionary; a required parameter is a normal one.
 /// </summary>
-internal enum ParameterKind2
+internal enum ParameterDefinitionKind
 {
 	Normal,
 	Required = Normal,
