@@ -311,11 +311,11 @@ namespace QuaneniaSoftware.Internal
 										{
 											if (packageResult != null)
 											{
-												if (string.Compare(((IModuleReference)currentModule).PackagePath, packageResult.Package.Path, StringComparison.OrdinalIgnoreCase) != 0) { return false; }
+												if (string.Compare(currentModule.PackagePath, packageResult.Package.Path, StringComparison.OrdinalIgnoreCase) != 0) { return false; }
 											}
 											else
 											{
-												if ((moduleResult != null) && (string.Compare(((IModuleReference)currentModule).PackagePath, moduleResult.Module.PackagePath, StringComparison.OrdinalIgnoreCase) != 0)) { return false; }
+												if ((moduleResult != null) && (string.Compare(currentModule.PackagePath, moduleResult.Module.PackagePath, StringComparison.OrdinalIgnoreCase) != 0)) { return false; }
 											}
 										}
 										else { return false; }
@@ -1256,8 +1256,8 @@ namespace QuaneniaSoftware.Internal
 		private bool AddModuleMembers(ResolverScope scope, IPackageDefinition package, IModuleDefinition module, string name, string alias, bool filterByPublicNames, int recursionLevel)
 		{
 			if (module == null) { throw new ArgumentNullException(ResourceCipher.ReadString(792)); }
-			string scopeKey = !string.IsNullOrEmpty(name) ? ((IModuleReference)module).Path + ResourceCipher.ReadString(814) + name + ResourceCipher.ReadString(814) + filterByPublicNames.ToString() : null;
-			if (!scope.TryEnterScope(((IModuleReference)module).Path, scopeKey)) { return false; }
+			string scopeKey = !string.IsNullOrEmpty(name) ? module.Path + ResourceCipher.ReadString(814) + name + ResourceCipher.ReadString(814) + filterByPublicNames.ToString() : null;
+			if (!scope.TryEnterScope(module.Path, scopeKey)) { return false; }
 			bool added = false;
 			IEnumerable<string> publicNames = filterByPublicNames ? GetPublicNames(scope, module, null) : null;
 			if (module.Types != null)
@@ -1295,7 +1295,7 @@ namespace QuaneniaSoftware.Internal
 			}
 			if (module.Imports != null)
 			{
-				foreach (IImportDefinition import in (IEnumerable<IImportDefinition>)module.Imports) { if (import != null) { added |= AddImportMembers(scope, ((IModuleReference)module).Path, import, name, alias, publicNames, recursionLevel + 1); } }
+				foreach (IImportDefinition import in (IEnumerable<IImportDefinition>)module.Imports) { if (import != null) { added |= AddImportMembers(scope, module.Path, import, name, alias, publicNames, recursionLevel + 1); } }
 			}
 			if (package != null) { added |= ImportPathResolver.AddFromPackage(scope, package, name, alias, publicNames, false, filterByPublicNames); }
 			scope.PopScope(name == null, scopeKey, added);
@@ -1545,12 +1545,12 @@ namespace QuaneniaSoftware.Internal
 		}
 		private IEnumerable<string> GetPublicNames(ResolverScope scope, IModuleDefinition module, HashSet<string> visitedPaths)
 		{
-			if ((visitedPaths != null) && visitedPaths.Contains(((IModuleReference)module).Path)) { return null; }
-			if ((module.ExternalPublicNameReferences != null) && !string.IsNullOrEmpty(((IModuleReference)module).PackagePath) && module.ExternalPublicNameReferences.Any())
+			if ((visitedPaths != null) && visitedPaths.Contains(module.Path)) { return null; }
+			if ((module.ExternalPublicNameReferences != null) && !string.IsNullOrEmpty(module.PackagePath) && module.ExternalPublicNameReferences.Any())
 			{
 				HashSet<string> publicNames = new HashSet<string>();
 				ResolverScope importScope = scope.CreateChild();
-				importScope.SetSourcePath(((IModuleReference)module).Path);
+				importScope.SetSourcePath(module.Path);
 				foreach (string reference in module.ExternalPublicNameReferences)
 				{
 					if (ImportPathResolver.ResolveImport(importScope, Project, reference, null, true, true))
@@ -1578,7 +1578,7 @@ namespace QuaneniaSoftware.Internal
 							if (referencedModule != null)
 							{
 								if (visitedPaths == null) { visitedPaths = new HashSet<string>(); }
-								visitedPaths.Add(((IModuleReference)module).Path);
+								visitedPaths.Add(module.Path);
 								IEnumerable<string> referencedNames = GetPublicNames(importScope, referencedModule, visitedPaths);
 								if (referencedNames != null)
 								{
@@ -1722,7 +1722,7 @@ namespace QuaneniaSoftware.Internal
 
 											if (baseType == null)
 											{
-												baseType = new TypeReference(((IModuleReference)module).PackagePath + ResourceCipher.ReadString(840) + moduleText + ResourceCipher.ReadString(268), typeName.Text);
+												baseType = new TypeReference(module.PackagePath + ResourceCipher.ReadString(840) + moduleText + ResourceCipher.ReadString(268), typeName.Text);
 											}
 										}
 									}
@@ -1802,7 +1802,7 @@ namespace QuaneniaSoftware.Internal
 			{
 				IModuleDefinition currentModule = scope.Module();
 				if (currentModule == null) { return null; }
-				if (string.Compare(((IModuleReference)currentModule).PackagePath, moduleReference.PackagePath, StringComparison.OrdinalIgnoreCase) != 0) { return null; }
+				if (string.Compare(currentModule.PackagePath, moduleReference.PackagePath, StringComparison.OrdinalIgnoreCase) != 0) { return null; }
 			}
 			if (moduleReference.IsBuiltin) { return PythonBuiltins.ResolveModule(this, moduleReference); }
 			if (!string.IsNullOrEmpty(moduleReference.Path) && (Project.ActiveModules != null))

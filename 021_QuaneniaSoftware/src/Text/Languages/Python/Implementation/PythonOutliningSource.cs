@@ -98,7 +98,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
 
       // Nodes of other kinds add nothing themselves, but their children are still visited below.
       switch (astNode.Id) {
-        case (int)PythonAstNodeId.BlockStatement:
+        case PythonAstNodeId.BlockStatement:
           // Process block statements
           if (astNode is BlockStatement) {
             IAstNode parentAstNode = astNode.Parent;
@@ -109,10 +109,10 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
             OutliningNodeDefinition nodeDefinition = MultiLineCommentNodeDefinition;
             if (parentId != null) {
               switch (parentId.Value) {
-                case (int)PythonAstNodeId.ClassDeclaration:
+                case PythonAstNodeId.ClassDeclaration:
                   nodeDefinition = MultiLineStringLiteralNodeDefinition;
                   break;
-                case (int)PythonAstNodeId.FunctionDeclaration:
+                case PythonAstNodeId.FunctionDeclaration:
                   nodeDefinition = BlockNodeDefinition;
                   break;
               }
@@ -120,13 +120,13 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
             AddNode(reader, astNode.StartOffset, astNode.EndOffset, nodeDefinition);
           }
           break;
-        case (int)PythonAstNodeId.ExpressionStatement:
+        case PythonAstNodeId.ExpressionStatement:
           // Both offsets are required here. A missing end offset therefore never reaches the
           // open-node path in AddNode for these node kinds.
           if ((astNode.StartOffset != null) && (astNode.EndOffset != null))
             this.AddNode(reader, astNode.StartOffset, astNode.EndOffset, ContinuationStatementNodeDefinition);
           break;
-        case (int)PythonAstNodeId.LiteralExpression:
+        case PythonAstNodeId.LiteralExpression:
           if ((astNode.StartOffset != null) && (astNode.EndOffset != null))
             this.AddNode(reader, astNode.StartOffset, astNode.EndOffset, CommentRegionNodeDefinition);
           break;
