@@ -40,9 +40,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
         throw new ArgumentNullException(nameof(view));
 
       PythonContextFactory pyContextFactory = new PythonContextFactory();
-      IPythonContext pyContext = pyContextFactory.CreateContext(view.Selection.EndSnapshotOffset, PythonContextKind.FunctionArguments);
-
-      return pyContext;
+      return pyContextFactory.CreateContext(view.Selection.EndSnapshotOffset, PythonContextKind.FunctionArguments);
     }
 
     /// <summary>
