@@ -18,7 +18,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14070; } }
+		public override int Id { get { return PythonAstNodeId.TypeAnnotationExpression; } }
 
 		/// <summary>
 		/// Gets or sets the child <see cref="Expression"/>.
@@ -49,7 +49,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14071; } }
+		public override int Id { get { return PythonAstNodeId.UnaryOperatorExpression; } }
 
 		/// <summary>
 		/// Gets or sets the child <see cref="Expression"/>.
@@ -87,7 +87,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14072; } }
+		public override int Id { get { return PythonAstNodeId.ValuePattern; } }
 
 		/// <summary>
 		/// Gets or sets the <see cref="Expression"/> used to compare the match value against.
@@ -120,7 +120,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14073; } }
+		public override int Id { get { return PythonAstNodeId.WhileStatement; } }
 
 		/// <summary>
 		/// Gets or sets the while statement condition.
@@ -175,7 +175,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14074; } }
+		public override int Id { get { return PythonAstNodeId.WildcardPattern; } }
 	}
 
 	/// <summary>
@@ -191,7 +191,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14075; } }
+		public override int Id { get { return PythonAstNodeId.WithStatement; } }
 
 		/// <summary>
 		/// Gets or sets the child <see cref="Statement"/>.
@@ -248,7 +248,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>
 		/// Gets the ID associated with this <see cref="IAstNode"/>.
 		/// </summary>
-		public override int Id { get { return 14076; } }
+		public override int Id { get { return PythonAstNodeId.YieldExpression; } }
 
 		/// <summary>
 		/// Gets or sets the child <see cref="Expression"/>.

@@ -19,7 +19,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 			get {
 				if ((this.Parent is BlockStatement parent) 
 					&& (parent.Parent is { } parentParent) 
-					&& (parentParent.Id == 14012)) {
+					&& (parentParent.Id == PythonAstNodeId.ClassDeclaration)) {
 					return parent.Parent as ClassDeclaration;
 				}
 
@@ -71,7 +71,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>Gets the unique ID of the node type.</summary>
 		public override int Id {
 			get {
-				return 14030;
+				return PythonAstNodeId.FunctionDeclaration;
 			}
 		}
 
@@ -160,7 +160,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>Gets the unique ID of the node type.</summary>
 		public override int Id {
 			get {
-				return 14001;
+				return PythonAstNodeId.Argument;
 			}
 		}
 
@@ -237,7 +237,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>Gets the unique ID of the node type.</summary>
 		public override int Id {
 			get {
-				return 14002;
+				return PythonAstNodeId.AssertStatement;
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>Gets the unique ID of the node type.</summary>
 		public override int Id {
 			get {
-				return 14003;
+				return PythonAstNodeId.AssignmentStatement;
 			}
 		}
 
@@ -380,7 +380,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// <summary>Gets the unique ID of the node type.</summary>
 		public override int Id {
 			get {
-				return 14004;
+				return PythonAstNodeId.AttributeReferenceExpression;
 			}
 		}
 

@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         public override int Id
         {
-            get { return 14005; }
+            get { return PythonAstNodeId.AwaitExpression; }
         }
 
         public Expression ChildExpression

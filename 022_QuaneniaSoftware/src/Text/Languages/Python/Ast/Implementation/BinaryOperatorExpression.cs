@@ -9,7 +9,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         public override int Id
         {
-            get { return 14006; }
+            get { return PythonAstNodeId.BinaryOperatorExpression; }
         }
 
         public Expression LeftExpression

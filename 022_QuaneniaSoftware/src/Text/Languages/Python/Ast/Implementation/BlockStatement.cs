@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         public override int Id
         {
-            get { return 14007; }
+            get { return PythonAstNodeId.BlockStatement; }
         }
 
         public System.Collections.Generic.IList<Statement> ChildStatements

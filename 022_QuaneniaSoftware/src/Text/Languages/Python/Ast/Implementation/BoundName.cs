@@ -69,7 +69,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// </summary>
 		public override int Id { 
 			get {
-				return 14008;
+				return PythonAstNodeId.BoundName;
 			}
 		}
 		

@@ -5,7 +5,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
     {
         public override int Id
         {
-            get { return 14009; }
+            get { return PythonAstNodeId.BreakStatement; }
         }
     }
 }

@@ -7,7 +7,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         public override int Id
         {
-            get { return 14010; }
+            get { return PythonAstNodeId.CapturePattern; }
         }
 
         public PatternCaptureTarget Target

@@ -9,7 +9,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 
         public override int Id
         {
-            get { return 14011; }
+            get { return PythonAstNodeId.CaseBlock; }
         }
 
         public Statement ChildStatement

@@ -26,7 +26,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
       /// </summary>
       public override int Id 
       {
-         [DebuggerStepThrough]get { return 14012; }
+         [DebuggerStepThrough]get { return PythonAstNodeId.ClassDeclaration; }
       }
 	    
 		/// <summary>

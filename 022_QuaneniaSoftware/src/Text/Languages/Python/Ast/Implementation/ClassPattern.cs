@@ -27,7 +27,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
       /// </summary>
       public override int Id 
       {
-         [DebuggerStepThrough]get { return 14013; }
+         [DebuggerStepThrough]get { return PythonAstNodeId.ClassPattern; }
       }
 	    
 		/// <summary>

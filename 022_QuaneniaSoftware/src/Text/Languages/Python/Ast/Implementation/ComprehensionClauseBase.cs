@@ -26,7 +26,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
       /// </summary>
       public override int Id 
       {
-         [DebuggerStepThrough]get { return 14014; }
+         [DebuggerStepThrough]get { return PythonAstNodeId.ComprehensionClauseBase; }
       }
 	    
 		/// <summary>

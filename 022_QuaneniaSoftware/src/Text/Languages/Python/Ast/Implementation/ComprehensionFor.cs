@@ -40,7 +40,7 @@ public class ComprehensionFor : ComprehensionClauseBase {
     public override System.Int32 Id {
         // Fixed template number for this node type; it must stay distinct from the other node
         // types, which run on from 14017 upward.
-        get { return 14016; }
+        get { return PythonAstNodeId.ComprehensionFor; }
     }
     
     #region ElementExpression

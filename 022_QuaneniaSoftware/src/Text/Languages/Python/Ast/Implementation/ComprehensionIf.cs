@@ -33,7 +33,7 @@ public class ComprehensionIf : ComprehensionClauseBase {
     /// </summary>
     public override System.Int32 Id {
         // Fixed template number, one above the "for" clause's 14016.
-        get { return 14017; }
+        get { return PythonAstNodeId.ComprehensionIf; }
     }
     
     #region ConditionExpression

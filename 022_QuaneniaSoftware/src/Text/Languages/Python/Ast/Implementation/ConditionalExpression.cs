@@ -36,7 +36,7 @@ public class ConditionalExpression : Expression {
     public override System.Int32 Id {
         // Fixed template number for this node type; changing it would break anything matching
         // nodes by number.
-        get { return 14018; }
+        get { return PythonAstNodeId.ConditionalExpression; }
     }
     
     #region ConditionExpression

@@ -29,7 +29,7 @@ public class ContinueStatement : Statement {
     public override System.Int32 Id {
         // Fixed template number; this node has no parts of its own, so its children are only those
         // the base type yields.
-        get { return 14019; }
+        get { return PythonAstNodeId.ContinueStatement; }
     }
     
     /// <summary>

@@ -36,7 +36,7 @@ public class DeclarationBase : Statement {
     public override System.Int32 Id {
         // Fixed template number for this node type, between the continue statement's 14019 and the
         // decorator's 14021.
-        get { return 14020; }
+        get { return PythonAstNodeId.DeclarationBase; }
     }
     
     #region Body

@@ -33,7 +33,7 @@ public class Decorator : AstNodeBase {
     /// </summary>
     public override System.Int32 Id {
         // Fixed template number for this node type.
-        get { return 14021; }
+        get { return PythonAstNodeId.Decorator; }
     }
     
     #region Expression

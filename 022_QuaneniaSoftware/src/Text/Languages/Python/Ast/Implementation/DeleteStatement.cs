@@ -33,7 +33,7 @@ public class DeleteStatement : Statement {
     /// </summary>
     public override System.Int32 Id {
         // Fixed template number, one above the decorator's 14021.
-        get { return 14022; }
+        get { return PythonAstNodeId.DeleteStatement; }
     }
     
     #region Expression

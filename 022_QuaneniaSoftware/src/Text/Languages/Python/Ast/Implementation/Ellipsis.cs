@@ -14,7 +14,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// <value>An <see cref="int"/> value.</value>
     public override int Id {
       get {
-        return 14024;
+        return PythonAstNodeId.Ellipsis;
       }
     }
   }

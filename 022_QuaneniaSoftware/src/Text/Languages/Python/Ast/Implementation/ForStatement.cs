@@ -21,7 +21,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// <value>An <see cref="int"/> value.</value>
     public override int Id {
       get {
-        return 14028;
+        return PythonAstNodeId.ForStatement;
       }
     }
     

@@ -20,7 +20,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
     /// <value>An <see cref="int"/> value.</value>
     public override int Id {
       get {
-        return 14029;
+        return PythonAstNodeId.FromImportStatement;
       }
     }
     

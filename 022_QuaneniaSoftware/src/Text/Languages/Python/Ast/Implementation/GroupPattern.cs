@@ -14,7 +14,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 		/// <value>An <see cref="Int32"/> indicating the ID.</value>
 		public override int Id
 		{
-			get { return 14033; }
+			get { return PythonAstNodeId.GroupPattern; }
 		}
 
 		/// <summary>

@@ -15,7 +15,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 		/// <value>An <see cref="Int32"/> indicating the ID.</value>
 		public override int Id
 		{
-			get { return 14034; }
+			get { return PythonAstNodeId.IfStatement; }
 		}
 
 		/// <summary>

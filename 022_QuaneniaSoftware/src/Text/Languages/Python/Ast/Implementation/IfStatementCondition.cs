@@ -15,7 +15,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 		/// <value>An <see cref="Int32"/> indicating the ID.</value>
 		public override int Id
 		{
-			get { return 14035; }
+			get { return PythonAstNodeId.IfStatementCondition; }
 		}
 
 		/// <summary>

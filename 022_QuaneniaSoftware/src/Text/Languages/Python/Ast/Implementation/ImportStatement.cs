@@ -15,7 +15,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		private IList<BoundName>? moduleNames;
 
 		/// <inheritdoc/>
-		public override int Id => 14036;
+		public override int Id => PythonAstNodeId.ImportStatement;
 
 		/// <summary>
 		/// Gets the collection of module names.

@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		private Expression? targetExpression;
 
 		/// <inheritdoc/>
-		public override int Id => 14037;
+		public override int Id => PythonAstNodeId.InvocationExpression;
 
 		/// <summary>
 		/// Gets the collection of arguments.

@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		private Expression? valueExpression;
 
 		/// <inheritdoc/>
-		public override int Id => 14038;
+		public override int Id => PythonAstNodeId.KeyValueExpression;
 
 		/// <summary>
 		/// Gets or sets the key expression.

@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		private Pattern? valuePattern;
 
 		/// <inheritdoc/>
-		public override int Id => 14039;
+		public override int Id => PythonAstNodeId.KeyValuePattern;
 
 		/// <summary>
 		/// Gets or sets the key expression.

@@ -16,7 +16,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		private Pattern? valuePattern;
 
 		/// <inheritdoc/>
-		public override int Id => 14040;
+		public override int Id => PythonAstNodeId.KeywordPattern;
 
 		/// <summary>
 		/// Gets or sets the name.

@@ -19,7 +19,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// </summary>
 		public override int Id {
 			get {
-				return 14041;
+				return PythonAstNodeId.LambdaExpression;
 			}
 		}
 		

@@ -18,7 +18,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		/// </summary>
 		public override int Id {
 			get {
-				return 14045;
+				return PythonAstNodeId.MappingPattern;
 			}
 		}
 		

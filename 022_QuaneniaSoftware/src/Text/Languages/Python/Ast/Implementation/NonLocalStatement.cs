@@ -9,7 +9,7 @@ using QuaneniaSoftware.Text.Parsing.Implementation;
 public class NonLocalStatement : Statement
 {
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14047;
+	public override int Id => PythonAstNodeId.NonLocalStatement;
 
 	private System.Collections.Generic.IList<SimpleName> names;
 

@@ -15,7 +15,7 @@ public class Parameter : AstNodeBase
 	private SimpleName name;
 
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14048;
+	public override int Id => PythonAstNodeId.Parameter;
 
 	/// <summary>
 	/// Gets or sets an AST node representing the annotation.

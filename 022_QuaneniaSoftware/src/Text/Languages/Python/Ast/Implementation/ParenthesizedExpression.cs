@@ -11,7 +11,7 @@ public class ParenthesizedExpression : Expression
 	private Expression childExpression;
 
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14049;
+	public override int Id => PythonAstNodeId.ParenthesizedExpression;
 
 	/// <summary>
 	/// Gets or sets an AST node representing the child expression.

@@ -8,5 +8,5 @@ using QuaneniaSoftware.Text.Parsing.Implementation;
 public class PassStatement : Statement
 {
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14050;
+	public override int Id => PythonAstNodeId.PassStatement;
 }

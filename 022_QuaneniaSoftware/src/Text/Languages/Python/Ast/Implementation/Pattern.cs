@@ -8,5 +8,5 @@ using QuaneniaSoftware.Text.Parsing.Implementation;
 public class Pattern : AstNodeBase
 {
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14051;
+	public override int Id => PythonAstNodeId.Pattern;
 }

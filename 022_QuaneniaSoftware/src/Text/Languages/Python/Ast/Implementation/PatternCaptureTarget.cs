@@ -13,7 +13,7 @@ public class PatternCaptureTarget : Pattern
 	private string text;
 
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14052;
+	public override int Id => PythonAstNodeId.PatternCaptureTarget;
 
 	/// <summary>
 	/// Gets or sets the text.

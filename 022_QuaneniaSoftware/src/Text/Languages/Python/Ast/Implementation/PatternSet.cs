@@ -12,7 +12,7 @@ public class PatternSet : Pattern
 	private PatternCaptureTarget target;
 
 	/// <summary>Gets the unique numeric identifier of the node type.</summary>
-	public override int Id => 14053;
+	public override int Id => PythonAstNodeId.PatternSet;
 
 	/// <summary>
 	/// Gets a generic list of <see cref="Pattern"/> values.

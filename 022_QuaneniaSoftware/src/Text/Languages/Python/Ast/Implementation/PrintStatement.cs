@@ -10,7 +10,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 	public class PrintStatement : Statement
 	{
 		/// <summary>Gets the node id.</summary>
-		public override int Id	=> 14054;
+		public override int Id	=> PythonAstNodeId.PrintStatement;
 		
 		private Expression outputExpression;
 		private Expression targetExpression;

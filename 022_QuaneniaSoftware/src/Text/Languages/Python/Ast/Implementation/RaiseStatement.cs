@@ -10,7 +10,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 	public class RaiseStatement : Statement
 	{
 		/// <summary>Gets the node id.</summary>
-		public override int Id	=> 14055;
+		public override int Id	=> PythonAstNodeId.RaiseStatement;
 		
 		private Expression exceptionTypeExpression;
 		private Expression tracebackExpression;

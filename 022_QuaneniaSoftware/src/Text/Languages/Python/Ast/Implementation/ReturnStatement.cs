@@ -10,7 +10,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 	public class ReturnStatement : Statement
 	{
 		/// <summary>Gets the node id.</summary>
-		public override int Id	=> 14056;
+		public override int Id	=> PythonAstNodeId.ReturnStatement;
 		
 		private Expression expression;
 		

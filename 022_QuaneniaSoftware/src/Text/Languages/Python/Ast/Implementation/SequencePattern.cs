@@ -10,7 +10,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation
 	public class SequencePattern : Pattern
 	{
 		/// <summary>Gets the node id.</summary>
-		public override int Id	=> 14057;
+		public override int Id	=> PythonAstNodeId.SequencePattern;
 		
 		private IList<Pattern> items;
 		

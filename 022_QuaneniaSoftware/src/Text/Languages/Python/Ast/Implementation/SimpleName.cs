@@ -20,7 +20,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		public override int Id {
 			[DebuggerStepThrough]
 			get {
-				return 14059;
+				return PythonAstNodeId.SimpleName;
 			}
 		}
 				

@@ -19,7 +19,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Ast.Implementation {
 		public override int Id {
 			[DebuggerStepThrough]
 			get {
-				return 14062;
+				return PythonAstNodeId.StarExpression;
 			}
 		}
 				

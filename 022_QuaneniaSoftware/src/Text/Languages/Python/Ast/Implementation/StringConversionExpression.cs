@@ -13,7 +13,7 @@ public class StringConversionExpression : Expression
   /// <value>An integer value.</value>
   public override int Id
   {
-    get { return 14065; }
+    get { return PythonAstNodeId.StringConversionExpression; }
   }
 
   /// <summary>Gets or sets the expression.</summary>

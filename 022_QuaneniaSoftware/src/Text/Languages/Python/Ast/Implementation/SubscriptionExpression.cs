@@ -16,7 +16,7 @@ public class SubscriptionExpression : Expression
   /// <value>An integer value.</value>
   public override int Id
   {
-    get { return 14066; }
+    get { return PythonAstNodeId.SubscriptionExpression; }
   }
 
   /// <summary>Gets or sets the index expression.</summary>

@@ -22,7 +22,7 @@ public class TryStatement : Statement
   /// <value>An integer value.</value>
   public override int Id
   {
-    get { return 14067; }
+    get { return PythonAstNodeId.TryStatement; }
   }
 
   /// <summary>Gets or sets the else statement.</summary>

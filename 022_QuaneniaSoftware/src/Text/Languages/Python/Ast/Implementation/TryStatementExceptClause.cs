@@ -19,7 +19,7 @@ public class TryStatementExceptClause : QuaneniaSoftware.Text.Parsing.Implementa
   /// <value>An integer value.</value>
   public override int Id
   {
-    get { return 14068; }
+    get { return PythonAstNodeId.TryStatementExceptClause; }
   }
 
   /// <summary>Gets or sets the condition expression.</summary>

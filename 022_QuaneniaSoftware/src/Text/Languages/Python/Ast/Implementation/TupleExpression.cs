@@ -13,7 +13,7 @@ public class TupleExpression : Expression
   /// <value>An integer value.</value>
   public override int Id
   {
-    get { return 14069; }
+    get { return PythonAstNodeId.TupleExpression; }
   }
 
   /// <summary>Gets the items.</summary>
