@@ -5,6 +5,7 @@ using QuaneniaSoftware.Text;
 using QuaneniaSoftware.Text.Languages.Python;
 using QuaneniaSoftware.Text.Languages.Python.Ast;
 using QuaneniaSoftware.Text.Languages.Python.Ast.Implementation;
+using QuaneniaSoftware.Text.Languages.Python.Implementation;
 using QuaneniaSoftware.Text.Languages.Python.Reflection;
 using QuaneniaSoftware.Text.Languages.Python.Reflection.Implementation;
 using QuaneniaSoftware.Text.Languages.Python.Resolution;
@@ -61,7 +62,7 @@ namespace QuaneniaSoftware.Internal
 					{
 						switch (node.Id)
 						{
-							case 14007:
+							case PythonAstNodeId.BlockStatement:
 								BlockStatement blockStatement = node as BlockStatement;
 								if ((blockStatement != null) && blockStatement.HasChildStatements)
 								{
@@ -69,42 +70,42 @@ namespace QuaneniaSoftware.Internal
 									if (resolved && (name != null)) { return resolved; }
 								}
 								break;
-							case 14028:
+							case PythonAstNodeId.ForStatement:
 								ForStatement forStatement = node as ForStatement;
-								if ((forStatement != null) && (forStatement.ElementExpression != null) && (forStatement.ElementExpression != previousNode) && (forStatement.ElementExpression.Id == 14059))
+								if ((forStatement != null) && (forStatement.ElementExpression != null) && (forStatement.ElementExpression != previousNode) && (forStatement.ElementExpression.Id == PythonAstNodeId.SimpleName))
 								{
 									resolved |= ResolveVariableName(scope, forStatement.ElementExpression as SimpleName, name, null, forStatement.EnumerableExpression);
 									if (resolved && (name != null)) { return resolved; }
 								}
 								break;
-							case 14068:
+							case PythonAstNodeId.TryStatementExceptClause:
 								TryStatementExceptClause exceptClause = node as TryStatementExceptClause;
-								if ((exceptClause != null) && (exceptClause.TargetExpression != null) && (exceptClause.TargetExpression.Id == 14059))
+								if ((exceptClause != null) && (exceptClause.TargetExpression != null) && (exceptClause.TargetExpression.Id == PythonAstNodeId.SimpleName))
 								{
 									ITypeDefinition exceptionType = (exceptClause.ConditionExpression != null) ? InferExpressionType(scope, exceptClause.ConditionExpression, false) : null;
 									resolved |= ResolveVariableName(scope, exceptClause.TargetExpression as SimpleName, name, exceptionType, null);
 									if (resolved && (name != null)) { return resolved; }
 								}
 								break;
-							case 14075:
+							case PythonAstNodeId.WithStatement:
 								WithStatement withStatement = node as WithStatement;
-								if ((withStatement != null) && (withStatement.TargetExpression != null) && (withStatement.TargetExpression != previousNode) && (withStatement.TargetExpression.Id == 14059))
+								if ((withStatement != null) && (withStatement.TargetExpression != null) && (withStatement.TargetExpression != previousNode) && (withStatement.TargetExpression.Id == PythonAstNodeId.SimpleName))
 								{
 									resolved |= ResolveVariableName(scope, withStatement.TargetExpression as SimpleName, name, null, null);
 									if (resolved && (name != null)) { return resolved; }
 								}
 								break;
-							case 14030:
+							case PythonAstNodeId.FunctionDeclaration:
 								resolved |= ResolveFunctionDeclaration(scope, node as FunctionDeclaration, previousNode, name, true);
 								if (resolved && (name != null)) { return resolved; }
 								isInsideDeclaration = true;
 								break;
-							case 14012:
+							case PythonAstNodeId.ClassDeclaration:
 								resolved |= ResolveClassDeclaration(scope, node as ClassDeclaration, previousNode, name);
 								if (resolved && (name != null)) { return resolved; }
 								isInsideDeclaration = true;
 								break;
-							case 14000:
+							case PythonAstNodeId.CompilationUnit:
 								CompilationUnit compilationUnit = node as CompilationUnit;
 								if ((compilationUnit != null) && compilationUnit.HasStatements)
 								{
@@ -220,12 +221,12 @@ namespace QuaneniaSoftware.Internal
 						if (followingStatement == null) { continue; }
 						switch (followingStatement.Id)
 						{
-							case 14012:
+							case PythonAstNodeId.ClassDeclaration:
 								ClassDeclaration classDecl = followingStatement as ClassDeclaration;
 								resolved |= ResolveClassDeclaration(scope, classDecl, null, name);
 								if (resolved && (name != null)) { return resolved; }
 								break;
-							case 14030:
+							case PythonAstNodeId.FunctionDeclaration:
 								FunctionDeclaration functionDecl = followingStatement as FunctionDeclaration;
 								resolved |= ResolveFunctionDeclaration(scope, functionDecl, null, name, false);
 								if (resolved && (name != null)) { return resolved; }
@@ -246,7 +247,7 @@ namespace QuaneniaSoftware.Internal
 			{
 				switch (statement.Id)
 				{
-					case 14002:
+					case PythonAstNodeId.AssertStatement:
 						AssertStatement assertStatement = statement as AssertStatement;
 						if ((assertStatement != null) && (assertStatement.ConditionExpression != null))
 						{
@@ -254,7 +255,7 @@ namespace QuaneniaSoftware.Internal
 							if (resolved) { return resolved; }
 						}
 						break;
-					case 14003:
+					case PythonAstNodeId.AssignmentStatement:
 						AssignmentStatement assignmentStatement = statement as AssignmentStatement;
 						if ((assignmentStatement != null) && (assignmentStatement.LeftExpression != null) && (assignmentStatement.RightExpression != null))
 						{
@@ -262,7 +263,7 @@ namespace QuaneniaSoftware.Internal
 							if (resolved && (name != null)) { ApplyAssignmentType(scope, assignmentStatement.LeftExpression, assignmentStatement.RightExpression); return resolved; }
 						}
 						break;
-					case 14007:
+					case PythonAstNodeId.BlockStatement:
 						BlockStatement blockStatement = statement as BlockStatement;
 						if ((blockStatement != null) && blockStatement.HasChildStatements)
 						{
@@ -273,15 +274,15 @@ namespace QuaneniaSoftware.Internal
 							}
 						}
 						break;
-					case 14012:
+					case PythonAstNodeId.ClassDeclaration:
 						resolved |= ResolveClassDeclaration(scope, statement as ClassDeclaration, null, name);
 						if (resolved) { return resolved; }
 						break;
-					case 14028:
+					case PythonAstNodeId.ForStatement:
 						ForStatement forStatement = statement as ForStatement;
 						if (forStatement != null)
 						{
-							if ((forStatement.ElementExpression != null) && (forStatement.ElementExpression.Id == 14059))
+							if ((forStatement.ElementExpression != null) && (forStatement.ElementExpression.Id == PythonAstNodeId.SimpleName))
 							{
 								resolved |= ResolveVariableName(scope, forStatement.ElementExpression as SimpleName, name, null, forStatement.EnumerableExpression);
 								if (resolved && (name != null)) { return resolved; }
@@ -292,7 +293,7 @@ namespace QuaneniaSoftware.Internal
 							if (resolved) { return resolved; }
 						}
 						break;
-					case 14029:
+					case PythonAstNodeId.FromImportStatement:
 						FromImportStatement fromImportStatement = statement as FromImportStatement;
 						if ((fromImportStatement != null) && (fromImportStatement.ModuleName != null))
 						{
@@ -371,11 +372,11 @@ namespace QuaneniaSoftware.Internal
 							}
 						}
 						break;
-					case 14030:
+					case PythonAstNodeId.FunctionDeclaration:
 						resolved |= ResolveFunctionDeclaration(scope, statement as FunctionDeclaration, null, name, false);
 						if (resolved) { return resolved; }
 						break;
-					case 14036:
+					case PythonAstNodeId.ImportStatement:
 						ImportStatement importStatement = statement as ImportStatement;
 						if ((importStatement != null) && importStatement.HasModuleNames)
 						{
@@ -397,7 +398,7 @@ namespace QuaneniaSoftware.Internal
 							}
 						}
 						break;
-					case 14034:
+					case PythonAstNodeId.IfStatement:
 						IfStatement ifStatement = statement as IfStatement;
 						if ((ifStatement != null) && ifStatement.HasConditions)
 						{
@@ -414,7 +415,7 @@ namespace QuaneniaSoftware.Internal
 							if (resolved) { return resolved; }
 						}
 						break;
-					case 14067:
+					case PythonAstNodeId.TryStatement:
 						TryStatement tryStatement = statement as TryStatement;
 						if (tryStatement != null)
 						{
@@ -438,7 +439,7 @@ namespace QuaneniaSoftware.Internal
 							if (resolved) { return resolved; }
 						}
 						break;
-					case 14073:
+					case PythonAstNodeId.WhileStatement:
 						WhileStatement whileStatement = statement as WhileStatement;
 						if (whileStatement != null)
 						{
@@ -448,7 +449,7 @@ namespace QuaneniaSoftware.Internal
 							if (resolved) { return resolved; }
 						}
 						break;
-					case 14075:
+					case PythonAstNodeId.WithStatement:
 						WithStatement withStatement = statement as WithStatement;
 						if (withStatement != null)
 						{
@@ -467,16 +468,16 @@ namespace QuaneniaSoftware.Internal
 			{
 				switch (target.Id)
 				{
-					case 14059:
+					case PythonAstNodeId.SimpleName:
 						resolved |= ResolveVariableName(scope, target as SimpleName, name, null, null);
 						break;
-					case 14069:
+					case PythonAstNodeId.TupleExpression:
 						TupleExpression tupleExpression = target as TupleExpression;
 						if ((tupleExpression != null) && tupleExpression.HasItems)
 						{
 							foreach (Expression item in tupleExpression.Items)
 							{
-								if ((item != null) && (item.Id == 14059))
+								if ((item != null) && (item.Id == PythonAstNodeId.SimpleName))
 								{
 									resolved |= ResolveVariableName(scope, item as SimpleName, name, null, null);
 									if (resolved && (name != null)) { return resolved; }
@@ -551,10 +552,10 @@ namespace QuaneniaSoftware.Internal
 				{
 					TextSnapshotRange range = initializationRange.Value;
 					ITextSnapshotReader reader = range.Snapshot.GetReader(range.StartOffset);
-					if (reader.GoToPreviousTokenWithId(new int[] { 14084, 14001 }))
+					if (reader.GoToPreviousTokenWithId(new int[] { PythonTokenId.KeywordImport, PythonTokenId.LineTerminator }))
 					{
 						int endOffset = reader.Offset;
-						if (reader.GoToPreviousTokenWithId(new int[] { 14081, 14001 }))
+						if (reader.GoToPreviousTokenWithId(new int[] { PythonTokenId.KeywordFrom, PythonTokenId.LineTerminator }))
 						{
 							int startOffset = reader.Token.EndOffset;
 							if (startOffset < endOffset)
@@ -677,22 +678,22 @@ namespace QuaneniaSoftware.Internal
 					{
 						switch (node.Id)
 						{
-							case 14012:
+							case PythonAstNodeId.ClassDeclaration:
 								ClassDeclaration classDecl = node as ClassDeclaration;
 								if ((classDecl == null) || (classDecl.Name == null) || string.IsNullOrEmpty(classDecl.Name.Text)) { return null; }
 								names.Add(classDecl.Name.Text);
 								break;
-							case 14030:
+							case PythonAstNodeId.FunctionDeclaration:
 								FunctionDeclaration functionDecl = node as FunctionDeclaration;
 								if ((functionDecl == null) || (functionDecl.Name == null) || string.IsNullOrEmpty(functionDecl.Name.Text)) { return null; }
 								names.Add(functionDecl.Name.Text);
 								break;
-							case 14000:
+							case PythonAstNodeId.CompilationUnit:
 								break;
-							case 14007:
+							case PythonAstNodeId.BlockStatement:
 								IAstNode parent = node.Parent;
 								if (parent == null) { return null; }
-								if ((parent.Id != 14012) && (parent.Id != 14030)) { return null; }
+								if ((parent.Id != PythonAstNodeId.ClassDeclaration) && (parent.Id != PythonAstNodeId.FunctionDeclaration)) { return null; }
 								break;
 							default:
 								return null;
@@ -744,13 +745,13 @@ namespace QuaneniaSoftware.Internal
 				{
 					switch (node.Id)
 					{
-						case 14012: // ClassDeclaration
+						case PythonAstNodeId.ClassDeclaration:
 							return false;
 
-						case 14000: // CompilationUnit
+						case PythonAstNodeId.CompilationUnit:
 							return false;
 
-						case 14030: // FunctionDeclaration
+						case PythonAstNodeId.FunctionDeclaration:
 							FunctionDeclaration functionDecl = node as FunctionDeclaration;
 							if ((functionDecl == null) || !functionDecl.HasParameters) { return false; }
 							return functionDecl.Parameters.Any(parameter => (parameter != null) && (parameter.Name != null) && (parameter.Name.Text == simpleName.Text));
@@ -885,43 +886,43 @@ namespace QuaneniaSoftware.Internal
 			{
 				switch (expression.Id)
 				{
-					case 14004:
+					case PythonAstNodeId.AttributeReferenceExpression:
 						return ResolveAttributeReference(scope, expression as AttributeReferenceExpression);
-					case 14006:
+					case PythonAstNodeId.BinaryOperatorExpression:
 						return ResolveBinaryOperator(scope, expression as BinaryOperatorExpression);
-					case 14008:
+					case PythonAstNodeId.BoundName:
 						return ResolveBoundName(scope, expression as BoundName);
-					case 14018:
+					case PythonAstNodeId.ConditionalExpression:
 						return ResolveConditional(scope, expression as ConditionalExpression);
-					case 14023:
+					case PythonAstNodeId.DictionaryExpression:
 						return ResolveDictionary(scope, expression as DictionaryExpression);
-					case 14037:
+					case PythonAstNodeId.InvocationExpression:
 						return ResolveInvocation(scope, expression as InvocationExpression);
-					case 14041:
+					case PythonAstNodeId.LambdaExpression:
 						return ResolveLambda(scope, expression as LambdaExpression);
-					case 14042:
+					case PythonAstNodeId.ListExpression:
 						return ResolveList(scope, expression as ListExpression);
-					case 14043:
+					case PythonAstNodeId.LiteralExpression:
 						return ResolveLiteral(scope, expression as LiteralExpression);
-					case 14049:
+					case PythonAstNodeId.ParenthesizedExpression:
 						return ResolveParenthesized(scope, expression as ParenthesizedExpression);
-					case 14058:
+					case PythonAstNodeId.SetExpression:
 						return ResolveSet(scope, expression as SetExpression);
-					case 14059:
+					case PythonAstNodeId.SimpleName:
 						return ResolveSimpleName(scope, expression as SimpleName);
-					case 14062:
+					case PythonAstNodeId.StarExpression:
 						return ResolveStar(scope, expression as StarExpression);
-					case 14065:
+					case PythonAstNodeId.StringConversionExpression:
 						return ResolveStringConversion(scope, expression as StringConversionExpression);
-					case 14066:
+					case PythonAstNodeId.SubscriptionExpression:
 						return ResolveSubscription(scope, expression as SubscriptionExpression);
-					case 14069:
+					case PythonAstNodeId.TupleExpression:
 						return ResolveTuple(scope, expression as TupleExpression);
-					case 14070:
+					case PythonAstNodeId.TypeAnnotationExpression:
 						return ResolveTypeAnnotation(scope, expression as TypeAnnotationExpression);
-					case 14071:
+					case PythonAstNodeId.UnaryOperatorExpression:
 						return ResolveUnaryOperator(scope, expression as UnaryOperatorExpression);
-					case 14076:
+					case PythonAstNodeId.YieldExpression:
 						return ResolveYield(scope, expression as YieldExpression);
 				}
 			}
@@ -1196,9 +1197,9 @@ namespace QuaneniaSoftware.Internal
 			{
 				switch (expression.Id)
 				{
-					case 14004:
+					case PythonAstNodeId.AttributeReferenceExpression:
 						return ResolveAttributeReference(scope, expression as AttributeReferenceExpression);
-					case 14059:
+					case PythonAstNodeId.SimpleName:
 						SimpleName simpleName = expression as SimpleName;
 						if (simpleName != null)
 						{
@@ -1703,7 +1704,7 @@ namespace QuaneniaSoftware.Internal
 								if (baseType == null)
 								{
 									AttributeReferenceExpression attributeReference = baseTypeExpression as AttributeReferenceExpression;
-									if ((attributeReference != null) && (attributeReference.TargetExpression != null) && (attributeReference.TargetExpression.Id == 14059) && (attributeReference.Name != null) && (attributeReference.Name.Id == 14059))
+									if ((attributeReference != null) && (attributeReference.TargetExpression != null) && (attributeReference.TargetExpression.Id == PythonAstNodeId.SimpleName) && (attributeReference.Name != null) && (attributeReference.Name.Id == PythonAstNodeId.SimpleName))
 									{
 										SimpleName moduleName = attributeReference.TargetExpression as SimpleName;
 										SimpleName typeName = attributeReference.Name;
@@ -1865,7 +1866,7 @@ namespace QuaneniaSoftware.Internal
 		{
 			IResolverResult result = scope.LastResult();
 			if (result == null) { return; }
-			Func<ITypeDefinition> inferType = () => ((target != null) && (target.Id == 14069)) ? PythonBuiltins.GetBuiltinTypes().GetObjectType() : InferExpressionType(scope, value, true);
+			Func<ITypeDefinition> inferType = () => ((target != null) && (target.Id == PythonAstNodeId.TupleExpression)) ? PythonBuiltins.GetBuiltinTypes().GetObjectType() : InferExpressionType(scope, value, true);
 			switch (result.Kind)
 			{
 				case ResolverResultKind.Field:
