@@ -348,7 +348,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 var currentToken = editor.ActiveView.GetReader().Token;
                 // The token lexical state must match the one expected for the trigger, so typing
                 // the trigger elsewhere does not open a list.
-                if ((currentToken != null) && (currentToken.LexicalStateId == 14000)) {
+                if ((currentToken != null) && (currentToken.LexicalStateId == PythonLexicalStateId.Default)) {
                     // Automatic opening passes false so a lone match is shown in the popup instead
                     // of being committed without asking.
                     this.RequestSession(editor.ActiveView, false);

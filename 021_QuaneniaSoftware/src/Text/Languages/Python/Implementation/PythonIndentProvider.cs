@@ -51,10 +51,10 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 				{
 					case CloseParenthesisId:
 						return true;
-					// Token ids 14000 and 14002 are passed over, so a close parenthesis several of
+					// Whitespace and line-continuation tokens are passed over, so a close parenthesis several of
 					// them back still counts.
-					case 14000:
-					case 14002:
+					case PythonTokenId.Whitespace:
+					case PythonTokenId.LineContinuation:
 						// This call moves the caller's reader; the walk in GetIndentAmount carries
 						// on from wherever this stops.
 						reader.GoToPreviousToken();
@@ -84,9 +84,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 			{
 				switch (token.Id)
 				{
-					case 14000:
-					case 14002:
-					case 14015:
+					case PythonTokenId.Whitespace:
+					case PythonTokenId.LineContinuation:
+					case PythonTokenId.CommentSingleLine:
 						break;
 					case CloseCurlyBraceId:
 						return false;
@@ -106,9 +106,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 						reader.Offset = token.EndOffset;
 						return true;
 					default:
-						// Tokens with ids from 14051 through 14062 can appear in a member; any
+						// Tokens with ids from LiteralBytes through Identifier can appear in a member; any
 						// other id ends the match.
-						if ((token.Id < 14051) || (token.Id > 14062))
+						if ((token.Id < PythonTokenId.LiteralBytes) || (token.Id > PythonTokenId.Identifier))
 							return false;
 						break;
 				}
@@ -125,12 +125,12 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 		{
 			switch (tokenId)
 			{
-				case 14069:
-				case 14072:
-				case 14093:
-				case 14094:
-				case 14095:
-				case 14100:
+				case PythonTokenId.KeywordBreak:
+				case PythonTokenId.KeywordContinue:
+				case PythonTokenId.KeywordPass:
+				case PythonTokenId.KeywordRaise:
+				case PythonTokenId.KeywordReturn:
+				case PythonTokenId.KeywordYield:
 					return true;
 				default:
 					return false;
@@ -166,8 +166,8 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 				var token = reader.Token;
 				while (token != null)
 				{
-					// Reaching a token with id 14001 before the match ends the search with false.
-					if (token.Id == 14001)
+					// Reaching a line terminator before the match ends the search with false.
+					if (token.Id == PythonTokenId.LineTerminator)
 						return false;
 					if (func(token))
 						return true;
@@ -201,9 +201,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 				return defaultAmount;
 
 			Text.Lexing.IToken token = reader.Token;
-			// A trailing 14015 token that ends exactly at the caret is skipped so that it does not
+			// A trailing single-line comment that ends exactly at the caret is skipped so that it does not
 			// count as content after a colon or brace.
-			if ((token != null) && (token.Id == 14015) && (token.EndOffset == snapshotOffset.Offset))
+			if ((token != null) && (token.Id == PythonTokenId.CommentSingleLine) && (token.EndOffset == snapshotOffset.Offset))
 				token = reader.ReadTokenReverse();
 
 			var isIndentRequested = false;
@@ -240,13 +240,13 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 					case CloseCurlyBraceId:
 						curlyBraceCounter++;
 						break;
-					case 14000:
-					case 14002:
+					case PythonTokenId.Whitespace:
+					case PythonTokenId.LineContinuation:
 						break;
 					case CloseSquareBraceId:
 						squareBraceCounter++;
 						break;
-					case 14001:
+					case PythonTokenId.LineTerminator:
 						if ((curlyBraceCounter == 0) && (parenCounter == 0) && (squareBraceCounter == 0))
 							return defaultAmount;
 						break;
@@ -305,9 +305,9 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 							return new Text.TextSnapshotOffset(reader.Snapshot, token.EndOffset).Column;
 						break;
 					default:
-						// Id 14062 is noted but leaves the block-ending keyword check for later
+						// An identifier is noted but leaves the block-ending keyword check for later
 						// tokens.
-						if (token.Id == 14062)
+						if (token.Id == PythonTokenId.Identifier)
 							hasTrailingSpecialToken = true;
 						else if (IsBlockExitKeyword(token.Id))
 							return System.Math.Max(0, defaultAmount - document.TabSize);

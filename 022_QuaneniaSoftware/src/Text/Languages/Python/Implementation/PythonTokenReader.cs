@@ -172,7 +172,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
       int id = nextToken.Id;
       // End of stream and the IDs that GetNextToken treats as line ends or skips mean the line has
       // no code, so its whitespace must not change the indentation.
-      if ((id == -1) || (id == 14001) || (id == 14002) || (id == 14015))
+      if ((id == -1) || (id == PythonTokenId.LineTerminator) || (id == PythonTokenId.LineContinuation) || (id == PythonTokenId.CommentSingleLine))
         return null;
 
       if (column == this.stateInfo.CurrentIndent)
@@ -206,7 +206,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
       // handling.
       while (!this.IsAtEnd) {
         switch (token.Id) {
-          case 14000: {
+          case PythonTokenId.Whitespace: {
             // Leading whitespace only affects indentation outside of brackets
             if (!this.stateInfo.HasPendingIds) {
               IToken indentToken = this.ProcessWhitespaceIndent(token);
@@ -217,7 +217,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
           }
           // A line end is returned only outside brackets. Either way, the next token starts a
           // line.
-          case 14001:
+          case PythonTokenId.LineTerminator:
             this.BeginLine();
             if (!this.stateInfo.HasPendingIds)
               return token;
@@ -226,41 +226,41 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation {
             token = base.GetNextToken();
             continue;
           // This ID is always dropped from the stream.
-          case 14002:
+          case PythonTokenId.LineContinuation:
             token = base.GetNextToken();
             continue;
           // This ID starts a new line like a line end, but it is never returned.
-          case 14015:
+          case PythonTokenId.CommentSingleLine:
             this.BeginLine();
             token = base.GetNextToken();
             continue;
-          case 14003:
+          case PythonTokenId.OpenParenthesis:
             // The matching closing ID goes to the front, so the most recently opened one is first.
             token = this.ResolveOutdentStream(token);
-            if (token.Id == 14003)
-              this.stateInfo.PrependPendingId(14004);
+            if (token.Id == PythonTokenId.OpenParenthesis)
+              this.stateInfo.PrependPendingId(PythonTokenId.CloseParenthesis);
             return token;
-          case 14005:
+          case PythonTokenId.OpenSquareBrace:
             token = this.ResolveOutdentStream(token);
-            if (token.Id == 14005)
-              this.stateInfo.PrependPendingId(14006);
+            if (token.Id == PythonTokenId.OpenSquareBrace)
+              this.stateInfo.PrependPendingId(PythonTokenId.CloseSquareBrace);
             return token;
-          case 14007:
+          case PythonTokenId.OpenCurlyBrace:
             token = this.ResolveOutdentStream(token);
-            if (token.Id == 14007)
-              this.stateInfo.PrependPendingId(14008);
+            if (token.Id == PythonTokenId.OpenCurlyBrace)
+              this.stateInfo.PrependPendingId(PythonTokenId.CloseCurlyBrace);
             return token;
-          case 14004:
-          case 14006:
-          case 14008:
+          case PythonTokenId.CloseParenthesis:
+          case PythonTokenId.CloseSquareBrace:
+          case PythonTokenId.CloseCurlyBrace:
             token = this.ResolveOutdentStream(token);
             // Everything up to and including the matching closing ID is removed, so inner openers
-            // left unclosed are discarded too. For example, pending 14004,14006 followed by 14006
+            // left unclosed are discarded too. For example, pending CloseParenthesis, CloseSquareBrace followed by CloseSquareBrace
             // leaves the list empty.
             this.stateInfo.ConsumePendingThrough(token.Id);
             return token;
-          case 14071:
-          case 14073:
+          case PythonTokenId.KeywordClass:
+          case PythonTokenId.KeywordDef:
             // Dropping all pending IDs makes later line ends and whitespace count for indentation
             // again.
             this.stateInfo.ClearPendingIds();
