@@ -60,7 +60,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
       // Define available lexical states
       lexicalStates = new LexicalStateCollection(this);
       // The only state. GetNextToken lexes only when the state ID equals this value.
-      ProgrammaticLexicalState normalState = new ProgrammaticLexicalState(14000, "Normal");
+      ProgrammaticLexicalState normalState = new ProgrammaticLexicalState(PythonLexicalStateId.Default, "Normal");
       LexicalStates.Add(normalState);
 
       // Define default state
@@ -255,7 +255,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
         char stringDelimeter = reader.Read();
         int stringTokenId = matchString(reader, stringDelimeter, canParseStringEncoding(reader, stringDelimeter.ToString() + stringDelimeter.ToString()), isTriple);
         if (isRaw)
-          return 14051;
+          return PythonTokenId.LiteralBytes;
         return stringTokenId;
       }
 
@@ -278,7 +278,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 
       // Special case: check for trailing double underscore
       if (isDoubleUnderscore) {
-        // A name that starts with "__" and ends with "__" gets token 14063. For example,
+        // A name that starts with "__" and ends with "__" gets token SystemIdentifier. For example,
         // "__init__" qualifies. The reader is moved back one character and then forward again, so
         // its offset is unchanged.
         if (reader.PeekReverse() == '_') {
@@ -286,7 +286,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
           bool isTrippleUnderscore = (reader.PeekReverse() == '_');
           reader.Read();
           if (isTrippleUnderscore)
-            return 14063;
+            return PythonTokenId.SystemIdentifier;
         }
       }
 
@@ -296,28 +296,28 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
         if (keywords.TryGetValue(reader.GetSubstring(keywordStartOffset, reader.Offset - keywordStartOffset), out tokenId)) {
           // These four keyword IDs are lexed as plain identifiers when they directly follow a '.',
           // as in "obj.name".
-          if ((tokenId == 14067) || (tokenId == 14068) || (tokenId == 14070) || (tokenId == 14088)) {
+          if ((tokenId == PythonTokenId.KeywordAsync) || (tokenId == PythonTokenId.KeywordAwait) || (tokenId == PythonTokenId.KeywordCase) || (tokenId == PythonTokenId.KeywordMatch)) {
             if ((keywordStartOffset > 0) && (reader.GetSubstring(keywordStartOffset - 1, 1) == "."))
-              return 14062;
+              return PythonTokenId.Identifier;
           }
           // For these two IDs, when the next non-blank character is ']', ')' or a line break, the
           // word is used as a name and is lexed as an identifier.
-          if ((tokenId == 14070) || (tokenId == 14088)) {
+          if ((tokenId == PythonTokenId.KeywordCase) || (tokenId == PythonTokenId.KeywordMatch)) {
             if (parseConditions(reader, null, "]", ")", "\n"))
-              return 14062;
+              return PythonTokenId.Identifier;
             // A single '.' after the word means attribute access, so the word becomes an
             // identifier. A '.' followed by another '.' or by a digit keeps the keyword ID.
             if (parseConditions(reader, null, ".")) {
               if (!parseConditions(reader, (x) => (x == '.') || ((x >= '0') && (x <= '9')), ".")) {
-                return 14062;
+                return PythonTokenId.Identifier;
               }
             }
           }
           return tokenId;
         }
-        return 14062;
+        return PythonTokenId.Identifier;
       }
-      return 14062;
+      return PythonTokenId.Identifier;
     }
 
     /// <summary>
@@ -330,7 +330,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
     [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity")]
     private int matchDecimal(ITextBufferReader reader, char startCharacter)
     {
-      int tokenId = 14053;
+      int tokenId = PythonTokenId.LiteralDecimalInteger;
 
       // Process numeric prefix
       if (startCharacter == '0') {
@@ -348,7 +348,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 break;
               }
             }
-            return 14052;
+            return PythonTokenId.LiteralBinaryInteger;
           case 'O':
             reader.Read();
             while ("01234567_".IndexOf(reader.Peek()) != -1) {
@@ -357,7 +357,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 break;
               }
             }
-            return 14058;
+            return PythonTokenId.LiteralOctalInteger;
           case 'X':
             reader.Read();
             while ("0123456789abcdefABCDEF_".IndexOf(reader.Peek()) != -1) {
@@ -366,7 +366,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 break;
               }
             }
-            return 14056;
+            return PythonTokenId.LiteralHexadecimalInteger;
           // Any run of leading zeros is consumed here, so "000" is lexed as one integer.
           case '0':
             while (reader.Peek() == '0')
@@ -387,7 +387,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 
       // Parse optional fraction portion
       if ((startCharacter == '.') || (reader.Peek() == '.')) {
-        tokenId = 14059;
+        tokenId = PythonTokenId.LiteralReal;
         if (startCharacter != '.')
           reader.Read(); // Move past the '.'
         if (char.IsNumber(reader.Peek())) {
@@ -403,7 +403,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
 
       // Parse optional exponent
       if (char.ToUpperInvariant(reader.Peek()) == 'E') {
-        tokenId = 14059;
+        tokenId = PythonTokenId.LiteralReal;
         reader.Read();  // Move past [eE]
         // An 'e' that is not followed by a sign or a digit is stepped back. So in "1else" the
         // number ends at "1", and "else" is lexed next.
@@ -427,7 +427,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
       // Parse optional imaginary suffix
       if (char.ToUpperInvariant(reader.Peek()) == 'J') {
         reader.Read();
-        tokenId = 14057;
+        tokenId = PythonTokenId.LiteralImaginary;
       }
 
       return tokenId;
@@ -446,7 +446,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
           break;
         reader.Read();
       }
-      return 14015;
+      return PythonTokenId.CommentSingleLine;
     }
 
     /// <summary>
@@ -535,8 +535,8 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
       // The ID depends only on the quote kind and on whether the string is triple-quoted. A string
       // that is never closed keeps the same ID and runs to the end of the text.
       if (isTripleString)
-        return (startCharacter == '"') ? 14055 : 14061;
-      return (startCharacter == '"') ? 14054 : 14060;
+        return (startCharacter == '"') ? PythonTokenId.LiteralDoubleQuoteLongString : PythonTokenId.LiteralSingleQuoteLongString;
+      return (startCharacter == '"') ? PythonTokenId.LiteralDoubleQuoteString : PythonTokenId.LiteralSingleQuoteString;
     }
 
     /// <summary>
@@ -578,7 +578,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
       // does not match leaves the ID at -2.
       c = reader.Read();
 
-      if (lexicalState.Id == 14000) {
+      if (lexicalState.Id == PythonLexicalStateId.Default) {
         // State: start
         switch (c) {
           case '#':
@@ -588,7 +588,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
           case '\u0085':
           case '\u2028':
           case '\u2029':
-            matchedTokenId = 14001;
+            matchedTokenId = PythonTokenId.LineTerminator;
             break;
           case '\\':
             c2 = reader.Peek();
@@ -596,32 +596,32 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
             // two are read as one token. Otherwise the backslash matches nothing.
             if (Array.IndexOf(crChars, c2) != -1) {
               reader.Read();
-              matchedTokenId = 14002;
+              matchedTokenId = PythonTokenId.LineContinuation;
             }
             break;
           case '{':
-            matchedTokenId = 14007;
+            matchedTokenId = PythonTokenId.OpenCurlyBrace;
             break;
           case '}':
-            matchedTokenId = 14008;
+            matchedTokenId = PythonTokenId.CloseCurlyBrace;
             break;
           case '[':
-            matchedTokenId = 14005;
+            matchedTokenId = PythonTokenId.OpenSquareBrace;
             break;
           case ']':
-            matchedTokenId = 14006;
+            matchedTokenId = PythonTokenId.CloseSquareBrace;
             break;
           case '(':
-            matchedTokenId = 14003;
+            matchedTokenId = PythonTokenId.OpenParenthesis;
             break;
           case ')':
-            matchedTokenId = 14004;
+            matchedTokenId = PythonTokenId.CloseParenthesis;
             break;
           case ';':
-            matchedTokenId = 14012;
+            matchedTokenId = PythonTokenId.SemiColon;
             break;
           case ',':
-            matchedTokenId = 14009;
+            matchedTokenId = PythonTokenId.Comma;
             break;
           case '.':
             c2 = reader.Peek();
@@ -629,21 +629,21 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
             if ((c2 >= '0') && (c2 <= '9'))
               matchedTokenId = matchDecimal(reader, c);
             else
-              matchedTokenId = 14011;
+              matchedTokenId = PythonTokenId.Dot;
             break;
           case '!':
             // A lone '!' matches nothing. Only "!=" is a token.
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14035;
+              matchedTokenId = PythonTokenId.OperatorInequality;
             }
             break;
           case '=':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14034;
+              matchedTokenId = PythonTokenId.OperatorEquality;
             } else {
-              matchedTokenId = 14036;
+              matchedTokenId = PythonTokenId.OperatorAssignment;
             }
             break;
           case '-':
@@ -651,23 +651,23 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
             switch (c2) {
               case '=':
                 reader.Read();
-                matchedTokenId = 14038;
+                matchedTokenId = PythonTokenId.OperatorSubtractionAssignment;
                 break;
               case '>':
                 reader.Read();
-                matchedTokenId = 14014;
+                matchedTokenId = PythonTokenId.RightArrow;
                 break;
               default:
-                matchedTokenId = 14017;
+                matchedTokenId = PythonTokenId.OperatorSubtraction;
                 break;
             }
             break;
           case '+':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14037;
+              matchedTokenId = PythonTokenId.OperatorAdditionAssignment;
             } else {
-              matchedTokenId = 14016;
+              matchedTokenId = PythonTokenId.OperatorAddition;
             }
             break;
           case '*':
@@ -680,24 +680,24 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 switch (c2) {
                   case '=':
                     reader.Read();
-                    matchedTokenId = 14041;
+                    matchedTokenId = PythonTokenId.OperatorPowerAssignment;
                     break;
                   default:
-                    matchedTokenId = 14020;
+                    matchedTokenId = PythonTokenId.OperatorPower;
                     break;
                 }
                 break;
               case '=':
                 reader.Read();
-                matchedTokenId = 14039;
+                matchedTokenId = PythonTokenId.OperatorMultiplicationAssignment;
                 break;
               default:
-                matchedTokenId = 14018;
+                matchedTokenId = PythonTokenId.OperatorMultiplication;
                 break;
             }
             break;
           case '~':
-            matchedTokenId = 14029;
+            matchedTokenId = PythonTokenId.OperatorOnesComplement;
             break;
           case '>':
             c2 = reader.Peek();
@@ -708,19 +708,19 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 switch (c2) {
                   case '=':
                     reader.Read();
-                    matchedTokenId = 14049;
+                    matchedTokenId = PythonTokenId.OperatorRightShiftAssignment;
                     break;
                   default:
-                    matchedTokenId = 14025;
+                    matchedTokenId = PythonTokenId.OperatorRightShift;
                     break;
                 }
                 break;
               case '=':
                 reader.Read();
-                matchedTokenId = 14033;
+                matchedTokenId = PythonTokenId.OperatorGreaterThanOrEqual;
                 break;
               default:
-                matchedTokenId = 14031;
+                matchedTokenId = PythonTokenId.OperatorGreaterThan;
                 break;
             }
             break;
@@ -733,19 +733,19 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 switch (c2) {
                   case '=':
                     reader.Read();
-                    matchedTokenId = 14048;
+                    matchedTokenId = PythonTokenId.OperatorLeftShiftAssignment;
                     break;
                   default:
-                    matchedTokenId = 14024;
+                    matchedTokenId = PythonTokenId.OperatorLeftShift;
                     break;
                 }
                 break;
               case '=':
                 reader.Read();
-                matchedTokenId = 14032;
+                matchedTokenId = PythonTokenId.OperatorLessThanOrEqual;
                 break;
               default:
-                matchedTokenId = 14030;
+                matchedTokenId = PythonTokenId.OperatorLessThan;
                 break;
             }
             break;
@@ -758,28 +758,28 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
                 switch (c2) {
                   case '=':
                     reader.Read();
-                    matchedTokenId = 14043;
+                    matchedTokenId = PythonTokenId.OperatorFloorDivisionAssignment;
                     break;
                   default:
-                    matchedTokenId = 14022;
+                    matchedTokenId = PythonTokenId.OperatorFloorDivision;
                     break;
                 }
                 break;
               case '=':
                 reader.Read();
-                matchedTokenId = 14042;
+                matchedTokenId = PythonTokenId.OperatorDivisionAssignment;
                 break;
               default:
-                matchedTokenId = 14021;
+                matchedTokenId = PythonTokenId.OperatorDivision;
                 break;
             }
             break;
           case '%':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14044;
+              matchedTokenId = PythonTokenId.OperatorModulusAssignment;
             } else {
-              matchedTokenId = 14023;
+              matchedTokenId = PythonTokenId.OperatorModulus;
             }
             break;
           case '&':
@@ -787,43 +787,43 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
             switch (c2) {
               case '=':
                 reader.Read();
-                matchedTokenId = 14045;
+                matchedTokenId = PythonTokenId.OperatorBitwiseAndAssignment;
                 break;
               default:
-                matchedTokenId = 14026;
+                matchedTokenId = PythonTokenId.OperatorBitwiseAnd;
                 break;
             }
             break;
           case '|':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14046;
+              matchedTokenId = PythonTokenId.OperatorBitwiseOrAssignment;
             } else {
-              matchedTokenId = 14027;
+              matchedTokenId = PythonTokenId.OperatorBitwiseOr;
             }
             break;
           case '^':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14047;
+              matchedTokenId = PythonTokenId.OperatorExclusiveOrAssignment;
             } else {
-              matchedTokenId = 14028;
+              matchedTokenId = PythonTokenId.OperatorExclusiveOr;
             }
             break;
           case '@':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14040;
+              matchedTokenId = PythonTokenId.OperatorMatrixMultiplicationAssignment;
             } else {
-              matchedTokenId = 14019;
+              matchedTokenId = PythonTokenId.OperatorMatrixMultiplication;
             }
             break;
           case ':':
             if (reader.Peek() == '=') {
               reader.Read();
-              matchedTokenId = 14050;
+              matchedTokenId = PythonTokenId.OperatorWalrus;
             } else {
-              matchedTokenId = 14010;
+              matchedTokenId = PythonTokenId.Colon;
             }
             break;
           case '0':
@@ -862,7 +862,7 @@ namespace QuaneniaSoftware.Text.Languages.Python.Implementation
               // own token. Whitespace uses the same value as the state ID as its token ID.
               while ((Array.IndexOf(crChars, reader.Peek()) == -1) && (Char.IsWhiteSpace(reader.Peek())))
                 reader.Read();
-              matchedTokenId = 14000;
+              matchedTokenId = PythonTokenId.Whitespace;
             }
             break;
         }
