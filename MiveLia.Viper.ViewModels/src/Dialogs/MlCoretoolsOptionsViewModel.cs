@@ -153,9 +153,9 @@ public class MlCoretoolsOptionsViewModel : ReactiveViewModel, INotifyDataErrorIn
     /// <summary>
     /// The range 0 to 3 is exposed for the view's input limits. Parsing does not enforce it.
     /// </summary>
-    public int MaxBlockDependencyMinValue => 0;
+    public int MaxBlockDependencyMinValue => MlCoretoolsOptions.MaxBlockDependencyMinValue;
 
-    public int MaxBlockDependencyMaxValue => 3;
+    public int MaxBlockDependencyMaxValue => MlCoretoolsOptions.MaxBlockDependencyMaxValue;
 
     public string RecursionLimit
     {
@@ -166,9 +166,9 @@ public class MlCoretoolsOptionsViewModel : ReactiveViewModel, INotifyDataErrorIn
     /// <summary>
     /// The range 1 to 100000 is for the view. The dispatch path does not check it.
     /// </summary>
-    public int RecursionLimitMinValue => 1;
+    public int RecursionLimitMinValue => MlCoretoolsOptions.RecursionLimitMinValue;
 
-    public int RecursionLimitMaxValue => 100000;
+    public int RecursionLimitMaxValue => MlCoretoolsOptions.RecursionLimitMaxValue;
 
     #region INotifyDataErrorInfo
 
