@@ -46,17 +46,17 @@ public class LiveVideoTrack : IInterop, IAsyncDisposable
     public Task InitializeAsync(IInteropContext context)
     {
         _dataTensor =
-        (Drarelix.Viper.Object.Expressions.ITensor)((IReadOnlyDictionary<string, object>)context.RawArgs)["data"];
+        (Drarelix.Viper.Object.Expressions.ITensor)context.RawArgs["data"];
         _timeTensor =
-            (Drarelix.Viper.Object.Expressions.ITensor)((IReadOnlyDictionary<string, object>)context.RawArgs)["time"];
+            (Drarelix.Viper.Object.Expressions.ITensor)context.RawArgs["time"];
 
         var unit = (Drarelix.Viper.Model.Node.Unit)context.Node;
         var model = context.Unit;
         _timeline = context.Timeline;
 
-        _stream = (Stream)((IReadOnlyDictionary<string, object>)context.RawArgs)["pipe"];
-        _persistent = (bool)((IReadOnlyDictionary<string, object>)context.RawArgs)["persistent"];
-        var quality = (double)((IReadOnlyDictionary<string, object>)context.RawArgs)["quality"];
+        _stream = (Stream)context.RawArgs["pipe"];
+        _persistent = (bool)context.RawArgs["persistent"];
+        var quality = (double)context.RawArgs["quality"];
 
         if (model == null || unit == null || _timeline == null || _stream == null || _dataTensor == null)
         {
