@@ -82,7 +82,7 @@ public class LabeledDatabase
     {
         var errors = LabeledDatabaseTags.None;
 
-        var sessions = this.SelectMany(x => (IEnumerable<Session>)x).ToList();
+        var sessions = this.SelectMany(x => x).ToList();
 
         // All() is true for an empty sequence, so with no sessions this is true. Sessions without
         // a label track make it false.
@@ -843,7 +843,7 @@ public class LabeledDatabase
         var result = new ValidationResult();
 
         // Sets with no sessions are ignored here.
-        var sessions = this.Where(x => x.Count > 0).SelectMany(x => (IEnumerable<Session>)x).ToList();
+        var sessions = this.Where(x => x.Count > 0).SelectMany(x => x).ToList();
 
         if (sessions.Any())
         {
@@ -864,7 +864,7 @@ public class LabeledDatabase
         const double modusApproximationThreshold = 0.05; // 5% of most frequent values
         // This is the most common sample rate, with rates within 5% of each other grouped
         // together. It is only shown in the frequency messages below.
-        var modusFrequency = Utilities.GetClusteredModeFrequency(this.SelectMany(x => (IEnumerable<Session>)x).Select(x=>x.SampleRate), modusApproximationThreshold);
+        var modusFrequency = Utilities.GetClusteredModeFrequency(this.SelectMany(x => x).Select(x=>x.SampleRate), modusApproximationThreshold);
 
         if (tags.HasFlag(LabeledDatabaseTags.SessionNameNotUnique))
             errors.Add("The session names are not unique.");
@@ -929,7 +929,7 @@ public class LabeledDatabase
         {
             var counts = new Dictionary<SessionTags, int>();
 
-            foreach (var session in this.SelectMany(x => (IEnumerable<Session>)x))
+            foreach (var session in this.SelectMany(x => x))
             {
                 // Each session adds one to the count of every tag value it has set, so a session
                 // with two tags counts toward both.
@@ -1098,7 +1098,7 @@ public class LabeledDatabase
         const string path = "sessions/";
 
         // Sessions in Unassigned sets are never exported.
-        var sessions = this.Where(x => x.SymbolContract != SymbolContract.Unassigned).SelectMany(x => (IEnumerable<Session>)x).ToArray();
+        var sessions = this.Where(x => x.SymbolContract != SymbolContract.Unassigned).SelectMany(x => x).ToArray();
 
         for (var i = 0; i < sessions.Length; i++)
         {

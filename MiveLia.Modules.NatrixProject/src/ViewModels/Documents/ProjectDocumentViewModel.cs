@@ -1024,7 +1024,7 @@ namespace MiveLia.Modules.NatrixProject.ViewModels.Documents
             {
                 if (result.Result != ButtonResult.OK) return;
 
-                ModelList networks = (ModelList)result.Parameters.GetValue<ModelList>("NewNetworks");
+                ModelList networks = result.Parameters.GetValue<ModelList>("NewNetworks");
                 // Confirming the wizard replaces every existing model with the generated list.
                 Models.Clear();
                 foreach (var networkModel in networks)
