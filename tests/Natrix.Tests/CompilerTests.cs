@@ -37,4 +37,16 @@ public class CompilerTests
         Assert.NotEqual(mapper.MappedMemory[shared], mapper.MappedMemory[a]);
         Assert.NotEqual(mapper.MappedMemory[shared], mapper.MappedMemory[b]);
     }
+
+    [Fact]
+    public void SetScaleKeepOffsetKeepsTheOffsetAndMovesBothBounds()
+    {
+        var q = new QParam(1, 8, -1, 1, false);
+
+        q.SetScaleKeepOffset(4.0 / 255);
+
+        Assert.Equal(-0.5, q.Offset, 9);
+        Assert.Equal(2, q.Max, 9);
+        Assert.Equal(-2, q.Min, 9);
+    }
 }

@@ -87,10 +87,10 @@ public class QParam
 
     public void SetScaleKeepOffset(double newScale, bool round = false)
     {
-        // Sets Min first so Offset is computed from the new scale before both bounds are rebuilt
-        // around it.
-        Min = Max - (newScale * (BMax - BMin));
+        // Takes Offset before Min changes, so the old offset holds while both bounds are rebuilt
+        // around it with the new scale.
         var offset = round ? Math.Round(Offset) : Offset;
+        Min = Max - (newScale * (BMax - BMin));
         Max = (BMax - offset) * newScale;
         Min = (BMin - offset) * newScale;
     }
