@@ -1,3 +1,4 @@
+using Drarelix.Natrix.Backends.Python;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Factory;
 using Drarelix.Natrix.Object;
@@ -48,5 +49,25 @@ public class CompilerTests
         Assert.Equal(-0.5, q.Offset, 9);
         Assert.Equal(2, q.Max, 9);
         Assert.Equal(-2, q.Min, 9);
+    }
+
+    [Fact]
+    public void PythonLoopWithoutCountDefinesTheCounterItsIteratorIndexesWith()
+    {
+        var ids = new IdFactory();
+        var compute = new DynamicFunction("compute", new Variables(), null, ids) { Attributes = FunctionAttributes.Public };
+        var callee = new DynamicFunction("callee", new Variables(), null, ids) { Attributes = FunctionAttributes.CanFail };
+        callee.DeclareInputParameter("x", callee.DeclareBuffer(new Shape(1), Drarelix.Natrix.Object.ValueType.Float32));
+        var loop = new LoopStatement(-1);
+        var call = new FunctionCall(callee, null) { CallAttributes = FunctionCallAttributes.BreakEmpty };
+        call.BindArgument("x", loop.CreateIteratorParameter(compute.DeclareBuffer(new Shape(4), Drarelix.Natrix.Object.ValueType.Float32), 1, true, true));
+        loop.AddBody(call);
+        compute.Body.Add(loop);
+        var python = new StringWriter();
+
+        new Compiler().Compile(Guid.Empty, Language.Python, Optimizations.None, null, null, compute, compute).WritePyFile(python, "model");
+
+        Assert.Contains("i = 0\n        while True:\n", python.ToString());
+        Assert.Contains("i += 1\n", python.ToString());
     }
 }

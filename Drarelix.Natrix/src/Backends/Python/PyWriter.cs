@@ -419,7 +419,12 @@ public class PyWriter : IDisposable
         // body, so sibling loops reuse names and at most 16 loops can be nested.
         string? counter = GetNewIdentifier();
         if (loop.Count < 0)
+        {
+            // The endless form counts its passes in the counter too, so iterators can index
+            // with it.
+            Line($"{counter} = 0");
             Line("while True:");
+        }
         else
             Line($"for {counter} in range({loop.Count}):");
         
@@ -462,6 +467,8 @@ public class PyWriter : IDisposable
         {
             WriteStatement(statement);
         }
+        if (loop.Count < 0)
+            Line($"{counter} += 1");
         
         ReleaseIdentifier(counter);
         IndentCount--;
