@@ -1,5 +1,6 @@
 using Drarelix.Natrix.Model;
 using Drarelix.Natrix.Object;
+using Drarelix.Natrix.Object.Functions;
 
 namespace Natrix.Tests;
 
@@ -37,5 +38,13 @@ public class ExpressionParserTests
         Assert.Throws<FormatException>(() => parser.Evaluate("Math.max('a', 1)"));
         Assert.Throws<Drarelix.Natrix.FileParseException>(() => parser.Evaluate("(1 + 2"));
         Assert.Throws<Drarelix.Natrix.FileParseException>(() => parser.Evaluate(""));
+    }
+
+    [Fact]
+    public void FactoryCallTextGivesArgumentNamesWithoutTheSpacesAroundThem()
+    {
+        var function = new InlineFunction("unit", "assembly", "class", "Build(input , output )");
+
+        Assert.Equal(["input", "output"], function.Arguments);
     }
 }

@@ -27,8 +27,7 @@ public class InlineFunction : Function
         Arguments = new List<string>();
 
         // The call text must look like name(arg, arg); parameter names are letters, digits,
-        // underscores and spaces, so a trailing space inside a name is kept as part of the
-        // captured argument.
+        // underscores and spaces, and the spaces around a captured argument are trimmed off.
         var m = Regex.Match(call, @"^\s?(?<function>[a-zA-Z0-9_]+)\(\s?(?>\s?(?<param>[a-zA-Z0-9_\s]+)\s?,?)*\s?\)\s?$", RegexOptions.ExplicitCapture);
         if (!m.Success)
         {
@@ -36,7 +35,7 @@ public class InlineFunction : Function
         }
 
         Method = m.Groups["function"].Value;
-        foreach (var arg in m.Groups["param"].Captures.Cast<Capture>().Select(x => x.Value))
+        foreach (var arg in m.Groups["param"].Captures.Cast<Capture>().Select(x => x.Value.Trim()))
         {
             Arguments.Add(arg);
         }
