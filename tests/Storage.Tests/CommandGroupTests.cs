@@ -99,6 +99,25 @@ public class CommandGroupTests : CliRunner
         Assert.Equal(["0.5", "-0.25"], System.IO.File.ReadAllLines(File("f.csv")));
     }
 
+    [Theory]
+    [InlineData(16, "0080FF7F0001", "q7", "-128,127,1")]
+    [InlineData(16, "0080FF7F0001", "d8", "0,255,129")]
+    [InlineData(16, "0080FF7F0001", "q31", "-2147483648,2147418112,16777216")]
+    [InlineData(16, "0080FF7F0001", "d32", "0,4294901760,2164260864")]
+    [InlineData(8, "00FF81", "q15", "-32768,32512,256")]
+    [InlineData(24, "000080FFFF7F000001", "d16", "0,65535,33024")]
+    [InlineData(32, "00000080FFFFFF7F00000001", "q7", "-128,127,1")]
+    public async Task ImportWav_ScalesPcmToATypeOfAnotherWidth(short bits, string pcm, string type, string values)
+    {
+        var h5 = File("s.h5");
+        System.IO.File.WriteAllBytes(File("in.wav"), Wav(Convert.FromHexString(pcm), channels: 1, rate: 100, bits));
+        string[] parameters = type[0] == 'q' ? ["--shifted", "7"] : ["--scale", "1", "--offset", "0"];
+        Assert.Equal(0, (await Run([h5, "import-wav", File("in.wav"), "/s", "-q", type, .. parameters])).Code);
+        Assert.Equal(0, (await Run(h5, "export-csv", "/s", File("s.csv"))).Code);
+
+        Assert.Equal(values.Split(','), System.IO.File.ReadAllLines(File("s.csv")));
+    }
+
     [Fact]
     public async Task MetadataCommands_SetGetRemoveAndClear()
     {

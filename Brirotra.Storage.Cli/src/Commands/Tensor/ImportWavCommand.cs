@@ -223,8 +223,9 @@ public class ImportWavCommand : CommandBase
         // Determine target value type - infer from WAV format
         ImValueType valueType;
         
-        // An explicit type replaces inference, yet ReadSampleValue still decodes by the file's bit
-        // depth, so the chosen element type must match what that method returns for the format.
+        // An explicit type replaces inference; ReadSampleValue decodes by the file's bit depth and
+        // scales a PCM sample to an integer type of another width; a float type still needs a
+        // float file, and a float file a float type.
         if (!string.IsNullOrEmpty(_quantizationType))
         {
             // User specified quantization type - must be a quantized type
@@ -567,8 +568,11 @@ public class ImportWavCommand : CommandBase
     }
 
     /// <summary>
-    /// Decodes one little-endian sample at offset and boxes it into T; throws InvalidCastException
-    /// when T does not match the decoded type.
+    /// Decodes one little-endian sample at offset and boxes it into T. A PCM sample asked for as an
+    /// integer type of another width is scaled to that type's range as a file of its depth holds
+    /// it, e.g. 16-bit 256 becomes 1 as sbyte and 16777216 as int, and unsigned types take the bias
+    /// of their width (24-bit as int or uint keeps its value). Any other T that does not match the
+    /// decoded type throws InvalidCastException.
     /// </summary>
     private T ReadSampleValue<T>(byte[] buffer, int offset, WaveFormat format) where T : struct
     {
@@ -589,6 +593,14 @@ public class ImportWavCommand : CommandBase
             {
                 return (T)(object)(sbyte)(value - 128);
             }
+            if (typeof(T) == typeof(short))
+                return (T)(object)(short)((value - 128) << 8);
+            if (typeof(T) == typeof(ushort))
+                return (T)(object)(ushort)(value << 8);
+            if (typeof(T) == typeof(int))
+                return (T)(object)((value - 128) << 24);
+            if (typeof(T) == typeof(uint))
+                return (T)(object)((uint)value << 24);
             return (T)(object)value;
         }
         if (format.BitsPerSample == 16)
@@ -601,6 +613,14 @@ public class ImportWavCommand : CommandBase
                 // 32768.
                 return (T)(object)(ushort)(value + 32768);
             }
+            if (typeof(T) == typeof(sbyte))
+                return (T)(object)(sbyte)(value >> 8);
+            if (typeof(T) == typeof(byte))
+                return (T)(object)(byte)((value >> 8) + 128);
+            if (typeof(T) == typeof(int))
+                return (T)(object)(value << 16);
+            if (typeof(T) == typeof(uint))
+                return (T)(object)(uint)((value << 16) + 2147483648L);
             return (T)(object)value;
         }
         if (format.BitsPerSample == 24)
@@ -617,6 +637,14 @@ public class ImportWavCommand : CommandBase
                 // The bias 2^23 maps the 24-bit signed range onto 0..16777215.
                 return (T)(object)(uint)(value + 8388608);
             }
+            if (typeof(T) == typeof(sbyte))
+                return (T)(object)(sbyte)(value >> 16);
+            if (typeof(T) == typeof(byte))
+                return (T)(object)(byte)((value >> 16) + 128);
+            if (typeof(T) == typeof(short))
+                return (T)(object)(short)(value >> 8);
+            if (typeof(T) == typeof(ushort))
+                return (T)(object)(ushort)((value >> 8) + 32768);
             return (T)(object)value;
         }
         if (format.BitsPerSample == 32)
@@ -627,6 +655,14 @@ public class ImportWavCommand : CommandBase
                 // The long arithmetic avoids int overflow; the bias 2^31 maps int.MinValue to 0.
                 return (T)(object)(uint)(value + 2147483648L);
             }
+            if (typeof(T) == typeof(sbyte))
+                return (T)(object)(sbyte)(value >> 24);
+            if (typeof(T) == typeof(byte))
+                return (T)(object)(byte)((value >> 24) + 128);
+            if (typeof(T) == typeof(short))
+                return (T)(object)(short)(value >> 16);
+            if (typeof(T) == typeof(ushort))
+                return (T)(object)(ushort)((value >> 16) + 32768);
             return (T)(object)value;
         }
         
