@@ -54,6 +54,16 @@ public class SessionImportTests : IDisposable
     }
 
     [Fact]
+    public void Sessions_lacking_a_track_are_listed_as_missing_it()
+    {
+        File.Delete(Path.Combine(_dir, "s2", "s2.label"));
+
+        var scan = SessionImportHelper.ScanDirectory(_dir, DataImportProjectType.Classification);
+
+        Assert.Equal([new MissingTrack(Path.Combine(_dir, "s2"))], scan.Summary.MissingTracks);
+    }
+
+    [Fact]
     public void Images_with_upper_case_extensions_are_imported()
     {
         Directory.CreateDirectory(Path.Combine(_dir, "s3"));

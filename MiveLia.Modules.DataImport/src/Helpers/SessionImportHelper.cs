@@ -216,6 +216,13 @@ internal static class SessionImportHelper
                     if (processedSessionDirectories.Add(sessionDirectoryPath))
                         numberOfNewSessions++;
                 }
+                else
+                {
+                    if (!missingTrackBySessionDirectoryPath.ContainsKey(sessionDirectoryPath))
+                        missingTrackBySessionDirectoryPath[sessionDirectoryPath] = new List<MissingTrack>();
+
+                    missingTrackBySessionDirectoryPath[sessionDirectoryPath].Add(new MissingTrack(sessionDirectoryPath));
+                }
             }
         }
 
