@@ -237,7 +237,7 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 				ActiveStep.Activate(previousStepArgs);
 				if (ActiveStep is DataImportReviewStep toScan)
 				{
-					StartScan(toScan, _targetDirectory);
+					StartScan(toScan, _targetDirectory, _projectType);
 				}
 			}
 		}
