@@ -292,11 +292,18 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 		// The progress callback is static and shared; it is cleared at the end so later imports do
 		// not report into this closed wizard.
 		SessionImportHelper.ProgressCallback = OnImportProgress;
-		HashSet<string> sessionPaths = SessionImportHelper.CompleteImport(projectTracks, sessionTrackImportsBySessionDirectory, existingSessions, null, generateEmptyLabelTrack: false, excludedSessions);
-		DispatcherHelper.Invoke(delegate
+		HashSet<string> sessionPaths;
+		try
 		{
-			_solutionExplorerService.StartFileWatcher();
-		});
+			sessionPaths = SessionImportHelper.CompleteImport(projectTracks, sessionTrackImportsBySessionDirectory, existingSessions, null, generateEmptyLabelTrack: false, excludedSessions);
+		}
+		finally
+		{
+			DispatcherHelper.Invoke(delegate
+			{
+				_solutionExplorerService.StartFileWatcher();
+			});
+		}
 		string projectDirectory = Path.GetDirectoryName(_projectFilePath);
 		DispatcherHelper.Invoke(delegate
 		{
@@ -455,10 +462,19 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 				LoadingText = "Converting to target directory...";
 				_solutionExplorerService.StopFileWatcher();
 			});
-			_imageDataConversionService.ConvertImageDataset(_sourceDirectory, _targetDirectory, imageAnnotationFormat, OnProgress, args.ClassMap);
+			try
+			{
+				_imageDataConversionService.ConvertImageDataset(_sourceDirectory, _targetDirectory, imageAnnotationFormat, OnProgress, args.ClassMap);
+			}
+			finally
+			{
+				DispatcherHelper.Invoke(delegate
+				{
+					_solutionExplorerService.StartFileWatcher();
+				});
+			}
 			DispatcherHelper.Invoke(delegate
 			{
-				_solutionExplorerService.StartFileWatcher();
 				IsLoading = false;
 				// Advances after conversion, on the UI thread, which triggers the scan of the
 				// target directory.
