@@ -279,7 +279,7 @@ namespace MiveLia.Modules.ExternalTools.Services
                 _dialogService.ShowErrorDialog("Failed to update tool setting. " + e.Message);
             }
         }
-        private Process ShowStartProcessDialog(string workingDirectory, string command, ExecuteCommandShell shell)
+        private Process ShowStartProcessDialog(string workingDirectory, string command, ExecuteCommandShell shell, bool redirect = false)
         {
             List<EnvironmentVariable> env = null;
             var button = ButtonResult.Cancel;
@@ -296,13 +296,13 @@ namespace MiveLia.Modules.ExternalTools.Services
             {
                 return null;
             }
-            return RunCommand(workingDirectory, command, runshell, env);
+            return redirect ? RunCommandWithIORedirection(workingDirectory, command, runshell, env) : RunCommand(workingDirectory, command, runshell, env);
         }
         public Process RunCommandWithIORedirection(string workingDirectory, string command, ExecuteCommandShell shell, bool confirmDialog)
         {
             if (confirmDialog)
             {
-                return ShowStartProcessDialog(workingDirectory, command, shell);
+                return ShowStartProcessDialog(workingDirectory, command, shell, true);
             }
             return RunCommandWithIORedirection(workingDirectory, command, shell, Variables);
         }
