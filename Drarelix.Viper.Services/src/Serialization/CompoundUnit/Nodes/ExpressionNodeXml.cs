@@ -76,11 +76,11 @@ internal class ExpressionNodeXml
 
         foreach (var (paramId, input) in node.Inputs.Entities)
         {
-            // Only the input type is written, while Parse reads a value contract from each Input
-            // element.
+            // The value contract is written inside each Input element, where Parse reads it.
             element.Add(new XElement("Input",
                 new XAttribute("param", paramId.Name),
-                new XAttribute("type", input.ValueType)));
+                new XAttribute("type", input.ValueType),
+                ValueContract.GetTypeValueContractXml(input.ValueContract)));
         }
 
         return element;
