@@ -95,6 +95,12 @@ namespace Drarelix.Viper.Services.Serialization.Helpers
 
             if (info.UiEvents != null)
                 yield return Drarelix.Viper.Services.Serialization.CompoundUnit.XmlHelpers.CreateUiEventsElement(info.UiEvents);
+
+            if (info.VirtualFactory != null)
+                yield return new XElement("VirtualContent",
+                    new XAttribute("assembly", info.VirtualFactory.AssemblyName),
+                    new XAttribute("class", info.VirtualFactory.ClassName),
+                    new XAttribute("method", info.VirtualFactory.MethodName));
         }
 
         private static string ParseDynamicIncludeExpression(XElement element)
