@@ -79,6 +79,22 @@ public class InteropUnitTests
     }
 
     [Fact]
+    public async Task WithoutDeployingTheRemoteDialogConnectsToTheServerAlreadyRunningAtItsHost()
+    {
+        using var app = TrackGraph().Open();
+        var zip = Path.Combine(app.Directory, "server.zip");
+        app.Send(new Message.ExecuteGraphRemote(), new Message.SaveServerInExecuteRemoteDialog(new Brirotra.FileSystemPath(zip)));
+        app.WaitFor(a => a.Commands.OfType<Command.SaveRemoteServerAsync>().Any() && a.State.BackgroundTasks.Entities.Count == 0);
+        // The user has unpacked the saved server on the host and started it there.
+        System.IO.Compression.ZipFile.ExtractToDirectory(zip, Path.Combine(app.Directory, "remote"));
+        using var server = Process.Start(new ProcessStartInfo("timeout", "60 make") { WorkingDirectory = Path.Combine(app.Directory, "remote") });
+
+        app.Send(new Message.SetDeployServerInExecuteRemoteDialog(false), new Message.StartInExecuteRemoteDialog());
+        Assert.Equal(TrackPackets, await TrackValues(OpenedSession(app)));
+        Assert.Empty(app.Commands.OfType<Command.DeployAndRunRemoteServerAsync>());
+    }
+
+    [Fact]
     public async Task AMeetingOfTwoSourcesGivesItsTrackEachPacketsFloat32Times()
     {
         using var app = TrackGraph("""

@@ -22,7 +22,8 @@ public static class BackgroundTaskActions
     }
 
     /// <summary>
-    /// The chain is generate, then deploy, then open a live session on success.
+    /// The chain is generate, then deploy (skipped without a command line), then open a live
+    /// session on success.
     /// </summary>
     internal static ActionContext<State, Command> StartNewDeployAndRunRemoteServerTask(this ActionContext<State, Command> context, Project project, Unit.Compound unit, string host, int firstPort, string user, string location, string commandLine)
     {
@@ -120,6 +121,11 @@ public static class BackgroundTaskActions
                 // The execution context is stored on the task state at this point because the
                 // deploy-success handler reads it back from there. That handler does nothing if it
                 // is still null.
+                // Without a command line nothing is deployed: the session connects to the server
+                // already running at the host.
+                if (commandLine is null)
+                    return context.UpdateTask(taskId, t => t with { State = deployState with { GraphExecutionContext = graphExecutionContext } })
+                        .OnDeployAndRunRemoteServerSucceeded(taskId);
                 return context.UpdateTask(taskId, t => t with { Description = "Deploying Server to Device...", State = deployState with { GraphExecutionContext = graphExecutionContext } })
                     .WithCommand(new Command.DeployAndRunRemoteServerAsync(codeFiles, host, user, location, commandLine, taskId));
             case BackgroundTaskState.CompileLocalServer compileState:

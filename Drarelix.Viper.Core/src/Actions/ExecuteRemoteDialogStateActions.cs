@@ -116,7 +116,8 @@ public static class ExecuteRemoteDialogStateActions
             return context;
         }
 
-        // With deployment off, Start only closes the dialog and nothing is run.
+        // With deployment off, the task has no command line: its session connects to a server
+        // already running at the host.
         if (executeRemoteDialogState.DeployServer)
         {
             // The task is queued from the dialog values before the dialog state is cleared.
@@ -132,8 +133,15 @@ public static class ExecuteRemoteDialogStateActions
         }
         else
         {
-            return context
-                .CloseExecuteRemoteDialog();
+            return context.StartNewDeployAndRunRemoteServerTask(
+                executeRemoteDialogState.Project,
+                executeRemoteDialogState.Unit,
+                executeRemoteDialogState.Host,
+                executeRemoteDialogState.FirstPort,
+                executeRemoteDialogState.User,
+                executeRemoteDialogState.Location,
+                null)
+                    .CloseExecuteRemoteDialog();
         }
     }
 
