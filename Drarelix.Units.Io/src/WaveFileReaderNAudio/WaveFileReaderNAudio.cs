@@ -19,6 +19,7 @@ namespace Drarelix.Units.Io.WaveFileReaderNAudio
 
         private WaveFileReader? _waveFile;
         private Stream? _stream;
+        private bool _started;
 
         public Task InitializeAsync(IInteropContext context)
         {
@@ -34,6 +35,7 @@ namespace Drarelix.Units.Io.WaveFileReaderNAudio
 
         public Task StartAsync(CancellationToken cancellationToken)
         {
+            _started = true;
             var thread = new Thread(RunThread);
             thread.IsBackground = true;
             thread.Name = "WaveFileReader Worker";
@@ -76,6 +78,9 @@ namespace Drarelix.Units.Io.WaveFileReaderNAudio
                 _stream?.Write(outBuffer);
             }
 
+            // The worker owns the file once started, so it releases it when done reading.
+            _waveFile.Dispose();
+
             // Closing the stream marks the end of output to the reading side.
             _stream?.Dispose();
             _stream = null;
@@ -92,6 +97,11 @@ namespace Drarelix.Units.Io.WaveFileReaderNAudio
         public async ValueTask DisposeAsync()
         {
             await StopWriteAsync();
+            // A started worker releases the file itself when it ends; only a never-started unit releases it here.
+            if (!_started)
+            {
+                _waveFile?.Dispose();
+            }
         }
     }
 }
