@@ -96,9 +96,9 @@ internal class BoundingBoxTrackRepository(Shape shape, string trackName, Boundin
 {
     public override void AddData(float[] dataBuf, float[] timeBuf)
     {
-        // An empty time buffer makes Min throw, so packets must carry at least one time value.
-        var min = timeBuf.Min();
-        var max = timeBuf.Max();
+        // Without a time input the buffer is empty and the packet's boxes are placed at time 0.
+        var min = timeBuf.DefaultIfEmpty().Min();
+        var max = timeBuf.DefaultIfEmpty().Max();
 
         // Min exceeds max only when a time value is NaN; such packets add no boxes.
         if (min > max)
