@@ -131,6 +131,19 @@ public class FormatTests
     }
 
     [Fact]
+    public void LabelXmlKeepsConfidenceAndComment()
+    {
+        using var stream = new MemoryStream();
+        XmlLabelFile.Write(stream, [new BoundingBoxLabelModel("cat", 0.75, "half hidden", 0.5, 0.25, 0.2, 0.1), new ImageLabel("dog", 0.5, "far")]);
+        stream.Position = 0;
+
+        var labels = XmlLabelFile.Read(stream).ToList();
+
+        Assert.Equal((0.75, "half hidden"), (labels[0].Confidence, labels[0].Comment));
+        Assert.Equal((0.5, "far"), (labels[1].Confidence, labels[1].Comment));
+    }
+
+    [Fact]
     public void VideoDurationSetsTrackLength()
     {
         using var folder = new SessionFolder();

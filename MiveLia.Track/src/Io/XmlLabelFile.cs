@@ -86,9 +86,11 @@ namespace MiveLia.Track.Io
 			var annotation = root.AddElement("Annotation");
 			var objectElement = annotation.AddElement("Object");
 
-			// Confidence and Comment are not written, so a read after a write returns them only as
-			// whatever the reader gives for absent elements.
+			// Confidence and Comment are written as Read parses them; a comment that is empty or only
+			// whitespace reads back as null.
 			CreateObjectName(objectElement, imageAnnotation.Text);
+			objectElement.AddElement("Confidence").InnerText = imageAnnotation.Confidence.ToString(CultureInfo.InvariantCulture);
+			objectElement.AddElement("Comment").InnerText = imageAnnotation.Comment ?? string.Empty;
 
 			if (imageAnnotation is IBoundingBoxLabel boundingBox) {
 				CreateObjectBoundingBox(objectElement, boundingBox);
