@@ -220,7 +220,7 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
                     return;
 
                 // Comparing against End still uses the old duration here, because the stored value
-                // changes only at the final line. The End notification is raised before the new
+                // changes only below. The End notification is raised after the new
                 // value is stored.
                 if (value + Start != End)
                 {
@@ -232,10 +232,10 @@ namespace MiveLia.Modules.LabelTrack.ViewModels
                     {
                         ReportEvent(AnalyticsEventArgs.TypeOfLabelModification.LabelEndExtended);
                     }
-                    RaisePropertyChanged(nameof(End));
                 }
 
-                _duration.SetValue(value);
+                if (_duration.SetValue(value))
+                    RaisePropertyChanged(nameof(End));
             }
         }
 
