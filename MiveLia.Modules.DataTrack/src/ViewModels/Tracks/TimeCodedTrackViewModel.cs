@@ -93,9 +93,8 @@ namespace MiveLia.Modules.DataTrack.ViewModels.Tracks
                 return;
             }
 
-            // Indexes into the data without a count check, so it relies on the track having data
-            // while subscribed.
-            if (e.PropertyName != nameof(Timeline.Viewport)) return;
+            // As when turning windows on, an empty track leaves the current window unchanged.
+            if (e.PropertyName != nameof(Timeline.Viewport) || DataPoints.Count == 0) return;
             var closestDataIndex = GetClosestDataPointIndex(Timeline.Viewport.Begin.TotalSeconds);
             var start = DataPoints[closestDataIndex].Begin;
             var duration = DataPoints[closestDataIndex].Duration;
