@@ -532,7 +532,7 @@ public class LabeledDatabase
 
                     session.SampleRate = (uint)sessionNode.GetInt32Attribute("samplerate", "DataFile");
 
-                    session.LabelSampleRate = (uint)sessionNode.GetInt32Attribute("samplerate", "LabelFile");
+                    session.LabelSampleRate = (uint)sessionNode.GetInt32Attribute("labelsamplerate", "LabelFile");
 
                     session.LabelShape = sessionNode.GetShapeAttribute("labelshape", "LabelFile", () => null);
 

@@ -30,6 +30,19 @@ public class ProjectTests
     }
 
     [Fact]
+    public void LabelSampleRateOfALabelDataTrackSurvivesSaveAndLoad()
+    {
+        using var folder = new ProjectFolder();
+        var original = ImProject.Load(folder.ProjectFile);
+        var session = original.Database["train"].Single();
+        session.LabelTrack.IsLabelDataTrack = true;
+        session.LabelSampleRate = 50;
+        original.Save(folder.PathOf("copy.improj"));
+
+        Assert.Equal(50u, ImProject.Load(folder.PathOf("copy.improj")).Database["train"].Single().LabelSampleRate);
+    }
+
+    [Fact]
     public void IntegerArgumentsAndCompareLimitsReadBackUnderATurkishLocale()
     {
         using var folder = new ProjectFolder(ProjectFolder.ReluPreprocessor.Replace("</Unit>", "<Argument param=\"axis\" type=\"Int32\">1</Argument></Unit>"));
