@@ -153,9 +153,8 @@ namespace Brirotra.Natrix.DatabaseControls.ViewModels
 
         public override bool Remove(SessionViewModel item)
         {
-            // Subtraction happens before base.Remove checks membership, so removing a session that
-            // is not in the set still lowers the totals.
-            if(item != null)
+            // Only a session that is in the set lowers the totals.
+            if(item != null && Contains(item))
             {
                 DataLength -= item.DataLength;
                 LabelLength -= item.LabelLength;
