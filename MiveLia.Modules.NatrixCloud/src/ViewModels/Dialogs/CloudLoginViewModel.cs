@@ -98,10 +98,10 @@ internal class CloudLoginViewModel : Prism.Mvvm.BindableBase, Prism.Dialogs.IDia
     private async void OnAcceptDialog()
     {
         // Credentials are written to the selected config before connecting, so they persist even
-        // if authentication then fails. This needs a selected cloud; with no clouds the assignment
-        // throws outside the try.
-        this._cloud.UserName = this.UserName;
-        this._cloud.Password = this.Password;
+        // if authentication then fails. With no selected cloud nothing is written, and Connect
+        // below throws inside the try, so the failure shows as the error message.
+        this._cloud?.UserName = this.UserName;
+        this._cloud?.Password = this.Password;
         this.Message = "Connecting. Stand by...";
         this.IsBusy = true;
         this.HasError = false;
