@@ -123,7 +123,9 @@ namespace Brirotra.GraphView.Wpf.Behaviors
             LayoutAlgorithmSettings settings = LayoutSettings ?? new FastIncrementalLayoutSettings();
             if (settings is SugiyamaLayoutSettings sugiyamaSettings)
             {
-                // Input nodes go to the top layer and output nodes to the bottom layer.
+                // Input nodes go to the top layer and output nodes to the bottom layer. The pins of
+                // earlier runs name nodes of earlier graphs, so they are dropped first.
+                sugiyamaSettings.RemoveAllConstraints();
                 sugiyamaSettings.PinNodesToMaxLayer(inputNodes);
                 sugiyamaSettings.PinNodesToMinLayer(outputNodes);
             }
