@@ -1,3 +1,4 @@
+using Drarelix.Natrix.Backends.C;
 using Drarelix.Natrix.Backends.Python;
 using Drarelix.Natrix.CompilerService;
 using Drarelix.Natrix.Factory;
@@ -52,7 +53,7 @@ public class CompilerTests
     }
 
     [Fact]
-    public void PythonLoopWithoutCountDefinesTheCounterItsIteratorIndexesWith()
+    public void LoopWithoutCountDefinesTheCounterItsIteratorsIndexWith()
     {
         var ids = new IdFactory();
         var compute = new DynamicFunction("compute", new Variables(), null, ids) { Attributes = FunctionAttributes.Public };
@@ -69,5 +70,9 @@ public class CompilerTests
 
         Assert.Contains("i = 0\n        while True:\n", python.ToString());
         Assert.Contains("i += 1\n", python.ToString());
+
+        var c = new StringWriter();
+        new Compiler().Compile(Guid.Empty, Language.C, Optimizations.None, null, null, compute, compute).WriteCFile(c, "model");
+        Assert.Contains("for(int i = 0; ; i++)", c.ToString());
     }
 }

@@ -168,11 +168,11 @@ namespace Drarelix.Natrix.Backends.C
         /// <param name="index">The index name of the iterator.</param>
         public void IndentForLoop(int count, string index = "i")
         {
-            // A negative count gives an endless while(1) loop, which is left only through a break
-            // such as the one in the break-empty macro.
+            // A negative count gives an endless loop, which is left only through a break such as
+            // the one in the break-empty macro, and which still counts its passes in the index.
             if (count < 0)
             {
-                Indent("while(1)");
+                Indent($"for(int {index} = 0; ; {index}++)");
                 return;
             }
 
