@@ -46,5 +46,7 @@ public class ExpressionParserTests
         var function = new InlineFunction("unit", "assembly", "class", "Build(input , output )");
 
         Assert.Equal(["input", "output"], function.Arguments);
+        var external = new Drarelix.Natrix.Model.Parameters.ExternalParameter("p", "p", "", 0, null!, "assembly", "class", "Build(input , output )", null!);
+        Assert.Equal(["input", "output"], external.Arguments);
     }
 }

@@ -45,7 +45,7 @@ namespace Drarelix.Natrix.Model.Parameters
             var parameters = match.Groups["param"];
             // Each repeat of the param group leaves one capture, so "f(a, b)" gives the arguments
             // "a" and "b" in order.
-            foreach (var param in parameters.Captures.Cast<Capture>().Select(x => x.Value))
+            foreach (var param in parameters.Captures.Cast<Capture>().Select(x => x.Value.Trim()))
             {
                 Arguments.Add(param);
             }
