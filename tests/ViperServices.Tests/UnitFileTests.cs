@@ -16,6 +16,7 @@ public class UnitFileTests
     [InlineData(" description=\"Output\"", "")]
     [InlineData("<Nodes>", "<Tags><Track /><Experimental /></Tags><Nodes>")]
     [InlineData("<Nodes>", "<Nodes><ExpressionNode id=\"node_3\" x=\"0\" y=\"200\" enabled=\"true\"><Expression type=\"Integer\" output=\"Output\">a</Expression><Input param=\"a\" type=\"Integer\"><DefaultValue>3</DefaultValue><MinValue>1</MinValue><MaxValue>9</MaxValue></Input></ExpressionNode>")]
+    [InlineData("<Nodes>", "<Nodes><AssertNode id=\"node_3\" x=\"0\" y=\"200\" enabled=\"true\"><Inputs><Input param=\"a\" type=\"Integer\"><DefaultValue>3</DefaultValue><MinValue>1</MinValue><MaxValue>9</MaxValue></Input></Inputs><Tests><Test assert=\"a &gt; 0\" error=\"a is not positive\" /></Tests></AssertNode>")]
     [InlineData("<Nodes>", "<VirtualContent assembly=\"Demo\" class=\"Demo.Factory\" method=\"Build\" /><Nodes>")]
     public async Task AUnitIsSavedAsItWasRead(string text, string replacement)
     {

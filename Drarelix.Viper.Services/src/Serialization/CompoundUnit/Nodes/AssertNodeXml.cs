@@ -75,9 +75,8 @@ internal static class AssertNodeXml
         element.Add(inputs);
         foreach (var (paramId, input) in node.Inputs.Entities)
         {
-            // Only the value type is written for an input, while Parse reads a full value contract
-            // from the same element.
-            inputs.Add(new XElement("Input", new XAttribute("param", paramId.Name), new XAttribute("type", input.ValueType)));
+            // The value contract is written inside each Input element, where Parse reads it.
+            inputs.Add(new XElement("Input", new XAttribute("param", paramId.Name), new XAttribute("type", input.ValueType), ValueContract.GetTypeValueContractXml(input.ValueContract)));
         }
 
         var tests = new XElement("Tests");
