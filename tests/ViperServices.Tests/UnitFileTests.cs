@@ -45,6 +45,19 @@ public class UnitFileTests
         Assert.Contains("Missing DRARELIX_FRAGMENT_BEGIN", Assert.Single(result.CodeFileLoadErrors).Value);
     }
 
+    /// <summary>With no unit in the folder, a code file is still parsed, under no unit.</summary>
+    [Fact]
+    public async Task ACodeFileOutsideAnyUnitIsParsedWhenNoUnitLoaded()
+    {
+        var directory = Directory.CreateTempSubdirectory("unit-folder").FullName;
+        File.WriteAllText(Path.Combine(directory, "print.h"), "#pragma DRARELIX_FRAGMENT_BEGIN print\nint x;\n#pragma DRARELIX_FRAGMENT_END\n");
+
+        var result = await ViperDirectoryParsingUtil.ParseDirectoryAsync(new DiskFileSystem(), new FileSystemPath(directory), true);
+
+        Assert.Empty(result.CodeFileLoadErrors);
+        Assert.Single(Assert.Single(result.CodeFragments).Value);
+    }
+
     private static string Sorted(XDocument unit)
     {
         var nodes = unit.Descendants("Nodes").Single();

@@ -87,7 +87,7 @@ public static class ViperDirectoryParsingUtil
         if (loadCodeFragments)
         {
             // Unrelated files are attributed to whichever unit the dictionary yields first; if no
-            // unit loaded, the deconstructed values are defaults.
+            // unit loaded, the deconstructed values are defaults and the files belong to no unit.
             var (firstUnitPath, firstUnit) = units.FirstOrDefault();
             var unrelatedCodeFiles = fileSystem.EnumerateFilePaths(directoryPath, recurse: true, searchPatterns: ["*.h", "*.hh", "*.hpp", "*.c", "*.cc", "*.cpp", "*.py"]);
             foreach (var codeFilePath in unrelatedCodeFiles)
@@ -100,11 +100,11 @@ public static class ViperDirectoryParsingUtil
                 {
                     await using var unitStream = fileSystem.AccessFile(codeFilePath).OpenForRead();
                     // Paths here are relative to that first unit's directory, not to the file's
-                    // own location.
-                    var relativePath = codeFilePath.RelativeTo(firstUnitPath.ParentPath!.Value);
+                    // own location; with no parent path an empty path stands in, as above.
+                    var relativePath = codeFilePath.RelativeTo(firstUnitPath.ParentPath ?? new FileSystemPath(""));
                     using var reader = new StreamReader(unitStream, System.Text.Encoding.UTF8);
                     var code = await reader.ReadToEndAsync();
-                    fragments = FragmentParser.ParsePragmaFragments(relativePath.Path, code, firstUnit.Id.Id).ToImmutableArray();
+                    fragments = FragmentParser.ParsePragmaFragments(relativePath.Path, code, firstUnit?.Id.Id).ToImmutableArray();
                 }
                 catch (Exception e)
                 {
