@@ -134,7 +134,7 @@ public class ViperFrequencyDataRepository : VirtualRepositoryBase<float[]>, IFre
     {
         AddDataInternally(dataBuf);
         if (timeBuf is { Length: > 0 } && _detectedOffset == null)
-            _detectedOffset = TimeSpan.FromSeconds((timeBuf.Max() - timeBuf.Min()) / 2); // Assume single TimeCode per package
+            _detectedOffset = TimeSpan.FromSeconds((timeBuf.Max() + timeBuf.Min()) / 2); // Assume single TimeCode per package
     }
 
     /// <summary>
