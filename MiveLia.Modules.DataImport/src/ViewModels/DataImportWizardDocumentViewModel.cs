@@ -262,14 +262,15 @@ internal class DataImportWizardDocumentViewModel : DocumentBase, IDataImportWiza
 	private void OnCompleteImportFailed(ITaskHandle obj)
 	{
 		IsLoading = false;
+		_dialogService.ShowErrorDialog("Error when importing sessions. Reason: " + (obj.Error?.Message ?? "unknown"));
 	}
 
 	private void CompleteImport(List<ProjectTrackImport> projectTracks, Dictionary<string, List<SessionTrackImport>> sessionTrackImportsBySessionDirectory, List<ExistingSession> existingSessions, IEnumerable<string> excludedSessions)
 	{
 		LoadingText = "Generating session files...";
 		IsLoading = true;
-		// The slow work runs on the task service; the failure callback only clears the loading
-		// overlay.
+		// The slow work runs on the task service; the failure callback clears the loading overlay
+		// and shows the error.
 		_taskService.StartNew(string.Empty, string.Empty, delegate(ITaskHandle taskHandle)
 		{
 			// Passes a copy of the track list so later changes to the caller's list do not affect
