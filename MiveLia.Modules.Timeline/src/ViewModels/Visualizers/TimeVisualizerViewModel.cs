@@ -149,6 +149,10 @@ namespace MiveLia.Modules.Timeline.ViewModels.Visualizers
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
+
+                // Fraction of the interval before the viewport start; e.g. 5 minutes into a 20
+                // minute interval gives 0.25.
+                Progress = (_timeline.Viewport.Begin - _timeline.TimelineInterval.Begin) / _timeline.TimelineInterval.Length;
             }
             catch (OverflowException exception)
             {
@@ -156,10 +160,6 @@ namespace MiveLia.Modules.Timeline.ViewModels.Visualizers
                 DisplayTime = _prevDisplayTime;
                 DisplayDuration = _prevDisplayDuration;
             }
-
-            // Fraction of the interval before the viewport start; e.g. 5 minutes into a 20 minute
-            // interval gives 0.25.
-            Progress = (_timeline.Viewport.Begin - _timeline.TimelineInterval.Begin) / _timeline.TimelineInterval.Length;
 
         }
     }
