@@ -1,4 +1,8 @@
 using System.Collections.Immutable;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Reactive.Concurrency;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using GalnoZo.Embryo.ReactiveUI;
 
@@ -8,7 +12,9 @@ public class CollectionViewTests
 {
     private class ListViewModel : ReactiveViewModel
     {
-        public IReactiveList<int> Bind(IObservable<IImmutableList<int>> values) => BindList(values);
+        public ListViewModel(IScheduler scheduler = null) : base(scheduler) { }
+
+        public IReactiveList<T> Bind<T>(IObservable<IImmutableList<T>> values) => BindList(values);
 
         public IReactiveList<ItemViewModel> BindItems(IObservable<IImmutableList<int>> values) =>
             BindListAsViewModels(values, v => new ItemViewModel(v), (vm, v) => vm.Value == v);
@@ -27,6 +33,15 @@ public class CollectionViewTests
         public bool IsDisposed { get; private set; }
     }
 
+    private class Keyed : INotifyPropertyChanged
+    {
+        private int _key;
+
+        public int Key { get => _key; set { _key = value; PropertyChanged?.Invoke(this, new(nameof(Key))); } }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+    }
+
     private readonly Subject<IImmutableList<int>> _values = new();
     private readonly ListViewModel _viewModel = new();
 
@@ -42,6 +57,36 @@ public class CollectionViewTests
 
         Push(1, 4);
         Assert.Equal(new[] { 4, 1 }, sorted);
+    }
+
+    [Fact]
+    public void Sorted_EventsMatchTheContents_WhenSeveralChangesAreQueued()
+    {
+        var scheduler = new HistoricalScheduler();
+        var (a, b, c) = (new Keyed { Key = 1 }, new Keyed { Key = 2 }, new Keyed { Key = 3 });
+        var sorted = new ListViewModel(scheduler).Bind(Observable.Return(ImmutableList.Create(a, b, c)))
+            .Sort((x, y) => x.Key.CompareTo(y.Key));
+        var mirror = new List<Keyed>();
+        sorted.CollectionChanged += (_, e) =>
+        {
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                mirror = sorted.ToList();
+            }
+            else
+            {
+                mirror.RemoveAt(e.OldStartingIndex);
+                mirror.Insert(e.NewStartingIndex, (Keyed)e.NewItems[0]);
+            }
+
+            Assert.Equal(sorted, mirror);
+        };
+        scheduler.Start();
+
+        a.Key = 4;
+        b.Key = 5;
+        scheduler.Start();
+        Assert.Equal(new[] { c, a, b }, mirror);
     }
 
     [Fact]

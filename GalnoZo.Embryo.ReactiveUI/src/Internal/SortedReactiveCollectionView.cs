@@ -29,6 +29,8 @@ internal class SortedReactiveCollectionView<T, TSortParams> : IReactiveCollectio
     private IDisposable _subscription;
     private Comparer _comparer;
     private int _activationCount;
+    private int _changeCount;
+    private int _raisedCount;
     private bool _isDisposed;
 
     public SortedReactiveCollectionView(
@@ -367,11 +369,19 @@ internal class SortedReactiveCollectionView<T, TSortParams> : IReactiveCollectio
 
     private void RaiseCollectionChanged(NotifyCollectionChangedEventArgs e)
     {
-        // Events are queued on the UI scheduler, so listeners may see them after later changes to
-        // the lists.
+        // Events are queued on the UI scheduler, so the lists may have changed again by the time one
+        // is raised; then one Reset is raised in its place and the events it covers are skipped.
+        var change = ++_changeCount;
+
         UiScheduler.Schedule(() =>
         {
-            InternalCollectionChanged?.Invoke(this, e);
+            if (change > _raisedCount)
+            {
+                _raisedCount = _changeCount;
+                InternalCollectionChanged?.Invoke(this, change == _raisedCount
+                    ? e
+                    : new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
+            }
         });
     }
 
