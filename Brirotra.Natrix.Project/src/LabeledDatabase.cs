@@ -1136,7 +1136,7 @@ public class LabeledDatabase
 
             // Labels are converted to YOLO text only when every exported session has a "labelxml"
             // label track. Otherwise each label file is copied unchanged.
-            var isYolo = sessions.All(x => x.LabelTrack.PayloadStreamFormat == "labelxml");
+            var isYolo = sessions.All(x => x.LabelTrack?.PayloadStreamFormat == "labelxml");
 
             if (isYolo)
             {

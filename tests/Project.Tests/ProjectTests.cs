@@ -66,10 +66,15 @@ public class ProjectTests
         }
     }
 
-    [Fact]
-    public void DatabaseExportZip()
+    [Theory]
+    [InlineData(false)]
+    // Sessions without their label track, which is only a warning.
+    [InlineData(true)]
+    public void DatabaseExportZip(bool oddSessions)
     {
         using var folder = new ProjectFolder();
+        if (oddSessions)
+            File.WriteAllText(folder.ProjectFile, File.ReadAllText(folder.ProjectFile).Replace("labelTrack=\"labels\"", "labelTrack=\"gone\""));
         var database = ImProject.Load(folder.ProjectFile).Database;
         using var stream = new MemoryStream();
         using (var storage = new FileStorage(folder.Directory, false, true))
