@@ -1066,8 +1066,8 @@ public class LabeledDatabase
         writer.WriteLine();
         writer.Write("Symbol              ");
 
-        // There is one counter per set, by set index, for each symbol with a nonzero id. Every
-        // histogram symbol in a session must be such a symbol, otherwise the lookup below throws.
+        // There is one counter per set, by set index, for each symbol with a nonzero id. Histogram
+        // symbols without such a counter are not counted.
         var symbolCounts = SymbolMap.Where(x => x.Id != 0).ToDictionary(x => x.Symbol, x => new int[Count]);
 
         for (var i = 0; i < Count; i++)
@@ -1079,7 +1079,8 @@ public class LabeledDatabase
             {
                 foreach (var symbolBin in session.Histogram)
                 {
-                    symbolCounts[symbolBin.Symbol][i] += symbolBin.Count;
+                    if (symbolCounts.TryGetValue(symbolBin.Symbol, out var counts))
+                        counts[i] += symbolBin.Count;
                 }
             }
         }

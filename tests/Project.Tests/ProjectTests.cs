@@ -68,13 +68,14 @@ public class ProjectTests
 
     [Theory]
     [InlineData(false)]
-    // Sessions without their label track, which is only a warning.
+    // Sessions without their label track, which is only a warning, and with a symbol missing from the class map.
     [InlineData(true)]
     public void DatabaseExportZip(bool oddSessions)
     {
         using var folder = new ProjectFolder();
         if (oddSessions)
-            File.WriteAllText(folder.ProjectFile, File.ReadAllText(folder.ProjectFile).Replace("labelTrack=\"labels\"", "labelTrack=\"gone\""));
+            File.WriteAllText(folder.ProjectFile, File.ReadAllText(folder.ProjectFile).Replace("labelTrack=\"labels\"", "labelTrack=\"gone\"")
+                .Replace("<Labels>", "<Labels><Label count=\"2\" length=\"0.2\">run</Label>"));
         var database = ImProject.Load(folder.ProjectFile).Database;
         using var stream = new MemoryStream();
         using (var storage = new FileStorage(folder.Directory, false, true))
