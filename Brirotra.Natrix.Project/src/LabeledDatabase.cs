@@ -1201,14 +1201,14 @@ public class LabeledDatabase
 
             var bndbox = obj.SelectSingleNode("Bndbox")!;
 
-            var x = double.Parse(bndbox.SelectSingleNode("X")!.InnerText);
-            var y = double.Parse(bndbox.SelectSingleNode("Y")!.InnerText);
-            var width = double.Parse(bndbox.SelectSingleNode("Width")!.InnerText);
-            var height = double.Parse(bndbox.SelectSingleNode("Height")!.InnerText);
+            var x = double.Parse(bndbox.SelectSingleNode("X")!.InnerText, CultureInfo.InvariantCulture);
+            var y = double.Parse(bndbox.SelectSingleNode("Y")!.InnerText, CultureInfo.InvariantCulture);
+            var width = double.Parse(bndbox.SelectSingleNode("Width")!.InnerText, CultureInfo.InvariantCulture);
+            var height = double.Parse(bndbox.SelectSingleNode("Height")!.InnerText, CultureInfo.InvariantCulture);
 
             // Each line reads "class x y width height", with six decimals per value. For example,
             // "0 0.500000 0.250000 0.100000 0.200000".
-            var yoloLabel = $"{classIndex} {x:F6} {y:F6} {width:F6} {height:F6}";
+            var yoloLabel = FormattableString.Invariant($"{classIndex} {x:F6} {y:F6} {width:F6} {height:F6}");
 
             yoloLines.Add(yoloLabel);
         }

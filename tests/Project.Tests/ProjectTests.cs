@@ -66,6 +66,23 @@ public class ProjectTests
         }
     }
 
+    [Fact]
+    public void YoloLabelsUnderAGermanLocale()
+    {
+        var database = new LabeledDatabase { SymbolMap = { new WeightedSymbol("walk", 1) } };
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Assert.Equal("0 0.500000 0.250000 0.125000 0.200000", database.ConvertXmlToYolo(
+                "<Annotations><Annotation><Object><Name>walk</Name><Bndbox><X>0.5</X><Y>0.25</Y><Width>0.125</Width><Height>0.2</Height></Bndbox></Object></Annotation></Annotations>", null!));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
     [Theory]
     [InlineData(false)]
     // Sessions without their label track, which is only a warning, and with a symbol missing from the class map.
