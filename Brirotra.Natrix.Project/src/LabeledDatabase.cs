@@ -498,7 +498,7 @@ public class LabeledDatabase
                     var dataFileLastModified = DateTime.FromBinary(sessionNode.GetInt64Attribute("modified", "DataFile", () => minDateBin));
                     var labelFileLastModified = DateTime.FromBinary(sessionNode.GetInt64Attribute("modified", "LabelFile", () => minDateBin));
 
-                    var session = new Session(sessionName, sessionFile, dataTrack, availableDataTracks, dataFile, dataFileLastModified, labelTrack, availableLabelTracks, labelFile, labelFileLastModified, sessionId, originalSessionId ?? Guid.Empty, ownerLocked, new Dictionary<Guid, CustomColumnValue>());
+                    var session = new Session(sessionName, sessionFile, dataTrack, availableDataTracks, dataFile, dataFileLastModified, labelTrack, availableLabelTracks, labelFile, labelFileLastModified, sessionId, originalSessionId ?? sessionNode.GetGuidAttribute("originalSessionId", null, () => Guid.Empty), ownerLocked, new Dictionary<Guid, CustomColumnValue>());
 
                     // Stored tags are read first. The missing-track tags are then added based on
                     // the tracks resolved in this load.
@@ -588,7 +588,8 @@ public class LabeledDatabase
 
         var fullPath = PathEx.Normalize((projectFilePath ?? string.Empty) + "/" + sessionRelativeFilePath);
 
-        // A null originalSessionId here turns into Guid.Empty in the Session constructor call.
+        // A null originalSessionId here makes Parse use the saved originalSessionId attribute,
+        // or Guid.Empty without one.
         if (projectFilePath == null || !File.Exists(fullPath))
             return (availableLabelTracks, availableDataTracks, null);
 
@@ -599,7 +600,7 @@ public class LabeledDatabase
 
         (availableLabelTracks, availableDataTracks) = GetAvailableTracks(timelineEntity);
 
-        return (availableLabelTracks, availableDataTracks, Guid.Empty);
+        return (availableLabelTracks, availableDataTracks, timelineEntity.OriginalSessionId);
     }
 
     private (List<ITrackEntity> availableLabelTracks, List<ITrackEntity> availableDataTracks) GetAvailableTracks(ITimelineEntity timeline)

@@ -43,6 +43,17 @@ public class ProjectTests
     }
 
     [Fact]
+    public void OriginalSessionIdComesFromTheSessionFileOrElseTheSavedDatabase()
+    {
+        using var folder = new ProjectFolder();
+        var (fromTimeline, fromDatabase) = (Guid.NewGuid(), Guid.NewGuid());
+        File.WriteAllText(folder.PathOf("data/s1/s1.imsession"), File.ReadAllText(folder.PathOf("data/s1/s1.imsession")).Replace("<Timeline ", $"<Timeline originalSessionId=\"{fromTimeline}\" "));
+        File.WriteAllText(folder.ProjectFile, File.ReadAllText(folder.ProjectFile).Replace("<Session ", $"<Session originalSessionId=\"{fromDatabase}\" "));
+
+        Assert.Equal([fromTimeline, fromDatabase], ImProject.Load(folder.ProjectFile).Database.SelectMany(x => x).Select(x => x.OriginalSessionId));
+    }
+
+    [Fact]
     public void IntegerArgumentsAndCompareLimitsReadBackUnderATurkishLocale()
     {
         using var folder = new ProjectFolder(ProjectFolder.ReluPreprocessor.Replace("</Unit>", "<Argument param=\"axis\" type=\"Int32\">1</Argument></Unit>"));
